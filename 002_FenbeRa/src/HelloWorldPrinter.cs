@@ -1,0 +1,16 @@
+namespace FenbeRa;
+
+public class HelloWorldPrinter
+{
+    public HelloWorldPrinter()
+    {
+        
+    }
+
+    /// <summary>
+    /// The body is empty, so calling this has no effect.
+    /// </summary>
+    public void PrintHelloWorld()
+    {
+    }
+}

@@ -1,0 +1,17 @@
+namespace Spectra.Audio;
+
+public enum AudioInputBackend
+{
+    CoreAudio,
+    Wasapi,
+    WasapiLoopback,
+    Asio,
+    Offline,
+    Synthetic
+}
+
+public enum AudioSampleEncoding
+{
+    Float32,
+    PcmInteger
+}

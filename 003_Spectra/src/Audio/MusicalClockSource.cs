@@ -1,0 +1,10 @@
+namespace Spectra.Audio;
+
+public enum MusicalClockSource
+{
+    Unavailable,
+    DetectedAudio,
+    Manual,
+    OfflineBeatGrid,
+    External
+}

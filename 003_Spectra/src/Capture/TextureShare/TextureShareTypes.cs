@@ -1,0 +1,45 @@
+namespace Spectra.Capture.TextureShare;
+
+/// <summary>
+/// Chooses between GPU-side and CPU-side frame processing.
+/// </summary>
+public enum TextureShareProcessingMode
+{
+    Gpu,
+    Cpu
+}
+
+/// <summary>Origin of a Spout/Syphon source-frame estimate.</summary>
+public enum TextureFrameNumberSource
+{
+    Unavailable = 0,
+    NativeSource,
+    ContentHashConfirmed,
+    /// <summary>
+    /// Inferred from timing alone, so it is the weakest of the frame-number origins.
+    /// </summary>
+    CadenceEstimated
+}
+
+public enum TextureSourceFpsOrigin
+{
+    Unavailable = 0,
+    NativeTelemetry,
+    ObservedCadence,
+    /// <summary>
+    /// The source announced this rate but observed cadence has not confirmed it.
+    /// </summary>
+    ReportedUnverified
+}
+
+public enum TextureFrameStatus
+{
+    Unavailable,
+    Available,
+    NotConnected,
+    Buffering,
+    NoFrameForTime,
+    PhaseLockDisabled,
+    BufferTooSmall,
+    InvalidTargetSize
+}

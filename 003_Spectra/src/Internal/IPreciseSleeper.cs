@@ -1,0 +1,9 @@
+namespace Spectra.Internal;
+
+internal interface IPreciseSleeper : System.IDisposable
+{
+    /// <summary>
+    /// Takes fractional milliseconds, so callers can ask for waits shorter than one millisecond.
+    /// </summary>
+    void Sleep(double milliseconds);
+}

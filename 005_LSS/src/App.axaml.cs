@@ -1,0 +1,4 @@
+/// <summary>
+/// Callback signature that hands a single edit command to its subscriber.
+/// </summary>
+public delegate void FrameCallback(IEditCommand command);

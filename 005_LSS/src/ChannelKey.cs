@@ -1,0 +1,92 @@
+using FenbeRa.Mathematics.EVector3;
+using LSS.GUI.Start;
+using FenbeRa.Input.MidiDevices;
+using FenbeRa.Serialization;
+using LSS.GUI.Objects3D;
+using LSS.Data.Timeline;
+using LSS.Data.SceneChannel;
+using FenbeRa.DMX.LightingConsoles.CLightingConsole;
+using FenbeRa.Xml;
+using FenbeRa;
+using System.Dynamic;
+using System.Resources;
+using FenbeRa.Int24;
+
+/// <summary>
+/// Three-part key. Two keys are equal only when Layer, Category and Kind all match.
+/// </summary>
+public struct ChannelKey
+{
+    /// <summary>
+    /// Built with the parameterless constructor, so it holds Default and Unset rather than zeroed
+    /// fields.
+    /// </summary>
+    public static ChannelKey Empty = new ChannelKey();
+
+    public StripAddress Layer;
+
+    public ElementAddress Category;
+
+    public GridCell2 Kind;
+
+    public ChannelKey() {
+        Layer = StripAddress.Default;
+        Category = ElementAddress.Unset;
+        Kind = GridCell2.Unset;
+    }
+
+    /// <summary>
+    /// Every field is set to its default before the one argument overrides it, since a struct
+    /// constructor must assign all fields.
+    /// </summary>
+    public ChannelKey(StripAddress color)
+    {
+        Layer = StripAddress.Default;
+        Category = ElementAddress.Unset;
+        Kind = GridCell2.Unset;
+        Layer = color;
+    }
+
+    public ChannelKey(ElementAddress standard)
+    {
+        Layer = StripAddress.Default;
+        Category = ElementAddress.Unset;
+        Kind = GridCell2.Unset;
+        Category = standard;
+    }
+
+    public ChannelKey(GridCell2 channelMode)
+    {
+        Layer = StripAddress.Default;
+        Category = ElementAddress.Unset;
+        Kind = GridCell2.Unset;
+        Kind = channelMode;
+    }
+
+    public void Reset()
+    {
+        Layer = StripAddress.Default;
+        Category = ElementAddress.Unset;
+        Kind = GridCell2.Unset;
+    }
+
+    public static bool operator == (ChannelKey p1, ChannelKey p2)
+    {
+        bool a = false;
+        if (p1.Layer == p2.Layer)
+        {
+            if (p1.Category == p2.Category)
+                if (p1.Kind == p2.Kind)
+                    a = true;
+        }
+        return a;
+
+    }
+
+    public static bool operator !=(ChannelKey p1, ChannelKey p2)
+    {
+        return !(p1 == p2);
+
+    }
+
+}

@@ -1,0 +1,22 @@
+public sealed class CommandHolder : DmxChannel2
+{
+    public override void ResetDefaults()
+    {
+        // The command survives the base reset: it is kept, cleared and reattached as the same
+        // instance.
+        CommandBase2 command = Command;
+        base.ResetDefaults();
+        if (command != null)
+        {
+            command.Clear();
+            Command = command;
+        }
+    }
+
+    public CommandHolder Duplicate()
+    {
+        CommandHolder copy = new CommandHolder();
+        copy.CopyFrom(this);
+        return copy;
+    }
+}

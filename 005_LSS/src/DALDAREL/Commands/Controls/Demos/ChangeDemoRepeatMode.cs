@@ -1,0 +1,87 @@
+using DALDAREL.Data.Controls;
+using DALDAREL.GUI;
+using DALDAREL.GUI.NewDesign.MainWindow;
+using DALDAREL.GUI.NewDesign.Shell;
+
+
+namespace DALDAREL.Commands.Controls.Demos
+{
+    /// <summary>
+    /// Edit action that sets the repeat mode of one demo; REPEAT_ALL is both the initial and the
+    /// cleared mode.
+    /// </summary>
+    public sealed class ChangeDemoRepeatMode : EditAction
+    {
+        public ChangeDemoRepeatMode() { }
+
+        public ChangeDemoRepeatMode(
+            int i_demoIndex,
+            DemoRepeatKind i_mode)
+        {
+            m_indexDemo = i_demoIndex;
+            m_mode = i_mode;
+        }
+
+        public override string TypeName =>
+            "ChangeDemoRepeatMode";
+
+        public override ActionKind ActionType =>
+            ActionKind.Edit;
+
+
+        public override void Clear()
+        {
+            m_indexDemo = -1;
+            m_mode = DemoRepeatKind.REPEAT_ALL;
+        }
+
+        public override void Copy(EditAction i_src)
+        {
+            Clear();
+
+            var src = (ChangeDemoRepeatMode)i_src;
+
+            m_indexDemo = src.m_indexDemo;
+            m_mode = src.m_mode;
+        }
+
+        public override EditAction Clone()
+        {
+            var rv = new ChangeDemoRepeatMode();
+            rv.Copy(this);
+            return rv;
+        }
+
+
+        public override void Execute(MainViewModel i_environment)
+        {
+            var controls = i_environment.Workspace.WEControls;
+            // The index must be within Demos; the constructor does not check it, and -1 from Clear
+            // throws here.
+            var demo = controls.DemoControl.Demos[m_indexDemo];
+            demo.RepeatMode = m_mode;
+        }
+
+        /// <summary>
+        /// Updates the controls window, if open, and the dock widgets of the shell's active view.
+        /// </summary>
+        public override void RefreshViews(MainViewModel i_environment)
+        {
+            var sWindow = i_environment.FindOpenedWindowOfType(typeof(GUI.Controls.ControlsWindow));
+            sWindow?.UpdateControls();
+
+            var mw = i_environment.NewMainWindow;
+            if (mw != null)
+            {
+                (mw.OwnerWindow as ShellWindow)?.ActiveView?.RefreshAllDockWidgets();
+            }
+        }
+
+
+        //members
+        private int m_indexDemo = -1;
+        private DemoRepeatKind m_mode = 
+            DemoRepeatKind.REPEAT_ALL;
+
+    }
+}

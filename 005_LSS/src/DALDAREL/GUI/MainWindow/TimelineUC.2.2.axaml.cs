@@ -1,0 +1,6 @@
+namespace DALDAREL.GUI.MainWindow
+{
+    public partial class TimelineUC : ChildWidget
+    {
+    }
+}

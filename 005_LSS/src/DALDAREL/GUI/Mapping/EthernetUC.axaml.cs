@@ -1,0 +1,6 @@
+namespace DALDAREL.GUI.Mapping
+{
+    public partial class EthernetUC : ChildWidget
+    {
+    }
+}

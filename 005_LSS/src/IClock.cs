@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Time source that can be read and moved forward by a TimeSpan.
+/// </summary>
+public interface IClock
+{
+    DateTime GetCurrentTime();
+
+    void Advance(TimeSpan time);
+}

@@ -1,0 +1,221 @@
+using FenbeRa.SystemUtils.Plugins;
+using FenbeRa.Xml;
+using System;
+using System.Linq;
+using System.Xml;
+
+/// <summary>
+/// Base of undoable edit commands. RememberOrigValue captures the state, Execute applies the change
+/// and InvExecute restores the captured state. The defaults do nothing or return false, -1, "" or
+/// null, so a subclass overrides only what it uses.
+/// </summary>
+public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
+{
+	#region Abstract Properties
+
+	/// <summary>Gets the action name</summary>
+	public abstract string TypeName { get; }
+
+	public abstract ActionKind ActionType { get; }
+
+	#endregion // "Abstract" Properties
+
+	#region Virtual Properties
+
+	public virtual bool IncludeInStatistics { get; protected set; }
+
+	/// <summary>Gets the displayed name of the action</summary>
+	public virtual string DisplayName { get { return ""; } }
+
+	public string Description { get { return description; } }
+
+	public override string ToString()
+	{
+		return description;
+	}
+
+	#endregion // Virtual Properties
+
+	#region "Abstract" Functions
+
+	#region "Properties" getters
+
+	/// <summary>
+	/// Commands with no such property keep these defaults, which answer false, -1 or "".
+	/// </summary>
+	public virtual bool TestOption(int propertyType, bool orgValue)
+	{
+		return false;
+	}
+
+	public virtual bool TestOption(int propertyType, int valueType)
+	{
+		return false;
+	}
+
+	public virtual bool TestOption(int propertyType, double value)
+	{
+		return false;
+	}
+
+	public virtual bool TestOption(int propertyType, string value)
+	{
+		return false;
+	}
+
+	public virtual bool GetBooleanValue(int propertyType)
+	{
+		return false;
+	}
+
+	public virtual int FindIndex(int propertyType)
+	{
+		return -1;
+	}
+
+	public virtual double GetScale(int propertyType)
+	{
+		return -1;
+	}
+
+	public virtual string GetLabel(int propertyType)
+	{
+		return "";
+	}
+
+	#endregion
+
+	/// <summary>
+	/// Exact type match: an instance of a subclass does not count as its base type.
+	/// </summary>
+	public virtual bool IsOfType(Type type)
+	{
+		return GetType() == type;
+	}
+
+	/// <summary>
+	/// Method should save action in xml format
+	/// </summary>
+	/// <param name="xmlSaveFile">Output file</param>
+	/// <param name="xmlParNode">XML node to which results should be written</param>
+	public virtual void Save(XmlSaveFile xmlSaveFile, XmlElement xmlParNode)
+	{
+		
+	}
+
+	/// <summary>
+	/// Method should load action from xml format
+	/// </summary>
+	/// <param name="xmlLoadFile">Loaded file</param>
+	/// <param name="xmlParNode">Parent node</param>
+	/// <returns></returns>
+	public virtual bool Load(XmlLoadFile xmlLoadFile, XmlNode xmlParNode)
+	{
+		return false;
+	}
+
+	/// <summary>
+	/// Executes action
+	/// </summary>
+	public virtual void Execute(ActionContext context)
+	{
+		
+	}
+	
+	/// <summary>
+	/// Same as <see cref="Execute"/> but invers action
+	/// </summary>
+	public virtual void InvExecute(ActionContext context)
+	{
+		
+	}
+
+	public virtual void ExecuteCore(ActionContext context)
+	{
+	
+	}
+
+	/// <summary>
+	/// By default a single run goes to ExecuteCore, which does nothing unless overridden.
+	/// </summary>
+	public virtual void ExecuteOnce(ActionContext context)
+	{
+		ExecuteCore(context);
+	}
+	
+	public virtual string GenerateDescription(ActionContext context)
+	{
+		return $"{GetType()}";
+	}
+
+	public virtual void RememberOrigValue(ActionContext context)
+	{
+		
+	}
+
+	public virtual bool CopyOrigValue(IEditCommand srcAbsAction)
+	{
+		return false;
+	}
+
+    public virtual bool CompareProperty(IEditCommand absAction)
+    {
+        return false;
+    }
+
+    #endregion // "Abstract" Functions
+
+    #region Functions body
+
+    public virtual bool CanMerge(IEditCommand absAction)
+    {
+        return false;
+    }
+
+    public virtual bool IsCreateAction(ActionContext context)
+    {
+        return true;
+    }
+    
+    /// <summary>
+    /// The description is generated once and then kept until Clear empties it.
+    /// </summary>
+    public void EnsureDescription(ActionContext context)
+	{
+		if (description != "")
+			return;
+
+		description = GenerateDescription(context);
+	}
+
+	/// <summary>
+	/// Inicializuje akci do pocatecniho stavu
+	/// </summary>
+	public virtual void Clear()
+	{
+		description = "";
+	}
+
+	/// <summary>
+	/// Copies only the description; subclasses copy their own fields after calling Clear.
+	/// </summary>
+	public virtual void Copy(IEditCommand srcAbsAction)
+	{
+		this.description = srcAbsAction.description;
+	}
+
+	/// <summary>
+	/// Returns null unless a subclass overrides it.
+	/// </summary>
+	public virtual IEditCommand Clone()
+	{
+		return null;
+	}
+
+	#endregion Functions body
+
+	/// <summary>
+	/// Empty means not generated yet; see EnsureDescription.
+	/// </summary>
+	protected string description = "";
+}

@@ -1,0 +1,75 @@
+using LSS.GUI;
+using LSS.GUI.NewDesign.Shell;
+using FenbeRa.Xml;
+using LSS.GUI.NewDesign.MainWindow;
+
+namespace LSS.Commands.Controls.DMXIns
+{
+    /// <summary>
+    /// Edit command that sets which Ethernet entry the ControlChangeContainer uses, by number.
+    /// </summary>
+    public sealed class ChangeDMXInUsedEthernet : IEditCommand
+    {
+        /// <summary>
+        /// -1 until set or after Clear. Execute writes the value as it stands.
+        /// </summary>
+        int __usedEthernet = -1;
+
+        public ChangeDMXInUsedEthernet() { }
+        public ChangeDMXInUsedEthernet(int usedEthernet)
+        {
+            __usedEthernet = usedEthernet;
+        }
+        public override string TypeName
+        {
+            get { return "ChangeDMXInUsedEthernet"; }
+        }
+        public override ActionKind ActionType
+        {
+            get { return ActionKind.Edit; }
+        }
+
+        public override void Clear()
+        {
+            __usedEthernet = -1;
+        }
+
+        public override void Copy(IEditCommand command)
+        {
+            Clear();
+            ChangeDMXInUsedEthernet c = (ChangeDMXInUsedEthernet)command;
+            this.__usedEthernet = c.__usedEthernet;
+        }
+
+        public override IEditCommand Clone()
+        {
+            ChangeDMXInUsedEthernet c = new ChangeDMXInUsedEthernet();
+            c.Copy(this);
+            return c;
+        }
+
+        public override void Execute(ActionContext context)
+        {
+            var wecs = context.Workspace.WEControls;
+            var dmxInControl = wecs.FindControl(typeof(ControlChangeContainer)) as ControlChangeContainer;
+            // Only this one value changes. The windows below are refreshed so they show it.
+            dmxInControl.UsedEthernet = __usedEthernet;
+            var window = context.FindOpenedWindowByType(typeof(LSS.GUI.Controls.ControlsWindow));
+            if (window != null)
+            {
+                window.UpdateControls();
+            }
+            var mainView = context.NewMainWindow;
+            if (mainView != null)
+            {
+                var wdHandler = mainView.OwnerWindow as LSS.GUI.NewDesign.Shell.ShellWindow;
+                // Without a shell window or active view the docked panels are left as they are.
+                if (wdHandler == null) return;
+                var shellView = wdHandler.ActiveView;
+                if (shellView == null) return;
+                shellView.RefreshAllDockWidgets();
+            }
+        }
+
+    }
+}

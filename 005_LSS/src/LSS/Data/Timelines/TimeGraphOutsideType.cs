@@ -1,0 +1,13 @@
+namespace LSS.Data.Timelines
+{
+    /// <summary>
+    /// Explicit values, with Constant = 0 as the default when unset.
+    /// </summary>
+    public enum TimeGraphOutsideType
+    {
+        Constant = 0,
+        Repeat = 1,
+        InverseRepeat = 2,
+        Original = 3,
+    }
+}

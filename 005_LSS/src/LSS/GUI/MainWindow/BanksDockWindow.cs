@@ -1,0 +1,23 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using LSS.GUI.MainWindow.CurrentScene;
+using NP.Ava.UniDock;
+
+namespace LSS.GUI.MainWindow;
+
+
+/// <summary>
+/// Dock window that hosts a single BanksUC as its content.
+/// </summary>
+public class BanksDockWindow : ParentDockWindow
+{
+    public BanksDockWindow()
+    {
+        Content = new BanksUC();
+    }
+
+    /// <summary>
+    /// Cast fails if Content is replaced with anything other than a BanksUC.
+    /// </summary>
+    public BanksUC BanksUC => (BanksUC)Content;
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Chrome;
+using Avalonia.Controls.Presenters;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
+using DynamicData;
+using LSS;
+using LSS.Audio;
+using LSS.GUI;
+using LSS.TextSource;
+using FenbeRa.GUIUtils.Win32;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia.Enums;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using LSS.ViewModel;
+using FenbeRa.SystemUtils;
+using LSS.Display;
+using LSS.Display.Preview;
+using System.Diagnostics.CodeAnalysis;
+using Avalonia.Media.Imaging;
+using Avalonia.Platform;
+using System.Threading.Tasks;
+using LSS.GUI.Preferences;
+using Microsoft.ApplicationInsights;
+using LSS.SystemHooks;
+using FenbeRa.GUIUtils;
+using LSS.GUI.Output;
+using LSS.Options;
+
+namespace LSS.GUI.MainWindow
+{
+    public partial class MainWindow : LSSWindow
+    {
+        private async Task OpenRecentWorkspaceAsync(string selectedPath)
+        {
+            if (string.IsNullOrWhiteSpace(selectedPath))
+                return;
+
+            // The write lock is taken only after this prompt, so it is never held while a dialog
+            // waits; false means the current workspace must stay open.
+            if (!await EnsureWorkspaceCanBeClosedAsync())
+                return;
+
+            using var writeLock = LockManager.Instance.WriteLock();
+
+            if (!AppContext.Workspace.WESettings.SaveWindowPosition)
+                RememberOrigPositionAndSize();
+
+            // Playback is stopped before the import is queued; the import itself runs later on the
+            // task machine, not within this lock.
+            ApplicationHost.GetInstance().ExecuteCommand(SceneCommandFactory.CreateStopPlaybackCommands(), ActionKind.None, true, false);
+            ApplicationHost.GetInstance().TaskMachine.Enqueue(new WorkspaceImporter(selectedPath, false));
+        }
+
+        private async void HandleRecentOpenAsync()
+        {
+            if (!openRecentList.IsEnabled)
+                return;
+
+            var selectedPath = openRecentList.SelectedItem as string;
+
+            if (string.IsNullOrWhiteSpace(selectedPath))
+                return;
+
+            // Items beginning with "(" are never opened as workspace paths.
+            if (selectedPath.StartsWith("("))
+                return;
+
+            // The popup is closed before any save prompt can appear.
+            openRecentPopup.IsOpen = false;
+
+            // Same order as OpenRecentWorkspaceAsync: prompt first, then lock, stop playback,
+            // enqueue import.
+            if (!await EnsureWorkspaceCanBeClosedAsync())
+                return;
+
+            using var writeLock = LockManager.Instance.WriteLock();
+
+            if (!AppContext.Workspace.WESettings.SaveWindowPosition)
+                RememberOrigPositionAndSize();
+
+            ApplicationHost.GetInstance().ExecuteCommand(SceneCommandFactory.CreateStopPlaybackCommands(), ActionKind.None, true, false);
+            ApplicationHost.GetInstance().TaskMachine.Enqueue(new WorkspaceImporter(selectedPath, false));
+        }
+
+        private async Task<bool> Save()
+        {
+            string currentWorkspacePath = "";
+
+            // The lock is released before SaveAs, which shows a dialog and takes its own lock.
+            using (var lck = LockManager.Instance.WriteLock())
+            {
+                HideTemporaryTopPanel();
+                currentWorkspacePath = ApplicationHost.GetInstance().Context.Paths.WorkspacePath;
+            }
+
+            // An empty path means the workspace has no file yet, so the user must pick one.
+            if (currentWorkspacePath == "")
+                return await SaveAs();
+            else
+            {
+                using var writeLock = LockManager.Instance.WriteLock();
+                // Read before saving because the flag is cleared below; settings are saved only
+                // when changes were detected.
+                bool changed = WindowContext.ChangesDetected;
+
+                ApplicationHost.GetInstance().ExecuteCommand(new SaveWorkspaceAction(currentWorkspacePath, false), ActionKind.None, true, false);
+
+                if (changed)
+                    ApplicationHost.GetInstance().ExecuteCommand(new SaveSettingsAction(), ActionKind.None, true, false);
+
+                WindowContext.ChangesDetected = false;
+
+                return true;
+            }
+        }
+
+        private async Task<bool> SaveAs()
+        {
+            string proposedFileName = "";
+
+            // The lock covers only reading the path, so it is not held while the dialog is open.
+            using (var writeLock = LockManager.Instance.WriteLock())
+            {
+                // For example, "shows\gig.ls4" proposes "gig".
+                proposedFileName = System.IO.Path.GetFileNameWithoutExtension(AppContext.Paths.WorkspacePath);
+                HideTemporaryTopPanel();
+            }
+
+            var saveFileDialog = new SaveFileDialog
+            {
+                Title = "Save workspace as",
+                InitialFileName = proposedFileName,
+                Filters = { new FileDialogFilter { Name = "Files", Extensions = { "ls4" } } }
+            };
+
+            // The guard is created only on Windows and is disposed in finally even if the dialog
+            // throws.
+            Win32WinDMinimizeOwnerGuard? win32WinDMinimizeOwnerGuard = null;
+
+            if (OperatingSystem.IsWindows())
+                win32WinDMinimizeOwnerGuard = new Win32WinDMinimizeOwnerGuard(this, default(TimeSpan?));
+
+            string? result;
+
+            try
+            {
+                result = await saveFileDialog.ShowAsync(this);
+            }
+            finally
+            {
+                win32WinDMinimizeOwnerGuard?.Dispose();
+            }
+
+            // Null or empty means the dialog was cancelled; nothing is saved and false is
+            // returned.
+            if (result == null || result.Length == 0)
+                return false;
+
+            using (var writeLock = LockManager.Instance.WriteLock())
+            {
+                var newWorkspaceFilePath = result;
+
+                ApplicationHost.GetInstance().ExecuteCommand(new SaveWorkspaceAction(newWorkspaceFilePath, false), ActionKind.None, true, false);
+
+                // Unlike Save, settings are always saved here.
+                ApplicationHost.GetInstance().ExecuteCommand(new SaveSettingsAction(), ActionKind.None, true, false);
+
+                WindowContext.ChangesDetected = false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Returns the Yes, No or Cancel choice; the caller decides what each means.
+        /// </summary>
+        private async Task<ButtonResult> SaveChangesDialog()
+        {
+            var messageBoxStandardParams = new MessageBoxStandardParams()
+            {
+                ContentTitle = "Confirmation",
+                ContentMessage = "Workspace has been changed.\nDo you want to save your changes?",
+                ButtonDefinitions = ButtonEnum.YesNoCancel,
+                Icon = MsBox.Avalonia.Enums.Icon.None,
+                WindowStartupLocation = Avalonia.Controls.WindowStartupLocation.CenterOwner,
+                WindowIcon = new WindowIcon(AssetLoader.Open(new Uri("avares://LSS4/Assets/logo_icon.ico"))),
+                SizeToContent = Avalonia.Controls.SizeToContent.WidthAndHeight,
+                ShowInCenter = true,
+                CanResize = false,
+                Topmost = false
+            };
+
+            var customMessageBox = MessageBoxManager.GetMessageBoxStandard(messageBoxStandardParams);
+
+            var result = await customMessageBox.ShowWindowDialogAsync(this);
+
+            return result;
+        }
+
+        private async void EditModeButton_Click()
+        {
+            ToggleEditMode();
+        }
+
+        private async void CloseButton_Click()
+        {
+            Close();
+        }
+
+        private async void ExportButton_Click()
+        {
+            OnExportLSSClick();
+        }
+
+        private async void FullScreenButton_Click()
+        {
+            ToggleFullScreen();
+        }
+
+        private async void ImportButton_Click()
+        {
+            OnImportLSSClick();
+        }
+
+        private async void NewButton_Click()
+        {
+            OnNewClick();
+        }
+
+        private async void OpenButton_Click()
+        {
+            OnOpenClick();
+        }
+
+        private async void SaveAsButton_Click()
+        {
+            // The result is discarded; a cancelled dialog has no effect here.
+            _ = SaveAs();
+        }
+    }
+}

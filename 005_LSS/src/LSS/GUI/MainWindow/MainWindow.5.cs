@@ -1,0 +1,321 @@
+using System;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using FenbeRa.Others;
+using LSS.LSSObject.Banks.AbletonLiveBanks;
+using LSS.LSSObject.Banks;
+using MsBox.Avalonia.Enums;
+using MsBox.Avalonia;
+using FenbeRa.SystemUtils;
+using FenbeRa.GUIUtils.Win32;
+using System.IO;
+using LSS.Tasks;
+using LSS.GUI.Others;
+using FenbeRa.Concepts;
+using Avalonia.Platform;
+using FenbeRa.Media.OpenGL.GLFW3;
+using Avalonia.Animation;
+using LSS.APIs;
+
+namespace LSS.GUI.MainWindow
+{
+	public partial class MainWindow : LSSWindow
+	{
+        private async Task<bool> HandleSavePromptIfNeededAsync()
+        {
+            var askingConfirmation = false;
+
+            using (LockManager.Instance.WriteLock())
+            {
+                HideTemporaryTopPanel();
+
+                // A prompt is needed when there are unsaved changes or when an imported workspace
+                // path is set.
+                askingConfirmation =
+                    WindowContext.ChangesDetected
+                    || AppContext.Paths.ImportedWorkspacePath != "";
+            }
+
+            if(askingConfirmation)
+            {
+                var result = await ShowQuestionDialogToSave();
+
+                switch (result)
+                {
+                    case ButtonResult.Yes:
+                        {
+                            var existingWorkspacePath = "";
+
+                            using (LockManager.Instance.WriteLock())
+                            {
+                                existingWorkspacePath = ApplicationController.GetInstance().Context.Paths.WorkspacePath;
+                            }
+
+                            // With no workspace path there is nowhere to save in place, so the
+                            // user must pick a file; cancelling that dialog stops the caller.
+                            if (existingWorkspacePath == "")
+                            {
+                                var wasSavedSuccessfully = await SaveAs();
+
+                                // If the user cancelled the procedure, we do not return true
+                                if (!wasSavedSuccessfully)
+                                    return false;
+                            }
+                            else
+                            {
+                                // Saves in place, posts the saved notice and clears the flag under
+                                // one lock, so the three stay together.
+                                using (LockManager.Instance.WriteLock())
+                                {
+                                    ApplicationController.GetInstance().ExecuteCommand(
+                                    new SaveWorkspaceAction(
+                                        existingWorkspacePath,
+                                        false
+                                        ), ActionKind.None, true, false);
+
+                                    ApplicationController.GetInstance().ExecuteCommand(
+                                        new ChangesSavedNotice(), ActionKind.None, true, false);
+
+                                    WindowContext.ChangesDetected = false;
+                                }
+                            }
+
+                            // true lets the caller go on; false, from Cancel or an aborted SaveAs,
+                            // stops it.
+                            return true;
+                        }
+
+                    case ButtonResult.No:
+                        {
+                            return true;
+                        }
+
+                    case ButtonResult.Cancel:
+                        {
+                            return false;
+                        }
+                }
+            }
+
+            return true;
+        }
+
+        public async Task<bool> PromptSaveForOpenAsync()
+        {
+            var askingConfirmation = false;
+
+            using (LockManager.Instance.WriteLock())
+            {
+                askingConfirmation =
+                    WindowContext.ChangesDetected
+                    || AppContext.Paths.ImportedWorkspacePath != "";
+            }
+
+            if (!askingConfirmation)
+            {
+                // The config is reloaded on every path that returns true.
+                Loader.ReloadConfig();
+                return true;
+            }
+
+            var result = await ShowQuestionDialogToSave();
+
+            switch (result)
+            {
+                case ButtonResult.Yes:
+                    await Save();
+                    break;
+
+                // Cancel and a dialog closed without a choice both abort; No falls through and
+                // continues without saving.
+                case ButtonResult.Cancel:
+                case ButtonResult.None:
+                    return false;
+            }
+
+            Loader.ReloadConfig();
+            return true;
+        }
+
+        public async Task<bool> SaveAs()
+        {
+            var defaultName = "";
+            using (LockManager.Instance.WriteLock())
+            {
+                // An empty workspace path gives an empty initial file name.
+                defaultName = Path.GetFileNameWithoutExtension(AppContext.Paths.WorkspacePath);
+                HideTemporaryTopPanel();
+            }
+
+            var saveFileDialog = new SaveFileDialog();
+            saveFileDialog.Title = "Export workspace";
+
+            saveFileDialog.InitialFileName = defaultName;
+            saveFileDialog.Filters!.Add(new FileDialogFilter() { Name = "Files", Extensions = { "ls4" } });
+
+            // On Windows the guard wraps the owner for as long as the dialog is open and is
+            // disposed when the method returns.
+            using var dWGuard = OperatingSystem.IsWindows()
+                ? new Win32WinDMinimizeOwnerGuard(this)
+                : null;
+
+            var saveFilePath = await saveFileDialog.ShowAsync(this);
+
+            // Triggered when closing
+            if (saveFilePath == null || saveFilePath.Length == 0)
+            {
+                return false;
+            }
+
+            using (LockManager.Instance.WriteLock())
+            {
+                var saveFilePath_ = saveFilePath;
+                // Writing the workspace runs later as a task; SaveAs returns true once it is
+                // queued.
+                ApplicationController.GetInstance().TaskMachine.AddTask(
+                    new WorkspaceExporter(saveFilePath_)
+                    );
+
+                // The saved notice is posted as soon as the export is queued, not when the task
+                // finishes.
+                ApplicationController.GetInstance().ExecuteCommand(
+                    new ChangesSavedNotice(), ActionKind.None, true, false
+                    );
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// async void, so every exception is caught and logged here rather than escaping to the
+        /// caller.
+        /// </summary>
+        private async void CheckForNewVersionAsync()
+        {
+            try
+            {
+                var newAppInfos = await UpdateService.FetchLatestVersionAsync();
+                if (newAppInfos is not null)
+                {
+                    var currentVersion = "";
+                    DateTime ? latestWindowShown = null;
+                    string latestVersionWindowShown = "";
+
+                    // Context values are copied under the read lock so the lock is not held across
+                    // the dialog await.
+                    using (LockManager.Instance.ReadLock())
+                    {
+                        currentVersion = this.AppContext.Info.ProductVersion;
+                        latestWindowShown = ApplicationController.GetInstance().Context.LastNewVersionWindowShownDate;
+                        latestVersionWindowShown = ApplicationController.GetInstance().Context.LastShownServerVersion;
+                    }
+
+                    // A negative result means the running version is older than the server's.
+                    var comparisonCurrent = UpdateService.CompareVersions(currentVersion, newAppInfos.GetCaption());
+
+                    if(comparisonCurrent < 0)
+                    {
+                        var needsShowWindow = false;
+                        if (!latestWindowShown.HasValue)
+                        {
+                            needsShowWindow = true;
+                        }
+                        else
+                        {
+                            // A repeat reminder needs more than 30 days since the last one; e.g.
+                            // shown 10 days ago for the same server version, nothing is shown,
+                            // while 31 days ago it is shown again.
+                            if((DateTime.Now - latestWindowShown.Value) > TimeSpan.FromDays(30))
+                            {
+                                needsShowWindow = true;
+                            }
+                            else
+                            {
+                                // Within the 30 days, a server version that differs from the one
+                                // last shown still triggers the window.
+                                if(latestVersionWindowShown != newAppInfos.GetCaption())
+                                {
+                                    needsShowWindow = true;
+                                }
+                            }
+                        }
+                        if (needsShowWindow)
+                        {
+                            LSSWindow latestWindow;
+                            using (LockManager.Instance.ReadLock())
+                            {
+                                // The main window has the MainWindowContext. If this is not the main window,
+                                // we should not show the new version dialog window.
+                                latestWindow = ApplicationController.GetInstance().Context.LastOpenedWindow;
+                            }
+
+                            // Only a MainWindow as the last opened window gets the dialog, so it
+                            // is skipped while another window is in front.
+                            if (latestWindow != null &&
+                                latestWindow.GetType() == typeof(MainWindow))
+                            {
+                                var newVersionWindow = new NewVersionWindow();
+                                newVersionWindow.SetVersionInfo(newAppInfos.GetCaption(), newAppInfos.GetNote());
+                                await newVersionWindow.ShowDialog(this);
+                            }
+                        }
+                        
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                FenbeRa.SystemUtils.EZLogger.Error($"CheckForNewVersionAsync error: {ex.Message}");
+            }
+        }
+
+        async void ExportBankAsAsync()
+        {
+            string defaultName = "";
+            using (LockManager.Instance.WriteLock())
+            {
+                HideTemporaryTopPanel();
+                defaultName = AppContext.SelectedBank.Name;
+            }
+
+            var saveFileDialog = new SaveFileDialog();
+            saveFileDialog.Title = "Export Bank";
+
+            saveFileDialog.InitialFileName = defaultName;
+            saveFileDialog.DefaultExtension = "ls4eb";
+            saveFileDialog.Filters!.Add(new FileDialogFilter() { Name = "LSS4 bank", Extensions = { "ls4eb" } });
+
+            using var dWGuard = OperatingSystem.IsWindows()
+                ? new Win32WinDMinimizeOwnerGuard(this)
+                : null;
+
+            var saveFilePath = await saveFileDialog.ShowAsync(this);
+
+            // Triggered when closing
+            if (saveFilePath == null || saveFilePath.Length == 0)
+            {
+                return;
+            }
+
+            using (LockManager.Instance.WriteLock())
+            {
+                var saveFilePath_ = saveFilePath;
+
+                var extension = Path.GetExtension(saveFilePath_);
+
+                // The last argument is true only for a ".ls2eb" extension; Path.GetExtension keeps
+                // the leading dot and == is case-sensitive, so "kit.ls2eb" gives true while
+                // "kit.ls4eb" or "kit.LS2EB" give false.
+                ApplicationController.GetInstance().TaskMachine.AddTask(
+                    new BankExporter(saveFilePath_, AppContext.SelectedBank, extension == ".ls2eb"));
+
+                // Exporting a bank counts as saving, so the unsaved-changes flag is cleared once
+                // the export is queued.
+                WindowContext.ChangesDetected = false;
+            }
+        }
+    }
+}

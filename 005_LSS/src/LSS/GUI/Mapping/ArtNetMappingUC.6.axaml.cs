@@ -1,0 +1,48 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+using Avalonia.Threading;
+using LSS.GUI.Core;
+using LSS.GUI.Mapping.Destinations;
+using NP.Concepts.Behaviors;
+using NP.Utilities;
+using NP.Utilities.Attached;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Timers;
+
+namespace LSS.GUI.Mapping;
+
+public partial class ArtNetMappingUC : DockWidget
+{
+    private static class MappingViewBuilder
+    {
+        public static WrapPanel BuildItemsPanel()
+        {
+            return new WrapPanel
+            {
+                Orientation = Orientation.Vertical,
+                Margin = new Thickness(0, 0, 0, 0),
+                Background = new ImmutableSolidColorBrush(0x00FFFFFFu)
+            };
+        }
+
+        public static Border BuildColorSwatch()
+        {
+            var border = new Border();
+            Grid.SetColumn(border, 0);
+            // Look and size come from the "colorRGB" style class.
+            border.Classes.Add("colorRGB");
+            // Resolves against the swatch's DataContext, so each entry's ViewColor must be a
+            // brush.
+            border.Bind(Border.BackgroundProperty, new Binding("ViewColor"));
+            return border;
+        }
+    }
+}

@@ -1,0 +1,318 @@
+using Avalonia.Markup.Xaml;
+using FenbeRa.GUIUtils;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia.Enums;
+using System;
+using LSS.GUI.StripEditor;
+using Avalonia.Media;
+using FenbeRa.Performance;
+using Avalonia.Collections;
+using FenbeRa.SystemUtils;
+using NP.Ava.UniDock;
+using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Data;
+using Avalonia;
+using System.Threading.Tasks;
+using LSS.Events;
+using LSS.Events.Triggers;
+using FenbeRa;
+
+namespace LSS.GUI.Mapping
+{
+    /// <summary>
+    /// Lights configuration window.
+    /// </summary>
+    public partial class MappingWindow : LSSWindow
+    {
+        /// <summary>
+        /// On open event handler.
+        /// </summary>
+        protected override async void OnOpen()
+        {
+            this.OnOpenBackground();
+        }
+
+
+        /// <summary>
+        /// Click on the 'Yes' button.
+        /// </summary>
+        /// <returns></returns>
+        public async Task<bool> Yes()
+        {
+            // The save decision is taken under the write lock, but the message box is shown only
+            // after the lock is released, so the lock is never held across an await.
+            bool doSave = false;
+
+            using (LockManager.Instance.WriteLock())
+            {
+                // Once the mapping has been saved, closing neither prompts nor discards.
+                if (!saved)
+                {
+                    if(WindowContext.ChangesDetected)
+                    {
+                        doSave = true;
+                    }
+                    else
+                    {
+                        // Nothing changed since the last save, so pending state is discarded
+                        // without asking.
+                        DiscardChanges();
+                    }
+                }
+            }
+
+            if(doSave)
+            {
+                ButtonResult res = await ShowMsgBoxOfSceneHasBeenChanged();
+
+                // Cancel, or closing the box without a choice, aborts the close and leaves every
+                // selection untouched.
+                if (res == ButtonResult.Cancel || res == ButtonResult.None)
+                {
+                    return false;
+                }
+
+                if (res == ButtonResult.Yes)
+                {
+                    // For No, the changes were already discarded inside
+                    // ShowMsgBoxOfSceneHasBeenChanged.
+                    saved = true;
+                }
+            }
+
+
+            // Every close that is not cancelled resets the LED count and clears the strip, output,
+            // command, mapping, point and segment selections, with -1, an empty cell or an invalid
+            // reference meaning none.
+            using (LockManager.Instance.WriteLock())
+            {
+                ApplicationHost.GetInstance().Context.NumberOfLEDs = 60;
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new SelectMEOutputStripAction(GridCell.CreateEmpty()),
+                    ActionKind.None,
+                    true,
+                    false);
+
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new SelectOutputsAction(-1),
+                    ActionKind.None,
+                    true,
+                    false);
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new CommandIndex(-1),
+                    ActionKind.None,
+                    true,
+                    false);
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new SelectMapping(-1),
+                    ActionKind.None,
+                    true,
+                    false);
+
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new SelectStripPointsAction(-1),
+                    ActionKind.None,
+                    true,
+                    false);
+
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new SelectStripSegmentAction(BezierPointRef.Invalid()),
+                    ActionKind.None,
+                    true,
+                    false);
+
+                ApplicationHost.GetInstance().
+                    ExecuteCommand(
+                    new UnselectAllStripsAction(),
+                    ActionKind.None,
+                    true,
+                    false);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// The first step of the asynchronous custom cancellation procedure to display 'Save' dialog.
+        /// </summary>
+        /// <returns>User's choice: 'Save'/'Cancel'/'Discard'.</returns>
+        private async Task<ButtonResult> ShowMsgBoxOfSceneHasBeenChanged()
+        {
+            ButtonResult res;
+
+            MessageBoxStandardParams prms = new MessageBoxStandardParams();
+
+            prms.ContentTitle = "";
+            prms.ContentMessage = "Mapping has been changed.\nDo you really want to save it?";
+            prms.ButtonDefinitions = ButtonEnum.YesNoCancel;
+            prms.Icon = Icon.None;
+            prms.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            prms.WindowIcon =
+                new WindowIcon(
+                    Avalonia
+                    .Platform.AssetLoader
+                    .Open(new Uri("avares://LSS4/Assets/logo_icon.ico")));
+
+
+            var messageBoxStandardWindow = MessageBoxManager.GetMessageBoxStandard(prms);
+
+            res = await
+                messageBoxStandardWindow
+                    .ShowWindowDialogAsync(this);
+
+            // The discard runs under the write lock after the dialog has closed, because the lock
+            // is never held while the user decides.
+            using (LockManager.Instance.WriteLock())
+            {
+                if (res == ButtonResult.No)
+                {
+                    this.DiscardChanges();
+                }
+            }
+
+            return res;
+        }
+
+
+        /// <summary>
+        /// On select 'Highlight color' event handler.
+        /// </summary>
+        /// <returns></returns>
+        protected async void OnSelectHighlightColour()
+        {
+            using (LockManager.Instance.WriteLock())
+            {
+                HideTemporaryTopPanel();
+                this.higlightColorDialog = new RgbwaColorPickerDialog();
+                this.higlightColorDialog.Title = "Highlight color";
+                this.higlightColorDialog.ColorRGBW =
+                    this.AppContext.HighlightOutputColorRGBW;
+
+                this.higlightColorDialog.CustomColors = this.AppContext.CustomColors;
+            }
+
+            // This must exist before ShowHighlightColorDialog runs, since that method completes it
+            // when the dialog closes.
+            this.higlightColorDialogResult = new TaskCompletionSource<bool>();
+
+            // This is not awaited. It returns once the dialog is shown, so the positioning below
+            // moves an already visible dialog.
+            this.ShowHighlightColorDialog();
+            var parentBounds = this.Bounds;
+            PixelPoint p = this.PointToScreen(new Point(0, 0)); // Screen coordinates
+
+            // This centres the dialog horizontally on the window. With p.X 100, width 800 and
+            // dialog width 400, x is 100 + 200 = 300. A dialog wider than the window starts left
+            // of it.
+            int x = (int)(p.X + (parentBounds.Width - this.higlightColorDialog.Width) / 2);
+            // The dialog sits 20 pixels below the window's top edge.
+            int y = p.Y + 20;
+
+
+            this.higlightColorDialog.Position = new PixelPoint(x, y);
+
+            var res = await this.higlightColorDialogResult.Task;
+
+            // The colour and custom colours are read from the dialog before the fields are
+            // cleared. They are applied only if the dialog returned true.
+            ColorRGBW selColor = this.higlightColorDialog.ColorRGBW;
+            AvaloniaList<ColorRGBW> custColors = this.higlightColorDialog.CustomColors;
+            
+            this.higlightColorDialogResult = null;
+            this.higlightColorDialog = null;
+
+            using (LockManager.Instance.WriteLock())
+            {
+                if (res)
+                {
+                    this.AppContext.HighlightOutputColorRGBW = selColor;
+                    this.AppContext.CustomColors = custColors;
+
+                    this.colorPickerBorder.Background = new SolidColorBrush(this.AppContext.HighlightOutputColor);
+
+                    StripEditorUC sucont = this.StripEditorDockWindow.UC;
+
+                    Type t = sucont.EditorContext.Tool.GetType();
+
+                    // A new highlight colour switches to the scale tool unless the edit or scale
+                    // tool is already active.
+                    if (t != typeof(SETEdit) &&
+                        t != typeof(SETScale))
+                    {
+                        this.SelectEditorTool(typeof(SETScale));
+                    }
+                }
+            }
+
+            // Focus goes back to the strip editor whether the dialog was confirmed or cancelled.
+            this.StripEditorDockWindow.UC.Focus();
+        }
+
+        /// <summary>
+        /// Shows the 'higlightColorDialogResult' async dialog.
+        /// </summary>
+        private async void ShowHighlightColorDialog()
+        {
+            bool res = await this.higlightColorDialog.ShowDialog<bool>((Window)this.VisualRoot);
+            // This completes the task awaited in OnSelectHighlightColour, bridging the dialog
+            // result to that method.
+            this.higlightColorDialogResult.SetResult(res);
+        }
+
+        /// <summary>
+        /// Click on the 'Highlight color' picker button.
+        /// </summary>
+        private async void OnHighlightColorPickerButtonClick()
+        {
+            this.OnSelectHighlightColour();
+        }
+
+        /// <summary>
+        /// Builders for the window's deferred content.
+        /// </summary>
+        private partial class WindowContentBuilder
+        {
+            /// <summary>
+            /// Creates the dock manager of the window.
+            /// </summary>
+            public static object BuildDockManager(IServiceProvider serviceProvider)
+            {
+                DockManager dockManager = new DockManager();
+                return dockManager;
+            }
+
+            /// <summary>
+            /// Creates the scroll viewer that hosts the items of a templated list.
+            /// </summary>
+            public static object BuildScrollViewer(IServiceProvider serviceProvider)
+            {
+                ScrollViewer scrollViewer = new ScrollViewer();
+                scrollViewer.BeginInit();
+                // Template priority lets local values set on the control override these defaults.
+                scrollViewer.SetValue(ScrollViewer.AllowAutoHideProperty, false, BindingPriority.Template);
+                scrollViewer.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto, BindingPriority.Template);
+                scrollViewer.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled, BindingPriority.Template);
+                scrollViewer.Bind(TemplatedControl.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+
+                ItemsPresenter itemsPresenter = new ItemsPresenter();
+                itemsPresenter.BeginInit();
+                // The presenter is attached while both controls are still initialising, so the
+                // property changes are applied together at EndInit.
+                scrollViewer.Content = itemsPresenter;
+                itemsPresenter.EndInit();
+
+                scrollViewer.EndInit();
+                return scrollViewer;
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+namespace LSS.GUI.NewDesign.MainWindow;
+
+// The Main Screen of LSS where we select the show, manage the timeline and map the projectors.
+public class MainView : ShellView
+{
+    /// <summary>
+    /// All members return null, false or do nothing in this view.
+    /// </summary>
+    public MainWindowModel2? MainWindowModel => null;
+
+    public ShowsUC? ShowsUC => null;
+    public PreviewUC? PreviewUC => null;
+
+    /// <summary>
+    /// Does nothing; callers get no redraw or update.
+    /// </summary>
+    public void UpdateControls()
+    {
+    }
+
+    public void RedrawPreviews()
+    {
+    }
+
+    public void SetPositionAndSizeFromSettings(ViewSettings weSettings)
+    {
+    }
+
+    public bool IsRegularRedrawing => false;
+}

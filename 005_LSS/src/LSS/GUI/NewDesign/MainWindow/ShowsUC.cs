@@ -1,0 +1,11 @@
+namespace LSS.GUI.NewDesign.MainWindow;
+
+public class ShowsUC
+{
+    /// <summary>
+    /// Does nothing.
+    /// </summary>
+    public void UpdateControls()
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using Avalonia.Collections;
+using LSS.Data.Scenes;
+using LSS.Data.Scenes.MultiScenes;
+
+namespace LSS.GUI.NewDesign.MultiSceneWindow;
+public class MultiSceneWindowModel
+{
+    int selectedBankIndex;
+
+    /// <summary>
+    /// Always null; only the selection fields keep state.
+    /// </summary>
+    public MultiScene? Scene => null;
+
+    public int SelectedBankIndex
+    {
+        get => selectedBankIndex;
+        set => selectedBankIndex = value;
+    }
+
+    public SceneLayer? SelectedLayer { get => selectedLayer; set => selectedLayer = value; }
+
+    public SceneItem? SelectedBankScene { get => selectedBankScene; set => selectedBankScene = value; }
+    /// <summary>
+    /// Returns a new empty list on every read.
+    /// </summary>
+    public AvaloniaList<SceneBank> Banks => new();
+
+
+    SceneLayer? selectedLayer;
+    SceneItem? selectedBankScene;
+}

@@ -1,0 +1,9 @@
+namespace LSS.GUI.NewDesign.SDCards;
+
+public class SDCardView : ShellView
+{
+    /// <summary>
+    /// Always null.
+    /// </summary>
+    public SDCardViewModel? ViewModel => null;
+}

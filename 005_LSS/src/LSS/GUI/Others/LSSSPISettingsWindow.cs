@@ -1,0 +1,130 @@
+namespace LSS.GUI.Others;
+
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+using Avalonia.Threading;
+
+using LSS.GUI.Styles;
+using LSS.Item.Input;
+using LSS.Library;
+using LSS.Parser;
+using LSS.Properties;
+
+using MsBox.Avalonia;
+using MsBox.Avalonia.Base;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia.Enums;
+
+using NP.Ava.UniDock;
+
+using Spectra;
+
+using System;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+
+public partial class LSSSPISettingsWindow : LSSWindow
+{
+    /// <summary>
+    /// The model is assigned before Init and InitializeComponent so that both already see it when
+    /// they run.
+    /// </summary>
+    public LSSSPISettingsWindow()
+    {
+        model = new LSSSPISettingsWindowModel();
+
+        Init();
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// This title is used as the window's default caption.
+    /// </summary>
+    public override string DefaultTitle => "SPI LED Settings";
+
+    /// <summary>
+    /// This window's size and position are not kept between sessions.
+    /// </summary>
+    public override bool AllowSavingWindowsGeometries => false;
+
+    /// <summary>
+    /// This window hosts no dock group of its own.
+    /// </summary>
+    public override RootDockGroup? RootDockGroup => null;
+
+    /// <summary>
+    /// Gets the model / view model.
+    /// </summary>
+    public LSSSPISettingsWindowModel? LSSSPISettingsModel => this.model as LSSSPISettingsWindowModel;
+
+    /// <inheritdoc/>
+    protected override async Task<bool> OnClosing()
+    {
+        // Prompt user ...
+        IMsBox<ButtonResult> msgBox = MessageBoxManager.GetMessageBoxStandard(
+            new MessageBoxStandardParams()
+            {
+                ContentTitle = "Close SPI LED Settings",
+                ContentMessage = "Closing the SPI LED Settings window will apply all settings and export them to the Arduino Code."
+                    + Environment.NewLine + Environment.NewLine
+                    + "Do you want to continue?",
+                ButtonDefinitions = ButtonEnum.YesCancel,
+                SystemDecorations = SystemDecorations.BorderOnly,
+            });
+        // The window stays open while the prompt waits for an answer.
+        ButtonResult result = await msgBox.ShowAsync();
+
+        // ... and close the window or not.
+        return result != ButtonResult.Yes;
+    }
+
+    /// <summary>
+    /// The settings are exported before the window is asked to close.
+    /// </summary>
+    private async void exportButton_OnClick(object? sender, RoutedEventArgs args)
+    {
+        this.ExportSPILEDCode();
+
+        this.Close();
+    }
+
+    private void closeButton_OnClick(object? sender, RoutedEventArgs args)
+    {
+        this.Close();
+    }
+
+    private void tooltip1_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
+    {
+        // These handlers only open their popups. Nothing here closes them again, and tooltip2 has
+        // no handler.
+        this.tooltip1Popup.IsOpen = true;
+    }
+
+    private void tooltip3_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
+    {
+        this.tooltip3Popup.IsOpen = true;
+    }
+
+    private void tooltip4_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
+    {
+        this.tooltip4Popup.IsOpen = true;
+    }
+
+    private void tooltip5_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
+    {
+        this.tooltip5Popup.IsOpen = true;
+    }
+
+    private void tooltip6_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
+    {
+        this.tooltip6Popup.IsOpen = true;
+    }
+
+    private void tooltip7_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
+    {
+        this.tooltip7Popup.IsOpen = true;
+    }
+}

@@ -1,0 +1,26 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using LSS.Communication;
+using LSS.Tools;
+using FenbeRa.GUIUtils;
+using P = FenbeRa.GUIUtils.P;
+using Window = Avalonia.Controls.Window;
+using LSS.Data.Scenes.StripScene;
+
+namespace LSS.GUI.StripScenes;
+
+public class AnimationLibraryDockWindow : ParentDockWindow
+{
+    public AnimationLibraryDockWindow()
+    {
+        Content = new StripSceneAnimationLibraryUC();
+    }
+
+    /// <summary>
+    /// The cast assumes Content is still the library control set in the constructor; replacing
+    /// Content elsewhere makes this throw.
+    /// </summary>
+    public StripSceneAnimationLibraryUC LibraryView => (StripSceneAnimationLibraryUC)Content;
+}

@@ -1,0 +1,624 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+using Avalonia.Styling;
+using LSS.GUI.Utils;
+using LSS.ParserDefs;
+using FenbeRa.GUIUtils;
+using FenbeRa.Performance;
+using FenbeRa.PresentationComponents.Control;
+using FenbeRa.Translation.Representation;
+using System;
+using Point = FenbeRa.Performance.Point;
+using MessageBox = FenbeRa.GUIUtils.MessageBox;
+using ToolTip = Avalonia.Controls.ToolTip;
+
+namespace LSS.GUI.Tools;
+
+public partial class StripAnimationUC : ChildWidget
+{
+    /// <summary>
+    /// Forwards to the parent window only when this control is hosted in a StripAnimationWindow; in
+    /// any other host the change is silently ignored.
+    /// </summary>
+    private void OnStripFrameSelected()
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.OnFrameSelected();
+    }
+
+    private void OnStripFramePositionSelected()
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.OnStripPositionSelected();
+    }
+
+    private void startPosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        var animationCanvas = NVStripAnimationCanvas.StripAnimationFramesCanvas;
+        // An empty editor yields null, which is treated as position 0; the decimal value is
+        // truncated toward zero when cast to int.
+        animationCanvas.MarkerStartPos = (int)(startPosNumericUpDown.Value ?? 0);
+        animationCanvas.InvalidateVisual();
+    }
+
+    private void endPosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        var animationCanvas = NVStripAnimationCanvas.StripAnimationFramesCanvas;
+        animationCanvas.MarkerEndPos = (int)(endPosNumericUpDown.Value ?? 0);
+        animationCanvas.InvalidateVisual();
+        // Only the end marker refreshes the frame selection, and the selection becomes null when
+        // no selector delegate is set.
+        animationCanvas.FramesSelection = SelectStripFrames != null ? SelectStripFrames() : null;
+    }
+
+    private void framePosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        NVStripAnimationCanvas.StripAnimationFramesCanvas.FramePosition = (int)(framePosNumericUpDown.Value ?? 0);
+    }
+
+    private void colorPickerButton_OnClick(object? sender, RoutedEventArgs e)
+    {
+        AppContext?.OpenColorPicker(colorPickerButton, ApplyColor, CurrentColor,
+            ColorPicker.WHITE_COLOR_INDEX);
+    }
+
+    private void ApplyColor(ColorRGBW color)
+    {
+        CurrentColor = color;
+        OnStripFrameSelected();
+    }
+
+    private void brightnessNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        OnStripFrameSelected();
+    }
+
+    private void colorPosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        OnStripFrameSelected();
+    }
+
+    private void timeOffsetNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        OnStripFrameSelected();
+    }
+
+    private void transisionComboBox_SelectionChanged(object? sender, SelectionChangedEventArgs e)
+    {
+        if (SelectedKeyFrame != null)
+        {
+            // Maps the selected transition to the string stored on the key frame; any other
+            // transition type falls back to "fade".
+            SelectedKeyFrame.Transition = TransitionType == TransitionType.Fade
+                ? "fade"
+                : TransitionType == TransitionType.Morph
+                    ? "morph"
+                    : TransitionType == TransitionType.Constant
+                        ? "constant"
+                        : "fade";
+            OnStripFrameSelected();
+        }
+    }
+
+    private void recolorAllPickerButton_OnClick(object? sender, RoutedEventArgs e)
+    {
+        IsRecoloringAll = true;
+        // The current color is copied before the picker opens so a discard can restore it even if
+        // the picker changes the live color while the user browses.
+        OldColor = CopyHelper.Create(StripAnimation.Color);
+        // Passes -1 as the white index, unlike the palette point picker, which passes the white
+        // color index.
+        AppContext?.OpenColorPicker(sender as Control, ApplyRecolorAllColor, StripAnimation.Color, -1);
+    }
+
+    /// <summary>
+    /// Restores the color saved when the picker opened and gives every color map entry its own
+    /// clone of it, so entries never share one color instance.
+    /// </summary>
+    private void recolorAllPickerButton_DiscardChanges(object? sender, RoutedEventArgs e)
+    {
+        StripAnimation.Color = OldColor;
+        foreach (var toneKey in StripAnimation.ColorMap) toneKey.Color = OldColor.Clone();
+        IsRecoloringAll = false;
+    }
+
+
+    private void recolorAllPickerButton_ColorChanged(object? sender, RoutedEventArgs e)
+    {
+        NVStripAnimationCanvas.StripAnimationFramesCanvas.InvalidateVisual();
+    }
+
+    /// <summary>
+    /// Committing a recolor clears the recoloring flag before the colors are written, and stores
+    /// the color that was active until now so a later discard can restore it.
+    /// </summary>
+    private void ApplyRecolorAllColor(ColorRGBW color)
+    {
+        IsRecoloringAll = false;
+        OldColor = CopyHelper.Create(StripAnimation.Color);
+        StripAnimation.Color = color;
+        // Each color map entry gets its own copy of the color, so editing one entry afterwards
+        // does not change the animation color or the other entries.
+        foreach (var toneKey in StripAnimation.ColorMap) toneKey.Color = CopyHelper.Create(color);
+    }
+
+    private void invertDirectionButton_OnClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+
+        animationWindow.InvertDirection();
+    }
+
+    private void invertAnimationButton_OnClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+
+        animationWindow.InvertAnimation();
+    }
+
+    /// <summary>
+    /// The repeat value goes through the strip-position path rather than the frame path used by the
+    /// other palette editors.
+    /// </summary>
+    private void repeatNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        OnStripFramePositionSelected();
+    }
+
+    private void palettePosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
+    {
+        // The new position is applied before the selected point is refreshed, so the refresh reads
+        // the moved position.
+        ApplyNewStripPos((int)(palettePosNumericUpDown.Value ?? 0), true);
+        UpdateSelectedPoint();
+    }
+
+    #region Frame Canvas Context Menu
+
+    private void OnCutFrameClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.CutFrames();
+    }
+
+    private void OnCopyFrameClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.CopyFrames();
+    }
+
+    private void OnPasteFrameClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.PasteFrames();
+    }
+
+    private void OnDeleteFrameClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.DeleteFrames();
+    }
+
+    private void OnDefaultAnimationClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.CreateDefaultAnimation();
+    }
+
+    private void OnRepeatForAllClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.RepeatForAll();
+    }
+
+    private void StripAnimationUC_OnPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.OnPointerPressed(e);
+    }
+
+    private void OnFramesCanvasPointerEnter(object? sender, PointerEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.OnPointerEnter();
+    }
+
+    private void OnFramesCanvasPointerLeave(object? sender, PointerEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.OnPointerLeave();
+    }
+
+    #endregion
+
+    #region Palette Canvas Context Menu
+
+    private void OnCutPointClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.CutPoint();
+    }
+
+    private void OnCopyPointClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.CopyPoint();
+    }
+
+    private void OnPastePointClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.PastePoint();
+    }
+
+    private void OnDeletePointClick(object? sender, RoutedEventArgs e)
+    {
+        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
+        animationWindow.DeletePoint();
+    }
+
+    private void OnPaletteCanvasPointerEnter(object? sender, PointerEventArgs e)
+    {
+        IsPointerInCanvas = true;
+    }
+
+    private void OnPaletteCanvasPointerLeave(object? sender, PointerEventArgs e)
+    {
+        IsPointerInCanvas = false;
+    }
+
+    #endregion
+
+    #region Layout
+
+    private const string SelfName = "selfUC";
+
+    /// <summary>
+    /// Builds the whole visual tree in code and registers named controls in one name scope, so
+    /// element-name bindings to the control itself can resolve. The scope is attached and completed
+    /// only after every child is registered.
+    /// </summary>
+    private static void BuildLayout(IServiceProvider serviceProvider, StripAnimationUC control)
+    {
+        var nameScope = new NameScope();
+
+        // The control registers itself under SelfName so bindings created by CreateSelfBinding can
+        // find it by element name.
+        control.Name = SelfName;
+        nameScope.Register(SelfName, control);
+        // Gives every Label in this control the same fixed width so the editors in the labeled
+        // rows line up.
+        control.Styles.Add(new Style(x => x.OfType<Label>())
+        {
+            Setters = { new Setter(Layoutable.WidthProperty, 95d) }
+        });
+
+        // Frames canvas
+        var framesCanvas = new StripAnimationFramesCanvas { Name = "stripAnimFramesCanvas" };
+        nameScope.Register("stripAnimFramesCanvas", framesCanvas);
+        Grid.SetRow(framesCanvas, 0);
+        framesCanvas.Height = 50d;
+        framesCanvas.PointerEntered += control.OnFramesCanvasPointerEnter;
+        framesCanvas.PointerExited += control.OnFramesCanvasPointerLeave;
+        // The frames canvas, the position editors and most palette rows are shown only for digital
+        // strips.
+        BindVisibility(framesCanvas, nameScope, "StripAnimation.IsDigital");
+        framesCanvas.ContextMenu = new ContextMenu
+        {
+            Items =
+            {
+                CreateMenuItem("Cut", control.OnCutFrameClick),
+                CreateMenuItem("Copy", control.OnCopyFrameClick),
+                CreateMenuItem("Paste", control.OnPasteFrameClick),
+                new Separator(),
+                CreateMenuItem("Delete", control.OnDeleteFrameClick),
+                new Separator(),
+                CreateMenuItem("Default Animation", control.OnDefaultAnimationClick),
+                CreateMenuItem("Repeat for All", control.OnRepeatForAllClick)
+            }
+        };
+
+        // Section markers and current position
+        var startPosEdit = CreateNumericUpDown(nameScope, "startPosNumericUpDown",
+            control.startPosNumericUpDown_ValueChanged, 0xFFA25100, 0m);
+        Grid.SetColumn(startPosEdit, 0);
+        startPosEdit.Margin = new Thickness(2d, 4d, 2d, 2d);
+        ToolTip.SetTip(startPosEdit, "Used palette section start");
+
+        var endPosEdit = CreateNumericUpDown(nameScope, "endPosNumericUpDown",
+            control.endPosNumericUpDown_ValueChanged, 0xFFA25100, 0m);
+        Grid.SetColumn(endPosEdit, 1);
+        endPosEdit.Margin = new Thickness(4d, 2d, 2d, 2d);
+        ToolTip.SetTip(endPosEdit, "Used palette section end");
+
+        var framePosEdit = CreateNumericUpDown(nameScope, "framePosNumericUpDown",
+            control.framePosNumericUpDown_ValueChanged, 0xFF777777, 0m);
+        Grid.SetColumn(framePosEdit, 2);
+        framePosEdit.Margin = new Thickness(4d, 2d, 2d, 2d);
+        ToolTip.SetTip(framePosEdit, "Current position");
+
+        var positionsGrid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,*,*"),
+            Children = { startPosEdit, endPosEdit, framePosEdit }
+        };
+        Grid.SetRow(positionsGrid, 1);
+        BindVisibility(positionsGrid, nameScope, "StripAnimation.IsDigital");
+
+        // Palette header
+        var startText = new TextBlock
+        {
+            Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+            FontSize = 8d,
+            Text = "Start"
+        };
+        Grid.SetColumn(startText, 0);
+        var endText = new TextBlock
+        {
+            Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
+            FontSize = 8d,
+            Text = "End"
+        };
+        Grid.SetColumn(endText, 2);
+        var paletteHeader = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
+            Children = { startText, endText }
+        };
+        Grid.SetRow(paletteHeader, 0);
+
+        // Palette canvas
+        var paletteCanvas = new StripAnimationPaletteCanvas { Name = "stripAnimPaletteCanvas" };
+        nameScope.Register("stripAnimPaletteCanvas", paletteCanvas);
+        Grid.SetRow(paletteCanvas, 1);
+        paletteCanvas.Height = 34d;
+        paletteCanvas.PointerEntered += control.OnPaletteCanvasPointerEnter;
+        paletteCanvas.PointerExited += control.OnPaletteCanvasPointerLeave;
+        paletteCanvas.ContextMenu = new ContextMenu
+        {
+            Items =
+            {
+                CreateMenuItem("Cut", control.OnCutPointClick),
+                CreateMenuItem("Copy", control.OnCopyPointClick),
+                CreateMenuItem("Paste", control.OnPastePointClick),
+                new Separator(),
+                CreateMenuItem("Delete", control.OnDeletePointClick),
+                new Separator()
+            }
+        };
+
+        // Palette point settings
+        var colorPosEdit = CreateNumericUpDown(nameScope, "colorPosNumericUpDown",
+            control.colorPosNumericUpDown_ValueChanged, 0xFFA088A0, 0m);
+        colorPosEdit.Increment = 1m;
+        var colorPosRow = CreateLabeledRow(2, "Current Position", colorPosEdit);
+
+        var colorPicker = CreateColorPicker(nameScope, "colorPickerButton",
+            "Select color of selected palette point", "Palette point color");
+        // The palette point picker is wired to colorPickerButton_ColorChanged and
+        // colorPickerButton_DiscardChanges, so those handlers must exist on the control with these
+        // signatures.
+        colorPicker.AddHandler(ColorPicker.ClickEvent,
+            new EventHandler<RoutedEventArgs>(control.colorPickerButton_OnClick));
+        colorPicker.AddHandler(ColorPicker.ColorChangedEvent,
+            new EventHandler<RoutedEventArgs>(control.colorPickerButton_ColorChanged));
+        colorPicker.AddHandler(ColorPicker.DiscardChangesEvent,
+            new EventHandler<RoutedEventArgs>(control.colorPickerButton_DiscardChanges));
+        var colorRow = CreateLabeledRow(3, "Color", colorPicker);
+
+        var transitionComboBox = new ComboBox { Name = "transisionComboBox" };
+        nameScope.Register("transisionComboBox", transitionComboBox);
+        transitionComboBox.SelectionChanged += control.transisionComboBox_SelectionChanged;
+        transitionComboBox.HorizontalAlignment = HorizontalAlignment.Stretch;
+        transitionComboBox.Items.Add(new ComboBoxItem { Content = "Fade" });
+        transitionComboBox.Items.Add(new ComboBoxItem { Content = "Morph" });
+        transitionComboBox.Items.Add(new ComboBoxItem { Content = "Constant" });
+        var transitionRow = CreateLabeledRow(4, "Transition", transitionComboBox);
+        BindVisibility(transitionRow, nameScope, "StripAnimation.IsDigital");
+
+        var repeatEdit = CreateNumericUpDown(nameScope, "repeatNumericUpDown",
+            control.repeatNumericUpDown_ValueChanged, 0xFF1A9000, 1m);
+        repeatEdit.Classes.Add("selectAllOnDoubleClick");
+        repeatEdit.FormatString = "0.00";
+        repeatEdit.Increment = 0.05m;
+        var repeatRow = CreateLabeledRow(5, "Repeat", repeatEdit);
+        BindVisibility(repeatRow, nameScope, "StripAnimation.IsDigital");
+
+        var palettePosEdit = CreateNumericUpDown(nameScope, "palettePosNumericUpDown",
+            control.palettePosNumericUpDown_ValueChanged, 0xFF07119C, 0m);
+        var palettePosRow = CreateLabeledRow(6, "Position", palettePosEdit);
+        BindVisibility(palettePosRow, nameScope, "StripAnimation.IsDigital");
+
+        var brightnessEdit = CreateNumericUpDown(nameScope, "brightnessNumericUpDown",
+            control.brightnessNumericUpDown_ValueChanged, 0xFF777777, 100m);
+        var brightnessRow = CreateLabeledRow(7, "Brightness", brightnessEdit);
+        BindVisibility(brightnessRow, nameScope, "StripAnimation.IsDigital");
+
+        var paletteGrid = new Grid
+        {
+            RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto"),
+            Children =
+            {
+                paletteHeader, paletteCanvas, colorPosRow, colorRow,
+                transitionRow, repeatRow, palettePosRow, brightnessRow
+            }
+        };
+
+        var paletteBorder = new Border
+        {
+            Background = new ImmutableSolidColorBrush(0xFF444444),
+            BorderThickness = new Thickness(1d),
+            BorderBrush = new ImmutableSolidColorBrush(0xFF666666),
+            CornerRadius = new CornerRadius(2d),
+            Padding = new Thickness(4d),
+            Margin = new Thickness(0d, 4d, 0d, 4d),
+            Child = paletteGrid
+        };
+        Grid.SetRow(paletteBorder, 2);
+
+        // Time offset
+        var timeOffsetEdit = CreateNumericUpDown(nameScope, "timeOffsetNumericUpDown",
+            control.timeOffsetNumericUpDown_ValueChanged, 0xFFB39300, 0m);
+        // Time offset and color style share row indices with palette rows, but they sit in the
+        // root grid, so the indices are independent.
+        var timeOffsetRow = CreateLabeledRow(3, "Time Offset", timeOffsetEdit);
+
+        // Color style of all frames
+        var recolorAllPicker = CreateColorPicker(nameScope, "recolorAllPickerButton",
+            "Set color of all frames", "Color Style");
+        recolorAllPicker.AddHandler(ColorPicker.ClickEvent,
+            new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_OnClick));
+        recolorAllPicker.AddHandler(ColorPicker.ColorChangedEvent,
+            new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_ColorChanged));
+        recolorAllPicker.AddHandler(ColorPicker.DiscardChangesEvent,
+            new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_DiscardChanges));
+        // Both the live and the final color change only redraw the frames canvas; the colors
+        // themselves are written in ApplyRecolorAllColor.
+        recolorAllPicker.AddHandler(ColorPicker.FinalColorChangedEvent,
+            new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_ColorChanged));
+        var colorStyleRow = CreateLabeledRow(4, "Color Style", recolorAllPicker);
+
+        // Invert buttons for digital strips
+        var invertDirectionButton = CreateButton("Invert Direction", control.invertDirectionButton_OnClick,
+            new Thickness(2d, 2d, 4d, 2d));
+        Grid.SetColumn(invertDirectionButton, 0);
+        BindVisibility(invertDirectionButton, nameScope, "StripAnimation.IsDigital");
+
+        var invertAnimationButton = CreateButton("Invert Animation", control.invertAnimationButton_OnClick,
+            new Thickness(4d, 2d, 2d, 2d));
+        Grid.SetColumn(invertAnimationButton, 1);
+
+        var digitalInvertGrid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,*"),
+            Children = { invertDirectionButton, invertAnimationButton }
+        };
+        Grid.SetRow(digitalInvertGrid, 5);
+        BindVisibility(digitalInvertGrid, nameScope, "StripAnimation.IsDigital");
+
+        // Invert button for analog strips
+        var analogInvertButton = CreateButton("Invert Animation", control.invertDirectionButton_OnClick,
+            new Thickness(4d, 2d, 2d, 2d));
+        Grid.SetColumn(analogInvertButton, 0);
+
+        // A single button in a two-column grid takes only half the width, matching the buttons in
+        // the digital row.
+        var analogInvertGrid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,*"),
+            Children = { analogInvertButton }
+        };
+        Grid.SetRow(analogInvertGrid, 6);
+        // This row binds to IsAnalog while the digital row binds to IsDigital, so normally only
+        // one set of invert buttons is visible.
+        BindVisibility(analogInvertGrid, nameScope, "StripAnimation.IsAnalog");
+
+        var rootGrid = new Grid
+        {
+            RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto"),
+            Margin = new Thickness(4d),
+            Children =
+            {
+                framesCanvas, positionsGrid, paletteBorder, timeOffsetRow,
+                colorStyleRow, digitalInvertGrid, analogInvertGrid
+            }
+        };
+        control.Content = rootGrid;
+
+        NameScope.SetNameScope(control, nameScope);
+        nameScope.Complete();
+    }
+
+    /// <summary>
+    /// The weak reference to the name scope keeps the binding from holding the scope alive on its
+    /// own.
+    /// </summary>
+    private static Binding CreateSelfBinding(INameScope nameScope, string path,
+        BindingMode mode = BindingMode.Default)
+    {
+        return new Binding(path, mode)
+        {
+            ElementName = SelfName,
+            NameScope = new WeakReference<INameScope>(nameScope)
+        };
+    }
+
+    private static void BindVisibility(Control target, INameScope nameScope, string path)
+    {
+        target.Bind(Visual.IsVisibleProperty, CreateSelfBinding(nameScope, path));
+    }
+
+    private static MenuItem CreateMenuItem(string header, EventHandler<RoutedEventArgs> onClick)
+    {
+        var menuItem = new MenuItem { Header = header };
+        menuItem.Click += onClick;
+        return menuItem;
+    }
+
+    private static Grid CreateLabeledRow(int row, string label, Control editor)
+    {
+        var labelControl = new Label { Content = label };
+        Grid.SetColumn(labelControl, 0);
+        Grid.SetColumn(editor, 1);
+
+        var grid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("Auto,*"),
+            Children = { labelControl, editor }
+        };
+        Grid.SetRow(grid, row);
+        return grid;
+    }
+
+    private static NumericUpDown CreateNumericUpDown(INameScope nameScope, string name,
+        EventHandler<NumericUpDownValueChangedEventArgs> onValueChanged, uint background, decimal value)
+    {
+        var numericUpDown = new NumericUpDown { Name = name };
+        nameScope.Register(name, numericUpDown);
+        numericUpDown.ValueChanged += onValueChanged;
+        numericUpDown.Background = new ImmutableSolidColorBrush(background);
+        // The value is set after the handler is attached, so a start value that differs from the
+        // default fires the handler during layout construction, before the control is fully built.
+        numericUpDown.Value = value;
+        // Every numeric editor is limited to 0 to 100 and shows whole numbers unless the caller
+        // overrides the format afterward, as the repeat editor does with two decimals.
+        numericUpDown.Minimum = 0m;
+        numericUpDown.Maximum = 100m;
+        numericUpDown.FormatString = "0";
+        // Lets the mouse wheel change the value even when the editor has no focus.
+        NumberEditBehavior.SetHandleWheelWhenNotFocused(numericUpDown, true);
+        return numericUpDown;
+    }
+
+    private static ColorPicker CreateColorPicker(INameScope nameScope, string name, string toolTip, string title)
+    {
+        var picker = new ColorPicker { Name = name };
+        nameScope.Register(name, picker);
+        ToolTip.SetTip(picker, toolTip);
+        picker.Title = title;
+        // The custom colors are bound two-way so colors added in any picker are written back to
+        // the shared application context.
+        picker.Bind(ColorPicker.CustomColorsProperty,
+            CreateSelfBinding(nameScope, "AppContext.CustomColors", BindingMode.TwoWay));
+        return picker;
+    }
+
+    private static Button CreateButton(string content, EventHandler<RoutedEventArgs> onClick, Thickness margin)
+    {
+        var button = new Button();
+        button.Classes.Add("standard");
+        button.Click += onClick;
+        button.HorizontalAlignment = HorizontalAlignment.Stretch;
+        button.Margin = margin;
+        button.Content = content;
+        return button;
+    }
+
+    #endregion
+}

@@ -1,0 +1,21 @@
+using Avalonia.Controls;
+using Avalonia.Media;
+using LSS;
+using LSS.Commands;
+
+public sealed class ListItemView : Channel
+{
+	public override string Name => "W";
+
+	public override string Title => "W";
+
+	public override IBrush ViewColor => Brushes.DarkGray;
+
+	/// <summary>
+	/// There is no per-instance state, so a clone is simply a new instance.
+	/// </summary>
+	public override Channel Clone()
+	{
+		return new ListItemView();
+	}
+}

@@ -1,0 +1,110 @@
+using System;
+
+using LSS.GUI.Mapping;
+
+/// <summary>
+/// Result of a mapping lookup: a kind plus, depending on the constructor, a cell payload, an index
+/// or a strip path.
+/// </summary>
+public struct MappingKey
+{
+    public enum KeyKind 
+    {
+        NotSet,
+        OK,
+        InvalidUniverse,
+        InvalidSubnet,
+        InvalidStart,
+        InvalidLength,
+        InvalidRepeat,
+        InvalidPort,
+    }
+
+    public KeyKind Kind;
+    public GridCell Payload;
+    public int Index;
+    public ArtNetDevStripPath StripPath;
+
+    /// <summary>
+    /// new MappingKey() gets Index -1 and NotSet values, but default(MappingKey) and array elements
+    /// still get zeroed fields.
+    /// </summary>
+    public MappingKey()
+    {
+        Kind = KeyKind.NotSet;
+        Payload = GridCell.CreateEmpty();
+        Index = -1;
+        StripPath = ArtNetDevStripPath.NotSet;
+    }
+
+    public MappingKey(KeyKind ev)
+    {
+        Kind = KeyKind.NotSet;
+        Payload = GridCell.CreateEmpty();
+        Index = -1;
+        StripPath = ArtNetDevStripPath.NotSet;
+
+        Kind = ev;
+    }
+
+    public MappingKey(KeyKind ev, GridCell aa)
+    {
+        Kind = KeyKind.NotSet;
+        Payload = GridCell.CreateEmpty();
+        Index = -1;
+        StripPath = ArtNetDevStripPath.NotSet;
+
+        Kind = ev;
+        Payload = aa;
+    }
+
+    public MappingKey(KeyKind ev, int p)
+    {
+        Kind = KeyKind.NotSet;
+        Payload = GridCell.CreateEmpty();
+        Index = -1;
+        StripPath = ArtNetDevStripPath.NotSet;
+
+        Kind = ev;
+        Index = p;
+    }
+
+    public MappingKey(KeyKind ev, ArtNetDevStripPath p)
+    {
+        Kind = KeyKind.NotSet;
+        Payload = GridCell.CreateEmpty();
+        Index = -1;
+        StripPath = ArtNetDevStripPath.NotSet;
+
+        Kind = ev;
+        StripPath = p;
+    }
+
+    public static MappingKey CreateDefault()
+    {
+        return new MappingKey();
+    }
+
+    /// <summary>
+    /// StripPath keeps its current value.
+    /// </summary>
+    public void Reset()
+    {
+        Kind = KeyKind.NotSet;
+        Payload = GridCell.CreateEmpty();
+        Index = -1;
+    }
+
+    /// <summary>
+    /// StripPath takes no part in equality, so keys that differ only by strip path compare equal.
+    /// </summary>
+    public static bool operator == (MappingKey l, MappingKey r)
+    {
+        return l.Kind == r.Kind && l.Payload == r.Payload &&  l.Index == r.Index;
+    }
+
+    public static bool operator != (MappingKey l, MappingKey r)
+    {
+        return !(l == r);
+    }
+}

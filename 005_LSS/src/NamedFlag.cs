@@ -1,0 +1,9 @@
+/// <summary>
+/// A label paired with an on/off state.
+/// </summary>
+public struct NamedFlag
+{
+	public string Label;
+
+	public bool Enabled;
+}

@@ -1,0 +1,171 @@
+using FenbeRa.LEDNET3.FrameConstruct;
+using System;
+using System.Collections.Generic;
+
+public sealed class LightState
+{
+    private RenderContext frame;
+    private RGBWFrame rgbwFrame;
+    private IList<LedStrip> channels;
+    private bool isEnabled;
+    private int count;
+
+    public RenderContext GetFrame()
+    {
+        var ag = this;
+        var ret = ag.frame;
+        return ret;
+    }
+    public void SetFrame(RenderContext value)
+    {
+        this.frame = value;
+    }
+
+    public RGBWFrame GetRgbwFrame()
+    {
+        var ag = this;
+        var ret = ag.rgbwFrame;
+        return ret;
+    }
+
+    public void SetRgbwFrame(RGBWFrame value)
+    {
+        this.rgbwFrame = value;
+    }
+
+    public IList<LedStrip> GetChannels()
+    {
+        var ag = this;
+        var ret = ag.channels;
+        return ret;
+    }
+    public void SetChannels(IList<LedStrip> value)
+    {
+        this.channels = value;
+    }
+
+    public bool GetIsEnabled()
+    {
+        var ag = this;
+        var ret = ag.isEnabled;
+        return ret;
+    }
+    public void SetIsEnabled(bool value)
+    {
+        this.isEnabled = value;
+    }
+
+    public int GetCount()
+    {
+        var ag = this;
+        var ret = ag.count;
+        return ret;
+    }
+    public void SetCount(int value)
+    {
+        this.count = value;
+    }
+
+    public LedStrip FindById(int id)
+    {
+        LedStrip ret = default(LedStrip);
+
+        foreach (var segment in this.GetChannels())
+        {
+            LedStrip lightBand = default(LedStrip);
+
+            lightBand = segment;
+
+            if (lightBand.Id != id)
+            {
+                continue;
+            }
+
+            LedStrip resBand = lightBand;
+
+            ret = resBand;
+            break;
+        }
+
+        return ret;
+    }
+}
+
+public struct LedPixel
+{
+    public FloatPoint Position;
+    public FenbeRa.Performance.ColorRGBW Color;
+
+    public LedPixel(FloatPoint point)
+    {
+        Position = point;
+        Color = FenbeRa.Performance.ColorsRGBW.Transparent;
+    }
+
+    public LedPixel(FloatPoint point, FenbeRa.Performance.ColorRGBW color)
+    {
+        Position = point;
+        Color = color;
+    }
+
+    public static implicit operator LedPixel(PositionedColor a)
+    {
+        var x = a.X;
+        var y = a.Y;
+        var point = new FloatPoint(x, y);
+        LedPixel ret = new LedPixel(point,
+            new FenbeRa.Performance.ColorRGBW(a.Red, a.Green, a.Blue, a.White, a.Brightness));
+        return ret;
+    }
+
+    public LedPixel Duplicate()
+    {
+        var ag = this;
+        LedPixel ret = new LedPixel(ag.Position, ag.Color);
+        return ret;
+    }
+}
+
+public sealed class ElapsedTimer2
+{
+    private long curTicks;
+    private long accTicks;
+    private bool isRunning;
+
+    public void Start()
+    {
+        if (!isRunning)
+        {
+            this.curTicks = GetTimeInTicks() - this.accTicks;
+            isRunning = true;
+        }
+    }
+
+    public void Stop()
+    {
+        if (isRunning)
+        {
+            accTicks = GetTimeInTicks() - curTicks;
+            isRunning = false;
+        }
+    }
+
+    public void Reset()
+    {
+        this.curTicks = GetTimeInTicks();
+        this.accTicks = 0;
+        isRunning = true;
+    }
+    public long GetElapsedMilliseconds()
+    {
+        var ag = this;
+        long ret = (ag.isRunning ? GetTimeInTicks() - ag.curTicks : ag.accTicks) / 10000;
+        return ret;
+    }
+
+    private long GetTimeInTicks()
+    {
+        var ret = DateTime.UtcNow.Ticks;
+        return ret;
+    }
+}

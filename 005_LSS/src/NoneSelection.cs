@@ -1,0 +1,36 @@
+#nullable disable
+
+/// <summary>
+/// Placeholder segment with zero length and the label "None".
+/// </summary>
+public sealed class NoneSelection : TimedSegment
+{
+    public NoneSelection()
+    {
+        this.ResetRange();
+    }
+
+    public override string GetLabel() => "None";
+
+    public override long GetDuration() => 0L;
+
+    public override void Collect(ref List<ExtensionBase> items, List<AnimationTimer> timers, RenderState2 state)
+    {
+        // Rendering works on a clone, so the timer cannot alter the caller's state.
+        RenderState2 stateCopy = state.Clone();
+        // Assumes at least one timer; an empty list throws.
+        timers[0].dqn(ref items, stateCopy);
+    }
+
+    public override TimedSegment Clone()
+    {
+        NoneSelection copy = new NoneSelection();
+        copy.CopyStartFrom(this);
+        return copy;
+    }
+
+    public override void CopyStartFrom(TimedSegment source)
+    {
+        base.CopyStartFrom(source);
+    }
+}

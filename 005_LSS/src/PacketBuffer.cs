@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using FenbeRa.Ethernet;
+using FenbeRa.Performance;
+using LSS.GUI.NewDesign.Mapping;
+using LSS.GUI.NewDesign.Shell;
+
+sealed class PacketBuffer
+{
+    byte[] _currentHeader;
+    int _ADDR_Header;
+    int _ADDR_Content;
+    int _ADDR_ContentLengthLow;
+    int _ADDR_ContentLengthHigh;
+
+    ByteArray _byteArray = new ByteArray();
+
+    public PacketBuffer()
+    {
+    }
+
+    public bool HasBuffer() { if (_currentHeader == null) return false; return (_currentHeader.Length > 0); }
+
+    public void Reset()
+    {
+    }
+
+    public ByteArray GetBuffer() { return _byteArray; }
+    public void SetBuffer(ByteArray byteArray) { _byteArray = byteArray; }
+
+    public byte ReadByte()
+    {
+        if (!HasBuffer()) return 0;
+        return _byteArray.Array[_ADDR_Header];
+    }
+
+    public void WriteByte(byte value)
+    {
+        if (!HasBuffer()) return;
+        _byteArray.Array[_ADDR_Header] = value;
+    }
+
+    public void WriteHeader(byte header, byte content, UInt16 length, UInt16 lengthBE, out byte[] buffer, out int offset)
+    {
+        if (!HasBuffer())
+        {
+            buffer = null;
+            offset = 0;
+            return;
+        }
+
+        _byteArray.IncreaseMaxSize(_currentHeader.Length + lengthBE);
+        _byteArray.UsedLength = _currentHeader.Length + lengthBE;
+
+        _byteArray.Array[_ADDR_Header] = header;
+        _byteArray.Array[_ADDR_Content] = content;
+        _byteArray.Array[_ADDR_ContentLengthLow] = (byte)length;
+        _byteArray.Array[_ADDR_ContentLengthLow + 1] = (byte)(length >> 8);
+        _byteArray.Array[_ADDR_ContentLengthHigh + 1] = (byte)lengthBE;
+        _byteArray.Array[_ADDR_ContentLengthHigh] = (byte)(lengthBE >> 8);
+
+        buffer = _byteArray.Array;
+        offset = _currentHeader.Length;
+    }
+
+    public void ClearPadding()
+    {
+        if (!HasBuffer()) return;
+        for (int i = _currentHeader.Length; i < _byteArray.Array.Length; i++)
+        {
+            _byteArray.Array[i] = 0;
+        }
+    }
+}
+
+sealed partial class EthernetOutput : IPresenter
+{
+    ArtNetMappingModel _mappingModel;
+    StripCollection _strips;
+    byte[] _buffer;
+    SoltetixUDPSocket _networkClient;
+    byte _count;
+    DeviceList _devices;
+    List<ArtNetEndpoint> _endpoints;
+    UniverseBuilder _universeBuilder;
+    List<IPEndPoint> _WebClients;
+    List<(ArtNetEndpoint, List<StructBuffer>)> _sentPackets;
+    int _maxPacketCount;
+    ByteArray _sharedMemory;
+
+    public EthernetOutput(ActionContext context)
+    {
+        InitTheOtherVariables(ref _devices, ref _endpoints, ref _universeBuilder, ref _WebClients, ref _sentPackets, ref _sharedMemory);
+        InitializeArtNet(context);
+    }
+
+    public bool IsActive { get { return true; } }
+
+    sealed class FrameSendContext
+    {
+        public EthernetOutput owner;
+        public LedStripSet frame;
+        public List<int> indexes;
+        public int sentCount;
+
+        internal void SendDeviceFrames(ArtNetEndpoint endpoint)
+        {
+            DeviceSendContext deviceContext = new DeviceSendContext();
+            deviceContext.context = this;
+            deviceContext.device = endpoint;
+            owner._universeBuilder.FlushAll();
+            List<StructBuffer> packets = owner._universeBuilder.BuildUniverses(deviceContext.device.GetNetworkAdapter(), frame, owner._count, indexes);
+            packets.ForEach(deviceContext.SendBlock);
+            owner._sentPackets.Add((deviceContext.device, packets));
+        }
+
+        internal void SendPacket(IPEndPoint address)
+        {
+            owner._networkClient.Send(owner._buffer, 0, owner._buffer.Length, address);
+        }
+    }
+
+    sealed class DeviceSendContext
+    {
+        public ArtNetEndpoint device;
+        public FrameSendContext context;
+
+        internal void SendBlock(StructBuffer block)
+        {
+            if (context.sentCount >= context.owner._maxPacketCount) return;
+            context.owner._networkClient.Send(block.GetBuffer().Array, 0, block.GetBuffer().UsedLength, device.GetEndpoint());
+            context.sentCount++;
+        }
+    }
+
+    sealed class AddressFilter
+    {
+        public IPAddress address;
+
+        internal bool MatchesAddress(IPEndPoint endpoint)
+        {
+            return Equals(address, endpoint.Address);
+        }
+    }
+
+    sealed class CachedSelectors
+    {
+        public static Func<ArtNetEndpoint, IPAddress> AddressSelector;
+        public static Func<LedStrip, bool> DigitalSelector;
+        public static Func<LedStrip, int> IdSelector;
+        public static Action<ArtNetEndpoint> DeviceReset;
+        public static readonly CachedSelectors Instance = new CachedSelectors();
+
+        internal IPAddress GetDeviceAddress(ArtNetEndpoint device)
+        {
+            return device.GetEndpoint().Address;
+        }
+
+        internal bool IsDigitalChannel(LedStrip strip)
+        {
+            return strip.IsDigital;
+        }
+
+        internal int GetChannelId(LedStrip strip)
+        {
+            return strip.Id;
+        }
+
+        internal void ResetDevice(ArtNetEndpoint device)
+        {
+            device.Shutdown();
+        }
+    }
+
+    sealed class BlockSendContext
+    {
+        public (ArtNetEndpoint, List<StructBuffer>) deviceBlock;
+        public EthernetOutput owner;
+
+        internal void SendBlockData(StructBuffer block)
+        {
+            owner._networkClient.Send(block.GetBuffer().Array, 0, block.GetBuffer().UsedLength, deviceBlock.Item1.GetEndpoint());
+        }
+    }
+}
+
+public sealed class ColorBalanceNameAction : IEditCommand
+{
+    string _Name;
+    string _PrevName;
+    SourceRef _NodeName = SourceRef.Empty;
+
+    public ColorBalanceNameAction() { }
+    public ColorBalanceNameAction(SourceRef name, string newName) { _NodeName = name; _Name = newName; }
+
+    public override string TypeName { get { return "SetCBName"; } }
+
+    public override ActionKind ActionType { get { return ActionKind.Edit; } }
+
+    public override string GenerateDescription(ActionContext context) { return "Change color balance"; }
+
+    public override void Clear()
+    {
+        _NodeName = SourceRef.Empty;
+        _Name = "";
+        _PrevName = "";
+    }
+
+    public override void Copy(IEditCommand action)
+    {
+        Clear();
+
+        ColorBalanceNameAction action2 = action as ColorBalanceNameAction;
+
+        _NodeName = action2._NodeName;
+        _Name = action2._Name;
+        _PrevName = action2._PrevName;
+    }
+
+    public override IEditCommand Clone()
+    {
+        ColorBalanceNameAction action = new ColorBalanceNameAction();
+        action.Copy(this);
+
+        return action;
+    }
+
+    public override void Execute(ActionContext context)
+    {
+        ShellWindow shellWindow = context.NewShellWindow;
+        MappingView mappingView = shellWindow != null ? shellWindow.ActiveView as MappingView : null;
+        if (mappingView != null)
+        {
+            ColorBalancePreset node = context.Workspace.GetNodeById(_NodeName);
+            node.Name = _Name;
+            mappingView.Refresh();
+        }
+        else
+        {
+            ColorBalancePreset node = context.Workspace.GetNodeById(_NodeName);
+            node.Name = _Name;
+            context.LastOpenedWindow.UpdateControls();
+        }
+    }
+
+    public override void InvExecute(ActionContext context)
+    {
+        ShellWindow shellWindow = context.NewShellWindow;
+        MappingView mappingView = shellWindow != null ? shellWindow.ActiveView as MappingView : null;
+        if (mappingView != null)
+        {
+            ColorBalancePreset node = context.Workspace.GetNodeById(_NodeName);
+            node.Name = _PrevName;
+            mappingView.Refresh();
+        }
+        else
+        {
+            ColorBalancePreset node = context.Workspace.GetNodeById(_NodeName);
+            node.Name = _PrevName;
+            context.LastOpenedWindow.UpdateControls();
+        }
+    }
+
+    public override void RememberOrigValue(ActionContext context)
+    {
+        ColorBalancePreset node = context.Workspace.GetNodeById(_NodeName);
+        _PrevName = node.Name;
+    }
+
+    public override bool CopyOrigValue(IEditCommand action)
+    {
+        if (!CompareProperty(action)) return false;
+
+        ColorBalanceNameAction action2 = action as ColorBalanceNameAction;
+
+        _PrevName = action2._PrevName;
+
+        return true;
+    }
+
+    public override bool CompareProperty(IEditCommand action)
+    {
+        if (action.TypeName != TypeName) return false;
+
+        ColorBalanceNameAction action2 = action as ColorBalanceNameAction;
+
+        return action2._NodeName == _NodeName;
+    }
+}
+
+public sealed class DecreaseSceneIndexesAction2 : IEditCommand
+{
+    ShowSelection _Selection = ShowSelection.Empty;
+    List<int> _ContentIndexes = new List<int>();
+
+    public DecreaseSceneIndexesAction2() { }
+    public DecreaseSceneIndexesAction2(ShowSelection selection, IList<int> contentIndexes)
+    {
+        _Selection = selection;
+        foreach (int contentIndex in contentIndexes) _ContentIndexes.Add(contentIndex);
+    }
+
+    public override string TypeName { get { return "DecreaseBankIndexes"; } }
+
+    public override ActionKind ActionType { get { return ActionKind.Edit; } }
+
+    public override string GenerateDescription(ActionContext context) { return "Decrease scene indexes"; }
+
+    public override void Clear()
+    {
+        _Selection.Reset();
+        _ContentIndexes.Clear();
+    }
+
+    public override void Copy(IEditCommand action)
+    {
+        Clear();
+
+        DecreaseSceneIndexesAction2 action2 = (DecreaseSceneIndexesAction2)action;
+
+        _Selection = action2._Selection;
+        foreach (int contentIndex in action2._ContentIndexes) _ContentIndexes.Add(contentIndex);
+    }
+
+    public override IEditCommand Clone()
+    {
+        DecreaseSceneIndexesAction2 action = new DecreaseSceneIndexesAction2();
+        action.Copy(this);
+
+        return action;
+    }
+
+    public override void Execute(ActionContext context)
+    {
+        Timeline timeline = Timeline.GetTimelineOf(_Selection);
+        foreach (int contentIndex in _ContentIndexes)
+        {
+            TimelineEvent clip = Timeline.GetClipOf(timeline, contentIndex);
+            SceneEffect scene = clip.Effect as SceneEffect;
+            scene.SceneAddress = new SceneAddress(scene.SceneAddress.BankIndex, scene.SceneAddress.Index - 1);
+        }
+    }
+
+    public override void InvExecute(ActionContext context)
+    {
+        Timeline timeline = Timeline.GetTimelineOf(_Selection);
+        foreach (int contentIndex in _ContentIndexes)
+        {
+            TimelineEvent clip = Timeline.GetClipOf(timeline, contentIndex);
+            SceneEffect scene = clip.Effect as SceneEffect;
+            scene.SceneAddress = new SceneAddress(scene.SceneAddress.BankIndex, scene.SceneAddress.Index + 1);
+        }
+    }
+}

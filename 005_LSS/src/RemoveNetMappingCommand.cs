@@ -1,0 +1,56 @@
+using Avalonia.Threading;
+using LSS.GUI.NewDesign;
+using FenbeRa;
+using FenbeRa.SystemUtils.Plugins;
+using FenbeRa.Xml;
+using Newtonsoft.Json;
+
+/// <summary>
+/// Remove a net mapping
+/// </summary>
+public sealed class RemoveNetMappingCommand : CommandBase2
+{
+    private NetworkDevice mRemovedMapping;
+    private int mIndex = -1;
+
+    public RemoveNetMappingCommand()
+    {
+    }
+
+    public RemoveNetMappingCommand(int index)
+    {
+        mIndex = index;
+    }
+
+    public override string TypeName => "RemoveMapping";
+    public override ActionKind ActionType => ActionKind.Edit;
+    public override string GenerateDescription(MainViewModel context)
+    {
+        return "Remove Net Mapping";
+    }
+    public override void Clear()
+    {
+        // -1 marks that no index has been set.
+        mIndex = -1;
+
+        mRemovedMapping = null;
+    }
+
+    public override void Copy(CommandBase2 other)
+    {
+        Clear();
+
+        // A direct cast, so passing any other command type throws InvalidCastException.
+        RemoveNetMappingCommand b = (RemoveNetMappingCommand)other;
+        mIndex = b.mIndex;
+        // The removed mapping is shared by reference with the source, not cloned.
+        mRemovedMapping = b.mRemovedMapping;
+    }
+
+    public override CommandBase2 Clone()
+    {
+        RemoveNetMappingCommand s = new RemoveNetMappingCommand();
+        s.Copy(this);
+        return s;
+    }
+}

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Holds the state of a playback session: strips, player, output windows and playback items.
+/// </summary>
+public sealed class SessionState : IRequestHandler
+{
+    // LED strips of the session
+    private LedStripCollection strips = null!;
+
+    // player that renders the layer transitions
+    private LayerTransitionRenderer player = null!;
+
+    // scheduler of the session
+    private MappingPresenter scheduler = null!;
+
+    // LED controller of the session
+    private UdpLedController? ledController;
+
+    // current playback position
+    private long position;
+
+    /// <summary>
+    /// Only stored here; this class never reads it itself.
+    /// </summary>
+    private bool busy;
+
+    /// <summary>
+    /// Sessions start active, and only SetActive changes this.
+    /// </summary>
+    private bool active = true;
+
+    // animations of the session
+    private Scene animationStore = new StripScene2();
+
+    // output windows of the session
+    private List<IFrameOutput> viewWindows = new();
+
+    // items played in the session
+    private List<ThumbnailPair> playbackItems = new();
+
+    public SessionState()
+    {
+    }
+
+    internal LayerTransitionRenderer GetPlayer() => player;
+
+    public long GetPosition() => position;
+
+    public void SetPosition(long value) => position = value;
+
+    /// <summary>
+    /// Returns the live list rather than a copy, so callers adding or removing windows change the
+    /// session directly.
+    /// </summary>
+    public List<IFrameOutput> GetViewWindows() => viewWindows;
+
+    public List<ThumbnailPair> GetPlaybackItems() => playbackItems;
+
+    internal MappingPresenter GetScheduler() => scheduler;
+
+    public LedStripCollection GetStrips() => strips;
+
+    public bool IsBusy() => busy;
+
+    public void SetBusy(bool value)
+    {
+        busy = value;
+    }
+
+    public bool IsActive() => active;
+
+    public void SetActive(bool value)
+    {
+        active = value;
+    }
+
+    public Scene GetAnimationStore() => animationStore;
+
+    /// <summary>
+    /// Closes each window but keeps it in the list. Close must not add or remove entries, because
+    /// changing a List during foreach throws.
+    /// </summary>
+    public void CloseViewWindows()
+    {
+        foreach (var item in viewWindows)
+        {
+            item.Close();
+        }
+    }
+}

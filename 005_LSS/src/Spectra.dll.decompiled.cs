@@ -1,0 +1,23 @@
+using System;
+using Spectra.Capture.TextureShare;
+
+/// <summary>
+/// Source of captured frames. Status text and errors arrive through the two events, and Dispose
+/// releases the source.
+/// </summary>
+public interface IFrameReceiver : IDisposable
+{
+    event Action<string> MessageReceived;
+
+    event Action<string> ErrorReceived;
+
+    bool IsRunning();
+
+    EntryStatus GetFrameInfo();
+
+    int ReadPixels(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight);
+
+    int ReadPixelsWithInfo(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight, long timestamp, out TextureFrameInfo frameInfo);
+
+    bool TryGetFrame(out byte[] data, out int width, out int height);
+}

@@ -1,0 +1,431 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using Avalonia.Collections;
+using DynamicData;
+using LSS.Data.Scenes.VideoScenes;
+using FenbeRa.SystemUtils;
+using FenbeRa.Xml;
+using ReactiveUI;
+
+/// <summary>
+/// The composition elements of workspace element.
+/// </summary>
+public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDisposable
+{
+    /// <summary>
+    /// MarkChanged, ClearWorkspace and Load write this field directly and raise no PropertyChanged.
+    /// Only the IsChanged setter notifies.
+    /// </summary>
+    private bool _IsChanged = false;
+    /// <summary>
+    /// Order is the discovery order from InitializeElements. Save writes modules in this order, and
+    /// CopyFrom pairs them by position.
+    /// </summary>
+    private AvaloniaList<IModule> m_workspaceElements = new AvaloniaList<IModule>();
+
+    public Workspace2() { }
+
+    /// <summary>
+    /// IsChanged
+    /// </summary>
+    public bool IsChanged
+    {
+        get { return _IsChanged; }
+        set
+        {
+            // PropertyChanged is raised only when the value actually changes.
+            if (value == _IsChanged)
+                return;
+            _IsChanged = value;
+
+            this.RaisePropertyChanged(nameof(IsChanged));
+        }
+    }
+
+    public void Dispose()
+    {
+        // Clears module data but does not call CloseSoftware or empty the module list.
+        // ShutdownElements does those.
+        ClearWorkspace();
+        GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// GetMediaPaths
+    /// </summary>
+    /// <returns></returns>
+    public List<string> GetMediaPaths()
+    {
+        // Collects bank resources first, then the background, then each show's audio file. Empty
+        // paths are skipped and duplicates are kept.
+        List<string> logoList = new();
+
+        foreach (SceneBank bank in WEBanks.Banks)
+        {
+            logoList.AddRange(bank.CollectResources());
+        }
+
+        if (WEViews.BackgroundPath != "")
+            logoList.Add(WEViews.BackgroundPath);
+
+        foreach (ScenePreview show in WEShows.Shows)
+        {
+            if (
+                show.Synchronization.SelectedSynchronizer is AudioSynchronizer
+                    bgSync
+                && bgSync.GetAudioPath() != ""
+            )
+                logoList.Add(bgSync.GetAudioPath());
+        }
+
+        return logoList;
+    }
+
+    /// <summary>
+    /// Get bank index.
+    /// </summary>
+    /// <param name="bank">This is SceneBank.</param>
+    /// <returns></returns>
+    public int IndexOfBank(SceneBank bank)
+    {
+        return WEBanks.Banks.IndexOf(bank);
+    }
+
+    /// <summary>
+    /// Get bank.
+    /// </summary>
+    /// <param name="index"></param>
+    /// <returns></returns>
+    public SceneBank GetBank(int index)
+    {
+        // -1 means no bank. Any other index must be within Banks.
+        if (index == -1)
+            return null;
+        return WEBanks.Banks[index];
+    }
+
+    /// <summary>
+    /// Convert net mapping index to output.
+    /// </summary>
+    /// <param name="mappingIndex">This is NetMappingIndex.</param>
+    /// <returns></returns>
+    public ColorBalanceTarget ResolveMapping(ItemRef mappingIndex)
+    {
+        if (mappingIndex == ItemRef.Empty())
+            return ColorBalanceTarget.Empty();
+
+        AvaloniaList<NetworkDevice> mappings = WEMapping.NetMappings;
+
+        NetworkDevice mapping = mappings[mappingIndex.Index];
+
+        // A DMX sub-index takes precedence over the grid cell. For example, SubIndex 3 selects
+        // NetMappings[Index].DmxSection.Items[3].
+        if (mappingIndex.SubIndex != -1)
+        {
+            ChannelSlot2 DMXMap = mapping.DmxSection.Items[mappingIndex.SubIndex];
+
+            return new ColorBalanceTarget(DMXMap);
+        }
+        else if (mappingIndex.Identity != GridCell.CreateEmpty())
+        {
+            // Row picks the Ethernet output and Column picks the strip on it. FindLocation builds
+            // the cell with the output index first.
+            LedOutput outputMap = mapping.Ethernet.Outputs[
+                mappingIndex.Identity.Row
+            ];
+            OutputStrip strip = outputMap.Strips[mappingIndex.Identity.Column];
+
+            return new ColorBalanceTarget(strip);
+        }
+
+        return ColorBalanceTarget.Empty();
+    }
+
+    public ItemRef FindLocation(OutputStrip strip)
+    {
+        return FindLocation(new ColorBalanceTarget(strip));
+    }
+
+    public ItemRef FindLocation(ChannelSlot2 strip)
+    {
+        return FindLocation(new ColorBalanceTarget(strip));
+    }
+
+    /// <summary>
+    /// Convert strip reference to net mapping index.
+    /// </summary>
+    /// <param name="outputIndex">This is OutputInde.</param>
+    /// <returns></returns>
+    public ItemRef FindLocation(ColorBalanceTarget outputIndex)
+    {
+        if (outputIndex == ColorBalanceTarget.Empty())
+            return ItemRef.Empty();
+
+        AvaloniaList<NetworkDevice> mappings = WEMapping.NetMappings;
+        // A DMX source is searched before an animation strip. The first device holding it wins,
+        // and Empty is returned when nothing matches.
+        if (outputIndex.source != null)
+        {
+            for (int i = 0; i < mappings.Count; i++)
+            {
+                NetworkDevice mapping = mappings[i];
+                int dmxStripIndex = mapping.DmxSection.Items.IndexOf(outputIndex.source);
+                if (dmxStripIndex != -1)
+                {
+                    return new ItemRef(i, dmxStripIndex);
+                }
+            }
+        }
+        else if (outputIndex.animation != null)
+        {
+            for (int i = 0; i < mappings.Count; i++)
+            {
+                NetworkDevice mapping = mappings[i];
+                AvaloniaList<LedOutput> ethOutputs = mapping.Ethernet.Outputs;
+                for (int j = 0; j < ethOutputs.Count; j++)
+                {
+                    LedOutput ethOutput = ethOutputs[j];
+                    int ethernetIndex = ethOutput.Strips.IndexOf(outputIndex.animation);
+                    if (ethernetIndex != -1)
+                    {
+                        return new ItemRef(i, new GridCell(j, ethernetIndex));
+                    }
+                }
+            }
+        }
+        return ItemRef.Empty();
+    }
+
+    /// <summary>
+    /// ResolveVideoTarget
+    /// </summary>
+    /// <param name="sceneIndexRef"></param>
+    /// <returns></returns>
+    public ColorAdjustments ResolveVideoTarget(ElementAddress sceneIndexRef)
+    {
+        if (sceneIndexRef == ElementAddress.Unset)
+            return null;
+
+        Scene scene = FindScene(sceneIndexRef.GetScene());
+
+        if (scene == null)
+            return null;
+
+        // Throws InvalidCastException when the scene found is not a VideoScene.
+        VideoScene videoScene = (VideoScene)scene;
+
+        // -1 selects the scene-wide settings rather than one element's settings.
+        if (sceneIndexRef.GetVideoElementIndex() == -1)
+            return videoScene.SceneColorSettings;
+
+        //////// this is video element, it has separate color settings
+        SceneElement videoElement = videoScene.Elements[sceneIndexRef.GetVideoElementIndex()];
+
+        return videoElement.ColorSettings;
+    }
+
+    /// <summary>
+    /// ResetBanks
+    /// </summary>
+    public void ResetBanks()
+    {
+        foreach (SceneBank bank in WEBanks.Banks)
+        {
+            bank.RefreshPreviews();
+        }
+    }
+
+    /// <summary>
+    /// Initialize
+    /// </summary>
+    public void InitializeElements()
+    {
+        EZLogger.Info("Workspace init");
+        Assembly assembly = Assembly.GetExecutingAssembly();
+
+        // GetTypes is called first so that a type-load failure is printed here. The exception is
+        // swallowed and discovery continues.
+        try
+        {
+            assembly.GetTypes();
+            Console.WriteLine();
+        }
+        catch (System.Exception e)
+        {
+            Console.WriteLine(e.Message ?? "");
+            Console.WriteLine();
+        }
+
+        EZLogger.Info($"Searching for WorkspaceElement");
+        // Every type implementing IModule in this assembly is instantiated. Each one needs a
+        // public parameterless constructor, or CreateInstance throws.
+        Type[] types = InheritedFinder.FindInheritedFromInterface(
+            typeof(IModule),
+            assembly
+        );
+        EZLogger.Info($"Workspace elements found: {types.Length}");
+        for (int i = 0; i < types.Length; i++)
+        {
+            EZLogger.Info($"Create instance: " + types[i].AssemblyQualifiedName);
+            IModule we = (IModule)Activator.CreateInstance(types[i]);
+            m_workspaceElements.Add(we);
+        }
+
+        // Init runs only after all modules exist, so a module can look up other modules during
+        // Init.
+        foreach (IModule w in m_workspaceElements)
+        {
+            w.Init();
+        }
+        EZLogger.Info($"Workspace init finished");
+    }
+
+    /// <summary>
+    /// Close all workspace element software.
+    /// </summary>
+    public void ShutdownElements()
+    {
+        foreach (IModule we in m_workspaceElements)
+        {
+            we.CloseSoftware();
+        }
+        // After this, GetElement throws and FindElement returns null until modules are created
+        // again.
+        m_workspaceElements.Clear();
+    }
+
+    /// <summary>
+    /// Get workspace element.
+    /// </summary>
+    /// <typeparam name="T">This is type of workspace element.</typeparam>
+    /// <returns></returns>
+    public T GetElement<T>()
+        where T : IModule
+    {
+        // Matches the exact runtime type, not subclasses. Throws InvalidOperationException when
+        // absent, whereas FindElement returns null.
+        return (T)m_workspaceElements.First(x => x.GetType() == typeof(T));
+    }
+
+    /// <summary>
+    /// Get
+    /// </summary>
+    /// <param name="type"></param>
+    /// <returns></returns>
+    public IModule FindElement(Type type)
+    {
+        foreach (IModule we in m_workspaceElements)
+        {
+            if (we.GetType() == type)
+            {
+                IModule result = we;
+                return result;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Count
+    /// </summary>
+    /// <returns></returns>
+    public int GetElementCount()
+    {
+        return m_workspaceElements.Count;
+    }
+
+    /// <summary>
+    /// Clear
+    /// </summary>
+    public void ClearWorkspace()
+    {
+        // Every Preclear runs before any Clear, so keep the two passes separate.
+        foreach (IModule w in m_workspaceElements)
+        {
+            if (w != null)
+                w.Preclear();
+        }
+
+        foreach (IModule w in m_workspaceElements)
+        {
+            if (w != null)
+                w.Clear();
+        }
+
+        // Reset without change notification.
+        _IsChanged = false;
+
+        EZLogger.Info($"Clear workspace");
+    }
+
+    /// <summary>
+    /// Copies the specified copy from.
+    /// </summary>
+    /// <param name="copyFrom">The copy from.</param>
+    public void CopyFrom(Workspace2 copyFrom)
+    {
+        // Pairs modules by index. Both workspaces must hold the same module types in the same
+        // order, and copyFrom must have at least as many.
+        for (int i = 0; i < m_workspaceElements.Count; i++)
+        {
+            IModule thisOne = m_workspaceElements[i];
+            IModule copyFromOne = copyFrom.m_workspaceElements[i];
+            thisOne.Copy(copyFromOne);
+        }
+
+        //need to restore pointer to the correct object:
+        WESDCards.CloneStripsFromDcards(WEMapping);
+    }
+
+    /// <summary>
+    /// MarkChanged
+    /// </summary>
+    public void MarkChanged()
+    {
+        _IsChanged = true;
+    }
+
+    /// <summary>
+    /// Save
+    /// </summary>
+    /// <param name="xmlSaveFile"></param>
+    /// <param name="root"></param>
+    public void Save(XmlSaveFile xmlSaveFile, XmlElement root)
+    {
+        foreach (IModule we in m_workspaceElements)
+        {
+            // Writes one child element per module, named by its Name. The name must be a valid XML
+            // name, and it is what Load matches on.
+            XmlElement par = xmlSaveFile.XmlDoc.CreateElement(we.Name);
+            we.Save(xmlSaveFile, par);
+            root.AppendChild(par);
+        }
+    }
+
+    /// <summary>
+    /// Load
+    /// </summary>
+    /// <param name="xmlLoadFile"></param>
+    /// <param name="xmlNode"></param>
+    /// <returns></returns>
+    public bool Load(XmlLoadFile xmlLoadFile, XmlNode xmlNode)
+    {
+        EZLogger.Info($"Load workspace");
+        // Child nodes with no matching module are ignored. Modules with no node keep their current
+        // state, and modules sharing a Name all load the same node.
+        foreach (XmlNode node in xmlNode.ChildNodes)
+        {
+            foreach (IModule we in m_workspaceElements)
+            {
+                if (we.Name == node.Name)
+                    we.Load(xmlLoadFile, node);
+            }
+        }
+        // Always reports success. IsChanged is reset without notification.
+        _IsChanged = false;
+        return true;
+    }
+}

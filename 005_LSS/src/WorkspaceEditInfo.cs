@@ -1,0 +1,72 @@
+using FenbeRa.SystemUtils.Plugins;
+using FenbeRa.Xml;
+
+/// <summary>
+/// A row/column pair where (-1, -1) means no cell. The parameterless constructor, Reset and Unset
+/// all give that value.
+/// </summary>
+public struct GridCell2
+{
+    public int row;
+    public int column;
+
+    public GridCell2()
+    {
+        row = -1;
+        column = -1;
+    }
+
+    public GridCell2(int newRow, int newColumn)
+    {
+        row = -1;
+        column = -1;
+        row = newRow;
+        column = newColumn;
+    }
+
+    public static GridCell2 Unset = new GridCell2(-1, -1);
+
+    public void Reset()
+    {
+        row = -1;
+        column = -1;
+    }
+
+    /// <summary>
+    /// Cells are equal only when both row and column match.
+    /// </summary>
+    public static bool operator ==(GridCell2 a, GridCell2 b) { if (a.row == b.row) return a.column == b.column; return false; }
+    public static bool operator !=(GridCell2 a, GridCell2 b) { return !(a == b); }
+}
+
+/// <summary>
+/// A plugin keeps a host preview that SetHost can replace after construction. CreatePlayer is given
+/// its preview separately.
+/// </summary>
+public abstract class PluginBase : IPlugin
+{
+    public abstract string TypeName { get; }
+    protected ScenePreview host;
+
+    public PluginBase(ScenePreview host) { this.host = host; }
+
+    public abstract long GetVersion();
+
+    public abstract string GetDescription();
+
+    public abstract bool IsEnabled();
+    public abstract void SetEnabled(bool enabled);
+    public abstract void Activate();
+    public abstract void Deactivate();
+
+    public abstract LSS.GUI.Timelines.TimelinePlayer CreatePlayer(ScenePreview preview);
+    public ScenePreview GetHost() { return host; }
+    public void SetHost(ScenePreview host) { this.host = host; }
+
+    public abstract PluginBase Duplicate();
+    public abstract void CopyFrom(PluginBase fromObj);
+    public abstract void ResetState();
+
+    public abstract void Save(XmlSaveFile file, System.Xml.XmlElement parent);
+    public abstract bool Load(XmlLoadFile file, System.Xml.XmlNode parentNode);
+}
