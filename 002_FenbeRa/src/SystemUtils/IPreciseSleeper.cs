@@ -1,6 +1,6 @@
-namespace Spectra.Internal;
+namespace FenbeRa.SystemUtils;
 
-internal interface IPreciseSleeper : System.IDisposable
+public interface IPreciseSleeper : System.IDisposable
 {
     /// <summary>
     /// Takes fractional milliseconds, so callers can ask for waits shorter than one millisecond.
