@@ -1,3 +1,4 @@
+global using HideLibraryGroup = HideLibGroupAction;
 using FenbeRa;
 using FenbeRa.Mathematics;
 using FenbeRa.Performance;

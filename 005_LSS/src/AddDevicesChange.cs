@@ -1,3 +1,4 @@
+global using AddArtNetDeviceAction = AddDevicesChange;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,3 +1,4 @@
+global using GridItemCommand = AddGridAction;
 using System;
 using LSS.GUI;
 using LSS.Data;

@@ -1,3 +1,4 @@
+global using AddLibraryGroupAction = AddLibGroupAction;
 [ByteTag(1)]
 public sealed class AddLibGroupAction : IEditCommand
 {

@@ -1,3 +1,4 @@
+global using AddLibraryAnimationAction = AddLibraryAnimAction;
 /// <summary>
 /// Undoable command that appends an animation to one library group.
 /// </summary>

@@ -1,3 +1,4 @@
+global using AddSceneStartStopCommand = AddSceneCommand;
 using LSS.GUI;
 using LSS.GUI.NewDesign.MainWindow;
 using LSS.GUI.NewDesign.Shell;

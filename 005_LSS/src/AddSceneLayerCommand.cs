@@ -1,3 +1,4 @@
+global using AddMultiSceneLayerCommand = AddSceneLayerCommand;
 using LSS.GUI.MultiScenes;
 
 public sealed partial class AddSceneLayerCommand : IEditCommand

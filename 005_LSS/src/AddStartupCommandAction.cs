@@ -1,3 +1,4 @@
+global using AddStartupCommand = AddStartupCommandAction;
 using LSS.GUI.NewDesign.MainWindow;
 
 public sealed partial class AddStartupCommandAction : CommandBase2

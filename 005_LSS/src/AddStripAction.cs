@@ -1,3 +1,4 @@
+global using AddStripCommand = AddStripAction;
 using LSS.GUI.MainWindow;
 using LSS.Music;
 using LSS.SystemUtils;

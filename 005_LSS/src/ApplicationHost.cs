@@ -1,3 +1,4 @@
+global using ApplicationController = ApplicationHost;
 using System;
 using System.Reflection;
 using System.Threading;
@@ -341,4 +342,14 @@ public sealed class ApplicationHost : ReactiveObject
     public SynchronizationContext SynchronizationContext { get => context2; set => context2 = value; }
     public TextureServerManager TextureServerManager => textureServerManager;
     public PerformanceProfiler PresenterTimingLogger => tscParam;
+
+    #region Names the ApplicationController callers use (joined from src/ApplicationController.cs)
+    public static readonly bool UseNewCommandPath = ExecuteImmediately;
+    public static bool IsBusy() => IsInitialized();
+    public static void SetBusy(bool busy) => SetInitialized(busy);
+    public void Initialize() => StartSubsystems();
+    public void Shutdown() => StopSubsystems();
+    public void InitializeTextureServers() => InitTextureServer();
+    public void ExecuteSimpleCommand(CommandBase2 command, bool forceRefresh) => ExecuteCommandAsync(command, forceRefresh);
+    #endregion
 }

@@ -1,3 +1,4 @@
+global using ArtNetController2 = ArtnetControl;
 using Avalonia.Collections;
 using LSS.Commands.Controls;
 using LSS.Data.Controls;

@@ -1,3 +1,4 @@
+global using BrightnessCommand = BrightnessAction;
 using FenbeRa.Xml;
 using System.Xml;
 

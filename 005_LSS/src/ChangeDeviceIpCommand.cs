@@ -1,3 +1,4 @@
+global using ChangeIpCommand = ChangeDeviceIpCommand;
 using System;
 using System.Linq;
 using System.Net;

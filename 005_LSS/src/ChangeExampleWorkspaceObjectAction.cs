@@ -1,3 +1,4 @@
+global using ChangeExampleObjectCommand = ChangeExampleWorkspaceObjectAction;
 using System.Xml.Serialization;
 
 public sealed class ChangeExampleWorkspaceObjectAction : CommandBase2

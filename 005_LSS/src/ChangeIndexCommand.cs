@@ -1,3 +1,4 @@
+global using SelectAnimPointAction = ChangeIndexCommand;
 using LSS.GUI;
 using FenbeRa.Xml;
 

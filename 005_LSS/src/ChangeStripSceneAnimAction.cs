@@ -1,3 +1,4 @@
+global using AnimationChange = ChangeStripSceneAnimAction;
 using System;
 using LSS.Data.Scenes.StripScene;
 using LSS.GUI;

@@ -1,3 +1,4 @@
+global using SaveSettingsAction = ChangesSavedNotice;
 using System;
 using System.Collections.Generic;
 using System.Xml;

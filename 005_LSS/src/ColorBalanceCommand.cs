@@ -1,3 +1,4 @@
+global using SetColorBalanceAction = ColorBalanceCommand;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 

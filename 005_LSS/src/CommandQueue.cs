@@ -1,3 +1,4 @@
+global using InsertExampleGroupCommand = InsertExampleGroupAction;
 using System;
 using System.Collections.Generic;
 using System.Linq;

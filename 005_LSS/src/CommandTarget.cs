@@ -1,3 +1,4 @@
+global using SelectAnimFrameAction = CommandTarget;
 using LSS;
 using LSS.GUI;
 using LSS.GUI.NewDesign;

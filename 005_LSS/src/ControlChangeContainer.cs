@@ -1,3 +1,4 @@
+global using DmxInputDevice = ControlChangeContainer;
 using System;
 using System.Collections.Generic;
 using Avalonia.Collections;

@@ -1,3 +1,5 @@
+global using MoveDmxItemCommand = MoveDmxItemAction;
+global using SetSpeedAction = SpeedCommand;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.GUI.Mapping;

@@ -1,3 +1,4 @@
+global using RemoveLibraryAnimationCommand = DeleteLibraryEntryAction;
 using FenbeRa.Xml;
 
 /// <summary>

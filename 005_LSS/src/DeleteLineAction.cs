@@ -1,3 +1,4 @@
+global using DeleteTimelineLineAction = DeleteLineAction;
 public sealed class DeleteLineAction : CommandBase2
 {
     private ShowSelection selection = ShowSelection.Empty;

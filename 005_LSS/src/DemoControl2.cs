@@ -1,3 +1,4 @@
+global using DemoListControl = DemoControl2;
 using System.Collections.Generic;
 using System.Xml;
 using Avalonia.Collections;

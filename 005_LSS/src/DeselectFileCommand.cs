@@ -1,3 +1,4 @@
+global using UnselectSdCardAction = DeselectFileCommand;
 using LSS.GUI;
 using LSS.GUI.SDCards;
 using Newtonsoft.Json;

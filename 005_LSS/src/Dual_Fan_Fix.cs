@@ -1,3 +1,4 @@
+global using FadeCommand = FadeDurationAction;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+global using ClearSelectionCommand = UnselectAllStripsAction;
+global using SceneIndexSelector = UnselectSceneAction;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,3 +1,4 @@
+global using ExampleDoubleNumberAction = ExampleNumberCommand;
 using LSS.GUI.Mapping;
 using LSS.DevExamples.GUI.Examples;
 

@@ -1,3 +1,4 @@
+global using SaveLibraryCommand = ExportLibraryFileAction;
 using FenbeRa.Xml;
 
 public class ExportLibraryFileAction : CommandBase2

@@ -1,3 +1,4 @@
+global using SetSdCardFileAction = FileAddressMapping;
 using FenbeRa.Xml;
 
 using ReactiveUI;

@@ -1,3 +1,5 @@
+global using MoveLibAnimAction = MoveAnimationsCommand;
+global using RemoveSelectionGroupAction = RemoveSelectionGroupCommand;
 using System;
 using System.Xml;
 using LSS.GUI;

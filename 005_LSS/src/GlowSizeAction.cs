@@ -1,3 +1,4 @@
+global using SetGlowSizeCommand = GlowSizeAction;
 using Avalonia.Collections;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+global using SceneIndexList = SelectSDCardSceneAction;
 using System.Collections.Generic;
 
 using Avalonia.Controls;

@@ -1,3 +1,4 @@
+global using SelectExampleGroupObjectCommand = GroupRefArgument;
 using System;
 
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using SetHotkeyAction = HotkeyCommand;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;
 using KeyboardUtils = FenbeRa.SystemUtils.KeyboardUtils;

@@ -1,3 +1,5 @@
+global using CommandBase2 = IEditCommand;
+global using EditAction = IEditCommand;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
 using System;
@@ -218,4 +220,25 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// Empty means not generated yet; see EnsureDescription.
 	/// </summary>
 	protected string description = "";
+
+	#region Names the CommandBase2 callers use (joined from src/CommandBase2.cs)
+
+	// Each default asks the IEditCommand member of the same role, so a command that overrides
+	// either name answers both kinds of caller.
+	public virtual bool MatchesParameter(int identifier, bool b) => TestOption(identifier, b);
+	public virtual bool MatchesParameter(int identifier, int i) => TestOption(identifier, i);
+	public virtual bool MatchesParameter(int identifier, double f) => TestOption(identifier, f);
+	public virtual bool MatchesParameter(int identifier, string s) => TestOption(identifier, s);
+	public virtual bool HasParameter(int identifier) => GetBooleanValue(identifier);
+	public virtual int GetParameterIndex(int identifier) => FindIndex(identifier);
+	public virtual double GetParameterValue(int identifier) => GetScale(identifier);
+	public virtual string GetParameterName(int identifier) => GetLabel(identifier);
+	public virtual bool IsObjectType(Type type) => IsOfType(type);
+	public virtual void Run(ActionContext visualEditor) => ExecuteOnce(visualEditor);
+	public virtual bool IsSameAs(IEditCommand prev) => CanMerge(prev);
+	public virtual bool CanBeAddedToContext(ActionContext context) => IsCreateAction(context);
+
+	protected string description5 { get => description; set => description = value; }
+
+	#endregion
 }

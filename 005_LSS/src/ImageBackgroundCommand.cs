@@ -1,3 +1,4 @@
+global using SetImagePathCommand = ImageBackgroundCommand;
 using LSS.GUI;
 using LSS.GUI.NewDesign;
 using LSS.GUI.NewDesign.Shell;

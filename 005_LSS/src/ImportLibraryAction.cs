@@ -1,3 +1,4 @@
+global using LibsLoader = ImportLibraryAction;
 using System.IO;
 using System.Xml;
 using LSS.GUI;

@@ -1,3 +1,4 @@
+global using SceneIndexShiftCommand = IncreaseSceneIndexes;
 using System.Collections.Generic;
 
 /// <summary>

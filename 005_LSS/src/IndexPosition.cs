@@ -1,3 +1,4 @@
+global using RemoveLibGroupEffect = IndexPosition;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;
 

@@ -1,3 +1,4 @@
+global using StripInsertPayload = InsertArtNetStripAction;
 using System;
 using LSS.ExceptionHandler;
 using System.Linq;

@@ -1,3 +1,4 @@
+global using InvertDirectionAction = InvertDirectionCommand;
 using System.Collections.Generic;
 using LSS.GUI.Mapping;
 using LSS.GUI.NewDesign.Shell;

@@ -1,3 +1,4 @@
+global using InvertYElementAction = InvertYAction;
 using System;
 
 

@@ -1,3 +1,4 @@
+global using KeyboardController = KeyboardCommandList;
 using System;
 using System.Collections.Generic;
 using System.Xml;

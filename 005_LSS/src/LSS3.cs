@@ -1,3 +1,4 @@
+global using InsertStripSegmentAction = InsertStripSegmentCommand;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,3 +1,4 @@
+global using StripScene2 = LedStripScene;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

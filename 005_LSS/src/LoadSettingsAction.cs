@@ -1,3 +1,4 @@
+global using StartupTask = LoadSettingsAction;
 using System;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using ActionContext = MainViewModel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -450,4 +451,21 @@ public sealed partial class MainViewModel : ReactiveObject
         get { return topPanelForVideoSceneWindowShown; }
         set { this.RaiseAndSetIfChanged(ref topPanelForVideoSceneWindowShown, value); }
     }
+
+    #region Names the ActionContext callers use (joined from src/ActionContext.cs)
+    public static int DefaultPreviewSize = 300;
+    public static int DefaultPreviewFps => DefaultPreviewRate;
+    public LSSWindow FindOpenedWindowByType(Type t) => FindOpenedWindowOfType(t);
+    public void AddOpenedWindow(LSSWindow lssw) => RegisterOpenedWindow(lssw);
+    public void RemoveOpenedWindow(LSSWindow lssw) => UnregisterOpenedWindow(lssw);
+    public void AddOpenedShellView(ShellView view) => RegisterShellView(view);
+    public void RemoveOpenedShellView(ShellView view) => UnregisterShellView(view);
+    public TimelineUC GetMainTimelineControl(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public void AddMainTimelineControl(Timeline timeline, TimelineUC tcu) => AddMainWindowTimeline(timeline, tcu);
+    public void RemoveMainTimelineControl(Timeline timeline) => RemoveMainWindowTimeline(timeline);
+    public TimelineUC2 GetTimelineControl2(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public void AddTimelineControl2(Timeline timeline, TimelineUC2 tcu) => SetNewDesignTimeline(timeline, tcu);
+    public void RemoveTimelineControl2(Timeline timeline) => RemoveNewDesignTimeline(timeline);
+    public void SetSelectedMeOutputs(IList<int> values) => SetMeOutputIndexes(values);
+    #endregion
 }

@@ -1,3 +1,5 @@
+global using AddPointCommand = InsertStripPointAction;
+global using ColorBalanceCopy = RemoveColorBalanceAction;
 using System;
 using System.Collections.Generic;
 using System.Linq;

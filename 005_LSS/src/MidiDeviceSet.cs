@@ -1,3 +1,4 @@
+global using MidiControlSet = MidiDeviceSet;
 using Avalonia.Collections;
 using FenbeRa.Xml;
 using ReactiveUI;

@@ -1,3 +1,4 @@
+global using MtcSynchronizer = MidiTimecodeSynchronizer;
 using System.Xml;
 using LSS.GUI.Timelines;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using MemoryPoolPlugin = MjpegMemoryPlugin;
 using System.Xml;
 using FenbeRa.Performance.Memory;
 using FenbeRa.SystemUtils.Plugins;

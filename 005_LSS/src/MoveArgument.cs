@@ -1,3 +1,4 @@
+global using MoveOutputCommand = MoveArgument;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 

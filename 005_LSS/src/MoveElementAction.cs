@@ -1,3 +1,4 @@
+global using MoveVideoElementCommand = MoveElementAction;
 using LSS.Data.Scenes.VideoScenes;
 using ReactiveUI;
 

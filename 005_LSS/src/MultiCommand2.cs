@@ -1,3 +1,4 @@
+global using CompositeCommand = MultiCommand2;
 using System;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+global using NewWorkspaceAction = NewWorkspaceCommand;
 using LSS.GUI.MainWindow;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;

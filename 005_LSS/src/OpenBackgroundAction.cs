@@ -1,3 +1,4 @@
+global using OpenCloseBackgroundAction = OpenBackgroundAction;
 using LSS.GUI.Mapping;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;

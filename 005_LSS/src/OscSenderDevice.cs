@@ -1,3 +1,4 @@
+global using OscSender = OscSenderDevice;
 using FenbeRa.Xml;
 using System.Collections.Generic;
 using System.Xml;

@@ -1,3 +1,4 @@
+global using PerformanceProfiler = PerformanceMonitor;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -1146,4 +1147,11 @@ public sealed class PerformanceMonitor
             rawSourceFpsSamples.Clear();
         }
     }
+
+    // Names the PerformanceProfiler callers use (joined from src/PerformanceProfiler.cs).
+    public void RecordPresenterExecution(string name, long elapsedUs) => RecordSeriesSample(name, elapsedUs);
+    public void RecordFrame() => RecordProcessInterval();
+    public void Draw(SKCanvas canvas, int width, int height) => DrawCharts(canvas, width, height);
+    // Both presenters call it so; the frame difference it passes is what RecordFrameDiff plots.
+    public void RecordFrameDelta(long diff) => RecordFrameDiff(diff);
 }

@@ -1,3 +1,4 @@
+global using SelectSdCardFileAction = RefreshItemCommand;
 using LSS.GUI.NewDesign.SDCards;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.SDCards;

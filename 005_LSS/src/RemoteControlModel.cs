@@ -1,3 +1,4 @@
+global using RemoteDevice = RemoteControlModel;
 using System.Collections.Generic;
 using System.Xml;
 using Avalonia.Controls;

@@ -1,3 +1,4 @@
+global using StripRemovePayload = RemoveArtNetStripAction;
 using System;
 
 using FenbeRa.SystemUtils;

@@ -1,3 +1,4 @@
+global using RemoveBankCommand = RemoveBankAction;
 using System;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.NewDesign.Shell.StatusBar;

@@ -1,3 +1,4 @@
+global using GroupObjectArgument = RemoveExampleGroupObjectCommand;
 public sealed class RemoveExampleGroupObjectCommand : CommandBase2
 {
     #region Constants and fields

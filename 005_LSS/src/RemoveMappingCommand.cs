@@ -1,3 +1,4 @@
+global using RemoveStripCommand = RemoveMappingCommand;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 

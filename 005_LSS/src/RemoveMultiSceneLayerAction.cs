@@ -1,3 +1,4 @@
+global using RemoveLayerAction = RemoveMultiSceneLayerAction;
 using LSS.GUI.NewDesign.Shell;
 using FenbeRa.SystemUtils.Log;
 using LSS.GUI.MultiScenes;

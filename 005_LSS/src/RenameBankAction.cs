@@ -1,3 +1,4 @@
+global using RenameBankCommand = RenameBankAction;
 using LSS.ExceptionHandler;
 using FenbeRa;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using RenameAnimationCommand = RenameLibAnimAction;
 using LSS;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;

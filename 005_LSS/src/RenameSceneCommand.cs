@@ -1,3 +1,4 @@
+global using SetMultiSceneNameAction = RenameSceneCommand;
 /// <summary>
 /// Undoable rename of the multi-scene being edited. RememberOrigValue must capture _origName before
 /// Execute, because undo writes it back.

@@ -1,3 +1,4 @@
+global using RenderLoop2 = RenderTask;
 using FenbeRa.Performance.FrameTrackers;
 using FenbeRa.SystemUtils;
 using System;
@@ -265,4 +266,7 @@ public sealed class RenderTask : PeriodicLoop
 
         return Now < _StopRenderingTillTime;
     }
+
+    // The name the RenderLoop2 callers use (joined from src/RenderLoop2.cs).
+    public void PauseRendering(int ms) => PostponeRender(ms);
 }

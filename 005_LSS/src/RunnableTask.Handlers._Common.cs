@@ -1,3 +1,4 @@
+global using UnselectStripCommand = DeselectStripAction;
 using LSS;
 using LSS.GUI;
 using LSS.GUI.Tools;

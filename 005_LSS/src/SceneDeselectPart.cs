@@ -1,3 +1,4 @@
+global using UnselectAllScenesAction = SceneDeselectPart;
 using Avalonia.Collections;
 using LSS.GUI.NewDesign.SDCards;
 using LSS.GUI.NewDesign.Shell;

@@ -1,3 +1,4 @@
+global using SelectEditorTool = SelectEditorAction;
 using System;
 
 using NMI = LSS.GUI.NewDesign.Mapping.MappingView;

@@ -1,3 +1,4 @@
+global using SelectLayerCommand = SelectLayerAction;
 using LSS.Data.Scenes.MultiScenes;
 using LSS.GUI.NewDesign.MultiSceneWindow;
 

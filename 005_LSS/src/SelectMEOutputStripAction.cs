@@ -1,3 +1,4 @@
+global using DeviceRemoveCommand = SelectMEOutputStripAction;
 using LSS.GUI;
 using FenbeRa;
 

@@ -1,3 +1,4 @@
+global using AddressArgument = SelectOutputsAction;
 using System.Collections.Generic;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using SelectSceneCommand = SelectSceneAction;
 using System.Collections.Generic;
 using System.Linq;
 

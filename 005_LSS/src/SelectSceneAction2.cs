@@ -1,3 +1,4 @@
+global using SelectSceneCommand2 = SelectSceneAction2;
 using ReactiveUI;
 
 #region GUI

@@ -1,3 +1,4 @@
+global using SceneSelector = SelectSceneAction3;
 using FenbeRa.Xml;
 using System.Xml;
 using LSS.GUI.MainWindow;

@@ -1,3 +1,4 @@
+global using SelectStripSegmentAction = SelectSegmentCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+global using ShowSelector = SelectShowAction;
 using LSS.Data;
 using FenbeRa.LEDNET3.FrameConstruct;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+global using SetTextAntialiasingAction = SetAntialiasingCommand;
 using DALDAREL.Data.Scenes.VideoScenes;
 using DALDAREL.Data.Scenes.VideoScenes.ImageGenerators;
 using System;

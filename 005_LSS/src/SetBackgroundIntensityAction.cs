@@ -1,3 +1,4 @@
+global using BackgroundIntensityCommand = SetBackgroundIntensityAction;
 using LSS.GUI.NewDesign;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;

@@ -1,3 +1,4 @@
+global using AddStripPointsCommand = SetBezierPointsCommand;
 using System;
 using System.Collections.Generic;
 using LSS.GUI.Mapping;

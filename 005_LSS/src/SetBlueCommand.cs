@@ -1,3 +1,4 @@
+global using SetBlueAction = SetBlueCommand;
 using System;
 
 [ByteMarker(1)]

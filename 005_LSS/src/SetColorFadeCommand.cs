@@ -1,3 +1,4 @@
+global using SetColorFadeAction2 = SetColorFadeCommand;
 using System;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Mapping;

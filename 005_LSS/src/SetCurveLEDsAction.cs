@@ -1,3 +1,4 @@
+global using SetLedCountAction = SetCurveLedsAction;
 using System.Collections.Generic;
 using Avalonia.Collections;
 using LSS.GUI.Mapping;

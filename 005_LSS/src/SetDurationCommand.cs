@@ -1,3 +1,4 @@
+global using SetIgDurationCommand = SetDurationCommand;
 using System;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;

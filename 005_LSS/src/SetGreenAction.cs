@@ -1,3 +1,4 @@
+global using GreenCommand = SetGreenAction;
 using System;
 
 public sealed partial class SetGreenAction : IEditCommand

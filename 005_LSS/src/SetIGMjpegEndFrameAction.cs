@@ -1,3 +1,4 @@
+global using SetEndFrameCommand = SetIGMjpegEndFrameAction;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.GUI.NewDesign.VideoSceneWindow;
 

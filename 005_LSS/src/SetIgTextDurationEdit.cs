@@ -1,3 +1,4 @@
+global using SetTextDurationAction = SetIgTextDurationEdit;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.GUI.NewDesign.Shell;

@@ -1,3 +1,4 @@
+global using SetMaxBrightnessEdit = SetMaxBrightnessAction;
 using System.Collections.Generic;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.NewDesign.Mapping;

@@ -1,3 +1,4 @@
+global using SetIgmJpegFilePathAction = SetMjpegFilePathAction;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.GUI;

@@ -1,3 +1,4 @@
+global using SetPreviewDensityCommand = SetPreviewDensityAction;
 using LSS;
 using FenbeRa;
 

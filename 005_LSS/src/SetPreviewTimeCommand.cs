@@ -1,3 +1,4 @@
+global using SetPreviewTimeEffect = SetPreviewTimeCommand;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;

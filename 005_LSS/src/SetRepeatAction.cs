@@ -1,3 +1,4 @@
+global using SetShowRepeatAction = SetRepeatAction;
 public sealed partial class SetRepeatAction : IEditCommand
 {
     private RepeatKind mRepeatMode;

@@ -1,3 +1,4 @@
+global using SetGrabAreaCommand = SetScreenGrabberRectAction;
 using LSS; using LSS.GUI; using LSS.GUI.NewDesign.Shell; using LSS.GUI.NewDesign.VideoSceneWindow;
 
 [ByteMarker( 1 )]

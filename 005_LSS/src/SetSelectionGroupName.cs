@@ -1,3 +1,4 @@
+global using SelectionGroupRenameCommand = SetSelectionGroupName;
 using LSS.GUI;
 using LSS.GUI.NewDesign.StripSceneWindow;
 using LSS.GUI.NewDesign.Shell;

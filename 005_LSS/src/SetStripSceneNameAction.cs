@@ -1,3 +1,4 @@
+global using RenameSceneCommand2 = SetStripSceneNameAction;
 using LSS.GUI.NewDesign.StripSceneWindow;
 
 public sealed class SetStripSceneNameAction : CommandBase2

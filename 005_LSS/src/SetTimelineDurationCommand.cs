@@ -1,3 +1,4 @@
+global using AdjustDurationCommand = SetTimelineDurationCommand;
 using System.Collections.Generic;
 using LSS.GUI.MainWindow;
 using LSS.GUI.NewDesign.MainWindow;

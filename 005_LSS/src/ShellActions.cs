@@ -1,3 +1,4 @@
+global using SelectGridCommand = SelectGridAction;
 using System.Collections.Generic;
 using System;
 using System.IO;

@@ -1,3 +1,4 @@
+global using MoveGroupDownCommand = ShowLibGroupAction;
 using LSS.ExceptionHandler;
 using LSS.GUI.NewDesign.Shell;
 

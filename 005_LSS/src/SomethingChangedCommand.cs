@@ -1,3 +1,4 @@
+global using DescriptionOnlyAction = SomethingChangedCommand;
 /// <summary>
 /// Marks an edit without changing any state: Execute does nothing and the description is just the
 /// stored change text.

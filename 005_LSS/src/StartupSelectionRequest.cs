@@ -1,3 +1,4 @@
+global using StartupCommandSelection = StartupSelectionRequest;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using StopShowAction2 = StopShowCommand;
 /// <summary>
 /// Control command whose TypeName is "PauseSelectedShow". It pauses the player and keeps no undo
 /// state, so Clear and Copy carry nothing.

@@ -1,3 +1,4 @@
+global using SetSceneDurationCommand = StripSceneDurationAction;
 using LSS.Data;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.NewDesign.StripSceneWindow;

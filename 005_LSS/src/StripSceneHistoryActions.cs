@@ -1,3 +1,4 @@
+global using SetStripTypeCommand = ChangeStripTypeAction;
 using LSS.GUI.NewDesign;
 using LSS.GUI.NewDesign.Mapping;
 using FenbeRa.LEDNET3;

@@ -1,3 +1,4 @@
+global using TaskMachine = TaskRunner;
 using System.Collections.Generic;
 using Avalonia.Collections;
 using FenbeRa.SystemUtils;

@@ -1,3 +1,4 @@
+global using TextureServerManager = TextureServerRegistry;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+global using SelectedBankIndexArg = SelectSDCardBankAction;
 using System.Collections.Generic;
 using System.Xml;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using AddTimelineMarkerCommand = TimelineMarkerAction;
 public sealed class TimelineMarkerAction : IEditCommand
 {
     private ShowSelection selection = ShowSelection.Empty;

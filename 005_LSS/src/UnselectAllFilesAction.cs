@@ -1,3 +1,4 @@
+global using BeginGroupCommand = UnselectAllFilesAction;
 using System;
 using Avalonia.Collections;
 using LSS.GUI.NewDesign.SDCards;

@@ -1,3 +1,4 @@
+global using UnselectSdCardShowAction = UnselectShowAction;
 using System;
 using System.ComponentModel;
 using LSS.GUI;

@@ -1,3 +1,4 @@
+global using AddVideoElementAction = AddLayerParameter;
 using ReactiveUI;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.GUI.NewDesign.Shell;

@@ -1,3 +1,4 @@
+global using SetTextColorAction = SetTextColorCommand;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,3 +1,4 @@
+global using ColorBalanceCollection = VideoColorBalanceEffect;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

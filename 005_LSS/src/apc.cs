@@ -1,3 +1,4 @@
+global using ObjectInsertArgument = InsertExampleAction;
 using System;
 using System.Xml;
 using LSS.GUI.MainWindow;
