@@ -1,3 +1,4 @@
+global using MusicSynchronizer = AudioSynchronizer;
 using LSS.Data;
 using LSS.GUI.Timelines;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using ColorCell = ColorFrame;
 using FenbeRa;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;

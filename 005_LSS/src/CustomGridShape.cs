@@ -1,7 +1,7 @@
 using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Media;
-using DALDAREL;
+using LSS;
 using FenbeRa.SystemUtils;
 using FenbeRa.Xml;
 using ReactiveUI;

@@ -1,3 +1,4 @@
+global using EffectBase = Effect;
 using Avalonia;
 using Avalonia.Collections;
 

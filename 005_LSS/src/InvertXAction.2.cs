@@ -1,4 +1,4 @@
-using DALDAREL.Data.Scenes.VideoScenes;
+using LSS.Data.Scenes.VideoScenes;
 using System;
 
 public sealed class InvertXAction : IEditCommand

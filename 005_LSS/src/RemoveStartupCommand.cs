@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.IO.Compression;
-using DALDAREL.GUI;
-using DALDAREL.GUI.Controls;
+using LSS.GUI;
+using LSS.GUI.Controls;
 
 
 using Avalonia.Controls;
-using DALDAREL.GUI.NewDesign.MainWindow;
-using DALDAREL.GUI.NewDesign.Shell;
+using LSS.GUI.NewDesign.MainWindow;
+using LSS.GUI.NewDesign.Shell;
 
 
 /// <summary>

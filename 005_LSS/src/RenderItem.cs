@@ -1,3 +1,4 @@
+global using CommandEntry2 = RenderItem;
 using LSS;
 using LSS.Commands;
 using System;

@@ -1,3 +1,4 @@
+global using Scene = SceneItem;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -1,3 +1,4 @@
+global using LedBezierCurve = Segment;
 using Avalonia.Media;
 using FenbeRa.Bezier;
 using FenbeRa.Xml;

@@ -1,6 +1,6 @@
 global using SetTextAntialiasingAction = SetAntialiasingCommand;
-using DALDAREL.Data.Scenes.VideoScenes;
-using DALDAREL.Data.Scenes.VideoScenes.ImageGenerators;
+using LSS.Data.Scenes.VideoScenes;
+using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using System;
 
 

@@ -1,6 +1,6 @@
 using FenbeRa.LEDNET3;
 using ReactiveUI;
-using DALDAREL.GUI.NewDesign.Mapping;
+using LSS.GUI.NewDesign.Mapping;
 
 // Change strip type.
 public sealed class SetStripTypeCommand : IEditCommand

@@ -1,3 +1,4 @@
+global using PointAddress = SortKey;
 using LSS; using LSS.GUI; using LSS.GUI.NewDesign.Shell; using LSS.GUI.NewDesign.VideoSceneWindow;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using PreviewContext = PositionValue;
 using System;
 using System.Xml;
 using Avalonia.Collections;

@@ -1,3 +1,4 @@
+global using ChannelMapping = ChannelSetup;
 global using SetHotkeyCommand = GroupHotkeyEdit;
 using System;
 using System.Collections.Generic;

@@ -16,14 +16,14 @@ using FenbeRa.SystemUtils;
 using FenbeRa.SystemUtils.Exceptions;
 using ReactiveUI;
 
-namespace DALDAREL.ExceptionHandler
+namespace LSS.ExceptionHandler
 {
         /// <summary>
         /// Collects logs, system details, exception text and, on Windows, a minidump into a
         /// timestamped crash folder. It zips part of that, uploads the zip and, on Windows, exits
         /// the process.
         /// </summary>
-        public sealed class DALDARELUnhandledExceptionHandler
+        public sealed class LSSUnhandledExceptionHandler
         {
                 static bool _bTestCrash = false;
                 static UnhandledExceptionHandler ueh = new UnhandledExceptionHandler();
@@ -42,6 +42,9 @@ namespace DALDAREL.ExceptionHandler
                         n = n == null ? "" : n;
                         Console.WriteLine(n);
                 }
+
+                // The name the AppStartup Main calls.
+                public static void RegisterHandlers() => RegisterExceptionHandlers();
 
                 /// <summary>
                 /// Configures unhandled exception logging and so on

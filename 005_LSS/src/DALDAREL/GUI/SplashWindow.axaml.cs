@@ -6,7 +6,7 @@ using Avalonia.Media.Immutable;
 using Avalonia.Layout;
 using Avalonia.Media.Imaging;
 
-namespace DALDAREL.GUI
+namespace LSS.GUI
 {
     public class SplashWindow : Window
     {

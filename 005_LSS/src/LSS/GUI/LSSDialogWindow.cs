@@ -1,3 +1,4 @@
+global using DALDARELDialogWindow = LSS.GUI.LSSDialogWindow;
 using System.Text.Json.Serialization;
 
 using Avalonia;

@@ -1,3 +1,4 @@
+global using DALDARELWindow = LSS.GUI.LSSWindow;
 using System.ComponentModel;
 
 using Avalonia;

@@ -3,10 +3,10 @@ using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using DALDAREL.Commands.Controls.MIDIs;
+using LSS.Commands.Controls.MIDIs;
 using FenbeRa.SystemUtils;
 
-namespace DALDAREL.GUI.Controls
+namespace LSS.GUI.Controls
 {
     /// <summary>
     /// Interaction logic for AddMIDINoteWindow.xaml

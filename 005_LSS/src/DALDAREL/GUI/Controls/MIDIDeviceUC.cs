@@ -5,14 +5,14 @@ using Avalonia.Interactivity;
 using Avalonia;
 using Avalonia.Controls.Primitives;
 using System.Collections.Generic;
-using DALDAREL.Data.Controls;
-using DALDAREL.Commands.Controls.MIDIs;
+using LSS.Data.Controls;
+using LSS.Commands.Controls.MIDIs;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 
 using System;
 
-namespace DALDAREL.GUI.Controls;
+namespace LSS.GUI.Controls;
 
 public partial class MIDIDeviceUC : ChildWidget
 {

@@ -1,20 +1,16 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using FenbeRa.SystemUtils;
-using DALDAREL.Backend;
 
-using DALDAREL.Commands;
+using LSS.Commands;
 using FenbeRa.GUIUtils;
-using DALDAREL.Commands.Controls.Lasers;
-using DALDAREL.Commands.Controls.MTCs;
-using DALDAREL.Data.Controls;
+using LSS.Commands.Controls.MTCs;
+using LSS.Data.Controls;
 
-using DALDAREL.GUI.Overrides;
 
 using System;
-using DALDAREL.Overrides;
 using Avalonia;
-namespace DALDAREL.GUI.Controls
+namespace LSS.GUI.Controls
 {
     public partial class MTCShowUC : ChildWidget
     {

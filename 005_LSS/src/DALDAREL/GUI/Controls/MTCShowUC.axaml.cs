@@ -2,16 +2,14 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using System;
-using DALDAREL.Commands.Controls.MTCs;
-using DALDAREL.Commands.Endpoints;
+using LSS.Commands.Controls.MTCs;
 using FenbeRa.SystemUtils;
-using DALDAREL.Data.Controls;
+using LSS.Data.Controls;
 using Avalonia.Controls.Chrome;
 using Avalonia.Controls.Shapes;
-using DALDAREL.GUI.WindowsSpecial;
 using FenbeRa.GUIUtils;
 
-namespace DALDAREL.GUI.Controls;
+namespace LSS.GUI.Controls;
 
 public partial class MTCShowUC : ChildWidget
 {

@@ -2,13 +2,11 @@ using System;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
-using DALDAREL.GUI.Calibrate;
-using DALDAREL.WorldEditor;
 using FenbeRa.Enums;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 
-namespace DALDAREL.GUI.Grids;
+namespace LSS.GUI.Grids;
 
 public partial class CustomGridUC : ChildWidget, IGridUC
 {

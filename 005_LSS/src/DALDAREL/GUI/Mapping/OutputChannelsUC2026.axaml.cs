@@ -1,4 +1,4 @@
-namespace DALDAREL.GUI.Mapping;
+namespace LSS.GUI.Mapping;
 
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -24,8 +24,6 @@ using static FenbeRa.GUIUtils.GUIUtils;
 using static NP.Utilities.StrUtils;
 using GUIUtils=FenbeRa.GUIUtils.GUIUtils;
 
-using DALDAREL.Hardware.LEDMonitor;
-using DALDAREL.GUI.NetworkIO;
 using Avalonia.Data;
 using System.Xml.Linq;
 

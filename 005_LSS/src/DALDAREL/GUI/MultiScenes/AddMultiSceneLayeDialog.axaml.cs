@@ -5,7 +5,7 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 
-namespace DALDAREL.GUI.MultiScenes;
+namespace LSS.GUI.MultiScenes;
 
 public partial class AddMultiSceneLayeDialog : Window
 {

@@ -10,7 +10,7 @@ using FenbeRa.SystemUtils;
 using ReactiveUI;
 
 
-namespace DALDAREL.GUI.SDCards;
+namespace LSS.GUI.SDCards;
 
 
 public partial class ExportingToFilesWindow : DALDARELWindow

@@ -8,7 +8,7 @@ using System;
 using FenbeRa.SystemUtils;
 using Avalonia.Input;
 
-namespace DALDAREL.GUI.SDCards
+namespace LSS.GUI.SDCards
 {
     public partial class SDCardDeviceUC : ChildWidget
     {

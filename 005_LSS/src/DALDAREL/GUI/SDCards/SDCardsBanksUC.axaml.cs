@@ -4,7 +4,7 @@ using FenbeRa.SystemUtils;
 
 #pragma warning disable CS1591
 
-namespace DALDAREL.GUI.SDCards;
+namespace LSS.GUI.SDCards;
 
 public partial class SDCardsBanksUC : DockWidget
 {

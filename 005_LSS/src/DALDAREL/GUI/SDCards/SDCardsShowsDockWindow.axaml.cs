@@ -1,6 +1,6 @@
 #pragma warning disable CS1591
 
-namespace DALDAREL.GUI.SDCards
+namespace LSS.GUI.SDCards
 {
     /// <summary>
     /// Dock window that hosts the shows panel.

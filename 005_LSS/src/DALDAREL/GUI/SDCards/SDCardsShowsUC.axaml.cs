@@ -2,12 +2,10 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DALDAREL.ChangeManagement;
 using FenbeRa.GUIUtils;
 
 using System.Collections.Generic;
-using DALDAREL.AppBackup;
-using DALDAREL.Data;
+using LSS.Data;
 using Avalonia.Media.Imaging;
 using System.Linq;
 using Avalonia.Interactivity;
@@ -16,7 +14,7 @@ using Avalonia.Input.Raw;
 using System.Text.Json;
 using FenbeRa.SystemUtils;
 
-namespace DALDAREL.GUI.SDCards;
+namespace LSS.GUI.SDCards;
 
 public partial class SDCardsShowsUC : DockWidget
 {

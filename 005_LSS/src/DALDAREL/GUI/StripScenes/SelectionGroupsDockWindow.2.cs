@@ -1,13 +1,8 @@
 using Avalonia.Layout;
-using DALDAREL.GUI.Sessions;
-using DALDAREL.GUI.Systems;
-using DALDAREL.GUI.UserControls;
-using DALDAREL.GUI.UserControls.ColorPicker;
-using DALDAREL.GUI.Util.StateHolding;
 using FenbeRa;
 using Spectra;
 
-namespace DALDAREL.GUI.StripScenes
+namespace LSS.GUI.StripScenes
 {
     public class SelectionGroupsDockWindow : ParentDockWindow
     {

@@ -1,9 +1,9 @@
 using NP.Ava.UniDock;
-using DALDAREL.GUI.StripScenes;
+using LSS.GUI.StripScenes;
 using Avalonia.Controls;
 using Avalonia;
 
-namespace DALDAREL.GUI.StripScenes;
+namespace LSS.GUI.StripScenes;
 
 public class SelectionGroupsDockWindow : ParentDockWindow
 {

@@ -14,11 +14,11 @@ using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using FenbeRa.GUIUtils;
-using DALDAREL.Data;
-using DALDAREL.GUI.Tools;
+using LSS.Data;
+using LSS.GUI.Tools;
 using FenbeRa.SystemUtils;
 
-namespace DALDAREL.GUI.StripScenes;
+namespace LSS.GUI.StripScenes;
 
 public partial class SelectionGroupsUC : DockWidget
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace DALDAREL.GUI.Timelines
+namespace LSS.GUI.Timelines
 {
     public interface IWavePlayer : IDisposable
     {

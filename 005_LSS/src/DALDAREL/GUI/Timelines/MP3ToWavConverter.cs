@@ -7,7 +7,7 @@ using MsBox.Avalonia.Enums;
 using System;
 using System.Threading.Tasks;
 
-namespace DALDAREL.GUI.Timelines
+namespace LSS.GUI.Timelines
 {
     public class MP3ToWavConverter
     {

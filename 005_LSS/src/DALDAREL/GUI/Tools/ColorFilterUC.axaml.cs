@@ -17,7 +17,7 @@ using FenbeRa.GUIUtils;
 using FenbeRa.Performance;
 using ReactiveUI;
 
-namespace DALDAREL.GUI.Tools
+namespace LSS.GUI.Tools
 {
     public partial class ColorFilterUC : ChildWidget
     {

@@ -8,12 +8,12 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using DALDAREL.Data.Scenes.VideoScenes;
+using LSS.Data.Scenes.VideoScenes;
 using FenbeRa.SystemUtils;
 using Avalonia.Markup.Xaml;
 using ReactiveUI;
 
-namespace DALDAREL.GUI.VideoScenes
+namespace LSS.GUI.VideoScenes
 {
     public partial class VideoElementListItemUC : ChildWidget
     {

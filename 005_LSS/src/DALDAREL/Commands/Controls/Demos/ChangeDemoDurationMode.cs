@@ -1,10 +1,9 @@
-using DALDAREL.Data.Controls;
-using DALDAREL.DataAcquisition;
-using DALDAREL.GUI;
-using DALDAREL.GUI.NewDesign.MainWindow;
-using DALDAREL.GUI.NewDesign.Shell;
+using LSS.Data.Controls;
+using LSS.GUI;
+using LSS.GUI.NewDesign.MainWindow;
+using LSS.GUI.NewDesign.Shell;
 
-namespace DALDAREL.Commands.Controls.Demos
+namespace LSS.Commands.Controls.Demos
 {
     /// <summary>
     /// Edit action that sets the duration mode of one demo; RANDOM is both the initial and the

@@ -1,8 +1,8 @@
-using DALDAREL.GUI;
-using DALDAREL.GUI.NewDesign.MainWindow;
-using DALDAREL.GUI.NewDesign.Shell;
+using LSS.GUI;
+using LSS.GUI.NewDesign.MainWindow;
+using LSS.GUI.NewDesign.Shell;
 
-namespace DALDAREL.Commands.Controls.Demos
+namespace LSS.Commands.Controls.Demos
 {
     /// <summary>
     /// Edit action that replaces the show selection of one demo by index.

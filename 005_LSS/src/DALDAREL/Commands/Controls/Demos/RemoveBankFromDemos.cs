@@ -1,12 +1,12 @@
-using DALDAREL.Data.Controls;
-using DALDAREL.GUI;
-using DALDAREL.GUI.NewDesign.MainWindow;
-using DALDAREL.GUI.NewDesign.Shell;
+using LSS.Data.Controls;
+using LSS.GUI;
+using LSS.GUI.NewDesign.MainWindow;
+using LSS.GUI.NewDesign.Shell;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace DALDAREL.Commands.Controls.Demos
+namespace LSS.Commands.Controls.Demos
 {
     /// <summary>
     /// Undoable action that removes one bank from every demo and renumbers the rest; InvExecute

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using SkiaSharp;
-using DALDAREL.GUI.MainWindow;
+using LSS.GUI.MainWindow;
 
-namespace DALDAREL.GUI.Timelines.Editor
+namespace LSS.GUI.Timelines.Editor
 {
     /// <summary>
     /// Base for timeline editing tools: no-op input handlers plus shared pixel/time conversion,
