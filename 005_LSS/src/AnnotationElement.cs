@@ -1,3 +1,4 @@
+global using PlotElement = AnnotationElement;
 using System;
 using System.Linq;
 using System.Xml;
@@ -299,4 +300,9 @@ public abstract class AnnotationElement : ReactiveObject, IPlugin, IXmlPersistab
 	protected PointF[] GridNodeArray = new PointF[0];
 
 	public abstract void OnUpdateGridSize();
+
+    // Names the PlotElement callers use (joined from src/PlotElement.cs).
+    public bool IsEqual(PlotElement b) => IsEquivalentTo(b);
+    public static float PixelsPerUnit() => GetGuiScale();
+    public bool TrySnapToGrid(ref float ptx, ref float pty, float radius) => TryToSnap(ref ptx, ref pty, radius);
 }

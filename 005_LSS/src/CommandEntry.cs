@@ -1,3 +1,4 @@
+global using StartupCommandModel = CommandEntry;
 using LSS.Control.BriefWindows.Multimon;
 using LSS.GUI.NewDesign.VideoSceneWindow.Keyboard;
 using FenbeRa.SystemUtils.Plugins;
@@ -140,4 +141,9 @@ public sealed class CommandEntry : ReactiveObject
         // past 2 and loading fails.
         return (n == 2);
     }
+
+    // Names the StartupCommandModel callers use (joined from src/StartupCommandModel.cs).
+    public StartupCommandModel Clone() => Duplicate();
+    public void Save(XmlSaveFile file, XmlElement element) => SaveXml(file, element);
+    public bool Load(XmlLoadFile file, XmlNode element) => LoadXml(file, element);
 }

@@ -1,3 +1,4 @@
+global using VideoElementRef = ElementAddress;
 using LSS.Data;
 using FenbeRa.Xml;
 using System.Xml;
@@ -113,4 +114,9 @@ public struct ElementAddress : IXmlPersistable
 
 	private SceneKey _sceneAddress;
 	private int _videoElementIndex;
+
+    // Names the VideoElementRef callers use (joined from src/VideoElementRef.cs).
+    public SceneAddress GetSceneAddress() => GetScene();
+    public void SetSceneAddress(SceneAddress SceneAddress) => SetScene(SceneAddress);
+    public int ComputeHashCode() => ComputeHash();
 }

@@ -1,3 +1,4 @@
+global using ExampleWorkspaceItem = ExampleWorkspaceObject;
 using System.Xml;
 using FenbeRa.Xml;
 using ReactiveUI;

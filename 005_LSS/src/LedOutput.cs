@@ -1,3 +1,4 @@
+global using EthernetOutput2 = LedOutput;
 using System;
 using System.Linq;
 using Avalonia.Collections;
@@ -386,4 +387,10 @@ public sealed class LedOutput : ReactiveObject
         return iterator >= 1;
     }
 
+    // Names the EthernetOutput2 callers use (joined from src/EthernetOutput2.cs).
+    public bool IsSameAs(EthernetOutput2 other) => MatchesSettings(other);
+    public void Reset() => ResetState();
+    public EthernetOutput2 Clone() => Duplicate();
+    public void SaveXml(XmlSaveFile file, XmlElement element) => SaveToXml(file, element);
+    public bool LoadXml(XmlLoadFile file, XmlNode node) => LoadFromXml(file, node);
 }

@@ -1,3 +1,4 @@
+global using StripCollection = LedStripCollection;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -266,4 +267,12 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     foreach ( var ledStrip in source.strips )
       strips.Add(ledStrip.DeepCopy());
   }
+
+    // Names the StripCollection callers use (joined from src/StripCollection.cs).
+    public LedStrip? GetStrip(int id) => GetLedStrip(id);
+    public int IndexOfStripId(int id) => IndexOfId(id);
+    public LedStrip? GetStripById(int id) => FindStripById(id);
+    public string ComputeFingerprint() => ComputeChecksum();
+    public int NextStripId() => NextFreeId();
+    public void SerializeStrips(System.IO.BinaryWriter writer) => WriteStrips(writer);
 }

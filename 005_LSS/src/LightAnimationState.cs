@@ -1,3 +1,4 @@
+global using LightEffectSettings = LightAnimationState;
 using ReactiveUI;
 using FenbeRa.Performance;
 
@@ -278,4 +279,7 @@ public sealed class LightAnimationState : ReactiveObject
         ret._rgb = _rgb;
         return ret;
     }
+
+    // Names the LightEffectSettings callers use (joined from src/LightEffectSettings.cs).
+    public LightEffectSettings Duplicate() => Clone();
 }

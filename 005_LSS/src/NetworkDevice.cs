@@ -1,3 +1,4 @@
+global using NetMapping = NetworkDevice;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -633,4 +634,23 @@ public sealed class NetworkDevice : ReactiveObject
     {
         return IPExtension.CompareTo(a.GetAddress(), IP);
     }
+
+    // Names the NetMapping callers use (joined from src/NetMapping.cs).
+    public DmxMapping DMX => DmxSection;
+    public void DisconnectOutput() => ReleaseDevice();
+    public void Stop() => RefreshDevice();
+    public DmxOutput? GetDmxOutput(StripRef mapping) => GetDmxItem(mapping);
+    public OutputStrip GetStripOutput(StripRef mapping) => GetStrip(mapping);
+    public StripRef FindTarget(ChannelMapping outputChannels) => FindAddressOf(outputChannels);
+    public StripRef FindTarget(OutputStrip ethernetStripChannels) => FindAddressOf(ethernetStripChannels);
+    public StripRef FindTarget(DmxOutput dmxStripChannels) => FindAddressOf(dmxStripChannels);
+    public ConnectableNode? FindMappingOfType(Type mappingType) => GetMappingOfType(mappingType);
+    public void DetachDevice() => DetachMappings();
+    public bool MatchesConfig(NetMapping other) => IsSameAs(other);
+    public void AttachDevice(EthernetDevice device) => AttachOutputDevice(device);
+    public void ReleaseMappings() => CloseMappings();
+    public void StopMappings() => PrepareMappings();
+    public void ResetAll() => ResetState();
+    public void SaveToXml(XmlSaveFile xmlSaveFile, XmlElement element) => SaveXml(xmlSaveFile, element);
+    public void LoadFromXml(XmlLoadFile xmlLoadFile, XmlNode element) => LoadXml(xmlLoadFile, element);
 }

@@ -1,3 +1,4 @@
+global using Show = ScenePreview;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -655,4 +656,10 @@ public class ScenePreview : ReactiveObject
         FRepeat = LNewValueRepeat;
         return loadedRequiredPropertiesCount >= 1;
     }
+
+    // Names the Show callers use (joined from src/Show.cs).
+    public Avalonia.Rect DefaultViewport(double a) => GetSceneRect(a);
+    public void UpdatePreviewSource() => EncodePreviewSource();
+    public void SaveShow(XmlSaveFile s, XmlElement node) => SaveXml(s, node);
+    public bool LoadShow(XmlLoadFile s, XmlNode node) => LoadXml(s, node);
 }

@@ -1,3 +1,4 @@
+global using FrameTransform = SessionState;
 using System.Collections.Generic;
 
 /// <summary>
@@ -88,4 +89,13 @@ public sealed class SessionState : IRequestHandler
             item.Close();
         }
     }
+
+    // Names the FrameTransform callers use (joined from src/FrameTransform.cs).
+    public long GetStartTime() => GetPosition();
+    public void SetStartTime(long startTime) => SetPosition(startTime);
+    public List<IPresenter> GetHandles() => GetViewWindows();
+    public List<BlendSample> GetMarkers() => GetPlaybackItems();
+    public StripCollection GetOwner() => GetStrips();
+    public SceneItem GetRenderItem() => GetAnimationStore();
+    public void CloseHandles() => CloseViewWindows();
 }

@@ -1,3 +1,4 @@
+global using ControlCommandSet = CommandBase;
 using FenbeRa;
 using FenbeRa.Xml;
 using ReactiveUI;
@@ -726,6 +727,14 @@ public abstract class CommandBase : ReactiveObject, IDisposable
     {
         return -1;
     }
+
+    // Names the ControlCommandSet callers use (joined from src/Datablock.Base.cs).
+    public void SaveXml(XmlSaveFile fs, XmlElement xElem) => SaveToXml(fs, xElem);
+    public void LoadXml(XmlLoadFile fs, XmlNode xNode) => LoadFromXml(fs, xNode);
+    public void ClearAll() => Clear2();
+    public void ReadCommands(ref List<RenderItem> blks, RenderState state) => ReadPayload(ref blks, state);
+    public void ReadCommands(ref List<RenderItem> blks, byte[] commandBuffer) => ReadPayload(ref blks, commandBuffer);
+    public IEditCommand? GetCommand(int index) => GetCommandAt(index);
 }
 
 public abstract class PluginNodeBase : ReactiveObject, FenbeRa.SystemUtils.Plugins.IPlugin

@@ -1,3 +1,4 @@
+global using FrameAddress = StripFrameKey;
 using System;
 using System.Xml;
 
@@ -158,4 +159,8 @@ public struct StripFrameKey : IXmlPersistable
         // The hash uses the same two fields as ==, so keys that compare equal also hash equally.
         return (this._stripId, this._frameIndex).GetHashCode();
     }
+
+    // Names the FrameAddress callers use (joined from src/FrameAddress.cs).
+    public string Describe() => ToDisplayString();
+    public int ComputeHash() => ComputeHashCode();
 }

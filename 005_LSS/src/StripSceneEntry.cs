@@ -1,3 +1,4 @@
+global using LibraryAnimation = StripSceneEntry;
 using FenbeRa;
 using LSS.GUI.Controls.ColorPicker;
 using Avalonia;

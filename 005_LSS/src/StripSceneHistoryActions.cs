@@ -1,3 +1,4 @@
+global using SceneAddress = SceneKey;
 global using SetStripTypeCommand = ChangeStripTypeAction;
 using LSS.GUI.NewDesign;
 using LSS.GUI.NewDesign.Mapping;
@@ -131,6 +132,10 @@ public struct SceneKey : IXmlPersistable
     public int LayerIndexValue;
     public bool BackgroundFlag;
     public bool ForegroundFlag;
+    // The field names the SceneAddress callers use (joined from src/SceneAddress.cs).
+    public int SceneSlot { get => SceneIndexValue; set => SceneIndexValue = value; }
+    public int BankSlot { get => BankIndexValue; set => BankIndexValue = value; }
+    public int LayerSlot { get => LayerIndexValue; set => LayerIndexValue = value; }
 
     public SceneKey()
     {

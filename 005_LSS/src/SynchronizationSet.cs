@@ -1,3 +1,4 @@
+global using ShowSynchronization = SynchronizationSet;
 using FenbeRa.SystemUtils;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
@@ -164,4 +165,9 @@ public sealed class SynchronizationSet : ReactiveObject
 
         return true;
     }
+
+    // Names the ShowSynchronization callers use (joined from src/ShowSynchronization.cs).
+    public ActiveSynchronizer FindSynchronizer(Type synchronizerType) => FindByType(synchronizerType);
+    public void Save(XmlSaveFile saveFile, XmlElement parentElement) => SaveSynchronizers(saveFile, parentElement);
+    public bool Load(XmlLoadFile loadFile, XmlNode parentNode) => LoadSynchronizers(loadFile, parentNode);
 }

@@ -1,3 +1,4 @@
+global using SelectionGroup = HotkeyStrip;
 using ReactiveUI;
 
 namespace LSS;
@@ -131,4 +132,9 @@ public sealed class HotkeyStrip : ReactiveUI.ReactiveObject {
             }
         }
     }
+
+    // Names the SelectionGroup callers use (joined from src/SelectionGroup.cs).
+    public bool HasSameStrips(SelectionGroup group) => HasSameStripIds(group);
+    public void Save(XmlSaveFile file, XmlElement element) => SaveToXml(file, element);
+    public void Load(XmlLoadFile file, XmlNode element) => LoadFromXml(file, element);
 }
