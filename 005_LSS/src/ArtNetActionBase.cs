@@ -1,3 +1,4 @@
+global using ArtNetStripAction = ArtNetActionBase;
 using LSS.ExceptionHandler;
 using FenbeRa.SystemUtils;
 using LSS.GUI.Mapping;

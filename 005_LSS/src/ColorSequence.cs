@@ -1,3 +1,4 @@
+global using PixelGroup = ColorSequence;
 using FenbeRa.Performance;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using MidiSpecialCommand = ControlBinding;
 using System.Collections.Generic;
 using System.Xml;
 using FenbeRa.Xml;

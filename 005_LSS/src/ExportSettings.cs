@@ -1,3 +1,4 @@
+global using SdCard = ExportSettings;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -350,4 +351,9 @@ public sealed partial class ExportSettings : ReactiveUI.ReactiveObject
     private SdCardFileEntry[] _files = CreateFileKeepers();
 
     #endregion
+
+    // Names the SdCard callers use (joined from src/SdCard.cs).
+    public void SetFile( int index, SdCardFile file ) => SetFileSlot(index, file);
+    public SdCard Clone() => Duplicate();
+    public void SyncDevices( MappingContext mapping ) => SyncDevicesToMapping(mapping);
 }

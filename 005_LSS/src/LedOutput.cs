@@ -391,6 +391,6 @@ public sealed class LedOutput : ReactiveObject
     public bool IsSameAs(EthernetOutput2 other) => MatchesSettings(other);
     public void Reset() => ResetState();
     public EthernetOutput2 Clone() => Duplicate();
-    public void SaveXml(XmlSaveFile file, XmlElement element) => SaveToXml(file, element);
-    public bool LoadXml(XmlLoadFile file, XmlNode node) => LoadFromXml(file, node);
+    public void SaveXml(XmlSaveFile file, System.Xml.XmlElement element) => SaveToXml(file, element);
+    public bool LoadXml(XmlLoadFile file, System.Xml.XmlNode node) => LoadFromXml(file, node);
 }

@@ -1,3 +1,4 @@
+global using MidiControlChange = MidiControlBinding;
 using System;
 using System.Linq;
 using System.Reflection;

@@ -1,3 +1,4 @@
+global using MappingContext = NetMappingManager;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -231,4 +232,10 @@ public sealed class NetMappingManager : ReactiveObject, IModule
     }
     return true;
   }
+
+    // Names the MappingContext callers use (joined from src/MappingContext.cs).
+    public static string DefaultName { get => ModuleName; set => ModuleName = value; }
+    public void ReplaceMappings(AvaloniaList<NetMapping> b) => ReplaceAll(b);
+    public void ReleaseMappings() => CloseMappings();
+    public bool MatchesMappings(MappingContext a) => HasSameMappings(a);
 }

@@ -1,3 +1,4 @@
+global using FrameSender = PacketBatcher;
 using System;
 using System.Collections.Generic;
 
@@ -127,4 +128,8 @@ internal sealed class PacketBatcher
 			firstPacket[4 + 2 * i + 1] = bytes[1];
 		}
 	}
+
+    // Names the FrameSender callers use (joined from src/FrameSender.cs).
+    public bool Start(byte width, byte height, byte endFrameInd) => Begin(width, height, endFrameInd);
+    public bool Push(byte[] frame) => Enqueue(frame);
 }

@@ -1,3 +1,4 @@
+global using PixelGroup2 = PointSeries;
 using LSS.ExceptionHandler;
 using System.Collections.Generic;
 
@@ -87,4 +88,8 @@ public sealed class PointSeries
         }
         return "1st.: " + _points[0].X.ToString("0.00") + ", " + _points[0].Y.ToString("0.00");
     }
+
+    // Names the PixelGroup2 callers use (joined from src/PixelGroup2.cs).
+    public bool IsLocked() => IsClosed();
+    public void SetLocked( bool aValue ) => SetClosed(aValue);
 }

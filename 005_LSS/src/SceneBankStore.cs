@@ -1,3 +1,4 @@
+global using BankCollection = SceneBankStore;
 using Avalonia.Collections;
 using LSS.Commands.Controls;
 using FenbeRa.FileUtils;
@@ -426,4 +427,10 @@ public sealed class SceneBankStore : ReactiveObject, IModule
 
         return false;
     }
+
+    // Names the BankCollection callers use (joined from src/BankCollection.cs).
+    public void AddSceneLocations(ref List<SceneAddress> values, int bankIndex) => CollectScenesInBank(ref values, bankIndex);
+    public bool ContainsBankName(string experimentName) => HasBankName(experimentName);
+    public void RemoveSceneFromBanks(int index) => ApplyToEachBank(index);
+    public string EnsureUniqueName(string name) => EnsureUniqueBankName(name);
 }

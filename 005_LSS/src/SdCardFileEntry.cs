@@ -1,3 +1,4 @@
+global using SdCardFile = SdCardFileEntry;
 using System;
 using System.Xml;
 using Avalonia.Media.Imaging;
@@ -170,4 +171,9 @@ public sealed class SdCardFileEntry : ReactiveObject
     }
 
     #endregion
+
+    // Names the SdCardFile callers use (joined from src/SdCardFile.cs).
+    public void Reset() => Clear();
+    public void SaveXml(XmlSaveFile saveFile, XmlElement element) => WriteXml(saveFile, element);
+    public void LoadXml(XmlLoadFile loadFile, XmlNode element) => ReadXml(loadFile, element);
 }

@@ -94,7 +94,7 @@ public sealed class SessionState : IRequestHandler
     public long GetStartTime() => GetPosition();
     public void SetStartTime(long startTime) => SetPosition(startTime);
     public List<IPresenter> GetHandles() => GetViewWindows();
-    public List<BlendSample> GetMarkers() => GetPlaybackItems();
+    public List<ThumbnailPair> GetMarkers() => GetPlaybackItems();
     public StripCollection GetOwner() => GetStrips();
     public SceneItem GetRenderItem() => GetAnimationStore();
     public void CloseHandles() => CloseViewWindows();

@@ -732,7 +732,7 @@ public abstract class CommandBase : ReactiveObject, IDisposable
     public void SaveXml(XmlSaveFile fs, XmlElement xElem) => SaveToXml(fs, xElem);
     public void LoadXml(XmlLoadFile fs, XmlNode xNode) => LoadFromXml(fs, xNode);
     public void ClearAll() => Clear2();
-    public void ReadCommands(ref List<RenderItem> blks, RenderState state) => ReadPayload(ref blks, state);
+    public void ReadCommands(ref List<RenderItem> blks, XmlPersistableObject state) => ReadPayload(ref blks, state);
     public void ReadCommands(ref List<RenderItem> blks, byte[] commandBuffer) => ReadPayload(ref blks, commandBuffer);
     public IEditCommand? GetCommand(int index) => GetCommandAt(index);
 }

@@ -1,3 +1,4 @@
+global using StripLayout = StripPath;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
@@ -347,6 +348,18 @@ public sealed class StripPath
 			}
 		}
 	}
+
+    // Names the StripLayout callers use (joined from src/StripLayout.cs).
+    public List<PixelGroup2> Entries() => GetRuns();
+    public int EntryCount() => GetRunCount();
+    public int TotalPointCount() => GetTotalPointCount();
+    public bool IsReversed() => IsWrapped();
+    public float Spacing() => GetScale();
+    public static bool AreEqual(StripLayout a, StripLayout b, bool comparePositions) => AreEquivalent(a, b, comparePositions);
+    public StripLayout ReduceToSinglePoints() => ExtractFirstPoints();
+    public void UpdateSegment(LedStrip strip, Segment segment) => ReplaceSegment(strip, segment);
+    public void LoadByDensity(LedStrip strip, float density) => SampleStrip(strip, density);
+    public void UpdateSegmentByDensity(LedStrip strip, Segment segment, float density) => ResampleSegment(strip, segment, density);
 }
 
 public sealed class ColorMapRenderer : RuleBase

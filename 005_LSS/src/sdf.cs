@@ -1,3 +1,4 @@
+global using MidiNote = MidiControlItem;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
