@@ -6,7 +6,7 @@ using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Avalonia.WebView;
 
-namespace DALDAREL.GUI;
+namespace LSS.GUI;
 public class ChatWindowViewModel: ViewModelBase
 {
     private string email;

@@ -10,7 +10,7 @@ using SkiaSharp;
 using System;
 using static System.Net.Mime.MediaTypeNames;
 
-namespace DALDAREL.GUI;
+namespace LSS.GUI;
 
 /// <summary>
 /// Base for panels drawn with SkiaSharp. Subclasses draw in OnRender, and Redraw or Draw schedules

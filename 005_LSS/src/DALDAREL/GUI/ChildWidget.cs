@@ -10,7 +10,7 @@ using Avalonia.Input;
 using FenbeRa.SystemUtils;
 
 
-namespace DALDAREL.GUI;
+namespace LSS.GUI;
 
 /// <summary>
 /// Base for docked panels bound to the main view model. Cleanup happens when the control leaves the

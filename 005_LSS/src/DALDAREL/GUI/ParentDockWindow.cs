@@ -17,7 +17,7 @@ using NP.Ava.UniDock;
 using NP.Concepts.Behaviors;
 using System.Runtime.InteropServices;
 
-namespace DALDAREL.GUI
+namespace LSS.GUI
 {
     /// <summary>
     /// Dock item that hosts a DockWidget and keeps its position in the dock tree as a path, so that

@@ -1,8 +1,8 @@
 using Avalonia.ReactiveUI;
-using DALDAREL.Commands.Controls;
+using LSS.Commands.Controls;
 using FenbeRa.SystemUtils;
 
-namespace DALDAREL.GUI.Commands
+namespace LSS.GUI.Commands
 {
     public partial class ActivateDemoUC : CommandUC
     {

@@ -10,7 +10,7 @@ using System.Reactive;
 using System.Threading.Tasks;
 using Avalonia.Data;
 using Avalonia.Interactivity;
-using DALDAREL.GUI.Mapping;
+using LSS.GUI.Mapping;
 using FenbeRa.Consts;
 using FenbeRa.DMX;
 using FenbeRa.DMX.LED;
@@ -19,7 +19,6 @@ using FenbeRa.GUIUtils;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
 using FenbeRa.Utils;
-using DALDAREL.GUI.Windows;
 using WELSAVIK;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
@@ -30,11 +29,11 @@ using LEDNET3 = FenbeRa.LEDNET3;
 using DMX = FenbeRa.DMX;
 using GUIUtils = FenbeRa.GUIUtils;
 using InputHelpers = FenbeRa.InputHelpers;
-using DALDAREL = FenbeRa.DMX.LED;
+using LSS = FenbeRa.DMX.LED;
 
 using FenbeRa;
 
-namespace DALDAREL.GUI.Mapping;
+namespace LSS.GUI.Mapping;
 /// <summary>
 /// Interaction logic for MappingUC.xaml
 /// </summary>

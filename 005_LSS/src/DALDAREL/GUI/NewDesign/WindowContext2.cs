@@ -1,11 +1,11 @@
 using System;
 using Avalonia.Media.Imaging;
-using DALDAREL.GUI;
+using LSS.GUI;
 using NP.Ava.UniDock;
-using DALDAREL.GUI.NewDesign;
-using DALDAREL.GUI.NewDesign.Timeline2;
+using LSS.GUI.NewDesign;
+using LSS.GUI.NewDesign.Timeline2;
 
-namespace DALDAREL.GUI.NewDesign
+namespace LSS.GUI.NewDesign
 {
     /// <summary>
     /// Holds window selection state. Each setter only stores its value and raises no change

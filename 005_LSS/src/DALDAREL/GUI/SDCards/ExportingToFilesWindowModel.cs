@@ -3,7 +3,7 @@ using System.Linq;
 using Avalonia.Collections;
 using ReactiveUI;
 
-namespace DALDAREL.GUI.SDCards;
+namespace LSS.GUI.SDCards;
 
 public class ExportingToFilesWindowModel : WindowModel
 {
