@@ -1,3 +1,4 @@
+global using CommandRequest = ChangePropertyAction;
 using System;
 using FenbeRa.Xml;
 using FenbeRa.SystemUtils;

@@ -1,3 +1,4 @@
+global using SelectVideoElementAction = ElementIndexOperand;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using LSS.Data.Scenes.VideoScenes;

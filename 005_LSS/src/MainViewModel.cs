@@ -455,6 +455,11 @@ public sealed partial class MainViewModel : ReactiveObject
     #region Names the ActionContext callers use (joined from src/ActionContext.cs)
     public static int DefaultPreviewSize = 300;
     public static int DefaultPreviewFps => DefaultPreviewRate;
+    public static bool DefaultIsMainTopBarsVisible = true;
+    public static bool DefaultEditMode = false;
+    public static bool DefaultIsEnabledMusicPreview = true;
+    public static bool DefaultPrioritizeTopLayers = false;
+    public void RaiseCurrentTimecodeChanged() => RaiseTimecodeChanged();
     public LSSWindow FindOpenedWindowByType(Type t) => FindOpenedWindowOfType(t);
     public void AddOpenedWindow(LSSWindow lssw) => RegisterOpenedWindow(lssw);
     public void RemoveOpenedWindow(LSSWindow lssw) => UnregisterOpenedWindow(lssw);

@@ -1,3 +1,4 @@
+global using MoveSelectionGroup = MoveGroupOperation;
 /// <summary>
 /// An undoable command that moves one selection group. fToIndex is an insertion position counted
 /// before the group is removed.

@@ -71,7 +71,7 @@ public sealed class MoveLineAction : IEditCommand
     /// Either UI design may be open; each present one is refreshed, and the new view only gets its
     /// preview time updated.
     /// </summary>
-    public override void RefreshAfterExecute(ActionContext context)
+    public override void ExecuteCore(ActionContext context)
     {
         LSS.GUI.MainWindow.MainWindow mainWindow = context.MainOpenedWindow;
         if (mainWindow != null)

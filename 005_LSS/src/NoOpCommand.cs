@@ -1,3 +1,4 @@
+global using NoOpAction = NoOpCommand;
 /// <summary>
 /// A command whose execute and inverse execute both do nothing. It can fill a command slot without
 /// any effect.

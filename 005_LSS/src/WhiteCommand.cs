@@ -1,3 +1,4 @@
+global using SetWhiteAction = WhiteCommand;
 /// <summary>
 /// Set white
 /// </summary>

@@ -1,3 +1,4 @@
+global using ObjectArgument = LSS.InsertExampleListItemAction;
 namespace LSS;
 
 /// <summary>

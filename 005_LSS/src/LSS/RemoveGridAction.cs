@@ -1,3 +1,4 @@
+global using RemoveGridAction = LSS.RemoveGridAction;
 namespace LSS;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using OscConfigAction = LSS4_NORVANIX_CALIBRATION.OscConfigNode;
 using System.Collections.Generic;
 using LSS.Data.Scenes.VideoScenes;
 

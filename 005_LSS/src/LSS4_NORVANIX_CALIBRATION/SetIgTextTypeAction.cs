@@ -1,3 +1,4 @@
+global using SetTextTypeCommand = LSS4_NORVANIX_CALIBRATION.SetIgTextTypeAction;
 using LSS.Data.Scenes;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
