@@ -1,3 +1,4 @@
+global using AppSettings = AppPaths2;
 using System;
 using System.Globalization;
 using System.IO;
@@ -393,4 +394,7 @@ public sealed class AppPaths2 : ReactiveObject
                 _HelpFile = settings.InnerText;
         }
     }
+
+    // Names the AppSettings callers use (joined from src/AppSettings.cs).
+    public void ResetToDefaults() => InitializeDefaults();
 }

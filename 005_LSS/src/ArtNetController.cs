@@ -1,3 +1,4 @@
+global using ArtNetMappingModel = ArtNetController;
 using System.Xml;
 using LSS.GUI.Mapping;
 using FenbeRa.SystemUtils;

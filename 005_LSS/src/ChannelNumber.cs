@@ -1,3 +1,4 @@
+global using ChannelAddress = ChannelNumber;
 using FenbeRa.Xml;
 using ReactiveUI;
 
@@ -95,4 +96,9 @@ public sealed class ChannelNumber : ReactiveObject
     {
         return !(a == b);
     }
+
+    // Names the ChannelAddress callers use (joined from src/ChannelAddress.cs).
+    public ChannelAddress Duplicate() => Copy();
+    public void SaveToXml(XmlSaveFile fileX, System.Xml.XmlElement nodeX) => SaveAttributes(fileX, nodeX);
+    public void LoadFromXml(XmlLoadFile fileX, System.Xml.XmlNode nodeX) => LoadAttributes(fileX, nodeX);
 }

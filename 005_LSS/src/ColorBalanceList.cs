@@ -1,3 +1,4 @@
+global using ColorBalanceSet = ColorBalanceList;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -149,4 +150,13 @@ public class ColorBalanceList : ReactiveObject
 
         return true;
     }
+
+    // Names the ColorBalanceSet callers use (joined from src/ColorBalanceSet.cs).
+    public void Deactivate() => Stop();
+    public bool ContainsItem( ColorBalancePreset aPreset ) => Contains(aPreset);
+    public int IndexOfItem( ColorBalancePreset aPreset ) => IndexOf(aPreset);
+    public void AddItem( ColorBalancePreset aPreset ) => Add(aPreset);
+    public void InsertItem( int aIndex, ColorBalancePreset aPreset ) => Insert(aIndex, aPreset);
+    public void RemoveItemAt( int aIndex ) => RemoveAt(aIndex);
+    public void RemoveItem( ColorBalancePreset aPreset ) => Remove(aPreset);
 }

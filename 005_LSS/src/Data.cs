@@ -1,3 +1,4 @@
+global using LayerCollection = LedSnapshot;
 using System;
 using System.Collections.Generic;
 using System.Linq;

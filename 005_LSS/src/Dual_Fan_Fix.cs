@@ -1,3 +1,4 @@
+global using MtcShowCollection = MtcShowGroup;
 global using FadeCommand = FadeDurationAction;
 using System;
 using System.Collections.Generic;
@@ -799,6 +800,9 @@ public sealed class MtcShowGroup : CommandBase
             mMTCShows.Add(sdata);
         }
     }
+
+    // Names the MtcShowCollection callers use (joined from src/MtcShowCollection.cs).
+    public void RenderShows(ref List<RenderItem> timestamp) => CollectRecords(ref timestamp);
 }
 /// <summary>
 /// A Command to indicate to enable show repeat or switch between clocks.

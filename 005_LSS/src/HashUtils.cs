@@ -1,3 +1,4 @@
+global using CrcHelper = HashUtils;
 using Avalonia;
 using Avalonia.Media;
 using FenbeRa.Performance;

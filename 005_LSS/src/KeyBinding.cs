@@ -1,3 +1,4 @@
+global using KeyboardCommand = KeyBinding;
 using Avalonia.Collections;
 using Avalonia.Input;
 using FenbeRa.Xml;
@@ -240,4 +241,10 @@ public sealed class KeyBinding : XmlPersistableObject
         // report false. Fields are written directly, so loading raises no notifications.
         return command != null;
     }
+
+    // Names the KeyboardCommand callers use (joined from src/KeyboardCommand.cs).
+    public void ResetDefaults() => Reset();
+    public KeyboardCommand CloneItem() => Clone();
+    public void SaveXml(XmlSaveFile file, System.Xml.XmlElement dataIe) => SaveXmlState(file, dataIe);
+    public bool LoadXml(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode rootIe) => __nd496c0d3b0269c6eaca56868(file, rootIe);
 }

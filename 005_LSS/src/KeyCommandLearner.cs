@@ -1,3 +1,4 @@
+global using KeyboardLearner = KeyCommandLearner;
 using Avalonia.Collections;
 using Avalonia.Input;
 using LSS.Commands.Controls.Keyboards;
@@ -206,4 +207,12 @@ public sealed class KeyCommandLearner : ActionListBase
         this.RaisePropertyChanged("IsLearning");
     }
     #endregion
+
+    // Names the KeyboardLearner callers use (joined from src/KeyboardLearner.cs).
+    public void OnActivated() => PrepareLearningKeys();
+    public void OnDeactivated() => SaveLearningKeys();
+    public void AppendLearnedCommands(ref List<IEditCommand> actionItems, long time) => ApplyDelta(ref actionItems, time);
+    public void SetLearningCommand(KeyboardCommand keyCommand) => StartLearning(keyCommand);
+    public void SetLearningCommands(IList<KeyboardCommand> keyCommands) => StartLearning(keyCommands);
+    public void ClearLearningCommands() => ClearLearning();
 }

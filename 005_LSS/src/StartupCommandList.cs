@@ -1,3 +1,4 @@
+global using StartupCommandCatalog = StartupCommandList;
 using System.Xml;
 using Avalonia.Collections;
 using LSS.Commands.Controls;
@@ -133,4 +134,7 @@ public sealed class StartupCommandList : ReactiveObject, IModule
     {
         return mCommands.IndexOf(cmd);
     }
+
+    // Names the StartupCommandCatalog callers use (joined from src/StartupCommandCatalog.cs).
+    public void ExecuteStartupCommands() => ExecuteEnabledCommands();
 }

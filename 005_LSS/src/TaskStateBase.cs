@@ -1,3 +1,4 @@
+global using RunnableTask = TaskStateBase;
 using System;
 using System.Linq;
 using System.Xml;
@@ -195,4 +196,9 @@ public abstract class TaskStateBase : ReactiveObject
         if (!lines.Contains(warning))
             AppendWarning(warning);
     }
+
+    // Names the RunnableTask callers use (joined from src/Uni.Display.cs).
+    public bool TryStart(ActionContext exec) => CanStart(exec);
+    public virtual void SaveXml(XmlSaveFile fs, XmlElement xElem) => WriteXml(fs, xElem);
+    public virtual bool LoadXml(XmlLoadFile fs, XmlNode xNode) => ReadXml(fs, xNode);
 }

@@ -1,3 +1,4 @@
+global using ExampleGroup = WorkspaceExample;
 using System;
 using System.Xml;
 using Avalonia.Collections;

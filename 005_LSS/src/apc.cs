@@ -1,3 +1,4 @@
+global using ArtnetAddress = ArtNetAddress;
 global using ObjectInsertArgument = InsertExampleAction;
 using System;
 using System.Xml;
@@ -410,6 +411,10 @@ public sealed class ArtNetAddress:ReactiveUI.ReactiveObject
 		XmlUtils.GetInt32Attribute(parent, "Universe", 0, ushort.MaxValue, out m_universe);
 	}
 #endregion
+
+    // Names the ArtnetAddress callers use (joined from src/ArtnetAddress.cs).
+    public void ResetValues() => Reset();
+    public int ToCombinedValue() => ToPackedValue();
 };
 
 /// <summary>
