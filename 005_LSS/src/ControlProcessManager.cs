@@ -1,3 +1,4 @@
+global using ControlProcessScheduler = ControlProcessManager;
 using System;
 using System.Reflection;
 using System.Collections.Generic;

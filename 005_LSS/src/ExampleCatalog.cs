@@ -1,3 +1,4 @@
+global using ExampleCollection = ExampleCatalog;
 using System.Xml;
 using Avalonia.Collections;
 using FenbeRa.Xml;

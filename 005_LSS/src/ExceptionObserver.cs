@@ -1,3 +1,4 @@
+global using ObservableExceptionHandler = ExceptionObserver;
 using System;
 using System.Diagnostics;
 using System.Reactive.Concurrency;

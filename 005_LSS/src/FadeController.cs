@@ -1,3 +1,4 @@
+global using FadeCalculator = FadeController;
 /// <summary>
 /// Fade envelope in milliseconds: fade in, hold, then fade out.
 /// </summary>

@@ -1,3 +1,4 @@
+global using LayersScene = LayersViewModel;
 using System;
 using LSS.Data;
 using LSS.Data.Scenes.MultiScenes;

@@ -1,3 +1,4 @@
+global using MappingPresenter = NetMappingPresenter;
 using System.Collections.Generic;
 using FenbeRa.SystemUtils;
 using System.Threading.Tasks;

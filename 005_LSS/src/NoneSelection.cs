@@ -1,3 +1,4 @@
+global using NoneSelectionOption = NoneSelection;
 #nullable disable
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using FrameTimeStatistics = PerformanceTracker;
 using FenbeRa.SystemUtils;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+global using NamedItem = ReadableDescriptor;
 [ByteMarker(1)]
 [ByteTag(0)]
 public class ReadableDescriptor

@@ -1,3 +1,4 @@
+global using VariantValue = TypedValue;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,3 +1,4 @@
+global using RangeParameter = ValueRangeMapping;
 using System.Collections.Generic;
 using System.Drawing;
 
