@@ -63,6 +63,14 @@ public sealed class TaskRunner : PeriodicLoop
 		_tasks.Add(task);
 	}
 
+	// The names the task machine's callers queue a task by; each one is EnqueueTask.
+	public void Add(TaskStateBase task) => EnqueueTask(task);
+	public void AddTask(TaskStateBase task) => EnqueueTask(task);
+	public void Enqueue(TaskStateBase task) => EnqueueTask(task);
+	public void Put(TaskStateBase task) => EnqueueTask(task);
+	public void RunTask(TaskStateBase task) => EnqueueTask(task);
+	public void scheduleTask(TaskStateBase task) => EnqueueTask(task);
+
 	//---------------------------------------- Internals
 
 	AvaloniaList<TaskStateBase> _tasks = new AvaloniaList<TaskStateBase>();

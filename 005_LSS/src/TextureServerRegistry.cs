@@ -229,6 +229,12 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
         return receiver.TryCopyFrameToBuffer(buffer, bufferWidth, bufferHeight, frameToken, out width, out height);
     }
 
+    // The names the presenters and image generators call these by (TextureServerManager callers).
+    public bool TryCopyPreview(string serverKey, byte[] buffer, int bufferWidth, int bufferHeight, long frameToken, out int width, out int height) => TryWriteFrame(serverKey, buffer, bufferWidth, bufferHeight, frameToken, out width, out height);
+    public bool ReadPreview(string serverKey, byte[] buffer, int bufferWidth, int bufferHeight, long frameToken, out int width, out int height) => TryWriteFrame(serverKey, buffer, bufferWidth, bufferHeight, frameToken, out width, out height);
+    public void RequestTextureServer(string serverKey) => Retain(serverKey);
+    public void ReleaseTextureServer(string serverKey) => Release(serverKey);
+
     public void Retain(string serverKey)
     {
         if (string.IsNullOrWhiteSpace(serverKey))
