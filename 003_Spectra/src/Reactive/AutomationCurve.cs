@@ -70,7 +70,7 @@ public sealed class AutomationCurve
         var nextIndex = ~exactIndex;
         var left = _keyframes[nextIndex - 1];
         var right = _keyframes[nextIndex];
-        if (Interpolation == AutomationInterpolation.Hold)
+        if (Interpolation == AutomationInterpolation.Step)
         {
             return left.Value;
         }

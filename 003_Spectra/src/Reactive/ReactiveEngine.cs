@@ -310,7 +310,7 @@ public sealed class ReactiveEngine
         ReactiveHoldRule hold,
         ReactiveSignalFrame frame)
     {
-        if (hold.Unit == ReactiveHoldUnit.Seconds)
+        if (hold.Unit == ReactiveHoldUnit.Time)
         {
             return TimeSpan.FromSeconds(hold.Duration).Ticks;
         }

@@ -167,8 +167,8 @@ internal sealed class AudioFeatureExtractor
             stereoBalance,
             _clock,
             events.ToArray(),
-            smoothedFrequencyBandEnergy,
             frequencyBandPeakSquared,
+            smoothedFrequencyBandEnergy,
             dominantFrequencyBand,
             dominantFrequencyBandConfidence);
     }
@@ -359,7 +359,7 @@ internal sealed class AudioFeatureExtractor
             return;
         _signalPresent = present;
         events.Add(NewEvent(
-            present ? AudioAnalysisEventType.SignalAcquired : AudioAnalysisEventType.SignalLost,
+            present ? AudioAnalysisEventType.SignalStarted : AudioAnalysisEventType.SignalStopped,
             timestamp,
             rms,
             1.0,
@@ -503,7 +503,7 @@ internal sealed class AudioFeatureExtractor
             60.0 / beatDurationSeconds,
             phase,
             beatIndex,
-            barIndex: -1,
+            BarIndex: -1,
             confidence,
             _clockAnchorTimestamp,
             phaseCorrected);

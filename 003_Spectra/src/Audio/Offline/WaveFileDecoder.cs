@@ -158,7 +158,7 @@ internal static class WaveFileDecoder
         return new DecodedWaveFile(
             checked((int)sampleRate),
             channels,
-            formatTag == IeeeFloatFormat ? AudioSampleEncoding.Float : AudioSampleEncoding.SignedInteger,
+            formatTag == IeeeFloatFormat ? AudioSampleEncoding.Float32 : AudioSampleEncoding.PcmInteger,
             bitsPerSample,
             samples);
     }

@@ -156,8 +156,8 @@ internal sealed class WasapiCaptureBackend : IAudioCaptureBackend, IDisposable
 				_standardFormat.SampleRate,
 				_standardFormat.Channels,
 				_standardFormat.Encoding == WaveFormatEncoding.IeeeFloat
-					? AudioSampleEncoding.IeeeFloat
-					: AudioSampleEncoding.Pcm,
+					? AudioSampleEncoding.Float32
+					: AudioSampleEncoding.PcmInteger,
 				_standardFormat.BitsPerSample,
 				endpointBufferDuration,
 				TimeSpan.FromTicks(_audioClient.DefaultDevicePeriod),

@@ -56,6 +56,63 @@ internal sealed class CoreAudioCaptureBackend : IAudioCaptureBackend
 
         return devices;
     }
+    /// <summary>
+    /// Creates the native capture session for a device listed by GetAvailableInputs. Capture does
+    /// not run until Start; a failed open leaves no handle behind.
+    /// </summary>
+    public AudioStartResult Open(AudioInputSelection selection, AudioSamplesAvailable samplesAvailable, Action<string> captureError)
+    {
+        EnsureMacOS();
+        if (_handle != nint.Zero)
+            return AudioStartResult.Failure("A Core Audio stream is already open.");
+        if (!selection.DeviceId.StartsWith(DevicePrefix, StringComparison.Ordinal))
+            return AudioStartResult.Failure($"'{selection.DeviceId}' is not a Core Audio device ID.");
+
+        // The callbacks are kept in fields before the native side sees them, so the GC cannot
+        // collect them while capture runs.
+        _nativeSamplesCallback = OnNativeSamples;
+        _nativeErrorCallback = OnNativeError;
+        var handle = CoreAudioNative.spectra_audio_capture_create(
+            selection.DeviceId[DevicePrefix.Length..],
+            selection.RequestedSampleRate ?? 0,
+            _nativeSamplesCallback,
+            _nativeErrorCallback,
+            out var sampleRate,
+            out var channelCount,
+            out var bufferFrameCount,
+            out var latencyFrames,
+            out var openStatus);
+        string? error = null;
+        if (handle == nint.Zero || openStatus != 0)
+            error = $"Core Audio could not open the device (OSStatus {openStatus}).";
+        else if (sampleRate <= 0 || channelCount <= 0 || bufferFrameCount <= 0)
+            error = "Core Audio reported an unusable stream format.";
+        else if (selection.RequestedSampleRate is not null && selection.RequestedSampleRate.Value != sampleRate)
+            error = $"The selected device runs at {sampleRate} Hz, not the requested {selection.RequestedSampleRate.Value} Hz.";
+        else if (selection.Channels.FirstOrDefault(channel => channel.ChannelIndex >= channelCount) is { } missing)
+            error = $"Selected channel {missing.ChannelIndex} does not exist on the {channelCount}-channel Core Audio device.";
+        if (error is not null)
+        {
+            if (handle != nint.Zero) CoreAudioNative.spectra_audio_capture_destroy(handle);
+            ClearManagedState();
+            return AudioStartResult.Failure(error);
+        }
+
+        _samplesAvailable = samplesAvailable;
+        _captureError = captureError;
+        _effectiveChannelCount = channelCount;
+        // One device buffer of interleaved floats; the callback copies into it without allocating.
+        _managedBuffer = new float[checked(bufferFrameCount * channelCount)];
+        _handle = handle;
+        return AudioStartResult.Success(new AudioCaptureFormat(
+            sampleRate,
+            channelCount,
+            AudioSampleEncoding.Float32,
+            32,
+            TimeSpan.FromSeconds((double)bufferFrameCount / sampleRate),
+            TimeSpan.FromSeconds((double)bufferFrameCount / sampleRate),
+            TimeSpan.FromSeconds((double)Math.Max(0, latencyFrames) / sampleRate)));
+    }
     public void Start()
     {
         if (_handle == nint.Zero)

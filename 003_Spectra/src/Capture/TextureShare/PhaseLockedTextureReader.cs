@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Spectra.Internal;
+using FenbeRa.SystemUtils;
 
 namespace Spectra.Capture.TextureShare;
 
@@ -2159,7 +2159,7 @@ internal sealed class PhaseLockedTextureReader : IPhaseLockedTextureReader, IDis
             frame.CapturedTimestamp,
             start,
             end,
-            isFresh: true,
+            isPhaseLocked: true,
             frame.FrameNumberSource,
             TextureFrameStatus.Available);
     }

@@ -315,7 +315,7 @@ internal static class SpoutClientBridge
         {
             // Only the GPU mode passes the current buffer count from TextureShare to the native
             // cache. Every other mode goes through the managed scaler.
-            if (mode == TextureShareProcessingMode.GpuOptimized)
+            if (mode == TextureShareProcessingMode.Gpu)
             {
                 return spout_receiver_copy_frame_rgba_downscaled_gpu_handle_native(
                     handle,
@@ -658,6 +658,21 @@ internal static class SpoutClientBridge
                 output[targetOffset + 2] = source[sourceOffset + 2];
                 output[targetOffset + 3] = source[sourceOffset + 3];
             }
+        }
+    }
+
+    /// <summary>
+    /// Drops the native GPU frame cache of one receiver and the shared CPU scaling buffers, so a
+    /// processing-mode switch never reads frames kept for the other mode.
+    /// </summary>
+    internal static void ClearProcessingBuffers(nint handle)
+    {
+        if (handle == nint.Zero) return;
+        lock (s_receiverLock)
+        {
+            s_fallbackSourceBuf = Array.Empty<byte>();
+            s_fallbackOutputBuf = Array.Empty<byte>();
+            spout_receiver_clear_gpu_frame_cache_handle_native(handle);
         }
     }
 

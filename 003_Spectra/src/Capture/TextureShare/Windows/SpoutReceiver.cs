@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Spectra.Capture.TextureShare;
-using Spectra.Internal;
+using FenbeRa.SystemUtils;
 
 namespace Spectra.Capture.TextureShare.Windows;
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Threading;
 
-using Spectra.Internal;
+using FenbeRa.SystemUtils;
 
 namespace Spectra.Capture.TextureShare.macOS;
 
