@@ -81,6 +81,46 @@ internal static class SpectraAudioFixture
             writer.Write((short)Math.Round(Math.Clamp(sample, -1f, 1f) * 32767));
     }
 
+    /// <summary>
+    /// Writes a WAVE file from raw sample bytes; an odd-sized LIST chunk can be put before the data
+    /// to check the chunk padding.
+    /// </summary>
+    public static void WriteRawWav(string path, ushort formatTag, short channels, short bitsPerSample, byte[] data, bool oddChunkFirst = false)
+    {
+        using var writer = new BinaryWriter(File.Create(path));
+        var blockAlign = (short)(channels * bitsPerSample / 8);
+        writer.Write("RIFF"u8.ToArray());
+        writer.Write(0);
+        writer.Write("WAVEfmt "u8.ToArray());
+        writer.Write(16);
+        writer.Write(formatTag);
+        writer.Write(channels);
+        writer.Write(SampleRate);
+        writer.Write(SampleRate * blockAlign);
+        writer.Write(blockAlign);
+        writer.Write(bitsPerSample);
+        if (oddChunkFirst)
+        {
+            writer.Write("LIST"u8.ToArray());
+            writer.Write(3);
+            writer.Write(new byte[] { 1, 2, 3, 0 });
+        }
+        writer.Write("data"u8.ToArray());
+        writer.Write(data.Length);
+        writer.Write(data);
+        if (data.Length % 2 == 1)
+            writer.Write((byte)0);
+    }
+
+    /// <summary>The same sample bytes repeated for <paramref name="frames"/> frames.</summary>
+    public static byte[] Repeat(byte[] frame, int frames)
+    {
+        var data = new byte[frame.Length * frames];
+        for (var i = 0; i < frames; i++)
+            frame.CopyTo(data, i * frame.Length);
+        return data;
+    }
+
     public static string TempPath(string name) =>
         Path.Combine(Path.GetTempPath(), "lss4-spectra-" + Guid.NewGuid().ToString("N") + "-" + name);
 }
