@@ -5,7 +5,11 @@ using FenbeRa.SystemUtils;
 namespace FenbeRa.Performance;
 
 
-public interface ICaller { }
+public interface ICaller
+{
+    /// <summary>AvoidMultipleCalling runs a queued method only for the callers of highest Weight.</summary>
+    int Weight => 0;
+}
 
 public sealed class EmptyCaller : ICaller {}
 

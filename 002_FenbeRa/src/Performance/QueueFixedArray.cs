@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using FenbeRa.Mathematics;
+using FenbeRa.SystemUtils;
 
 namespace FenbeRa.Performance
 {
@@ -51,7 +52,7 @@ namespace FenbeRa.Performance
 
         public IEnumerator<T> GetEnumerator()
         {
-            return new QueueFixedArrayEnumerator<T>(_array, _count);
+            return new ArrayEnumerator<T>(_array, _count);
         }
 
         IEnumerator IEnumerable.GetEnumerator()

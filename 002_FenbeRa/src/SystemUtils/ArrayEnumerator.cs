@@ -5,8 +5,7 @@ using System.Collections.Generic;
 namespace FenbeRa.SystemUtils;
 
 /// <summary>
-/// Enumerates the first count items of an array. Unlike the usual pattern, a positive count starts
-/// the index at 0 rather than -1, so the first MoveNext skips item 0.
+/// Enumerates the first count items of an array.
 /// </summary>
 internal sealed class ArrayEnumerator<T> : IEnumerator<T>
 {
@@ -18,10 +17,6 @@ internal sealed class ArrayEnumerator<T> : IEnumerator<T>
     {
         _items = items;
         _count = count;
-        if (count > 0)
-        {
-            _index = 0;
-        }
     }
 
     public T Current

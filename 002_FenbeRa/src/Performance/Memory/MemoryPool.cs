@@ -41,6 +41,25 @@ namespace FenbeRa.Performance.Memory
             m_freeingTime = time;
         }
 
+        /// <summary>
+        /// The handler's name for the used flag; unlocking stamps the freeing time that the
+        /// handler's expiry reads as TimeLastUnlocked.
+        /// </summary>
+        public bool Locked
+        {
+            get => m_isUsed;
+            set
+            {
+                m_isUsed = value;
+                if (!value)
+                    m_freeingTime = MiscSystemUtils.CurrentTimeMs;
+            }
+        }
+
+        public long TimeLocked { get; set; }
+
+        public long TimeLastUnlocked => m_freeingTime;
+
         public void Resize(int bytes)
         {
             m_buffer = new byte[bytes];
