@@ -261,8 +261,8 @@ namespace FenbeRa.Bezier
             // Main is set while the handles are still zero, so moving it leaves them at the new
             // main point; they are then replaced completely below.
             result.Main = new(x2, y2);
-            result.Left = MathUtils.GetNormalizedVector(new(x2 - x1, y2 - y1));
-            result.Right = MathUtils.GetNormalizedVector(new(x3 - x2, y3 - y2));
+            result.Left = MathUtils.GetNormalizedVector(new PointF(x2 - x1, y2 - y1));
+            result.Right = MathUtils.GetNormalizedVector(new PointF(x3 - x2, y3 - y2));
             // Handles sit one unit from the point. Left goes along the incoming direction and
             // Right against the outgoing one, so on a smooth curve both lie on the same side.
             result.Left = new(result.Main.X + result.Left.X, result.Main.Y + result.Left.Y);
@@ -277,8 +277,8 @@ namespace FenbeRa.Bezier
             result.Main = new((p2.Main.X - p1.Main.X) * t + p1.Main.X, (p2.Main.Y - p1.Main.Y) * t + p1.Main.Y);
             // Left gets the direction p1 to p2 and Right the opposite one, each one unit from the
             // point; identical main points give a zero-length direction.
-            result.Left = MathUtils.GetNormalizedVector(new(p2.Main.X - p1.Main.X, p2.Main.Y - p1.Main.Y));
-            result.Right = MathUtils.GetNormalizedVector(new(p1.Main.X - p2.Main.X, p1.Main.Y - p2.Main.Y));
+            result.Left = MathUtils.GetNormalizedVector(new PointF(p2.Main.X - p1.Main.X, p2.Main.Y - p1.Main.Y));
+            result.Right = MathUtils.GetNormalizedVector(new PointF(p1.Main.X - p2.Main.X, p1.Main.Y - p2.Main.Y));
             result.Left = new(result.Main.X + result.Left.X, result.Main.Y + result.Left.Y);
             result.Right = new(result.Main.X + result.Right.X, result.Main.Y + result.Right.Y);
 

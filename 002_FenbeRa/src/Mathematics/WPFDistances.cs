@@ -78,6 +78,16 @@ namespace FenbeRa.Mathematics
         /// <summary>
         /// returns square distance between two given points.
         /// </summary>
+        public static float SquarePtDistance(System.Drawing.PointF p1, System.Drawing.PointF p2)
+        {
+            float dx = p1.X - p2.X;
+            float dy = p1.Y - p2.Y;
+            return dx * dx + dy * dy;
+        }
+
+        /// <summary>
+        /// returns square distance between two given points.
+        /// </summary>
         public static double SquarePtDistance(double ax, double ay, double bx, double by)
         {
             return Math.Pow(ax - bx, 2) + Math.Pow(ay - by, 2);

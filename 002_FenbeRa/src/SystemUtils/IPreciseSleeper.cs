@@ -6,4 +6,9 @@ public interface IPreciseSleeper : System.IDisposable
     /// Takes fractional milliseconds, so callers can ask for waits shorter than one millisecond.
     /// </summary>
     void Sleep(double milliseconds);
+
+    /// <summary>
+    /// Names the sleeper, for PreciseTiming.CurrentSleeperName.
+    /// </summary>
+    string GetName();
 }

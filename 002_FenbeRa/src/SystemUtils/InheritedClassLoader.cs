@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using FenbeRa.Logger;
 using FenbeRa.Xml;
 
 namespace FenbeRa.SystemUtils

@@ -48,7 +48,7 @@ namespace FenbeRa.SystemUtils
             {
                 return null;
             }
-            return new DisposableLock2(write: false);
+            return new DisposableLock2(isWriteLock: false);
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace FenbeRa.SystemUtils
             {
                 return null;
             }
-            return new DisposableLock2(write: true);
+            return new DisposableLock2(isWriteLock: true);
         }
     }
 

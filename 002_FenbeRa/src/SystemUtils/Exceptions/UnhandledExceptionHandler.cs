@@ -1,4 +1,3 @@
-using FenbeRa.Logger;
 using System;
 using System.Diagnostics;
 using System.Threading;

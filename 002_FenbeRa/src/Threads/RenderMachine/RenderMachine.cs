@@ -1,4 +1,3 @@
-using FenbeRa.DataTypes;
 using FenbeRa.SystemUtils;
 using System;
 
