@@ -1,0 +1,19 @@
+// Stand-in for MsBox.Avalonia's ButtonDefinition (MsBox.Avalonia.Models), written from the program's callers.
+using MsBox.Avalonia.Enums;
+
+namespace MsBox.Avalonia.Models
+{
+    /// <summary>One button of a custom message box; the box answers with its Name.</summary>
+    public class ButtonDefinition
+    {
+        public string Name { get; set; } = string.Empty;
+
+        /// <summary>Pressed by Enter.</summary>
+        public bool IsDefault { get; set; }
+
+        /// <summary>Pressed by Escape.</summary>
+        public bool IsCancel { get; set; }
+
+        public ButtonType Type { get; set; } = ButtonType.Default;
+    }
+}
