@@ -1,7 +1,7 @@
 using System;
 using FenbeRa.Ethernet;
 using FenbeRa.LEDNET3;
-using FenbeRa.LEDNET3.LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 using FenbeRa.SystemUtils;
 using System.Net;
 using System.Net.Sockets;

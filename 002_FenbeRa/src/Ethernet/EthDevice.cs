@@ -3,7 +3,7 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using FenbeRa.LEDNET3.LEC3Keys;
-using FenbeRa.LEDNET3.LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 using FenbeRa.SystemUtils;
 
 namespace FenbeRa.Ethernet;

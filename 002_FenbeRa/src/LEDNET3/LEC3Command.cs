@@ -1,4 +1,6 @@
-using FenbeRa.LEDNET3.LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
+using System.Runtime.InteropServices;
+using FenbeRa.SystemUtils;
 
 namespace FenbeRa.LEDNET3;
 
@@ -68,6 +70,28 @@ public class LEC3Command
 	{
 		cmdType = cmd;
 		cmdData = data;
+	}
+
+	/// <summary>
+	/// Reads a command back from the first length bytes of raw, as ConvertToRaw writes it. False
+	/// when the header is not "LEDN" or the bytes don't hold the data size it names.
+	/// </summary>
+	public bool TryConvertFromRaw(byte[] raw, int length)
+	{
+		int headerSize = Marshal.SizeOf(typeof(LEC3Cmd));
+		if (raw == null || length < headerSize || length > raw.Length)
+		{
+			return false;
+		}
+		LEC3Cmd header = (LEC3Cmd)MarshalUtils.ConvertByteToStruct(raw, 0, typeof(LEC3Cmd));
+		if (!header.HeaderIsCorrect || header.dataSize > length - headerSize)
+		{
+			return false;
+		}
+		byte[] data = new byte[header.dataSize];
+		Buffer.BlockCopy(raw, headerSize, data, 0, data.Length);
+		Init(header.cmd, data);
+		return true;
 	}
 
 	public byte[] ConvertToRaw()

@@ -5,8 +5,8 @@ using System.Net;
 using System.Text;
 using FenbeRa.Ethernet;
 using FenbeRa.LEDNET3.LEC3Communicators;
-using FenbeRa.LEDNET3.LEC3FrameStructs;
-using FenbeRa.LEDNET3.LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3FrameStructs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 

@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using FenbeRa.Cryptography;
 using FenbeRa.Performance;
+using FenbeRa.SystemUtils;
 
 namespace FenbeRa.LEDNET3;
 
@@ -52,6 +53,30 @@ public class LEC3Crypter
 	public ByteArray Compress(byte[] data)
 	{
 		return compressor.Compress(data);
+	}
+
+	/// <summary>
+	/// Packs data as the device unpacks it: a 32-byte CRPT header (checksum and size of the raw
+	/// data, compressed and crypted sizes, flags), then the LZO-compressed data, ChaCha20-encrypted
+	/// when UseCrypt is on. The returned buffer is reused by the next call.
+	/// </summary>
+	public ByteArray CreateCRPTCmd(byte[] data)
+	{
+		ByteArray payload = Compress(data);
+		int compressedSize = payload.UsedLength;
+		LEC3Structs.CryptedDataHeader.DataProperties properties = LEC3Structs.CryptedDataHeader.DataProperties.Compressed;
+		if (useCrypt)
+		{
+			EncryptFast(payload, workBuffer);
+			payload = workBuffer;
+			properties |= LEC3Structs.CryptedDataHeader.DataProperties.Crypted;
+		}
+		LEC3Structs.CryptedDataHeader header = default;
+		header.Init(LEC3Utils.CountChecksum(data), useCrypt ? (uint)payload.UsedLength : 0u, (uint)compressedSize, (uint)data.Length, properties);
+		outputBuffer.Clear();
+		outputBuffer.Append(MarshalUtils.ConvertStructureToByte(header));
+		outputBuffer.Append(payload);
+		return outputBuffer;
 	}
 
 	public void EncryptFast(ByteArray src, ByteArray dst)

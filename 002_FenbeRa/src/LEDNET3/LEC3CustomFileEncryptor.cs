@@ -1,6 +1,6 @@
 using System.IO;
 using FenbeRa.LEDNET3.LEC3Keys;
-using FenbeRa.LEDNET3.LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 using FenbeRa.SystemUtils;
 
 namespace FenbeRa.LEDNET3;

@@ -1,5 +1,5 @@
 using FenbeRa.Ethernet;
-using FenbeRa.LEDNET3.LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 using FenbeRa.LEDNET3.LEC3Keys;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;

@@ -456,6 +456,21 @@ namespace FenbeRa.LEDNET3
                     return (header == LEDNETHeader);
                 }
             }
+
+            /// <summary>
+            /// The bytes sent for one command: "LEDN", the command and the data size as
+            /// little-endian uints, then the data itself (none when data is null).
+            /// </summary>
+            public static byte[] CreateCommand(uint cmd, byte[] data = null)
+            {
+                int dataSize = data == null ? 0 : data.Length;
+                byte[] result = new byte[Marshal.SizeOf(typeof(LEC3Cmd)) + dataSize];
+                BitConverter.GetBytes(LEDNETHeader).CopyTo(result, 0);
+                BitConverter.GetBytes(cmd).CopyTo(result, 4);
+                BitConverter.GetBytes((uint)dataSize).CopyTo(result, 8);
+                data?.CopyTo(result, 12);
+                return result;
+            }
         }
 
         [StructLayout(LayoutKind.Sequential, Pack =1)]

@@ -6,7 +6,7 @@ namespace FenbeRa.SystemUtils
     /// <summary>
     /// Utilities to marshal data structures as file streams
     /// </summary>
-    public static class MarshalFileUtils
+    public static partial class MarshalFileUtils
     {
         /// <summary>
         /// Writes a structure to a stream as a byte array

@@ -1,4 +1,4 @@
-using FenbeRa.LEDNET3.LNTFiles.LNT.LNTStructs;
+using static FenbeRa.LEDNET3.LNTFiles.LNT.LNTStructs;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using System;

@@ -1,5 +1,5 @@
-using FenbeRa.LEDNET3.LNTFiles.LN2.LN2Structs;
-using FenbeRa.LEDNET3.LNTFiles.LNT.LNTStructs;
+using static FenbeRa.LEDNET3.LNTFiles.LN2.LN2Structs;
+using static FenbeRa.LEDNET3.LNTFiles.LNT.LNTStructs;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using System;

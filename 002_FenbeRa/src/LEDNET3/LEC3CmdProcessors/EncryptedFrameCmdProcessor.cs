@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using FenbeRa.Cryptography;
 using FenbeRa.LEDNET3;
-using FenbeRa.LEDNET3.LEC3FrameStructs;
+using static FenbeRa.LEDNET3.LEC3FrameStructs;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 
