@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using FenbeRa.Mathematics;
 using System.Linq;
-using FenbeRa.LEDNET3.FrameConstruct.FrameData;
 
 namespace FenbeRa.LEDNET3.FrameConstruct
 {
@@ -195,11 +194,12 @@ namespace FenbeRa.LEDNET3.FrameConstruct
             return this._buffer;
         }
         /// <summary>
-        /// Same layout as ExportToLN2 with the LDIS header, but uses each strip's LNT export.
+        /// Same layout as ExportToLN2, but with the 6-byte LNT distributor header that ImportFromLNT
+        /// reads, and each strip's LNT export.
         /// </summary>
         public ByteArray ExportToLNT()
         {
-            int _LdisLength = Marshal.SizeOf(typeof(LDISHeader));
+            int _LdisLength = Marshal.SizeOf(typeof(DistributorHeader));
 
             List<ByteArray> _stripBytesList = new List<ByteArray>();
 
@@ -222,8 +222,10 @@ namespace FenbeRa.LEDNET3.FrameConstruct
             {
                 fixed (byte* _setHeaderp = this._buffer.Array)
                 {
-                    LDISHeader* _setHeader = (LDISHeader*)_setHeaderp;
-                    _setHeader->Init(this.OutputIndex, (uint)_dataLength, (ushort)_stripBytesList.Count);
+                    DistributorHeader* _setHeader = (DistributorHeader*)_setHeaderp;
+                    _setHeader->index = this.OutputIndex;
+                    _setHeader->dataSize = (ushort)_dataLength;
+                    _setHeader->stripCount = (ushort)_stripBytesList.Count;
                 }
             }
             this._buffer.UsedLength = _LdisLength;

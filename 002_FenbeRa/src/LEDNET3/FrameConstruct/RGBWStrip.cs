@@ -133,6 +133,65 @@ public class RGBWStrip
 	}
 
 	/// <summary>
+	/// LN2 form: the 32-byte LSTR header, then the pixels with as many bytes each as the strip
+	/// type has colours (R, G, B and W for four-colour types). Null when the strip has no pixel
+	/// array. The returned buffer is reused by the next export.
+	/// </summary>
+	public ByteArray ExportToLN2()
+	{
+		if (pixels == null)
+		{
+			return null;
+		}
+		int channels = StripType.GetBytesPerColor(Type);
+		LSTRHeader header = default;
+		header.Init((uint)(pixels.Length * channels), StripIndex, Type, (ushort)pixels.Length);
+		buffer.Clear();
+		buffer.Append(MarshalUtils.ConvertStructureToByte(header));
+		AppendPixels(channels);
+		return buffer;
+	}
+
+	/// <summary>
+	/// LNT form: the 6-byte strip header (type, index, LED count), then the pixels as in
+	/// ExportToLN2.
+	/// </summary>
+	public ByteArray ExportToLNT()
+	{
+		if (pixels == null)
+		{
+			return null;
+		}
+		int channels = StripType.GetBytesPerColor(Type);
+		FenbeRa.LEDNET3.LNTFiles.LNT.LNTStructs.StripHeader header = default;
+		header.stripType = (ushort)Type;
+		header.stripIndex = StripIndex;
+		header.numberOfLEDs = (ushort)pixels.Length;
+		buffer.Clear();
+		buffer.Append(MarshalUtils.ConvertStructureToByte(header));
+		AppendPixels(channels);
+		return buffer;
+	}
+
+	private void AppendPixels(int channels)
+	{
+		usedNumberOfChannelsOnExport = channels;
+		byte[] data = new byte[pixels.Length * channels];
+		for (int i = 0; i < pixels.Length; i++)
+		{
+			int offset = i * channels;
+			data[offset] = pixels[i].R;
+			data[offset + 1] = pixels[i].G;
+			data[offset + 2] = pixels[i].B;
+			if (channels == 4)
+			{
+				data[offset + 3] = pixels[i].W;
+			}
+		}
+		buffer.Append(data);
+	}
+
+	/// <summary>
 	/// The layout is inferred from the buffer length alone: exactly 4 bytes per pixel means RGBW,
 	/// anything else is read as RGB.
 	/// </summary>

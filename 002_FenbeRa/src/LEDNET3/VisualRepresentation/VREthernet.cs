@@ -168,6 +168,23 @@ namespace FenbeRa.LEDNET3.VisualRepresentation
             return bytes;
         }
 
+        /// <summary>
+        /// The VIRE section of an LN2 file: the 32-byte VIRE header with the size of what follows,
+        /// then ExportBin packed as a CRPT block (compressed, not encrypted).
+        /// </summary>
+        public byte[] ExportToVIRE()
+        {
+            LEC3Crypter packer = new LEC3Crypter() { UseCrypt = false };
+            byte[] data = packer.CreateCRPTCmd(ExportBin()).ToArray();
+            VIREHeader header = default;
+            header.Init((uint)data.Length);
+            byte[] headerBytes = MarshalUtils.ConvertStructureToByte(header);
+            byte[] result = new byte[headerBytes.Length + data.Length];
+            Buffer.BlockCopy(headerBytes, 0, result, 0, headerBytes.Length);
+            Buffer.BlockCopy(data, 0, result, headerBytes.Length, data.Length);
+            return result;
+        }
+
         public void ImportFromBin(Stream s)
         {
             // The BinaryReader is not disposed, because disposing it would close the caller's

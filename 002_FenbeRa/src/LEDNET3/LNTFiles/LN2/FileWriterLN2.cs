@@ -9,6 +9,8 @@ using LN2Structs = FenbeRa.LEDNET3.LNTFiles.LN2.LN2Structs;
 
 namespace FenbeRa.LEDNET3.LNTFiles.LN2
 {
+    using FileUtils = FenbeRa.SystemUtils.FileUtils;
+
     /// <summary>
     /// Frames go to a temp file first, because the header needs the frame count and the offset to
     /// the frames. Both are only known at Close, which then writes the header, the sections and the

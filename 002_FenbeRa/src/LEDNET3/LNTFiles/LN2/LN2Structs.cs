@@ -18,6 +18,17 @@ namespace FenbeRa.LEDNET3.LNTFiles.LN2
         public const UInt32 PREVSectionHeader = 0x56455250;
 
         /// <summary>
+        /// The section identifiers as an enum, for LN2Section.Init.
+        /// </summary>
+        public enum LN2SectionTypes : uint
+        {
+            VIRE = VIRESectionHeader,
+            FROF = FROFSectionHeader,
+            LFRM = FRAMESectionHeader,
+            PREV = PREVSectionHeader
+        }
+
+        /// <summary>
         /// Size = 32 Bytes
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
