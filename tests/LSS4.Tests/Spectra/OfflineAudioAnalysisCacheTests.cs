@@ -37,4 +37,37 @@ public class OfflineAudioAnalysisCacheTests
             if (Directory.Exists(directory)) Directory.Delete(directory, true);
         }
     }
+
+    [Fact]
+    public void ChangedSourceOrSettingsMissTheCacheAndAForeignDocumentIsRefused()
+    {
+        var directory = SpectraAudioFixture.TempPath("cache");
+        var path = SpectraAudioFixture.TempPath("tone.wav");
+        SpectraAudioFixture.WriteWav(path, SpectraAudioFixture.Tone(0.2, 440, 0.5));
+        try
+        {
+            var cache = new OfflineAudioAnalysisCache(directory, AudioAnalysis.CreateFileAnalyzer());
+            var selection = SpectraAudioFixture.MonoSelection();
+            var first = cache.AnalyzeOrLoad(path, selection, SpectraAudioFixture.Configuration());
+
+            var halfWeight = new AudioInputSelection("file", new[] { new AudioChannelSelection(0, 0.5) }, selection.CaptureBufferDuration, 2);
+            var reweighted = cache.AnalyzeOrLoad(path, halfWeight, SpectraAudioFixture.Configuration());
+            Assert.False(reweighted.WasCacheHit);
+            Assert.NotEqual(first.CacheKey, reweighted.CacheKey);
+            Assert.Equal(first.Analysis.Frames[0].Rms / 2, reweighted.Analysis.Frames[0].Rms, 9);
+
+            SpectraAudioFixture.WriteWav(path, SpectraAudioFixture.Tone(0.2, 440, 0.25));
+            Assert.False(cache.AnalyzeOrLoad(path, selection, SpectraAudioFixture.Configuration()).WasCacheHit);
+
+            var document = Path.Combine(directory, first.CacheKey + ".json");
+            var foreignKey = OfflineAudioAnalysisCache.CreateKey(path, selection, SpectraAudioFixture.Configuration());
+            File.Copy(document, Path.Combine(directory, foreignKey + ".json"), overwrite: true);
+            Assert.Throws<InvalidDataException>(() => cache.AnalyzeOrLoad(path, selection, SpectraAudioFixture.Configuration()));
+        }
+        finally
+        {
+            File.Delete(path);
+            if (Directory.Exists(directory)) Directory.Delete(directory, true);
+        }
+    }
 }
