@@ -24,7 +24,7 @@ namespace LSS.GUI
 {
     public partial class DockStyles : Avalonia.Styling.Styles
     {
-        private class DockLayoutBuilder
+        private partial class DockLayoutBuilder
         {
             public static Control BuildDockGroupTemplate(INameScope scope)
             {

@@ -177,41 +177,6 @@ namespace LSS.GUI.SDCards
             return true;
         }
 
-        private async Task<ButtonResult> ShowMsgBoxOfSceneHasBeenChanged()
-        {
-            // The write lock is held for the whole time the dialog is awaited.
-            using var lck = LockManager.Instance.WriteLock();
-            var msgBox = MessageBoxManager
-                .GetMessageBoxCustom(
-                    new MsBox.Avalonia.Dto.MessageBoxCustomParams
-                    {
-                        ButtonDefinitions = new[]
-                        {
-                            new ButtonDefinition { Name = "Save", IsDefault = true},
-                            new ButtonDefinition { Name = "Don't Save"},
-                            new ButtonDefinition { Name = "Cancel", IsCancel = true},
-                        },
-                        ContentTitle = "Message",
-                        ContentHeader = "Save changes",
-                        ContentMessage = "Scene has been changed by another scene window. "
-                                         + "Do you want to save the changes?",
-                        Icon = MsBox.Avalonia.Enums.Icon.Question,
-                        WindowStartupLocation = WindowStartupLocation.CenterScreen,
-                        ShowInCenter = true,
-                    }
-                );
-
-            var result = await msgBox.ShowAsync();
-
-            // Any other answer, including dismissing the box, maps to Cancel.
-            return result switch
-            {
-                "Save" => ButtonResult.Yes,
-                "Don't Save" => ButtonResult.No,
-                _ => ButtonResult.Cancel,
-            };
-        }
-
         protected override void OnLSSKeyDown(KeyEventArgs e)
         {
             using var lck = LockManager.Instance.WriteLock();

@@ -34,33 +34,6 @@ namespace LSS.GUI.Tools
 {
     public partial class StripAnimationUC : ChildWidget
     {
-        /// <summary>
-        /// Kind of object that is highlighted or selected in this panel.
-        /// </summary>
-        enum SelInstType
-        {
-            None,
-            Frame,      // keyframe
-            Point       // point in palette
-        }
-
-        /// <summary>
-        /// Pairs a kind with an index into the keyframe list (Frame) or the palette colour list
-        /// (Point). The index is -1 when it is not set.
-        /// </summary>
-        struct SelInstance
-        {
-            public static readonly SelInstance None = new SelInstance(SelInstType.None);
-
-            public SelInstType type;
-            public int index;
-
-            public SelInstance(SelInstType type, int index = -1)
-            {
-                this.type = type;
-                this.index = index;
-            }
-        }
 
         /// <summary>
         /// Draws the whole animation as an image below the arrow strip, then one marker per

@@ -38,94 +38,10 @@ public partial class StripAnimationUC : ChildWidget
         animationWindow.OnStripPositionSelected();
     }
 
-    private void startPosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        var animationCanvas = NVStripAnimationCanvas.StripAnimationFramesCanvas;
-        // An empty editor yields null, which is treated as position 0; the decimal value is
-        // truncated toward zero when cast to int.
-        animationCanvas.MarkerStartPos = (int)(startPosNumericUpDown.Value ?? 0);
-        animationCanvas.InvalidateVisual();
-    }
-
-    private void endPosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        var animationCanvas = NVStripAnimationCanvas.StripAnimationFramesCanvas;
-        animationCanvas.MarkerEndPos = (int)(endPosNumericUpDown.Value ?? 0);
-        animationCanvas.InvalidateVisual();
-        // Only the end marker refreshes the frame selection, and the selection becomes null when
-        // no selector delegate is set.
-        animationCanvas.FramesSelection = SelectStripFrames != null ? SelectStripFrames() : null;
-    }
-
-    private void framePosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        NVStripAnimationCanvas.StripAnimationFramesCanvas.FramePosition = (int)(framePosNumericUpDown.Value ?? 0);
-    }
-
-    private void colorPickerButton_OnClick(object? sender, RoutedEventArgs e)
-    {
-        AppContext?.OpenColorPicker(colorPickerButton, ApplyColor, CurrentColor,
-            ColorPicker.WHITE_COLOR_INDEX);
-    }
-
     private void ApplyColor(ColorRGBW color)
     {
         CurrentColor = color;
         OnStripFrameSelected();
-    }
-
-    private void brightnessNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        OnStripFrameSelected();
-    }
-
-    private void colorPosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        OnStripFrameSelected();
-    }
-
-    private void timeOffsetNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        OnStripFrameSelected();
-    }
-
-    private void transisionComboBox_SelectionChanged(object? sender, SelectionChangedEventArgs e)
-    {
-        if (SelectedKeyFrame != null)
-        {
-            // Maps the selected transition to the string stored on the key frame; any other
-            // transition type falls back to "fade".
-            SelectedKeyFrame.Transition = TransitionType == TransitionType.Fade
-                ? "fade"
-                : TransitionType == TransitionType.Morph
-                    ? "morph"
-                    : TransitionType == TransitionType.Constant
-                        ? "constant"
-                        : "fade";
-            OnStripFrameSelected();
-        }
-    }
-
-    private void recolorAllPickerButton_OnClick(object? sender, RoutedEventArgs e)
-    {
-        IsRecoloringAll = true;
-        // The current color is copied before the picker opens so a discard can restore it even if
-        // the picker changes the live color while the user browses.
-        OldColor = CopyHelper.Create(StripAnimation.Color);
-        // Passes -1 as the white index, unlike the palette point picker, which passes the white
-        // color index.
-        AppContext?.OpenColorPicker(sender as Control, ApplyRecolorAllColor, StripAnimation.Color, -1);
-    }
-
-    /// <summary>
-    /// Restores the color saved when the picker opened and gives every color map entry its own
-    /// clone of it, so entries never share one color instance.
-    /// </summary>
-    private void recolorAllPickerButton_DiscardChanges(object? sender, RoutedEventArgs e)
-    {
-        StripAnimation.Color = OldColor;
-        foreach (var toneKey in StripAnimation.ColorMap) toneKey.Color = OldColor.Clone();
-        IsRecoloringAll = false;
     }
 
 
@@ -162,115 +78,10 @@ public partial class StripAnimationUC : ChildWidget
         animationWindow.InvertAnimation();
     }
 
-    /// <summary>
-    /// The repeat value goes through the strip-position path rather than the frame path used by the
-    /// other palette editors.
-    /// </summary>
-    private void repeatNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        OnStripFramePositionSelected();
-    }
-
-    private void palettePosNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
-    {
-        // The new position is applied before the selected point is refreshed, so the refresh reads
-        // the moved position.
-        ApplyNewStripPos((int)(palettePosNumericUpDown.Value ?? 0), true);
-        UpdateSelectedPoint();
-    }
-
-    #region Frame Canvas Context Menu
-
-    private void OnCutFrameClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.CutFrames();
-    }
-
-    private void OnCopyFrameClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.CopyFrames();
-    }
-
-    private void OnPasteFrameClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.PasteFrames();
-    }
-
-    private void OnDeleteFrameClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.DeleteFrames();
-    }
-
-    private void OnDefaultAnimationClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.CreateDefaultAnimation();
-    }
-
-    private void OnRepeatForAllClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.RepeatForAll();
-    }
-
     private void StripAnimationUC_OnPointerPressed(object? sender, PointerPressedEventArgs e)
     {
         if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
         animationWindow.OnPointerPressed(e);
-    }
-
-    private void OnFramesCanvasPointerEnter(object? sender, PointerEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.OnPointerEnter();
-    }
-
-    private void OnFramesCanvasPointerLeave(object? sender, PointerEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.OnPointerLeave();
-    }
-
-    #endregion
-
-    #region Palette Canvas Context Menu
-
-    private void OnCutPointClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.CutPoint();
-    }
-
-    private void OnCopyPointClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.CopyPoint();
-    }
-
-    private void OnPastePointClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.PastePoint();
-    }
-
-    private void OnDeletePointClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.DeletePoint();
-    }
-
-    private void OnPaletteCanvasPointerEnter(object? sender, PointerEventArgs e)
-    {
-        IsPointerInCanvas = true;
-    }
-
-    private void OnPaletteCanvasPointerLeave(object? sender, PointerEventArgs e)
-    {
-        IsPointerInCanvas = false;
     }
 
     #endregion
