@@ -45,26 +45,6 @@ namespace LSS.GUI.MainWindow
 {
     public partial class MainWindow : LSSWindow
     {
-        private async Task OpenRecentWorkspaceAsync(string selectedPath)
-        {
-            if (string.IsNullOrWhiteSpace(selectedPath))
-                return;
-
-            // The write lock is taken only after this prompt, so it is never held while a dialog
-            // waits; false means the current workspace must stay open.
-            if (!await EnsureWorkspaceCanBeClosedAsync())
-                return;
-
-            using var writeLock = LockManager.Instance.WriteLock();
-
-            if (!AppContext.Workspace.WESettings.SaveWindowPosition)
-                RememberOrigPositionAndSize();
-
-            // Playback is stopped before the import is queued; the import itself runs later on the
-            // task machine, not within this lock.
-            ApplicationHost.GetInstance().ExecuteCommand(SceneCommandFactory.CreateStopPlaybackCommands(), ActionKind.None, true, false);
-            ApplicationHost.GetInstance().TaskMachine.Enqueue(new WorkspaceImporter(selectedPath, false));
-        }
 
         private async void HandleRecentOpenAsync()
         {
@@ -95,95 +75,6 @@ namespace LSS.GUI.MainWindow
 
             ApplicationHost.GetInstance().ExecuteCommand(SceneCommandFactory.CreateStopPlaybackCommands(), ActionKind.None, true, false);
             ApplicationHost.GetInstance().TaskMachine.Enqueue(new WorkspaceImporter(selectedPath, false));
-        }
-
-        private async Task<bool> Save()
-        {
-            string currentWorkspacePath = "";
-
-            // The lock is released before SaveAs, which shows a dialog and takes its own lock.
-            using (var lck = LockManager.Instance.WriteLock())
-            {
-                HideTemporaryTopPanel();
-                currentWorkspacePath = ApplicationHost.GetInstance().Context.Paths.WorkspacePath;
-            }
-
-            // An empty path means the workspace has no file yet, so the user must pick one.
-            if (currentWorkspacePath == "")
-                return await SaveAs();
-            else
-            {
-                using var writeLock = LockManager.Instance.WriteLock();
-                // Read before saving because the flag is cleared below; settings are saved only
-                // when changes were detected.
-                bool changed = WindowContext.ChangesDetected;
-
-                ApplicationHost.GetInstance().ExecuteCommand(new SaveWorkspaceAction(currentWorkspacePath, false), ActionKind.None, true, false);
-
-                if (changed)
-                    ApplicationHost.GetInstance().ExecuteCommand(new SaveSettingsAction(), ActionKind.None, true, false);
-
-                WindowContext.ChangesDetected = false;
-
-                return true;
-            }
-        }
-
-        private async Task<bool> SaveAs()
-        {
-            string proposedFileName = "";
-
-            // The lock covers only reading the path, so it is not held while the dialog is open.
-            using (var writeLock = LockManager.Instance.WriteLock())
-            {
-                // For example, "shows\gig.ls4" proposes "gig".
-                proposedFileName = System.IO.Path.GetFileNameWithoutExtension(AppContext.Paths.WorkspacePath);
-                HideTemporaryTopPanel();
-            }
-
-            var saveFileDialog = new SaveFileDialog
-            {
-                Title = "Save workspace as",
-                InitialFileName = proposedFileName,
-                Filters = { new FileDialogFilter { Name = "Files", Extensions = { "ls4" } } }
-            };
-
-            // The guard is created only on Windows and is disposed in finally even if the dialog
-            // throws.
-            Win32WinDMinimizeOwnerGuard? win32WinDMinimizeOwnerGuard = null;
-
-            if (OperatingSystem.IsWindows())
-                win32WinDMinimizeOwnerGuard = new Win32WinDMinimizeOwnerGuard(this, default(TimeSpan?));
-
-            string? result;
-
-            try
-            {
-                result = await saveFileDialog.ShowAsync(this);
-            }
-            finally
-            {
-                win32WinDMinimizeOwnerGuard?.Dispose();
-            }
-
-            // Null or empty means the dialog was cancelled; nothing is saved and false is
-            // returned.
-            if (result == null || result.Length == 0)
-                return false;
-
-            using (var writeLock = LockManager.Instance.WriteLock())
-            {
-                var newWorkspaceFilePath = result;
-
-                ApplicationHost.GetInstance().ExecuteCommand(new SaveWorkspaceAction(newWorkspaceFilePath, false), ActionKind.None, true, false);
-
-                // Unlike Save, settings are always saved here.
-                ApplicationHost.GetInstance().ExecuteCommand(new SaveSettingsAction(), ActionKind.None, true, false);
-
-                WindowContext.ChangesDetected = false;
-            }
-
-            return true;
         }
 
         /// <summary>

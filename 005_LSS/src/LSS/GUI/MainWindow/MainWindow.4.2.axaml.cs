@@ -255,13 +255,6 @@ public partial class MainWindow : LSSWindow
         }
     }
 
-    /* == OPEN RECENT == */
-    private async void OpenRecentWorkspace(string selectedPath)
-    {
-        // This wraps the task-returning method so it can be used as a void callback.
-        await OpenRecentWorkspaceAsync(selectedPath);
-    }
-
     /* == OPEN WORKSPACE == */
     private async void OpenWorkspaceMenu_Click( object?     text,
                                                 RoutedEventArgs e )

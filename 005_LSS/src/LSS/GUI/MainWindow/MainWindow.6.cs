@@ -124,92 +124,9 @@ namespace LSS.GUI.MainWindow
 					ApplicationController.GetInstance().TaskMachine.Put(new WorkspaceImportLoader(selectedPath, false));
 				}
 		}
-
-		/// <summary>
-		/// Returns true once the current workspace is saved to its existing path or to a newly
-		/// chosen file; with an existing path the save always runs, whether or not changes were
-		/// detected.
-		/// </summary>
-		protected async Task<bool> EnsureWorkspaceCanBeClosedAsync()
-		{
-			string templatesPath = "";
-			using (LockManager.Instance.WriteLock())
-			{
-				HideTemporaryTopPanel();
-				templatesPath = ApplicationController.GetInstance().Context.Paths.WorkspacePath;
-			}
-
-			// An empty workspace path means no file has been chosen yet, so the user must pick
-			// one; cancelling the dialog returns false and the caller leaves the current workspace
-			// in place.
-			if (templatesPath == "")
-			{
-				var dlgRes = await SaveAs().ConfigureAwait(true);
-				return dlgRes;
-			}
-
-			using (LockManager.Instance.WriteLock())
-			{
-				// Read the flag before saving, so the saved notice is raised only when something
-				// had actually changed.
-				bool changesDetected = this.WindowContext.ChangesDetected;
-
-				ApplicationController.GetInstance().ExecuteCommand(new SaveWorkspaceAction(templatesPath, false), ActionKind.None, true, false);
-
-				if (changesDetected)
-					ApplicationController.GetInstance().ExecuteCommand(new ChangesSavedNotice(), ActionKind.None, true, false);
-
-				// Cleared after both commands run, so the next close check starts from a clean
-				// state.
-				WindowContext.ChangesDetected = false;
-			}
-
-			return true;
-		}
-
-		protected async Task<bool> SaveAs()
-		{
-			using (LockManager.Instance.WriteLock())
-				HideTemporaryTopPanel();
-			
-			var dlg = new SaveFileDialog();
-
-			dlg.Title = "Save workspace as";
-			dlg.Filters.Add(new FileDialogFilter() { Name = "Files", Extensions = { "ls4" } });
-
-			string? result;
-			// The guard exists only on Windows; on other platforms it is null and the using block
-			// disposes nothing.
-			using (var dimGuard = OperatingSystem.IsWindows() ? new Win32WinDMinimizeOwnerGuard(this) : null)
-				result = await dlg.ShowAsync(this);
-
-			// A null or empty result means the dialog was cancelled, so nothing is saved and the
-			// caller is told not to proceed.
-			if ((result == null) || (result.Length == 0))
-				return false;
-
-			using (LockManager.Instance.WriteLock())
-			{
-				string filePath = result;
-
-				ApplicationController.GetInstance().ExecuteCommand(new SaveWorkspaceAction(filePath, false), ActionKind.None, true, false);
-
-				ApplicationController.GetInstance().ExecuteCommand(new ChangesSavedNotice(), ActionKind.None, true, false);
-
-				WindowContext.ChangesDetected = false;
-			}
-
-            return true;
-		}
         #endregion
 
         #region > Event handling < 2
-		public async void OnSaveAsClick()
-		{
-            // Not awaited, so this handler returns before the save finishes and the result of
-            // SaveAs is discarded.
-            this.SaveAs();
-		}
 
         public async void OnToggleEditMode()
         {
@@ -228,7 +145,7 @@ namespace LSS.GUI.MainWindow
 
 		#endregion> Event handling < 2
 
-		private static class MainWindowXamlBuilder
+		private static partial class MainWindowXamlBuilder
 		{
 			public static object BuildDockManager() => new DockManager();
 		}

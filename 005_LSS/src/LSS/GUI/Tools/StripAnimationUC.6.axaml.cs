@@ -78,11 +78,17 @@ public partial class StripAnimationUC : ChildWidget
         animationWindow.InvertAnimation();
     }
 
+    #region Frame Canvas Context Menu
+
     private void StripAnimationUC_OnPointerPressed(object? sender, PointerPressedEventArgs e)
     {
         if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
         animationWindow.OnPointerPressed(e);
     }
+
+    #endregion
+
+    #region Palette Canvas Context Menu
 
     #endregion
 
