@@ -42,47 +42,6 @@ namespace LSS.GUI.Mapping
 {
     public partial class ArtNetMappingUC : DockWidget
     {
-        private async void AddArtNetDevice_Click(object sender, Avalonia.Interactivity.RoutedEventArgs e)
-        {
-
-            EZLogger.Info("AddArtNetDevice_Click");
-            IPAddress ip = null;
-            LSSWindow wnd = AppContext.LastOpenedWindow;
-
-            EditIPAddressDialog dlg = new EditIPAddressDialog(LastUsedIP);
-            dlg.WindowName = "New Art-Net Device IP Address";
-
-            ip = await dlg.ShowDialogCentered<IPAddress>(wnd);
-            if (ip == null)
-                return;
-
-
-            ControllerSettings dev = new ControllerSettings();
-
-            dev.SetIpAddress(ip);
-
-
-            // Remembered only after a non-null address was chosen, so a cancelled dialog leaves
-            // the last used address unchanged.
-            LastUsedIP = ip;
-
-            using (LockManager.Instance.WriteLock())
-            {
-                // Reading the mapping under the write lock makes sure it exists before the command
-                // is built against it.
-                _ = AppContext.WEArtNet.Mapping;
-                AddDevicesChange cmd = new AddDevicesChange();
-                cmd.NewDevices = new List<ControllerSettings>() { dev };
-
-                cmd.hyf(AppContext.WEArtNet);
-
-
-                WindowContext.ExecuteCommand(new CompositeCommand(cmd, true, $"Add new Art-Net device on IP {ip}"), false);
-                // Assumes the executed command appended the new device as the last entry of
-                // DevicesVM, so it becomes the selection.
-                SelectedDevice = DevicesVM.Last();
-            }
-        }
         private async void MappingTree_OnClickAxis(object? sender, Avalonia.Interactivity.RoutedEventArgs args)
         {
 
@@ -131,67 +90,6 @@ namespace LSS.GUI.Mapping
                 selectionFireEnabled = true;
             }
 
-        }
-
-
-        private async void ActivateButton_Click(object sender, Avalonia.Interactivity.RoutedEventArgs e)
-        {
-
-            EZLogger.LogFunctionNameInfo();
-
-            ActivationKeyWindow wnd = new ActivationKeyWindow();
-
-            bool ok = await wnd.ShowDialog<bool>(AppContext.LastOpenedWindow);
-
-            if (!ok || wnd.Code == null)
-                return;
-
-            EZLogger.Info("ActivateButton_Click code entered: " + wnd.Code);
-            // If an earlier licence is still registered, the user must confirm first, because
-            // activating the new key replaces it.
-            if (Loader.QueryDefault())
-            {
-                bool ret = await MessageBoxUtils.ShowYesNoQuestion(AppContext.LastOpenedWindow,
-                    "An expired license is still activated on this computer. Activating a new key will deactivate it first. Continue?",
-                    "ArtNet Activation");
-
-                if (!ret)
-                    return;
-            }
-
-            // On failure the loader's tag text becomes the error message, and the panel state
-            // stays unchanged.
-            if (!Loader.QueryWithText(wnd.Code))
-            {
-                await MessageBoxUtils.ShowErrorInfo(AppContext.LastOpenedWindow, "Error: " + Loader.GetTag(), "Activation Failed");
-                return;
-            }
-
-            await MessageBoxUtils.ShowOKInfo(AppContext.LastOpenedWindow, "Thank you for using LED Strip Studio!", "Activation Success");
-            // Activation state is reloaded and the panel refreshed only after success.
-            InitActivation();
-            DataChanged(null);
-        }
-
-        private async void DeactivateButton_Click(object sender, Avalonia.Interactivity.RoutedEventArgs e)
-        {
-            EZLogger.LogFunctionNameInfo();
-
-            if (!await MessageBoxUtils.ShowYesNoQuestion(ParentWindow, "Are you sure you want to deactivate LED Strip Studio ArtNet license on this computer?", "ArtNet Deactivation"))
-                return;
-
-
-            // On a failed deactivation the panel is not refreshed and the current licence state
-            // stays shown.
-            if (!Loader.QueryWithToggle(true))
-            {
-                await MessageBoxUtils.ShowErrorInfo(ParentWindow, "Could not deactivate: " + Loader.GetTag(), "Deactivation");
-                return;
-            }
-
-            await MessageBoxUtils.ShowOKInfo(ParentWindow, "Your ArtNet license is deactivated, you can now activate it on other computer.", "Deactivation");
-            InitActivation();
-            DataChanged(null);
         }
 
 

@@ -74,28 +74,6 @@ namespace LSS.GUI.Mapping {
             OnOpenBackground ();
         }
 
-        private async Task<ButtonResult> ShowMsgBoxOfSceneHasBeenChanged () {
-            var msBoxStandardWindow = MessageBoxManager.GetMessageBoxStandard (new MessageBoxStandardParams {
-                ContentTitle = "",
-                ContentMessage = "Mapping has been changed.\n" +
-                                 "Do you really want to save it?",
-                ButtonDefinitions = ButtonEnum.YesNoCancel,
-                Icon = MsBox.Avalonia.Enums.Icon.None,
-                WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                WindowIcon = new WindowIcon (
-                    Avalonia.Platform.AssetLoader.Open (new Uri ("avares://LSS4/Assets/logo_icon.ico")))
-            });
-
-            var result = await msBoxStandardWindow.ShowWindowDialogAsync (this);
-
-            using (LockManager.Instance.WriteLock ()) {
-                // A No answer discards the changes here, so callers only need to act on Yes.
-                if (result == ButtonResult.No) DiscardChanges ();
-            }
-
-            return result;
-        }
-
         private async void SelectHighlightColour () {
             OnSelectHighlightColour ();
         }
@@ -156,12 +134,6 @@ namespace LSS.GUI.Mapping {
             //After the dialog close, put the focus onto the Editor, otherwise the checkboxes become unchecked 
             //because they are "lost focus"
             StripEditorDockWindow.UC.Focus ();
-        }
-
-        private async void ShowHighlightColorDialog () {
-            // The window's visual root owns the dialog, so the dialog stays modal to this window.
-            var result = await higlightColorDialog.ShowDialog<bool> ((Window) VisualRoot);
-            higlightColorDialogResult.SetResult (result);
         }
 
         private partial class XamlClosure_31 {

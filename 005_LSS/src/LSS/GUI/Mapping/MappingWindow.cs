@@ -16,7 +16,7 @@ using LSS.Tools;
 
 public partial class MappingWindow : LSSWindow
 {
-	private class WindowContentBuilder
+	private partial class WindowContentBuilder
 	{
 		public static object BuildContent(IServiceProvider serviceProvider)
 		{
