@@ -4,7 +4,7 @@ namespace DALDAREL.GUI.MainWindow
 {
     public partial class TimelineUC : ChildWidget
     {
-        private static class TimelineBuilders
+        private static partial class TimelineBuilders
         {
             public static ContextMenu BuildContextMenu(TimelineUC owner)
             {

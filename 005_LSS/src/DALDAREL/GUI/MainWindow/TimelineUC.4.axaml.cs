@@ -21,7 +21,7 @@ namespace DALDAREL.GUI.MainWindow
 {
     public partial class TimelineUC : ChildWidget
     {
-        private static class TimelineBuilders
+        private static partial class TimelineBuilders
         {
             /// <summary>
             /// The asset files must be embedded as Avalonia resources in the WELSAVIK assembly for
