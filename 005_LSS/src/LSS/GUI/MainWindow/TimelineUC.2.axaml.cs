@@ -26,40 +26,6 @@ using System.Collections.Generic;
 namespace LSS.GUI.MainWindow;
 public partial class TimelineUC : ChildWidget
 {
-    public void PastePreview()
-    {
-        var timeline = MainWindowModel.ActiveTimeline;
-        var workSpace = ApplicationHost.GetInstance().Context;
-
-        long startTime =
-            timeline.timeCell.RenderStartTime;
-
-        // make a temponary timeline
-        workSpace.RenderingContext.TempTimelines.ClearEffects();
-        workSpace.RenderingContext.TempTimelines.AddEffects(timeline);
-        workSpace.RenderingContext.TempTimelines.AddTimelineEffects(startTime);
-
-        mouseOffsetTime = 0;
-        mouseOffsetLine = 0;
-
-        timelineEditor.StartPasting("Paste effect", this.ParentWindow.IsCtrlPressed, this.ParentWindow.IsShiftPressed);
-
-        UpdateButtons();
-        Redraw();
-
-        // The offsets were just zeroed, so t equals mouseX. The cast binds to mouseOffsetTime
-        // before the integer division. The MouseMove call places the preview under the cursor at
-        // once, without waiting for the next mouse event.
-        int t = mouseX + (int)mouseOffsetTime / timeline.timeCell.updateBaseTime;
-        int l = mouseY + mouseOffsetLine;
-        timelineEditor.MouseMove(t, l, false, this.ParentWindow.IsCtrlPressed, this.ParentWindow.IsShiftPressed);
-
-    }
-
-    void StopPasting()
-    {
-        timelineEditor.StopPasting();
-    }
 
     public void StartDragging(int x, int y, List<TimelineEvent> events, bool isCtrlPressed, bool isShiftPressed, string description)
     {
