@@ -1,4 +1,3 @@
-global using DALDARELWindow = LSS.GUI.LSSWindow;
 using System.ComponentModel;
 
 using Avalonia;
