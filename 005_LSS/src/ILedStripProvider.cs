@@ -1,3 +1,4 @@
+global using ILedController = ILedStripProvider;
 /// <summary>
 /// Exposes the LED strips as an observable Avalonia list and returns a strip by index.
 /// </summary>

@@ -1,3 +1,4 @@
+global using CommandIndex = SelectDmxItemAction;
 using LSS.GUI.Mapping;
 using LSS.GUI.NewDesign.Mapping;
 

@@ -1,3 +1,4 @@
+global using AddStripOperation = SelectStripAction;
 using System.Collections.Generic;
 
 /// <summary>

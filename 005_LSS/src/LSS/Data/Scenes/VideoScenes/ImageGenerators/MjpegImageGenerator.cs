@@ -1,3 +1,4 @@
+global using IGMjpeg = LSS.Data.Scenes.VideoScenes.ImageGenerators.MjpegImageGenerator;
 using System;
 using System.Collections.Generic;
 using System.IO;
