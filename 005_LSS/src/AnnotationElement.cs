@@ -302,7 +302,6 @@ public abstract class AnnotationElement : ReactiveObject, IPlugin, IXmlPersistab
 	public abstract void OnUpdateGridSize();
 
     // Names the PlotElement callers use (joined from src/PlotElement.cs).
-    public bool IsEqual(PlotElement b) => IsEquivalentTo(b);
     public static float PixelsPerUnit() => GetGuiScale();
     public bool TrySnapToGrid(ref float ptx, ref float pty, float radius) => TryToSnap(ref ptx, ref pty, radius);
 }

@@ -88,7 +88,4 @@ public static class ArtNetUniverseAllocator
         else
             throw new Exception("ArtNetStripUtils - Unsupported number of color channels.");
     }
-
-    // Names the DmxRangeCalculator callers use (joined from src/DmxRangeCalculator.cs).
-    public static List<uint> GetUniverses(ArtNetStrip strip, int p_ledOffset, out uint addressEnd) => AllocateUniverses(strip, p_ledOffset, out addressEnd);
 }

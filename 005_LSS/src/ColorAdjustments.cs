@@ -1753,16 +1753,6 @@ public sealed class ColorAdjustments : ReactiveObject
     }
 
     // Names the ColorAdjustment callers use (joined from src/ColorAdjustment.cs).
-    public bool ApplyContrastFlag { get => ContrastEnabled; set => ContrastEnabled = value; }
-    public bool ApplyHueFlag { get => HueEnabled; set => HueEnabled = value; }
-    public bool ApplyRgbFlag { get => RgbEnabled; set => RgbEnabled = value; }
-    public bool ApplySaturationFlag { get => SaturationEnabled; set => SaturationEnabled = value; }
-    public bool ApplyBrightnessFlag { get => BrightnessEnabled; set => BrightnessEnabled = value; }
-    public bool ApplyColorChannelFlag { get => ColorChannelEnabled; set => ColorChannelEnabled = value; }
-    public bool ApplyColorBalanceFlag { get => ColorBalanceEnabled; set => ColorBalanceEnabled = value; }
-    public static void AdjustBrightness(double aBrightness, List<PixelGroup> aLpList) => ApplyBrightnessScale(aBrightness, aLpList);
-    public static void TintByColor(ColorRGBW aColor, List<PixelGroup> aLpList) => ApplyMaxComponentTint(aColor, aLpList);
-    public static void TintByColorMax(ColorRGBW aColor, List<PixelGroup> aLpList) => ApplyMaxComponentScale(aColor, aLpList);
     public static void TintByColorBrightness(ColorRGBW aColor, List<PixelGroup> aLpList) => ApplyMaxComponentRgbwTint(aColor, aLpList);
     public long ComputeSettingsHash() => ComputeHashCode();
 }

@@ -153,10 +153,7 @@ public class ColorBalanceList : ReactiveObject
 
     // Names the ColorBalanceSet callers use (joined from src/ColorBalanceSet.cs).
     public void Deactivate() => Stop();
-    public bool ContainsItem( ColorBalancePreset aPreset ) => Contains(aPreset);
     public int IndexOfItem( ColorBalancePreset aPreset ) => IndexOf(aPreset);
     public void AddItem( ColorBalancePreset aPreset ) => Add(aPreset);
-    public void InsertItem( int aIndex, ColorBalancePreset aPreset ) => Insert(aIndex, aPreset);
-    public void RemoveItemAt( int aIndex ) => RemoveAt(aIndex);
     public void RemoveItem( ColorBalancePreset aPreset ) => Remove(aPreset);
 }

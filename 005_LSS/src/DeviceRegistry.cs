@@ -96,9 +96,5 @@ internal sealed class DeviceRegistry
     // Names the NodeRegistry callers use (joined from src/NodeRegistry.cs).
     public static EthernetDevice Create(IPAddress ip) => CreateDevice(ip);
     public static void Unregister(EthernetDevice device) => RemoveDevice(device);
-    public static void UnregisterByAddress(IPAddress ip) => RemoveDevicesByAddress(ip);
     public static List<EthernetDevice> GetAll() => GetDevices();
-    public static EthernetDevice GetAt(int index) => GetDeviceAt(index);
-    public static void DisposeAll() => DisposeAllDevices();
-    public static void DisposeAndClear() => ClearDevices();
 }

@@ -800,9 +800,6 @@ public sealed class MtcShowGroup : CommandBase
             mMTCShows.Add(sdata);
         }
     }
-
-    // Names the MtcShowCollection callers use (joined from src/MtcShowCollection.cs).
-    public void RenderShows(ref List<RenderItem> timestamp) => CollectRecords(ref timestamp);
 }
 /// <summary>
 /// A Command to indicate to enable show repeat or switch between clocks.

@@ -270,9 +270,5 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
 
     // Names the StripCollection callers use (joined from src/StripCollection.cs).
     public LedStrip? GetStrip(int id) => GetLedStrip(id);
-    public int IndexOfStripId(int id) => IndexOfId(id);
-    public LedStrip? GetStripById(int id) => FindStripById(id);
     public string ComputeFingerprint() => ComputeChecksum();
-    public int NextStripId() => NextFreeId();
-    public void SerializeStrips(System.IO.BinaryWriter writer) => WriteStrips(writer);
 }

@@ -745,11 +745,5 @@ public sealed class ScenePlaybackState
     }
 
     // Names the AnimationTimer callers use (joined from src/AnimationTimer.cs).
-    public void SetBaseTime(long baseTime) => SetReferenceTime(baseTime);
-    public long GetTimeOffset() => GetPlayPosition();
-    public void SetTimeOffset(long timeOffset) => SetPlayPosition(timeOffset);
     public SceneItem GetRenderItem() => GetScene();
-    public void SetRenderItem(SceneItem renderItem) => SetScene(renderItem);
-    public void UpdatePlayback(long time, LightEffectSettings settings) => Advance(time, settings);
-    public long ComputeTime(long time, int percent) => ComputeTimeAt(time, percent);
 }

@@ -359,10 +359,5 @@ public sealed class MidiDeviceMapping : ReactiveUI.ReactiveObject
 	}
 
     // Names the MidiDevice2 callers use (joined from src/MidiDevice2.cs).
-    public MidiControlChange? FindControlChange(Type type) => FindControlChangeByCommandType(type);
-    public void ClearDevice() => ClearAll();
-    public void ReplaceControlChange(int index, MidiControlChange cc) => ReplaceControlChangeAt(index, cc);
-    public void ReplaceNote(int index, MidiNote note) => ReplaceNoteAt(index, note);
     public void ReplaceSpecialCommand(int index, MidiSpecialCommand command) => ReplaceSpecialCommandAt(index, command);
-    public void CollectMatches(ref List<RenderItem> actionList, XmlPersistableObject data) => CollectMatchingCommands(ref actionList, data);
 }

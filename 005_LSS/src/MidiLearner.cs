@@ -787,8 +787,6 @@ public sealed class MidiLearner : ActionListBase
     }
 
     // Names the LearningMidiController callers use (joined from src/LearningMidiController.cs).
-    public void OnInitialized() => StartMIDI();
-    public void StopListening() => StopMIDI();
     public void CollectCommands(ref List<IEditCommand> timelines, long cursorMS) => ApplyDelta(ref timelines, cursorMS);
     public void SetLearningTarget(MidiControlChange controlChange) => SetLearning(controlChange);
     public void SetLearningNoteTargets(IList<MidiControlChange> controlChanges) => SetLearning(controlChanges);
@@ -796,7 +794,4 @@ public sealed class MidiLearner : ActionListBase
     public void SetLearningNoteTargets(IList<MidiNote> notes) => SetLearning(notes);
     public void SetLearningSpecialTarget(MidiSpecialCommand command) => SetLearning(command);
     public void SetLearningNoteTargets(IList<MidiSpecialCommand> commands) => SetLearning(commands);
-    public void RemoveLearningControlTarget(MidiControlChange controlChange) => RemoveLearning(controlChange);
-    public void RemoveLearningNoteTarget(MidiNote note) => RemoveLearning(note);
-    public void RemoveLearningSpecialTarget(MidiSpecialCommand command) => RemoveLearning(command);
 }

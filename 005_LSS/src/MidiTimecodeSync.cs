@@ -820,17 +820,6 @@ public sealed class MidiTimecodeSync : ReactiveObject
     #endregion I Save & Load
 
     // Names the MtcShowSettings callers use (joined from src/MtcShowSettings.cs).
-    public string SpareNoteOne { get => Title; set => Title = value; }
-    public string SpareNoteTwo { get => Description; set => Description = value; }
-    public string SpareNoteThree { get => Notes; set => Notes = value; }
-    public string SpareNoteFour { get => Comment; set => Comment = value; }
-    public string SpareNoteFive { get => Tag; set => Tag = value; }
-    public string SpareNoteSix { get => Category; set => Category = value; }
-    public string SpareNoteSeven { get => Source; set => Source = value; }
-    public string SpareNoteEight { get => Target; set => Target = value; }
-    public long SpareCount { get => Revision; set => Revision = value; }
-    public void ProcessTimecode(ref List<RenderItem> toRender, XmlPersistableObject line) => ProcessTimecodeMessage(ref toRender, line);
-    public void ApplyAutoStop(ref List<RenderItem> toRender) => ProcessAutoStop(ref toRender);
     public void SaveToXml(XmlSaveFile xmlFile, XmlElement dataElement) => SaveSettings(xmlFile, dataElement);
     public void LoadFromXml(XmlLoadFile xmlFile, XmlNode dataNode) => LoadSettings(xmlFile, dataNode);
 }

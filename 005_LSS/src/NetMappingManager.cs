@@ -235,7 +235,5 @@ public sealed class NetMappingManager : ReactiveObject, IModule
 
     // Names the MappingContext callers use (joined from src/MappingContext.cs).
     public static string DefaultName { get => ModuleName; set => ModuleName = value; }
-    public void ReplaceMappings(AvaloniaList<NetMapping> b) => ReplaceAll(b);
     public void ReleaseMappings() => CloseMappings();
-    public bool MatchesMappings(MappingContext a) => HasSameMappings(a);
 }

@@ -637,17 +637,10 @@ public sealed class NetworkDevice : ReactiveObject
 
     // Names the NetMapping callers use (joined from src/NetMapping.cs).
     public DmxMapping DMX => DmxSection;
-    public void DisconnectOutput() => ReleaseDevice();
     public void Stop() => RefreshDevice();
-    public ChannelSlot2 GetDmxOutput(MappingKey mapping) => GetDmxItem(mapping);
-    public OutputStrip GetStripOutput(MappingKey mapping) => GetStrip(mapping);
     public MappingKey FindTarget(ChannelMapping outputChannels) => FindAddressOf(outputChannels);
     public MappingKey FindTarget(OutputStrip ethernetStripChannels) => FindAddressOf(ethernetStripChannels);
     public MappingKey FindTarget(ChannelSlot2 dmxStripChannels) => FindAddressOf(dmxStripChannels);
-    public PluginNodeBase FindMappingOfType(Type mappingType) => GetMappingOfType(mappingType);
-    public void DetachDevice() => DetachMappings();
-    public bool MatchesConfig(NetMapping other) => IsSameAs(other);
-    public void AttachDevice(EthernetDevice device) => AttachOutputDevice(device);
     public void ReleaseMappings() => CloseMappings();
     public void StopMappings() => PrepareMappings();
     public void ResetAll() => ResetState();

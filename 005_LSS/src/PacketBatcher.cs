@@ -131,5 +131,4 @@ internal sealed class PacketBatcher
 
     // Names the FrameSender callers use (joined from src/FrameSender.cs).
     public bool Start(byte width, byte height, byte endFrameInd) => Begin(width, height, endFrameInd);
-    public bool Push(byte[] frame) => Enqueue(frame);
 }

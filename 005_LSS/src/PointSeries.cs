@@ -91,5 +91,4 @@ public sealed class PointSeries
 
     // Names the PixelGroup2 callers use (joined from src/PixelGroup2.cs).
     public bool IsLocked() => IsClosed();
-    public void SetLocked( bool aValue ) => SetClosed(aValue);
 }

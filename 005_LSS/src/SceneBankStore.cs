@@ -427,10 +427,4 @@ public sealed class SceneBankStore : ReactiveObject, IModule
 
         return false;
     }
-
-    // Names the BankCollection callers use (joined from src/BankCollection.cs).
-    public void AddSceneLocations(ref List<SceneAddress> values, int bankIndex) => CollectScenesInBank(ref values, bankIndex);
-    public bool ContainsBankName(string experimentName) => HasBankName(experimentName);
-    public void RemoveSceneFromBanks(int index) => ApplyToEachBank(index);
-    public string EnsureUniqueName(string name) => EnsureUniqueBankName(name);
 }

@@ -658,8 +658,6 @@ public class ScenePreview : ReactiveObject
     }
 
     // Names the Show callers use (joined from src/Show.cs).
-    public Avalonia.Rect DefaultViewport(double a) => GetSceneRect(a);
-    public void UpdatePreviewSource() => EncodePreviewSource();
     public void SaveShow(XmlSaveFile s, XmlElement node) => SaveXml(s, node);
     public bool LoadShow(XmlLoadFile s, XmlNode node) => LoadXml(s, node);
 }

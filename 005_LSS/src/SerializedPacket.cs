@@ -529,34 +529,18 @@ public struct SerializedPacket
 
     // Names the DeviceInfoPacket callers use (joined from src/DeviceInfoPacket.cs).
     public ushort Revision { get => Sequence; set => Sequence = value; }
-    public byte RedLevel { get => Flags; set => Flags = value; }
-    public byte GreenLevel { get => Reserved; set => Reserved = value; }
     public ushort Interval { get => Port; set => Port = value; }
     public byte Speed { get => Kind; set => Kind = value; }
     public byte Enabled { get => Level; set => Level = value; }
     public byte Locked { get => Rank; set => Rank = value; }
-    public ushort PeakLevel { get => Width; set => Width = value; }
-    public ushort MinLevel { get => Height; set => Height = value; }
     public byte Curve { get => Depth; set => Depth = value; }
     public ushort EndPoint { get => Stride; set => Stride = value; }
     public byte Repeat { get => Layer; set => Layer = value; }
-    public byte Dither { get => Shift; set => Shift = value; }
-    public ulong Signature { get => Hash; set => Hash = value; }
     public ushort Hold { get => Window; set => Window = value; }
     public byte[] Title { get => Caption; set => Caption = value; }
     public ushort Order { get => Weight; set => Weight = value; }
-    public byte Flag1 { get => Route; set => Route = value; }
-    public byte Flag2 { get => Zone; set => Zone = value; }
-    public byte Flag3 { get => Stage; set => Stage = value; }
-    public byte Flag4 { get => Index; set => Index = value; }
     public byte Saturation { get => Trim; set => Trim = value; }
     public uint Position { get => Rate; set => Rate = value; }
-    public byte Option1 { get => Spin; set => Spin = value; }
-    public byte Option2 { get => Lock; set => Lock = value; }
-    public byte Option3 { get => Gate; set => Gate = value; }
-    public byte Option4 { get => Latch; set => Latch = value; }
-    public byte Attack { get => Dim; set => Dim = value; }
-    public byte Decay { get => Chroma; set => Chroma = value; }
     public byte Mask { get => Glow; set => Glow = value; }
     public byte Footer { get => Flare; set => Flare = value; }
     public byte[] Notes { get => Trailer; set => Trailer = value; }

@@ -93,9 +93,7 @@ public sealed class SessionState : IRequestHandler
     // Names the FrameTransform callers use (joined from src/FrameTransform.cs).
     public long GetStartTime() => GetPosition();
     public void SetStartTime(long startTime) => SetPosition(startTime);
-    public List<IPresenter> GetHandles() => GetViewWindows();
     public List<ThumbnailPair> GetMarkers() => GetPlaybackItems();
     public StripCollection GetOwner() => GetStrips();
     public SceneItem GetRenderItem() => GetAnimationStore();
-    public void CloseHandles() => CloseViewWindows();
 }

@@ -134,7 +134,4 @@ public sealed class StartupCommandList : ReactiveObject, IModule
     {
         return mCommands.IndexOf(cmd);
     }
-
-    // Names the StartupCommandCatalog callers use (joined from src/StartupCommandCatalog.cs).
-    public void ExecuteStartupCommands() => ExecuteEnabledCommands();
 }

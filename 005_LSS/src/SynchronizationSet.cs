@@ -167,7 +167,6 @@ public sealed class SynchronizationSet : ReactiveObject
     }
 
     // Names the ShowSynchronization callers use (joined from src/ShowSynchronization.cs).
-    public PluginBase FindSynchronizer(System.Type synchronizerType) => FindByType(synchronizerType);
     public void Save(XmlSaveFile saveFile, XmlElement parentElement) => SaveSynchronizers(saveFile, parentElement);
     public bool Load(XmlLoadFile loadFile, XmlNode parentNode) => LoadSynchronizers(loadFile, parentNode);
 }

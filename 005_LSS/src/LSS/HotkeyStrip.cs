@@ -134,7 +134,6 @@ public sealed class HotkeyStrip : ReactiveUI.ReactiveObject {
     }
 
     // Names the SelectionGroup callers use (joined from src/SelectionGroup.cs).
-    public bool HasSameStrips(SelectionGroup group) => HasSameStripIds(group);
     public void Save(FenbeRa.Xml.XmlSaveFile file, System.Xml.XmlElement element) => SaveToXml(file, element);
     public void Load(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode element) => LoadFromXml(file, element);
 }
