@@ -1,9 +1,9 @@
 using System;
 using System.Drawing;
-using DALDAREL.Renderers.Tools;
+using LSS.Renderers.Tools;
 using SkiaSharp;
 
-namespace DALDAREL.Renderers.Tools
+namespace LSS.Renderers.Tools
 {
     public class ScreenshotHelper
     {
