@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach the program's internal plugins (MjpegMemoryPlugin and the like).
+[assembly: InternalsVisibleTo("LSS4.Tests")]
