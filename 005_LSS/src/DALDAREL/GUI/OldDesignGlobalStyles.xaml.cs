@@ -12,7 +12,7 @@ using Avalonia.Styling;
 using System;
 using System.ComponentModel;
 
-namespace DALDAREL.GUI
+namespace LSS.GUI
 {
     public partial class OldDesignGlobalStyles : Styles
     {

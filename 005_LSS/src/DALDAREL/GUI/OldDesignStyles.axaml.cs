@@ -11,7 +11,7 @@ using Avalonia.Styling;
 using Avalonia.Controls.Primitives;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 
-namespace DALDAREL.GUI;
+namespace LSS.GUI;
 
 public partial class OldDesignGlobalStyles : Styles
 {

@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DALDAREL.StateApply;
 using FenbeRa;
 using FenbeRa.UI;
 using FenbeRa.Utils;
 using NP.Ava.UniDock;
 
-namespace DALDAREL.GUI.MainWindow;
+namespace LSS.GUI.MainWindow;
 
 public partial class MainWindow : DALDARELWindow
 {

@@ -1,4 +1,4 @@
-namespace DALDAREL.GUI.MainWindow
+namespace LSS.GUI.MainWindow
 {
     public partial class TimelineUC : ChildWidget
     {

@@ -15,7 +15,7 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 
-namespace DALDAREL.GUI.MainWindow;
+namespace LSS.GUI.MainWindow;
 
 public partial class TimelineUC : ChildWidget
 {

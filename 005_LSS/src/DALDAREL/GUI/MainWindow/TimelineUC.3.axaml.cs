@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 
-namespace DALDAREL.GUI.MainWindow
+namespace LSS.GUI.MainWindow
 {
     public partial class TimelineUC : ChildWidget
     {

@@ -9,7 +9,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Threading;
-using DALDAREL.GUI.Player;
 using SkiaSharp;
 using System;
 using System.Buffers;
@@ -17,7 +16,7 @@ using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
-namespace DALDAREL.GUI.MainWindow
+namespace LSS.GUI.MainWindow
 {
     public partial class TimelineUC : ChildWidget
     {

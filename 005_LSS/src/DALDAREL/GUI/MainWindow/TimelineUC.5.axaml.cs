@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FenbeRa.Performance;
 
-namespace DALDAREL.GUI.MainWindow;
+namespace LSS.GUI.MainWindow;
 
 public partial class TimelineUC : ChildWidget
 {

@@ -10,20 +10,20 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using DALDAREL;
-using DALDAREL.Data.Scenes.VideoScenes;
-using DALDAREL.GUI;
-using DALDAREL.GUI.StripScenes;
-using DALDAREL.GUI.Timelines;
-using DALDAREL.GUI.Timelines.Editor;
+using LSS;
+using LSS.Data.Scenes.VideoScenes;
+using LSS.GUI;
+using LSS.GUI.StripScenes;
+using LSS.GUI.Timelines;
+using LSS.GUI.Timelines.Editor;
 using FenbeRa.SystemUtils;
 using FenbeRa.SystemUtils.Plugins;
 using NP.Utilities;
 using SkiaSharp;
-using DALDAREL.GUI.VideoScenes;
+using LSS.GUI.VideoScenes;
 using System.ComponentModel;
 
-namespace DALDAREL.GUI.MainWindow
+namespace LSS.GUI.MainWindow
 {
     public partial class TimelineUC : ChildWidget
     {

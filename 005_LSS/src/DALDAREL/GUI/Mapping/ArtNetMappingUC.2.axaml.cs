@@ -11,12 +11,11 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
-using DALDAREL.ArtNet;
 using static DALDAREL.Stream.ImageStream;
 using System;
 using System.Linq;
 
-namespace DALDAREL.GUI.Mapping {
+namespace LSS.GUI.Mapping {
 	public partial class ArtNetMappingUC : DockWidget {
 		private partial class MappingViewBuilder {
 			public static object BuildMappingLayout(IServiceProvider serviceProvider) {

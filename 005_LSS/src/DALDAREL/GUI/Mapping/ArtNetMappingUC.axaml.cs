@@ -1,4 +1,4 @@
-namespace DALDAREL.GUI.Mapping
+namespace LSS.GUI.Mapping
 {
     using System;
     using System.ComponentModel;

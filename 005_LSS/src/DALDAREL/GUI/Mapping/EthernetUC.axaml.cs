@@ -1,4 +1,4 @@
-namespace DALDAREL.GUI.Mapping
+namespace LSS.GUI.Mapping
 {
     public partial class EthernetUC : ChildWidget
     {

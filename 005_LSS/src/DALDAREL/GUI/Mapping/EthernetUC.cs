@@ -5,10 +5,10 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
-using DALDAREL4AvaloniaApp;
+using LSS4AvaloniaApp;
 using System;
 
-namespace DALDAREL.GUI.Mapping
+namespace LSS.GUI.Mapping
 {
   public partial class EthernetUC : ChildWidget
   {

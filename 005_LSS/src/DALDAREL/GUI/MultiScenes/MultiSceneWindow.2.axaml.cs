@@ -12,12 +12,10 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
-using DALDAREL.GUI.BasicUserControlls;
-using DALDAREL.GUI.Others;
-using DALDAREL.GUI.StartPage;
+using LSS.GUI.Others;
 using NP.Ava.UniDock;
 
-namespace DALDAREL.GUI.MultiScenes;
+namespace LSS.GUI.MultiScenes;
 
 public partial class MultiSceneWindow : DALDARELWindow
 {

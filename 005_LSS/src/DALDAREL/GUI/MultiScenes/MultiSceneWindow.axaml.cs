@@ -5,18 +5,14 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using DALDAREL.Data.BankManager;
-using DALDAREL.Data.Mediums.MultiSceneMedium;
-using DALDAREL.Data.Scenes;
-using DALDAREL.Data.Scenes.MultiScenes;
-using DALDAREL.GUI.BankManager;
+using LSS.Data.Scenes;
+using LSS.Data.Scenes.MultiScenes;
 using NP.Ava.UniDock;
 using ActionService = DALDAREL.Stl.ActionService;
 using Avalonia.Input;
-using DALDAREL.Data.History;
 using FenbeRa.SystemUtils;
 using FenbeRa.MyEventArgs;
-using DALDAREL.GUI.Scenes;
+using LSS.GUI.Scenes;
 using FenbeRa.GUIUtils;
 using FenbeRa.EventHandlersUtils;
 using System.Runtime.CompilerServices;
@@ -26,7 +22,7 @@ using MsBox.Avalonia.Enums;
 using MsBox.Avalonia;
 using Plugin.HotkeyManager.Interfaces;
 
-namespace DALDAREL.GUI.MultiScenes;
+namespace LSS.GUI.MultiScenes;
 
 public partial class MultiSceneWindow : DALDARELWindow
 {

@@ -5,7 +5,7 @@ using FenbeRa.SystemUtils;
 using FenbeRa.GUIUtils;
 using NP.Ava.UniDock;
 
-namespace DALDAREL.GUI.VideoScenes;
+namespace LSS.GUI.VideoScenes;
 
 public partial class VideoSceneWindow : DALDARELWindow
 {

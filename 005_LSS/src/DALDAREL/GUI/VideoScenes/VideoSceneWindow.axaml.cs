@@ -6,9 +6,9 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using DynamicData;
-using DALDAREL.Data.Scenes.VideoScenes;
-using DALDAREL.GUI.AnimationLibrary;
-using DALDAREL.GUI.Tools;
+using LSS.Data.Scenes.VideoScenes;
+using LSS.GUI.AnimationLibrary;
+using LSS.GUI.Tools;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
@@ -17,7 +17,7 @@ using NP.Ava.UniDock;
 using NP.Utilities;
 using ReactiveUI;
 
-namespace DALDAREL.GUI.VideoScenes;
+namespace LSS.GUI.VideoScenes;
 
 public partial class VideoSceneWindow : DALDARELWindow
   {

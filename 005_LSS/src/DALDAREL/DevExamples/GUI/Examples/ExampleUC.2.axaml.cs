@@ -11,21 +11,20 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Platform;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
-using DALDAREL.GUI;
-using DALDAREL;
+using LSS.GUI;
+using LSS;
 using Avalonia.VisualTree;
 using System.Net.Http;
 using Avalonia.Media;
-using DALDAREL.MVVM;
 using Melanchall.DryWetMidi.Multimedia;
 using Melanchall.DryWetMidi.Core;
-using DALDAREL.DevExamples;
+using LSS.DevExamples;
 using Avalonia.Controls.Primitives;
 using Avalonia.Media.Immutable;
 using Avalonia.Data;
 using Avalonia.Layout;
 
-namespace DALDAREL.DevExamples.GUI.Examples;
+namespace LSS.DevExamples.GUI.Examples;
 
 public partial class ExampleUC : DockWidget
 {

@@ -1,10 +1,10 @@
 #nullable enable
 
 
-namespace DALDAREL.DevExamples.GUI.Examples {
+namespace LSS.DevExamples.GUI.Examples {
     using System;
     using Avalonia;
-    using DALDAREL.GUI;
+    using LSS.GUI;
     using Avalonia.Platform;
     using Avalonia.Markup.Xaml;
     using Avalonia.Controls;

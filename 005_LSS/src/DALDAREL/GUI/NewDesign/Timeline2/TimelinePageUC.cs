@@ -6,11 +6,11 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Threading;
-using DALDAREL;
-using DALDAREL.GUI;
+using LSS;
+using LSS.GUI;
 using NP.Utilities;
 
-namespace DALDAREL.GUI.NewDesign.Timeline2
+namespace LSS.GUI.NewDesign.Timeline2
 {
     public class TimeGraphEditor
     {
