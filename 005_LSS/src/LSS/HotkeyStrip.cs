@@ -1,3 +1,4 @@
+global using HotkeyStrip = LSS.HotkeyStrip;
 global using SelectionGroup = LSS.HotkeyStrip;
 using ReactiveUI;
 

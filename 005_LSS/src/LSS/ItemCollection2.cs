@@ -1,3 +1,4 @@
+global using ItemCollection2 = LSS.ItemCollection2;
 using System.Collections.Generic;
 using FenbeRa.Effect;
 using FenbeRa.Xml;

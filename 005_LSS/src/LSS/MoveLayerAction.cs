@@ -1,3 +1,4 @@
+global using MoveLayerAction = LSS.MoveLayerAction;
 global using MoveMultiSceneLayerAction = LSS.MoveLayerAction;
 using System.Collections.Generic;
 using LSS.GUI.NewDesign.MultiSceneWindow;

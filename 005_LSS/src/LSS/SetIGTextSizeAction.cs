@@ -1,3 +1,4 @@
+global using SetIGTextSizeAction = LSS.SetIGTextSizeAction;
 global using SetDrawSizeCommand = LSS.SetIGTextSizeAction;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;

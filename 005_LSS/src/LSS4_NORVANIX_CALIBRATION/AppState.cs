@@ -1,3 +1,4 @@
+global using AppState = LSS4_NORVANIX_CALIBRATION.AppState;
 using LSS.GUI;
 using LSS.Stuff;
 using System;

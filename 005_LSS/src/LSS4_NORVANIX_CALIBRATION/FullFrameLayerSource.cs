@@ -1,3 +1,4 @@
+global using FullFrameLayerSource = LSS4_NORVANIX_CALIBRATION.FullFrameLayerSource;
 using Avalonia;
 
 namespace LSS4_NORVANIX_CALIBRATION

@@ -1,3 +1,4 @@
+global using SetGlobalPreviewTimeAction = LSS4_NORVANIX_CALIBRATION.SetGlobalPreviewTimeAction;
 global using AddressEdit = LSS4_NORVANIX_CALIBRATION.SetGlobalPreviewTimeAction;
 namespace LSS4_NORVANIX_CALIBRATION
 {
