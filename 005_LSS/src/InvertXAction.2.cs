@@ -94,8 +94,8 @@ public sealed class InvertXAction : IEditCommand
         //  Update the display
         if (executionContext.NewShellWindow != null)
         {
-            DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
-            (executionContext.NewShellWindow?.ActiveView as DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
+            LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
+            (executionContext.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
 
             // When the shell's active view is not a video scene view, nothing is refreshed, and
             // LastOpenedWindow is not used in that case either.
@@ -127,8 +127,8 @@ public sealed class InvertXAction : IEditCommand
         //  Update the display
         if (executionContext.NewShellWindow != null)
         {
-            DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
-            (executionContext.NewShellWindow?.ActiveView as DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
+            LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
+            (executionContext.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
 
             if (newShellWindow != null)
             {

@@ -97,11 +97,11 @@ public sealed class SetAntialiasingCommand : IEditCommand
         //  Change antialiasing:
         igText.Antialiasing = Antialiasing;
 
-        DALDAREL.GUI.NewDesign.Shell.ShellWindow? newShellWindow = executionContext.NewShellWindow;
+        LSS.GUI.NewDesign.Shell.ShellWindow? newShellWindow = executionContext.NewShellWindow;
         if (newShellWindow != null)
         {
-            DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellView =
-            (executionContext.NewShellWindow?.ActiveView as DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
+            LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellView =
+            (executionContext.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
 
             if (newShellView != null)
             {
@@ -110,7 +110,7 @@ public sealed class SetAntialiasingCommand : IEditCommand
         }
         else
         {
-            DALDAREL.GUI.DALDARELWindow? oldWindow = executionContext.LastOpenedWindow;
+            LSS.GUI.LSSWindow? oldWindow = executionContext.LastOpenedWindow;
 
             //  Update the display
             oldWindow?.UpdateControls();
@@ -127,11 +127,11 @@ public sealed class SetAntialiasingCommand : IEditCommand
         //  Change antialiasing:
         igText.Antialiasing = OrigAntialiasing;
 
-        DALDAREL.GUI.NewDesign.Shell.ShellWindow? newShellWindow = executionContext.NewShellWindow;
+        LSS.GUI.NewDesign.Shell.ShellWindow? newShellWindow = executionContext.NewShellWindow;
         if (newShellWindow != null)
         {
-            DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellView =
-            (executionContext.NewShellWindow?.ActiveView as DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
+            LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellView =
+            (executionContext.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
 
             if (newShellView != null)
             {
@@ -140,7 +140,7 @@ public sealed class SetAntialiasingCommand : IEditCommand
         }
         else
         {
-            DALDAREL.GUI.DALDARELWindow? oldWindow = executionContext.LastOpenedWindow;
+            LSS.GUI.LSSWindow? oldWindow = executionContext.LastOpenedWindow;
 
             //  Update the display
             oldWindow?.UpdateControls();

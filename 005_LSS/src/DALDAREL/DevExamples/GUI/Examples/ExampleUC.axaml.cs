@@ -14,7 +14,7 @@ namespace LSS.DevExamples.GUI.Examples {
     using Avalonia.Media.Immutable;
     using Avalonia.Markup.Xaml.XamlIl.Runtime;
 
-    public partial class ExampleUC : global::DALDAREL.GUI.DockWidget
+    public partial class ExampleUC : global::LSS.GUI.DockWidget
     {
         /// <summary>
         /// When set, replaces the normal XAML initialisation for every ExampleUC built afterwards,
