@@ -14,7 +14,6 @@ using ReactiveUI;
 using System.Reactive.Linq;
 
 using NP.Ava.UniDock;
-using NP.Concepts.Behaviors;
 using System.Runtime.InteropServices;
 
 namespace DALDAREL.GUI

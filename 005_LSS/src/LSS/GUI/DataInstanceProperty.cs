@@ -15,7 +15,6 @@ using LSS;
 using NP.Ava.UniDock;
 using NP.Ava.Visuals;
 using NP.Ava.Visuals.Behaviors;
-using NP.Concepts.Behaviors;
 
 /// <summary>
 /// Pairs a scene library entry with one of its show elements.

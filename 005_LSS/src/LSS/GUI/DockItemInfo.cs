@@ -14,7 +14,6 @@ using LSS;
 using NP.Ava.UniDock;
 using NP.Ava.Visuals;
 using NP.Ava.Visuals.Behaviors;
-using NP.Concepts.Behaviors;
 
 /// <summary>
 /// Data Structure used by the Dock Item behaviors to assimilate a Data Instance Control back into position after

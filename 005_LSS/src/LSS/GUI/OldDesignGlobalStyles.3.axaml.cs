@@ -12,9 +12,7 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using LSS.GUI.Controls;
-using NP.Concepts.Behaviors;
 using NP.Utilities;
-using NP.Utilities.BasicInterfaces;
 
 namespace LSS.GUI;
 

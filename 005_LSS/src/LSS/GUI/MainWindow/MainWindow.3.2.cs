@@ -40,7 +40,6 @@ using LSS.Service;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using NP.Concepts.Behaviors;
 using Spectra;
 using SolmeliaLSS.RenderEngine;
 using ApplicationException = System.ApplicationException;

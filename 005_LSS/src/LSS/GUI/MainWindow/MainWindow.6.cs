@@ -4,8 +4,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using NP.Ava.UniDock;
-using NP.Ava.UniDock.Factories;
-using NP.Concepts.Behaviors;
 using Avalonia.Controls.Notifications;
 using NP.Utilities;
 using Avalonia.VisualTree;

@@ -48,11 +48,7 @@ namespace LSS.GUI.MainWindow
     using MsBox.Avalonia.Enums;
     using NP.Ava.UniDock;
     using NP.Ava.Visuals.Behaviors;
-    using NP.Concepts.Behaviors;
-    using NP.DependencyInjection;
-    using NP.DependencyInjection.Conventional;
     using NP.Utilities;
-    using NP.Utilities.Visual;
     using Spectra.Forms;
     using System;
     using System.Collections.Concurrent;

@@ -11,8 +11,6 @@ using LSS.Interfaces.Settings.Synchronizer;
 using LSS.Settings.Synchronizer;
 using LSS.Settings.Synchronizer.Intefaces;
 using LSS.GUI.Support;
-using UniDock;
-using UniDock.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using System;

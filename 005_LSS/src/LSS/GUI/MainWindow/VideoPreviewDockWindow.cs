@@ -1,4 +1,3 @@
-using NP.Concepts.Behaviors;
 
 using Avalonia.Controls;
 using Avalonia.Media;

@@ -29,7 +29,6 @@ using static FenbeRa.ArtNet.Zones;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using FenbeRa.Video.xNDI;
-using NP.Concepts.Behaviors;
 
 using System.Runtime.CompilerServices;
 using LSS.GUI.Ticks;

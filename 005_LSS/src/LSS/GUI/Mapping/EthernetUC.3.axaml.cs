@@ -8,7 +8,6 @@ using FenbeRa.Models;
 using FenbeRa.Utility;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using NP.Avalonia.UniDock;
 using ReactiveUI;
 using StandardStyles;
 

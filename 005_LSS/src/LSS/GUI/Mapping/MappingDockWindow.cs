@@ -6,8 +6,6 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Media;
 using NP.Ava.UniDock;
-using NP.Ava.UniDock.Factories;
-using NP.Concepts.Behaviors;
 using NP.Utilities;
 using Spectra;
 namespace LSS.GUI.Mapping;

@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Input;
-using NP.Concepts.Behaviors;
-using NP.DataStructures.NodeTreeInterfaces;
 using NP.Ava.UniDock;
 
 

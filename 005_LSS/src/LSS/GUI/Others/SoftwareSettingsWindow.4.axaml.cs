@@ -6,7 +6,6 @@ using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using NP.Ava.UniDock;
-using NP.Ava.Visuals.UI;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -18,7 +18,6 @@ using FenbeRa.GUIUtils.Dialogs;
 using FenbeRa.SystemUtils;
 using NP.Ava.UniDock;
 using NP.Utilities;
-using NP.Utilities.BasicInfoClasses;
 using ReactiveUI;
 
 namespace LSS.GUI.Others;

@@ -40,8 +40,6 @@ using FenbeRa.Signal;
 using LSSPublic.LSSData.LSSMove.Workspaces;
 using LSSPublic.MainApp.Data.WorkspaceData;
 using MsBox.Avalonia.Models;
-using NP.Ava.Visuals.Utilities;
-using NP.Concepts.Behaviors;
 using Avalonia.Controls.Primitives;
 using DynamicData;
 using LSS.Data.Scenes.StripScene.Panels;

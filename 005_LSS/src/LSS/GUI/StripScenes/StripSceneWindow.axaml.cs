@@ -17,7 +17,6 @@ using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using Newtonsoft.Json;
 using NP.Ava.UniDock;
-using NP.Concepts.Behaviors;
 using NP.Utilities;
 using System.Windows.Input;
 using LSS.Data.AppState;

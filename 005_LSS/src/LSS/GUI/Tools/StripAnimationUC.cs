@@ -14,7 +14,6 @@ using LSS.GUI.Controls;
 using LSS.GUI.StripScenes;
 using LSS.Sacn;
 using FenbeRa.SystemUtils;
-using NP.Concepts.Behaviors;
 using NP.Utilities;
 
 namespace LSS.GUI.Tools

@@ -18,8 +18,6 @@ using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia;
-using NP.Ava.UniDock.Primitives;
-using NP.Ava.UniDock.Utilities;
 using LSS.Stasher;
 using LSS.GUI.ApplicationAndScene;
 using LSS.VSS.Domain.AV;

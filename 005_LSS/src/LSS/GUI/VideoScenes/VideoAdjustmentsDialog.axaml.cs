@@ -13,7 +13,6 @@ using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia.Base;
 using MsBox.Avalonia;
-using NP.Concepts.Behaviors;
 using System.Threading.Tasks;
 
 namespace LSS.GUI.VideoScenes;

@@ -23,7 +23,6 @@ using LSSClientServices;
 using FenbeRa;
 using FenbeRa.SystemUtils;
 
-using NP.Utilities.Reflection;
 using LSS.GUI.MultiScenes;
 
 
