@@ -3,7 +3,6 @@ using LSS.GUI.Timelines;
 using FenbeRa.Xml;
 using System;
 using System.Xml;
-using Melanchall.DryWetMidi.Interaction;
 
 
 /// <summary>

@@ -4,7 +4,6 @@ using FenbeRa;
 using FenbeRa.SystemUtils;
 using Melanchall.DryWetMidi.Core;
 using Melanchall.DryWetMidi.Multimedia;
-using Melanchall.DryWetMidi.MusicTheory;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

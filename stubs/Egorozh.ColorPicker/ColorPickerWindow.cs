@@ -112,6 +112,13 @@ namespace Egorozh.ColorPicker
 
         public ColorPickerContext Context { get; } = new ColorPickerContext();
 
+        /// <summary>The window this dialog belongs to; callers set it when they make the dialog.</summary>
+        public new WindowBase Owner
+        {
+            get => base.Owner;
+            set => base.Owner = value;
+        }
+
         /// <summary>Places the window in the middle of the other one.</summary>
         public void PositionInMiddleOf(Window other)
         {

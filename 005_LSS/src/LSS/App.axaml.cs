@@ -20,7 +20,6 @@ using FenbeRa.GUIUtils;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Layout;
 using AvaloniaWebView;
-using WebViewCore.Configurations;
 using Avalonia.ReactiveUI;
 using Avalonia.Themes.Fluent;
 using Avalonia.Media;

@@ -4,7 +4,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
-using Avalonia.WebView;
 
 namespace DALDAREL.GUI;
 public class ChatWindowViewModel: ViewModelBase

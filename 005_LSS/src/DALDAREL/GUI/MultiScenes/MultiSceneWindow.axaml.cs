@@ -24,7 +24,6 @@ using FenbeRa.AsyncExtension;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia;
-using Plugin.HotkeyManager.Interfaces;
 
 namespace DALDAREL.GUI.MultiScenes;
 

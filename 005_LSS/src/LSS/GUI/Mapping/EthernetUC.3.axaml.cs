@@ -9,7 +9,6 @@ using FenbeRa.Utility;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
 using ReactiveUI;
-using StandardStyles;
 
 namespace LSS.GUI.Mapping;
 

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using WebViewCore.Configurations;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using Avalonia.Interactivity;

@@ -26,7 +26,6 @@ using Avalonia.Interactivity;
 using Newtonsoft.Json;
 using Spectra;
 using NP.Utilities;
-using LightningGaugesLib.GUI.BindableWindows;
 
 namespace LSS.GUI.VideoScenes;
 

@@ -1,4 +1,3 @@
-using ApplicationContext;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using LSS4.Scene;

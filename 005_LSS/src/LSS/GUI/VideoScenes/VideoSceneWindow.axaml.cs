@@ -28,7 +28,6 @@ using FenbeRa.SystemUtils;
 using FenbeRa.SystemUtils.KeyStroke;
 using NP.Ava.UniDock;
 using NP.Ava.Visuals.Behaviors;
-using Canvas = NP.Ava.Visuals.Canvas;
 
 namespace LSS.GUI.VideoScenes;
 

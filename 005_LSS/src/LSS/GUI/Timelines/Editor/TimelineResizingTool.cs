@@ -4,7 +4,6 @@ using Avalonia.Input;
 using LSS.Core;
 using LSS.GUI.MainWindow;
 using LSS.Settings;
-using Melanchall.DryWetMidi.Common;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
