@@ -64,7 +64,11 @@ namespace CompiledAvaloniaXaml
             public static object Build_4(IServiceProvider serviceProvider)
             {
                 var context = CreateContext(serviceProvider);
-                var items = new ItemsPresenter { Name = "PART_ItemsPresenter" };
+                var items = new ItemsPresenter
+                {
+                    Name = "PART_ItemsPresenter",
+                    [!ItemsPresenter.ItemsPanelProperty] = new TemplateBinding(ItemsControl.ItemsPanelProperty)
+                };
                 context.AvaloniaNameScope.Register(items.Name, items);
                 var scroll = new ScrollViewer
                 {

@@ -31,7 +31,6 @@ using Avalonia.Controls.Platform;
 using FenbeRa.Base.Device;
 using FenbeRa.Base.Artnet;
 using FenbeRa.Base.Modules.Leds;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
 using Avalonia.VisualTree;
 using System.Collections.Concurrent;
 using LSS.GUI.MacroWindow;
