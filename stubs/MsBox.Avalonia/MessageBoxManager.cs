@@ -39,7 +39,7 @@ namespace MsBox.Avalonia
         public static IMsBox<string> GetMessageBoxCustom(MessageBoxCustomParams @params)
         {
             var buttons = (@params.ButtonDefinitions ?? Enumerable.Empty<ButtonDefinition>())
-                .Select(b => new MsBoxButton<string>(b.Name, b.Name, b.IsDefault, b.IsCancel, b.Type == ButtonType.Primary))
+                .Select(b => new MsBoxButton<string>(b.Name, b.Name, b.IsDefault, b.IsCancel, b.Type == ButtonType.Primary || b.ShowAsPrimary))
                 .ToList();
             return new MsBox<string>(@params, buttons, null);
         }

@@ -6,6 +6,17 @@ namespace MsBox.Avalonia.Models
     /// <summary>One button of a custom message box; the box answers with its Name.</summary>
     public class ButtonDefinition
     {
+        public ButtonDefinition()
+        {
+        }
+
+        public ButtonDefinition(string name, bool isDefault = false, bool isCancel = false)
+        {
+            Name = name;
+            IsDefault = isDefault;
+            IsCancel = isCancel;
+        }
+
         public string Name { get; set; } = string.Empty;
 
         /// <summary>Pressed by Enter.</summary>
@@ -15,5 +26,11 @@ namespace MsBox.Avalonia.Models
         public bool IsCancel { get; set; }
 
         public ButtonType Type { get; set; } = ButtonType.Default;
+
+        /// <summary>Shows the button as the primary one (as Type = Primary does).</summary>
+        public bool ShowAsPrimary { get; set; }
+
+        /// <summary>A value the caller keeps with the button; the box answers with Name all the same.</summary>
+        public object CommandParameter { get; set; }
     }
 }
