@@ -22,6 +22,7 @@ namespace NP.Ava.UniDock
 
         private IDockGroup _dockParent;
         private Control _host;
+        private readonly List<IDockGroup> _shownChildren = new List<IDockGroup>();
 
         protected DockGroupBase()
         {
@@ -55,12 +56,14 @@ namespace NP.Ava.UniDock
 
         private void OnDockChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
-                foreach (IDockGroup old in e.OldItems)
-                    if (old.DockParent == this && !DockChildren.Contains(old))
-                        old.DockParent = null;
+            // Children that left the group (Clear included, which names none) are no longer docked here.
+            foreach (var old in _shownChildren)
+                if (old.DockParent == this && !DockChildren.Contains(old))
+                    old.DockParent = null;
             if (e.Action == NotifyCollectionChangedAction.Reset)
                 OnChildrenReset();
+            _shownChildren.Clear();
+            _shownChildren.AddRange(DockChildren);
             foreach (var child in DockChildren)
                 child.DockParent = this;
             Rebuild();
@@ -86,6 +89,7 @@ namespace NP.Ava.UniDock
                 LogicalChildren.Add(_host);
                 VisualChildren.Add(_host);
             }
+            InvalidateMeasure();
         }
 
         /// <summary>Builds the control that shows the children.</summary>
