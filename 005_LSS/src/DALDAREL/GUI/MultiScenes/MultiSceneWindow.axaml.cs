@@ -20,7 +20,6 @@ using FenbeRa.AsyncExtension;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia;
-using Plugin.HotkeyManager.Interfaces;
 
 namespace LSS.GUI.MultiScenes;
 

@@ -8,9 +8,7 @@ using FenbeRa.Models;
 using FenbeRa.Utility;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using NP.Avalonia.UniDock;
 using ReactiveUI;
-using StandardStyles;
 
 namespace LSS.GUI.Mapping;
 
