@@ -47,42 +47,42 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// </summary>
 	public virtual bool TestOption(int propertyType, bool orgValue)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(bool)) && MatchesParameter(propertyType, orgValue);
 	}
 
 	public virtual bool TestOption(int propertyType, int valueType)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(int)) && MatchesParameter(propertyType, valueType);
 	}
 
 	public virtual bool TestOption(int propertyType, double value)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(double)) && MatchesParameter(propertyType, value);
 	}
 
 	public virtual bool TestOption(int propertyType, string value)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(string)) && MatchesParameter(propertyType, value);
 	}
 
 	public virtual bool GetBooleanValue(int propertyType)
 	{
-		return false;
+		return Overrides(nameof(HasParameter), typeof(int)) && HasParameter(propertyType);
 	}
 
 	public virtual int FindIndex(int propertyType)
 	{
-		return -1;
+		return Overrides(nameof(GetParameterIndex), typeof(int)) ? GetParameterIndex(propertyType) : -1;
 	}
 
 	public virtual double GetScale(int propertyType)
 	{
-		return -1;
+		return Overrides(nameof(GetParameterValue), typeof(int)) ? GetParameterValue(propertyType) : -1;
 	}
 
 	public virtual string GetLabel(int propertyType)
 	{
-		return "";
+		return Overrides(nameof(GetParameterName), typeof(int)) ? GetParameterName(propertyType) : "";
 	}
 
 	#endregion
@@ -92,7 +92,7 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// </summary>
 	public virtual bool IsOfType(Type type)
 	{
-		return GetType() == type;
+		return Overrides(nameof(IsObjectType), typeof(Type)) ? IsObjectType(type) : GetType() == type;
 	}
 
 	/// <summary>
@@ -142,7 +142,10 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// </summary>
 	public virtual void ExecuteOnce(ActionContext context)
 	{
-		ExecuteCore(context);
+		if (Overrides(nameof(Run), typeof(ActionContext)))
+			Run(context);
+		else
+			ExecuteCore(context);
 	}
 	
 	public virtual string GenerateDescription(ActionContext context)
@@ -171,12 +174,12 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 
     public virtual bool CanMerge(IEditCommand absAction)
     {
-        return false;
+        return Overrides(nameof(IsSameAs), typeof(IEditCommand)) && IsSameAs(absAction);
     }
 
     public virtual bool IsCreateAction(ActionContext context)
     {
-        return true;
+        return Overrides(nameof(CanBeAddedToContext), typeof(ActionContext)) ? CanBeAddedToContext(context) : true;
     }
     
     /// <summary>
@@ -239,6 +242,17 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	public virtual bool CanBeAddedToContext(ActionContext context) => IsCreateAction(context);
 
 	protected string description5 { get => description; set => description = value; }
+
+	// A command overrides one name of each pair; the other name's default reaches that override,
+	// and a command that overrides neither keeps the defaults above.
+	private static readonly System.Collections.Concurrent.ConcurrentDictionary<(Type, string), bool> s_overrides = new();
+
+	private bool Overrides(string name, params Type[] parameters)
+	{
+		string key = name + "(" + string.Join(",", parameters.Select(t => t.Name)) + ")";
+		return s_overrides.GetOrAdd((GetType(), key),
+			k => k.Item1.GetMethod(name, parameters)?.DeclaringType != typeof(IEditCommand));
+	}
 
 	#endregion
 }
