@@ -13,7 +13,7 @@ using ReactiveUI;
 /// Library group of effects. SaveState writes each effect plus an optional hotkey, and LoadState
 /// rebuilds both from the same element.
 /// </summary>
-public sealed class AnimationGroup : ReactiveObject, Group 
+public sealed partial class AnimationGroup : ReactiveObject, Group 
 {
     private string  mName;
     private bool    mIsExpanded;
