@@ -26,10 +26,8 @@ using System.Windows.Input;
 
 public static partial class McpCommands
 {
-    private sealed class BankEntry
+    private sealed partial class BankEntry
     {
-        public SceneBank Payload;
-
         internal bool MatchesBank(BankUC bank)
         {
             return ReferenceEquals(bank.Bank, Payload);
@@ -709,7 +707,7 @@ public static partial class McpCommands
         }
     }
 
-    private sealed class CanExecuteRelay
+    private sealed partial class CanExecuteRelay
     {
         public ICommand Command;
 
