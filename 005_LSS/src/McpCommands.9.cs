@@ -520,7 +520,7 @@ public static partial class McpCommands
                         lineLocations.Add(new BezierPt(new System.Drawing.PointF(x1 + x_offset, y1)));
                     }
 
-                    bc2.AddCommand(new ChangePointPropertyAction(pointIDs, lineLocations, ""));
+                    bc2.AddCommand(new SetPointsCommand(pointIDs, lineLocations, ""));
                     ApplicationHost.GetInstance().ExecuteCommand(new MultiCommand2(bc, bc2, true, "Add vertical lines"), ActionKind.None, true, false);
                 }
             }

@@ -336,7 +336,7 @@ public class SETAddCircle : SETool
         points.Add(new BezierPt(new PointF(cx, cy1), new PointF(cx - pc1, cy1), new PointF(cx + pc1, cy1),
             BezierPt.SegmentType.Line));
 
-        return new ChangePointPropertyAction(addresses, points, "");
+        return new SetPointsCommand(addresses, points, "");
 
     }
 
