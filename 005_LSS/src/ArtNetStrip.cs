@@ -156,4 +156,9 @@ public sealed partial class ArtNetStrip : IXmlLoadObjectInitAfter
   {
     return true;
   }
+
+  // Names the callers of src/ArtNetStrip.2.cs use (that copy is left out).
+  public ArtNetStrip Clone() => Duplicate();
+
+  public string GetDisplayName() => GetOutputName();
 }

@@ -170,4 +170,11 @@ public sealed class DemoBanksViewModel: ReactiveObject
             }
         }
     }
+
+    // Names the callers of src/DemoBanksViewModel.cs use (that copy is left out).
+    public void ResetToDefaults() => ResetSelection();
+
+    public void WriteToXml(XmlSaveFile saveFile, System.Xml.XmlElement element) => SaveToXml(saveFile, element);
+
+    public void ReadFromXml(FenbeRa.Xml.XmlLoadFile loadFile, System.Xml.XmlNode element) => LoadFromXml(loadFile, element);
 }

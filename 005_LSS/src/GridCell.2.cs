@@ -20,6 +20,9 @@ public struct GridCell {
         return new GridCell(-1, -1);
     }
 
+    // The name the callers of src/GridCell.cs use (that copy is left out).
+    public static GridCell CreateEmpty() => Invalid();
+
     public void Reset() {
         Row = -1;
         Column = -1;

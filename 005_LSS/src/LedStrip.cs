@@ -450,4 +450,14 @@ public sealed class LedStrip :
     {
     }
     
+
+    #region Names the callers of src/LedStrip.2.cs use (that copy is left out)
+
+    public void Rebuild() => RebuildRepresentations();
+
+    public void RefreshSegment(LedBezierCurve curve) => RefreshForCurve(curve);
+
+    public static ColorFrame BuildColorFrames(StripPath rep) => BuildFrame(rep);
+
+    #endregion
 }

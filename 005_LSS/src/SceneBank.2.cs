@@ -336,4 +336,9 @@ public sealed class SceneBank : ReactiveObject, IXmlPersistable
     private string name = "BankName";
 
     private AvaloniaList<SceneItem> scenes = new AvaloniaList<SceneItem>();
+
+    // Names the callers of src/SceneBank.cs use (that copy is left out).
+    public void RefreshPreviews() => UpdateScenePreviews();
+
+    public List<string> CollectResources() => GetAllResources();
 }

@@ -62,4 +62,14 @@ public static class UiDispatcher
             action?.Invoke(state);
         }, parameter);
     }
+
+    // Names the callers of the copy split out to src/Thing.UiDispatcher.cs use (that copy is left
+    // out); each posts the same way as its counterpart here.
+    public static void PostWrite(Action<object> callback, object state) => PostWithWriteLock(callback, state);
+
+    public static void PostRead(Action<object> callback, object state) => PostWithReadLockFirst(callback, state);
+
+    public static void PostReadLocked(Action<object> callback, object state) => PostWithReadLockSecond(callback, state);
+
+    public static void PostBackground(Action<object> callback, object state) => PostOnBackground(callback, state);
 }

@@ -207,4 +207,7 @@ internal sealed class UniverseBuilder
             return pendingPackets.Last();
         }
     }
+
+    // The name the callers of src/UniverseBuilder.2.cs use (that copy is left out).
+    public void FlushAll() => FlushUniverses();
 }
