@@ -39,6 +39,9 @@ public sealed class ColorBalancePreset : ReactiveObject
     /// </summary>
     public static ColorBalancePreset None = new ColorBalancePreset { Name = "None" };
 
+    // The name the callers of src/ColorBalancePreset.2.cs use (that copy is left out).
+    public static ColorBalancePreset NoPreset => None;
+
     #endregion
     // #########################################################################################
     #region Identity
