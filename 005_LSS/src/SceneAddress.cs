@@ -1,3 +1,4 @@
+global using SceneKey = SceneAddress;
 using System;
 using System.Linq;
 using FenbeRa.Xml;
@@ -15,6 +16,10 @@ public struct SceneAddress : IXmlPersistable
     public int LayerSlot;
 	public bool BackgroundFlag;
 	public bool ForegroundFlag;
+    // The field names the SceneKey callers use (joined from src/StripSceneHistoryActions.cs).
+    public int SceneIndexValue { get => SceneSlot; set => SceneSlot = value; }
+    public int BankIndexValue { get => BankSlot; set => BankSlot = value; }
+    public int LayerIndexValue { get => LayerSlot; set => LayerSlot = value; }
 
     #endregion // Public Fields
 

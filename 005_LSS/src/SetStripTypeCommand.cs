@@ -1,3 +1,4 @@
+global using ChangeStripTypeAction = SetStripTypeCommand;
 using FenbeRa.LEDNET3;
 using ReactiveUI;
 using LSS.GUI.NewDesign.Mapping;

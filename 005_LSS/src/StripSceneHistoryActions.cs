@@ -1,5 +1,3 @@
-global using SceneAddress = SceneKey;
-global using SetStripTypeCommand = ChangeStripTypeAction;
 using LSS.GUI.NewDesign;
 using LSS.GUI.NewDesign.Mapping;
 using FenbeRa.LEDNET3;
@@ -132,10 +130,6 @@ public struct SceneKey : IXmlPersistable
     public int LayerIndexValue;
     public bool BackgroundFlag;
     public bool ForegroundFlag;
-    // The field names the SceneAddress callers use (joined from src/SceneAddress.cs).
-    public int SceneSlot { get => SceneIndexValue; set => SceneIndexValue = value; }
-    public int BankSlot { get => BankIndexValue; set => BankIndexValue = value; }
-    public int LayerSlot { get => LayerIndexValue; set => LayerIndexValue = value; }
 
     public SceneKey()
     {
