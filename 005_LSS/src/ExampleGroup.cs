@@ -1,3 +1,4 @@
+global using WorkspaceExample = ExampleGroup;
 using System;
 using Avalonia.Collections;
 using FenbeRa.Xml;

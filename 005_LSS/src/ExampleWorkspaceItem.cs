@@ -1,3 +1,4 @@
+global using ExampleWorkspaceObject = ExampleWorkspaceItem;
 using System.Xml;
 using FenbeRa.SystemUtils;
 using FenbeRa.Xml;

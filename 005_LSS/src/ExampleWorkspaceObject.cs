@@ -1,4 +1,3 @@
-global using ExampleWorkspaceItem = ExampleWorkspaceObject;
 using System.Xml;
 using FenbeRa.Xml;
 using ReactiveUI;

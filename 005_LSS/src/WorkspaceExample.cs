@@ -1,4 +1,3 @@
-global using ExampleGroup = WorkspaceExample;
 using System;
 using System.Xml;
 using Avalonia.Collections;
