@@ -132,7 +132,7 @@ public class LEC3ConfigBurner
 
 	private void ValidateParameters()
 	{
-		if (ProductType == LEC3Structs.BLConfig3.ProductType.NONE)
+		if (ProductType == LEC3Structs.BLConfig3.ProductType.None)
 		{
 			throw new Exception("Product type must be defined");
 		}

@@ -9,7 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using static LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 
 namespace FenbeRa.LEDNET3
 {

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using static LEC3Structs;
+using static FenbeRa.LEDNET3.LEC3Structs;
 
 namespace FenbeRa.LEDNET3
 {
