@@ -191,7 +191,7 @@ namespace FenbeRa.Ethernet
                 }
                 try
                 {
-                    next.Socket?.SendCore(next.Buffer, 0, next.Size, next.Target);
+                    next.Socket?.SendRaw(next.Buffer, 0, next.Size, next.Target);
                 }
                 finally
                 {

@@ -115,7 +115,7 @@ public class SoltetixUDPSocket
             return SendRaw(buffer, offset, size, ep);
 
         // Dispatcher path: submit to the dispatcher
-        return dispatcher.Instance.Enqueue(this, buffer, offset, size, ep, minInterPacketDelayMs, false, 0);
+        return SoltetixSendScheduler.Instance.TryEnqueue(this, buffer, offset, size, ep, minInterPacketDelayMs, false, 0);
     }
     internal bool SendRaw(byte[] buffer, int offset, int size, IPEndPoint ep)
     {
@@ -214,7 +214,7 @@ public class SoltetixUDPSocket
             if (ps2 > maxPacketSize)
                 ps2 = maxPacketSize;
 
-            if (!dispatcher.Instance.Enqueue(this, buffer, off2, ps2, ep, minInterPacketDelayMs, splitGroup, groupId))
+            if (!SoltetixSendScheduler.Instance.TryEnqueue(this, buffer, off2, ps2, ep, minInterPacketDelayMs, splitGroup, groupId))
                 return false;
 
             off2 += ps2;
