@@ -84,3 +84,28 @@ public class LEC3ProtocolTests
         Assert.Equal(frame, unpacked);
     }
 }
+
+public class LEC3SearchReplyTests
+{
+    [Fact]
+    public void BroadcastReplyOfADeviceIsParsed()
+    {
+        var reply = new byte[Marshal.SizeOf<LEC3Structs.LEC3BroadcastReply>()];
+        new byte[] { 192, 168, 1, 50 }.CopyTo(reply, 0);          // ipv4, first octet in the low byte
+        new byte[] { 255, 255, 255, 0 }.CopyTo(reply, 4);         // mask
+        BitConverter.GetBytes(12345u).CopyTo(reply, 8);          // serial
+        BitConverter.GetBytes((ushort)1).CopyTo(reply, 12);       // master/slave
+        BitConverter.GetBytes((ushort)0x0105).CopyTo(reply, 14);  // hardware 1.5
+        BitConverter.GetBytes((ushort)0x0306).CopyTo(reply, 16);  // firmware 3.6
+        new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0xAB }.CopyTo(reply, 18);
+        new byte[] { 24, 0, 6, 15 }.CopyTo(reply, 24);            // 2000 + 24, June 15th
+
+        var parsed = (LEC3Structs.LEC3BroadcastReply)MarshalUtils.ConvertByteToStruct(reply, 0, typeof(LEC3Structs.LEC3BroadcastReply));
+
+        Assert.Equal(52, reply.Length);
+        Assert.Equal(12345u, parsed.deviceSerial);
+        Assert.Equal("00.11.22.33.44.ab", parsed.MAC);
+        Assert.Equal(new DateTime(2024, 6, 15), parsed.ProductionDate);
+        Assert.StartsWith("IP: 192.168.1.50\nDevice serial number: 12345\nMaster/Slave ID: 1\nHardware version: 1.5\nFirmware version: 3.6", parsed.ToString());
+    }
+}
