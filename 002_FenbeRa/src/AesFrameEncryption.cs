@@ -86,7 +86,7 @@ internal sealed class AesFrameEncryption : IFrameEncryption
 
     public bool SendCryptedFrame(ControllerSession ctl, byte[] out_buffer)
     {
-        LEC3FrameStructs.DALDAREL_CRYPTED_FRAME frame = new LEC3FrameStructs.DALDAREL_CRYPTED_FRAME();
+        LEC3FrameStructs.LSS_CRYPTED_FRAME frame = new LEC3FrameStructs.LSS_CRYPTED_FRAME();
         frame.rawSize = (System.UInt32)out_buffer.Length;
         // Checksum and rawSize cover the uncompressed buffer, while compressedSize is the length
         // after compression, taken before encryption.

@@ -18,6 +18,11 @@ public class LEC3Command
 		CryptedAESFrame = 4,
 		CryptedDMX = 5,
 		AESKey = 6,
+		/// <summary>
+		/// The device answers the AES key command (6) under the same number; the AES session
+		/// waits for that answer under this name.
+		/// </summary>
+		SocketInit = AESKey,
 		ChaChaKey = 7,
 		ChaChaFrame = 8,
 		ChaChaDMX = 9,
@@ -31,7 +36,11 @@ public class LEC3Command
 		Config = 1000,
 		Master = 1001,
 		SpecialSettings = 1002,
-		ResetDevice = 9999
+		ResetDevice = 9999,
+		/// <summary>
+		/// Not a device command: bytes LEC3Device writes to the socket as they are.
+		/// </summary>
+		Raw = -1
 	}
 
 	private byte[] cmdData;

@@ -471,7 +471,7 @@ namespace FenbeRa.LEDNET3
                 {
                     if (!DecodeConfig(recvData, rcvCnt))
                     {
-                        Trace.WriteLine("LEC3Device:: Cannot decode LEC3Config, seding private handshake, data=" + recvData.ByteArrayToHEXString('|', 0, 8));
+                        Trace.WriteLine("LEC3Device:: Cannot decode LEC3Config, seding private handshake, data=" + ByteArray.ByteArrayToHEXString(recvData, '|', 0, 8));
                         privateDevice.Status = LEC3DeviceHidden.Statuses.ShouldConnect;
                     }
                     return;
