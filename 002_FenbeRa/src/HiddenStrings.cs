@@ -10,3 +10,29 @@ internal static class dje_z9QKZCDQWZ3MJ6AUGUQG7ZUNTSL7AWLDDWX_ejd
         return "S" + ((uint)key).ToString("X8");
     }
 }
+
+/// <summary>
+/// The same numbered string table under the name the image-processing code uses.
+/// </summary>
+internal static class StringName
+{
+    internal static string Get(int key)
+    {
+        return dje_z9QKZCDQWZ3MJ6AUGUQG7ZUNTSL7AWLDDWX_ejd.dje_zXRHBEJBK_ejd(key);
+    }
+}
+
+namespace FenbeRa
+{
+    /// <summary>
+    /// The GUI utilities' hidden strings, read by number. Their text is not part of the sources,
+    /// so each gives a placeholder made from its key, built as the table above builds it.
+    /// </summary>
+    public static class ProtectedStrings
+    {
+        public static string GetString(int key)
+        {
+            return global::dje_z9QKZCDQWZ3MJ6AUGUQG7ZUNTSL7AWLDDWX_ejd.dje_zXRHBEJBK_ejd(key);
+        }
+    }
+}

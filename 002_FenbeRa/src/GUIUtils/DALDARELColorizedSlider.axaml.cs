@@ -835,7 +835,7 @@ public partial class DALDARELColorizedSlider : UserControl
         UpdateControls();
         // The thumb position depends on the track width, so it is recomputed whenever the bounds
         // change.
-        GetObservable(BoundsProperty).Subscribe(value =>
+        this.GetObservable(BoundsProperty).Subscribe(value =>
         {
             UpdateThumbPosition();
         });
