@@ -28,8 +28,16 @@ public class LEC3Command
 		ChaChaDMX = 9,
 		FrameRGBW = 0xA,
 		UploadAnyFile = 110,
+		/// <summary>
+		/// The uploader's name for UploadAnyFile; the device answers under the same number.
+		/// </summary>
+		UploadFile = UploadAnyFile,
 		GetFileInfo = 111,
 		DownloadFile = 112,
+		/// <summary>
+		/// The device answers DownloadFile under the same number, as it answers every command.
+		/// </summary>
+		DownloadFileConfirm = DownloadFile,
 		PacketedUpload = 113,
 		Search = 150,
 		UDPConfig = 200,

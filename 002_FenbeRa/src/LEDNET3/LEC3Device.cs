@@ -19,7 +19,7 @@ namespace FenbeRa.LEDNET3
     /// handshake, encrypter and send queue, while public calls only queue work or read results
     /// under lock(this).
     /// </summary>
-    public class LEC3Device
+    public partial class LEC3Device
     {
         public event EventHandler ConnectionChanged;
 

@@ -8,7 +8,7 @@ namespace FenbeRa.LEDNET3
 	/// Uploads files to one device at the given address and port, and reports progress, completed
 	/// files and errors through its events.
 	/// </summary>
-	public class LEC3FileUploader2025 : ILEC3FileUploader
+	public partial class LEC3FileUploader2025 : ILEC3FileUploader
 	{
 		string statusText;
 

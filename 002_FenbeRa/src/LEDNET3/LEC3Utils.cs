@@ -42,6 +42,18 @@ namespace FenbeRa.LEDNET3
             return sum;
         }
 
+        /// <summary>
+        /// The name a file gets on the controller's SD card: cut to 8.3 and held in the 12 chars
+        /// of UploadAnyFile.filename, padded with zeros.
+        /// </summary>
+        public static char[] PackFilename(string filename)
+        {
+            string shortName = FenbeRa.SystemUtils.FileUtils.CutFilenameTo83(Path.GetFileName(filename));
+            char[] packed = new char[12];
+            shortName.CopyTo(0, packed, 0, Math.Min(shortName.Length, packed.Length));
+            return packed;
+        }
+
         public static byte[] CompressFrame(byte[] frameData)
         {
             byte[] compressedBuffer;
