@@ -26,6 +26,23 @@ public class MiniLZOTests
     }
 
     [Fact]
+    public void RepeatsFarBackAndLongLiteralRunsSurviveTheRoundTrip()
+    {
+        // 20000 random bytes (one long literal run), then the first 5000 again from 20000 back:
+        // only an M4 match (more than 0x4000 back) reaches them.
+        var frame = new byte[25000];
+        new Random(3).NextBytes(frame.AsSpan(0, 20000));
+        Array.Copy(frame, 0, frame, 20000, 5000);
+
+        MiniLZO.Compress(frame, out var packed);
+        var unpacked = new byte[frame.Length];
+
+        Assert.True(packed.Length < 20500);
+        Assert.Equal(frame.Length, MiniLZO.Decompress(packed, unpacked));
+        Assert.Equal(frame, unpacked);
+    }
+
+    [Fact]
     public void UnpacksAStreamOfTheReferenceLzo1xCodec()
     {
         // liblzo2's lzo1x_1 output for ("LEDN" + bytes 0..11) x 6 + "xyz" x 10: a literal run,
