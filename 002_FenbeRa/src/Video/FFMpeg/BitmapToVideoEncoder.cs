@@ -1,5 +1,4 @@
 using Avalonia.Media.Imaging;
-using FenbeRa.ProcessUtils;
 using FenbeRa.SystemUtils;
 using OpenCvSharp.Flann;
 using System;
