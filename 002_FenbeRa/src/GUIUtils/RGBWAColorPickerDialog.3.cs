@@ -11,17 +11,12 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
 using FenbeRa.Performance;
+using Color = Avalonia.Media.Color;
 
 namespace FenbeRa.GUIUtils;
 
 public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
 {
-    /// <summary>
-    /// Removal is allowed only while more than eight custom colours remain, so the list never drops
-    /// below eight through the remove command.
-    /// </summary>
-    public bool CanRemoveColor => 8 < _customColors.Count;
-
     public static readonly StyledProperty<Color> ColorProperty = AvaloniaProperty.Register<RgbwaColorPickerDialog, Color>(
         nameof(Color), Color.FromRgb(255, 0, 0), defaultBindingMode: Avalonia.Data.BindingMode.OneWay);
 
@@ -137,12 +132,6 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
         "#FF80A080"
     ];
 
-    public System.Windows.Input.ICommand SelectPaletteColorCommand { get; }
-    public System.Windows.Input.ICommand AdjustBrightnessCommand { get; }
-    public System.Windows.Input.ICommand AddPaletteColorCommand { get; }
-    public System.Windows.Input.ICommand RemovePaletteColorCommand { get; }
-    public System.Windows.Input.ICommand ResetPaletteCommand { get; }
-
     public ObservableCollection<Color> ColorTable { get; } = new(DefaultColorTableHex.Select(h => Color.Parse(h)));
 
     public ObservableCollection<PaletteEntry> ColorTableEntries { get; } =
@@ -183,7 +172,7 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
                 // A colour set from outside no longer matches a palette slot, so any palette
                 // highlight is dropped before the channels are rebuilt.
                 dlg.ClearSelectedColorTableIndex();
-                dlg.SetFromAvaloniaColor(newColor, convertOffBorderColorToPaletteColor: false);
+                dlg.SetFromAvaloniaColor(newColor, keepWhite: false);
             }
         });
 
@@ -217,7 +206,7 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
         ResetPaletteCommand = new RelayCommand<object>(_ => ResetPalette());
         // The Avalonia colour is applied first and the RGBW value second, so on open the RGBW
         // property (including W) decides the final channel values.
-        SetFromAvaloniaColor(Color, convertOffBorderColorToPaletteColor: true);
+        SetFromAvaloniaColor(Color, keepWhite: true);
         SetFromRGBWAColor(ColorRGBW);
         AttachButtons();
     }
@@ -498,7 +487,7 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
             {
                 _hexText = NormalizeHex(value);
                 ClearSelectedColorTableIndex();
-                SetFromAvaloniaColor(color, convertOffBorderColorToPaletteColor: true);
+                SetFromAvaloniaColor(color, keepWhite: true);
             }
             else
             {
@@ -544,6 +533,18 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
 
             _adjustColor2 = value;
             OnPropertyChanged(nameof(AdjustColor2));
+        }
+    }
+
+    /// <summary>
+    /// The pure colour of the current hue, at full saturation and value.
+    /// </summary>
+    public Color HueColor
+    {
+        get
+        {
+            HsvToRgb(_hue, 1.0, 1.0, out byte r, out byte g, out byte b);
+            return Color.FromRgb(r, g, b);
         }
     }
 }

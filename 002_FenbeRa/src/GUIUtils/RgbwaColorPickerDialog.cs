@@ -12,6 +12,7 @@ using FenbeRa.Performance;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia;
+using Color = Avalonia.Media.Color;
 #pragma warning disable CS8765
 
 namespace FenbeRa.GUIUtils
@@ -196,9 +197,9 @@ namespace FenbeRa.GUIUtils
             OnPropertyChanged(nameof(HexText));
             OnPropertyChanged(nameof(Hue));
             OnPropertyChanged(nameof(Color));
-            OnPropertyChanged(nameof(Sat));
+            OnPropertyChanged(nameof(Saturation));
             OnPropertyChanged(nameof(ColorRGBW));
-            OnPropertyChanged(nameof(Val));
+            OnPropertyChanged(nameof(Value));
             OnPropertyChanged(nameof(CenterPreviewBrush));
             OnPropertyChanged(nameof(AdjustColor1));
             OnPropertyChanged(nameof(AdjustColor2));
@@ -215,10 +216,10 @@ namespace FenbeRa.GUIUtils
             OnPropertyChanged(nameof(A));
             OnPropertyChanged(nameof(HexText));
             OnPropertyChanged(nameof(Hue));
-            OnPropertyChanged(nameof(Sat));
+            OnPropertyChanged(nameof(Saturation));
             OnPropertyChanged(nameof(Color));
             OnPropertyChanged(nameof(ColorRGBW));
-            OnPropertyChanged(nameof(Val));
+            OnPropertyChanged(nameof(Value));
             OnPropertyChanged(nameof(HueColor));
             OnPropertyChanged(nameof(CenterPreviewBrush));
             OnPropertyChanged(nameof(HexForegroundBrush));
@@ -384,7 +385,7 @@ namespace FenbeRa.GUIUtils
             OnPropertyChanged(nameof(HexText));
             OnPropertyChanged(nameof(Hue));
             OnPropertyChanged(nameof(Color));
-            OnPropertyChanged(nameof(Val));
+            OnPropertyChanged(nameof(Value));
         }
 
         // Recomputes everything from the raw R, G, B, W channels
