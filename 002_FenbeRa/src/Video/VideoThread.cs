@@ -54,7 +54,14 @@ namespace FenbeRa.Video
         public string TextResult { get { return strResult; } set { strResult = value; } }
 
         internal virtual void ExecuteFunctionVideo(VideoPanelMethods vm) { }
-        internal virtual void ExecuteMethod(VideoPanelMethods vm) { }
+        internal virtual void ExecuteMethod(VideoPanelMethods vm) { Execute(vm); Operation(vm); }
+        /// <summary>
+        /// The command forms of the other versions (Play, Pause, OpenVideo, CloseVideo...); the
+        /// thread reaches them through ExecuteMethod.
+        /// </summary>
+        internal virtual void Execute(VideoContext vhReferences) { }
+        internal virtual void Operation(VideoAPI context) { }
+        internal VideoPlayer GetVHObjectFromReference(VideoContext vhReferences) { return GetPlayer(vhReferences); }
         internal virtual void ExecuteAsyncCommands(VideoPanelMethods vm) { }
         /// <summary>
         /// Throws VHCommandException when no player matches VideoID; the video thread catches it
