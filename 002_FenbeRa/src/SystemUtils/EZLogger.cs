@@ -232,6 +232,15 @@ public class EZLogger
 
 
     //	LOG Messages
+    /// <summary>
+    /// The text to show or throw for a log message. The messages are written in English and no
+    /// other language is loaded, so the text comes back as given.
+    /// </summary>
+    public static string Translate(string text)
+    {
+        return text;
+    }
+
     public static bool Debug(string msg)
     {
         // Counters rise even for messages that are filtered out or written while the logger is
