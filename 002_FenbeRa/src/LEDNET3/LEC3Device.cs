@@ -170,9 +170,8 @@ namespace FenbeRa.LEDNET3
 
         public bool WaitForConnection(long timeout)
         {
-            // The lock is held for the whole wait, so for up to timeout ms every other locked
-            // call, including the worker's queue handoff and SetConnnected, blocks.
-            lock (this)
+            // No lock is held while waiting: the worker takes lock(this) on every pass, and a
+            // worker stopped there could not finish the handshake this waits for.
             {
                 long waitFor = MiscSystemUtils.CurrentTimeMs + timeout;
                 while (MiscSystemUtils.CurrentTimeMs < waitFor)

@@ -11,18 +11,6 @@ namespace LSS4.Tests.FenbeRa;
 
 public class LEC3DeviceTests
 {
-    // Polls IsConnected: LEC3Device.WaitForConnection holds the device lock while it waits, which
-    // stalls the worker that would finish the handshake.
-    private static async Task<bool> Connected(LEC3Device device, int timeoutMs)
-    {
-        for (int waited = 0; waited < timeoutMs; waited += 10)
-        {
-            if (device.IsConnected()) return true;
-            await Task.Delay(10);
-        }
-        return device.IsConnected();
-    }
-
     private static byte[] ConfigReply(byte firmwareHigh)
     {
         var bl = new LEC3Structs.BLConfig3();
@@ -59,9 +47,12 @@ public class LEC3DeviceTests
             using var controller = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
             var stream = controller.GetStream();
             Assert.Equal(1u, (await ReadCommand(stream)).CmdType);
+            // The caller is already waiting when the config arrives.
+            var waiting = Task.Run(() => device.WaitForConnection(3000));
+            await Task.Delay(200);
             await stream.WriteAsync(ConfigReply(3));
 
-            Assert.True(await Connected(device, 3000));
+            Assert.True(await waiting);
             Assert.True(device.SendCommand(LEC3Command.Commands.SpecialSettings, new byte[] { 7, 7 }));
             var sent = await ReadCommand(stream).WaitAsync(TimeSpan.FromSeconds(5));
             Assert.Equal((uint)LEC3Command.Commands.SpecialSettings, sent.CmdType);
@@ -99,7 +90,7 @@ public class LEC3DeviceTests
             await ReadCommand(stream);
             await stream.WriteAsync(ConfigReply(2));
 
-            Assert.False(await Connected(device, 1000));
+            Assert.False(device.WaitForConnection(1000));
             Assert.False(device.SendCommand(LEC3Command.Commands.Info));
         }
         finally

@@ -13,18 +13,6 @@ namespace LSS4.Tests.FenbeRa;
 
 public class LEC3EncryptedSessionTests
 {
-    // Polls IsConnected: LEC3Device.WaitForConnection holds the device lock while it waits, which
-    // stalls the worker that would finish the handshake.
-    private static async Task<bool> Connected(LEC3Device device, int timeoutMs)
-    {
-        for (int waited = 0; waited < timeoutMs; waited += 10)
-        {
-            if (device.IsConnected()) return true;
-            await Task.Delay(10);
-        }
-        return device.IsConnected();
-    }
-
     private static async Task<(string head, LEC3Command cmd)> ReadPacket(NetworkStream stream)
     {
         var header = new byte[12];
@@ -77,7 +65,7 @@ public class LEC3EncryptedSessionTests
             uint counter = BitConverter.ToUInt32(keyData, 44);
             Assert.False(device.IsConnected());
             await stream.WriteAsync(Command(7, new byte[] { 0, 0 }));
-            Assert.True(await Connected(device, 3000));
+            Assert.True(device.WaitForConnection(3000));
 
             var frame = new byte[300];
             for (int i = 0; i < frame.Length; i++) frame[i] = (byte)(i % 5 * 40);
@@ -127,7 +115,7 @@ public class LEC3EncryptedSessionTests
             Assert.Equal(("LMMC", 6u), (head, keyCmd.CmdType));
             var keyData = keys.GetKeyForSerial(1).DecryptOverRSA(keyCmd.CmdData);
             await stream.WriteAsync(Command(6, new byte[] { 0, 0 }));
-            Assert.True(await Connected(device, 3000));
+            Assert.True(device.WaitForConnection(3000));
 
             var frame = new byte[200];
             for (int i = 0; i < frame.Length; i++) frame[i] = (byte)(i % 3 * 90);
