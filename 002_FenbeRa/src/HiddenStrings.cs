@@ -22,6 +22,17 @@ internal static class StringName
     }
 }
 
+/// <summary>
+/// The same numbered string table under the name the colour picker's templates use.
+/// </summary>
+internal static class StringTable
+{
+    internal static string Get(int key)
+    {
+        return dje_z9QKZCDQWZ3MJ6AUGUQG7ZUNTSL7AWLDDWX_ejd.dje_zXRHBEJBK_ejd(key);
+    }
+}
+
 namespace FenbeRa
 {
     /// <summary>

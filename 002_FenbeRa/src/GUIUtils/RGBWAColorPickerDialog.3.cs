@@ -193,6 +193,9 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
 
     public RgbwaColorPickerDialog()
     {
+        // The template resources go in before the XAML loads, so lookups by their keys resolve
+        // while the window is built.
+        AddTemplateResources();
         InitializeComponent();
         DataContext = this;
         // Captured before any channel sync, so the "previous" swatch shows the colour the dialog

@@ -10,13 +10,11 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using FenbeRa.XmlUtils;
 
 namespace FenbeRa.GUIUtils;
 
 public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
 {
-	public event PropertyChangedEventHandler? PropertyChanged;
 
 	/// <summary>
 	/// Each pair forwards a TextBox property (right) to the same-named TextPresenter property

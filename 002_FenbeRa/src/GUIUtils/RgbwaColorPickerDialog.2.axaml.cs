@@ -27,14 +27,6 @@ public partial class RgbwaColorPickerDialog : Window, INotifyPropertyChanged
     private const string AlternateCheckerboardBrushKey = "AlternateCheckerboardBrush";
     private const string ColorSliderThemeKey = "RoundColorSliderTheme";
 
-    public RgbwaColorPickerDialog()
-    {
-         // Adds the resources before the XAML loads, so that lookups by these keys resolve while
-         // the window is being built.
-         AddTemplateResources();
-         InitializeComponent();
-    }
-
     private void AddTemplateResources()
     {
         var converter = new HsvBrightnessGradientConverter();
