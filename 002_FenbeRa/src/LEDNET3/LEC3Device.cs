@@ -19,7 +19,7 @@ namespace FenbeRa.LEDNET3
     /// handshake, encrypter and send queue, while public calls only queue work or read results
     /// under lock(this).
     /// </summary>
-    public class LEC3Device
+    public partial class LEC3Device
     {
         public event EventHandler ConnectionChanged;
 
@@ -170,9 +170,8 @@ namespace FenbeRa.LEDNET3
 
         public bool WaitForConnection(long timeout)
         {
-            // The lock is held for the whole wait, so for up to timeout ms every other locked
-            // call, including the worker's queue handoff and SetConnnected, blocks.
-            lock (this)
+            // No lock is held while waiting: the worker takes lock(this) on every pass, and a
+            // worker stopped there could not finish the handshake this waits for.
             {
                 long waitFor = MiscSystemUtils.CurrentTimeMs + timeout;
                 while (MiscSystemUtils.CurrentTimeMs < waitFor)
@@ -471,7 +470,7 @@ namespace FenbeRa.LEDNET3
                 {
                     if (!DecodeConfig(recvData, rcvCnt))
                     {
-                        Trace.WriteLine("LEC3Device:: Cannot decode LEC3Config, seding private handshake, data=" + recvData.ByteArrayToHEXString('|', 0, 8));
+                        Trace.WriteLine("LEC3Device:: Cannot decode LEC3Config, seding private handshake, data=" + ByteArray.ByteArrayToHEXString(recvData, '|', 0, 8));
                         privateDevice.Status = LEC3DeviceHidden.Statuses.ShouldConnect;
                     }
                     return;
