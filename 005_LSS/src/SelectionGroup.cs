@@ -1,3 +1,4 @@
+global using HotkeyStrip = SelectionGroup;
 using System;
 using System.Xml;
 using Avalonia.Collections;
@@ -155,4 +156,9 @@ public sealed class SelectionGroup : ReactiveObject
             }
         }
     }
+
+    // Names the HotkeyStrip callers use (joined from src/LSS/HotkeyStrip.cs).
+    public bool HasSameStripIds(SelectionGroup other) => HasSameStrips(other);
+    public void SaveToXml(XmlSaveFile file, XmlElement element) => Save(file, element);
+    public void LoadFromXml(XmlLoadFile file, XmlNode node) => Load(file, node);
 }

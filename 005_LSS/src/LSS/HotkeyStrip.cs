@@ -1,5 +1,3 @@
-global using HotkeyStrip = LSS.HotkeyStrip;
-global using SelectionGroup = LSS.HotkeyStrip;
 using ReactiveUI;
 
 namespace LSS;
@@ -133,8 +131,4 @@ public sealed class HotkeyStrip : ReactiveUI.ReactiveObject {
             }
         }
     }
-
-    // Names the SelectionGroup callers use (joined from src/SelectionGroup.cs).
-    public void Save(FenbeRa.Xml.XmlSaveFile file, System.Xml.XmlElement element) => SaveToXml(file, element);
-    public void Load(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode element) => LoadFromXml(file, element);
 }
