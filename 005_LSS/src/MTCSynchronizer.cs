@@ -1,3 +1,4 @@
+global using MidiTimecodeSynchronizer = MtcSynchronizer;
 using LSS.Data;
 using LSS.GUI.Timelines;
 using FenbeRa.Xml;

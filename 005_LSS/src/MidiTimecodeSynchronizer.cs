@@ -1,4 +1,3 @@
-global using MtcSynchronizer = MidiTimecodeSynchronizer;
 using System.Xml;
 using LSS.GUI.Timelines;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using RenderLoop = PeriodicLoop;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
 using System.Diagnostics;
