@@ -1,3 +1,4 @@
+global using ServiceHub = AutoPlayHttpServer;
 using System;
 using System.Net;
 using System.Text;

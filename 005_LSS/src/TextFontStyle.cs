@@ -1,3 +1,4 @@
+global using FontSettings = TextFontStyle;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators.Helpers;
 using ReactiveUI;
 
