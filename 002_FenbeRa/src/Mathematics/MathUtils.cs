@@ -11,6 +11,7 @@ namespace FenbeRa.Mathematics
     public class MathUtils
     {
         public const float Epsilon = 0.0001f;
+        public const int Million = 1000000;
 
         public MathUtils()
         {

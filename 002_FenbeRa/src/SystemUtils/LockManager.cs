@@ -52,6 +52,17 @@ namespace FenbeRa.SystemUtils
         }
 
         /// <summary>
+        /// Runs func under a read lock and returns its result.
+        /// </summary>
+        public T ReadLockFunc<T>(Func<T> func)
+        {
+            using (ReadLock())
+            {
+                return func();
+            }
+        }
+
+        /// <summary>
         /// Returns a write lock <see cref="DisposableLock2"/>
         /// </summary>
         /// <returns></returns>

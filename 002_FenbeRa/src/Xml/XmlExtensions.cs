@@ -16,6 +16,9 @@ namespace FenbeRa.Xml
         public static XmlElement AppendElement(this XmlDocument doc, XmlNode parent, string elemName, string elemValue)
             => XmlUtils.AppendElement(doc, parent, elemName, elemValue);
 
+        public static void StoreRelativePathIfPossible(this XmlSaveFile saveFile, XmlElement parent, string elemName, string pathToStore, string relativeTo)
+            => XmlUtils.StoreRelativePathIfPossible(saveFile.XmlDoc, parent, elemName, pathToStore, relativeTo);
+
         public static XmlElement AppendElement(this XmlSaveFile saveFile, XmlNode parent, string elemName, string elemValue)
             => XmlUtils.AppendElement(saveFile.XmlDoc, parent, elemName, elemValue);
 

@@ -114,6 +114,45 @@ namespace FenbeRa.Video.FFMpeg
         /// Closing stdin signals end of input so ffmpeg finalizes the file; WaitForExit blocks
         /// until it does.
         /// </summary>
+        /// <summary>
+        /// Sends one frame to ffmpeg as raw BGRA at the size given to TryToOpenVideoFile; an image
+        /// of another size or pixel format is first drawn scaled into that size. Does nothing
+        /// when no video is open or the image is null.
+        /// </summary>
+        public void AddImage(SkiaSharp.SKBitmap image)
+        {
+            if (ffmpeg == null || image == null)
+            {
+                return;
+            }
+
+            try
+            {
+                int width = (int)outputSize.Width;
+                int height = (int)outputSize.Height;
+                SkiaSharp.SKBitmap frame = image;
+                if (image.Width != width || image.Height != height || image.ColorType != SkiaSharp.SKColorType.Bgra8888)
+                {
+                    resizer ??= new SkiaSharp.SKBitmap(width, height, SkiaSharp.SKColorType.Bgra8888, SkiaSharp.SKAlphaType.Premul);
+                    using (var canvas = new SkiaSharp.SKCanvas(resizer))
+                    {
+                        canvas.Clear(SkiaSharp.SKColors.Black);
+                        canvas.DrawBitmap(image, new SkiaSharp.SKRect(0, 0, width, height));
+                    }
+                    frame = resizer;
+                }
+
+                System.Runtime.InteropServices.Marshal.Copy(frame.GetPixels(), videoImage, 0, videoImage.Length);
+                ffmpeg.StandardInput.BaseStream.Write(videoImage, 0, videoImage.Length);
+                frames++;
+            }
+            catch (Exception _E)
+            {
+                EZLogger.Error(_E.ToString());
+                ErrorOccured?.Invoke(_E.Message);
+            }
+        }
+
         public void Close()
         {
             try
