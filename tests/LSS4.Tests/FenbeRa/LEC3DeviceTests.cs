@@ -47,9 +47,12 @@ public class LEC3DeviceTests
             using var controller = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
             var stream = controller.GetStream();
             Assert.Equal(1u, (await ReadCommand(stream)).CmdType);
+            // The caller is already waiting when the config arrives.
+            var waiting = Task.Run(() => device.WaitForConnection(3000));
+            await Task.Delay(200);
             await stream.WriteAsync(ConfigReply(3));
 
-            Assert.True(device.WaitForConnection(3000));
+            Assert.True(await waiting);
             Assert.True(device.SendCommand(LEC3Command.Commands.SpecialSettings, new byte[] { 7, 7 }));
             var sent = await ReadCommand(stream).WaitAsync(TimeSpan.FromSeconds(5));
             Assert.Equal((uint)LEC3Command.Commands.SpecialSettings, sent.CmdType);
