@@ -1,3 +1,4 @@
+global using EventTrack = EventLine;
 using System;
 using System.Collections.Generic;
 using FenbeRa.Xml;
@@ -189,4 +190,9 @@ public sealed class EventLine
         // Always reports success, even when every event was skipped or failed to load.
         return true;
     }
+
+    // Names the EventTrack callers use (joined from src/EventTrack.cs).
+    public Timeline? GetOwner() => GetLine();
+    public void SetOwner(Timeline? value) => SetLine(value);
+    public EventTrack Duplicate() => Clone();
 }

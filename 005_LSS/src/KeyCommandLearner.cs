@@ -210,7 +210,6 @@ public sealed class KeyCommandLearner : ActionListBase
 
     // Names the KeyboardLearner callers use (joined from src/KeyboardLearner.cs).
     public void OnActivated() => PrepareLearningKeys();
-    public void OnDeactivated() => SaveLearningKeys();
     public void SetLearningCommand(KeyboardCommand keyCommand) => StartLearning(keyCommand);
     public void SetLearningCommands(IList<KeyboardCommand> keyCommands) => StartLearning(keyCommands);
     public void ClearLearningCommands() => ClearLearning();

@@ -270,5 +270,4 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
 
     // Names the StripCollection callers use (joined from src/StripCollection.cs).
     public LedStrip? GetStrip(int id) => GetLedStrip(id);
-    public string ComputeFingerprint() => ComputeChecksum();
 }

@@ -158,7 +158,6 @@ public sealed class SelectionGroup : ReactiveObject
     }
 
     // Names the HotkeyStrip callers use (joined from src/LSS/HotkeyStrip.cs).
-    public bool HasSameStripIds(SelectionGroup other) => HasSameStrips(other);
     public void SaveToXml(XmlSaveFile file, XmlElement element) => Save(file, element);
     public void LoadFromXml(XmlLoadFile file, XmlNode node) => Load(file, node);
 }

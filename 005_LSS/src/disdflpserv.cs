@@ -356,9 +356,6 @@ public sealed class StripPath
     public bool IsReversed() => IsWrapped();
     public float Spacing() => GetScale();
     public static bool AreEqual(StripLayout a, StripLayout b, bool comparePositions) => AreEquivalent(a, b, comparePositions);
-    public void UpdateSegment(LedStrip strip, Segment segment) => ReplaceSegment(strip, segment);
-    public void LoadByDensity(LedStrip strip, float density) => SampleStrip(strip, density);
-    public void UpdateSegmentByDensity(LedStrip strip, Segment segment, float density) => ResampleSegment(strip, segment, density);
 }
 
 public sealed class ColorMapRenderer : RuleBase
