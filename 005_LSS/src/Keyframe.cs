@@ -1,3 +1,4 @@
+global using PaletteTransition = Keyframe;
 using FenbeRa.Mathematics;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
@@ -328,4 +329,8 @@ public sealed class Keyframe : IXmlPersistable
         Morph = 1,
         Constant = 2,
     }
+
+    // Names the PaletteTransition callers use (joined from src/PaletteTransition.cs).
+    public void AddColor(ColorRGBW color) => AddPaletteColor(color);
+    public PaletteTransition Duplicate() => Clone();
 }

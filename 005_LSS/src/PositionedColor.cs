@@ -1,3 +1,4 @@
+global using PaletteEntry = PositionedColor;
 using System.Xml;
 using FenbeRa.Performance;
 using FenbeRa.Xml;
@@ -114,4 +115,9 @@ public sealed class PositionedColor : IXmlPersistable
     {
         return _color.ToString() + " (" + (float) _position + ")";
     }
+
+    // Names the PaletteEntry callers use (joined from src/PaletteEntry.cs).
+    public PaletteEntry Duplicate() => CloneSettings();
+    public void AdoptHue(ColorRGBW clr) => CopyHsvFrom(clr);
+    public void AdoptHue(ColorRGBW clr, float brightness) => CopyHsvScaled(clr, brightness);
 }
