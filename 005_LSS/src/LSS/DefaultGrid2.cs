@@ -1,3 +1,4 @@
+global using FixedGrid = LSS.DefaultGrid2;
 global using DefaultGrid2 = LSS.DefaultGrid2;
 using System;
 using System.Collections.Generic;
