@@ -1,3 +1,4 @@
+global using ArtnetControl = ArtNetController2;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -460,5 +461,11 @@ public sealed class ArtNetController2 : CommandBase
         }
     }
 
-    #endregion//Load/Save 
+    #endregion//Load/Save
+
+    // Names the ArtnetControl callers use (joined from src/ArtnetControl.cs).
+    public CopyableItem FindControlChangeByCommandType(Type commandType) => FindControlChangeByType(commandType);
+    public void ProcessPacket(ref List<RenderItem> items, byte[] packet) => ParseDmxPacket(ref items, packet);
+    public void RemoveSpecialCommand(int index) => RemoveSpecialCommandAt(index);
+    public void ReplaceSpecialCommand(int index, ControlConditionAction command) => SetSpecialCommand(index, command);
 }

@@ -1,4 +1,3 @@
-global using ArtNetController2 = ArtnetControl;
 using Avalonia.Collections;
 using LSS.Commands.Controls;
 using LSS.Data.Controls;

@@ -1,4 +1,3 @@
-global using DmxInputDevice = ControlChangeContainer;
 using System;
 using System.Collections.Generic;
 using Avalonia.Collections;

@@ -1,3 +1,4 @@
+global using ControlChangeContainer = DmxInputDevice;
 using LSS.Commands.Controls;
 using Avalonia;
 using Avalonia.Collections;
@@ -532,4 +533,8 @@ public sealed class DmxInputDevice : CommandBase
             }
         }
     }
+
+    // Names the ControlChangeContainer callers use (joined from src/ControlChangeContainer.cs).
+    public List<int> GetChangedOutputChannels() => GetChangedAddresses();
+    public void SetSpecialCommand(int index, ControlConditionItem command) => ReplaceSpecialCommand(index, command);
 }

@@ -1,4 +1,3 @@
-global using RemoteDevice = RemoteControlModel;
 using System.Collections.Generic;
 using System.Xml;
 using Avalonia.Controls;

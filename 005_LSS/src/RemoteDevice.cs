@@ -1,3 +1,4 @@
+global using RemoteControlModel = RemoteDevice;
 using System.Collections.Generic;
 using System.Xml;
 using LSS.Commands.Controls.LSSRemote;
@@ -105,4 +106,5 @@ public sealed class RemoteDevice : CommandBase
 			deviceName = current.InnerText;
 		}
 	}
+
 }

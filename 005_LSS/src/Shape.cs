@@ -735,7 +735,6 @@ public abstract class CommandBase : ReactiveObject, IDisposable
     public void ClearAll() => Clear2();
     public void ReadCommands(ref List<RenderItem> blks, XmlPersistableObject state) => ReadPayload(ref blks, state);
     public void ReadCommands(ref List<RenderItem> blks, byte[] commandBuffer) => ReadPayload(ref blks, commandBuffer);
-    public IEditCommand? GetCommand(int index) => GetCommandAt(index);
 }
 
 public abstract class PluginNodeBase : ReactiveObject, FenbeRa.SystemUtils.Plugins.IPlugin
