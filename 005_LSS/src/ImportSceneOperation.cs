@@ -82,7 +82,7 @@ public sealed class ImportSceneOperation : RunnableTask
         }, null);
     }
 
-    protected override bool CanStart(ActionContext Context)
+    protected override bool CanStartCore(ActionContext Context)
     {
         if (state == ImportState.Unzipping)
         {
@@ -248,7 +248,7 @@ public sealed class ImportSceneOperation : RunnableTask
         return state != ImportState.Finished;
     }
 
-    protected override void OnStopped(ActionContext Context)
+    protected override void OnFinished(ActionContext Context)
     {
         UiDispatcher.PostWrite(_ =>
         {

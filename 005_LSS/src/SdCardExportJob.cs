@@ -274,7 +274,7 @@ public sealed partial class SdCardExportJob : RunnableTask
     /// Called repeatedly by the task runner; each call advances the active phase by up to one
     /// progress step, then reports whether more work remains. Returning false ends the run.
     /// </summary>
-    protected override bool CanStart(ActionContext context)
+    protected override bool CanStartCore(ActionContext context)
     {
         // Upper bound for this call: the next multiple of _progressStep, capped at ProgressGoal.
         // Example: step 10, position 23 gives min(30, goal), so about ten frames are processed
@@ -674,7 +674,7 @@ public sealed partial class SdCardExportJob : RunnableTask
 
 
 
-    protected override void OnStopped(ActionContext context)
+    protected override void OnFinished(ActionContext context)
     {
         if (_exportJob != null)
         {

@@ -46,7 +46,7 @@ public sealed class SettingsChangeNotice : RunnableTask
     }
 
 
-    protected override bool CanStart(ActionContext mCapsule)
+    protected override bool CanStartCore(ActionContext mCapsule)
     {	
         int step;
         List<SceneItem> sortedList = new List<SceneItem>();
@@ -98,7 +98,7 @@ public sealed class SettingsChangeNotice : RunnableTask
 
     }
 
-    protected override void OnStopped(ActionContext mCapsule)
+    protected override void OnFinished(ActionContext mCapsule)
     {
         UiDispatcher.PostWrite(_ =>
         {

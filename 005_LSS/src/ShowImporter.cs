@@ -68,7 +68,7 @@ public sealed partial class ShowImporter : RunnableTask
     /// Returns false once the stage is Stop, which ends the task; each call advances at most one
     /// stage.
     /// </summary>
-    protected override Boolean CanStart(ActionContext context)
+    protected override Boolean CanStartCore(ActionContext context)
     {
         switch (_stage)
         {
@@ -321,7 +321,7 @@ public sealed partial class ShowImporter : RunnableTask
     /// <summary>
     /// Shows the mismatched-mapping warning only after the import ran, from the UI thread.
     /// </summary>
-    protected override void OnStopped(ActionContext context)
+    protected override void OnFinished(ActionContext context)
     {
         void callback(object? state)
         {

@@ -87,7 +87,7 @@ public sealed class VideoFrameExporter : RunnableTask
         }
     }
 
-    protected override bool CanStart(ActionContext c)
+    protected override bool CanStartCore(ActionContext c)
     {
         Stopwatch sw = Stopwatch.StartNew();
         long swElapsedLimitMs = 250;
@@ -235,7 +235,7 @@ public sealed class VideoFrameExporter : RunnableTask
         return this._renderCurrentIndex < this.numberOfRanges * this._repeat;
     }
 
-    protected override void OnStopped(ActionContext c)
+    protected override void OnFinished(ActionContext c)
     {
         using (LockManager.Instance.WriteLock())
         {
