@@ -266,7 +266,7 @@ public sealed class ImportSceneOperation : RunnableTask
         state = ImportState.Idle;
     }
 
-    protected override void __n73f722de52ba532e2effed24(ActionContext Context)
+    protected override void OnConcluded(ActionContext Context)
     {
         UiDispatcher.PostWrite(_ =>
         {

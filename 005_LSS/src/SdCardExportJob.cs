@@ -690,7 +690,7 @@ public sealed partial class SdCardExportJob : RunnableTask
     /// <summary>
     /// Stops any partly written render job so its writer is released.
     /// </summary>
-    protected override void CleanupOnError(ActionContext context)
+    protected override void OnConcluded(ActionContext context)
     {
         _phase = ExportPhase.Stopped;
 

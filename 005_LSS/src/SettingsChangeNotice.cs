@@ -108,7 +108,7 @@ public sealed class SettingsChangeNotice : RunnableTask
         }, null);
     }
 
-    protected override void Cancel(ActionContext mCapsule)
+    protected override void OnConcluded(ActionContext mCapsule)
     {
         UiDispatcher.PostWrite(_ =>
         {

@@ -364,7 +364,7 @@ public sealed partial class ShowImporter : RunnableTask
         return true;
     }
 
-    protected override void OnCancelled(ActionContext context)
+    protected override void OnConcluded(ActionContext context)
     {
         void callback(object? state)
         {

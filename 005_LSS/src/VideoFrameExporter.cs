@@ -253,7 +253,7 @@ public sealed class VideoFrameExporter : RunnableTask
         }, null);
     }
 
-    protected override void OnCanceled(ActionContext c)
+    protected override void OnConcluded(ActionContext c)
     {
         using (LockManager.Instance.WriteLock())
         {
