@@ -188,7 +188,7 @@ public sealed class ImportSceneOperation : RunnableTask
 
                 string currentHash = Context.WEStrips.eaz();
                 // A different strip hash means the scene was made for another output mapping. The
-                // warning is shown in OnStopped.
+                // warning is shown in OnFinished.
                 isMappingCompatible = (currentHash == stripHashStr);
 
                 if (PluginUtils.TryToLoadPlugin("Scene", doc, sceneNode, typeof(SceneItem), System.Reflection.Assembly.GetExecutingAssembly(), out IPlugin plugin))

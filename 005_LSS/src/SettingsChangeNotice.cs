@@ -21,7 +21,7 @@ public sealed class SettingsChangeNotice : RunnableTask
     {
         using (LockManager.Instance.ReadLock())
         {
-            // Commands stay disabled until OnStopped or Cancel re-enables them.
+            // Commands stay disabled until OnFinished or OnConcluded re-enables them.
             mCapsule.MainWindow.WindowContext.DisableCommands();
             _progressValue = 0;
             _progressValueMax = 0;

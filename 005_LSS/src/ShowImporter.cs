@@ -254,7 +254,7 @@ public sealed partial class ShowImporter : RunnableTask
                     }
 
                     var mappingStrHash = context.WEStrips.GetMappingStrHash();
-                    // A mismatch only triggers the warning dialog in OnStopped; the import itself
+                    // A mismatch only triggers the warning dialog in OnFinished; the import itself
                     // still goes ahead.
                     IsSameWorkspaceStrip = mappingStrHash == stripHash;
                     var workspaceShow = new Show();

@@ -137,7 +137,7 @@ public sealed class VideoFrameExporter : RunnableTask
             }
 
             // The encoder is opened once on the first frame, under the lock, and reused until
-            // OnStopped or OnCanceled closes it.
+            // OnFinished or OnConcluded closes it.
             if (text == ".mp4" && videoEncoder == null)
             {
                 string quality = "";
