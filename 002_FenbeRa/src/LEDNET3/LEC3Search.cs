@@ -1,5 +1,5 @@
 using FenbeRa.Ethernet;
-using FenbeRa.MyMath;
+using FenbeRa.SystemUtils;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -8,9 +8,9 @@ namespace FenbeRa.LEDNET3;
 
 public static class LEC3Search
 {
-    private static bool IsInList(List<LEC3Structs.LEC3BroadcastReply> list, LEC3Structs.LEC3BroadcastReply item)
+    private static bool IsInList(List<LEC3Structs.LEC3BroadcastActivationReply> list, LEC3Structs.LEC3BroadcastActivationReply item)
     {
-        foreach (LEC3Structs.LEC3BroadcastReply item2 in list)
+        foreach (LEC3Structs.LEC3BroadcastActivationReply item2 in list)
         {
             if (item2.ipv4 == item.ipv4 && item2.ipv4Mask == item.ipv4Mask)
             {
@@ -79,7 +79,7 @@ public static class LEC3Search
             }
 
             List<byte[]>? l = null;
-            if (!Broadcast.SendBroadcastOnLocal2(item, 25000, new byte[3] { 1, 48, 16 }, out l, 5000))
+            if (!Broadcast.SendBroadcastOnLocal2(item, 25000, System.Text.Encoding.ASCII.GetString(new byte[3] { 1, 48, 16 }), out l, 5000))
             {
                 return;
             }
@@ -93,14 +93,21 @@ public static class LEC3Search
             }
         });
 
+        return ReadReplies(list);
+    }
 
-        List<LEC3Structs.LEC3BroadcastReply> list3 = new List<LEC3Structs.LEC3BroadcastReply>();
+    /// <summary>
+    /// What Search makes of the replies it received.
+    /// </summary>
+    internal static List<LEC3StaticCmd> ReadReplies(List<byte[]> list)
+    {
+        List<LEC3Structs.LEC3BroadcastActivationReply> list3 = new List<LEC3Structs.LEC3BroadcastActivationReply>();
         foreach (byte[] item2 in list)
         {
             if (item2[3] == 49)
             {
-                LEC3Structs.LEC3BroadcastReply lEC3BroadcastReply =
-                    ByteOperations.StructFromBinaryData<LEC3Structs.LEC3BroadcastReply>(item2);
+                LEC3Structs.LEC3BroadcastActivationReply lEC3BroadcastReply =
+                    (LEC3Structs.LEC3BroadcastActivationReply)MarshalUtils.ConvertByteToStruct(item2, 0, typeof(LEC3Structs.LEC3BroadcastActivationReply));
                 if (lEC3BroadcastReply.cmdLEDConnect == 48 && lEC3BroadcastReply.cmdLEDActivation == 49)
                 {
                     list3.Add(lEC3BroadcastReply);
@@ -114,7 +121,7 @@ public static class LEC3Search
             if (item3[3] == 33)
             {
                 LEC3Structs.LEC3BroadcastStaticReply lEC3BroadcastStaticReply =
-                    ByteOperations.StructFromBinaryData<LEC3Structs.LEC3BroadcastStaticReply>(item3, 0);
+                    (LEC3Structs.LEC3BroadcastStaticReply)MarshalUtils.ConvertByteToStruct(item3, 0, typeof(LEC3Structs.LEC3BroadcastStaticReply));
 
                 LEC3StaticCmd lEC3StaticCmd = new LEC3StaticCmd();
                 lEC3StaticCmd.Data.CopyFromStructure(lEC3BroadcastStaticReply);
@@ -131,8 +138,8 @@ public static class LEC3Search
             for (int j = list5.Count - 1; j >= 0; j--)
             {
                 byte[] array2 = list5[j];
-                LEC3Structs.LEC3BroadcastReply lEC3BroadcastReply2 =
-                    ByteOperations.StructFromBinaryData<LEC3Structs.LEC3BroadcastReply>(array2, 8);
+                LEC3Structs.LEC3BroadcastActivationReply lEC3BroadcastReply2 =
+                    (LEC3Structs.LEC3BroadcastActivationReply)MarshalUtils.ConvertByteToStruct(array2, 8, typeof(LEC3Structs.LEC3BroadcastActivationReply));
                 if (!(lEC3BroadcastReply2.fileID != list3[i].fileID))
                 {
                     if (lEC3BroadcastReply2.fileID == 0)
@@ -157,9 +164,9 @@ public static class LEC3Search
         List<LEC3Structs.LEC3StoredFilesStart> list6 = new List<LEC3Structs.LEC3StoredFilesStart>();
         foreach (byte[] item4 in list)
         {
-            LEC3Structs.LEC3BroadcastReply reply =
-                ByteOperations.StructFromBinaryData<LEC3Structs.LEC3BroadcastReply>(item4, 8);
-            int num2 = list3.FindIndex((LEC3Structs.LEC3BroadcastReply p) =>
+            LEC3Structs.LEC3BroadcastActivationReply reply =
+                (LEC3Structs.LEC3BroadcastActivationReply)MarshalUtils.ConvertByteToStruct(item4, 8, typeof(LEC3Structs.LEC3BroadcastActivationReply));
+            int num2 = list3.FindIndex((LEC3Structs.LEC3BroadcastActivationReply p) =>
                 p.ipv4 == reply.ipv4 && p.ipv4Mask == reply.ipv4Mask);
             if (num2 < 0)
             {
@@ -185,7 +192,7 @@ public static class LEC3Search
 
         foreach (LEC3Structs.LEC3StoredFilesStart item5 in list6)
         {
-            int num3 = list3.FindIndex((LEC3Structs.LEC3BroadcastReply p) =>
+            int num3 = list3.FindIndex((LEC3Structs.LEC3BroadcastActivationReply p) =>
                 p.ipv4 == item5.ipv4 && p.ipv4Mask == item5.ipv4Mask);
             item5.lightID = list3[num3].lightID;
             for (int m = 0; m < item5.numFiles; m++)
@@ -200,7 +207,7 @@ public static class LEC3Search
                     item5.files[m].sectionMask *= 16u;
                 }
 
-                int num4 = list3.FindIndex((LEC3Structs.LEC3BroadcastReply p) =>
+                int num4 = list3.FindIndex((LEC3Structs.LEC3BroadcastActivationReply p) =>
                     p.ipv4 == item5.ipv4 &&
                     p.ipv4Mask == item5.ipv4Mask &&
                     p.fileID == item5.files[m].handle);

@@ -10,7 +10,7 @@ namespace FenbeRa.LEDNET3
     /// These are wire layouts for the controller protocol. Pack = 1 removes padding, so field order
     /// and size set the exact byte offsets.
     /// </summary>
-    public class LEC3Structs
+    public partial class LEC3Structs
     {
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct BLConfig3

@@ -7,7 +7,7 @@ namespace FenbeRa.Performance
     /// Growable buffer where UsedLength counts the real bytes and MaxLength is the allocated size,
     /// which can be larger.
     /// </summary>
-    public class ByteArray
+    public partial class ByteArray
     {
         const Int32 CAPACITY_LOWEST_STEP = 1024;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using FenbeRa.Cryptography;
 using FenbeRa.LEDNET3;
@@ -107,5 +108,20 @@ public class LEC3SearchReplyTests
         Assert.Equal("00.11.22.33.44.ab", parsed.MAC);
         Assert.Equal(new DateTime(2024, 6, 15), parsed.ProductionDate);
         Assert.StartsWith("IP: 192.168.1.50\nDevice serial number: 12345\nMaster/Slave ID: 1\nHardware version: 1.5\nFirmware version: 3.6", parsed.ToString());
+    }
+
+    [Fact]
+    public void SearchKeepsEachStaticReplyAsACommand()
+    {
+        var staticReply = new byte[12];
+        new byte[] { 1, 48, 16, 33 }.CopyTo(staticReply, 0);       // search header, static reply
+        BitConverter.GetBytes((uint)LEC3Command.Commands.Config).CopyTo(staticReply, 4);
+        var otherKind = new byte[] { 1, 48, 16, 7, 0, 0, 0, 0 };
+
+        var found = LEC3Search.ReadReplies(new List<byte[]> { otherKind, staticReply });
+
+        var cmd = Assert.Single(found);
+        Assert.Equal((uint)LEC3Command.Commands.Config, cmd.CmdType);
+        Assert.Equal(staticReply, cmd.Data.ToArray());
     }
 }
