@@ -1,4 +1,5 @@
 using LSS.GUI.MainWindow;
+using MainWindow = LSS.GUI.MainWindow.MainWindow;
 using FenbeRa;
 using LSS.GUI.NewDesign.MainWindow;
 using LSS.GUI.NewDesign.Shell;

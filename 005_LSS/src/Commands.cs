@@ -7,6 +7,7 @@ using FenbeRa;
 using FenbeRa.Xml;
 
 using LSS.GUI.MainWindow;
+using MainWindow = LSS.GUI.MainWindow.MainWindow;
 using ReactiveUI;
 
 

@@ -19,7 +19,11 @@ namespace FenbeRa.Bezier
         {
             Linear,
             Curved,
-            Smooth
+            Smooth,
+            // The editor's names for the same three kinds.
+            Line = Linear,
+            Curve = Curved,
+            Curvelinear = Curved
         }
 
 

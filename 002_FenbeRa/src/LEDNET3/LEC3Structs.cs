@@ -175,7 +175,10 @@ namespace FenbeRa.LEDNET3
                 LEC3,
                 SPIMatrix,
                 Reactivo,
-                SPILED2
+                SPILED2,
+                // The device connection's names for the same products.
+                ReactivoRGB = Reactivo,
+                SPIMATRIX = SPIMatrix
             }
         }
 

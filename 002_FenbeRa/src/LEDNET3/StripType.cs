@@ -16,6 +16,9 @@ namespace FenbeRa.LEDNET3
         public enum AvTypes : int
         {
             Unknown = 255,
+            // The outputs' names for the same "no type chosen yet" value.
+            Unset = Unknown,
+            Undefined = Unknown,
             D705Normal = 0,
             STRIP_APA102_65536 = 1,
             TM1809HighSpeed = 2,

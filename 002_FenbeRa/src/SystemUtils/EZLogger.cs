@@ -88,6 +88,19 @@ public class EZLogger
         return TryOpenLogger();
     }
 
+    /// <summary>
+    /// The start-up's name for every level at once.
+    /// </summary>
+    public const Level LogAll = Level.All;
+
+    /// <summary>
+    /// Creates the logger and keeps the levels already set (all of them unless Levels was changed).
+    /// </summary>
+    public static bool CreateLogger(string logFilename, bool bAppend)
+    {
+        return CreateLogger(logFilename, bAppend, _logLevels);
+    }
+
     public static bool CloseLogger()
     {
         return TryCloseLogger();

@@ -10,6 +10,7 @@ using Avalonia.Markup.Xaml;
 using Egorozh.ColorPicker.Dialog;
 using LSS.GUI;
 using LSS.GUI.MainWindow;
+using MainWindow = LSS.GUI.MainWindow.MainWindow;
 using LSS.GUI.NewDesign.Shell;
 using FenbeRa;
 using FenbeRa.SystemUtils;

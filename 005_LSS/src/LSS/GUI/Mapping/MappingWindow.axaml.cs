@@ -283,7 +283,7 @@ public partial class MappingWindow : LSSWindow
                     return;
 
                 AppContext.HighlightOutputColor = a;
-                AppContext.HighlightOutputColorRGBW = a.ColorConvert();
+                AppContext.HighlightOutputColorRGBW = new FenbeRa.Performance.ColorRGBW(a);
                 colorPickerBorder.Background = new SolidColorBrush(a, 1);
                 // Keeps lockMarker reachable for as long as this handler can run.
                 GC.KeepAlive(lockMarker);
@@ -301,7 +301,7 @@ public partial class MappingWindow : LSSWindow
         // three places as the live handler.
         await dialog.WaitForCloseAsync();
         AppContext.HighlightOutputColor = dialog.Context.Color;
-        AppContext.HighlightOutputColorRGBW = dialog.Context.Color.ColorConvert();
+        AppContext.HighlightOutputColorRGBW = new FenbeRa.Performance.ColorRGBW(dialog.Context.Color);
         colorPickerBorder.Background = new SolidColorBrush(dialog.Context.Color, 1);
 
         StripEditorDockWindow.UC.Focus();
@@ -349,7 +349,7 @@ public partial class MappingWindow : LSSWindow
                     return;
 
                 AppContext.HighlightOutputColor = a;
-                AppContext.HighlightOutputColorRGBW = a.ColorConvert();
+                AppContext.HighlightOutputColorRGBW = new FenbeRa.Performance.ColorRGBW(a);
                 colorPickerBorder.Background = new SolidColorBrush(a, 1);
                 GC.KeepAlive(lockMarker);
                 };

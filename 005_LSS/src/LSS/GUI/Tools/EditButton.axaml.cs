@@ -21,7 +21,7 @@ public partial class EditButton : UserControl
     /// </summary>
     public static readonly RoutedEvent<RoutedEventArgs> ClickEvent =
         RoutedEvent.Register
-        <FenbeRa.GUIUtils.LSSSlider,
+        <FenbeRa.GUIUtils.DALDARELSlider,
             RoutedEventArgs /* event args*/>("ClickEvent", /* event name*/
             /* this is how far events propagate*/
             RoutingStrategies.Bubble); 

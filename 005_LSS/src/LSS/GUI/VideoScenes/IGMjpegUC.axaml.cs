@@ -120,7 +120,7 @@ namespace LSS.GUI.VideoScenes
                 WindowContext.ExecuteCommand(new SetEndFrameCommand(IGIndex, (int)e.NewValue.Value), false);
             }
         }
-        void previewTimeSlider_ValueChanged(object sender, FenbeRa.GUIUtils.LSSColorizedSlider.EventArgs e)
+        void previewTimeSlider_ValueChanged(object sender, FenbeRa.GUIUtils.DALDARELColorizedSlider.EventArgs e)
         {
             using (FenbeRa.SystemUtils.LockManager.Instance.WriteLock())
             {                

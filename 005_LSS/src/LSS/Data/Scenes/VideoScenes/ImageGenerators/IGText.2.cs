@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Media;
+using Color = Avalonia.Media.Color;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators.Helpers;
 using FenbeRa.Bitmaps.PixelInterpolation;
 using FenbeRa.Mathematics;

@@ -1,0 +1,5 @@
+// Names the program's files use for classes that stand in another part (FenbeRa, Spectra, the
+// stand-ins) under another name. Each line points the lesser name at the class that is built.
+
+global using LSSSlider = FenbeRa.GUIUtils.DALDARELSlider;
+global using LSSColorizedSlider = FenbeRa.GUIUtils.DALDARELColorizedSlider;
