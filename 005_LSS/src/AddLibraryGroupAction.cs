@@ -1,11 +1,7 @@
-using FenbeRa.Input.MidiDevices;
 using FenbeRa;
 using LSS.GUI.Start;
-using FenbeRa.Mathematics.EVector3;
-using FenbeRa.Serialization;
 using LSS.GUI.Objects3D;
 using LSS.Data.Timeline;
-using FenbeRa.DMX.LightingConsoles.CLightingConsole;
 
 using FenbeRa.Xml;
 using LSS.Terms;

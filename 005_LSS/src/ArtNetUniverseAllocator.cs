@@ -7,9 +7,7 @@ using FenbeRa.Mathematics;
 using FenbeRa.SystemUtils.KeyboardUtils;
 
 using System.Drawing.Drawing2D;
-using FenbeRa.Mathematics.EVector3;
 using FenbeRa.Xml;
-using FenbeRa.Networking.ArtNet;
 using LSS.Plugins.ArtNetOutput;
 
 public static class ArtNetUniverseAllocator

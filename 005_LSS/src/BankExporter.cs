@@ -15,7 +15,6 @@ using Avalonia.Animation;
 using Avalonia;
 using Avalonia.Styling;
 using NP.Ava.UniDock;
-using FenbeRa.Threading;
 using DynamicData;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using FenbeRa.Net;
 using FenbeRa.Xml;
 using System.Net;
 

@@ -1,6 +1,5 @@
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
-using FenbeRa.NetUtils;
 using System.Net;
 
 /// <summary>

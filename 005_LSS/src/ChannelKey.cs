@@ -1,16 +1,11 @@
-using FenbeRa.Mathematics.EVector3;
 using LSS.GUI.Start;
-using FenbeRa.Input.MidiDevices;
-using FenbeRa.Serialization;
 using LSS.GUI.Objects3D;
 using LSS.Data.Timeline;
 using LSS.Data.SceneChannel;
-using FenbeRa.DMX.LightingConsoles.CLightingConsole;
 using FenbeRa.Xml;
 using FenbeRa;
 using System.Dynamic;
 using System.Resources;
-using FenbeRa.Int24;
 
 /// <summary>
 /// Three-part key. Two keys are equal only when Layer, Category and Kind all match.

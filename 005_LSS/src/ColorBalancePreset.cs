@@ -6,7 +6,6 @@ using Avalonia.Media;
 using ReactiveUI;
 using Avalonia;
 using FenbeRa.Laser;
-using FenbeRa.Layers.LayoutLayers;
 using FenbeRa.Xml;
 using FenbeRa.SystemUtils;
 using FenbeRa.Performance;

@@ -1,7 +1,6 @@
 using Avalonia.Collections;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
-using Spectra.Light.Controls;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

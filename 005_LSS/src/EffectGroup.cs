@@ -1,6 +1,6 @@
 using Avalonia.Collections;
 using LSS.Data.Scenes.StripScene;
-using FenbeRa.Performance.CachePreview;
+using static FenbeRa.Performance.CachePreview;
 using FenbeRa.SystemUtils;
 using FenbeRa.SystemUtils.KeyboardUtils;
 using FenbeRa.SystemUtils.Plugins;

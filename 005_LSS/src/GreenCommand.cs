@@ -6,7 +6,6 @@ using LSS.Commands;
 using LSS.Data;
 using FenbeRa.Xml;
 using LSS.GUI.Renderer;
-using FenbeRa.Hardware;
 using LSS.GUI.Mapping;
 
 /// <summary>

@@ -1,13 +1,10 @@
 using LSS.GUI.Utils;
-using Spectra.Light.Video;
 using LSS.GUI.Plugins.VideoSceneContexts;
 using LSS.GUI.DialogConstructor;
 using SkiaSharp;
-using Spectra.Light.Controls;
 using System.Collections.Generic;
 using System.Text.Json;
 using System;
-using Spectra.Light.InterOp;
 
 public struct BlendSample {
     public ITimelineItem Element;

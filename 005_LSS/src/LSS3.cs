@@ -32,7 +32,6 @@ using LSS.GUI.HardwareSetup;
 using LSS.GUI.Utils;
 using LSS.GUI.CustomEffects;
 using LSS.GUI.CustomEffects.Semitones;
-using FenbeRa.CustomEffects;
 using FenbeRa.Xml;
 using LSS.GUI.Opera.Designer;
 using Avalonia.Controls.Templates;

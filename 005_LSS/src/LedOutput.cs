@@ -6,7 +6,6 @@ using FenbeRa.LEDNET3;
 using FenbeRa.Mathematics;
 using FenbeRa.Performance;
 using FenbeRa.Xml;
-using FenbeRa.Visualization;
 using static FenbeRa.Mathematics.MathUtils;
 
 /// <summary>

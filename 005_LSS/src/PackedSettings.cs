@@ -1,8 +1,6 @@
 using FenbeRa.Mathematics;
-using FenbeRa.Extensions;
 using FenbeRa;
 using LSS.Plugins.ArtNetOutput;
-using FenbeRa.Networking.ArtNet;
 using System;
 using System.Runtime.InteropServices;
 

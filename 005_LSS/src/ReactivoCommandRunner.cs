@@ -1,4 +1,3 @@
-using FenbeRa.Ethernet.Reactivo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

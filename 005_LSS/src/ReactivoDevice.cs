@@ -1,5 +1,4 @@
 using Avalonia.Collections;
-using FenbeRa.WashingEffect;
 using FenbeRa.LEDNET3;
 using FenbeRa.Xml;
 using ReactiveUI;

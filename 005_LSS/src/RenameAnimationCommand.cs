@@ -3,7 +3,6 @@ using LSS.GUI.Controls;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.Windows;
 using FenbeRa;
-using FenbeRa.Library;
 
 public sealed class RenameAnimationCommand : IEditCommand
 {

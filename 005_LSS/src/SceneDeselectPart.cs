@@ -2,7 +2,6 @@ using Avalonia.Collections;
 using LSS.GUI.NewDesign.SDCards;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.SDCards;
-using FenbeRa.SDCards;
 using FenbeRa.Xml;
 
 /// <summary>

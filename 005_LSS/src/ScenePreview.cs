@@ -8,7 +8,6 @@ using ReactiveUI;
 using SkiaSharp;
 using FenbeRa.Xml;
 using System.Xml;
-using FenbeRa.WorkEnvironment;
 using System.Diagnostics;
 using FenbeRa.SystemUtils;
 

@@ -1,5 +1,5 @@
 using System.Drawing;
-using LSS.Renderers.Tools;
+using DALDAREL.Renderers.Tools;
 
 #region ScreenCapture
 

@@ -1,7 +1,6 @@
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 using FenbeRa.Laser;
-using FenbeRa.Visualization;
 using ColorChannel = ColorBalancePreset.ColorChannel;
 
 /// <summary>

@@ -9,7 +9,6 @@ using LSS.GUI.Timelines;
 using LSS.Plugins.DecksBase;
 using LSS.Plugins.MTCBase;
 using LSS.Plugins.WorldeScapeBase;
-using FenbeRa.Mathematics.EVector3;
 using FenbeRa.SystemUtils;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;

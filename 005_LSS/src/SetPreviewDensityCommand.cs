@@ -4,7 +4,6 @@ using System.Linq;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 using FenbeRa;
-using FenbeRa.LEDMatrix.Strips;
 
 public sealed class SetPreviewDensityCommand : IEditCommand
 {

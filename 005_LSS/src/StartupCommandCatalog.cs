@@ -2,7 +2,6 @@ using Avalonia.Collections;
 using LSS.Commands;
 using LSS.Commands.Controls;
 using LSS.Commands.Lua;
-using FenbeRa.Math;
 using FenbeRa.SystemUtils;
 using FenbeRa.Xml;
 using ReactiveUI;

@@ -1,6 +1,3 @@
-using FenbeRa.Communication;
-using FenbeRa.Communication.Auto;
-using FenbeRa.Communication.Companion.Generated;
 using FenbeRa.Ethernet;
 using FenbeRa.LEDNET3.FrameConstruct;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml;
 
-using FenbeRa.Networking;
 using FenbeRa.Xml;
 using ReactiveUI;
 using SkiaSharp;

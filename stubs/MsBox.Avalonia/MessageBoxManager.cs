@@ -77,7 +77,7 @@ namespace MsBox.Avalonia
 
         public Task<T> ShowAsync()
         {
-            var owner = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+            var owner = _params.Parent ?? (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
             return owner != null && owner.IsVisible ? ShowWindowDialogAsync(owner) : ShowWindowAsync();
         }
 

@@ -27,6 +27,8 @@ namespace MsBox.Avalonia.Dto
         public double MinHeight { get; set; }
         public double MaxWidth { get; set; } = double.PositiveInfinity;
         public double MaxHeight { get; set; } = double.PositiveInfinity;
+        /// <summary>The window that owns the box; when set, ShowAsync opens the box as its dialog.</summary>
+        public Window Parent { get; set; }
     }
 
     /// <summary>A message box with one of the standard button sets; it answers with a ButtonResult.</summary>

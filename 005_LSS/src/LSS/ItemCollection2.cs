@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FenbeRa.Effect;
 using FenbeRa.Xml;
 
 

@@ -6,7 +6,9 @@ namespace Spectra.Capture.TextureShare;
 public enum TextureShareProcessingMode
 {
     Gpu,
-    Cpu
+    Cpu,
+    /// <summary>The receiver's name for the CPU side: pixels are transferred to memory as BGRA.</summary>
+    PixelTransferBgra = Cpu
 }
 
 /// <summary>Origin of a Spout/Syphon source-frame estimate.</summary>
@@ -18,7 +20,9 @@ public enum TextureFrameNumberSource
     /// <summary>
     /// Inferred from timing alone, so it is the weakest of the frame-number origins.
     /// </summary>
-    CadenceEstimated
+    CadenceEstimated,
+    /// <summary>The receiver's name for NativeSource.</summary>
+    Native = NativeSource
 }
 
 public enum TextureSourceFpsOrigin
@@ -41,5 +45,8 @@ public enum TextureFrameStatus
     NoFrameForTime,
     PhaseLockDisabled,
     BufferTooSmall,
-    InvalidTargetSize
+    InvalidTargetSize,
+    /// <summary>The receiver's names: a frame was read (Available), no sender is there yet (NotConnected).</summary>
+    Ok = Available,
+    WaitingForSender = NotConnected
 }

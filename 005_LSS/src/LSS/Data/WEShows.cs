@@ -3,7 +3,6 @@ using LSS.Interfaces;
 using LSS.Stats;
 using FenbeRa.FileUtils;
 using FenbeRa.SystemUtils;
-using FenbeRa.WinApp;
 using FenbeRa.Xml;
 using ReactiveUI;
 using System;

@@ -13,7 +13,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using LSS.GUI.Views;
-using FenbeRa.Window_Related;
 using NP.Ava.UniDock;
 using NP.Ava.Visuals;
 using NP.Ava.Visuals.Behaviors;

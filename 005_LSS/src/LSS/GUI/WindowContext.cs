@@ -7,7 +7,6 @@ using Avalonia.Threading;
 using LSS.Control.NDI;
 using LSS.Data;
 using LSS.Data.Scenes.StripScene;
-using FenbeRa.IO;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
 using System;

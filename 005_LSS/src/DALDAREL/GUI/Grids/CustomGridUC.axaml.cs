@@ -4,7 +4,6 @@ using Avalonia.Input;
 using Avalonia.LogicalTree;
 using DALDAREL.GUI.Calibrate;
 using DALDAREL.WorldEditor;
-using FenbeRa.Enums;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 

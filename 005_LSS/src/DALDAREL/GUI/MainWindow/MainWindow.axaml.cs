@@ -4,8 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using DALDAREL.StateApply;
 using FenbeRa;
-using FenbeRa.UI;
-using FenbeRa.Utils;
 using NP.Ava.UniDock;
 
 namespace DALDAREL.GUI.MainWindow;

@@ -19,7 +19,7 @@ namespace DALDAREL.GUI.Mapping
     using Avalonia.Media.Immutable;
     using Avalonia.Styling;
 
-    public partial class ArtNetMappingUC : global::NP.Ava.UniDock.DockWidget
+    public partial class ArtNetMappingUC : DockWidget
     {
         private partial class MappingViewBuilder
         {

@@ -19,7 +19,6 @@ using Avalonia.Markup.Xaml.Converters;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DynamicData;
 using Newtonsoft.Json;
-using static FenbeRa.Utils.GlobalTools;
 using static FenbeRa.GUIUtils.GUIUtils;
 using static NP.Utilities.StrUtils;
 using GUIUtils=FenbeRa.GUIUtils.GUIUtils;

@@ -15,14 +15,12 @@ using ActionService = DALDAREL.Stl.ActionService;
 using Avalonia.Input;
 using DALDAREL.Data.History;
 using FenbeRa.SystemUtils;
-using FenbeRa.MyEventArgs;
 using DALDAREL.GUI.Scenes;
 using FenbeRa.GUIUtils;
-using FenbeRa.EventHandlersUtils;
 using System.Runtime.CompilerServices;
-using FenbeRa.AsyncExtension;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
+using MsBox.Avalonia.Models;
 using MsBox.Avalonia;
 
 namespace DALDAREL.GUI.MultiScenes;

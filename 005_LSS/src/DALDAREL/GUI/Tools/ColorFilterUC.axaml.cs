@@ -12,7 +12,6 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
 using DynamicData;
-using FenbeRa.Extensions;
 using FenbeRa.GUIUtils;
 using FenbeRa.Performance;
 using ReactiveUI;

@@ -10,14 +10,8 @@ namespace LSS.GUI.AnimationLibrary
     using Avalonia.Rendering.Composition;
     using Avalonia.VisualTree;
     using LSS.GUI.Tools;
-    using FenbeRa.ColorUtils;
-    using FenbeRa.Events;
-    using FenbeRa.Extensions;
     using FenbeRa.FileUtils;
     using FenbeRa.GUIUtils;
-    using FenbeRa.OperatingSystemUtils;
-    using FenbeRa.SceneUtils;
-    using FenbeRa.SpectraUtils;
     using FenbeRa.SystemUtils;
     using ReactiveUI;
     using Spectra;

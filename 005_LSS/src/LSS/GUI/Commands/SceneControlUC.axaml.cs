@@ -3,8 +3,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using LSS;
 using LSS.Commands.Controls;
-using FenbeRa.Commands.Base;
-using FenbeRa.Data.CommandSettings;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.Commands;

@@ -4,7 +4,6 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using LSS.Commands.Controls;
 using FenbeRa;
-using FenbeRa.CommunicationProtocols.VMix;
 using Avalonia.Media;
 using FenbeRa.SystemUtils;
 using Avalonia.LogicalTree;

@@ -5,7 +5,6 @@ using Avalonia.Markup.Xaml;
 using LSS.Commands.Commands.Keyboard;
 using LSS.Commands.Controls.Keyboards;
 using LSS.GUI.ViewModels;
-using FenbeRa.DataModel;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.Controls;

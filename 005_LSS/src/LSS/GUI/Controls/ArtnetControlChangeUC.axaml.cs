@@ -10,7 +10,6 @@ using LSS.Commands.Controls.Artnets;
 
 using ReactiveUI;
 
-using FenbeRa.HelperClasses;
 using System;
 
 public partial class ArtnetControlChangeUC : ReactiveUserControl<ActionContext>

@@ -8,8 +8,6 @@ using LSS;
 using LSS.GUI.Options;
 using LSS.GUI.Others;
 using FenbeRa;
-using FenbeRa.ChangeMenAccess;
-using FenbeRa.Input;
 using FenbeRa.SystemUtils;
 using NP.Ava.UniDock;
 using NP.Utilities;

@@ -15,7 +15,6 @@ using Avalonia.ReactiveUI;
 using LSS.Commands;
 using LSS.Commands.Controls.MIDIs;
 using LSS.Data.Controls;
-using FenbeRa.LSSCommands;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
 

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using FenbeRa.GUIUtils.Win32;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Enums;
 using System;

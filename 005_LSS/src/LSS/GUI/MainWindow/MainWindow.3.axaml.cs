@@ -20,7 +20,6 @@ using LSS;
 using LSS.Audio;
 using LSS.GUI;
 using LSS.TextSource;
-using FenbeRa.GUIUtils.Win32;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;

@@ -16,7 +16,6 @@ using LSS.GUI.Others;
 using LSS.GUI.RecentWorkspaces;
 using LSS.VideoStuff;
 using LSS4.SystemUtils;
-using FenbeRa.GUIUtils.Win32;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;

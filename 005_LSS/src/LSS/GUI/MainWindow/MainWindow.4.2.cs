@@ -3,7 +3,6 @@ using Avalonia.Controls.Primitives;
 using LSS.Data;
 using LSS.GUI.Helpers;
 using LSS.GUI.Multipurpose;
-using FenbeRa.Log;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Enums;
 
@@ -19,8 +18,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
 using FenbeRa.GUIUtils;
-using FenbeRa.Services;
-using FenbeRa.Web;
 using MsBox.Avalonia;
 using NP.Ava.UniDock;
 using Utils;

@@ -7,8 +7,6 @@ using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using FenbeRa.GUIUtils;
-using FenbeRa.GUIUtils.LSSWindows;
-using FenbeRa.GUIUtils.Win32;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.MainWindow

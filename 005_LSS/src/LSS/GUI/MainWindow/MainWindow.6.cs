@@ -14,28 +14,15 @@ using MsBox.Avalonia.Enums;
 using FenbeRa.SystemUtils;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using FenbeRa.Rendering;
 using System.Drawing;
 using PortAudioSharp;
-using FenbeRa.Rendering.Spectra;
 using LSS.GUI.UniDockUtils;
 using Newtonsoft.Json;
-using FenbeRa.Workspaces;
 using LSST;
-using FenbeRa.SystemUtils.LockTypes;
 using Avalonia.Media;
-using FenbeRa.Audio.Engine;
-using FenbeRa.Thinning.Layers;
-using FenbeRa.GUIUtils.Win32;
 using System.Runtime.Versioning;
-using FenbeRa.GUIUtils.Rendering;
 using Avalonia.Layout;
-using FenbeRa.Managers;
-using static FenbeRa.Managers.RecentListManager;
-using FenbeRa.Events;
 using MsBox.Avalonia.Dto;
-using FenbeRa.Managers.Layouts;
-using FenbeRa.Tasks;
 
 #nullable enable
 

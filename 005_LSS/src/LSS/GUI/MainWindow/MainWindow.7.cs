@@ -7,7 +7,6 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using LSS;
 using LSS.GUI.MainWindow;
-using FenbeRa.Communication;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using ReactiveUI;

@@ -1,7 +1,6 @@
 using Avalonia;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
-using FenbeRa.Utils;
 using SkiaSharp;
 using System;
 

@@ -14,11 +14,7 @@ using LSS.GUI.Timelines.Render;
 using LSS.GUI.Utils;
 using LSS.GUI.Windows;
 using LSS.GUI.WorkSpaces;
-using FenbeRa.Effects;
 using FenbeRa.Performance;
-using FenbeRa.Timelines;
-using FenbeRa.Timelines.Args;
-using FenbeRa.Timelines.Args.Effects;
 using System;
 using System.Collections.Generic;
 #pragma warning disable CS8618

@@ -19,7 +19,6 @@ using Avalonia.Media.Imaging;
 using LSS.GUI.Windows;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Presenters;
-using FenbeRa.Devices.ArtNet;
 using Newtonsoft.Json;
 using LS3.Utils;
 using LS3.Sys;

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 
-using FenbeRa.ArtNet.Poll;
 
 using FenbeRa.SystemUtils;
 using System;
@@ -20,21 +19,14 @@ using LSS.GUI.Tools;
 using Avalonia.Controls.ApplicationLifetimes;
 using LSS.GUI.Tools.Misc;
 using System.Timers;
-using FenbeRa.Common;
 using Newtonsoft.Json;
-using static FenbeRa.LSSConstants;
-using static FenbeRa.ArtNet.ZeroLine;
-using FenbeRa.ArtNet.Deltas;
-using static FenbeRa.ArtNet.Zones;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using FenbeRa.Video.xNDI;
 
 using System.Runtime.CompilerServices;
 using LSS.GUI.Ticks;
 using LSS.GUI.Mapping.Strip;
 using DynamicData;
-using FenbeRa.ArtNet.Strip;
 using LSS2022;
 
 namespace LSS.GUI.Mapping

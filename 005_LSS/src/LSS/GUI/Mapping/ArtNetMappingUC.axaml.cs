@@ -8,7 +8,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using FenbeRa.GUIUtils;
-using FenbeRa.Networking;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;

@@ -9,7 +9,6 @@ using Avalonia.LogicalTree;
 using Avalonia.Layout;
 using Avalonia.Controls.Primitives;
 using FenbeRa.GUIUtils;
-using FenbeRa.Media;
 using Avalonia;
 using DynamicData;
 

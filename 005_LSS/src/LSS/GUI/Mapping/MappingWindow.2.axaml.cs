@@ -7,21 +7,15 @@ using Avalonia.Media.Imaging;
 using static System.Net.Mime.MediaTypeNames;
 using Avalonia.Platform;
 
-using FenbeRa.MySettings;
-using FenbeRa.Mapping;
 using Shapes = FenbeRa.Mapping.Shapes;
 using FenbeRa.GUIUtils;
 using Avalonia;
 using Stream = System.IO.Stream;
 using Avalonia.Layout;
-using FenbeRa.Strips;
 using Avalonia.Media.Transformation;
-using FenbeRa.Mapping.Grids;
-using FenbeRa.Mapping.Shapes;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.ApplicationLifetimes;
 using NP.Ava.UniDock;
-using FenbeRa.Art_Net;
 using Avalonia.Threading;
 
 namespace LSS.GUI.Mapping

@@ -5,7 +5,6 @@ using LSS.GUI.Controls;
 using LSS.GUI.MenuEntries;
 using LSS.GUI.MidiPlayerWindow;
 using LSS.Helpers.ImageLibrary;
-using FenbeRa.OjectModel;
 using Avalonia.Markup.Xaml;
 using Avalonia;
 using Avalonia.Controls.Selection;

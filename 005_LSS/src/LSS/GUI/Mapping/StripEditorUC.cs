@@ -9,13 +9,11 @@ using System.Reflection.Emit;
 using Avalonia.Markup.Xaml;
 using LSS.GUI.StripEditor;
 
-using FenbeRa.Mapping;
 
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Controls.Primitives;
 
-using FenbeRa.IO;
 using LSS4.ViewModel;
 using System.Linq;
 using FenbeRa.GUIUtils;

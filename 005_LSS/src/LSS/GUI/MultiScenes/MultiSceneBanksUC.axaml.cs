@@ -1,13 +1,10 @@
 using Avalonia.Controls;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using FenbeRa.IO.Xml;
 using LSS.GUI.Commands;
 using LSS.GUI.MultiScenes;
 using LSS.GUI.Sequence;
 using FenbeRa.Audio;
-using FenbeRa.IO;
-using FenbeRa.Network;
 using NP.Utilities;
 using LSS.Controls.Layer;
 using FenbeRa.SystemUtils;

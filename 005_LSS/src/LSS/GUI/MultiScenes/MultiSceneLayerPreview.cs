@@ -4,7 +4,6 @@ using LSS.GUI.ViewModels.MixerControls;
 using System.Reflection.Metadata;
 using SkiaSharp;
 using LSS.GUI.Tools;
-using FenbeRa.Media;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.MultiScenes

@@ -15,7 +15,6 @@ using LSS.GUI.Visualisers;
 using System.ComponentModel.DataAnnotations;
 using LSS.GUI.Widgets;
 using FenbeRa.SystemUtils;
-using FenbeRa.Services;
 using TSAudio;
 using Avalonia.Layout;
 

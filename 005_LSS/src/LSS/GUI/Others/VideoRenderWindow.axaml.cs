@@ -14,7 +14,6 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using LSS.GUI.Dialogs;
 using FenbeRa.GUIUtils;
-using FenbeRa.GUIUtils.Dialogs;
 using FenbeRa.SystemUtils;
 using NP.Ava.UniDock;
 using NP.Utilities;

@@ -11,7 +11,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using LSS;
 using LSS.GUI;
-using FenbeRa.Collections;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using ReactiveUI;

@@ -12,7 +12,6 @@ using Avalonia.Media.Immutable;
 using Avalonia.Platform;
 using NP.Ava.UniDock;
 using LSS.GUI.Others;
-using FenbeRa.GUI;
 
 namespace LSS.GUI.SDCards
 {

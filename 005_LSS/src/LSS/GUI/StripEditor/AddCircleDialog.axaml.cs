@@ -13,13 +13,10 @@ using LSS.GUI.Forms;
 using Avalonia;
 using Avalonia.Input;
 using Avalonia.Threading;
-using FenbeRa.Concepts;
 using NP.Ava.UniDock;
 using LSS.GUI.ToolsBookEditor;
-using FenbeRa.Concepts.Maps.Bathymap;
 using LSS.GUI.MappingWindow;
 using Color = Avalonia.Media.Color;
-using FenbeRa.Concepts.Strips;
 using Avalonia.Platform;
 
 namespace LSS.GUI.StripEditor

@@ -1,6 +1,5 @@
 using Avalonia.Input;
 using LSS.GUI.Mapping;
-using FenbeRa.Custom;
 using SkiaSharp;
 using System;
 using System.Drawing;

@@ -9,12 +9,10 @@ using Avalonia.Media;
 using ReactiveUI;
 using System.Windows.Input;
 using SkiaSharp;
-using FenbeRa.BackEnd;
 using ContentControl = Avalonia.Controls.ContentControl;
 using FenbeRa;
 using Avalonia.Input.Platform;
 using FenbeRa.SystemUtils;
-using FenbeRa.Localization;
 using FenbeRa.Bezier;
 
 namespace LSS.GUI.StripEditor

@@ -2,7 +2,6 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using FenbeRa.Common;
 using FenbeRa.SystemUtils;
 using Avalonia.Layout;
 using LSS.GUI.Tools;

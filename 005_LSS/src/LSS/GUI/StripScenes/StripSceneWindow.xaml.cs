@@ -3,7 +3,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using LSS.Data;
 using LSS.Data.Scenes.StripScene;
-using FenbeRa.LEDs.ARGB;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
 using ReactiveUI;

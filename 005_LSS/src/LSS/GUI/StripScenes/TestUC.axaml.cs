@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using LSS.GUI.StripScenes.StripSceneWindowBackground;
 using LSS.GUI.StripScenes.StripSceneWindowBackground.Layout;
-using FenbeRa.Widgets;
 using System.Diagnostics.CodeAnalysis;
 
 namespace LSS.GUI.StripScenes;

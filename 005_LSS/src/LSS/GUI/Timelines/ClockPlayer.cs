@@ -2,7 +2,6 @@ using Avalonia.Data.Converters;
 using Avalonia.Media;
 using LSS.GUI.MainWindow;
 using LSS.Settings;
-using FenbeRa.Data.Synchronization.Editor;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
 

@@ -1,5 +1,4 @@
 using LSS;
-using FenbeRa.Media;
 using System;
 using System.IO;
 

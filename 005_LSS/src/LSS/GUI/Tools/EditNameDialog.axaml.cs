@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform;
-using FenbeRa.GUIUtils.Win32;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.Tools;

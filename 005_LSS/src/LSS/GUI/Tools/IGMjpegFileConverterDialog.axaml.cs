@@ -9,7 +9,6 @@ using ReactiveUI;
 using System.IO;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
-using FenbeRa.V4L2;
 using System.IO.Compression;
 using FenbeRa;
 using System.Collections.Concurrent;

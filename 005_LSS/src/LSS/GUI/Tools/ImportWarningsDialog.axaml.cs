@@ -12,7 +12,6 @@ using DynamicData;
 using LSS;
 using LSS.GUI.Panels;
 using LSS.Recording.Sequencer.Engines;
-using FenbeRa.GUIUtils.Win32;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;

@@ -21,7 +21,6 @@ using LSS.Data.Games.WarcraftIII;
 using LSS.Data.Scenes.StripScene;
 using LSS.CommandSystem;
 using FenbeRa;
-using FenbeRa.Utils;
 using FenbeRa.Performance;
 
 using LSS.GUI.Common;

@@ -5,7 +5,6 @@ using FenbeRa.GUIUtils;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using System;
-using FenbeRa.LampWorld;
 
 namespace LSS.GUI.Tools
 {

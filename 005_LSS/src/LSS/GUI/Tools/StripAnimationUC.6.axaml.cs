@@ -11,8 +11,6 @@ using LSS.GUI.Utils;
 using LSS.ParserDefs;
 using FenbeRa.GUIUtils;
 using FenbeRa.Performance;
-using FenbeRa.PresentationComponents.Control;
-using FenbeRa.Translation.Representation;
 using System;
 using Point = FenbeRa.Performance.Point;
 using MessageBox = FenbeRa.GUIUtils.MessageBox;

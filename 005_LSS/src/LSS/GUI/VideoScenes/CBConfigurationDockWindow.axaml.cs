@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using LSS.GUI;
-using FenbeRa.Misc;
 namespace LSS.GUI.VideoScenes;
 
 public class CBConfigurationDockWindow : ParentDockWindow

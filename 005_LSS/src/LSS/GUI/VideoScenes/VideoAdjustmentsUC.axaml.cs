@@ -11,11 +11,7 @@ using System.Drawing;
 using Color = System.Drawing.Color;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using FenbeRa.LSSScene.ImageSource;
-using FenbeRa.LSSScene.Undo;
 using FenbeRa.Performance;
-using FenbeRa.ResourceCache;
-using FenbeRa.Structure;
 using FenbeRa.SystemUtils;
 
 #pragma warning disable CS0168

@@ -21,11 +21,8 @@ using LSS.GUI.VideoSceneAdjustments;
 using LSS.ProcessIdentifier;
 using LSS.Stopwatch;
 using LSS.Undo;
-using FenbeRa.Events;
 using FenbeRa.GUIUtils;
-using FenbeRa.GUIUtils.ColorUtils;
 using FenbeRa.SystemUtils;
-using FenbeRa.SystemUtils.KeyStroke;
 using NP.Ava.UniDock;
 using NP.Ava.Visuals.Behaviors;
 

@@ -14,14 +14,12 @@ namespace LSS.DevExamples.GUI.Examples
 	using FenbeRa;
 	using FenbeRa.GUIUtils;
 	using FenbeRa.SystemUtils;
-	using FenbeRa.VisualEffects;
 	using FenbeRa.Performance;
 	
 	using LSS.DevExamples.GUI.Examples.Setup;
 	using LSS.DevExamples.GUI.Examples.UI;
 	using LSS.DevExamples;
 	
-	using FenbeRa.Commands;
 
 	public partial class ExampleUC : DockWidget
 	{	
