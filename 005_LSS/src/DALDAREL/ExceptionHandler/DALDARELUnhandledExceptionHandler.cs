@@ -251,7 +251,7 @@ namespace DALDAREL.ExceptionHandler
                                 // Failures are swallowed, but the dump path is still zipped below.
                                 // If Mini.dmp was not written, CreateEntryFromFile throws, the
                                 // catch only logs, and no upload happens.
-                                MiniDump2022.Write(dumpMDPFileName, MiniDump2022.Typ.MiniDumpNormal);
+                                MiniDump.MiniDumpToFile(dumpMDPFileName);
                         }
                         catch (Exception)
                         {
