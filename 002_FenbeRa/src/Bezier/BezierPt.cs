@@ -23,7 +23,9 @@ namespace FenbeRa.Bezier
             // The editor's names for the same three kinds.
             Line = Linear,
             Curve = Curved,
-            Curvelinear = Curved
+            Curvelinear = Curved,
+            // The selection preview's name: a straight span that ignores the handles.
+            Break = Linear
         }
 
 
