@@ -22,12 +22,9 @@ using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using Avalonia.Controls;
-using WinStructs = FenbeRa.WinStructs;
 using LEDNET3 = FenbeRa.LEDNET3;
 using DMX = FenbeRa.DMX;
 using GUIUtils = FenbeRa.GUIUtils;
-using InputHelpers = FenbeRa.InputHelpers;
-using DALDAREL = FenbeRa.DMX.LED;
 
 using FenbeRa;
 

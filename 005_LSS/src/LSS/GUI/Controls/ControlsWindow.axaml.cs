@@ -18,11 +18,9 @@ using System.Reactive;
 using System.Threading.Tasks;
 using LSS.Options;
 using LSS4.EngineServices;
-using RenderMode = FenbeRa.RenderMode;
 using LSS.Toolbar;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia;
-using Key = FenbeRa.Input.Key;
 using LSS.Remote;
 using LSS.Protocol;
 

@@ -7,7 +7,6 @@ using Avalonia.Media.Imaging;
 using static System.Net.Mime.MediaTypeNames;
 using Avalonia.Platform;
 
-using Shapes = FenbeRa.Mapping.Shapes;
 using FenbeRa.GUIUtils;
 using Avalonia;
 using Stream = System.IO.Stream;

@@ -5,7 +5,6 @@ using Avalonia.Markup.Xaml;
 using LSS.Communication;
 using LSS.Tools;
 using FenbeRa.GUIUtils;
-using P = FenbeRa.GUIUtils.P;
 using Window = Avalonia.Controls.Window;
 using LSS.Data.Scenes.StripScene;
 

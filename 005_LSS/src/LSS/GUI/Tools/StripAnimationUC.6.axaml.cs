@@ -12,8 +12,6 @@ using LSS.ParserDefs;
 using FenbeRa.GUIUtils;
 using FenbeRa.Performance;
 using System;
-using Point = FenbeRa.Performance.Point;
-using MessageBox = FenbeRa.GUIUtils.MessageBox;
 using ToolTip = Avalonia.Controls.ToolTip;
 
 namespace LSS.GUI.Tools;
