@@ -411,6 +411,10 @@ public sealed class LedStrip :
         return newLEDStrip;
     }
     /// <summary>
+    /// FenbeRa's group copy, answered by DeepCopy.
+    /// </summary>
+    public override LedStrip Clone() => DeepCopy();
+    /// <summary>
     /// Copies the scalar settings only. Curves and the analog flag are left as they are, and no
     /// change notifications are raised.
     /// </summary>

@@ -74,6 +74,11 @@ public sealed class Segment : AbstractBezierCurve, IXmlPersistable
     }
 
     /// <summary>
+    /// FenbeRa's curve copy, answered by CloneCurve.
+    /// </summary>
+    public override Segment Clone() => CloneCurve();
+
+    /// <summary>
     /// Binary layout: LED count (int), point count (int), reverse flag (bool), then each point. A
     /// reader must follow the same order.
     /// </summary>

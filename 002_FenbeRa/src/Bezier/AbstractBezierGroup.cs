@@ -23,6 +23,12 @@ namespace FenbeRa.Bezier
         { }
         public abstract AbstractBezierGroup<TBezierCurve> Clone();
 
+        /// <summary>
+        /// Makes the empty curve Load fills in; a group whose curves need more than the bare
+        /// constructor overrides it.
+        /// </summary>
+        protected virtual TBezierCurve GenerateBezierCurve() => new();
+
 
         //-----------------------------------------------------------------------------
         //сравнивает группы, только значения узлов
@@ -117,7 +123,7 @@ namespace FenbeRa.Bezier
             {
                 if (node.Name == StringProvider.B_1S9BC) //узлы
                 {
-                    TBezierCurve curve = new();
+                    TBezierCurve curve = GenerateBezierCurve();
                     if (curve.Load(loadFile, node))
                         curves.Add(curve);
                 }
