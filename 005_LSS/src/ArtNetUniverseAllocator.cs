@@ -1,3 +1,4 @@
+global using DmxRangeCalculator = ArtNetUniverseAllocator;
 using System;
 using System.Collections.Generic;
 using Avalonia.Controls;

@@ -1,3 +1,4 @@
+global using ColorAdjustment = ColorAdjustments;
 #nullable enable
 
 using Avalonia.Data;
@@ -1750,4 +1751,8 @@ public sealed class ColorAdjustments : ReactiveObject
             ColorBalanceIndexValue = modifier.ColorBalanceIndexValue;
         }
     }
+
+    // Names the ColorAdjustment callers use (joined from src/ColorAdjustment.cs).
+    public static void TintByColorBrightness(ColorRGBW aColor, List<PixelGroup> aLpList) => ApplyMaxComponentRgbwTint(aColor, aLpList);
+    public long ComputeSettingsHash() => ComputeHashCode();
 }

@@ -1,3 +1,5 @@
+global using MtcShowCollection = MtcShowGroup;
+global using FadeCommand = FadeDurationAction;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+global using CommandBase2 = IEditCommand;
+global using EditAction = IEditCommand;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
 using System;
@@ -45,42 +47,42 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// </summary>
 	public virtual bool TestOption(int propertyType, bool orgValue)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(bool)) && MatchesParameter(propertyType, orgValue);
 	}
 
 	public virtual bool TestOption(int propertyType, int valueType)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(int)) && MatchesParameter(propertyType, valueType);
 	}
 
 	public virtual bool TestOption(int propertyType, double value)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(double)) && MatchesParameter(propertyType, value);
 	}
 
 	public virtual bool TestOption(int propertyType, string value)
 	{
-		return false;
+		return Overrides(nameof(MatchesParameter), typeof(int), typeof(string)) && MatchesParameter(propertyType, value);
 	}
 
 	public virtual bool GetBooleanValue(int propertyType)
 	{
-		return false;
+		return Overrides(nameof(HasParameter), typeof(int)) && HasParameter(propertyType);
 	}
 
 	public virtual int FindIndex(int propertyType)
 	{
-		return -1;
+		return Overrides(nameof(GetParameterIndex), typeof(int)) ? GetParameterIndex(propertyType) : -1;
 	}
 
 	public virtual double GetScale(int propertyType)
 	{
-		return -1;
+		return Overrides(nameof(GetParameterValue), typeof(int)) ? GetParameterValue(propertyType) : -1;
 	}
 
 	public virtual string GetLabel(int propertyType)
 	{
-		return "";
+		return Overrides(nameof(GetParameterName), typeof(int)) ? GetParameterName(propertyType) : "";
 	}
 
 	#endregion
@@ -90,7 +92,7 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// </summary>
 	public virtual bool IsOfType(Type type)
 	{
-		return GetType() == type;
+		return Overrides(nameof(IsObjectType), typeof(Type)) ? IsObjectType(type) : GetType() == type;
 	}
 
 	/// <summary>
@@ -140,7 +142,10 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// </summary>
 	public virtual void ExecuteOnce(ActionContext context)
 	{
-		ExecuteCore(context);
+		if (Overrides(nameof(Run), typeof(ActionContext)))
+			Run(context);
+		else
+			ExecuteCore(context);
 	}
 	
 	public virtual string GenerateDescription(ActionContext context)
@@ -169,12 +174,12 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 
     public virtual bool CanMerge(IEditCommand absAction)
     {
-        return false;
+        return Overrides(nameof(IsSameAs), typeof(IEditCommand)) && IsSameAs(absAction);
     }
 
     public virtual bool IsCreateAction(ActionContext context)
     {
-        return true;
+        return Overrides(nameof(CanBeAddedToContext), typeof(ActionContext)) ? CanBeAddedToContext(context) : true;
     }
     
     /// <summary>
@@ -218,4 +223,36 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	/// Empty means not generated yet; see EnsureDescription.
 	/// </summary>
 	protected string description = "";
+
+	#region Names the CommandBase2 callers use (joined from src/CommandBase2.cs)
+
+	// Each default asks the IEditCommand member of the same role, so a command that overrides
+	// either name answers both kinds of caller.
+	public virtual bool MatchesParameter(int identifier, bool b) => TestOption(identifier, b);
+	public virtual bool MatchesParameter(int identifier, int i) => TestOption(identifier, i);
+	public virtual bool MatchesParameter(int identifier, double f) => TestOption(identifier, f);
+	public virtual bool MatchesParameter(int identifier, string s) => TestOption(identifier, s);
+	public virtual bool HasParameter(int identifier) => GetBooleanValue(identifier);
+	public virtual int GetParameterIndex(int identifier) => FindIndex(identifier);
+	public virtual double GetParameterValue(int identifier) => GetScale(identifier);
+	public virtual string GetParameterName(int identifier) => GetLabel(identifier);
+	public virtual bool IsObjectType(Type type) => IsOfType(type);
+	public virtual void Run(ActionContext visualEditor) => ExecuteOnce(visualEditor);
+	public virtual bool IsSameAs(IEditCommand prev) => CanMerge(prev);
+	public virtual bool CanBeAddedToContext(ActionContext context) => IsCreateAction(context);
+
+	protected string description5 { get => description; set => description = value; }
+
+	// A command overrides one name of each pair; the other name's default reaches that override,
+	// and a command that overrides neither keeps the defaults above.
+	private static readonly System.Collections.Concurrent.ConcurrentDictionary<(Type, string), bool> s_overrides = new();
+
+	private bool Overrides(string name, params Type[] parameters)
+	{
+		string key = name + "(" + string.Join(",", parameters.Select(t => t.Name)) + ")";
+		return s_overrides.GetOrAdd((GetType(), key),
+			k => k.Item1.GetMethod(name, parameters)?.DeclaringType != typeof(IEditCommand));
+	}
+
+	#endregion
 }

@@ -1,3 +1,4 @@
+global using IPluginController = IMappingPlugin;
 using FenbeRa.SystemUtils.Plugins;
 
 /// <summary>
@@ -5,11 +6,21 @@ using FenbeRa.SystemUtils.Plugins;
 /// </summary>
 public interface IMappingPlugin : IPlugin
 {
-    void Configure();
+    void Configure() => Initialize();
 
-    void Activate();
+    void Activate() => Start();
 
-    void Deactivate();
+    void Deactivate() => Stop();
 
-    IMappingPlugin CreateCopy();
+    IMappingPlugin CreateCopy() => Duplicate();
+
+    // The names the IPluginController implementers and callers use; a plugin implements one of
+    // the two sets, and the other set answers through it.
+    void Initialize() => Configure();
+
+    void Start() => Activate();
+
+    void Stop() => Deactivate();
+
+    IMappingPlugin Duplicate() => CreateCopy();
 }

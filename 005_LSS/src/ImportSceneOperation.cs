@@ -82,7 +82,7 @@ public sealed class ImportSceneOperation : RunnableTask
         }, null);
     }
 
-    protected override bool CanStart(ActionContext Context)
+    protected override bool CanStartCore(ActionContext Context)
     {
         if (state == ImportState.Unzipping)
         {
@@ -188,7 +188,7 @@ public sealed class ImportSceneOperation : RunnableTask
 
                 string currentHash = Context.WEStrips.eaz();
                 // A different strip hash means the scene was made for another output mapping. The
-                // warning is shown in OnStopped.
+                // warning is shown in OnFinished.
                 isMappingCompatible = (currentHash == stripHashStr);
 
                 if (PluginUtils.TryToLoadPlugin("Scene", doc, sceneNode, typeof(SceneItem), System.Reflection.Assembly.GetExecutingAssembly(), out IPlugin plugin))
@@ -248,7 +248,7 @@ public sealed class ImportSceneOperation : RunnableTask
         return state != ImportState.Finished;
     }
 
-    protected override void OnStopped(ActionContext Context)
+    protected override void OnFinished(ActionContext Context)
     {
         UiDispatcher.PostWrite(_ =>
         {
@@ -266,7 +266,7 @@ public sealed class ImportSceneOperation : RunnableTask
         state = ImportState.Idle;
     }
 
-    protected override void __n73f722de52ba532e2effed24(ActionContext Context)
+    protected override void OnConcluded(ActionContext Context)
     {
         UiDispatcher.PostWrite(_ =>
         {

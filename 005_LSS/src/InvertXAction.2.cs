@@ -1,4 +1,4 @@
-using DALDAREL.Data.Scenes.VideoScenes;
+using LSS.Data.Scenes.VideoScenes;
 using System;
 
 public sealed class InvertXAction : IEditCommand
@@ -94,8 +94,8 @@ public sealed class InvertXAction : IEditCommand
         //  Update the display
         if (executionContext.NewShellWindow != null)
         {
-            DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
-            (executionContext.NewShellWindow?.ActiveView as DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
+            LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
+            (executionContext.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
 
             // When the shell's active view is not a video scene view, nothing is refreshed, and
             // LastOpenedWindow is not used in that case either.
@@ -127,8 +127,8 @@ public sealed class InvertXAction : IEditCommand
         //  Update the display
         if (executionContext.NewShellWindow != null)
         {
-            DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
-            (executionContext.NewShellWindow?.ActiveView as DALDAREL.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
+            LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView? newShellWindow =
+            (executionContext.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.VideoSceneWindow.VideoSceneView);
 
             if (newShellWindow != null)
             {

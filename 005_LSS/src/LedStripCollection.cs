@@ -1,3 +1,4 @@
+global using StripCollection = LedStripCollection;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -266,4 +267,7 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     foreach ( var ledStrip in source.strips )
       strips.Add(ledStrip.DeepCopy());
   }
+
+    // Names the StripCollection callers use (joined from src/StripCollection.cs).
+    public LedStrip? GetStrip(int id) => GetLedStrip(id);
 }

@@ -1,3 +1,6 @@
+global using AnimationTimer = ScenePlaybackState;
+global using AddPointCommand = InsertStripPointAction;
+global using ColorBalanceCopy = RemoveColorBalanceAction;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -740,4 +743,7 @@ public sealed class ScenePlaybackState
     {
         return GetScene().ToString();
     }
+
+    // Names the AnimationTimer callers use (joined from src/AnimationTimer.cs).
+    public SceneItem GetRenderItem() => GetScene();
 }

@@ -1,3 +1,4 @@
+global using MidiDevice2 = MidiDeviceMapping;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -356,4 +357,7 @@ public sealed class MidiDeviceMapping : ReactiveUI.ReactiveObject
 				}
 			}
 	}
+
+    // Names the MidiDevice2 callers use (joined from src/MidiDevice2.cs).
+    public void ReplaceSpecialCommand(int index, MidiSpecialCommand command) => ReplaceSpecialCommandAt(index, command);
 }

@@ -1,3 +1,4 @@
+global using MtcShowSettings = MidiTimecodeSync;
 using System;
 using System.Collections.Generic;
 using Avalonia.Collections;
@@ -818,4 +819,7 @@ public sealed class MidiTimecodeSync : ReactiveObject
     }
     #endregion I Save & Load
 
+    // Names the MtcShowSettings callers use (joined from src/MtcShowSettings.cs).
+    public void SaveToXml(XmlSaveFile xmlFile, XmlElement dataElement) => SaveSettings(xmlFile, dataElement);
+    public void LoadFromXml(XmlLoadFile xmlFile, XmlNode dataNode) => LoadSettings(xmlFile, dataNode);
 }

@@ -1,3 +1,4 @@
+global using NetMapping = NetworkDevice;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -633,4 +634,16 @@ public sealed class NetworkDevice : ReactiveObject
     {
         return IPExtension.CompareTo(a.GetAddress(), IP);
     }
+
+    // Names the NetMapping callers use (joined from src/NetMapping.cs).
+    public DmxMapping DMX => DmxSection;
+    public void Stop() => RefreshDevice();
+    public MappingKey FindTarget(ChannelMapping outputChannels) => FindAddressOf(outputChannels);
+    public MappingKey FindTarget(OutputStrip ethernetStripChannels) => FindAddressOf(ethernetStripChannels);
+    public MappingKey FindTarget(ChannelSlot2 dmxStripChannels) => FindAddressOf(dmxStripChannels);
+    public void ReleaseMappings() => CloseMappings();
+    public void StopMappings() => PrepareMappings();
+    public void ResetAll() => ResetState();
+    public void SaveToXml(XmlSaveFile xmlSaveFile, XmlElement element) => SaveXml(xmlSaveFile, element);
+    public void LoadFromXml(XmlLoadFile xmlLoadFile, XmlNode element) => LoadXml(xmlLoadFile, element);
 }

@@ -1,3 +1,4 @@
+global using BankCollection = SceneBankStore;
 using Avalonia.Collections;
 using LSS.Commands.Controls;
 using FenbeRa.FileUtils;

@@ -1,3 +1,4 @@
+global using DeviceInfoPacket = SerializedPacket;
 using System;
 using System.Runtime.InteropServices;
 using FenbeRa.Performance;
@@ -525,4 +526,22 @@ public struct SerializedPacket
 
         return result;
     }
+
+    // Names the DeviceInfoPacket callers use (joined from src/DeviceInfoPacket.cs).
+    public ushort Revision { get => Sequence; set => Sequence = value; }
+    public ushort Interval { get => Port; set => Port = value; }
+    public byte Speed { get => Kind; set => Kind = value; }
+    public byte Enabled { get => Level; set => Level = value; }
+    public byte Locked { get => Rank; set => Rank = value; }
+    public byte Curve { get => Depth; set => Depth = value; }
+    public ushort EndPoint { get => Stride; set => Stride = value; }
+    public byte Repeat { get => Layer; set => Layer = value; }
+    public ushort Hold { get => Window; set => Window = value; }
+    public byte[] Title { get => Caption; set => Caption = value; }
+    public ushort Order { get => Weight; set => Weight = value; }
+    public byte Saturation { get => Trim; set => Trim = value; }
+    public uint Position { get => Rate; set => Rate = value; }
+    public byte Mask { get => Glow; set => Glow = value; }
+    public byte Footer { get => Flare; set => Flare = value; }
+    public byte[] Notes { get => Trailer; set => Trailer = value; }
 }

@@ -1,3 +1,4 @@
+global using FrameTransform = SessionState;
 using System.Collections.Generic;
 
 /// <summary>
@@ -88,4 +89,11 @@ public sealed class SessionState : IRequestHandler
             item.Close();
         }
     }
+
+    // Names the FrameTransform callers use (joined from src/FrameTransform.cs).
+    public long GetStartTime() => GetPosition();
+    public void SetStartTime(long startTime) => SetPosition(startTime);
+    public List<ThumbnailPair> GetMarkers() => GetPlaybackItems();
+    public StripCollection GetOwner() => GetStrips();
+    public SceneItem GetRenderItem() => GetAnimationStore();
 }

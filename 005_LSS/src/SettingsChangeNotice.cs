@@ -21,7 +21,7 @@ public sealed class SettingsChangeNotice : RunnableTask
     {
         using (LockManager.Instance.ReadLock())
         {
-            // Commands stay disabled until OnStopped or Cancel re-enables them.
+            // Commands stay disabled until OnFinished or OnConcluded re-enables them.
             mCapsule.MainWindow.WindowContext.DisableCommands();
             _progressValue = 0;
             _progressValueMax = 0;
@@ -46,7 +46,7 @@ public sealed class SettingsChangeNotice : RunnableTask
     }
 
 
-    protected override bool CanStart(ActionContext mCapsule)
+    protected override bool CanStartCore(ActionContext mCapsule)
     {	
         int step;
         List<SceneItem> sortedList = new List<SceneItem>();
@@ -98,7 +98,7 @@ public sealed class SettingsChangeNotice : RunnableTask
 
     }
 
-    protected override void OnStopped(ActionContext mCapsule)
+    protected override void OnFinished(ActionContext mCapsule)
     {
         UiDispatcher.PostWrite(_ =>
         {
@@ -108,7 +108,7 @@ public sealed class SettingsChangeNotice : RunnableTask
         }, null);
     }
 
-    protected override void Cancel(ActionContext mCapsule)
+    protected override void OnConcluded(ActionContext mCapsule)
     {
         UiDispatcher.PostWrite(_ =>
         {

@@ -68,7 +68,7 @@ public sealed partial class ShowImporter : RunnableTask
     /// Returns false once the stage is Stop, which ends the task; each call advances at most one
     /// stage.
     /// </summary>
-    protected override Boolean CanStart(ActionContext context)
+    protected override Boolean CanStartCore(ActionContext context)
     {
         switch (_stage)
         {
@@ -254,7 +254,7 @@ public sealed partial class ShowImporter : RunnableTask
                     }
 
                     var mappingStrHash = context.WEStrips.GetMappingStrHash();
-                    // A mismatch only triggers the warning dialog in OnStopped; the import itself
+                    // A mismatch only triggers the warning dialog in OnFinished; the import itself
                     // still goes ahead.
                     IsSameWorkspaceStrip = mappingStrHash == stripHash;
                     var workspaceShow = new Show();
@@ -321,7 +321,7 @@ public sealed partial class ShowImporter : RunnableTask
     /// <summary>
     /// Shows the mismatched-mapping warning only after the import ran, from the UI thread.
     /// </summary>
-    protected override void OnStopped(ActionContext context)
+    protected override void OnFinished(ActionContext context)
     {
         void callback(object? state)
         {
@@ -364,7 +364,7 @@ public sealed partial class ShowImporter : RunnableTask
         return true;
     }
 
-    protected override void OnCancelled(ActionContext context)
+    protected override void OnConcluded(ActionContext context)
     {
         void callback(object? state)
         {

@@ -1,3 +1,4 @@
+global using StartupCommandCatalog = StartupCommandList;
 using System.Xml;
 using Avalonia.Collections;
 using LSS.Commands.Controls;

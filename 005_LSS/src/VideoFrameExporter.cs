@@ -87,7 +87,7 @@ public sealed class VideoFrameExporter : RunnableTask
         }
     }
 
-    protected override bool CanStart(ActionContext c)
+    protected override bool CanStartCore(ActionContext c)
     {
         Stopwatch sw = Stopwatch.StartNew();
         long swElapsedLimitMs = 250;
@@ -137,7 +137,7 @@ public sealed class VideoFrameExporter : RunnableTask
             }
 
             // The encoder is opened once on the first frame, under the lock, and reused until
-            // OnStopped or OnCanceled closes it.
+            // OnFinished or OnConcluded closes it.
             if (text == ".mp4" && videoEncoder == null)
             {
                 string quality = "";
@@ -235,7 +235,7 @@ public sealed class VideoFrameExporter : RunnableTask
         return this._renderCurrentIndex < this.numberOfRanges * this._repeat;
     }
 
-    protected override void OnStopped(ActionContext c)
+    protected override void OnFinished(ActionContext c)
     {
         using (LockManager.Instance.WriteLock())
         {
@@ -253,7 +253,7 @@ public sealed class VideoFrameExporter : RunnableTask
         }, null);
     }
 
-    protected override void OnCanceled(ActionContext c)
+    protected override void OnConcluded(ActionContext c)
     {
         using (LockManager.Instance.WriteLock())
         {

@@ -1,3 +1,5 @@
+global using ChannelMapping = ChannelSetup;
+global using SetHotkeyCommand = GroupHotkeyEdit;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 
-namespace DALDAREL.GUI;
+namespace LSS.GUI;
 public class ChatWindowViewModel: ViewModelBase
 {
     private string email;

@@ -16,7 +16,7 @@ using System.Reactive.Linq;
 using NP.Ava.UniDock;
 using System.Runtime.InteropServices;
 
-namespace DALDAREL.GUI
+namespace LSS.GUI
 {
     /// <summary>
     /// Dock item that hosts a DockWidget and keeps its position in the dock tree as a path, so that

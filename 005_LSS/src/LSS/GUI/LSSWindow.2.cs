@@ -1,3 +1,4 @@
+global using DALDARELWindow = LSS.GUI.LSSWindow;
 namespace LSS.GUI;
 
 using Avalonia.Controls;

@@ -2,12 +2,10 @@ using System;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
-using DALDAREL.GUI.Calibrate;
-using DALDAREL.WorldEditor;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 
-namespace DALDAREL.GUI.Grids;
+namespace LSS.GUI.Grids;
 
 public partial class CustomGridUC : ChildWidget, IGridUC
 {

@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DALDAREL.StateApply;
 using FenbeRa;
 using NP.Ava.UniDock;
 
-namespace DALDAREL.GUI.MainWindow;
+namespace LSS.GUI.MainWindow;
 
 public partial class MainWindow : DALDARELWindow
 {

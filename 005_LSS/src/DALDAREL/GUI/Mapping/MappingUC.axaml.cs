@@ -10,13 +10,12 @@ using System.Reactive;
 using System.Threading.Tasks;
 using Avalonia.Data;
 using Avalonia.Interactivity;
-using DALDAREL.GUI.Mapping;
+using LSS.GUI.Mapping;
 using FenbeRa.DMX;
 using FenbeRa.Ethernet;
 using FenbeRa.GUIUtils;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
-using DALDAREL.GUI.Windows;
 using WELSAVIK;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
@@ -28,7 +27,7 @@ using GUIUtils = FenbeRa.GUIUtils;
 
 using FenbeRa;
 
-namespace DALDAREL.GUI.Mapping;
+namespace LSS.GUI.Mapping;
 /// <summary>
 /// Interaction logic for MappingUC.xaml
 /// </summary>

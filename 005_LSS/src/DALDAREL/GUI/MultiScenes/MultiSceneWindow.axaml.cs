@@ -5,17 +5,13 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using DALDAREL.Data.BankManager;
-using DALDAREL.Data.Mediums.MultiSceneMedium;
-using DALDAREL.Data.Scenes;
-using DALDAREL.Data.Scenes.MultiScenes;
-using DALDAREL.GUI.BankManager;
+using LSS.Data.Scenes;
+using LSS.Data.Scenes.MultiScenes;
 using NP.Ava.UniDock;
 using ActionService = DALDAREL.Stl.ActionService;
 using Avalonia.Input;
-using DALDAREL.Data.History;
 using FenbeRa.SystemUtils;
-using DALDAREL.GUI.Scenes;
+using LSS.GUI.Scenes;
 using FenbeRa.GUIUtils;
 using System.Runtime.CompilerServices;
 using MsBox.Avalonia.Dto;
@@ -23,7 +19,7 @@ using MsBox.Avalonia.Enums;
 using MsBox.Avalonia.Models;
 using MsBox.Avalonia;
 
-namespace DALDAREL.GUI.MultiScenes;
+namespace LSS.GUI.MultiScenes;
 
 public partial class MultiSceneWindow : DALDARELWindow
 {

@@ -1,10 +1,10 @@
 #nullable enable
 
 
-namespace DALDAREL.DevExamples.GUI.Examples {
+namespace LSS.DevExamples.GUI.Examples {
     using System;
     using Avalonia;
-    using DALDAREL.GUI;
+    using LSS.GUI;
     using Avalonia.Platform;
     using Avalonia.Markup.Xaml;
     using Avalonia.Controls;
@@ -14,7 +14,7 @@ namespace DALDAREL.DevExamples.GUI.Examples {
     using Avalonia.Media.Immutable;
     using Avalonia.Markup.Xaml.XamlIl.Runtime;
 
-    public partial class ExampleUC : global::DALDAREL.GUI.DockWidget
+    public partial class ExampleUC : global::LSS.GUI.DockWidget
     {
         /// <summary>
         /// When set, replaces the normal XAML initialisation for every ExampleUC built afterwards,
