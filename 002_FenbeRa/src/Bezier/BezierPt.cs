@@ -19,7 +19,13 @@ namespace FenbeRa.Bezier
         {
             Linear,
             Curved,
-            Smooth
+            Smooth,
+            // The editor's names for the same three kinds.
+            Line = Linear,
+            Curve = Curved,
+            Curvelinear = Curved,
+            // The selection preview's name: a straight span that ignores the handles.
+            Break = Linear
         }
 
 

@@ -2,7 +2,6 @@ using System;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
-using FenbeRa.Enums;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 

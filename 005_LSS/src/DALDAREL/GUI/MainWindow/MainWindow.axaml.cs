@@ -3,8 +3,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using FenbeRa;
-using FenbeRa.UI;
-using FenbeRa.Utils;
 using NP.Ava.UniDock;
 
 namespace LSS.GUI.MainWindow;

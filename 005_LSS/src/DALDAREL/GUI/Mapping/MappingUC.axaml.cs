@@ -11,25 +11,19 @@ using System.Threading.Tasks;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using LSS.GUI.Mapping;
-using FenbeRa.Consts;
 using FenbeRa.DMX;
-using FenbeRa.DMX.LED;
 using FenbeRa.Ethernet;
 using FenbeRa.GUIUtils;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
-using FenbeRa.Utils;
 using WELSAVIK;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using Avalonia.Controls;
-using WinStructs = FenbeRa.WinStructs;
 using LEDNET3 = FenbeRa.LEDNET3;
 using DMX = FenbeRa.DMX;
 using GUIUtils = FenbeRa.GUIUtils;
-using InputHelpers = FenbeRa.InputHelpers;
-using LSS = FenbeRa.DMX.LED;
 
 using FenbeRa;
 

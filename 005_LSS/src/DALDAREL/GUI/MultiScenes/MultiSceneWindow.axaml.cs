@@ -11,14 +11,12 @@ using NP.Ava.UniDock;
 using ActionService = DALDAREL.Stl.ActionService;
 using Avalonia.Input;
 using FenbeRa.SystemUtils;
-using FenbeRa.MyEventArgs;
 using LSS.GUI.Scenes;
 using FenbeRa.GUIUtils;
-using FenbeRa.EventHandlersUtils;
 using System.Runtime.CompilerServices;
-using FenbeRa.AsyncExtension;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
+using MsBox.Avalonia.Models;
 using MsBox.Avalonia;
 
 namespace LSS.GUI.MultiScenes;
