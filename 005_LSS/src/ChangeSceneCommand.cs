@@ -1,3 +1,4 @@
+global using ChangeSceneAction = ChangeSceneCommand;
 /// <summary>
 /// Holds full before and after copies of one scene. Execute and undo copy them into the live scene
 /// at sceneAddress.

@@ -542,7 +542,7 @@ public partial class MainWindow : LSSWindow
             sceneAddr,
             origScene, newScene,
             false,
-            commandName: string.Format("Change {0}", newScene.Name));
+            description: string.Format("Change {0}", newScene.Name));
 
         var w = ApplicationController.GetInstance();
         w.ExecuteSimpleCommand(delta, true);

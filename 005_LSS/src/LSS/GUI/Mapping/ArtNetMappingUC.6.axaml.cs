@@ -19,7 +19,7 @@ namespace LSS.GUI.Mapping;
 
 public partial class ArtNetMappingUC : DockWidget
 {
-    private static class MappingViewBuilder
+    private static partial class MappingViewBuilder
     {
         public static WrapPanel BuildItemsPanel()
         {
