@@ -33,7 +33,6 @@ namespace FTD2XX_NET
         {
             public uint Flags;
             public uint ID;
-            public uint LocId;
             public string SerialNumber = string.Empty;
             public string Description = string.Empty;
         }

@@ -21,9 +21,6 @@ namespace Melanchall.DryWetMidi.Multimedia
 
         public event EventHandler<MidiEventReceivedEventArgs> EventReceived;
 
-        protected void OnEventReceived(MidiEvent midiEvent) =>
-            EventReceived?.Invoke(this, new MidiEventReceivedEventArgs(midiEvent));
-
         public virtual void Dispose()
         {
         }

@@ -17,34 +17,17 @@ namespace Melanchall.DryWetMidi.Core
         public MidiEventType EventType { get; }
     }
 
-    /// <summary>A note switched on or off: channel 0-15, note number 0-127, velocity 0-127.</summary>
+    /// <summary>A note switched on or off: channel 0-15, note number 0-127.</summary>
     public abstract class NoteEvent : MidiEvent
     {
-        protected NoteEvent(MidiEventType eventType, byte noteNumber, byte velocity) : base(eventType)
+        protected NoteEvent(MidiEventType eventType, byte noteNumber) : base(eventType)
         {
             NoteNumber = noteNumber;
-            Velocity = velocity;
         }
 
         public byte Channel { get; set; }
 
         public byte NoteNumber { get; set; }
-
-        public byte Velocity { get; set; }
-    }
-
-    public sealed class NoteOnEvent : NoteEvent
-    {
-        public NoteOnEvent(byte noteNumber, byte velocity) : base(MidiEventType.NoteOn, noteNumber, velocity)
-        {
-        }
-    }
-
-    public sealed class NoteOffEvent : NoteEvent
-    {
-        public NoteOffEvent(byte noteNumber, byte velocity) : base(MidiEventType.NoteOff, noteNumber, velocity)
-        {
-        }
     }
 
     /// <summary>A controller moved: channel 0-15, controller number and value 0-127.</summary>
