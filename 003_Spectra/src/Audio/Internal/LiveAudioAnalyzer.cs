@@ -119,7 +119,7 @@ internal sealed class LiveAudioAnalyzer : IAudioAnalyzer
                 return AudioStartResult.Failure("The audio analyzer is already running.");
         }
 
-        AudioStartResult opened = _backend.Open(selection, OnSamplesAvailable, OnCaptureError);
+        AudioStartResult opened = _backend.Open(selection, OnSamplesAvailable, OnError);
         if (!opened.Succeeded || opened.EffectiveFormat is null)
         {
             lock (_gate) _lastError = opened.Error;
@@ -135,7 +135,7 @@ internal sealed class LiveAudioAnalyzer : IAudioAnalyzer
                 selection,
                 configuration,
                 OnFrameAnalyzed,
-                OnProcessingError);
+                OnError);
         }
         catch (ArgumentException exception)
         {
@@ -250,13 +250,8 @@ internal sealed class LiveAudioAnalyzer : IAudioAnalyzer
             EventAvailable?.Invoke(analysisEvent);
     }
 
-    private void OnCaptureError(string message)
-    {
-        lock (_gate) _lastError = message;
-        StateChanged?.Invoke();
-    }
-
-    private void OnProcessingError(string message)
+    /// <summary>A capture or processing error: kept as the last error.</summary>
+    private void OnError(string message)
     {
         lock (_gate) _lastError = message;
         StateChanged?.Invoke();
