@@ -6,35 +6,15 @@ using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
 using Xunit;
+using static LSS4.Tests.FenbeRa.LEC3FakeController;
 
 namespace LSS4.Tests.FenbeRa;
 
 public class LEC3DeviceTests
 {
-    private static byte[] ConfigReply(byte firmwareHigh)
-    {
-        var bl = new LEC3Structs.BLConfig3();
-        // serial 0: a controller without a key, whose session runs without encryption
-        bl.Fill(LEC3Structs.BLConfig3.ProductType.LEC3, new byte[6], new byte[6], new byte[] { 0, 1 }, new byte[] { 1, 1, 0xE8, 0x07 });
-        bl.reserved = new byte[10];
-        var config = new LEC3Structs.LEC3Config { firmwareVersionHigh = firmwareHigh, firmwareVersionLow = 0, maxBufferSize = 1450, blConfig = bl };
-        var reply = new LEC3Command();
-        reply.Init(1, MarshalUtils.ConvertStructureToByte(config));
-        return reply.ConvertToRaw();
-    }
-
-    private static async Task<LEC3Command> ReadCommand(NetworkStream stream)
-    {
-        var header = new byte[12];
-        int read = 0;
-        while (read < 12) read += await stream.ReadAsync(header.AsMemory(read));
-        var raw = new byte[12 + BitConverter.ToInt32(header, 8)];
-        header.CopyTo(raw, 0);
-        while (read < raw.Length) read += await stream.ReadAsync(raw.AsMemory(read));
-        var cmd = new LEC3Command();
-        Assert.True(cmd.TryConvertFromRaw(raw, raw.Length));
-        return cmd;
-    }
+    // serial 0: a controller without a key, whose session runs without encryption
+    private static byte[] ConfigReply(byte firmwareHigh) =>
+        Command(1, MarshalUtils.ConvertStructureToByte(Config(0, firmwareHigh, 0)));
 
     [Fact]
     public async Task DeviceConnectsSendsCommandsAndHandsOnReplies()

@@ -8,30 +8,14 @@ using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
 using Xunit;
+using static LSS4.Tests.FenbeRa.LEC3FakeController;
 
 namespace LSS4.Tests.FenbeRa;
 
 public class LEC3FileUploadTests
 {
-    private static async Task<LEC3Command> ReadCommand(NetworkStream stream)
-    {
-        var header = new byte[12];
-        int read = 0;
-        while (read < 12) read += await stream.ReadAsync(header.AsMemory(read));
-        var raw = new byte[12 + BitConverter.ToInt32(header, 8)];
-        header.CopyTo(raw, 0);
-        while (read < raw.Length) read += await stream.ReadAsync(raw.AsMemory(read));
-        var cmd = new LEC3Command();
-        Assert.True(cmd.TryConvertFromRaw(raw, raw.Length));
-        return cmd;
-    }
-
-    private static byte[] Status(LEC3Structs.UploadError status)
-    {
-        var reply = new LEC3Command();
-        reply.Init((uint)LEC3Command.Commands.PacketedUpload, BitConverter.GetBytes((ushort)status));
-        return reply.ConvertToRaw();
-    }
+    private static byte[] Status(LEC3Structs.UploadError status) =>
+        Command((uint)LEC3Command.Commands.PacketedUpload, BitConverter.GetBytes((ushort)status));
 
     [Fact]
     public async Task FileIsUploadedInNumberedPacketsToASdCard()

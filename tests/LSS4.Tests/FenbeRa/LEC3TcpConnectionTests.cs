@@ -6,20 +6,12 @@ using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
 using Xunit;
+using static LSS4.Tests.FenbeRa.LEC3FakeController;
 
 namespace LSS4.Tests.FenbeRa;
 
 public class LEC3TcpConnectionTests
 {
-    private static LEC3Structs.LEC3Config DeviceConfig()
-    {
-        var bl = new LEC3Structs.BLConfig3();
-        bl.Fill(LEC3Structs.BLConfig3.ProductType.LEC3, new byte[] { 1, 2, 3, 4, 5, 6 }, new byte[] { 0x39, 0x30, 0, 0, 0, 0 },
-            new byte[] { 5, 1 }, new byte[] { 15, 6, 0xE8, 0x07 });
-        bl.reserved = new byte[10];
-        return new LEC3Structs.LEC3Config { firmwareVersionHigh = 3, firmwareVersionLow = 6, maxBufferSize = 1450, blConfig = bl };
-    }
-
     // A controller on 127.0.0.1 that answers the first command with replyCmd and the config.
     private static (TcpListener, Task<byte[]>) FakeDevice(uint replyCmd)
     {
@@ -32,9 +24,7 @@ public class LEC3TcpConnectionTests
             var request = new byte[12];
             int read = 0;
             while (read < request.Length) read += await stream.ReadAsync(request.AsMemory(read));
-            var reply = new LEC3Command();
-            reply.Init(replyCmd, MarshalUtils.ConvertStructureToByte(DeviceConfig()));
-            await stream.WriteAsync(reply.ConvertToRaw());
+            await stream.WriteAsync(Command(replyCmd, MarshalUtils.ConvertStructureToByte(Config(12345, 3, 6))));
             await Task.Delay(300);
             return request;
         });
