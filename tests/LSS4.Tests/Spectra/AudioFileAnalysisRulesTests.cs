@@ -13,26 +13,10 @@ public class AudioFileAnalysisRulesTests
         AudioAnalysis.CreateFileAnalyzer().AnalyzeWaveFile(
             path, selection ?? SpectraAudioFixture.MonoSelection(), SpectraAudioFixture.Configuration());
 
-    private static T WithWav<T>(Action<string> write, Func<string, T> use)
-    {
-        var path = SpectraAudioFixture.TempPath("test.wav");
-        try
-        {
-            write(path);
-            return use(path);
-        }
-        finally
-        {
-            File.Delete(path);
-        }
-    }
-
     [Fact]
     public void BandPeakHoldsTheLoudestBinAndBandEnvelopeRisesTowardTheEnergy()
     {
-        var result = WithWav(
-            path => SpectraAudioFixture.WriteWav(path, SpectraAudioFixture.Tone(0.3, 1000, 0.5)),
-            path => Analyze(path));
+        var result = SpectraAudioFixture.Analyze(SpectraAudioFixture.Tone(0.3, 1000, 0.5));
 
         var first = result.Frames[0];
         const int mid = 1;
@@ -52,7 +36,7 @@ public class AudioFileAnalysisRulesTests
         Array.Clear(samples, 0, SpectraAudioFixture.SampleRate / 4);
         Array.Clear(samples, SpectraAudioFixture.SampleRate * 3 / 4, SpectraAudioFixture.SampleRate / 4);
 
-        var result = WithWav(path => SpectraAudioFixture.WriteWav(path, samples), path => Analyze(path));
+        var result = SpectraAudioFixture.Analyze(samples);
 
         var changes = result.Events
             .Where(e => e.Type is AudioAnalysisEventType.SignalStarted or AudioAnalysisEventType.SignalStopped)
@@ -74,7 +58,7 @@ public class AudioFileAnalysisRulesTests
     [InlineData((ushort)3, (short)32, new byte[] { 0x00, 0x00, 0x00, 0xBF })]
     public void EverySupportedSampleFormatDecodesToTheSameLevel(ushort formatTag, short bits, byte[] minusHalf)
     {
-        var result = WithWav(
+        var result = SpectraAudioFixture.WithWav(
             path => SpectraAudioFixture.WriteRawWav(path, formatTag, 1, bits, SpectraAudioFixture.Repeat(minusHalf, 2205), oddChunkFirst: true),
             path => Analyze(path));
 
@@ -87,14 +71,14 @@ public class AudioFileAnalysisRulesTests
     [Fact]
     public void UnreadableFilesAndMissingChannelsAreRejected()
     {
-        WithWav(path => File.WriteAllBytes(path, "RIFX0000WAVE"u8.ToArray()),
+        SpectraAudioFixture.WithWav(path => File.WriteAllBytes(path, "RIFX0000WAVE"u8.ToArray()),
             path => Assert.Throws<InvalidDataException>(() => Analyze(path)));
-        WithWav(path => SpectraAudioFixture.WriteRawWav(path, 2, 1, 16, new byte[8]),
+        SpectraAudioFixture.WithWav(path => SpectraAudioFixture.WriteRawWav(path, 2, 1, 16, new byte[8]),
             path => Assert.Throws<NotSupportedException>(() => Analyze(path)));
-        WithWav(path => SpectraAudioFixture.WriteRawWav(path, 1, 1, 16, new byte[7]),
+        SpectraAudioFixture.WithWav(path => SpectraAudioFixture.WriteRawWav(path, 1, 1, 16, new byte[7]),
             path => Assert.Throws<InvalidDataException>(() => Analyze(path)));
         var secondChannel = new AudioInputSelection("file", new[] { new AudioChannelSelection(1, 1) }, TimeSpan.FromMilliseconds(10), 2);
-        WithWav(path => SpectraAudioFixture.WriteRawWav(path, 1, 1, 16, new byte[8]),
+        SpectraAudioFixture.WithWav(path => SpectraAudioFixture.WriteRawWav(path, 1, 1, 16, new byte[8]),
             path => Assert.Throws<ArgumentException>(() => Analyze(path, secondChannel)));
     }
 }

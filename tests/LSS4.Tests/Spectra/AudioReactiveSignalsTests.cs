@@ -12,18 +12,7 @@ public class AudioReactiveSignalsTests
     [Fact]
     public void AnalysisFrameBecomesNamedSignalsWithOneEventPerType()
     {
-        var path = SpectraAudioFixture.TempPath("tone.wav");
-        SpectraAudioFixture.WriteWav(path, SpectraAudioFixture.Tone(0.1, 1000, 0.5));
-        AudioAnalysisFrame frame;
-        try
-        {
-            frame = AudioAnalysis.CreateFileAnalyzer().AnalyzeWaveFile(
-                path, SpectraAudioFixture.MonoSelection(), SpectraAudioFixture.Configuration()).Frames[0];
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        var frame = SpectraAudioFixture.Analyze(SpectraAudioFixture.Tone(0.1, 1000, 0.5)).Frames[0];
         var events = new[]
         {
             new AudioAnalysisEvent(7, AudioAnalysisEventType.Beat, frame.Timestamp - 10, 1, 0.5, frame.Sequence),

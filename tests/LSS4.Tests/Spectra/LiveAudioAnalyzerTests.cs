@@ -36,17 +36,7 @@ public class LiveAudioAnalyzerTests
     {
         var audio = SpectraAudioFixture.Tone(0.4, 440, 0.5);
         Array.Clear(audio, 0, 2205);
-        var path = SpectraAudioFixture.TempPath("tone.wav");
-        SpectraAudioFixture.WriteWav(path, audio);
-        AudioFileAnalysisResult offline;
-        try
-        {
-            offline = AudioAnalysis.CreateFileAnalyzer().AnalyzeWaveFile(path, SpectraAudioFixture.MonoSelection(), SpectraAudioFixture.Configuration());
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        var offline = SpectraAudioFixture.Analyze(audio);
         // The file was written as 16-bit PCM, so the pushed samples are rounded the same way.
         var pushed = audio.Select(sample => (float)(Math.Round(sample * 32767) / 32768)).ToArray();
 

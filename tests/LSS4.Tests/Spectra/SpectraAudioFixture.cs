@@ -121,6 +121,25 @@ internal static class SpectraAudioFixture
         return data;
     }
 
+    /// <summary>Writes a temporary WAVE file with write, hands its path to use, and deletes it.</summary>
+    public static T WithWav<T>(Action<string> write, Func<string, T> use)
+    {
+        var path = TempPath("test.wav");
+        try
+        {
+            write(path);
+            return use(path);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    /// <summary>The file analysis of a WAVE file holding the samples (16-bit mono).</summary>
+    public static AudioFileAnalysisResult Analyze(float[] samples) =>
+        WithWav(path => WriteWav(path, samples), path => AudioAnalysis.CreateFileAnalyzer().AnalyzeWaveFile(path, MonoSelection(), Configuration()));
+
     public static string TempPath(string name) =>
         Path.Combine(Path.GetTempPath(), "lss4-spectra-" + Guid.NewGuid().ToString("N") + "-" + name);
 }
