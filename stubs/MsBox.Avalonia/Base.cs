@@ -10,8 +10,6 @@ namespace MsBox.Avalonia.Base
         /// <summary>Modal over the desktop's main window where there is one, else a plain window.</summary>
         Task<T> ShowAsync();
 
-        Task<T> ShowWindowAsync();
-
         Task<T> ShowWindowDialogAsync(Window owner);
     }
 
@@ -19,8 +17,6 @@ namespace MsBox.Avalonia.Base
     public interface IFullApi<T>
     {
         void SetButtonResult(T result);
-
-        T GetButtonResult();
 
         void Close();
     }
