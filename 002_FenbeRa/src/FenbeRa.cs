@@ -59,6 +59,12 @@ internal sealed class CryptedData
         }
     }
 
+    /// <summary>
+    /// The data of a block stored without compression, as ReadFrom read it (Decompress gives
+    /// null for such a block).
+    /// </summary>
+    public byte[] RawData => rawData;
+
     private static bool FitsInStream(Stream stream, long size)
     {
         return size >= 0 && (!stream.CanSeek || size <= stream.Length - stream.Position);
