@@ -1,4 +1,3 @@
-using System;
 using FenbeRa.SystemUtils;
 
 namespace FenbeRa.Performance
@@ -11,13 +10,8 @@ namespace FenbeRa.Performance
         /// </summary>
         public void CopyFromStructure(object structure)
         {
-            byte[] bytes = MarshalUtils.ConvertStructureToByte(structure);
-            if (MaxLength < bytes.Length)
-            {
-                IncreaseMaxSize(bytes.Length);
-            }
-            Buffer.BlockCopy(bytes, 0, array, 0, bytes.Length);
-            capacity = bytes.Length;
+            Clear();
+            Append(MarshalUtils.ConvertStructureToByte(structure));
         }
     }
 }
