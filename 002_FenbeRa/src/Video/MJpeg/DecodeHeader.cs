@@ -10,10 +10,6 @@ namespace FenbeRa.Video.MJpeg
     /// </summary>
     public class DecodeHeader
     {
-        private static readonly int List = RiffParser.ToFourCC("LIST");
-        private static readonly int AviHeader = RiffParser.ToFourCC("avih");
-        private static readonly int StreamHeader = RiffParser.ToFourCC("strh");
-        private static readonly int Movie = RiffParser.ToFourCC("movi");
         private static readonly int VideoStream = RiffParser.ToFourCC("vids");
         private static readonly int AudioStream = RiffParser.ToFourCC("auds");
 
@@ -65,20 +61,20 @@ namespace FenbeRa.Video.MJpeg
                 long dataPos = riff.Position;
                 int paddedLength = length + (length & 1);
 
-                if (fourCC == List)
+                if (fourCC == RiffTags.List)
                 {
                     int listType = riff.ReadInt32();
-                    ProcessElements(System.Math.Min(dataPos + length, end), inMovie || listType == Movie);
+                    ProcessElements(System.Math.Min(dataPos + length, end), inMovie || listType == RiffTags.MovieList);
                 }
                 else if (inMovie)
                 {
                     AddMovieChunk(fourCC, dataPos, paddedLength);
                 }
-                else if (fourCC == AviHeader && length >= 4)
+                else if (fourCC == RiffTags.AviHeader && length >= 4)
                 {
                     microSecPerFrame = riff.ReadInt32();
                 }
-                else if (fourCC == StreamHeader && length >= 48)
+                else if (fourCC == RiffTags.StreamHeader && length >= 48)
                 {
                     ReadStreamHeader();
                 }
