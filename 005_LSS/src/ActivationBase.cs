@@ -1,3 +1,4 @@
+global using IXmlNodeSerializable = ActivationBase;
 using System.Xml;
 using FenbeRa.Xml;
 

@@ -1,5 +1,14 @@
+global using ClearCommandAction = CommandHolder;
 public sealed class CommandHolder : DmxChannel2
 {
+    public CommandHolder()
+    {
+    }
+
+    public CommandHolder(int dMX_address, bool isEnabled, CommandBase2 command) : base(dMX_address, isEnabled, command)
+    {
+    }
+
     public override void ResetDefaults()
     {
         // The command survives the base reset: it is kept, cleared and reattached as the same

@@ -1,3 +1,4 @@
+global using DmxCommandHolder = DmxChannel2;
 using System.Collections.Generic;
 using System.Xml;
 using Avalonia.Collections;

@@ -1,3 +1,4 @@
+global using AnimationGroup = EffectGroup;
 using Avalonia.Collections;
 using LSS.Data.Scenes.StripScene;
 using static FenbeRa.Performance.CachePreview;
@@ -29,6 +30,12 @@ public sealed class EffectGroup : ReactiveObject, Group
     }
 
     public AvaloniaList<StripSceneEntry> Animations => _effects;
+
+    public EffectGroup(string name)
+    {
+        this.Name = name;
+        _effects = new();
+    }
 
 
     public bool IsExpandedControl

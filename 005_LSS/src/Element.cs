@@ -1,3 +1,4 @@
+global using VideoClip = TimedSceneElement;
 using Avalonia;
 using Avalonia.Media;
 using FenbeRa.SystemUtils.Plugins;

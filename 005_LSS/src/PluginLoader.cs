@@ -1,3 +1,4 @@
+global using ComponentLoader = PluginLoader;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

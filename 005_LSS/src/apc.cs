@@ -1,3 +1,4 @@
+global using WorkspaceImportLoader = WorkspaceImporter;
 global using ArtnetAddress = ArtNetAddress;
 global using ObjectInsertArgument = InsertExampleAction;
 using System;
