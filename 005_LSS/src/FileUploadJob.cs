@@ -1,3 +1,4 @@
+global using SdCardExportJob = FileUploadJob;
 using LSS.Data;
 using FenbeRa.LEDNET3;
 using FenbeRa.LEDNET3.LNTFiles.LN2;
@@ -21,7 +22,14 @@ public sealed class FileUploadJob : TaskStateBase
     public enum ExportFormat
     {
         SD = 1,
-        UDisk = 2
+        UDisk = 2,
+        LN2 = SD,
+        LDM = UDisk
+    }
+
+    public static string GetMinFirmwareVersion()
+    {
+        return "4.3";
     }
     public enum ExportPhase
     {

@@ -17,7 +17,7 @@ public partial class ExportingToFilesWindow : DALDARELWindow
 {
     DispatcherTimer renderAndUploadTimer;
     DateTime renderAndUploadStartTime;
-    public ExportingToFilesWindow(SdCardExportJob.ExportMode type, SdCard sdCard)
+    public ExportingToFilesWindow(SdCardExportJob.ExportFormat type, SdCard sdCard)
     {
         // The model must be assigned before Init and before anything reads
         // ExportingToFilesWindowModel, which casts WindowModel. StopRendering below depends on it.
@@ -33,9 +33,9 @@ public partial class ExportingToFilesWindow : DALDARELWindow
         // on, so every way of closing has to go through OnClosing.
         StopRendering();
 
-        if (type == SdCardExportJob.ExportMode.LN2)
+        if (type == SdCardExportJob.ExportFormat.LN2)
             Title = "Export LN2 to SD Card";
-        else if (type == SdCardExportJob.ExportMode.LDM)
+        else if (type == SdCardExportJob.ExportFormat.LDM)
             Title = "Export LDM to SD Card";
 
         renderAndUploadTimer = new DispatcherTimer(){

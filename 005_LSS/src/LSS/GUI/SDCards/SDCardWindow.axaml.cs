@@ -459,7 +459,7 @@ namespace LSS.GUI.SDCards
             }
 
             var exportingToFilesWindow =
-                new ExportingToFilesWindow(SdCardExportJob.ExportMode.LN2, sdCard);
+                new ExportingToFilesWindow(SdCardExportJob.ExportFormat.LN2, sdCard);
             
             exportingToFilesWindow.OpenDialog(this, true);
         }
@@ -485,7 +485,7 @@ namespace LSS.GUI.SDCards
             }
 
             var exportingToFilesWindow =
-                new ExportingToFilesWindow(SdCardExportJob.ExportMode.LDM, sdCard);
+                new ExportingToFilesWindow(SdCardExportJob.ExportFormat.LDM, sdCard);
 
             exportingToFilesWindow.OpenDialog(this, true);
         }
