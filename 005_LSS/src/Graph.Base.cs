@@ -1,3 +1,4 @@
+global using TimeGraphEffect = TimeGraphChannel;
 using LSS.Data.Timelines;
 using FenbeRa.Xml;
 using Avalonia;

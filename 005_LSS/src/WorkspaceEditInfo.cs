@@ -1,3 +1,4 @@
+global using ActiveSynchronizer = PluginBase;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
 
