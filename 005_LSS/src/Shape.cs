@@ -1,3 +1,4 @@
+global using ChangePointAction = ChangePointPropertyCommand;
 global using CartesianGrid = CartesianGridShape;
 global using ControlCommandSet = CommandBase;
 using FenbeRa;
