@@ -1,3 +1,4 @@
+global using ChangeIpAddressCommand = ChangeIpAddressEdit;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 using System.Net;

@@ -1,3 +1,4 @@
+global using StartupCommandUpdate = ChangeStartupCommand;
 using LSS.GUI.Controls;
 using LSS.GUI.NewDesign.Shell;
 

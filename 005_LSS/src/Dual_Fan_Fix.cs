@@ -1,3 +1,4 @@
+global using MoveLineAction = MoveTimelineLineAction;
 global using MtcShowCollection = MtcShowGroup;
 global using FadeCommand = FadeDurationAction;
 using System;

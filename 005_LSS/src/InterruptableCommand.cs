@@ -1,3 +1,4 @@
+global using InsertTimelineLineCommand = InsertTimelineLineAction;
 using ReactiveUI;
 
 /// <summary>

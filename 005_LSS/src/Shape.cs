@@ -1,3 +1,4 @@
+global using IncreaseSceneIndexesAction2 = IncreaseSceneIndexesCommand;
 global using ChangePointAction = ChangePointPropertyCommand;
 global using CartesianGrid = CartesianGridShape;
 global using ControlCommandSet = CommandBase;

@@ -1,3 +1,4 @@
+global using SelectTimelineCommand = ActivateTimelineAction;
 global using WorkspaceImportLoader = WorkspaceImporter;
 global using ArtnetAddress = ArtNetAddress;
 global using ObjectInsertArgument = InsertExampleAction;
