@@ -1,3 +1,4 @@
+global using StripIndexArg = SelectStripPointsAction;
 global using AnimationTimer = ScenePlaybackState;
 global using AddPointCommand = InsertStripPointAction;
 global using ColorBalanceCopy = RemoveColorBalanceAction;

@@ -1,3 +1,4 @@
+global using ItemIndexArgument = RemoveExampleListItem;
 global using SelectMappingAction = SelectMapping;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+global using SelectSelectionGroupAction = GroupSelectAction;
 global using ChannelMapping = ChannelSetup;
 global using SetHotkeyCommand = GroupHotkeyEdit;
 using System;

@@ -1,3 +1,4 @@
+global using RenameStripCommand = LSS.SetStripNameAction;
 global using SetStripNameAction = LSS.SetStripNameAction;
 using System.Collections.Generic;
 
