@@ -1,3 +1,4 @@
+global using SetFontCommand = SetIGTextFontAction;
 using NP.Ava.UniDock;
 using LSS;
 using LSS.GUI;

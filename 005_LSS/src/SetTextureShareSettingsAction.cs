@@ -1,3 +1,4 @@
+global using ChangeTextureShareCommand = SetTextureShareSettingsAction;
 /// <summary>
 /// Command class for making edits to the Textureshare Image Generator on the Image Generator Tab.
 /// </summary>

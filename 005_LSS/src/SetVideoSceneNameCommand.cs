@@ -1,3 +1,4 @@
+global using SetVideoSceneNameAction = SetVideoSceneNameCommand;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.NewDesign.VideoSceneWindow;

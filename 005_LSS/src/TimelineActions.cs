@@ -1,3 +1,4 @@
+global using RenameGroupCommand = SetLibGroupNameAction;
 global using OrderNetMappings = OrderMappingsAction;
 global using SelectedBankIndexArg = SelectSDCardBankAction;
 using System.Collections.Generic;
