@@ -1,3 +1,4 @@
+global using SetColorEffectAction = SetColorEffect2DAction;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators._2DColorEffect;

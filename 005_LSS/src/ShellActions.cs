@@ -1,3 +1,4 @@
+global using InsertSceneCommand = InsertSceneAction;
 global using SelectGridCommand = SelectGridAction;
 using System.Collections.Generic;
 using System;
