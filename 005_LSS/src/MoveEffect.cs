@@ -1,3 +1,4 @@
+global using MoveResizeEventCommand = MoveEffect;
 using System;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using MoveEventCommand = MoveElementsAction;
 using System;
 using System.Collections.Generic;
 
