@@ -13,6 +13,10 @@ public sealed partial class ControlConditionItem : DmxChannel2
     /// </summary>
     private ControlCondition mCondition;
     private int mParameter;
+    public ControlConditionItem()
+    {
+    }
+
     public ControlConditionItem(int index, bool enabled, ControlCondition condition, int parameter, CommandBase2 command)
         : base(index, enabled, command)
     {
@@ -74,6 +78,8 @@ public sealed partial class ControlConditionItem : DmxChannel2
         res.CopyFrom(this);
         return res;
     }
+
+    public ControlConditionItem Clone() => CreateCopy();
 
     public override void ResetDefaults()
     {
