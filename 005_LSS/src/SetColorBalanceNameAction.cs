@@ -1,3 +1,4 @@
+global using ColorBalanceNameAction = SetColorBalanceNameAction;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 

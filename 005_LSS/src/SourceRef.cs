@@ -1,3 +1,4 @@
+global using TypedIndex = SourceRef;
 using FenbeRa.Xml;
 using System;
 using System.Xml;
