@@ -1,3 +1,4 @@
+global using EditControls = ControlRegistry;
 using System;
 using System.Xml;
 using Avalonia.Collections;
@@ -13,6 +14,8 @@ public sealed class ControlRegistry : ReactiveObject, IModule
     /// Lists the same eight types that ResetControls creates, in the same order.
     /// </summary>
     public Type[] SupportedTypes = { typeof(MidiDeviceSet), typeof(MtcShowGroup), typeof(ArtNetController2), typeof(DmxInputDevice), typeof(KeyboardCommandList), typeof(DemoControl2), typeof(RemoteDevice), typeof(ReactivoDevice) };
+
+    public Type[] ControlTypes => SupportedTypes;
 
     AvaloniaList<CommandBase> controls = new();
 
