@@ -1,3 +1,4 @@
+global using ViewSettings = ViewLayoutSettings;
 using Avalonia;
 using FenbeRa.Xml;
 using ReactiveUI;

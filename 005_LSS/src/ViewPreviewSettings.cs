@@ -1,3 +1,4 @@
+global using PreviewViews = ViewPreviewSettings;
 using System;
 using System.Linq;
 using System.Xml;
