@@ -1,3 +1,4 @@
+global using StampedLabel = TimedNote;
 using System;
 
 /// <summary>
@@ -41,4 +42,8 @@ public sealed class TimedNote
     {
         this.lastErrorMessage = lastErrorMessage;
     }
+
+    public string GetText() => GetCaption();
+
+    public string GetLabel() => GetNote();
 }

@@ -1,3 +1,4 @@
+global using VersionChecker = UpdateService;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
