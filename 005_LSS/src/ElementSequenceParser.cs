@@ -1,3 +1,4 @@
+global using RepeatPatternParser = ElementSequenceParser;
 using System.Collections.Generic;
 using System.Linq;
 
