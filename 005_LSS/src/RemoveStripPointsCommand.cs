@@ -1,3 +1,4 @@
+global using RemoveStripPointsAction = RemoveStripPointsCommand;
 #region NameSpace and Using Directives
 
 using System;
