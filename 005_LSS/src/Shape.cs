@@ -1,3 +1,5 @@
+global using IncreaseSceneIndexesAction2 = IncreaseSceneIndexesCommand;
+global using ChangePointAction = ChangePointPropertyCommand;
 global using CartesianGrid = CartesianGridShape;
 global using ControlCommandSet = CommandBase;
 using FenbeRa;
@@ -611,51 +613,6 @@ public sealed class ChangeGraphPointsCommand : CommandBase2
 
         ChangeGraphPointsCommand changeGraphPoints = (ChangeGraphPointsCommand)a;
         return slot == changeGraphPoints.slot;
-    }
-}
-
-public sealed class StampedLabel
-{
-    private string text;
-
-    private DateTime? timestamp;
-
-    private string label;
-
-    public string GetText()
-    {
-        string result = text;
-
-        return result;
-    }
-
-    public void SetText(string a)
-    {
-        text = a;
-    }
-
-    public DateTime? GetTimestamp()
-    {
-        DateTime? result = timestamp;
-
-        return result;
-    }
-
-    public void SetTimestamp(DateTime? a)
-    {
-        timestamp = a;
-    }
-
-    public string GetLabel()
-    {
-        string result = label;
-
-        return result;
-    }
-
-    public void SetLabel(string a)
-    {
-        label = a;
     }
 }
 

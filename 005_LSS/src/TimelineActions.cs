@@ -1,3 +1,5 @@
+global using RenameGroupCommand = SetLibGroupNameAction;
+global using OrderNetMappings = OrderMappingsAction;
 global using SelectedBankIndexArg = SelectSDCardBankAction;
 using System.Collections.Generic;
 using System.Xml;
