@@ -171,7 +171,7 @@ public abstract class TimedSceneElement : ReactiveObject,
         /// Prepare
         /// </summary>
         public abstract void PrepareForRender(ref List<ExtensionBase> usedFiles,
-                                              RenderContext lssImages,
+                                              CanvasState lssImages,
                                               byte bUseGridAlpha,
                                               bool renderForStoredProcs);
 

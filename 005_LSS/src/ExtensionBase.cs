@@ -1,3 +1,4 @@
+global using RuleBase = ExtensionBase;
 using System.Collections.Generic;
 
 /// <summary>
@@ -13,4 +14,9 @@ public class ExtensionBase
     public virtual void ReadItems(ref LedStripSet stripSet, ref List<BlendSample> samples)
     {
     }
+
+    // The names RuleBase's callers use (RuleBase repeats this class under another name, issue 6).
+    public virtual bool IsApplicable() => false;
+
+    public void Process(ref LedStripSet context, ref List<BlendSample> thumbnails) => ReadItems(ref context, ref thumbnails);
 }

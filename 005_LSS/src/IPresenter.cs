@@ -1,3 +1,4 @@
+global using IFrameOutput = IPresenter;
 /// <summary>
 /// Receives rendered strips with a timestamp, and can also send a black frame or close.
 /// </summary>

@@ -1,3 +1,4 @@
+global using IHasRect = ITimelineItem;
 using Avalonia;
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using ThumbnailPair = BlendSample;
 using LSS.GUI.Utils;
 using LSS.GUI.Plugins.VideoSceneContexts;
 using LSS.GUI.DialogConstructor;
@@ -17,6 +18,14 @@ public struct BlendSample {
         Element = element;
         Thumbnail = thumbnail;
     }
+
+    // The names its callers use (ThumbnailPair repeats this struct under another name, issue 6).
+    public ITimelineItem DrawingImageBuffer => Element;
+    public ITimelineItem PreviewFrame => Element;
+    public SKBitmap NumPixels => Thumbnail;
+    public SKBitmap ShaderImage => Thumbnail;
+    public SKBitmap SkBitmap => Thumbnail;
+    public SKBitmap bitmap => Thumbnail;
 }
 
 /// <summary>

@@ -1,3 +1,4 @@
+global using FrameQueue = LayerTransitionRenderer;
 using System.Collections.Generic;
 using System.Diagnostics;
 using FenbeRa.Performance;
@@ -168,6 +169,9 @@ public sealed class LayerTransitionRenderer : IFrameSink
     {
         itemQueue.Clear();
     }
+
+    // The name RenderTask calls Render by (RenderLoop2, the same loop in the other name set, calls Render).
+    public void DefPRTC(ref RenderContext target, ClipState clip) => Render(ref target, clip);
 
     public void Render(ref RenderContext target, ClipState clip)
     {

@@ -1,3 +1,4 @@
+global using RenderContext = LedStripSet;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -218,6 +219,21 @@ public sealed class LedStripSet
 		}
 		return copy;
 	}
+
+	// The names the callers of RenderContext use (RenderContext is this class under another name,
+	// issue 6), matched by the same code in both name sets: CrossfadeGroup ~ WeightedBlendNode,
+	// ScenePreview ~ Show, RenderTask ~ RenderLoop2, the exporters ~ ShowLdmExporter.
+	public void Fade(byte brightness) => SetBrightnessAll(brightness);
+	public void Blend(LedStripSet other) => MergeFrom(other);
+	public void AddGroup(LedStripSet other) => MergeFrom(other);
+	public void SetLiveSettings(LightEffectSettings settings) => ApplyRenderSettings(settings);
+	public void ApplyColor(ColorRGBW color) => SetColorAll(color);
+	public void ApplyColorFilter(ColorRGBW color) => SetColorAll(color);
+	public void ApplyBrightness(byte brightness) => SetBrightnessAll(brightness);
+	public void Normalize() => FlushAll();
+	public void Commit() => FlushAll();
+	public List<ColorCell> GetFrames() => GetStrips();
+	public ColorCell GetStripArrayEffectFromID(int id) => FindStrip(id);
 
 	private sealed class RenderSettingsWorker
 	{

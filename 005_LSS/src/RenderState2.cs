@@ -1,3 +1,4 @@
+global using ClipState = RenderState2;
 using System.Collections.Generic;
 using SkiaSharp;
 
@@ -142,4 +143,29 @@ public sealed partial class RenderState2
     IsFrozen = aSource.IsFrozen;
     IsHidden = aSource.IsHidden;
   }
+
+  // The names ClipState's callers use (ClipState repeats this class under another name, issue 6).
+  public FrameTransform sourceMedia { get => ColorSource; set => ColorSource = value; }
+  public int sourceIndex { get => FirstPixel; set => FirstPixel = value; }
+  public int sourceSubIndex { get => LastPixel; set => LastPixel = value; }
+  public int zoomLevel { get => Repeat; set => Repeat = value; }
+  public AnimationTimer effect { get => Timeline; set => Timeline = value; }
+  public bool isLocked { get => IsInverted; set => IsInverted = value; }
+  public ILedStripProvider mask { get => Source; set => Source = value; }
+  public long startTimeMs { get => StartTime; set => StartTime = value; }
+  public List<long> keyframeTimes => Times;
+  public double fadeLevel { get => Progress; set => Progress = value; }
+  public long inPointMs { get => Time; set => Time = value; }
+  public long loopEndMs { get => Duration; set => Duration = value; }
+  public bool isEnabled { get => IsActive; set => IsActive = value; }
+  public byte layerOrder { get => Brightness; set => Brightness = value; }
+  public PreviewQuality blendMode { get => Mode; set => Mode = value; }
+  public bool isVisible { get => IsFrozen; set => IsFrozen = value; }
+  public bool isFrozen { get => IsHidden; set => IsHidden = value; }
+  public RenderState2 CloneState() => Clone();
+  // The names the image generators read the clip rect and its two scale factors by.
+  public SKRect jhk => Bounds;
+  public float jhl => ScaleX;
+  public float jhm => ScaleY;
+  public SKRect WavePredrawQualityLevelValue => Bounds;
 }

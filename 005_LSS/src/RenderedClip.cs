@@ -55,8 +55,8 @@ public sealed class RenderedClip : ExtensionBase
 	{
 		int width = 0;
 		int height = 0;
-		RenderContext renderContext;
-		renderContext = new RenderContext();
+		CanvasState renderContext;
+		renderContext = new CanvasState();
 		renderContext.eab(time);
 		renderContext.eah(snapshot);
 		renderContext.eaj(sourceRect);

@@ -116,6 +116,57 @@ public sealed class CanvasState
     {
         this.isLocked = value;
     }
+
+    // The names its callers use (the render context the image generators and their render jobs
+    // take is this class, issue 6): the time, clip state, colour adjustments, strips, bounds and
+    // the two mirror flags under their other names.
+    public double GetTime() => GetZoomLevel();
+    public void SetTime(double value) => SetZoomLevel(value);
+    public ClipState GetClip() => GetViewport();
+    public void SetClip(ClipState value) => SetViewport(value);
+    public ColorAdjustments GetEffect() => GetPalette();
+    public void SetEffect(ColorAdjustments value) => SetPalette(value);
+    public LayerCollection GetMask() => GetSelection();
+    public void SetMask(LayerCollection value) => SetSelection(value);
+    public bool GetIsEnabled() => GetIsDirty();
+    public void SetIsEnabled(bool value) => SetIsDirty(value);
+    public double eaa() => GetZoomLevel();
+    public void eab(double value) => SetZoomLevel(value);
+    public ClipState eac() => GetViewport();
+    public ColorAdjustments eae() => GetPalette();
+    public void eaf(ColorAdjustments value) => SetPalette(value);
+    public LayerCollection eag() => GetSelection();
+    public void eah(LayerCollection value) => SetSelection(value);
+    public SKRect eai() => GetBounds();
+    public void eaj(SKRect value) => SetBounds(value);
+    public bool eak() => GetIsDirty();
+    public void eal(bool value) => SetIsDirty(value);
+    public bool eam() => GetIsLocked();
+    public void ean(bool value) => SetIsLocked(value);
+    public double GetProgress() => GetZoomLevel();
+    public double GetRelativeTime() => GetZoomLevel();
+    public ClipState GetSettings() => GetViewport();
+    public ColorAdjustments GetDataSpace() => GetPalette();
+    public LayerCollection GetStripGroup() => GetSelection();
+    public LayerCollection GetRenderData() => GetSelection();
+    public LayerCollection GetLedSnapshot() => GetSelection();
+    public SKRect GetWidth() => GetBounds();
+    public bool IsInvertedX() => GetIsDirty();
+    public bool GetHeight() => GetIsDirty();
+    public bool IsInvertedY() => GetIsLocked();
+    public bool GetFontSettings() => GetIsLocked();
+    public LayerCollection SetInfo => GetSelection();
+    public ColorAdjustments SourceInfo => GetPalette();
+    public SKRect IsCompositionRenderMode => GetBounds();
+    public bool IsPreviewAsEditorRenderMode => GetIsDirty();
+    public bool IsPreviewAsIsRenderMode => GetIsLocked();
+    public double NormalizedCalcTime { get => GetZoomLevel(); set => SetZoomLevel(value); }
+    public ClipState Setup { get => GetViewport(); set => SetViewport(value); }
+    public ColorAdjustments Repetition { get => GetPalette(); set => SetPalette(value); }
+    public LayerCollection SceneId { get => GetSelection(); set => SetSelection(value); }
+    public SKRect CrcRepetition { get => GetBounds(); set => SetBounds(value); }
+    public bool CrcPlayCount { get => GetIsDirty(); set => SetIsDirty(value); }
+    public bool CrcPreCalcId { get => GetIsLocked(); set => SetIsLocked(value); }
 }
 
 internal sealed class EthernetVisualBuilder

@@ -29,7 +29,7 @@ public sealed class CrossfadeGroup : RuleBase
         return fromRules.Count == 0 && toRules.Count == 0;
     }
 
-    public override void Process(ref RenderContext target, ref List<ThumbnailPair> thumbnails)
+    public override void ReadItems(ref RenderContext target, ref List<ThumbnailPair> thumbnails)
     {
         // Only the dominant side of the crossfade reports its thumbnails
         var fromContext = new RenderContext();

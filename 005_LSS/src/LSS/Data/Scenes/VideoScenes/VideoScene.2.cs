@@ -85,13 +85,13 @@ namespace LSS.Data.Scenes.VideoScenes
 
         // Config
         private int speedPerc;
-        private RenderContext rvc = new RenderContext();
+        private CanvasState rvc = new CanvasState();
         private ColorAdjustment vcs = new ColorAdjustment();
 
         // Properties
         private AvaloniaList<SceneElement> elements = new AvaloniaList<SceneElement>();
 
-        public RenderContext RenderContext => rvc;
+        public CanvasState RenderContext => rvc;
         public ColorAdjustment ColorSettings { get => vcs; set => vcs = value; }
         internal AvaloniaList<SceneElement> Elements => elements;
         private bool isPaused = false;
@@ -615,7 +615,7 @@ namespace LSS.Data.Scenes.VideoScenes
             }
 
             // The next PrepareForRender starts with a fresh render context.
-            rvc = new RenderContext();
+            rvc = new CanvasState();
             videoPreviewBitmap = null;
         }
 

@@ -268,7 +268,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
         {
         }
 
-        public override void PrepareForRender(ref System.Collections.Generic.List<ExtensionBase> refRenderTasks, RenderContext rvc, byte alpha, bool renderPreview)
+        public override void PrepareForRender(ref System.Collections.Generic.List<ExtensionBase> refRenderTasks, CanvasState rvc, byte alpha, bool renderPreview)
         {
             if (this.effect == null)
                 return;

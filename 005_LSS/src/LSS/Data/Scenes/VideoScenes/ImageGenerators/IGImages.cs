@@ -185,7 +185,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
         }
 
         public override void PrepareForRender(ref System.Collections.Generic.List<ExtensionBase> renderTasks,
-                                              RenderContext renderContext, byte alpha, bool renderPreview)
+                                              CanvasState renderContext, byte alpha, bool renderPreview)
         {
             if (this.image == null)
                 return;

@@ -98,7 +98,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
         #region Render image functions
 
-        public override void PrepareForRender(ref List<ExtensionBase> renderItems, RenderContext renderInfo,
+        public override void PrepareForRender(ref List<ExtensionBase> renderItems, CanvasState renderInfo,
             byte opacity, bool disabledByUser)
         {
             // A zero-sized area produces no render node and never starts a capture.

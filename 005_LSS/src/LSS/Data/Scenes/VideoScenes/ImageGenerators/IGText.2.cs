@@ -345,7 +345,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
         /// a clone of the data space, so later edits to the scene data do not change work already
         /// queued.
         /// </summary>
-        public override void PrepareForRender(ref List<ExtensionBase> refRenderTasks, RenderContext rvc, byte alpha, bool renderPreview)
+        public override void PrepareForRender(ref List<ExtensionBase> refRenderTasks, CanvasState rvc, byte alpha, bool renderPreview)
         {
             if (texture == null)
             {
@@ -652,7 +652,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
         /// space. l, t, width and height place the text in that same space, using the same fit and
         /// scroll rules as the texture drawing.
         /// </summary>
-        private void RenderTextFrame2019(RenderContext rvc)
+        private void RenderTextFrame2019(CanvasState rvc)
         {
             if (renderedTextBitmap == null)
             {

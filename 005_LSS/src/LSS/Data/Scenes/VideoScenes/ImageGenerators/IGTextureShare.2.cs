@@ -236,7 +236,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
         }
 
         public override void PrepareForRender(ref List<ExtensionBase> a2DEffectRenderDataList,
-            RenderContext aRenderArgs, byte aOpacity, bool aSizeChanged)
+            CanvasState aRenderArgs, byte aOpacity, bool aSizeChanged)
         {
             if (this.Size.Width == 0 || this.Size.Height == 0)
                 return;

@@ -330,7 +330,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
             return true;
         }
 
-        public override void PrepareForRender(ref List<ExtensionBase> images, RenderContext play, byte alpha, bool forRealtime)
+        public override void PrepareForRender(ref List<ExtensionBase> images, CanvasState play, byte alpha, bool forRealtime)
         {
             if (!IsValid)
                 return;
@@ -416,7 +416,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
             if (!IsValid)
                 return;
 
-            RenderContext play = new RenderContext();
+            CanvasState play = new CanvasState();
             play.Setup = new RenderState2();
             play.Setup.IsInverted = false;
             // This converts the preview time into the 0 to 1 fraction that PrepareForRender

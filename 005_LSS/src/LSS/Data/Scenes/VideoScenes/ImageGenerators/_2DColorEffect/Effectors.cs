@@ -105,7 +105,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators._2DColorEffect
             var bound = CreateBitmap(colors, width, height, invX, invY);
             return bound;
         }
-        public void ApplyToStrip(RenderContext frame, byte alpha, StripAnimation anim)
+        public void ApplyToStrip(CanvasState frame, byte alpha, StripAnimation anim)
         {
             // Only DigitalAnim palettes can be applied. Any other animation leaves the strip
             // untouched.
