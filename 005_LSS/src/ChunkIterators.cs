@@ -1,3 +1,4 @@
+global using ParallelHelper = ChunkIterators;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
@@ -18,6 +19,12 @@ public static class ChunkIterators
     /// Mutable static, so changing it affects every caller that reads it.
     /// </summary>
     public static int DefaultChunkSize = 32;
+
+    // The names ParallelHelper's callers use (ParallelHelper is this class under another name,
+    // issue 6: TextAnimationRenderer ~ TextRenderTask chunk their strips the same way).
+    public static int hla => DefaultChunkSize;
+
+    public static IEnumerable<(IList<KeyValuePair<int, StripLayout>>, int)> hlc(List<KeyValuePair<int, StripLayout>> list, int ItemsPerPage) => ChunkKeyValueTuples(list, ItemsPerPage);
 
     public static IEnumerable<List<KeyValuePair<int, StripLayout>>> ChunkKeyValueRanges(List<KeyValuePair<int, StripLayout>> list, int ItemsPerPage)
     {

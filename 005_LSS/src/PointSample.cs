@@ -1,3 +1,4 @@
+global using ColoredPoint = PointSample;
 using System.Drawing;
 
 using FenbeRa.Performance;
@@ -53,6 +54,11 @@ public struct PointSample
     {
         position.Y = y;
     }
+
+    // The names its callers read the position by (ColoredPoint repeats this struct under another
+    // name, issue 6).
+    public PointF Position => position;
+    public PointF Location => position;
 
     public PointSample Copy()
     {

@@ -318,6 +318,15 @@ public sealed class PreviewRenderer2
         RenderProjectedStrips(context, canvas, bounds, (float)widget.GetScaleXY(), widget.ProjX, widget.ProjY);
     }
 
+    // The names the callers draw a frame's strips by (both name sets call RenderStrips so: MultiScene,
+    // VideoScene, Show and their other copies), issue 6.
+    public void Render(RenderContext context, SKCanvas canvas, Rect bounds, float size) => RenderStrips(context, canvas, bounds, size);
+    public void Render(RenderContext context, SKCanvas canvas, Rect bounds, ScrollingChildSkiaWidget widget) => RenderStrips(context, canvas, bounds, widget);
+    public void Render2D(RenderContext context, SKCanvas canvas, Rect bounds, float size) => RenderStrips(context, canvas, bounds, size);
+    public void Draw(RenderContext context, SKCanvas canvas, Rect bounds, float size) => RenderStrips(context, canvas, bounds, size);
+    public void RenderToPreview(RenderContext context, SKCanvas canvas, Rect bounds, float size) => RenderStrips(context, canvas, bounds, size);
+    public void RenderCommonPreparedRenderElementsListGroup(RenderContext context, SKCanvas canvas, Rect bounds, float size) => RenderStrips(context, canvas, bounds, size);
+
     internal void RenderProjectedStrips(RenderContext context, SKCanvas canvas, Rect bounds, float scale, Func<double, double> projX, Func<double, double> projY)
     {
         var reps = _previewConfig.Reps;
