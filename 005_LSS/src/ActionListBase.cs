@@ -1,21 +1,24 @@
+global using ControlSourceBase = ActionListBase;
 using System.Collections.Generic;
 
 using ReactiveUI;
 
 /// <summary>
-/// Base class for lists of actions used in the undo/redo feature.
+/// Base class of the control processes (MIDI, DMX in, Art-Net, keyboard, demo, remote ...) that
+/// ControlProcessManager creates and runs: started with the loop, stopped with it, and asked each
+/// tick for the actions their inputs produced.
 /// </summary>
 public abstract class ActionListBase : ReactiveObject
 {
 	/// <summary>
-	/// Undoes the last action.
+	/// Called when the control loop starts.
 	/// </summary>
-	public abstract void Undo();
+	public abstract void Start();
 
 	/// <summary>
-	/// Redoes the last undone action.
+	/// Called when the control loop stops.
 	/// </summary>
-	public abstract void Redo();
+	public abstract void Stop();
 
 	/// <summary>
 	/// Applies a list of actions.
@@ -28,6 +31,8 @@ public abstract class ActionListBase : ReactiveObject
 	/// Optimizes a list of actions by removing duplicate equivalents.
 	/// </summary>
 	/// <param name="actions">The list of actions to optimize.</param>
+	protected void RemoveRedundantItems(List<RenderItem> actions) => RemoveDuplicates(actions);
+
 	protected void RemoveDuplicates(List<CommandEntry2> actions)
 	{
 		// When an action recurs, the later entry is kept. For example, A, B, A becomes B, A.

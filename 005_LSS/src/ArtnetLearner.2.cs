@@ -87,7 +87,7 @@ public sealed class ArtnetLearner : ControlSourceBase
 		}
 	}
 
-	public override void OpenSocket()
+	public override void Start()
 	{
 		lock (this)
 		{
@@ -98,7 +98,7 @@ public sealed class ArtnetLearner : ControlSourceBase
 			try
 			{
 				// 6454 is the standard Art-Net UDP port; if it is already bound, socket stays null
-				// and Receive then reads nothing.
+				// and ApplyDelta then reads nothing.
 				socket.Client.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 6454)); // Real Artnet Port!
 	
 			}
@@ -111,7 +111,7 @@ public sealed class ArtnetLearner : ControlSourceBase
 		}
 	}
 
-	public override void CloseSocket()
+	public override void Stop()
 	{
 		lock (this)
 		{
@@ -124,7 +124,7 @@ public sealed class ArtnetLearner : ControlSourceBase
 		}
 	}
 
-    public override void Receive(ref List<IEditCommand> actions, long timestamp)
+    public override void ApplyDelta(ref List<IEditCommand> actions, long timestamp)
 	{
 
 		Workspace2 workspace;

@@ -79,7 +79,21 @@ public sealed class ControlProcessManager : PeriodicLoop
         return null;
     }
 
-    protected override void StartupActions(long startTicks)
+    // Names the callers use for FindProcessOfType (the process of exactly that type, or null).
+    public ActionListBase FindProcess(Type type) => FindProcessOfType(type);
+    public ActionListBase FindService(Type type) => FindProcessOfType(type);
+    public ActionListBase GetAC(Type type) => FindProcessOfType(type);
+    public ActionListBase GetChannel(Type type) => FindProcessOfType(type);
+    public ActionListBase GetComponent(Type type) => FindProcessOfType(type);
+    public ActionListBase GetController(Type type) => FindProcessOfType(type);
+    public ActionListBase GetEngine(Type type) => FindProcessOfType(type);
+    public ActionListBase GetInputControlProcess(Type type) => FindProcessOfType(type);
+    public ActionListBase GetMachine(Type type) => FindProcessOfType(type);
+    public ActionListBase GetModule(Type type) => FindProcessOfType(type);
+    public ActionListBase ProcessOfClass(Type type) => FindProcessOfType(type);
+    public ActionListBase Retrieve(Type type) => FindProcessOfType(type);
+
+    protected override void OnLoopStarted(long startTicks)
     {
         
         // The list is copied under the lock and the processes run outside it, so their callbacks
@@ -95,7 +109,7 @@ public sealed class ControlProcessManager : PeriodicLoop
         for (int i = 0; i < list_copy.Count; i++)
         {
             var p = list_copy[i];
-            p.StartupActions();
+            p.Start();
         }            
 
     }
@@ -113,7 +127,7 @@ public sealed class ControlProcessManager : PeriodicLoop
         for (int i = 0; i < list_copy.Count; i++)
         {
             var p = list_copy[i];
-            p.TerminationActions();
+            p.Stop();
         }
 
     }

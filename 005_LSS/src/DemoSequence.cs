@@ -1,3 +1,4 @@
+global using DemoItem = DemoSequence;
 using System.Collections.Generic;
 using System;
 

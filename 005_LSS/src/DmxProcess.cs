@@ -66,15 +66,15 @@ public sealed class DmxProcess : ControlSourceBase {
     #region BaseClass Methods
 
 
-    public override void Refresh() { }
+    public override void Start() { }
 
-    public override void Validate() { }
+    public override void Stop() { }
     /// <summary>
     /// This function is used to construct the list of actions to taken by using the input from the DMX in device.
     /// </summary>
     /// <param name="actions"></param>
     /// <param name="ts"></param>
-    public override void InsertActions(ref List<IEditCommand> actions, long ts) {
+    public override void ApplyDelta(ref List<IEditCommand> actions, long ts) {
         // The workspace read lock is taken before the object lock.
         using (LockManager.Instance.ReadLock()) {
             var ws = ApplicationController.GetInstance().Context.Workspace;
@@ -129,7 +129,7 @@ public sealed class DmxProcess : ControlSourceBase {
                     // are always added.
                     if (messageCur.Context != null &&
                         messageCur.Context is ControlConditionItem) {
-                        if (messageCur.Action.IsActive(context))
+                        if (messageCur.Action.CanBeAddedToContext(context))
                             actions.Add(messageCur.Action);
                     }
                     else {
@@ -250,7 +250,7 @@ public sealed class DmxProcess : ControlSourceBase {
 
     /// <summary>
     /// This function is called when you are done learning. It sets some
-    /// local variables. The rest is done in the InsertActions function.
+    /// local variables. The rest is done in the ApplyDelta function.
     /// </summary>
     public void StopLearning() {
         lock (this) {
@@ -263,6 +263,12 @@ public sealed class DmxProcess : ControlSourceBase {
         UiDispatcher.PostWrite(DoChangedLearning, null);
 
     }
+
+    // Names the DMX-in views call (the names of src/DmxLearnController.cs, the copy this one repeats).
+    public void AddLearningControlChange(ClearCommandAction cc) => LearnControlChange(cc);
+    public void ClearLearningControlChanges() => StopLearning();
+    public void StartLearningSpecialCommand(ControlConditionItem sc) => LearnSpecialCommand(sc);
+    public void StopLearningSpecialCommand() => StopLearning();
 
     /// <summary>
     /// Runs on the UI thread. All three properties are raised because every learn method changes

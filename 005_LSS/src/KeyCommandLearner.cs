@@ -67,12 +67,12 @@ public sealed class KeyCommandLearner : ActionListBase
     }
 
     // -------          PREPARE LEARNING KEY COMMANDS               -------
-    public override void PrepareLearningKeys()
+    public override void Start()
     {
     }
 
     // -------          ADD LEARNING KEY COMMANDS               -------
-    public override void SaveLearningKeys()
+    public override void Stop()
     {
     }
 
@@ -209,7 +209,7 @@ public sealed class KeyCommandLearner : ActionListBase
     #endregion
 
     // Names the KeyboardLearner callers use (joined from src/KeyboardLearner.cs).
-    public void OnActivated() => PrepareLearningKeys();
+    public void OnActivated() => Start();
     public void SetLearningCommand(KeyboardCommand keyCommand) => StartLearning(keyCommand);
     public void SetLearningCommands(IList<KeyboardCommand> keyCommands) => StartLearning(keyCommands);
     public void ClearLearningCommands() => ClearLearning();

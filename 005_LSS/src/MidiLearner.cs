@@ -86,14 +86,14 @@ public sealed class MidiLearner : ActionListBase
     /// <summary>
     /// Ports are opened by UpdatePorts on every ApplyDelta, so nothing is needed here.
     /// </summary>
-    public override void StartMIDI()
+    public override void Start()
     {
     }
 
     /// <summary>
     /// Stop listening to all incoming MIDI and close all ports.
     /// </summary>
-    public override void StopMIDI()
+    public override void Stop()
     {
         lock (this)
         {

@@ -25,4 +25,11 @@ public struct RenderItem
 		Context = cmiTime;
 		Action = cmd;
 	}
+
+	// Names the control processes and the remote controller read for Context and Action.
+	public RenderState Source => Context;
+	public IEditCommand Command => Action;
+	public IEditCommand shellAction => Action;
+	public IEditCommand Effect => Action;
+	public IEditCommand sceneCtrl => Action;
 }

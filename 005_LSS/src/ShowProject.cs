@@ -1,3 +1,4 @@
+global using ControlState = ShowProject;
 using System.Collections.Generic;
 
 /// <summary>
@@ -17,11 +18,11 @@ public struct ShowProject
 
     public string Title;
 
-    public string Label;
-
     public string Description;
 
     public string Path;
+
+    public string Tag;
 
     public int Count;
 }

@@ -5,12 +5,12 @@ public sealed class StartupHooks : ActionListBase
     /// <summary>
     /// The local server runs from startup until shutdown.
     /// </summary>
-    public override void OnStartup()
+    public override void Start()
     {
         McpServer.Instance().Start();
     }
 
-    public override void OnShutdown()
+    public override void Stop()
     {
         McpServer.Instance().Stop2();
     }

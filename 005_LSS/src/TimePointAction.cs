@@ -1,3 +1,4 @@
+global using TimeStamp = TimePointAction;
 using FenbeRa.SystemUtils;
 
 /// <summary>
