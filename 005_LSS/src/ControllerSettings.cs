@@ -1,3 +1,4 @@
+global using ControllerConfig = ControllerSettings;
 using FenbeRa.Xml;
 using System.Collections.Generic;
 using System.Net;

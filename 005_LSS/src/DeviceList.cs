@@ -1,3 +1,4 @@
+global using ArtNetMapping = DeviceList;
 using System.Collections.Generic;
 using FenbeRa.Xml;
 using LSS.GUI.Mapping;
@@ -29,6 +30,10 @@ public sealed class DeviceList : ReactiveObject
         _devices.DoForEach(device => copy._devices.Add(device.Clone()));
         return copy;
     }
+
+    // The ArtNetMapping callers' names for CloneDeviceList.
+    public DeviceList Clone() => CloneDeviceList();
+    public DeviceList DeepClone() => CloneDeviceList();
 
     public object? FindByPath(ArtNetDevStripPath path)
     {
@@ -81,4 +86,8 @@ public sealed class DeviceList : ReactiveObject
 
         return new ArtNetDevStripPath();
     }
+
+    // The ArtNetMapping callers' names for PathOfStrip.
+    public ArtNetDevStripPath GetArtNetDevStripPathOf(ArtNetStrip strip) => PathOfStrip(strip);
+    public ArtNetDevStripPath FindStripPath(ArtNetStrip strip) => PathOfStrip(strip);
 }
