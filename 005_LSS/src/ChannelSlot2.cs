@@ -1,3 +1,4 @@
+global using DmxOutput = ChannelSlot2;
 using ReactiveUI;
 using FenbeRa.Xml;
 using System.Xml;

@@ -96,7 +96,7 @@ public sealed class EthernetMapping : ConnectableNode
     /// <summary>
     /// Resets through OnStart first, then clears each of the four outputs.
     /// </summary>
-    public override void OnEnd()
+    public override void Clear()
     {
         OnStart();
         for (int i = 0; i < GetOutputCount(); i++)
@@ -111,14 +111,14 @@ public sealed class EthernetMapping : ConnectableNode
         // node must be an EthernetMapping with at least four outputs. Otherwise the cast yields
         // null and indexing fails. Outputs are reset before their contents are copied.
         EthernetMapping other = node as EthernetMapping;
-        OnEnd();
+        Clear();
         for (int i = 0; i < GetOutputCount(); i++)
         {
             _outputs[i].CopyFrom(other._outputs[i]);
         }
     }
 
-    public override ConnectableNode CreateNew()
+    public override ConnectableNode Clone()
     {
         // The copy shares this mapping's parent.
         EthernetMapping copy = new EthernetMapping();
@@ -127,7 +127,7 @@ public sealed class EthernetMapping : ConnectableNode
         return copy;
     }
 
-    public override bool IsSameAs(ConnectableNode node)
+    public override bool IsEqualTo(ConnectableNode node)
     {
         // Throws InvalidCastException for any other node type.
         EthernetMapping other = (EthernetMapping)node;
@@ -150,7 +150,7 @@ public sealed class EthernetMapping : ConnectableNode
         OnStart();
     }
 
-    public override void Deactivate()
+    public override void Disconnect()
     {
         OnStart();
     }
@@ -226,6 +226,12 @@ public sealed class EthernetMapping : ConnectableNode
         return strips[address.StripIndex];
     }
 
+    // The callers' names for GetStripAt and FindStripLocation.
+    public OutputStrip StripAt(StripAddress address) => GetStripAt(address);
+    public OutputStrip GetUnit(StripAddress address) => GetStripAt(address);
+    public StripAddress GetAddressOf(OutputStrip strip) => FindStripLocation(strip);
+    public StripAddress GetAddrOfOutputStrip(OutputStrip strip) => FindStripLocation(strip);
+
     public void CountOutputLeds(int outputIndex)
     {
         AvaloniaList<EthernetOutput2> outputs = ApplicationController.GetInstance().Context.SelectedMapping.Ethernet.Outputs;
@@ -252,7 +258,13 @@ public sealed class EthernetMapping : ConnectableNode
         _blackoutRequests.Add(new BlackoutRequest(_frame, outputIndex, startLed, ledCount));
     }
 
-    public override void SendOutput(LedStripSet strips, IList<LedStrip> groups, EthernetDevice device, bool flag)
+    // The callers' names for AddBlackoutRequest (the LED range an output no longer drives).
+    public void QueueBlackout(int outputIndex, int startLed, int ledCount) => AddBlackoutRequest(outputIndex, startLed, ledCount);
+    public void EnanchOutput(int outputIndex, int startLed, int ledCount) => AddBlackoutRequest(outputIndex, startLed, ledCount);
+    public void InsertApaCurve(int outputIndex, int startLed, int ledCount) => AddBlackoutRequest(outputIndex, startLed, ledCount);
+    public void SetOutputAssignedLEDs(int outputIndex, int startLed, int ledCount) => AddBlackoutRequest(outputIndex, startLed, ledCount);
+
+    public override void ApplyEffect(LedStripSet strips, IList<LedStrip> groups, EthernetDevice device, bool flag)
     {
         // Nothing is built or sent without a parent or while disconnected.
         if (_parent == null || !IsConnected)
@@ -341,7 +353,7 @@ public sealed class EthernetMapping : ConnectableNode
     {
         // Outputs are reset first. Output elements then fill outputs by position, other children
         // are skipped, and there must be no more Output elements than outputs.
-        OnEnd();
+        Clear();
         int index = 0;
         foreach (XmlNode child in node.ChildNodes)
         {

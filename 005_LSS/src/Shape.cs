@@ -1,4 +1,5 @@
 global using IncreaseSceneIndexesAction2 = IncreaseSceneIndexesCommand;
+global using ConnectableNode = PluginNodeBase;
 global using ChangePointAction = ChangePointPropertyCommand;
 global using CartesianGrid = CartesianGridShape;
 global using ControlCommandSet = CommandBase;

@@ -1,3 +1,4 @@
+global using DmxMapping = LSS.DmxMapping;
 using System;
 using System.Collections.Generic;
 using Avalonia.Collections;
@@ -244,6 +245,9 @@ public sealed class DmxMapping : PluginNodeBase
 			}
 		}
 	}
+
+	// The name the callers of the global DmxMapping (src/DmxMapping.cs, left out) use.
+	public byte[] BuildFrame(RenderContext context, IList<LedStrip> strips) => BuildOutputFrame(context, strips);
 
 	/// <summary>
 	/// Unmapped channels stay 0. Each slot takes the first colour of the first strip in the frame
