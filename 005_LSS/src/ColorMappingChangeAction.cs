@@ -240,7 +240,7 @@ public sealed class ColorMappingChangeAction : IEditCommand
                     for (int stripSeqInd = 0; stripSeqInd < output.Strips.Count; stripSeqInd++)
                     {
                         var ethKey = new StripRef(StripRef.AddressKind.EthUnit,
-                            new StripAddress(mappingElem.Address.DevInd, stripSeqInd));
+                            new GridCell(mappingElem.Address.DevInd, stripSeqInd));
 
                         OutputStrip elemUnit =
                             output.Strips[stripSeqInd];
@@ -374,7 +374,7 @@ public sealed class ColorMappingChangeAction : IEditCommand
 
                         var ethKey = new StripRef(
                             StripRef.AddressKind.EthUnit,
-                            new StripAddress(mappingElem.Address.DevInd, stripSeqInd));
+                            new GridCell(mappingElem.Address.DevInd, stripSeqInd));
 
                         _elemToColorMapping.Add(ethKey, elemUnit.OutputChannels.Clone());
                     }

@@ -7,11 +7,11 @@ using LSS.Data.Audio;
 public struct ElementKey {
     public int layer   = -1;
 
-    public StripAddress target = StripAddress.Empty();
+    public GridCell target = GridCell.Empty();
 
     public int slot = -1;
     public ElementKey() {}
-    public ElementKey(int layer, StripAddress target) {
+    public ElementKey(int layer, GridCell target) {
         this.layer = layer;
         this.target = target;
     }
@@ -27,7 +27,7 @@ public struct ElementKey {
 
     public void Reset() {
         this.layer   = -1;
-        this.target = StripAddress.Empty();
+        this.target = GridCell.Empty();
         this.slot = -1;
     }
 

@@ -191,7 +191,7 @@ public sealed class EthernetMapping : ConnectableNode
     /// <summary>
     /// Matches by reference and returns the first hit, or Invalid when the strip is on no output.
     /// </summary>
-    public StripAddress FindStripLocation(OutputStrip strip)
+    public GridCell FindStripLocation(OutputStrip strip)
     {
         for (int outputIndex = 0; outputIndex < _outputs.Count; outputIndex++)
         {
@@ -200,19 +200,19 @@ public sealed class EthernetMapping : ConnectableNode
             {
                 if (ReferenceEquals(output.Strips[stripIndex], strip))
                 {
-                    StripAddress address = new StripAddress();
+                    GridCell address = new GridCell();
                     address.OutputIndex = outputIndex;
                     address.StripIndex = stripIndex;
                     return address;
                 }
             }
         }
-        return StripAddress.Invalid();
+        return GridCell.Invalid();
     }
 
-    public OutputStrip GetStripAt(StripAddress address)
+    public OutputStrip GetStripAt(GridCell address)
     {
-        if (address == StripAddress.Invalid() || address.StripIndex == -1)
+        if (address == GridCell.Invalid() || address.StripIndex == -1)
         {
             return null;
         }
@@ -227,10 +227,10 @@ public sealed class EthernetMapping : ConnectableNode
     }
 
     // The callers' names for GetStripAt and FindStripLocation.
-    public OutputStrip StripAt(StripAddress address) => GetStripAt(address);
-    public OutputStrip GetUnit(StripAddress address) => GetStripAt(address);
-    public StripAddress GetAddressOf(OutputStrip strip) => FindStripLocation(strip);
-    public StripAddress GetAddrOfOutputStrip(OutputStrip strip) => FindStripLocation(strip);
+    public OutputStrip StripAt(GridCell address) => GetStripAt(address);
+    public OutputStrip GetUnit(GridCell address) => GetStripAt(address);
+    public GridCell GetAddressOf(OutputStrip strip) => FindStripLocation(strip);
+    public GridCell GetAddrOfOutputStrip(OutputStrip strip) => FindStripLocation(strip);
 
     public void CountOutputLeds(int outputIndex)
     {

@@ -23,6 +23,20 @@ public struct GridCell {
     // The name the callers of src/GridCell.cs use (that copy is left out).
     public static GridCell CreateEmpty() => Invalid();
 
+    // The output and strip address the other name set calls StripAddress (EthernetMapping,
+    // EthernetUC, InsertStripCommand, ColorMappingChangeAction, ElementKey ...): Row is the output,
+    // Column the strip on it, under each caller's names.
+    public static GridCell None() => Invalid();
+    public static GridCell Empty() => Invalid();
+    public int OutputIndex { get => Row; set => Row = value; }
+    public int StripIndex { get => Column; set => Column = value; }
+    public int outputIndex { get => Row; set => Row = value; }
+    public int stripIndex { get => Column; set => Column = value; }
+    public int DevInd => Row;
+    public int StripInd => Column;
+    public int Port => Row;
+    public int Strip => Column;
+
     public void Reset() {
         Row = -1;
         Column = -1;

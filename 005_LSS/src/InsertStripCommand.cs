@@ -8,7 +8,7 @@ public sealed class InsertStripCommand : IEditCommand
 {
     #region Constructor
     public InsertStripCommand() { }
-    public InsertStripCommand(StripAddress portIndex, OutputStrip outputStrip)
+    public InsertStripCommand(GridCell portIndex, OutputStrip outputStrip)
     {
         _portIndex = portIndex;
         _outputStrip = outputStrip;
@@ -33,7 +33,7 @@ public sealed class InsertStripCommand : IEditCommand
     }
     public override void Clear()
     {
-        _portIndex = StripAddress.CreateEmpty();            
+        _portIndex = GridCell.CreateEmpty();            
         _outputStrip = null;
     }
     public override void Copy(IEditCommand other)
@@ -135,7 +135,7 @@ public sealed class InsertStripCommand : IEditCommand
     #endregion // Methods
 
     #region Private Data Members
-    private StripAddress _portIndex = StripAddress.CreateEmpty();
+    private GridCell _portIndex = GridCell.CreateEmpty();
     private OutputStrip _outputStrip = null;
     #endregion // Private Data Members
 }

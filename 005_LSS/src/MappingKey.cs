@@ -1,3 +1,4 @@
+global using StripRef = MappingKey;
 using System;
 
 using LSS.GUI.Mapping;
@@ -24,6 +25,10 @@ public struct MappingKey
     public GridCell Payload;
     public int Index;
     public ArtNetDevStripPath StripPath;
+
+    // The names the callers of src/StripRef.cs (left out) use for Payload and StripPath.
+    public GridCell Address { get => Payload; set => Payload = value; }
+    public ArtNetDevStripPath PathMode { get => StripPath; set => StripPath = value; }
 
     /// <summary>
     /// new MappingKey() gets Index -1 and NotSet values, but default(MappingKey) and array elements

@@ -354,7 +354,7 @@ namespace LSS.GUI.Mapping
                 ArtNetDevStripPath add = mapping.PathOfDevice(SelectedDevice.Model);
 
                 var macro = new CompositeCommand(
-                    new DeviceRemoveCommand(StripAddress.None()),
+                    new DeviceRemoveCommand(GridCell.None()),
                     new DeviceRemovePayload() { DeviceIndex = add.devIndex },
                     true, $"Remove Art-Net device {SelectedDevice.Model}");
                 this.WindowContext.ExecuteCommand(macro, false);
@@ -394,7 +394,7 @@ namespace LSS.GUI.Mapping
                     return;
 
                 WindowContext.ExecuteCommand(new CompositeCommand(
-                    new DeviceRemoveCommand(StripAddress.None()),
+                    new DeviceRemoveCommand(GridCell.None()),
                     new StripRemovePayload() { Path = add, ArtNetStrip = strip.Model },
                     new StripIndexArg(-1),
                     new SelectSegmentCommand(GridCell.Invalid()),
@@ -458,7 +458,7 @@ namespace LSS.GUI.Mapping
                 new StripIndexArg(-1),
                 new SelectSegmentCommand(GridCell.Invalid()),
                 new ClearSelectionCommand(),
-                new DeviceRemoveCommand(StripAddress.None()),
+                new DeviceRemoveCommand(GridCell.None()),
                 insertStrips,
                 new AddStripOperation(draggedStripsIndexes),
                 true, "Insert strips to ArtNet mapping"), false);

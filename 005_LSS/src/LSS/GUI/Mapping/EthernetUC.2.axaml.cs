@@ -22,15 +22,15 @@ namespace LSS.GUI.Mapping
 
             bool handled = false;
 
-            StripAddress addr = GetStripDestAddr(e);
-            if (addr != StripAddress.Invalid())
+            GridCell addr = GetStripDestAddr(e);
+            if (addr != GridCell.Invalid())
             {
 
                 // With a strip index above 0, the strip just before the drop point gets a bottom
                 // margin so that a gap opens between the two rows.
                 if (addr.outputIndex != -1 && addr.stripIndex > 0)
                 {
-                    var tmpAddr = new StripAddress()
+                    var tmpAddr = new GridCell()
                     {
                         outputIndex = addr.outputIndex,
                         stripIndex = addr.stripIndex - 1
@@ -78,8 +78,8 @@ namespace LSS.GUI.Mapping
             // The edge hits take priority. The whole-row hit below only runs when no edge matched.
             if (handled) return;
 
-            StripAddress destAddr = GetDestAddr(e);
-            if (destAddr != StripAddress.Invalid())
+            GridCell destAddr = GetDestAddr(e);
+            if (destAddr != GridCell.Invalid())
             {
                 // When the pointer is inside a strip row but on none of its edges, nothing is
                 // highlighted.
@@ -136,7 +136,7 @@ namespace LSS.GUI.Mapping
                 new SelectSegmentCommand(GridCell.Invalid()),
                 new ClearSelectionCommand(),
                 new AddressArgument(-1),
-                new DeviceRemoveCommand(StripAddress.Invalid()),
+                new DeviceRemoveCommand(GridCell.Invalid()),
                 new MoveArgument(outputIndex, dest_index),
                 new AddressArgument(outputIndex < dest_index ? dest_index - 1 : dest_index),
                 true, "Move output"
@@ -165,7 +165,7 @@ namespace LSS.GUI.Mapping
             }
             return null;
         }
-        ListBoxItem OutputStripListItemAt(StripAddress addr)
+        ListBoxItem OutputStripListItemAt(GridCell addr)
         {
             OutputStrip strip = AppContext.SelectedMapping.Ethernet.GetStripAt(addr);
             if (strip == null) return null;
@@ -279,11 +279,11 @@ namespace LSS.GUI.Mapping
         }
 
 
-        StripAddress GetDestAddr(DragEventArgs e)
+        GridCell GetDestAddr(DragEventArgs e)
         {
             var Items = GetMEStripListboxItems();
 
-            StripAddress addr;
+            GridCell addr;
 
             EthernetMapping eth = AppContext.SelectedMapping.Ethernet;
 
@@ -301,7 +301,7 @@ namespace LSS.GUI.Mapping
                     if (0.0 <= pos.Y && pos.Y < item.Bounds.Height)
                     {
                         int index = eth.Outputs.IndexOf(output);
-                        addr = new StripAddress(index, -1);
+                        addr = new GridCell(index, -1);
                         return addr;
                     }
                 }
@@ -322,10 +322,10 @@ namespace LSS.GUI.Mapping
                     }
                 }
             }
-            return StripAddress.Invalid();
+            return GridCell.Invalid();
         }
 
-        StripAddress GetStripDestAddr(DragEventArgs e)
+        GridCell GetStripDestAddr(DragEventArgs e)
         {
             var Items = GetMEStripListboxItems();
 
@@ -351,8 +351,8 @@ namespace LSS.GUI.Mapping
                         if (-m + item.Bounds.Height <= pos.Y && pos.Y <= m + item.Bounds.Height)
                         {
                             var addr = eth.GetAddressOf(strip);
-                            if (addr == StripAddress.Invalid())
-                                return StripAddress.Invalid();
+                            if (addr == GridCell.Invalid())
+                                return GridCell.Invalid();
                             addr.stripIndex++;
 
                             return addr;
@@ -371,8 +371,8 @@ namespace LSS.GUI.Mapping
                     {
                         var addr = eth.GetAddressOf(strip);
 
-                        if (addr == StripAddress.Invalid())
-                            return StripAddress.Invalid();
+                        if (addr == GridCell.Invalid())
+                            return GridCell.Invalid();
 
                         if (addr.outputIndex != -1)
                             addr.outputIndex++;
@@ -383,7 +383,7 @@ namespace LSS.GUI.Mapping
                     }
                 }
             }
-            return StripAddress.Invalid();
+            return GridCell.Invalid();
         }
     }
 }

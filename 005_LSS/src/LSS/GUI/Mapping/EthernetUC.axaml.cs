@@ -236,7 +236,7 @@ public partial class EthernetUC : ChildWidget
         var stripIndex = selOutput.Strips.Count;
 
         var newStrip = new OutputStrip { StripID = AppContext.SelectedStrip.Id };
-        var addr = new StripAddress { OutputIndex = AppContext.SelMEOutputIndexes[0] };
+        var addr = new GridCell { OutputIndex = AppContext.SelMEOutputIndexes[0] };
 
         WindowContext.ExecuteCommand(new CompositeCommand(compCmd,
                                        new InsertStripCommand(addr, newStrip),
@@ -250,11 +250,11 @@ public partial class EthernetUC : ChildWidget
         var stripAddr = AppContext.SelMEOutputStripAddr;
 
         // Nothing is removed when no strip is selected.
-        if (stripAddr == StripAddress.None()) return;
+        if (stripAddr == GridCell.None()) return;
 
         // After removal the strip, segment and general selection are cleared, so nothing still
         // points at the removed address.
-        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(StripAddress.None()),
+        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(GridCell.None()),
                        new RemoveStripCommand(stripAddr),
                        new StripIndexArg(-1),
                        new SelectSegmentCommand(GridCell.Invalid()),
@@ -275,7 +275,7 @@ public partial class EthernetUC : ChildWidget
             indexes.Add(i);
         }
 
-        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(StripAddress.None()),
+        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(GridCell.None()),
                                        new AddressArgument(indexes),
                                        true, ""), false);
     }
@@ -290,7 +290,7 @@ public partial class EthernetUC : ChildWidget
         var strip = listBoxItem.DataContext as OutputStrip;
         var stripAddr = AppContext.SelectedMapping.Ethernet.GetAddrOfOutputStrip(strip);
 
-        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(StripAddress.None()),
+        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(GridCell.None()),
                        new RemoveStripCommand(stripAddr),
                        new StripIndexArg(-1),
                        new SelectSegmentCommand(GridCell.Invalid()),
@@ -410,7 +410,7 @@ public partial class EthernetUC : ChildWidget
         // redundant steps off the undo stack.
         if (IsSMEOutputIndexesSelected(selIndexes)) return;
 
-        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(StripAddress.None()),
+        WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(GridCell.None()),
                                        new StripIndexArg(-1),
                                        new SelectSegmentCommand(GridCell.Invalid()),
                                        new ClearSelectionCommand(),
@@ -447,9 +447,9 @@ public partial class EthernetUC : ChildWidget
         else
         {
             // An empty selection clears the strip selection, unless none was selected.
-            if (AppContext.SelMEOutputStripAddr == StripAddress.None()) return;
+            if (AppContext.SelMEOutputStripAddr == GridCell.None()) return;
 
-            WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(StripAddress.None()),
+            WindowContext.ExecuteCommand(new CompositeCommand(new DeviceRemoveCommand(GridCell.None()),
                                                new StripIndexArg(-1),
                                                new SelectSegmentCommand(GridCell.Invalid()),
                                                new ClearSelectionCommand(),
@@ -562,7 +562,7 @@ public partial class EthernetUC : ChildWidget
         var ledStrips = AppContext.WEStrips.LEDStrips;
         var destAddr = GetStripDestAddr(e);
 
-        if (destAddr != StripAddress.None())
+        if (destAddr != GridCell.None())
         {
             if (destAddr.OutputIndex == -1) return;
 
@@ -600,7 +600,7 @@ public partial class EthernetUC : ChildWidget
             WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
                                                    new SelectSegmentCommand(GridCell.Invalid()),
                                                    new ClearSelectionCommand(),
-                                                   new DeviceRemoveCommand(StripAddress.None()),
+                                                   new DeviceRemoveCommand(GridCell.None()),
                                                    insertStripCompCmd,
                                                    new DeviceRemoveCommand(destAddr),
                                                    new AddStripOperation(stripIndexes),
@@ -639,7 +639,7 @@ public partial class EthernetUC : ChildWidget
                 WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
                                                    new SelectSegmentCommand(GridCell.Invalid()),
                                                    new ClearSelectionCommand(),
-                                                   new DeviceRemoveCommand(StripAddress.None()),
+                                                   new DeviceRemoveCommand(GridCell.None()),
                                                    insertStripCompCmd,
                                                    new DeviceRemoveCommand(destIndex),
                                                    new AddStripOperation(stripIndexes),
@@ -652,14 +652,14 @@ public partial class EthernetUC : ChildWidget
     {
         var ethernet = AppContext.SelectedMapping.Ethernet;
 
-        var srcAddr = new StripAddress { OutputIndex = groupIndex, StripIndex = stripIndex };
+        var srcAddr = new GridCell { OutputIndex = groupIndex, StripIndex = stripIndex };
         var outputStrip = ethernet.GetOutputStrip(srcAddr);
         var destAddr = GetStripDestAddr(e);
 
         // Dropping a strip onto itself does nothing.
         if (srcAddr == destAddr) return;
 
-        if (destAddr != StripAddress.None())
+        if (destAddr != GridCell.None())
         {
             if (destAddr.OutputIndex != -1 && destAddr.StripIndex == -1)
             {
@@ -692,7 +692,7 @@ public partial class EthernetUC : ChildWidget
                 WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
                                                        new SelectSegmentCommand(GridCell.Invalid()),
                                                        new ClearSelectionCommand(),
-                                                       new DeviceRemoveCommand(StripAddress.None()),
+                                                       new DeviceRemoveCommand(GridCell.None()),
                                                        setMaxSizeCmd,
                                                        new RemoveStripCommand(srcAddr2),
                                                        new InsertStripCommand(destAddr, outputStrip),
@@ -703,7 +703,7 @@ public partial class EthernetUC : ChildWidget
                 WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
                                                            new SelectSegmentCommand(GridCell.Invalid()),
                                                            new ClearSelectionCommand(),
-                                                           new DeviceRemoveCommand(StripAddress.None()),
+                                                           new DeviceRemoveCommand(GridCell.None()),
                                                            new RemoveStripCommand(srcAddr2),
                                                            new InsertStripCommand(destAddr, outputStrip),
                                                            new DeviceRemoveCommand(destAddr),
@@ -740,7 +740,7 @@ public partial class EthernetUC : ChildWidget
                     WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
                                                            new SelectSegmentCommand(GridCell.Invalid()),
                                                            new ClearSelectionCommand(),
-                                                           new DeviceRemoveCommand(StripAddress.None()),
+                                                           new DeviceRemoveCommand(GridCell.None()),
                                                            setMaxSizeCmd,
                                                            new RemoveStripCommand(srcAddr2),
                                                            new InsertStripCommand(destAddr2, outputStrip),
@@ -751,7 +751,7 @@ public partial class EthernetUC : ChildWidget
                     WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
                                                            new SelectSegmentCommand(GridCell.Invalid()),
                                                            new ClearSelectionCommand(),
-                                                           new DeviceRemoveCommand(StripAddress.None()),
+                                                           new DeviceRemoveCommand(GridCell.None()),
                                                            new RemoveStripCommand(srcAddr2),
                                                            new InsertStripCommand(destAddr2, outputStrip),
                                                            new DeviceRemoveCommand(destAddr2),

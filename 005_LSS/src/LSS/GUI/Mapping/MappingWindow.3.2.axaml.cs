@@ -59,7 +59,7 @@ namespace LSS.GUI.Mapping {
             }
             using (LockManager.Instance.WriteLock ()) {
                 ApplicationController.GetInstance ().Context.NumberOfLEDs = 60;
-                ApplicationController.GetInstance ().ExecuteCommand (new DeviceRemoveCommand (StripAddress.Empty ()), ActionKind.None, true, false);
+                ApplicationController.GetInstance ().ExecuteCommand (new DeviceRemoveCommand (GridCell.Empty ()), ActionKind.None, true, false);
                 ApplicationController.GetInstance ().ExecuteCommand (new AddressArgument (-1), ActionKind.None, true, false);
                 ApplicationController.GetInstance ().ExecuteCommand (new SelectDmxItemAction (-1), ActionKind.None, true, false);
                 ApplicationController.GetInstance ().ExecuteCommand (new SelectMappingAction (-1), ActionKind.None, true, false);
