@@ -66,6 +66,34 @@ public struct SortKey : System.IComparable<SortKey>
         isHidden = false;
     }
 
+    // As a point address (PointAddress) the key is strip, segment and point, and the two flags
+    // mark the right and the left control point (SETool: new PointAddress(strip, seg, pt,
+    // isRightControl, !isRightControl)); the callers' names for them:
+    public int egb => groupIndex;
+    public int egc => animIndex;
+    public int egd => keyIndex;
+    public int StripIndex => groupIndex;
+    public int stripIndex => groupIndex;
+    public int StripID => groupIndex;
+    public int SchemaIndex => groupIndex;
+    public int SegIndex => animIndex;
+    public int SegInd => animIndex;
+    public int segIndex => animIndex;
+    public int ElementIndex => animIndex;
+    public int MappingGroupName => animIndex;
+    public int PtIndex => keyIndex;
+    public int PtInd => keyIndex;
+    public int ptIndex => keyIndex;
+    public int PointIndex => keyIndex;
+    public bool IsRight => isReversed;
+    public bool IsLeft => isHidden;
+    public static SortKey None() => CreateInvalid();
+    public static SortKey Empty() => CreateInvalid();
+    public static SortKey Invalid() => CreateInvalid();
+    public static SortKey Undefined() => CreateInvalid();
+    public static SortKey egj() => CreateInvalid();
+    public void egk() => Reset();
+
     public ulong ToUInt64()
     {
         // The group goes at bit 44, the animation at bit 24, and the key at bit 0. Example:
