@@ -1,3 +1,4 @@
+global using ShowHandle = SlotKey;
 using FenbeRa.Bezier;
 using FenbeRa.LEDNET3.FrameConstruct;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using ChangeGraphPointsCommand = GraphPointsEditAction;
 public sealed class IntPair
 {
     public int First;

@@ -202,4 +202,10 @@ public abstract class TimeGraphChannel : ReactiveObject
         // do nothing in the base class
         // Each derived class can count to use it or ignore it.
     }
+
+    // Names the TimeGraphEffect callers use (joined from src/TimeGraphEffect.cs).
+    public TimeGraphCurve GetGraph() => CreateSnapshot();
+    public TimeGraphChannel CreateCopy() => Clone();
+    public void SetStartPoint(int index, Point point) => SetPoint(index, point);
+    public virtual void CopyPointsFrom(TimeGraphChannel src) => SyncGraphPointsWith(src);
 }

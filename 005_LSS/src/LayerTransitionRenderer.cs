@@ -465,4 +465,14 @@ public sealed class LayerTransitionRenderer : IFrameSink
     {
         return value % length;
     }
+
+    // Names the timeline commands use for the seek position and the source (through
+    // SessionState.GetPlayback and guv).
+    public long GetPosition() => GetSeekPosition();
+    public long GetTimePosition() => GetSeekPosition();
+    public long mwh() => GetSeekPosition();
+    public void SetPosition(long position) => SetSeekPosition(position);
+    public void mwi(long position) => SetSeekPosition(position);
+    public void SetTimeline(Timeline source) => ChangeSource(source);
+    public void mwo(Timeline source) => ChangeSource(source);
 }

@@ -96,4 +96,8 @@ public sealed class SessionState : IRequestHandler
     public List<ThumbnailPair> GetMarkers() => GetPlaybackItems();
     public StripCollection GetOwner() => GetStrips();
     public SceneItem GetRenderItem() => GetAnimationStore();
+
+    // The player under the names the timeline commands use.
+    public LayerTransitionRenderer GetPlayback() => GetPlayer();
+    public LayerTransitionRenderer guv() => GetPlayer();
 }

@@ -1,3 +1,4 @@
+global using ChannelSlot = ShowLocator;
 /// <summary>
 /// A position of -1 means the locator points at no show.
 /// </summary>
@@ -42,6 +43,10 @@ public struct ShowLocator
     /// <summary>
     /// Two locators are equal only when both the timeline and the position match.
     /// </summary>
+    // Names the ChannelSlot callers use (joined from src/ChannelSlot.cs).
+    public int Index { get => position; set => position = value; }
+    public void Release() => Invalidate();
+
     public static bool operator ==(ShowLocator a, ShowLocator b)
     {
         if (a.timeline == b.timeline)

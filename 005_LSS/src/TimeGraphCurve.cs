@@ -1,3 +1,4 @@
+global using TimeGraph = TimeGraphCurve;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -1258,6 +1259,9 @@ public sealed class TimeGraphCurve : TimeGraphChannel
     {
         return this;
     }
+
+    // The name the graph point commands use (GraphPointsEditAction).
+    public void AssignFrom(TimeGraphCurve curve) => CopyPointsFrom(curve);
 
     /// <summary>
     /// For a channel named Rotation, the first key is returned. Otherwise the first key with the

@@ -1712,4 +1712,51 @@ public sealed class Timeline
 	}
 
 	#endregion
+
+	#region Other names
+
+	// Names the program's commands and views use for the members above.
+	public static Timeline izk(ShowSelection s) => GetTimelineOf(s);
+	public static Timeline FromSelection(ShowSelection s) => GetTimelineOf(s);
+	public static Timeline GetBySelection(ShowSelection s) => GetTimelineOf(s);
+	public static Timeline GetObject(ShowSelection s) => GetTimelineOf(s);
+	public static Timeline GetInstance(ShowSelection s) => GetTimelineOf(s);
+	public static Timeline GetInstanceByType(ShowSelection s) => GetTimelineOf(s);
+	public static Timeline GetWebEffectTimelineViewModelByState(ShowSelection s) => GetTimelineOf(s);
+	public static TimelineEvent izl(ShowSelection s, int event_index) => GetClipFromSelection(s, event_index);
+	public static TimelineEvent izl(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
+	public static TimelineEvent GetEvent(ShowSelection s, int event_index) => GetClipFromSelection(s, event_index);
+	public static TimelineEvent GetEvent(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
+	public static TimelineEvent GetEventByAddress(ShowSelection s, int event_index) => GetClipFromSelection(s, event_index);
+	public static TimelineEvent GetElement(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
+	public static TimelineEvent GetEventByIndex(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
+	public static TimeGraphChannel izm(ShowLocator locator) => GetEffectOfClip(locator);
+	public static TimeGraphChannel GetGraph(ShowLocator locator) => GetEffectOfClip(locator);
+	public static bool izn(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
+	public static bool TryGetShowSelection(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
+	public static bool GetSelection(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
+	public static bool SetValue(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
+	public static bool TryGetResource(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
+	public static bool izo(out int index, TimelineEvent ev) => TryGetClipIndex(out index, ev);
+	public static bool GetEffectIndex(out int index, TimelineEvent ev) => TryGetClipIndex(out index, ev);
+	public static bool GetEventIndex(out int index, TimelineEvent ev) => TryGetClipIndex(out index, ev);
+	public long ixc() => GetRangeStart();
+	public void ixd(long starttime) => SetRangeStart(starttime);
+	public long ixe() => GetRangeEnd();
+	public void ixf(long endtime) => SetRangeEnd(endtime);
+	public List<EventTrack> ixg() => GetTracks();
+	public List<EventTrack> GetLines() => GetTracks();
+	public List<EventTrack> Tracks => GetTracks();
+	public TimingState ixj() => GetState();
+	public TimingState GetTimeRangeOrig() => GetState();
+	public List<TimelineEvent> GetEvents() => GetClips();
+	public List<TimelineEvent> EnumerateEffects() => GetClips();
+	public void iyf(TimelineEvent event_obj, int line_new_index_diff) => MoveClip(event_obj, line_new_index_diff);
+	public void MoveElement(TimelineEvent event_obj, int line_new_index_diff) => MoveClip(event_obj, line_new_index_diff);
+	public bool iyf(int index, int new_index) => MoveTrack(index, new_index);
+	public bool AddNewLine(int index) => InsertTrack(index);
+	public bool RemoveLine(int index) => RemoveTrack(index);
+	public Show Show => GetShow();
+
+	#endregion
 }
