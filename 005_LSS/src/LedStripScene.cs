@@ -141,6 +141,11 @@ public sealed class LedStripScene : SceneItem, IXmlPersistable
             m_Animations.Add(animation);
     }
 
+    // The callers' names of FindAnimationByStripId and ReplaceAnimation (as in StripScene2.cs).
+    public StripAnimation GetAnimationForStrip(int stripId) => FindAnimationByStripId(stripId);
+
+    public void SetAnimationForStrip(int stripIndex, StripAnimation animation) => ReplaceAnimation(stripIndex, animation);
+
     public override bool ContainsSceneType(Type type)
     {
         return this.GetType() == type;

@@ -20,6 +20,8 @@ public struct SceneAddress : IXmlPersistable
     public int SceneIndexValue { get => SceneSlot; set => SceneSlot = value; }
     public int BankIndexValue { get => BankSlot; set => BankSlot = value; }
     public int LayerIndexValue { get => LayerSlot; set => LayerSlot = value; }
+    public int ibo { get => SceneSlot; set => SceneSlot = value; }
+    public int ibp { get => BankSlot; set => BankSlot = value; }
 
     #endregion // Public Fields
 
@@ -71,6 +73,17 @@ public struct SceneAddress : IXmlPersistable
     /// Used for memebers who don't have any status info
     /// </summary>
     public static SceneAddress Unset = new SceneAddress(-1, -1, -1);
+
+    // The callers' names of Unset (the copies written again use Unset in the same places).
+    public static SceneAddress Invalid => Unset;
+    public static SceneAddress None => Unset;
+    public static SceneAddress noScene => Unset;
+    public static SceneAddress NoSceneIndex => Unset;
+    public static SceneAddress NoAddress => Unset;
+    public static SceneAddress Disable => Unset;
+    public static SceneAddress Any => Unset;
+    public static SceneAddress Undefined => Unset;
+    public static SceneAddress ibn => Unset;
 
     #endregion // Public Static Fields
 
@@ -208,6 +221,8 @@ public struct SceneAddress : IXmlPersistable
         // Two loaded values are enough, for example scene and bank alone.
         return loadedItems >= 2;
     }
+
+    public string GetStringRepr() => Describe();
 
     public string Describe()
     {

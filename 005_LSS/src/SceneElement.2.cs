@@ -131,6 +131,17 @@ public sealed class SceneElement : ReactiveObject
         }
     }
 
+    // The callers' names of the members above (the same element under the other name set).
+    public TimedSceneElement IG { get => Generator; set => Generator = value; }
+
+    public TimedSceneElement ImageGenerator { get => Generator; set => Generator = value; }
+
+    public ColorAdjustment VCS { get => ColorSettings; set => ColorSettings = value; }
+
+    public SceneElement GetCopy() => CloneElement();
+
+    public void Clear() => Reset();
+
     internal void Reset()
     {
         imageColorSettings.ResetToDefaults();

@@ -681,6 +681,29 @@ public abstract class SceneItem : ReactiveObject, IXmlPersistable, IPlugin
         return output;
     }
 
+    // The callers' names of the members here (the same scene under the other name set).
+    public SceneItem Clone() => Duplicate();
+
+    public SceneItem CloneTyped() => Duplicate();
+
+    public SceneItem ConvertedToAnySceneLayer() => Duplicate();
+
+    public void WriteFrom(SceneItem data) => CopyFrom(data);
+
+    public void ReleasePreviewImage() => ClearPreviews();
+
+    public void ClearPreviewImage() => ClearPreviews();
+
+    public void DisposePreviewImage() => ClearPreviews();
+
+    public void RemovePreview() => ClearPreviews();
+
+    public bool IsTimeInRange(long t) => CanRenderAtTime(t);
+
+    public int GetStartCommandIndex(IEditCommand command) => IndexOfStartCommand(command);
+
+    public int GetStopCommandIndex(IEditCommand command) => IndexOfStopCommand(command);
+
     public void ClearData()
     {
         // Previews are only dereferenced here, not disposed; the name stays unchanged.

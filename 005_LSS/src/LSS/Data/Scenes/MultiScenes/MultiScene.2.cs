@@ -274,6 +274,9 @@ public class MultiScene : SceneItem, IXmlPersistable
 	{
 		return this.layers.IndexOf(layer);
 	}
+	// The callers' names of ClearData and CopyFrom (the layers module, LayersViewModel.cs).
+	public void Clear() => ClearData();
+	public void Copy(MultiScene src) => CopyFrom(src);
 	protected override void SaveProps(XmlSaveFile saveFile, XmlElement parent)
 	{
 		SceneLayer c = null;

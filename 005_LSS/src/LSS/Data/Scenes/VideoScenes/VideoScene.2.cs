@@ -93,6 +93,9 @@ namespace LSS.Data.Scenes.VideoScenes
 
         public RenderContext RenderContext => rvc;
         public ColorAdjustment ColorSettings { get => vcs; set => vcs = value; }
+        // The callers' names of ColorSettings (the same scene under the other name set).
+        public ColorAdjustment VCS { get => ColorSettings; set => ColorSettings = value; }
+        public ColorAdjustment SceneColorSettings { get => ColorSettings; set => ColorSettings = value; }
         internal AvaloniaList<SceneElement> Elements => elements;
         private bool isPaused = false;
 
