@@ -157,6 +157,19 @@ public sealed class AnimationLibrary2 : ReactiveObject
 
     }
 
+    // The callers' names of HasGroup, FindAnimationByKey, FindPosition and SaveToXml (as the
+    // repeated copy AnimationLibrary2.2.cs names them: ContainsGroup, LocateAnimation).
+    public Boolean ContainsGroup(String a_Name) => HasGroup(a_Name);
+
+    public StripSceneEntry Match(Avalonia.Input.Key key, Boolean ctrl, Boolean shift, Boolean alt)
+        => FindAnimationByKey(key, ctrl, shift, alt);
+
+    public GridCell2 LocateAnimation(StripSceneEntry na) => FindPosition(na);
+
+    public GridCell2 LocateAnimation(LSS.Data.Scenes.StripScene.StripAnimation animation) => FindPosition(animation);
+
+    public void Save(FenbeRa.Xml.XmlSaveFile file, XmlElement node) => SaveToXml(file, node);
+
     public StripSceneEntry GetAnimationAt(GridCell2 index)
     {
         // Row is the group index and column the entry index, as FindPosition builds them.

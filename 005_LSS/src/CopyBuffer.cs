@@ -81,6 +81,24 @@ public sealed class CopyBuffer
         }
     }
     
+    // The copy routine's names of the steps above (TimelineEditor.Copy and Paste): start, label,
+    // add each event with its track index, then normalize the track indices and the times.
+    public void StartCopying() => ResetState();
+
+    public void SetDescription(String description) => SetTitle(description);
+
+    public void AddItem(TimelineEvent timelineEvent, int line) => AddEvent(timelineEvent, line);
+
+    public void FinishCopying() => NormalizeOffsets();
+
+    public void CommitCopying() => NormalizeTimes();
+
+    public int GetCount() => GetEventCount();
+
+    public TimelineEvent GetEvent(int index) => GetEventAt(index);
+
+    public int GetLine(int index) => GetOffsetAt(index);
+
     public String GetTitle()
     {
         return Title;

@@ -56,7 +56,7 @@ namespace LSS.GUI {
         int selMTCShowIndex = -1;
         int selDemoIndex = -1;
 
-        EventTrack timelineCopyBuffer = new EventTrack();
+        CopyBuffer timelineCopyBuffer = new CopyBuffer();
 
         Scene origSelectedScene = null;
 
@@ -157,7 +157,7 @@ namespace LSS.GUI {
             }
         }
 
-        public EventTrack TimelineCopyBuffer { get => timelineCopyBuffer; }
+        public CopyBuffer TimelineCopyBuffer { get => timelineCopyBuffer; }
 
         public TimeGraphEffect CopiedTimeGraph { get => copiedTimeGraph; set => copiedTimeGraph = value; }
 
