@@ -328,6 +328,23 @@ public sealed partial class MainViewModel : ReactiveObject
 
     public Workspace2 Workspace => workspace;
 
+    // The workspace's modules, as Workspace2 names them.
+    public ControlRegistry WEControls => workspace.WEControls;
+    public LedStripCollection WEStrips => workspace.WEStrips;
+    public GridCollection WEGrids => workspace.WEGrids;
+    public SceneBankStore WEBanks => workspace.WEBanks;
+    public ExampleCatalog WEExamples => workspace.WEExamples;
+    public LSS.Data.WEShows WEShows => workspace.WEShows;
+    public ViewLayoutSettings WESettings => workspace.WESettings;
+    public LSS.Data.WESelectionGroups WESelectionGroups => workspace.WESelectionGroups;
+    public ArtNetController WEArtNet => workspace.WEArtNet;
+    public SdCardSource WESDCards => workspace.WESDCards;
+    public NetMappingManager WEMapping => workspace.WEMapping;
+    public ViewPreviewSettings WEViews => workspace.WEViews;
+    public StartupCommandList WEStartupCommands => workspace.WEStartupCommands;
+    public SingletonRegistry WESingletons => workspace.WESingletons;
+    public LayersViewModel WELayers => workspace.WELayers;
+
     public AnimationLibrary2 Library => library;
 
     public LightAnimationState LiveSettings => liveSettings;

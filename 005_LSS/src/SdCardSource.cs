@@ -1,3 +1,4 @@
+global using SDCardStore = SdCardSource;
 using System.Xml;
 using Avalonia.Collections;
 using FenbeRa.Xml;
@@ -99,6 +100,12 @@ public sealed class SdCardSource : ReactiveObject, IModule
 		sdCards.Add(card);
 		this.RaisePropertyChanged("SDCards");
 	}
+
+	// Names the callers use for AddCard and SaveCardsTo.
+	public void AddSDCard(ExportSettings card) => AddCard(card);
+	public void Add(ExportSettings card) => AddCard(card);
+	public void SetMapping(NetMappingManager mappingManager) => SaveCardsTo(mappingManager);
+	public void CloneStripsFromDcards(NetMappingManager mappingManager) => SaveCardsTo(mappingManager);
 
 	public void InsertCard(int index, ExportSettings item)
 	{

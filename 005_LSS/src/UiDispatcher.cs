@@ -72,4 +72,8 @@ public static class UiDispatcher
     public static void PostReadLocked(Action<object> callback, object state) => PostWithReadLockSecond(callback, state);
 
     public static void PostBackground(Action<object> callback, object state) => PostOnBackground(callback, state);
+
+    // The name the files of the ApplicationController set use where the others call
+    // PostWithWriteLock (ArtnetLearner.2, BankExporter.2, WorkspaceLoader.2 against their copies).
+    public static void Post2(Action<object> callback, object state) => PostWithWriteLock(callback, state);
 }

@@ -310,6 +310,24 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
         return (T)m_workspaceElements.First(x => x.GetType() == typeof(T));
     }
 
+    // The modules by name (the XML name of each is its Name; WE + Name is the name its callers use),
+    // each the one GetElement<T>() gives.
+    public ControlRegistry WEControls => GetElement<ControlRegistry>();
+    public LedStripCollection WEStrips => GetElement<LedStripCollection>();
+    public GridCollection WEGrids => GetElement<GridCollection>();
+    public SceneBankStore WEBanks => GetElement<SceneBankStore>();
+    public ExampleCatalog WEExamples => GetElement<ExampleCatalog>();
+    public LSS.Data.WEShows WEShows => GetElement<LSS.Data.WEShows>();
+    public ViewLayoutSettings WESettings => GetElement<ViewLayoutSettings>();
+    public LSS.Data.WESelectionGroups WESelectionGroups => GetElement<LSS.Data.WESelectionGroups>();
+    public ArtNetController WEArtNet => GetElement<ArtNetController>();
+    public SdCardSource WESDCards => GetElement<SdCardSource>();
+    public NetMappingManager WEMapping => GetElement<NetMappingManager>();
+    public ViewPreviewSettings WEViews => GetElement<ViewPreviewSettings>();
+    public StartupCommandList WEStartupCommands => GetElement<StartupCommandList>();
+    public SingletonRegistry WESingletons => GetElement<SingletonRegistry>();
+    public LayersViewModel WELayers => GetElement<LayersViewModel>();
+
     /// <summary>
     /// Get
     /// </summary>
