@@ -1,3 +1,4 @@
+global using ImportFilesTask = MjpegBatchAction;
 using System.Collections.Generic;
 using System.IO;
 using Avalonia.Controls;

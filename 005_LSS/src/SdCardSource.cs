@@ -1,4 +1,5 @@
 global using SDCardStore = SdCardSource;
+using System;
 using System.Xml;
 using Avalonia.Collections;
 using FenbeRa.Xml;

@@ -1,3 +1,4 @@
+global using FileImportTask = ShowImporter;
 using System;
 using System.Collections.Generic;
 using System.IO;

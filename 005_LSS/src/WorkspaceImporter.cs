@@ -16,7 +16,7 @@ using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 
-    public sealed class WorkspaceImporter : RunnableTask
+    public sealed class ImportWorkspaceTask : RunnableTask
        {
           private string filePath;
           private double loadingProgressShare;

@@ -1,3 +1,4 @@
+global using ImportBankTask = BankImporter;
 using LSS.Commands.Controls;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.Scenes;

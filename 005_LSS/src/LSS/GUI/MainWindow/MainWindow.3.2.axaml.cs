@@ -344,7 +344,7 @@ public partial class MainWindow : LSSWindow
             {
                 // Every other extension, including the older ls2 and ls3 workspaces, goes to the
                 // plain workspace importer.
-                ApplicationController.GetInstance().TaskMachine.RunTask(new WorkspaceImporter(filePath));
+                ApplicationController.GetInstance().TaskMachine.RunTask(new ImportWorkspaceTask(filePath));
             }
         }
         

@@ -138,7 +138,7 @@ public partial class MainWindow : LSSWindow
                     }
                     else if (extension == ".ls2")
                     {
-                        ApplicationController.GetInstance().TaskMachine.scheduleTask(new WorkspaceImporter(AppContext.Paths.WorkspacePath));
+                        ApplicationController.GetInstance().TaskMachine.scheduleTask(new ImportWorkspaceTask(AppContext.Paths.WorkspacePath));
                     }
                     else if(extension == ".lss4bundle")
                     {
@@ -161,7 +161,7 @@ public partial class MainWindow : LSSWindow
                 }
                 else if (extension == ".ls2")
                 {
-                    ApplicationController.GetInstance().TaskMachine.scheduleTask(new WorkspaceImporter(AppContext.Paths.WorkspacePath));
+                    ApplicationController.GetInstance().TaskMachine.scheduleTask(new ImportWorkspaceTask(AppContext.Paths.WorkspacePath));
                 }
                 else if (extension == ".lss4bundle")
                 {
