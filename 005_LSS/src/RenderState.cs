@@ -1,3 +1,4 @@
+global using XmlPersistableObject = RenderState;
 using ReactiveUI;
 
 /// <summary>
@@ -27,5 +28,14 @@ public class RenderState: ReactiveObject
 		return false;
 	}
 
+	// The same pair under the names the files of the other name set override and call (joined from
+	// the XmlPersistableObject of src/a.cs; its OnDeserialize is the LoadXmlState they use).
+	public virtual void SaveXmlState(FenbeRa.Xml.XmlSaveFile xmlSaveFile, System.Xml.XmlElement xmlElement)
+	{
+	}
 
+	public virtual bool LoadXmlState(FenbeRa.Xml.XmlLoadFile xmlLoadFile, System.Xml.XmlNode xmlNode)
+	{
+		return false;
+	}
 }

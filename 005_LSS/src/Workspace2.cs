@@ -1,3 +1,4 @@
+global using Workspace = Workspace2;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -255,22 +255,6 @@ internal sealed class EthernetVisualBuilder
     }
 }
 
-public class XmlPersistableObject : ReactiveObject
-{
-    /// <summary>
-    /// The base type writes nothing, and its OnDeserialize reads nothing and returns false.
-    /// Subclasses override both to persist state.
-    /// </summary>
-    public virtual void SaveXmlState(XmlSaveFile xmlSaveFile, XmlElement xmlElement)
-    {
-    }
-
-    public virtual bool OnDeserialize(XmlLoadFile xmlLoadFile, XmlNode xmlNode)
-    {
-        return false;
-    }
-}
-
 public sealed class InsertOutputStripCommand : CommandBase2
 {
     private OutputStrip strip;
