@@ -19,6 +19,9 @@ namespace LSS.GUI.AnimationLibrary
 {
 	public partial class ALGroupUC : ChildWidget, IStyleable, INamed
 	{
+		// The control has no .axaml: its constructor's InitializeComponent is the tree built below.
+		private void InitializeComponent() => InitializeComponent3(null, this);
+
 		/// <summary>
 		/// Builds the whole visual tree in code and wires it to this control. Every element whose
 		/// visibility follows the selection state binds by element name "selfUC", so the name scope

@@ -25,6 +25,9 @@ namespace LSS.GUI.Others
 {
     public partial class LSSSPISettingsWindow : LSSWindow
     {
+        // The window has no .axaml: its constructor's InitializeComponent is the tree built below.
+        private void InitializeComponent() => InitializeComponent4(null, this);
+
         /// <summary>
         /// Builds the whole settings window in code: resources, styles, header, form rows, tabs and
         /// buttons. Every named element is registered in one local name scope, which is attached to

@@ -17,6 +17,9 @@ namespace LSS.GUI.SDCards
 {
     public partial class SDCardWindow : LSSWindow
     {
+        // The window has no .axaml: its constructor's InitializeComponent is the tree built below.
+        private void InitializeComponent(bool loadXaml = true, bool attachDevTools = true) => PopulateWindow(null, this);
+
         #region Window Layout
 
         /// <summary>

@@ -92,6 +92,9 @@ public partial class StripAnimationUC : ChildWidget
 
     private const string SelfName = "selfUC";
 
+    // The control has no .axaml: its constructor's InitializeComponent is the tree built below.
+    private void InitializeComponent(bool loadXaml = true) => BuildLayout(null, this);
+
     /// <summary>
     /// Builds the whole visual tree in code and registers named controls in one name scope, so
     /// element-name bindings to the control itself can resolve. The scope is attached and completed
