@@ -22,6 +22,9 @@ namespace LSS.DevExamples.GUI.Examples {
         /// </summary>
         private static global::System.Action<global::System.Object>? pendingCallback;
 
+        // The constructor's InitializeComponent is the view built in code (InitializeComponent2).
+        private void InitializeComponent(bool loadXaml = true) => LoadXamlView(this);
+
         private static void LoadXamlView(ExampleUC view)
         {
             // A registered callback takes over completely; InitializeComponent2 is then skipped
