@@ -1,3 +1,4 @@
+global using StatusIndicator = CommandQueue;
 global using InsertExampleGroupCommand = InsertExampleGroupAction;
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,11 @@ public sealed class CommandQueue : ReactiveObject
 
 		return instance;
     }
+
+    // The names the MainWindow.4/MainWindow.axaml.cs callers use for GetInstance, StartProcessing and LoadCommands.
+    public static CommandQueue ida() => GetInstance();
+    public void idb() => StartProcessing();
+    public void Start(string fileName) => LoadCommands(fileName);
 
     public bool IsEnabled
     {
