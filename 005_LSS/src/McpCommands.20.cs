@@ -353,4 +353,73 @@ public static partial class McpCommands
             Console.WriteLine("!!! MCP: set_execution_mode error: " + ex.Message + " !!!");
         }
     }
+
+    // The payloads the dispatcher posts for these actions (DispatchCommand01, DispatchCommand052,
+    // DispatchCommand68, DispatchCommand382, PostChangeLssRemoteEnabled, PostAddDemo,
+    // PostChangeDmxInUsedEthernet, PostEmptyArgsHolder, the answer_dialog and get_preview_frames
+    // dispatchers) run the handler functions above, which are written under the action names.
+    private sealed class CommandPayload012
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => set_execution_mode_function(Arguments);
+    }
+
+    private sealed class CommandPayload052
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => select_sd_card_file_function(Arguments);
+    }
+
+    private sealed class CommandPayload68
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => set_max_brightness_function(Arguments);
+    }
+
+    private sealed class ChangeMeOutputStripTypeHandler
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => change_me_output_strip_type_function(Arguments);
+    }
+
+    private sealed class ChangeLssRemoteEnabledHandler
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => change_lssremote_enabled_function(Arguments);
+    }
+
+    private sealed class AddDemoHandler
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => add_demo_function(Arguments);
+    }
+
+    private sealed class ChangeDmxInUsedEthernetHandler
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => change_dmxin_used_ethernet_function(Arguments);
+    }
+
+    private sealed class AnswerDialogHandler
+    {
+        public Dictionary<string, object> Arguments;
+        internal void Execute() => answer_dialog_function(Arguments);
+    }
+
+    private sealed partial class EmptyArgsHolder
+    {
+        internal void Execute() => remove_artnet_special_command_function(Arguments);
+    }
+
+    private sealed class ArgumentsCopier3
+    {
+        public Dictionary<string, object> Arguments;
+        internal Dictionary<string, object> CopyArguments() => render_scene_preview_frames_function(Arguments)!;
+    }
+
+    // The pointer payloads call the pointer handler of McpCommands.2.cs, and the window-position
+    // query its GetWindowPosition, by these names.
+    static void HandlePointerEvent(string type, Dictionary<string, object> parameters) => HandlePointerAction(type, parameters);
+    static void invoke_pointer_event(string type, Dictionary<string, object> parameters) => HandlePointerAction(type, parameters);
+    static Dictionary<string, object> QueryPositions(Dictionary<string, object> parameters) => GetWindowPosition(parameters);
 }

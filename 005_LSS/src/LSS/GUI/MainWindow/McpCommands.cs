@@ -2,21 +2,14 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using System;
 using System.Collections.Generic;
-using LSS.Properties;
 using FenbeRa;
 using static System.Net.Mime.MediaTypeNames;
 using System.Text.Json;
 using Avalonia;
 using LSS.GUI.MainWindow;
-using LSS.GUI.PreviewWindow;
-using LSS.GUI.ManageWindow;
-using LSS.GUI.LayoutUC;
 using Avalonia.Threading;
 using Avalonia.Platform.Storage;
 using ReactiveUI;
-using LSS.AvaloniaCode.Tree;
-using LSS.AvaloniaCode.AvBasics;
-using LSS.GUI.LayoutUC.Banks;
 using System.Windows;
 using System.Windows.Input;
 using Avalonia.Media.Imaging;
@@ -25,25 +18,17 @@ using DynamicData;
 using Avalonia.Controls.Platform;
 using Avalonia.VisualTree;
 using System.Collections.Concurrent;
-using LSS.GUI.MacroWindow;
 using CommunityToolkit.Mvvm.Input;
 using NP.Ava.UniDock;
-using LSS.GUI.LayoutUC.Video;
 using Avalonia.Media.TextFormatting.Unicode;
 using Avalonia.ReactiveUI;
 using System.Reactive;
 using System.Reactive.Disposables;
 using Avalonia.Media;
-using LSS.GUI.ModalDialogs;
-using LSS.GUI.LayoutUC.Time;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using LSS.GUI.LayoutUC.Time.Graphs;
-using LSS.AvaloniaCode.Time;
 using Avalonia.Rendering;
 
-namespace LSS.GUI.MainWindow
-{
 public static partial class McpCommands
     {
             /// <summary>
@@ -208,9 +193,9 @@ public static partial class McpCommands
                 // pause_show is a separate name from play_pause_show and stop_show in the menu
                 // loop, so these do not collide.
                 MessageBus.GetInstance().RegisterUi("pause_show", CommandDispatcher.Instance.RequestPauseShow);
-                MessageBus.GetInstance().RegisterUi("toggle_show_repeat", CommandDispatcher.Instance.HandleToggleShowRepeat);
+                MessageBus.GetInstance().RegisterUi("toggle_show_repeat", CommandDispatcher.Instance.RequestToggleShowRepeat);
                 
-                MessageBus.GetInstance().RegisterUi("add_strip_points", CommandDispatcher.Instance.HandleAddStripPoints);
+                MessageBus.GetInstance().RegisterUi("add_strip_points", CommandDispatcher.Instance.RequestAddStripPoints);
                 MessageBus.GetInstance().RegisterUi("add_strip_segment", CommandDispatcher.Instance.DispatchCommand27);
                 MessageBus.GetInstance().RegisterUi("add_vert_lines", CommandDispatcher.Instance.DispatchCommand28);
                 MessageBus.GetInstance().RegisterUi("remove_strip_points", CommandDispatcher.Instance.DispatchCommand29);
@@ -373,96 +358,96 @@ public static partial class McpCommands
                 MessageBus.GetInstance().RegisterUi("remove_lib_anim", CommandDispatcher.Instance.DispatchPayloadPm);
                 MessageBus.GetInstance().RegisterUi("move_lib_anim", CommandDispatcher.Instance.DispatchPayloadQw);
                 MessageBus.GetInstance().RegisterUi("select_effects", CommandDispatcher.Instance.DispatchPayloadVm);
-                MessageBus.GetInstance().RegisterUi("set_video_element_rect", CommandDispatcher.Instance.HandleSetVideoElementRect);
-                MessageBus.GetInstance().RegisterUi("select_graph_point", CommandDispatcher.Instance.HandleSelectGraphPoint);
+                MessageBus.GetInstance().RegisterUi("set_video_element_rect", CommandDispatcher.Instance.PostSetVideoElementRect);
+                MessageBus.GetInstance().RegisterUi("select_graph_point", CommandDispatcher.Instance.PostSelectGraphPoint);
                 
-                MessageBus.GetInstance().RegisterUi("select_midi_device", CommandDispatcher.Instance.HandleSelectMidiDevice);
-                MessageBus.GetInstance().RegisterUi("select_midi_note", CommandDispatcher.Instance.HandleSelectMidiNote);
-                MessageBus.GetInstance().RegisterUi("select_mtc", CommandDispatcher.Instance.HandleSelectMtc);
+                MessageBus.GetInstance().RegisterUi("select_midi_device", CommandDispatcher.Instance.PostSelectMidiDevice);
+                MessageBus.GetInstance().RegisterUi("select_midi_note", CommandDispatcher.Instance.PostSelectMidiNote);
+                MessageBus.GetInstance().RegisterUi("select_mtc", CommandDispatcher.Instance.PostSelectMtc);
 
-                MessageBus.GetInstance().RegisterUi("select_demo", CommandDispatcher.Instance.HandleSelectDemo);
-                MessageBus.GetInstance().RegisterUi("activate_demo", CommandDispatcher.Instance.HandleActivateDemo);
-                MessageBus.GetInstance().RegisterUi("rename_demo", CommandDispatcher.Instance.HandleRenameDemo);
-                MessageBus.GetInstance().RegisterUi("select_keyboard_command", CommandDispatcher.Instance.HandleSelectKeyboardCommand);
-                MessageBus.GetInstance().RegisterUi("select_artnet_special_command", CommandDispatcher.Instance.HandleSelectArtnetSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("select_reactivo_command", CommandDispatcher.Instance.HandleSelectReactivoCommand);
-                MessageBus.GetInstance().RegisterUi("select_dmxin_special_command", CommandDispatcher.Instance.HandleSelectDmxInSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("change_demo_selection_mode", CommandDispatcher.Instance.HandleChangeDemoSelectionMode);
-                MessageBus.GetInstance().RegisterUi("change_demo_min_duration", CommandDispatcher.Instance.HandleChangeDemoMinDuration);
-                MessageBus.GetInstance().RegisterUi("change_demo_repeat_mode", CommandDispatcher.Instance.HandleChangeDemoRepeatMode);
-                MessageBus.GetInstance().RegisterUi("use_demo_bank", CommandDispatcher.Instance.HandleUseDemoBank);
+                MessageBus.GetInstance().RegisterUi("select_demo", CommandDispatcher.Instance.PostSelectDemo);
+                MessageBus.GetInstance().RegisterUi("activate_demo", CommandDispatcher.Instance.PostActivateDemo);
+                MessageBus.GetInstance().RegisterUi("rename_demo", CommandDispatcher.Instance.PostRenameDemo);
+                MessageBus.GetInstance().RegisterUi("select_keyboard_command", CommandDispatcher.Instance.PostSelectKeyboard);
+                MessageBus.GetInstance().RegisterUi("select_artnet_special_command", CommandDispatcher.Instance.PostSelectArtnetSpecial);
+                MessageBus.GetInstance().RegisterUi("select_reactivo_command", CommandDispatcher.Instance.PostSelectReactivo);
+                MessageBus.GetInstance().RegisterUi("select_dmxin_special_command", CommandDispatcher.Instance.PostSelectDmxInSpecial);
+                MessageBus.GetInstance().RegisterUi("change_demo_selection_mode", CommandDispatcher.Instance.PostChangeDemoSelectionMode);
+                MessageBus.GetInstance().RegisterUi("change_demo_min_duration", CommandDispatcher.Instance.PostChangeDemoMinDuration);
+                MessageBus.GetInstance().RegisterUi("change_demo_repeat_mode", CommandDispatcher.Instance.PostChangeDemoRepeatMode);
+                MessageBus.GetInstance().RegisterUi("use_demo_bank", CommandDispatcher.Instance.PostUseDemoBank);
                 
-                MessageBus.GetInstance().RegisterUi("change_dmxin_used_ethernet", CommandDispatcher.Instance.HandleChangeDmxInUsedEthernet);
-                MessageBus.GetInstance().RegisterUi("change_mtc_auto_stop", CommandDispatcher.Instance.HandleChangeMtcAutoStop);
-                MessageBus.GetInstance().RegisterUi("change_mtc_time_offset", CommandDispatcher.Instance.HandleChangeMtcTimeOffset);
-                MessageBus.GetInstance().RegisterUi("use_demo_show", CommandDispatcher.Instance.HandleUseDemoShow);
-                MessageBus.GetInstance().RegisterUi("remove_bank_from_demos", CommandDispatcher.Instance.HandleRemoveBankFromDemos);
+                MessageBus.GetInstance().RegisterUi("change_dmxin_used_ethernet", CommandDispatcher.Instance.PostChangeDmxInUsedEthernet);
+                MessageBus.GetInstance().RegisterUi("change_mtc_auto_stop", CommandDispatcher.Instance.PostChangeMtcAutoStop);
+                MessageBus.GetInstance().RegisterUi("change_mtc_time_offset", CommandDispatcher.Instance.PostChangeMtcTimeOffset);
+                MessageBus.GetInstance().RegisterUi("use_demo_show", CommandDispatcher.Instance.PostUseDemoShow);
+                MessageBus.GetInstance().RegisterUi("remove_bank_from_demos", CommandDispatcher.Instance.PostRemoveBankFromDemos);
                 
-                MessageBus.GetInstance().RegisterUi("remove_show_from_demos", CommandDispatcher.Instance.HandleRemoveShowFromDemos);
-                MessageBus.GetInstance().RegisterUi("change_mcp_bind", CommandDispatcher.Instance.HandleChangeMcpBind);
+                MessageBus.GetInstance().RegisterUi("remove_show_from_demos", CommandDispatcher.Instance.PostRemoveShowFromDemos);
+                MessageBus.GetInstance().RegisterUi("change_mcp_bind", CommandDispatcher.Instance.PostChangeMcpBind);
                 // Whether the interface may exit the application is itself set through a bus
                 // action. quit_app is registered further down through Register.
-                MessageBus.GetInstance().RegisterUi("change_mcp_allow_application_exit", CommandDispatcher.Instance.HandleChangeMcpAllowApplicationExit);
+                MessageBus.GetInstance().RegisterUi("change_mcp_allow_application_exit", CommandDispatcher.Instance.PostChangeMcpAllowApplicationExit);
 
-                MessageBus.GetInstance().RegisterUi("add_midi_note", CommandDispatcher.Instance.HandleAddMidiNote);
-                MessageBus.GetInstance().RegisterUi("change_midi_note", CommandDispatcher.Instance.HandleChangeMidiNote);
-                MessageBus.GetInstance().RegisterUi("remove_midi_note", CommandDispatcher.Instance.HandleRemoveMidiNote);
-                MessageBus.GetInstance().RegisterUi("change_midi_control", CommandDispatcher.Instance.HandleChangeMidiControl);
-                MessageBus.GetInstance().RegisterUi("add_midi_special_command", CommandDispatcher.Instance.HandleAddMidiSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("change_midi_special_command", CommandDispatcher.Instance.HandleChangeMidiSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("remove_midi_special_command", CommandDispatcher.Instance.HandleRemoveMidiSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("select_midi_special_command", CommandDispatcher.Instance.HandleSelectMidiSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("change_artnet_address", CommandDispatcher.Instance.HandleChangeArtnetAddress);
-                MessageBus.GetInstance().RegisterUi("change_artnet_control", CommandDispatcher.Instance.HandleChangeArtnetControl);
-                MessageBus.GetInstance().RegisterUi("learn_artnet_control", CommandDispatcher.Instance.HandleLearnArtnetControl);
-                MessageBus.GetInstance().RegisterUi("add_artnet_special_command", CommandDispatcher.Instance.HandleAddArtnetSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("change_artnet_special_command", CommandDispatcher.Instance.HandleChangeArtnetSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("remove_artnet_special_command", CommandDispatcher.Instance.HandleRemoveArtnetSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("learn_artnet_special_command", CommandDispatcher.Instance.HandleLearnArtnetSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("change_dmxin_control", CommandDispatcher.Instance.HandleChangeDmxInControl);
-                MessageBus.GetInstance().RegisterUi("learn_dmxin_control", CommandDispatcher.Instance.HandleLearnDmxInControl);
-                MessageBus.GetInstance().RegisterUi("add_dmxin_special_command", CommandDispatcher.Instance.HandleAddDmxInSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("change_dmxin_special_command", CommandDispatcher.Instance.HandleChangeDmxInSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("remove_dmxin_special_command", CommandDispatcher.Instance.HandleRemoveDmxInSpecialCommand);
-                MessageBus.GetInstance().RegisterUi("learn_dmxin_special_command", CommandDispatcher.Instance.HandleLearnDmxInSpecialCommand);
+                MessageBus.GetInstance().RegisterUi("add_midi_note", CommandDispatcher.Instance.PostAddMidiNote);
+                MessageBus.GetInstance().RegisterUi("change_midi_note", CommandDispatcher.Instance.PostChangeMidiNote);
+                MessageBus.GetInstance().RegisterUi("remove_midi_note", CommandDispatcher.Instance.PostRemoveMidiNote);
+                MessageBus.GetInstance().RegisterUi("change_midi_control", CommandDispatcher.Instance.PostChangeMidiControl);
+                MessageBus.GetInstance().RegisterUi("add_midi_special_command", CommandDispatcher.Instance.PostAddMidiSpecial);
+                MessageBus.GetInstance().RegisterUi("change_midi_special_command", CommandDispatcher.Instance.PostChangeMidiSpecial);
+                MessageBus.GetInstance().RegisterUi("remove_midi_special_command", CommandDispatcher.Instance.PostRemoveMidiSpecial);
+                MessageBus.GetInstance().RegisterUi("select_midi_special_command", CommandDispatcher.Instance.PostSelectMidiSpecial);
+                MessageBus.GetInstance().RegisterUi("change_artnet_address", CommandDispatcher.Instance.PostChangeArtnetAddress);
+                MessageBus.GetInstance().RegisterUi("change_artnet_control", CommandDispatcher.Instance.PostArtnetControl);
+                MessageBus.GetInstance().RegisterUi("learn_artnet_control", CommandDispatcher.Instance.PostEmptyArgumentsHolder);
+                MessageBus.GetInstance().RegisterUi("add_artnet_special_command", CommandDispatcher.Instance.PostAddArtnetSpecial);
+                MessageBus.GetInstance().RegisterUi("change_artnet_special_command", CommandDispatcher.Instance.PostChangeArtnetSpecial);
+                MessageBus.GetInstance().RegisterUi("remove_artnet_special_command", CommandDispatcher.Instance.PostEmptyArgsHolder);
+                MessageBus.GetInstance().RegisterUi("learn_artnet_special_command", CommandDispatcher.Instance.PostLearnArtnetSpecial);
+                MessageBus.GetInstance().RegisterUi("change_dmxin_control", CommandDispatcher.Instance.PostChangeDmxInControl);
+                MessageBus.GetInstance().RegisterUi("learn_dmxin_control", CommandDispatcher.Instance.PostLearnDmxInControl);
+                MessageBus.GetInstance().RegisterUi("add_dmxin_special_command", CommandDispatcher.Instance.PostAddDmxInSpecial);
+                MessageBus.GetInstance().RegisterUi("change_dmxin_special_command", CommandDispatcher.Instance.PostChangeDmxInSpecial);
+                MessageBus.GetInstance().RegisterUi("remove_dmxin_special_command", CommandDispatcher.Instance.PostRemoveDmxInSpecial);
+                MessageBus.GetInstance().RegisterUi("learn_dmxin_special_command", CommandDispatcher.Instance.PostLearnDmxInSpecial);
                 MessageBus.GetInstance().RegisterUi("add_keyboard_command", CommandDispatcher.Instance.AddKeyboardCommandFromArgs);
                 MessageBus.GetInstance().RegisterUi("change_keyboard_command", CommandDispatcher.Instance.ChangeKeyboardCommandFromArgs);
-                MessageBus.GetInstance().RegisterUi("remove_keyboard_command", CommandDispatcher.Instance.HandleRemoveKeyboardCommand);
-                MessageBus.GetInstance().RegisterUi("learn_keyboard_command", CommandDispatcher.Instance.HandleLearnKeyboardCommand);
-                MessageBus.GetInstance().RegisterUi("add_reactivo_command", CommandDispatcher.Instance.HandleAddReactivoCommand);
-                MessageBus.GetInstance().RegisterUi("change_reactivo_command", CommandDispatcher.Instance.HandleChangeReactivoCommand);
-                MessageBus.GetInstance().RegisterUi("remove_reactivo_command", CommandDispatcher.Instance.HandleRemoveReactivoCommand);
-                MessageBus.GetInstance().RegisterUi("change_demo_banks", CommandDispatcher.Instance.HandleChangeDemoBanks);
-                MessageBus.GetInstance().RegisterUi("change_demo_shows", CommandDispatcher.Instance.HandleChangeDemoShows);
-                MessageBus.GetInstance().RegisterUi("change_demo_duration_mode", CommandDispatcher.Instance.HandleChangeDemoDurationMode);
-                MessageBus.GetInstance().RegisterUi("change_demo_count_of_ignored", CommandDispatcher.Instance.HandleChangeDemoCountOfIgnored);
-                MessageBus.GetInstance().RegisterUi("activate_midi_device", CommandDispatcher.Instance.HandleActivateMidiDevice);
-                MessageBus.GetInstance().RegisterUi("remove_midi_device", CommandDispatcher.Instance.HandleRemoveMidiDevice);
-                MessageBus.GetInstance().RegisterUi("change_midi_device", CommandDispatcher.Instance.HandleChangeMidiDevice);
-                MessageBus.GetInstance().RegisterUi("change_demo_max_duration", CommandDispatcher.Instance.HandleChangeDemoMaxDuration);
-                MessageBus.GetInstance().RegisterUi("change_mtc_device", CommandDispatcher.Instance.HandleChangeMtcDevice);
-                MessageBus.GetInstance().RegisterUi("mtc_play_show", CommandDispatcher.Instance.HandleMtcPlayShow);
-                MessageBus.GetInstance().RegisterUi("change_lssremote_enabled", CommandDispatcher.Instance.HandleChangeLssRemoteEnabled);
-                MessageBus.GetInstance().RegisterUi("change_reactivo_device", CommandDispatcher.Instance.HandleChangeReactivoDevice);
-                MessageBus.GetInstance().RegisterUi("change_reactivo_active", CommandDispatcher.Instance.HandleChangeReactivoActive);
-                MessageBus.GetInstance().RegisterUi("add_demo", CommandDispatcher.Instance.HandleAddDemo);
-                MessageBus.GetInstance().RegisterUi("remove_demo", CommandDispatcher.Instance.HandleRemoveDemo);
-                MessageBus.GetInstance().RegisterUi("change_dmxin_dmx_address", CommandDispatcher.Instance.HandleChangeDmxInDmxAddress);
-                MessageBus.GetInstance().RegisterUi("mtc_stop_show", CommandDispatcher.Instance.HandleMtcStopShow);
-                MessageBus.GetInstance().RegisterUi("add_selection_group", CommandDispatcher.Instance.HandleAddSelectionGroup);
-                MessageBus.GetInstance().RegisterUi("insert_dmx_item", CommandDispatcher.Instance.HandleInsertDmxItem);
-                MessageBus.GetInstance().RegisterUi("remove_artnet_device", CommandDispatcher.Instance.HandleRemoveArtnetDevice);
-                MessageBus.GetInstance().RegisterUi("insert_artnet_strip", CommandDispatcher.Instance.HandleInsertArtnetStrip);
+                MessageBus.GetInstance().RegisterUi("remove_keyboard_command", CommandDispatcher.Instance.PostRemoveKeyboard);
+                MessageBus.GetInstance().RegisterUi("learn_keyboard_command", CommandDispatcher.Instance.PostLearnKeyboard);
+                MessageBus.GetInstance().RegisterUi("add_reactivo_command", CommandDispatcher.Instance.PostAddReactivo);
+                MessageBus.GetInstance().RegisterUi("change_reactivo_command", CommandDispatcher.Instance.PostChangeReactivo);
+                MessageBus.GetInstance().RegisterUi("remove_reactivo_command", CommandDispatcher.Instance.PostRemoveReactivo);
+                MessageBus.GetInstance().RegisterUi("change_demo_banks", CommandDispatcher.Instance.PostChangeDemoBanks);
+                MessageBus.GetInstance().RegisterUi("change_demo_shows", CommandDispatcher.Instance.PostChangeDemoShows);
+                MessageBus.GetInstance().RegisterUi("change_demo_duration_mode", CommandDispatcher.Instance.PostChangeDemoDurationMode);
+                MessageBus.GetInstance().RegisterUi("change_demo_count_of_ignored", CommandDispatcher.Instance.PostChangeDemoCountOfIgnored);
+                MessageBus.GetInstance().RegisterUi("activate_midi_device", CommandDispatcher.Instance.PostActivateMidiDevice);
+                MessageBus.GetInstance().RegisterUi("remove_midi_device", CommandDispatcher.Instance.PostRemoveMidiDevice);
+                MessageBus.GetInstance().RegisterUi("change_midi_device", CommandDispatcher.Instance.PostChangeMidiDevice);
+                MessageBus.GetInstance().RegisterUi("change_demo_max_duration", CommandDispatcher.Instance.PostChangeDemoMaxDuration);
+                MessageBus.GetInstance().RegisterUi("change_mtc_device", CommandDispatcher.Instance.PostChangeMtcDevice);
+                MessageBus.GetInstance().RegisterUi("mtc_play_show", CommandDispatcher.Instance.PostMtcPlayShow);
+                MessageBus.GetInstance().RegisterUi("change_lssremote_enabled", CommandDispatcher.Instance.PostChangeLssRemoteEnabled);
+                MessageBus.GetInstance().RegisterUi("change_reactivo_device", CommandDispatcher.Instance.PostChangeReactivoDevice);
+                MessageBus.GetInstance().RegisterUi("change_reactivo_active", CommandDispatcher.Instance.PostChangeReactivoActive);
+                MessageBus.GetInstance().RegisterUi("add_demo", CommandDispatcher.Instance.PostAddDemo);
+                MessageBus.GetInstance().RegisterUi("remove_demo", CommandDispatcher.Instance.PostRemoveDemo);
+                MessageBus.GetInstance().RegisterUi("change_dmxin_dmx_address", CommandDispatcher.Instance.PostChangeDmxInAddress);
+                MessageBus.GetInstance().RegisterUi("mtc_stop_show", CommandDispatcher.Instance.PostMtcStopShow);
+                MessageBus.GetInstance().RegisterUi("add_selection_group", CommandDispatcher.Instance.PostAddSelectionGroup);
+                MessageBus.GetInstance().RegisterUi("insert_dmx_item", CommandDispatcher.Instance.PostInsertDmxItem);
+                MessageBus.GetInstance().RegisterUi("remove_artnet_device", CommandDispatcher.Instance.PostRemoveArtnetDevice);
+                MessageBus.GetInstance().RegisterUi("insert_artnet_strip", CommandDispatcher.Instance.PostInsertArtnetStrip);
                 MessageBus.GetInstance().RegisterUi("add_startup_command", CommandDispatcher.Instance.AddStartupCommandFromArgs);
-                MessageBus.GetInstance().RegisterUi("change_startup_command", CommandDispatcher.Instance.HandleChangeStartupCommand);
-                MessageBus.GetInstance().RegisterUi("add_scene_command", CommandDispatcher.Instance.HandleAddSceneCommand);
-                MessageBus.GetInstance().RegisterUi("remove_scene_command", CommandDispatcher.Instance.HandleRemoveSceneCommand);
+                MessageBus.GetInstance().RegisterUi("change_startup_command", CommandDispatcher.Instance.PostChangeStartupCommand);
+                MessageBus.GetInstance().RegisterUi("add_scene_command", CommandDispatcher.Instance.PostAddSceneCommand);
+                MessageBus.GetInstance().RegisterUi("remove_scene_command", CommandDispatcher.Instance.PostRemoveSceneCommand);
 
-                MessageBus.GetInstance().RegisterUi("add_grid", CommandDispatcher.Instance.HandleAddGrid);
-                MessageBus.GetInstance().RegisterUi("change_grid", CommandDispatcher.Instance.HandleChangeGrid);
-                MessageBus.GetInstance().RegisterUi("add_multiscene_layer", CommandDispatcher.Instance.HandleAddMultisceneLayer);
+                MessageBus.GetInstance().RegisterUi("add_grid", CommandDispatcher.Instance.PostAddGrid);
+                MessageBus.GetInstance().RegisterUi("change_grid", CommandDispatcher.Instance.PostChangeGrid);
+                MessageBus.GetInstance().RegisterUi("add_multiscene_layer", CommandDispatcher.Instance.PostAddMultisceneLayer);
                 MessageBus.GetInstance().RegisterUi("set_show_source", CommandDispatcher.Instance.SetShowSourceFromArgs);
-                MessageBus.GetInstance().RegisterUi("add_show_control_event", CommandDispatcher.Instance.HandleAddShowControlEvent);
+                MessageBus.GetInstance().RegisterUi("add_show_control_event", CommandDispatcher.Instance.PostAddShowControlEvent);
 
 
                 // The query names below use Register only; none of them gets a RegisterUi handler.
@@ -515,4 +500,3 @@ public static partial class McpCommands
             }
             
         }
-    }
