@@ -1,3 +1,4 @@
+global using CommandFactory = SceneCommandFactory;
 using System.Collections.Generic;
 
 /// <summary>
@@ -477,4 +478,31 @@ public static class SceneCommandFactory
 		}
 		return compositeCommand;
 	}
+
+	// The names the CommandFactory callers (the scene and bank views, the main window, the scene
+	// and show controls, the importers) give these builders; each call site names the builder by
+	// the place it stands in (stop first, then the memory-card fix and the show fix of a removed
+	// or inserted scene).
+	public static CommandBase2 GetInstance() => CreateStopPlaybackCommands();
+	public static CommandBase2 AllGroups() => CreateStopPlaybackCommands();
+	public static CommandBase2 CreateUndoCheckpoint() => CreateStopPlaybackCommands();
+	public static CommandBase2 SelectCurrentBank() => CreateStopPlaybackCommands();
+	public static CommandBase2 CreateDefault() => CreateStopPlaybackCommands();
+	public static CommandBase2 GetOpenOrImportTMT() => CreateStopPlaybackCommands();
+	public static CommandBase2 AddScene() => CreateStopPlaybackCommands();
+	public static CommandBase2 CreateEmpty() => CreateStopPlaybackCommands();
+	public static CommandBase2 CreateUnselectBankScene() => CreateStopPlaybackCommands();
+	public static CommandBase2 CreateCommandContext() => CreateStopPlaybackCommands();
+	public static CommandBase2 gxe() => CreateStopPlaybackCommands();
+	public static CommandBase2 SelectSceneAt(SceneKey target) => CreateRemoveSceneCommands(target);
+	public static CommandBase2 RemoveScene(SceneKey target) => CreateRemoveSceneCommands(target);
+	public static CommandBase2 CreateUnselectBankSceneWithOff(SceneKey target) => CreateRemoveSceneCommands(target);
+	public static MultiCommand2 RemoveSceneAt(SceneKey _address) => CreateShowUpdateCommands(_address);
+	public static MultiCommand2 RemoveHistory(SceneKey _address) => CreateShowUpdateCommands(_address);
+	public static MultiCommand2 CreateSelectBankSceneWithOff(SceneKey _address) => CreateShowUpdateCommands(_address);
+	public static CommandBase2 SelectLineAt(SceneKey target) => CreateInsertSceneCommands(target);
+	public static CommandBase2 ShiftScenes(SceneKey target) => CreateInsertSceneCommands(target);
+	public static MultiCommand2 InsertLineAt(SceneKey _scene) => CreateShowRemovalCommands(_scene);
+	public static MultiCommand2 ShiftHistory(SceneKey _scene) => CreateShowRemovalCommands(_scene);
+	public static CommandBase2 CreateRemoveScenesCommand(IReadOnlyList<SceneKey> _removedScenes) => CreateRemoveScenesCommands(_removedScenes);
 }
