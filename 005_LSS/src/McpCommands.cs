@@ -1,3 +1,4 @@
+global using McpBridge = McpCommands;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
