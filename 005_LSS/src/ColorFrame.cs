@@ -466,4 +466,15 @@ public sealed class ColorFrame
             BlendColorOver(source.GetColors()[j], ref target.GetColors()[j]);
         }
     }
+
+    // The names ColorCell's callers use for these members (ColorCell is this class under another
+    // name, issue 6), matched by the same code in both name sets: ColorApplier.2 ~ ColorApplier
+    // (SetColor), the render jobs ~ their RuleBase copies (the opacity), LedOutput ~ EthernetOutput2
+    // and ColorSequenceRenderer ~ StripSequenceRenderer (the pixel groups).
+    public void SetColor(ColorRGBW color) => MaxWithColor(color);
+    public void ApplyOpacity(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
+    public void SetBitmapOpacity(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
+    public void SetAlpha(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
+    public System.Collections.Generic.List<ColorSequence> GetPixelGroups() => GetStrips();
+    public System.Collections.Generic.List<ColorSequence> GetGroups() => GetStrips();
 }

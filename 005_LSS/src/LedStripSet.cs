@@ -233,6 +233,7 @@ public sealed class LedStripSet
 	public void Normalize() => FlushAll();
 	public void Commit() => FlushAll();
 	public List<ColorCell> GetFrames() => GetStrips();
+	public List<ColorCell> hor() => GetStrips();
 	public ColorCell GetStripArrayEffectFromID(int id) => FindStrip(id);
 
 	private sealed class RenderSettingsWorker
