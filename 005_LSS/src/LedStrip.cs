@@ -226,7 +226,7 @@ public sealed class LedStrip :
             // built.
             foreach (PointSeries ledSeg in _LEDRepresentation.GetRuns())
             {
-                foreach (PositionedColor led in ledSeg.GetPoints())
+                foreach (Vertex led in ledSeg.GetPoints())
                 {
                     x = led.X;
                     y = led.Y;
@@ -364,7 +364,7 @@ public sealed class LedStrip :
 
             for (i = 0; i < strip.GetPointCount(); i++)
             {
-                PositionedColor led = strip.GetPoints()[i];
+                Vertex led = strip.GetPoints()[i];
                 retBuff.GetStrips()[strIndex].GetColors()[i] = new ColorRGBW(led.Red, led.Green, led.Blue, led.White, led.Brightness);
             }
             if (isAnyLEDHighlighted && ApplicationHost.GetInstance().Context.SelSegAddresses.Contains(strip.GetInterpolation()))

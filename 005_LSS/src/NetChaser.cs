@@ -108,7 +108,7 @@ public struct LedPixel
         Color = color;
     }
 
-    public static implicit operator LedPixel(PositionedColor a)
+    public static implicit operator LedPixel(Vertex a)
     {
         var x = a.X;
         var y = a.Y;

@@ -9,7 +9,7 @@ public sealed class PointSeries
 {
     private bool _closed;
 
-    private List<PositionedColor> _points = new List<PositionedColor>();
+    private List<Vertex> _points = new List<Vertex>();
 
     private BezierPointRef _interpolation = BezierPointRef.Invalid();
 
@@ -19,7 +19,7 @@ public sealed class PointSeries
     }
 
     // Indexer declaration.  If index is out of range, the points list throws.
-    public PositionedColor this[int index]
+    public Vertex this[int index]
     {
         get
         {
@@ -51,12 +51,12 @@ public sealed class PointSeries
     /// Returns the live list, not a copy, and SetPoints stores the given list itself. Changes
     /// through either alter this series.
     /// </summary>
-    public List<PositionedColor> GetPoints()
+    public List<Vertex> GetPoints()
     {
         return _points;
     }
 
-    public void SetPoints(List<PositionedColor> value)
+    public void SetPoints(List<Vertex> value)
     {
         _points = value;
     }
@@ -68,7 +68,7 @@ public sealed class PointSeries
     {
         PointSeries v = new PointSeries();
         v.SetInterpolation(GetInterpolation());
-        v._points = new List<PositionedColor>();
+        v._points = new List<Vertex>();
         foreach (var t in _points)
         {
             v._points.Add(t.Copy());

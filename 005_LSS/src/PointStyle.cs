@@ -33,7 +33,7 @@ public struct PointStyle
         Mode = mode;
     }
 
-    public static implicit operator PointStyle(PositionedColor src)
+    public static implicit operator PointStyle(Vertex src)
     {
         // White becomes Alpha and Brightness becomes Mode, taken over unchanged.
         return new PointStyle(src.X, src.Y, src.Red, src.Green, src.Blue, src.White, src.Brightness);

@@ -197,7 +197,7 @@ internal sealed class EthernetVisualBuilder
 
     private VRStrip BuildStrip(OutputStrip strip)
     {
-        List<PositionedColor> points = new List<PositionedColor>();
+        List<Vertex> points = new List<Vertex>();
         VRStrip vrstrip = new VRStrip
         {
             Type = strip.ParentOutput.StripType.Type,
@@ -217,7 +217,7 @@ internal sealed class EthernetVisualBuilder
             }
             else
             {
-                foreach (PositionedColor point in series.GetPoints())
+                foreach (Vertex point in series.GetPoints())
                 {
                     points.Add(point);
                 }
@@ -250,7 +250,7 @@ internal sealed class EthernetVisualBuilder
         }
         while (j <= num)
         {
-            PositionedColor point2 = points[j];
+            Vertex point2 = points[j];
             vrstrip.Points.Add(new PointF(point2.X, point2.Y));
             j++;
         }

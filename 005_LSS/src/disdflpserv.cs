@@ -92,8 +92,8 @@ public sealed class StripPath
 			}
 			if (_with1DPos)
 			{
-				List<PositionedColor> list = series1.GetPoints();
-				List<PositionedColor> list2 = series2.GetPoints();
+				List<Vertex> list = series1.GetPoints();
+				List<Vertex> list2 = series2.GetPoints();
 				int count = list.Count;
 				for (int j = 0; j < count; j++)
 				{
@@ -132,8 +132,8 @@ public sealed class StripPath
 			if (item.GetPoints().Count != 0)
 			{
 				PointSeries series = item.Clone();
-				PositionedColor item2 = series.GetPoints()[0];
-				series.SetPoints(new List<PositionedColor>());
+				Vertex item2 = series.GetPoints()[0];
+				series.SetPoints(new List<Vertex>());
 				series.GetPoints().Add(item2);
 				stripPath2.GetRuns().Add(series);
 			}
@@ -148,7 +148,7 @@ public sealed class StripPath
 		for (int i = 0; i < strip.Segments.Count; i++)
 		{
 			LedBezierCurve segment = strip.Segments[i];
-			List<PositionedColor> list = new List<PositionedColor>();
+			List<Vertex> list = new List<Vertex>();
 			segment.CountLengths();
 			if (segment.NumOfLEDs == 0 || segment.Points.Count == 0)
 			{
@@ -157,7 +157,7 @@ public sealed class StripPath
 			if (segment.NumOfLEDs == 1 || segment.Points.Count == 1)
 			{
 				System.Drawing.PointF main = segment.Points[0].Main;
-				list.Add(new PositionedColor(main.X, main.Y));
+				list.Add(new Vertex(main.X, main.Y));
 			}
 			else
 			{
@@ -168,7 +168,7 @@ public sealed class StripPath
 					// hold fewer points than NumOfLEDs.
 					if (segment.GetRelPos((float)j / (float)(segment.NumOfLEDs - 1), out var result))
 					{
-						list.Add(new PositionedColor(result.X, result.Y));
+						list.Add(new Vertex(result.X, result.Y));
 					}
 				}
 			}
@@ -186,7 +186,7 @@ public sealed class StripPath
 
 	public void ReplaceSegment(LedStrip strip, LedBezierCurve segm)
 	{
-		List<PositionedColor> list = new List<PositionedColor>();
+		List<Vertex> list = new List<Vertex>();
 		segm.CountLengths();
 		int num = ApplicationHost.GetInstance().Context.WEStrips.LEDStrips.IndexOf(strip);
 		int num2 = strip.Segments.IndexOf(segm);
@@ -209,7 +209,7 @@ public sealed class StripPath
 		if (segm.NumOfLEDs == 1 || segm.Points.Count == 1)
 		{
 			System.Drawing.PointF main = segm.Points[0].Main;
-			list.Add(new PositionedColor(main.X, main.Y));
+			list.Add(new Vertex(main.X, main.Y));
 		}
 		else
 		{
@@ -217,7 +217,7 @@ public sealed class StripPath
 			{
 				if (segm.GetRelPos((float)i / (float)(segm.NumOfLEDs - 1), out var result))
 				{
-					list.Add(new PositionedColor(result.X, result.Y));
+					list.Add(new Vertex(result.X, result.Y));
 				}
 			}
 		}
@@ -247,7 +247,7 @@ public sealed class StripPath
 			{
 				continue;
 			}
-			List<PositionedColor> list = new List<PositionedColor>();
+			List<Vertex> list = new List<Vertex>();
 			float num = (float)segment.CountLengths();
 			// Sample count grows with segment length and perc: perc 50 and length 0.2828 give
 			// round(0.5 * 1000 * 0.2828 / 1.4142) = 100 points. A count of one or less yields a
@@ -256,7 +256,7 @@ public sealed class StripPath
 			if (num2 <= 1)
 			{
 				System.Drawing.PointF main = segment.Points[0].Main;
-				list.Add(new PositionedColor(main.X, main.Y));
+				list.Add(new Vertex(main.X, main.Y));
 			}
 			else
 			{
@@ -264,7 +264,7 @@ public sealed class StripPath
 				{
 					if (segment.GetRelPos((float)j / (float)(num2 - 1), out var result))
 					{
-						list.Add(new PositionedColor(result.X, result.Y));
+						list.Add(new Vertex(result.X, result.Y));
 					}
 				}
 			}
@@ -294,7 +294,7 @@ public sealed class StripPath
 				num2++;
 			}
 		}
-		List<PositionedColor> list = new List<PositionedColor>();
+		List<Vertex> list = new List<Vertex>();
 		float num3 = (float)segm.CountLengths();
 		int num4 = (int)Math.Round((double)(perc / 100f * 1000f * num3 / (float)Math.Sqrt(2.0)));
 		// segm needs at least one point, because Points[0] is read whenever the rounded count is
@@ -302,7 +302,7 @@ public sealed class StripPath
 		if (num4 <= 1)
 		{
 			System.Drawing.PointF main = segm.Points[0].Main;
-			list.Add(new PositionedColor(main.X, main.Y));
+			list.Add(new Vertex(main.X, main.Y));
 		}
 		else
 		{
@@ -310,7 +310,7 @@ public sealed class StripPath
 			{
 				if (segm.GetRelPos((float)i / (float)(num4 - 1), out var result))
 				{
-					list.Add(new PositionedColor(result.X, result.Y));
+					list.Add(new Vertex(result.X, result.Y));
 				}
 			}
 		}
@@ -333,8 +333,8 @@ public sealed class StripPath
 			{
 				break;
 			}
-			List<PositionedColor> list = runs[i].GetPoints();
-			List<PositionedColor> list2 = _refD.runs[i].GetPoints();
+			List<Vertex> list = runs[i].GetPoints();
+			List<Vertex> list2 = _refD.runs[i].GetPoints();
 			int count = list.Count;
 			for (int j = 0; j < count; j++)
 			{
@@ -342,9 +342,9 @@ public sealed class StripPath
 				{
 					break;
 				}
-				PositionedColor color2 = list[j];
-				PositionedColor color3 = list2[j];
-				list[j] = new PositionedColor(color2.X, color2.Y, color3.Red, color3.Green, color3.Blue, color3.White, color3.Brightness);
+				Vertex color2 = list[j];
+				Vertex color3 = list2[j];
+				list[j] = new Vertex(color2.X, color2.Y, color3.Red, color3.Green, color3.Blue, color3.White, color3.Brightness);
 			}
 		}
 	}
@@ -376,7 +376,7 @@ internal sealed class ColorMapping
 					float num2;
 					foreach (PointSeries finaliseViewTab in keyValuePair.Value.GetRuns())
 					{
-						List<PositionedColor> list = finaliseViewTab.GetPoints();
+						List<Vertex> list = finaliseViewTab.GetPoints();
 						for (int j = 0; j < finaliseViewTab.GetPointCount(); j++)
 						{
 							num = (float)list[j].X;
@@ -416,7 +416,7 @@ internal sealed class ColorMapping
 							if (num3 >= 0 && num3 < _w && num4 >= 0 && num4 < _h)
 							{
 								SKColor sKColor = _pixels[num4 * _w + num3];
-								PositionedColor value = list[j];
+								Vertex value = list[j];
 								value.Red = sKColor.Red;
 								value.Green = sKColor.Green;
 								value.Blue = sKColor.Blue;
@@ -434,7 +434,7 @@ internal sealed class ColorMapping
 			{
 				foreach (PointSeries item2 in item.Value.GetRuns())
 				{
-					List<PositionedColor> list2 = item2.GetPoints();
+					List<Vertex> list2 = item2.GetPoints();
 					for (int i = 0; i < item2.GetPointCount(); i++)
 					{
 						float num5 = (float)list2[i].X;
@@ -468,7 +468,7 @@ internal sealed class ColorMapping
 						if (num7 >= 0 && num7 < _w && num8 >= 0 && num8 < _h)
 						{
 							SKColor sKColor2 = _pixels[num8 * _w + num7];
-							PositionedColor value2 = list2[i];
+							Vertex value2 = list2[i];
 							value2.Red = sKColor2.Red;
 							value2.Green = sKColor2.Green;
 							value2.Blue = sKColor2.Blue;
@@ -497,7 +497,7 @@ internal sealed class ColorMapping
 					KeyValuePair<int, StripPath> keyValuePair = item[j];
 					foreach (PointSeries finaliseViewTab in keyValuePair.Value.GetRuns())
 					{
-						List<PositionedColor> list = finaliseViewTab.GetPoints();
+						List<Vertex> list = finaliseViewTab.GetPoints();
 						for (int i = 0; i < finaliseViewTab.GetPointCount(); i++)
 						{
 							float num = (float)list[i].X;
@@ -534,7 +534,7 @@ internal sealed class ColorMapping
 								// assumes 32-bit pixels in SKColor layout and rows with no
 								// padding.
 								SKColor sKColor = *(SKColor*)((byte*)_btmp.GetPixels().ToPointer() + (num4 * _w + num3) * sizeof(SKColor));
-								PositionedColor value = list[i];
+								Vertex value = list[i];
 								value.Red = sKColor.Red;
 								value.Green = sKColor.Green;
 								value.Blue = sKColor.Blue;
@@ -553,7 +553,7 @@ internal sealed class ColorMapping
 			{
 				foreach (PointSeries item2 in item.Value.GetRuns())
 				{
-					List<PositionedColor> list2 = item2.GetPoints();
+					List<Vertex> list2 = item2.GetPoints();
 					for (int i = 0; i < item2.GetPointCount(); i++)
 					{
 						float num5 = (float)list2[i].X;
@@ -587,7 +587,7 @@ internal sealed class ColorMapping
 						if (num7 >= 0 && num7 < _w && num8 >= 0 && num8 < _h)
 						{
 							SKColor sKColor2 = ptr[num8 * _w + num7];
-							PositionedColor value2 = list2[i];
+							Vertex value2 = list2[i];
 							value2.Red = sKColor2.Red;
 							value2.Green = sKColor2.Green;
 							value2.Blue = sKColor2.Blue;
@@ -612,7 +612,7 @@ internal sealed class ColorMapping
 			{
 				foreach (PointSeries item2 in item.Value.GetRuns())
 				{
-					List<PositionedColor> list = item2.GetPoints();
+					List<Vertex> list = item2.GetPoints();
 					for (int j = 0; j < item2.GetPointCount(); j++)
 					{
 						// This overload applies no view box or mirroring, so point coordinates
@@ -628,7 +628,7 @@ internal sealed class ColorMapping
 							byte green = ptr[num2 + 1];
 							byte red = ptr[num2 + 2];
 							byte alpha = ptr[num2 + 3];
-							PositionedColor value = list[j];
+							Vertex value = list[j];
 							value.Red = red;
 							value.Green = green;
 							value.Blue = blue;
