@@ -31,8 +31,8 @@ public struct Vertex {
         Alpha = alpha;
     }
 
-    // The names the callers of the LED point use (PointSeries, StripPath, LedStrip, NetChaser and
-    // PointStyle call it PositionedColor, issue 6): the white channel and the brightness are Alpha
+    // The names the callers of the LED point use (PointSeries, StripPath, LedStrip and a.cs call it
+    // PositionedColor, issue 6): the white channel and the brightness are Alpha
     // and Mode (ColorRGBW takes them fourth and fifth, as VertexSample and PixelSample read them).
     public byte White { get => Alpha; set => Alpha = value; }
     public byte Brightness { get => Mode; set => Mode = value; }
