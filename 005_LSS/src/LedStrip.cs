@@ -463,5 +463,11 @@ public sealed class LedStrip :
 
     public static ColorFrame BuildColorFrames(StripPath rep) => BuildFrame(rep);
 
+    public void jop() => RebuildRepresentations();
+
+    public static ColorFrame jom(StripPath rep) => BuildFrame(rep);
+
+    public static ColorFrame BuildColorCell(StripPath rep) => BuildFrame(rep);
+
     #endregion
 }

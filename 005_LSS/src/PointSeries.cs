@@ -91,4 +91,10 @@ public sealed class PointSeries
 
     // Names the PixelGroup2 callers use (joined from src/PixelGroup2.cs).
     public bool IsLocked() => IsClosed();
+    public BezierPointRef GetStripKey() => GetInterpolation();
+    public List<Vertex> GetVertices() => GetPoints();
+    public List<Vertex> Points() => GetPoints();
+    public List<Vertex> Vertices() => GetPoints();
+    public int GetVertexCount() => GetPointCount();
+    public int PointCount() => GetPointCount();
 }
