@@ -1,3 +1,4 @@
+global using PlotContext = IViewportProjector;
 /// <summary>
 /// Proj maps a point into view space and InvProj maps it back.
 /// </summary>
