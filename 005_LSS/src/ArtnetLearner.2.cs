@@ -140,9 +140,9 @@ public sealed class ArtnetLearner : ControlSourceBase
 
 		    // Packets are decoded against a copy so the workspace read lock is not held while
 		    // reading the socket.
-		    artnetCopy = (ArtnetControl)artnet.__n3e7e1b4293671705af519192();
+		    artnetCopy = (ArtnetControl)artnet.Clone();
 
-            artnetCopy.grp(controls.Artnet);
+            artnetCopy.CopyStateFrom(controls.Artnet);
 		}
 
 
@@ -170,7 +170,7 @@ remoteEndPoint = null;
 				{
 					// In learn mode packets only choose a channel; they never drive controls.
 					List<int>
-channels = artnetCopy.grr(data);
+channels = artnetCopy.ParseChangedChannels(data);
 
 					if (channels.Count > 0)
 					{
@@ -194,7 +194,7 @@ channels = artnetCopy.grr(data);
 				else
 				{
 				
-					artnetCopy.grs(ref renderItems, data);
+					artnetCopy.ParseDmxPacket(ref renderItems, data);
 
 				}
 
@@ -207,8 +207,8 @@ channels = artnetCopy.grr(data);
 
             // State built while decoding is written back onto the live control under a read lock,
             // not a write lock.
-            artnet.grp(artnetCopy);
-			fho(renderItems);
+            artnet.CopyStateFrom(artnetCopy);
+			RemoveRedundantItems(renderItems);
 
 			var context = ApplicationController.GetInstance().Context;
 
@@ -216,13 +216,13 @@ channels = artnetCopy.grr(data);
 			{
 				// Special commands are added only if their check passes against the current
 				// context; everything else is always added.
-				if (item.hgr != null && item.hgr is SpecialCommand)
+				if (item.Context != null && item.Context is SpecialCommand)
 				{
-					if (item.hgs.__n09c12ee47face30314c19deb(context))
-						actions.Add(item.hgs);
+					if (item.Action.CanBeAddedToContext(context))
+						actions.Add(item.Action);
 				}
 				else
-					actions.Add(item.hgs);
+					actions.Add(item.Action);
 			}
 
 		}

@@ -1,3 +1,4 @@
+global using CopyableItem = SceneCopy;
 public sealed class SceneCopy : SceneData
 {
     public SceneCopy Duplicate()

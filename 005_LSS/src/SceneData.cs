@@ -1,3 +1,4 @@
+global using DmxChannel = SceneData;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
 using ReactiveUI;
@@ -142,6 +143,11 @@ public class SceneData : RenderState
 		IsEnabled = model.IsEnabled;
 		Command = model.Command?.Clone();
 	}
+
+	// Names the Art-Net control (ArtNetController2) calls, from src/DmxChannel.cs.
+	public void ResetState() => Reset();
+	public void SaveXmlState(XmlSaveFile file, System.Xml.XmlElement element) => SaveXml(file, element);
+	public bool Load(XmlLoadFile file, System.Xml.XmlNode node) => LoadXml(file, node);
 
 	public override void
 		SaveXml(

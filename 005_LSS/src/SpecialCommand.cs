@@ -1,3 +1,4 @@
+global using ControlConditionAction = SpecialCommand;
 using System;
 using System.Xml;
 using LSS.Data.Controls;

@@ -67,4 +67,11 @@ public struct TimecodeTracker
     }
 
     #endregion
+
+    // Names the views and the MTC player read: the last complete incoming timecode, and whether
+    // incoming timecode is running.
+    public MTCTime CurrentMTCTime => timecodeCurrent;
+    public MTCTime ReceivedTime => timecodeCurrent;
+    public MTCTime MTCIncomingTime => timecodeCurrent;
+    public bool IsMTCMasterOutgoing => isRunning;
 }
