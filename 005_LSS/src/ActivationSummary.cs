@@ -58,6 +58,15 @@ internal sealed class ActivationSummary {
 		lastUpdateTick = value;
 	}
 
+	// Names ArtNetMappingUC uses: the devices, the strips, the recalculation, and the counted
+	// universes against the allowed level.
+	public AvaloniaList<ArtNetDeviceVM> DevicesVM { get => GetDevices(); set => SetDevices(value); }
+	public StripCollection ASis { get => Mapping; set => Mapping = value; }
+	public void UpdateStateInfo() => Recalculate();
+	public bool IsInstancesOk => IsUpToDate();
+	public int ActivatedInstances => GetUniverseCount();
+	public int PossibleInstances => GetLastUpdateTick();
+
 	public void Recalculate() {
 		List<IPAddress> allEnabledDevices = new List<IPAddress>();
 		CollectionUtils.DoForEach<ArtNetDeviceVM>(GetDevices(), delegate(ArtNetDeviceVM item) {
