@@ -118,6 +118,9 @@ public sealed partial class ControlBinding : BindableSetting
         return retVal;
     }
 
+    // The name the MIDI special command view calls.
+    public ControlBinding Clone() => Duplicate();
+
     /// <summary>
     /// Copies the properties from another binding of the same type
     /// </summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 
 using Avalonia.Collections;
@@ -177,4 +178,39 @@ public sealed class DemoBanksViewModel: ReactiveObject
     public void WriteToXml(XmlSaveFile saveFile, System.Xml.XmlElement element) => SaveToXml(saveFile, element);
 
     public void ReadFromXml(FenbeRa.Xml.XmlLoadFile loadFile, System.Xml.XmlNode element) => LoadFromXml(loadFile, element);
+
+    public bool IsBankSelected(int bankIndex) => ContainsBankIndex(bankIndex);
+
+    /// <summary>
+    /// Keeps indexes valid after a bank is deleted: the deleted index is dropped and higher ones
+    /// shift down by one. For example, {1,3,5} with bank 3 removed becomes {1,4}.
+    /// </summary>
+    public void RemoveBankAndReindex(int index)
+    {
+        List<int> ints = new List<int>();
+
+        foreach (int i in localState)
+        {
+            if (i == index)
+                continue;
+
+            if (i > index)
+                ints.Add(i - 1);
+            else
+                ints.Add(i);
+        }
+
+        localState = new AvaloniaList<int>(ints.OrderBy(xx => xx).ToList());
+
+        this.RaisePropertyChanged(nameof(BankIndexes));
+        this.RaisePropertyChanged(nameof(AllBanks));
+    }
+
+    public void SetBankIndexes(IEnumerable<int> inds)
+    {
+        localState = new AvaloniaList<int>(inds.OrderBy(xx => xx).ToList());
+
+        this.RaisePropertyChanged(nameof(BankIndexes));
+        this.RaisePropertyChanged(nameof(AllBanks));
+    }
 }
