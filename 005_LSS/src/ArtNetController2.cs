@@ -380,7 +380,7 @@ public sealed class ArtNetController2 : CommandBase
         _specialCommands[index].CopyFrom(special);
     }
 
-    public override void CollectCommands(ref List<CommandEntry2> commands, XmlPersistableObject source)
+    public override void ReadPayload(ref List<CommandEntry2> commands, XmlPersistableObject source)
     {
     }
 
@@ -415,7 +415,7 @@ public sealed class ArtNetController2 : CommandBase
         parentElement.AppendChild(specialCommandsNode);
     }
 
-    public override void Load(XmlLoadFile xmlFile, XmlNode parentNode)
+    public override void LoadFromXml(XmlLoadFile xmlFile, XmlNode parentNode)
     {
         // Clearing first keeps loaded special commands from being appended to existing ones.
         Clear2();

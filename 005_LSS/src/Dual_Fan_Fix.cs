@@ -729,6 +729,7 @@ public sealed class MtcShowGroup : CommandBase
         mMTCShows.RemoveAt(index);
         this.RaisePropertyChanged("MTCShows");
     }
+    public void RemoveShow(int index) => RemoveShowAt(index);
     /// <summary>
     /// Lets each show process a timecode message.
     /// </summary>
@@ -785,7 +786,7 @@ public sealed class MtcShowGroup : CommandBase
     /// </summary>
     /// <param name="file">The file to read from.</param>
     /// <param name="top">The XmlElement containing the data.</param>
-    public override void __nd496c0d3b0269c6eaca56868(XmlLoadFile file, XmlNode top)
+    public override void LoadFromXml(XmlLoadFile file, XmlNode top)
     {
         // Loading replaces the current shows. Child elements with any name other than MTCShow are
         // skipped.

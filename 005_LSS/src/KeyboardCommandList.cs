@@ -153,6 +153,8 @@ public sealed class KeyboardCommandList : CommandBase
         // raised.
         this._KeyCommands[atIndex].CopyFrom(kc);
     }
+    // The name the keyboard commands call (from src/KeyboardController.cs, the copy this one repeats).
+    public void ReplaceKeyCommand(int atIndex, KeyBinding kc) => UpdateKeyCommand(atIndex, kc);
     #endregion ***** Methods *****
 
     #region I Save & Load
@@ -165,7 +167,7 @@ public sealed class KeyboardCommandList : CommandBase
             node.AppendChild(save);
         }
     }
-    public override void OldLoad(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode node)
+    public override void LoadFromXml(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode node)
     {
         // Cleared first. Bindings whose load fails are skipped.
         this.Clear2();
@@ -175,7 +177,7 @@ public sealed class KeyboardCommandList : CommandBase
         foreach (XmlNode nod in nodes)
         {
             KeyBinding kc = new KeyBinding();
-            if (kc.OldLoad(file, nod) == true)
+            if (kc.LoadXml(file, nod) == true)
                 this._KeyCommands.Add(kc);
         }
     }

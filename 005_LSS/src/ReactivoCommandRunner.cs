@@ -39,12 +39,12 @@ public sealed class ReactivoCommandRunner : ReactivoTriggerTracker
     {
     }
 
-    public override void onAppStart()
+    public override void Start()
     {
         Client = new ReactivoClient();
     }
 
-    public override void onAppStop()
+    public override void Shutdown()
     {
         if(Client != null)
         {

@@ -301,6 +301,9 @@ public sealed class ReactivoDevice : CommandBase
         return 0;
     }
 
+    // The name the Reactivo view reads.
+    public AvaloniaList<NetworkDevice> SupportedReactivoDevices => GetReactivoDevices();
+
     /// <summary>
     /// Gets all the net-mapping which are Reactivo-devices.
     /// </summary>
@@ -508,7 +511,7 @@ public sealed class ReactivoDevice : CommandBase
     /// </summary>
     /// <param name="file">File wrapper</param>
     /// <param name="root">Root. XML node</param>
-    public override void Load(XmlLoadFile file, XmlNode root)
+    public override void LoadFromXml(XmlLoadFile file, XmlNode root)
     {
         // Reinit the collection of commands
         Clear2();

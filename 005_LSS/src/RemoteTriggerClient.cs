@@ -77,7 +77,7 @@ public sealed class RemoteTriggerClient : ReactivoTriggerTracker
     /// <summary>
     /// Beendet den Trigger-Sync und stoppt den Sync-Thread.
     /// </summary>
-    public override void Stop()
+    public override void Shutdown()
     {
         lock (_sync)
         {
