@@ -509,6 +509,17 @@ public sealed class ChannelSetup : ReactiveObject, FenbeRa.Xml.IXmlSaveLoad
         return chnCfg;
     }
 
+    // The names the callers (ColorMappingChangeAction, EthernetUC, OutputChannelsUC and
+    // OutputChannelsUC2026) use for Duplicate, CopyFrom, Reset, AddDefaultChannels, AddChannel and
+    // RemoveChannel.
+    public ChannelSetup Clone() => Duplicate();
+    public ChannelSetup SaveState() => Duplicate();
+    public void Copy(ChannelSetup other) => CopyFrom(other);
+    public void Clear() => Reset();
+    public void SetDefault() => AddDefaultChannels();
+    public void JoinChannels(OptionalValue ch) => AddChannel(ch);
+    public void LeaveTrash(OptionalValue ch) => RemoveChannel(ch);
+
     /// <summary>
     /// Copies the settings from the input configuration setup object
     /// </summary>
