@@ -644,6 +644,8 @@ public sealed class NetworkDevice : ReactiveObject
     public void ReleaseMappings() => CloseMappings();
     public void StopMappings() => PrepareMappings();
     public void ResetAll() => ResetState();
+    public void Render(RenderContext context, IList<LedStrip> strips, bool flag) => ApplyMappings(context, strips, flag);
+    public IPAddress DeviceAddress => IPReadonly;
     public void SaveToXml(XmlSaveFile xmlSaveFile, XmlElement element) => SaveXml(xmlSaveFile, element);
     public void LoadFromXml(XmlLoadFile xmlLoadFile, XmlNode element) => LoadXml(xmlLoadFile, element);
 }
