@@ -29,6 +29,9 @@ public abstract class ArtNetActionBase : CommandBase2
 		mappingUc?.DataChanged(strip);
 	}
 
+	// The name the callers of src/ArtNetStripAction.cs (left out) use.
+	protected void UpdateArtNetStrip(MainViewModel context, ArtNetDevStripPath? strip) => RefreshMappingViews(context, strip);
+
 	/// <summary>
 	/// Returns null when no mapping window is open or it has no ArtNet dock window.
 	/// </summary>

@@ -239,6 +239,13 @@ public sealed class EthernetDevice
         return mEtherDevice.TrySend(kind, data);
     }
 
+    // The names the callers of src/EthernetDevice.cs (left out) use: GetLinkState, GetPayload and
+    // GetConnection there, called GetLinkState, GetData/GetDmxData and GetRelatedDevice.
+    public int GetLinkState() => GetStatusCode();
+    public byte[]? GetData() => ReadBuffer();
+    public byte[]? GetDmxData() => ReadBuffer();
+    public INetworkConnection? GetRelatedDevice() => GetLink();
+
     /// <summary>
     /// Creates a connection object by IP address 
     /// </summary>
