@@ -202,7 +202,7 @@ public sealed class EthernetMapping : ConnectableNode
                 {
                     GridCell address = new GridCell();
                     address.OutputIndex = outputIndex;
-                    address.StripIndex = stripIndex;
+                    address.Column = stripIndex;
                     return address;
                 }
             }
@@ -212,18 +212,18 @@ public sealed class EthernetMapping : ConnectableNode
 
     public OutputStrip GetStripAt(GridCell address)
     {
-        if (address == GridCell.Invalid() || address.StripIndex == -1)
+        if (address == GridCell.Invalid() || address.Column == -1)
         {
             return null;
         }
         EthernetOutput2 output = _outputs[address.OutputIndex];
         IAvaloniaReadOnlyList<OutputStrip> strips = output.Strips;
         // A StripIndex equal to Count, one past the end, yields null rather than throwing.
-        if (address.StripIndex == strips.Count)
+        if (address.Column == strips.Count)
         {
             return null;
         }
-        return strips[address.StripIndex];
+        return strips[address.Column];
     }
 
     // The callers' names for GetStripAt and FindStripLocation.

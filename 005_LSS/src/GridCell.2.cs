@@ -1,3 +1,4 @@
+global using BezierPointRef = GridCell;
 /// <summary>
 /// Row and column of -1 mark an invalid cell, as made by the default constructor, Invalid and
 /// Reset.
@@ -23,13 +24,16 @@ public struct GridCell {
     // The name the callers of src/GridCell.cs use (that copy is left out).
     public static GridCell CreateEmpty() => Invalid();
 
+    // The strip and point (or segment) address the other name set calls BezierPointRef.
+    public int StripIndex { get => Row; set => Row = value; }
+    public int PointIndex { get => Column; set => Column = value; }
+
     // The output and strip address the other name set calls StripAddress (EthernetMapping,
     // EthernetUC, InsertStripCommand, ColorMappingChangeAction, ElementKey ...): Row is the output,
     // Column the strip on it, under each caller's names.
     public static GridCell None() => Invalid();
     public static GridCell Empty() => Invalid();
     public int OutputIndex { get => Row; set => Row = value; }
-    public int StripIndex { get => Column; set => Column = value; }
     public int outputIndex { get => Row; set => Row = value; }
     public int stripIndex { get => Column; set => Column = value; }
     public int DevInd => Row;

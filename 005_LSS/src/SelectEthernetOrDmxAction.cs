@@ -9,7 +9,12 @@ public sealed partial class SelectEthernetOrDmxAction : CommandBase2
     {
         None,
         Select_Ethernet,
-        Select_DMX
+        Select_DMX,
+        // The names the callers use (MappingUC, McpCommands.5).
+        Ethernet = Select_Ethernet,
+        Dmx = Select_DMX,
+        EthernetPage = Select_Ethernet,
+        DMXPage = Select_DMX
     }
 
     private SelectionMode Option;

@@ -568,8 +568,8 @@ public partial class EthernetUC : ChildWidget
 
             var output = ethernet.Outputs[destAddr.OutputIndex];
 
-            if (destAddr.StripIndex == -1)
-                destAddr.StripIndex = output.Strips.Count;
+            if (destAddr.Column == -1)
+                destAddr.Column = output.Strips.Count;
 
             CompositeCommand insertStripCompCmd = new CompositeCommand();
 
@@ -591,7 +591,7 @@ public partial class EthernetUC : ChildWidget
 
                 // Each following strip goes right after the previous one, so dragged strips keep
                 // their order. Example: three strips dropped at index 2 land at 2, 3 and 4.
-                addr.StripIndex++;
+                addr.Column++;
             }
 
 
@@ -612,11 +612,11 @@ public partial class EthernetUC : ChildWidget
             // -1) inserts; anything else is ignored.
             var destIndex = GetDestAddr(e);
 
-            if (destIndex.OutputIndex != -1 && destIndex.StripIndex == -1)
+            if (destIndex.OutputIndex != -1 && destIndex.Column == -1)
             {
                 var output = ethernet.Outputs[destIndex.OutputIndex];
 
-                destIndex.StripIndex = output.Strips.Count;
+                destIndex.Column = output.Strips.Count;
 
                 CompositeCommand insertStripCompCmd = new CompositeCommand();
 
@@ -633,7 +633,7 @@ public partial class EthernetUC : ChildWidget
 
                     insertStripCompCmd.AddCommand(new InsertStripCommand(addr, newStrip));
 
-                    addr.StripIndex++;
+                    addr.Column++;
                 }
 
                 WindowContext.ExecuteCommand(new CompositeCommand(new StripIndexArg(-1),
@@ -652,7 +652,7 @@ public partial class EthernetUC : ChildWidget
     {
         var ethernet = AppContext.SelectedMapping.Ethernet;
 
-        var srcAddr = new GridCell { OutputIndex = groupIndex, StripIndex = stripIndex };
+        var srcAddr = new GridCell { OutputIndex = groupIndex, Column = stripIndex };
         var outputStrip = ethernet.GetOutputStrip(srcAddr);
         var destAddr = GetStripDestAddr(e);
 
@@ -661,25 +661,25 @@ public partial class EthernetUC : ChildWidget
 
         if (destAddr != GridCell.None())
         {
-            if (destAddr.OutputIndex != -1 && destAddr.StripIndex == -1)
+            if (destAddr.OutputIndex != -1 && destAddr.Column == -1)
             {
                 var output = ethernet.Outputs[destAddr.OutputIndex];
 
-                destAddr.StripIndex = output.Strips.Count;
+                destAddr.Column = output.Strips.Count;
             }
 
             // No move happens unless both the output and the strip position of the target are
             // known.
-            if (destAddr.OutputIndex == -1 || destAddr.StripIndex == -1) return;
+            if (destAddr.OutputIndex == -1 || destAddr.Column == -1) return;
 
             var srcAddr2 = srcAddr;
             // The source is removed before the insert. In the same output, a strip moved down
             // lands one lower. Example: moving strip 1 to slot 3 inserts at 2, because removing
             // index 1 shifts the old slot 3 to 2.
             if (srcAddr2.OutputIndex == destAddr.OutputIndex
-                && stripIndex < destAddr.StripIndex)
+                && stripIndex < destAddr.Column)
             {
-                destAddr.StripIndex--;
+                destAddr.Column--;
             }
 
             var destOutput = ethernet.Outputs[destAddr.OutputIndex];
@@ -717,20 +717,20 @@ public partial class EthernetUC : ChildWidget
 
             if (srcAddr == destAddr2) return;
 
-            if (destAddr2.OutputIndex != -1 && destAddr2.StripIndex == -1)
+            if (destAddr2.OutputIndex != -1 && destAddr2.Column == -1)
             {
                 var output = ethernet.Outputs[destAddr2.OutputIndex];
 
-                destAddr2.StripIndex = output.Strips.Count;
+                destAddr2.Column = output.Strips.Count;
 
 
                 var srcAddr2 = srcAddr;
                 // Within the same output the append index drops by one, since removing the source
                 // leaves one fewer strip. Example: output with 4 strips inserts at 3.
                 if (srcAddr2.OutputIndex == destAddr2.OutputIndex
-                    && destAddr2.StripIndex != -1)
+                    && destAddr2.Column != -1)
                 {
-                    destAddr2.StripIndex--;
+                    destAddr2.Column--;
                 }
 
                 // Only the moved strip is resized here, to the target output type's colour count.
@@ -810,7 +810,7 @@ public partial class EthernetUC : ChildWidget
 
                 var outputStripAddr = AppContext.SelectedMapping.Ethernet.GetAddrOfOutputStrip(outputStrip);
 
-                dragData.Set(DataFormats.Text, $"meOutputStrip:{outputStripAddr.OutputIndex};{outputStripAddr.StripIndex}");
+                dragData.Set(DataFormats.Text, $"meOutputStrip:{outputStripAddr.OutputIndex};{outputStripAddr.Column}");
             }
         }
 
