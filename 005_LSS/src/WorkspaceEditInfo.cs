@@ -1,3 +1,4 @@
+global using AddressKind = GridCell2;
 global using ActiveSynchronizer = PluginBase;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
@@ -26,6 +27,17 @@ public struct GridCell2
     }
 
     public static GridCell2 Unset = new GridCell2(-1, -1);
+
+    // The names the callers of src/AddressKind.cs (left out) use: the group (or folder) and the
+    // animation index of a library entry, and the unset value.
+    public static GridCell2 Unassigned => Unset;
+    public int Universe { get => row; set => row = value; }
+    public int Channel { get => column; set => column = value; }
+    public int GroupIndex { get => row; set => row = value; }
+    public int FolderIndex { get => row; set => row = value; }
+    public int LibraryIndex { get => row; set => row = value; }
+    public int AnimationIndex { get => column; set => column = value; }
+    public int AnimIndex { get => column; set => column = value; }
 
     public void Reset()
     {

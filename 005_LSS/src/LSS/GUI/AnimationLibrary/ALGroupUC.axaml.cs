@@ -376,9 +376,9 @@ namespace LSS.GUI.AnimationLibrary
                         return;
 
                     var indexAddress = new AddressKind();
-                    if (!int.TryParse(addr[0], out indexAddress.GroupIndex))
+                    if (!int.TryParse(addr[0], out indexAddress.row))
                         return;
-                    if (!int.TryParse(addr[1], out indexAddress.AnimationIndex))
+                    if (!int.TryParse(addr[1], out indexAddress.column))
                         return;
 
                     var libAnim = AppContext.Library.GetAnimationAt(indexAddress);
@@ -432,9 +432,9 @@ namespace LSS.GUI.AnimationLibrary
                     return;
 
                 var indexAddress = new AddressKind();
-                if (!int.TryParse(addr[0], out indexAddress.GroupIndex))
+                if (!int.TryParse(addr[0], out indexAddress.row))
                     return;
-                if (!int.TryParse(addr[1], out indexAddress.AnimationIndex))
+                if (!int.TryParse(addr[1], out indexAddress.column))
                     return;
 
                 // Unlike the drop handler, the highlight uses the index among shown (filtered)

@@ -262,9 +262,9 @@ namespace LSS.GUI.StripScenes
       AnimationLibrary2 library = ApplicationController.GetInstance().Context.Library;
 
       AddressKind libAnimAddr = new AddressKind();
-      if (!int.TryParse(ss2[0], out libAnimAddr.LibraryIndex))
+      if (!int.TryParse(ss2[0], out libAnimAddr.row))
         return null;
-      if (!int.TryParse(ss2[1], out libAnimAddr.AnimIndex))
+      if (!int.TryParse(ss2[1], out libAnimAddr.column))
         return null;
 
       LibraryAnimation anim = library.GetAnimationAt(libAnimAddr);
