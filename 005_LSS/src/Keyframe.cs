@@ -333,4 +333,28 @@ public sealed class Keyframe : IXmlPersistable
     // Names the PaletteTransition callers use (joined from src/PaletteTransition.cs).
     public void AddColor(ColorRGBW color) => AddPaletteColor(color);
     public PaletteTransition Duplicate() => Clone();
+
+    // Names the strip animation views and image generators use for the members above.
+    public PositionValue Time => GetTime();
+    public PositionValue FramePosition => GetTime();
+    public PositionValue GetTimeCode() => GetTime();
+    public void SetTimeCode(PositionValue value) => SetTime(value);
+    public void MoveTo(PositionValue value) => SetTime(value);
+    public void jmw(PositionValue value) => SetTime(value);
+    public float Repeat { get => GetRepeat(); set => SetRepeat(value); }
+    public float NumColorRepeats => GetRepeat();
+    public float GetRepeatCount() => GetRepeat();
+    public void SetRepeatCount(float value) => SetRepeat(value);
+    public void jmy(float value) => SetRepeat(value);
+    public float PalettePosition => GetPosition();
+    public float GetPalettePosition() => GetPosition();
+    public void MovePaletteTo(float value) => SetPosition(value);
+    public void jna(float value) => SetPosition(value);
+    public ColorPalette KeyColors => GetPalette();
+    public ColorPalette jnc() => GetPalette();
+    public float Brightness => GetBrightness();
+    public void jnf(float value) => SetBrightness(value);
+    public TransitionType Transition => GetTransitionType();
+    public static void CreatePaleteColors(ColorRGBW[] colors, ColorPalette palette) => FillFromPalette(colors, palette);
+    public static void CopyPaletteToSLines(ColorRGBW[] colors, ColorPalette palette) => FillFromPalette(colors, palette);
 }

@@ -163,4 +163,21 @@ public struct StripFrameKey : IXmlPersistable
     // Names the FrameAddress callers use (joined from src/FrameAddress.cs).
     public string Describe() => ToDisplayString();
     public int ComputeHash() => ComputeHashCode();
+
+    // Names the strip animation views use for the frame index, the strip id and the empty key.
+    public int ind => GetFrameIndex();
+    public int FrameIndex => GetFrameIndex();
+    public int Index => GetFrameIndex();
+    public int GetActiveIndex() => GetFrameIndex();
+    public int GetIndex() => GetFrameIndex();
+    public int sil => GetStripId();
+    public int StripIndex => GetStripId();
+    public int CueId => GetStripId();
+    public int AnimId => GetStripId();
+    public int GetActiveStripIndex() => GetStripId();
+    public int GetStripIndex() => GetStripId();
+    public static StripFrameKey Empty => Unassigned;
+    public static StripFrameKey Default => Unassigned;
+    public static StripFrameKey ftu => Unassigned;
+    public static StripFrameKey NONE => Unassigned;
 }

@@ -226,6 +226,22 @@ public struct PositionValue : IComparable
 
     }
 
+
+    // Names the program's callers use for the members above.
+    public float ToFloat() => GetFloat();
+    public float GetFloatVal() => GetFloat();
+    public float Value => GetFloat();
+    public double GetDoubleVal() => GetDouble();
+    public int Microseconds => GetMicros();
+    public long Milliseconds => GetMilliseconds();
+    public long GetTotalMilliseconds() => GetMilliseconds();
+    public static string MiliToStr(long milliSeconds) => FormatMilliseconds(milliSeconds);
+    public static long Mod(long value, long max) => Remainder(value, max);
+    public static void Save(XmlSaveFile a_saveFile, XmlElement parent, string name, PositionValue val) => SaveElement(a_saveFile, parent, name, val);
+    public static void ghx(XmlSaveFile a_saveFile, XmlElement parent, string name, PositionValue val) => SaveElement(a_saveFile, parent, name, val);
+    public static bool TryToLoad(XmlLoadFile a_loadFile, XmlNode parent, string name, ref PositionValue val) => TryLoadElement(a_loadFile, parent, name, ref val);
+    public static bool Load(XmlLoadFile a_loadFile, XmlNode parent, string name, ref PositionValue val) => TryLoadElement(a_loadFile, parent, name, ref val);
+    public static bool ghy(XmlLoadFile a_loadFile, XmlNode parent, string name, ref PositionValue val) => TryLoadElement(a_loadFile, parent, name, ref val);
 }
 
 
