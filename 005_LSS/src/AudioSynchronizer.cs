@@ -48,6 +48,11 @@ public sealed partial class AudioSynchronizer : PluginBase
         return _audiopath;
     }
 
+    // Names the timeline views use for the load status and the audio path.
+    public AudioLoadError GetStatus() => GetLoadStatus();
+    public string GetFile() => GetFullAudioPath();
+    public void SetFile(string value) => SetAudioPath(value);
+
     /// <summary>
     /// Get full audio file path, resolved against the workspace directory.
     /// </summary>

@@ -388,5 +388,13 @@ public abstract class Effect : ReactiveObject, IPlugin {
 	public void RefreshIfDirty() {
 		if (this.IsDirty()) this.Refresh();
 	}
+
+	// Names the program's callers use for the members above.
+	public TimeGraphChannel GetChannel(int n) => GetGraphAt(n);
+	public TimeGraphChannel GetGraph(int n) => GetGraphAt(n);
+	public int GetChannelIndex(TimeGraphChannel g) => IndexOfGraph(g);
+	public void SelectGraph(TimeGraphChannel g) => SelectedGraph = g;
+	public Effect __n3e7e1b4293671705af519192() => Clone();
+	public void GetEffectToBuilder(ref List<ExtensionBase> items, RenderState2 state) => CollectItems(ref items, state);
 }
 ///	End of Class Effect.

@@ -1,3 +1,4 @@
+global using ItemCollection2 = ItemContainer;
 using System.Collections.Generic;
 
 public sealed class ItemContainer
@@ -46,4 +47,9 @@ public sealed class ItemContainer
 		// Returns the live list, not a copy, so changes affect the container.
 		return _items;
 	}
+
+	// Names the ItemCollection2 callers use (joined from src/LSS/ItemCollection2.cs).
+	public void AddEntry(PropertyDefinition item) => AddItem(item);
+	public List<PropertyDefinition> GetEntries() => GetItems();
+	public void ClearEntries() => DisposeItems();
 }

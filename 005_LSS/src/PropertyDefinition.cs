@@ -1,3 +1,4 @@
+global using ShowElement = PropertyDefinition;
 #nullable enable
 
 using System.Collections.Generic;
@@ -176,4 +177,10 @@ public class PropertyDefinition
    {
       parent = value;
    }
+
+   // Names the ShowElement callers use (joined from src/ShowElement.cs, where the name is what
+   // this class calls its title).
+   public string GetName( ) => GetTitle( );
+   public void ClearAll( ) => ResetFields( );
+   protected void SetState( ParameterKind newKind, string newName, string newTitle ) => SetValues( newKind, newName, newTitle );
 }

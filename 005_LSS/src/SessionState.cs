@@ -100,4 +100,7 @@ public sealed class SessionState : IRequestHandler
     // The player under the names the timeline commands use.
     public LayerTransitionRenderer GetPlayback() => GetPlayer();
     public LayerTransitionRenderer guv() => GetPlayer();
+    public LayerTransitionRenderer GetTransitionRenderer() => GetPlayer();
+    public LayerTransitionRenderer GetDefaultPlaybackRenderer() => GetPlayer();
+    public LayerTransitionRenderer GetTimeSource() => GetPlayer();
 }

@@ -157,6 +157,12 @@ public sealed class ShowSelectionViewModel : ReactiveObject
     this.RaisePropertyChanged(nameof(AllShows));
   }
 
+  // Names the demo commands use for the members above.
+  public void UseShow (int index) => AddShowIndex(index);
+  public void RemoveShow (int index) => RemoveShowIndex(index);
+  public void ControlShowRemoved (int index) => RemoveShowIndexAndShift(index);
+  public void UseShows (IEnumerable<int> showIndexes) => SetShowIndexes(showIndexes);
+
   #region Save and Load parameters
 
   public void SaveXml (XmlSaveFile saveFile, XmlElement parent)

@@ -64,6 +64,11 @@ public abstract class PluginBase : IPlugin
     public ScenePreview GetHost() { return host; }
     public void SetHost(ScenePreview host) { this.host = host; }
 
+    // Names the shows' callers use: GetVersion is the synchronizer's length (ActiveSynchronizer's
+    // GetLength), CreatePlayer its player.
+    public long GetDuration() => GetVersion();
+    public LSS.GUI.Timelines.TimelinePlayer GetPlayer(ScenePreview preview) => CreatePlayer(preview);
+
     public abstract PluginBase Duplicate();
     public abstract void CopyFrom(PluginBase fromObj);
     public abstract void ResetState();
