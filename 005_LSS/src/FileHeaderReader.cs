@@ -1,3 +1,5 @@
+global using HeaderReader = FileHeaderReader;
+global using WaveFileInfo = FileHeaderReader.FileHeader;
 using System;
 using System.IO;
 using System.Text;
@@ -88,5 +90,14 @@ public sealed class FileHeaderReader
 		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 5)]
 		public char[] SignatureThree;
 		public uint SixthUInt32;
+
+		// Names the wave display and player use: the RIFF size, the channel count, the sample rate,
+		// the block align and the bits per sample (AudioSynchronizer.GetVersion reads the same
+		// SecondUInt32 * 1000 / (ThirdUInt16 * FourthUInt32) length as WaveDisplay's jsa, jsi, jsg).
+		public uint jsa => SecondUInt32;
+		public ushort jsf => SecondUInt16;
+		public uint jsg => FourthUInt32;
+		public ushort jsi => ThirdUInt16;
+		public ushort jsj => FourthUInt16;
 	}
 }

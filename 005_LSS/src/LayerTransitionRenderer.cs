@@ -475,4 +475,10 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void mwi(long position) => SetSeekPosition(position);
     public void SetTimeline(Timeline source) => ChangeSource(source);
     public void mwo(Timeline source) => ChangeSource(source);
+    // Names the FrameQueue callers use (the play position, the hold that runs the clock, the queue).
+    public long GetTimelinePosition() => GetSeekPosition();
+    public long GetElapsedTime() => GetSeekPosition();
+    public long GetCurPosInTicks() => GetSeekPosition();
+    public bool IsRunning() => IsHeld();
+    public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
 }

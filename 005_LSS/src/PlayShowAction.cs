@@ -1,3 +1,4 @@
+global using StartTimeAction = PlayShowAction;
 using System;
 
 using FenbeRa.Xml;

@@ -103,4 +103,5 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetTransitionRenderer() => GetPlayer();
     public LayerTransitionRenderer GetDefaultPlaybackRenderer() => GetPlayer();
     public LayerTransitionRenderer GetTimeSource() => GetPlayer();
+    public LayerTransitionRenderer GetFrameQueue() => GetPlayer();
 }
