@@ -309,6 +309,13 @@ public sealed class MultiCommand2 : CommandBase2
         commands.Add(command);
     }
 
+    // The callers' names of AddCommand (each appends one child command).
+    public void Add(CommandBase2 command) => AddCommand(command);
+
+    public void AppendAction(CommandBase2 command) => AddCommand(command);
+
+    public void AddEditCommand(CommandBase2 command) => AddCommand(command);
+
     public void SetCommandAt(int index, CommandBase2 command)
     {
         commands[index] = command;

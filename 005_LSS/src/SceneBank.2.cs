@@ -315,6 +315,9 @@ public sealed class SceneBank : ReactiveObject, IXmlPersistable
     /// <summary>
     /// Index of the first scene with exactly this name, or -1.
     /// </summary>
+    // The name MultiSceneWindowModel gives IndexOfScene(SceneItem).
+    public int GetSceneIndex(SceneItem scene) => IndexOfScene(scene);
+
     public int IndexOfScene(string sceneName)
     {
         for (int i = 0; i < Scenes.Count; ++i)

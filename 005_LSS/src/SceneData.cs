@@ -135,6 +135,9 @@ public class SceneData : RenderState
 	/// Goes through the setters so bindings update. The command is cloned so the two objects don't
 	/// share one instance.
 	/// </summary>
+	// The name SceneCopy.Duplicate gives CopyFrom.
+	public void Copy(SceneData model) => CopyFrom(model);
+
 	public void CopyFrom(SceneData model)
 	{
 		DMXAddress = model.DMXAddress;

@@ -1,3 +1,4 @@
+global using VideoSceneElement = SceneElement;
 using System.Xml;
 using Avalonia;
 using LSS.Data.Scenes.VideoScenes;

@@ -106,7 +106,7 @@ public sealed class SelectSceneAction2 : CommandBase2
 
             var laBanks = lsWindowModel.Banks;
 
-            LSS.Data.Scenes.MultiScenes.Scene? toScene = null;
+            Scene? toScene = null;
 
             // A negative index, an invalid bank index or an index past the scene count leaves
             // toScene null. The selection is cleared instead of throwing.
@@ -131,7 +131,7 @@ public sealed class SelectSceneAction2 : CommandBase2
             var lsWindowModel = multiWindow!.MultiSceneWindowModel;
 
             var bank = lsWindowModel.SelectedBank;
-            LSS.Data.Scenes.MultiScenes.Scene? toScene = null;
+            Scene? toScene = null;
 
             var laScenes = bank.Scenes;
             if (0 <= PrevSceneIndex && PrevSceneIndex < laScenes.Count)
@@ -151,7 +151,7 @@ public sealed class SelectSceneAction2 : CommandBase2
 
             var laBanks = lsWindowModel.Banks;
 
-            LSS.Data.Scenes.MultiScenes.Scene? toScene = null;
+            Scene? toScene = null;
 
             // Mirrors Execute, using the remembered index instead of the target.
             if (0 <= PrevSceneIndexReturn)
@@ -173,7 +173,7 @@ public sealed class SelectSceneAction2 : CommandBase2
             var lsWindowModel = multiWindow!.MultiSceneWindowModel;
 
             var bank = lsWindowModel.SelectedBank;
-            LSS.Data.Scenes.MultiScenes.Scene? toScene = null;
+            Scene? toScene = null;
 
             var laScenes = bank.Scenes;
             if (0 <= PrevSceneIndexReturn && PrevSceneIndexReturn < laScenes.Count)

@@ -43,6 +43,9 @@ namespace LSS.GUI.VideoScenes
             }
         }
 
+        // The name IGTextureShareUC reads Image by (the element IGProperty holds).
+        public TimedSceneElement IG => Image;
+
         /// <summary>
         /// Position of this element in the scene being edited, matched by reference; -1 when it is
         /// not found.

@@ -21,6 +21,10 @@ public class MultiSceneWindowModel
     public SceneLayer? SelectedLayer { get => selectedLayer; set => selectedLayer = value; }
 
     public SceneItem? SelectedBankScene { get => selectedBankScene; set => selectedBankScene = value; }
+
+    // The name SelectSceneAction2 gives SelectedBankScene (its repeat SelectSceneCommand2.cs sets
+    // SelectedBankScene in the same place).
+    public SceneItem? SelectedScene { get => SelectedBankScene; set => SelectedBankScene = value; }
     /// <summary>
     /// Returns a new empty list on every read.
     /// </summary>
