@@ -688,15 +688,11 @@ public abstract class SceneItem : ReactiveObject, IXmlPersistable, IPlugin
 
     public SceneItem ConvertedToAnySceneLayer() => Duplicate();
 
-    public void WriteFrom(SceneItem data) => CopyFrom(data);
-
     public void ReleasePreviewImage() => ClearPreviews();
 
     public void ClearPreviewImage() => ClearPreviews();
 
     public void DisposePreviewImage() => ClearPreviews();
-
-    public void RemovePreview() => ClearPreviews();
 
     public bool IsTimeInRange(long t) => CanRenderAtTime(t);
 
