@@ -34,6 +34,13 @@ public struct AnimationAddress
 
     public static AnimationAddress Default = new AnimationAddress();
 
+    // The names StripAnimationUC's copies give Default and the strip and video-element parts
+    // (they compare them with StripPosition.Empty and VideoElementRef.Unset, as ActionContext
+    // does Primary and Secondary).
+    public static AnimationAddress Empty => Default;
+    public StripPosition Position { get => Primary; set => Primary = value; }
+    public VideoElementRef VideoElement { get => Secondary; set => Secondary = value; }
+
     public void ResetToDefaults()
     {
         this = new AnimationAddress();

@@ -27,6 +27,7 @@ using LSS.GUI.Common;
 using FenbeRa.SystemUtils;
 
 using SLayout = LSS.Data.Scenes.StripScene;
+using StripScene = LSS.Data.Scenes.StripScene;
 using static LSS.GUI.Common.Utilities;
 
 namespace LSS.GUI.Tools

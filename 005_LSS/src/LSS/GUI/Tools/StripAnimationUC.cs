@@ -15,6 +15,7 @@ using LSS.GUI.StripScenes;
 using LSS.Sacn;
 using FenbeRa.SystemUtils;
 using NP.Utilities;
+using StripScene = LSS.Data.Scenes.StripScene;
 
 namespace LSS.GUI.Tools
 {
