@@ -1,3 +1,4 @@
+global using SceneItemViewModel = SceneLayer;
 using LSS.Data.Scenes.MultiScenes;
 using ReactiveUI;
 
