@@ -36,6 +36,16 @@ public sealed class SingletonRegistry : IModule
         return _enumerableSingletons.FirstOrDefault(a => a.GetType() == type);
     }
 
+    // The names the callers use for FindByName, FindByType and GetEntries.
+    public IMappingPlugin? FindByTypeName(string name) => FindByName(name);
+    public IMappingPlugin? GetByTypeName(string name) => FindByName(name);
+    public IMappingPlugin? Get(string name) => FindByName(name);
+    public IMappingPlugin? GetSingleton(string name) => FindByName(name);
+    public IMappingPlugin? GetValueOrDefault(string name) => FindByName(name);
+    public IMappingPlugin? Get(Type type) => FindByType(type);
+    public IMappingPlugin? GetSingleton(Type type) => FindByType(type);
+    public IAvaloniaReadOnlyList<IMappingPlugin> GetPlugins() => GetEntries();
+
     /// <summary>
     /// Clears first, so calling Init again replaces the instances instead of adding duplicates.
     /// </summary>
