@@ -1,3 +1,4 @@
+global using ExampleLocation = ChannelSlot3;
 public struct ChannelSlot3
 {
   public int ChannelIndex;
@@ -18,6 +19,12 @@ public struct ChannelSlot3
   }
 
   public static ChannelSlot3 Unassigned = new ChannelSlot3(-1, -1);
+
+  // The names the callers of the copy left out with src/ExampleLocation.cs use: FirstIndex is
+  // ChannelIndex (the group), SecondIndex GroupIndex (the object in it), Empty Unassigned.
+  public int FirstIndex { get => ChannelIndex; set => ChannelIndex = value; }
+  public int SecondIndex { get => GroupIndex; set => GroupIndex = value; }
+  public static ChannelSlot3 Empty => Unassigned;
 
   /// <summary>
   /// GroupIndex goes in the upper bits and ChannelIndex in the low 16, with -1 mapping to 0. For

@@ -72,6 +72,18 @@ public sealed class ControlRegistry : ReactiveObject, IModule
         return FindControl(type, 0);
     }
 
+    // The names the callers give FindControl (the first control of exactly that type, or null).
+    public CommandBase GetControl(System.Type type) => FindControl(type);
+    public CommandBase GetControlByType(System.Type type) => FindControl(type);
+    public CommandBase getWEControlByType(System.Type type) => FindControl(type);
+    public CommandBase ControlOfClass(System.Type type) => FindControl(type);
+    public CommandBase Get(System.Type type) => FindControl(type);
+    public CommandBase GetControlData(System.Type type) => FindControl(type);
+    public CommandBase GetDataInstance(System.Type type) => FindControl(type);
+    public CommandBase GetAssociatedToType(System.Type type) => FindControl(type);
+    public CommandBase GetActionEffect(System.Type type) => FindControl(type);
+    public CommandBase CreateInstance(System.Type type) => FindControl(type);
+
     /// <summary>
     /// The index is zero-based and counts only controls whose runtime type equals type exactly, so
     /// subclasses never match. Index 1 returns the second match.

@@ -270,4 +270,15 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
 
     // Names the StripCollection callers use (joined from src/StripCollection.cs).
     public LedStrip? GetStrip(int id) => GetLedStrip(id);
+
+    // The names the other callers give IndexOfId (a strip id to its index in LEDStrips),
+    // GetLedStrip and ComputeChecksum.
+    public int IndexOf(int id) => IndexOfId(id);
+    public int FindIndex(int id) => IndexOfId(id);
+    public int GetAddress(int id) => IndexOfId(id);
+    public int GetStripIndexes(int id) => IndexOfId(id);
+    public int GetAnimationTypeId(int id) => IndexOfId(id);
+    public LedStrip GetLEDStrip(int id) => GetLedStrip(id);
+    public string GetStripsHash() => ComputeChecksum();
+    public string GetMappingStrHash() => ComputeChecksum();
 }
