@@ -115,6 +115,12 @@ public sealed class ArtNetController : ReactiveObject, IModule
 		return controller.GetStrips()[_path.stripIndex];
 	}
 
+	// The names the mapping views give FindDevice and FindStrip.
+	public ControllerConfig GetArtNetDev(ArtNetDevStripPath _path) => FindDevice(_path);
+	public ControllerConfig GetArtDevice(ArtNetDevStripPath _path) => FindDevice(_path);
+	internal ArtNetStrip GetArtNetStrip(ArtNetDevStripPath _path) => FindStrip(_path);
+	internal ArtNetStrip GetArtDevStrip(ArtNetDevStripPath _path) => FindStrip(_path);
+
 	public ArtNetDevStripPath GetStripPath(ControllerConfig _device)
 	{
 		if (_device == null)

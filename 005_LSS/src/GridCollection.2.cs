@@ -118,6 +118,23 @@ public sealed class GridCollection : ReactiveObject, IModule
         }
     }
 
+    // The names the strip editor tools and commands give ApplyGrids (snap a point to the first
+    // active grid that takes it, last grid first), ApplyGridsX/Y, AddGrid and RemoveGridAt.
+    public void Snap(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void SnapToGrid(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void Trackdown(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void Adjust(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void AlignToGridsEx(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void SetNearestPoints(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void GetNearestPoint(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void DoMagneticForSegmentEndpoint(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void ApplyToActiveGrid(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void ReorderPoints(ref float x, ref float y, float snapDistance) => ApplyGrids(ref x, ref y, snapDistance);
+    public void ReorderPointsX(ref float x, float snapDistance) => ApplyGridsX(ref x, snapDistance);
+    public void ReorderPointsY(ref float y, float snapDistance) => ApplyGridsY(ref y, snapDistance);
+    public void add(PlotElement grid) => AddGrid(grid);
+    public void RemoveGrid(int index) => RemoveGridAt(index);
+
     public void AddGrid(PlotElement grid)
     {
         grids.Add(grid);

@@ -118,6 +118,9 @@ public sealed class StartupCommandList : ReactiveObject, IModule
         this.RaisePropertyChanged(nameof(Commands));
     }
 
+    // The name AddStartupCommandAction gives AddCommand.
+    public void AddStartupCommand(CommandEntry command) => AddCommand(command);
+
     public void InsertCommand(int index, CommandEntry command)
     {
         mCommands.Insert(index, command);

@@ -70,6 +70,10 @@ public sealed class TaskRunner : PeriodicLoop
 	public void Put(TaskStateBase task) => EnqueueTask(task);
 	public void RunTask(TaskStateBase task) => EnqueueTask(task);
 	public void scheduleTask(TaskStateBase task) => EnqueueTask(task);
+	public void AddActionToQueue(TaskStateBase task) => EnqueueTask(task);
+	public void TryChangeTask(TaskStateBase task) => EnqueueTask(task);
+	public void AccessThreadSafeApi(TaskStateBase task) => EnqueueTask(task);
+	public void ehk(TaskStateBase task) => EnqueueTask(task);
 
 	//---------------------------------------- Internals
 

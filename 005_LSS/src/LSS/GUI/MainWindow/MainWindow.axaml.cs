@@ -464,7 +464,7 @@ public partial class MainWindow : LSSWindow
         origSize = base.ClientSize;
     }
 
-    public void SetPositionAndSizeFromSettings(AppSettings weSettings)
+    public void SetPositionAndSizeFromSettings(ViewLayoutSettings weSettings)
     {
         // A zero width or height means no size was stored, and the current window bounds are kept.
         if (weSettings.WindowSize.Width == 0.0 || weSettings.WindowSize.Height == 0.0)
@@ -490,7 +490,7 @@ public partial class MainWindow : LSSWindow
             {
                 return;
             }
-            AppSettings wESettings = AppContext.WESettings;
+            ViewLayoutSettings wESettings = AppContext.WESettings;
             // An unchanged position returns here so the workspace is not marked as changed for
             // nothing.
             if (wESettings.WindowPosition == pos)
@@ -520,7 +520,7 @@ public partial class MainWindow : LSSWindow
             {
                 return;
             }
-            AppSettings wESettings = AppContext.WESettings;
+            ViewLayoutSettings wESettings = AppContext.WESettings;
             if (wESettings.WindowSize == size)
             {
                 return;
@@ -542,7 +542,7 @@ public partial class MainWindow : LSSWindow
     {
         using (FenbeRa.SystemUtils.LockManager.Instance.WriteLock())
         {
-            AppSettings wESettings = AppContext.WESettings;
+            ViewLayoutSettings wESettings = AppContext.WESettings;
             // The remembered bounds are restored before the layout is saved only when position
             // saving is off, last position and size are in use, and a non-zero size was
             // remembered.
