@@ -83,6 +83,7 @@ public sealed class ControlRegistry : ReactiveObject, IModule
     public CommandBase GetAssociatedToType(System.Type type) => FindControl(type);
     public CommandBase GetActionEffect(System.Type type) => FindControl(type);
     public CommandBase CreateInstance(System.Type type) => FindControl(type);
+    public CommandBase GetComponent(System.Type type) => FindControl(type);
 
     /// <summary>
     /// The index is zero-based and counts only controls whose runtime type equals type exactly, so

@@ -133,6 +133,7 @@ public sealed class GridCollection : ReactiveObject, IModule
     public void ReorderPointsX(ref float x, float snapDistance) => ApplyGridsX(ref x, snapDistance);
     public void ReorderPointsY(ref float y, float snapDistance) => ApplyGridsY(ref y, snapDistance);
     public void add(PlotElement grid) => AddGrid(grid);
+    public void Add(PlotElement grid) => AddGrid(grid);
     public void RemoveGrid(int index) => RemoveGridAt(index);
 
     public void AddGrid(PlotElement grid)

@@ -279,6 +279,8 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     public int GetStripIndexes(int id) => IndexOfId(id);
     public int GetAnimationTypeId(int id) => IndexOfId(id);
     public LedStrip GetLEDStrip(int id) => GetLedStrip(id);
+    public LedStrip GetStripByID(int id) => GetLedStrip(id);
+    public int IndexOfScene(int id) => IndexOfId(id);
     public string GetStripsHash() => ComputeChecksum();
     public string GetMappingStrHash() => ComputeChecksum();
 }

@@ -200,6 +200,7 @@ public sealed class SceneBankStore : ReactiveObject, IModule
     public void CollectScenes(ref List<SceneKey> sceneKeys, int bankIndex) => CollectScenesInBank(ref sceneKeys, bankIndex);
     public void addScenesSceneness(ref List<SceneKey> sceneKeys, int bankIndex) => CollectScenesInBank(ref sceneKeys, bankIndex);
     public void add(SceneBank bank) => AddBank(bank);
+    public void Add(SceneBank bank) => AddBank(bank);
     public string GetUniqueBankName(string name) => EnsureUniqueBankName(name);
 
     public Scene GetScene(SceneKey SceneAndBankIndex)

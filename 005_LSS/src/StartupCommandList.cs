@@ -120,6 +120,7 @@ public sealed class StartupCommandList : ReactiveObject, IModule
 
     // The name AddStartupCommandAction gives AddCommand.
     public void AddStartupCommand(CommandEntry command) => AddCommand(command);
+    public void Add(CommandEntry command) => AddCommand(command);
 
     public void InsertCommand(int index, CommandEntry command)
     {

@@ -356,6 +356,10 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
         return m_workspaceElements.Count;
     }
 
+    // The names the .ls2 importer (ImportWorkspaceTask) gives FindElement and ClearWorkspace.
+    public IModule FindElementByType(Type type) => FindElement(type);
+    public void Clear() => ClearWorkspace();
+
     /// <summary>
     /// Clear
     /// </summary>
