@@ -39,7 +39,7 @@ internal static class PluginRegistry
         {
             // Calling LoadPlugins again adds a second instance of each manager, and GetInstance
             // then returns the first one.
-            m.GlobalInitialize();
+            m.Open();
         }
     }
 
@@ -50,7 +50,7 @@ internal static class PluginRegistry
     {
         foreach(var m in managers)
         {
-            m.GlobalCleanup();
+            m.Shutdown();
         }
 
         // The list is cleared after cleanup, so a later LoadPlugins starts from an empty list.

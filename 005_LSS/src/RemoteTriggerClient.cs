@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using System.Net.Sockets;
 
 /// <summary>
