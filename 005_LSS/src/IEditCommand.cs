@@ -240,6 +240,8 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	public virtual void Run(ActionContext visualEditor) => ExecuteOnce(visualEditor);
 	public virtual bool IsSameAs(IEditCommand prev) => CanMerge(prev);
 	public virtual bool CanBeAddedToContext(ActionContext context) => IsCreateAction(context);
+	// DmxProcess asks it as IsActive where DmxLearnController asks CanBeAddedToContext.
+	public bool IsActive(ActionContext context) => IsCreateAction(context);
 
 	protected string description5 { get => description; set => description = value; }
 

@@ -63,6 +63,11 @@ public sealed class TaskRunner : PeriodicLoop
 		_tasks.Add(task);
 	}
 
+	// VideoRenderWindow hands its render task over as TryChangeTask, CommandQueue a queued
+	// command's Target task as ehk: both are EnqueueTask.
+	public void TryChangeTask(TaskStateBase task) => EnqueueTask(task);
+	public void ehk(TaskStateBase task) => EnqueueTask(task);
+
 	// The names the task machine's callers queue a task by; each one is EnqueueTask.
 	public void Add(TaskStateBase task) => EnqueueTask(task);
 	public void AddTask(TaskStateBase task) => EnqueueTask(task);
@@ -70,10 +75,6 @@ public sealed class TaskRunner : PeriodicLoop
 	public void Put(TaskStateBase task) => EnqueueTask(task);
 	public void RunTask(TaskStateBase task) => EnqueueTask(task);
 	public void scheduleTask(TaskStateBase task) => EnqueueTask(task);
-	public void AddActionToQueue(TaskStateBase task) => EnqueueTask(task);
-	public void TryChangeTask(TaskStateBase task) => EnqueueTask(task);
-	public void AccessThreadSafeApi(TaskStateBase task) => EnqueueTask(task);
-	public void ehk(TaskStateBase task) => EnqueueTask(task);
 
 	//---------------------------------------- Internals
 
