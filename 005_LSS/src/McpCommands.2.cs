@@ -12,6 +12,9 @@ using Avalonia.VisualTree;
 
 public static partial class McpCommands
 {
+    // The name the pointer_down/pointer_up commands (McpCommands.7.cs) call it by.
+    static void HandlePointerEvent(string type, Dictionary<string, object> parameters) => HandlePointerAction(type, parameters);
+
     static void HandlePointerAction(string type, Dictionary<string, object> parameters)
     {
         try
