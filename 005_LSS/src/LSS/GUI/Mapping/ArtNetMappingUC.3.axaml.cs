@@ -22,6 +22,9 @@ namespace LSS.GUI.Mapping
 {
     public partial class ArtNetMappingUC : DockWidget
     {
+        // The control has no .axaml: its constructor's InitializeComponent is the tree built below.
+        private void InitializeComponent() => BuildView(null, this);
+
         /// <summary>
         /// Builds the whole panel in code: a header row, a device list that takes the remaining
         /// height, and a footer row. Every named element is registered in one NameScope, which is
