@@ -21,6 +21,11 @@ public partial class ArtNetMappingUC : DockWidget
 {
     private static partial class MappingViewBuilder
     {
+        // The names BuildMappingLayout (DALDAREL ArtNetMappingUC.2.axaml.cs) gives the channel
+        // list's items panel and item template.
+        private static object Build_3(System.IServiceProvider serviceProvider) => BuildItemsPanel();
+        private static object Build_4(System.IServiceProvider serviceProvider) => BuildColorSwatch();
+
         public static WrapPanel BuildItemsPanel()
         {
             return new WrapPanel
