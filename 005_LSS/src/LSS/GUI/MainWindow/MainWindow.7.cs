@@ -17,7 +17,6 @@ using System.Reactive.Linq;
 
 namespace LSS.GUI.MainWindow
 {
-    using static M;
 
     public partial class MainWindow : LSSWindow
     {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 namespace LSS.GUI.MainWindow
 {
-    using static M;
 
     /// <summary>
     /// Selection is kept as clip indexes into the active timeline, not as event references.
