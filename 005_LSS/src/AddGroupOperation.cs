@@ -1,3 +1,4 @@
+global using AddLibraryGroupCommand = AddGroupOperation;
 #nullable enable
 
 

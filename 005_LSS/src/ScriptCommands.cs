@@ -1,3 +1,4 @@
+global using SetColorFadeAction = ColorBalanceSelectCommand;
 using System.Collections.Generic;
 using System.Drawing;
 using LSS.GUI.Mapping;

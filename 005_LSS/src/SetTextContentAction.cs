@@ -1,3 +1,4 @@
+global using EditActionCopy = SetTextContentAction;
 using LSS.GUI;
 
 using LSS.GUI.NewDesign.VideoSceneWindow;
