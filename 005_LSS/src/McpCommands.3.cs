@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.VisualTree;
 using LSS.GUI;
-using LSS.GUI.Component;
 using FenbeRa;
 using FenbeRa.GUIUtils;
 using System;
