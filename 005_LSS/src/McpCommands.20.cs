@@ -417,9 +417,8 @@ public static partial class McpCommands
         internal Dictionary<string, object> CopyArguments() => render_scene_preview_frames_function(Arguments)!;
     }
 
-    // The pointer payloads call the pointer handler of McpCommands.2.cs, and the window-position
+    // The pointer-move payload calls the pointer handler of McpCommands.2.cs, and the window-position
     // query its GetWindowPosition, by these names.
-    static void HandlePointerEvent(string type, Dictionary<string, object> parameters) => HandlePointerAction(type, parameters);
     static void invoke_pointer_event(string type, Dictionary<string, object> parameters) => HandlePointerAction(type, parameters);
     static Dictionary<string, object> QueryPositions(Dictionary<string, object> parameters) => GetWindowPosition(parameters);
 }

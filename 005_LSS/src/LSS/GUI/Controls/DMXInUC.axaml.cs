@@ -12,7 +12,7 @@ using System.Collections.Generic;
 
 namespace LSS.GUI.Controls
 {
-    public partial class DMXInUC : Controls.ChildWidget
+    public partial class DMXInUC : ChildWidget
     {
         private AddMIDINoteWindow addMidiNoteWindow = null;
 
