@@ -1,4 +1,5 @@
 global using ApplicationController = ApplicationHost;
+global using AppController = ApplicationHost;
 using System;
 using System.Reflection;
 using System.Threading;

@@ -1,3 +1,4 @@
+global using ShowIndexCommand = DecreaseSceneIndexesAction2;
 using System;
 using System.Collections.Generic;
 using System.Net;
