@@ -1,3 +1,4 @@
+global using StripRender = StripSceneRenderer;
 using Avalonia.Media;
 using FenbeRa.Performance;
 using SkiaSharp;
