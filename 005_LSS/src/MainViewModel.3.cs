@@ -454,6 +454,9 @@ public sealed partial class MainViewModel : ReactiveObject
             : timelinePlayers[renderer];
     }
 
+    // The name the MTC show settings call.
+    public TimelinePlayer? FindPlayer(Timeline? timeline) => GetTimelinePlayer(timeline);
+
     public void SetTimelinePlayer(Timeline? renderer, TimelinePlayer? player)
     {
         if (renderer == null)

@@ -645,4 +645,9 @@ public sealed partial class MainViewModel : ReactiveObject
         }
         return result;
     }
+
+    // Names the controls views call for CreateCommandView.
+    public CommandUC GetEditInfo(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC GetDesignationCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC GetMIDICommandViewUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
 }

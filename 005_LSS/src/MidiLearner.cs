@@ -137,10 +137,10 @@ public sealed class MidiLearner : ActionListBase
                 {
                     // Learn entries are queued with a null source, so they skip the condition
                     // check and are always dispatched. Only entries bound to a control are
-                    // filtered by PassesConditions.
+                    // filtered by CanBeAddedToContext.
                     if (acnCommand.Source != null && acnCommand.Source is ControlBinding)
                     {
-                        if (acnCommand.Command.PassesConditions(sc))
+                        if (acnCommand.Command.CanBeAddedToContext(sc))
                         {
                             addTo.Add(acnCommand.Command);
                         }

@@ -268,7 +268,7 @@ namespace LSS.Commands.Controls
             _origIndex = time.SelShowIndex;
         }
 
-        public override void RefreshPreview(MainViewModel time)
+        public override void ExecuteCore(MainViewModel time)
         {
             if( _internalCmd == null )
                 InitInternalCmd( time );

@@ -154,7 +154,7 @@ namespace LSS.Commands.Controls
         /// Only re-samples the timeline's current time into both main window models; this command
         /// has no Execute override here.
         /// </summary>
-        public override void RefreshPreview(ActionContext context)
+        public override void ExecuteCore(ActionContext context)
         {
             var mainWindow = context.MainWindow;
             if (mainWindow != null)

@@ -77,10 +77,10 @@ namespace LSS.Commands.Controls
             _command.RememberOrigValue(ams);
         }
 
-        public override void RefreshPreview(ActionContext ams)
+        public override void ExecuteCore(ActionContext ams)
         {
             if (_command == null) CreateCommand(ams);
-            _command.RefreshPreview(ams);
+            _command.ExecuteCore(ams);
         }
 
 		public override bool CopyOrigValue(IEditCommand other)

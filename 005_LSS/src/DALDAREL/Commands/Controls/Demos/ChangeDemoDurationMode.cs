@@ -64,7 +64,7 @@ namespace LSS.Commands.Controls.Demos
         /// <summary>
         /// Updates the controls window, if open, and the dock widgets of the shell's active view.
         /// </summary>
-        public override void RefreshViews(MainViewModel i_environment)
+        public override void ExecuteCore(MainViewModel i_environment)
         {
             var sWindow = i_environment.FindOpenedWindowOfType(typeof(GUI.Controls.ControlsWindow));
             sWindow?.UpdateControls();

@@ -92,7 +92,7 @@ namespace LSS.Commands.Controls.Demos
             m_indexPrevs = null;
         }
 
-        public override void RefreshViews(MainViewModel i_environment)
+        public override void ExecuteCore(MainViewModel i_environment)
         {
             var sWindow = i_environment.FindOpenedWindowOfType(typeof(GUI.Controls.ControlsWindow));
             sWindow?.UpdateControls();

@@ -62,7 +62,7 @@ public sealed class UseDemoShow : EditAction {
         }
     }
 
-    public override void RefreshWindows(MainViewModel app) {
+    public override void ExecuteCore(MainViewModel app) {
         LSSWindow controlsWindow = app.FindOpenedWindowOfType(typeof(ControlsWindow));
         if (controlsWindow != null) {
             controlsWindow.UpdateControls();
@@ -133,7 +133,7 @@ public sealed class RemoveShowFromDemos : EditAction {
         mySavedInDemos = null;
     }
 
-    public override void RefreshWindows(MainViewModel app) {
+    public override void ExecuteCore(MainViewModel app) {
         LSSWindow controlsWindow = app.FindOpenedWindowOfType(typeof(ControlsWindow));
         if (controlsWindow != null) {
             controlsWindow.UpdateControls();

@@ -92,7 +92,7 @@ public sealed class LearnMIDIControlChange : EditAction
     /// The window refresh is separate from Execute. The controls window and the shell's dock
     /// widgets are each refreshed only if open.
     /// </summary>
-    public override void RefreshControlWindows(MainViewModel executor)
+    public override void ExecuteCore(MainViewModel executor)
     {
         var controlsWindow = executor.FindOpenedWindowOfType(typeof(ControlsWindow));
         controlsWindow?.UpdateControls();
