@@ -77,6 +77,9 @@ public sealed class ShowSelectionViewModel : ReactiveObject
     return _selectedIndex.Contains(index);
   }
 
+  // The name the demo show view calls.
+  public bool IsSelected (int index) => IsShowSelected(index);
+
   public void ResetSelection ()
   {
     _selection = DemoShowsSelection.NO_SHOWS;

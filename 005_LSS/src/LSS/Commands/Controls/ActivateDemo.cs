@@ -92,7 +92,7 @@ namespace LSS.Commands.Controls
         /// Slot 0 is the demo index, slot 1 is activate as 0 or 1, and slot 2 is the play mode as
         /// its integer. Any other slot returns -1.
         /// </summary>
-        public override int ReadControlValue(int propertyIndex)
+        public override int FindIndex(int propertyIndex)
         {
             switch (propertyIndex)
             {
@@ -111,7 +111,7 @@ namespace LSS.Commands.Controls
         /// Values go through the properties so change notifications fire. Only 1 turns Activate on,
         /// so 2 counts as off. An unknown slot changes nothing and returns false.
         /// </summary>
-        public override bool WriteControlValue(int propertyIndex, int newValue)
+        public override bool TestOption(int propertyIndex, int newValue)
         {
             switch (propertyIndex)
             {

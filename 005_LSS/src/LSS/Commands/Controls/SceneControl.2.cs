@@ -272,7 +272,7 @@ namespace LSS.Commands.Controls
             return false;
         }
 
-        public override bool HasEffect(ActionContext context)
+        public override bool IsCreateAction(ActionContext context)
         {
             // Has an effect unless the selected address already equals the stored scene and bank.
             return (context.SelSceneAddress != new SceneAddress(this.mSceneIndex, this.mBankIndex));

@@ -122,7 +122,7 @@ namespace LSS.Commands.Controls
         /// <summary>
         /// Has an effect only when a different bank is selected now.
         /// </summary>
-        public override bool HasEffect(ActionContext context)
+        public override bool IsCreateAction(ActionContext context)
         {
             return context.SelBankIndex != mBankIndex;
         }

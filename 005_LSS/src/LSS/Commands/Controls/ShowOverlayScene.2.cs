@@ -68,14 +68,14 @@ namespace LSS.Commands.Controls
             }
         }
 
-        public override int GetIntParam(int index)
+        public override int FindIndex(int index)
         {
             if (index == 0) return _sceneIndex;
             if (index == 1) return _bankIndex;
             return -1;
         }
 
-        public override bool SetParam(int index, bool value)
+        public override bool TestOption(int index, bool value)
         {
             if (index == 2)
             {
@@ -85,7 +85,7 @@ namespace LSS.Commands.Controls
             return false;
         }
 
-        public override bool SetParam(int index, int value)
+        public override bool TestOption(int index, int value)
         {
             switch (index)
             {
@@ -134,7 +134,7 @@ namespace LSS.Commands.Controls
             _sceneIndex = other._sceneIndex;
             _isUsedBank = other._isUsedBank;
             // The FadeSettings reference is shared with the source, so a clone and its original
-            // change together through SetParam slots 3 to 5.
+            // change together through TestOption slots 3 to 5.
             _overlaySceneSettings = other._overlaySceneSettings;
         }
 
@@ -170,7 +170,7 @@ namespace LSS.Commands.Controls
             }
         }
 
-        public override bool IsConflicting(IEditCommand other)
+        public override bool CanMerge(IEditCommand other)
         {
             return other is SceneControl || other is UnselectScene || other is ShowOverlayScene || other is ShowControl;
         }

@@ -97,12 +97,12 @@ namespace LSS.Commands.Controls
 			return _command.CompareProperty(other);
 		}
 
-		public override bool IsConflicting(IEditCommand other)
+		public override bool CanMerge(IEditCommand other)
 		{
 			return other is SceneControl || other is UnselectScene || other is ShowOverlayScene || other is ShowControl;
 		}
 
-		public override bool CanExecute(ActionContext ams)
+		public override bool IsCreateAction(ActionContext ams)
 		{
 			// Runs only when some scene is selected; -1 means no scene.
 			return ams.SelSceneAddress.SceneIndex != -1;
