@@ -113,7 +113,11 @@ public sealed class CustomGridShape : AnnotationElement
 
 
 
-    public override void ChangeShape()
+    // AnnotationElement calls this node rebuild OnUpdateGridSize, SETAddCustomGrid Update.
+    public override void OnUpdateGridSize() => ChangeShape();
+    public void Update() => ChangeShape();
+
+    public void ChangeShape()
     {
         BuildGridSteps(out var lengthX, out var lengthY);
 

@@ -89,7 +89,10 @@ public sealed class PolarGrid : AnnotationElement
 
 
 	// ==============================================================================
-	public override void PrecalculateAuxiliaryData()
+	// AnnotationElement calls this node rebuild OnUpdateGridSize.
+	public override void OnUpdateGridSize() => PrecalculateAuxiliaryData();
+
+	public void PrecalculateAuxiliaryData()
 	{
 		// The center is the midpoint of the box spanned by the start and end points. The node
 		// array holds one center node plus AngularResolution nodes on each of the RadialResolution

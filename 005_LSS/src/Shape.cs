@@ -21,6 +21,8 @@ public sealed class CartesianGridShape : AnnotationElement
     public override string TypeName => "CartesianGrid";
 
     public static int DefaultResolution() => 20;
+    // SETAddCartesianGrid starts a new grid at MinResolution, as SETAddPolarGrid at PolarGrid.DefaultRadialResolution.
+    public static int MinResolution() => DefaultResolution();
 
     public override string Title => "Cartesian " + horizResolution.ToString() + "x" + vertResolution.ToString();
 
@@ -122,7 +124,10 @@ public sealed class CartesianGridShape : AnnotationElement
         updatePointCache();
     }
 
-    public override void updatePointCache()
+    // AnnotationElement calls this node rebuild OnUpdateGridSize.
+    public override void OnUpdateGridSize() => updatePointCache();
+
+    public void updatePointCache()
     {
         GridNodeArray = new System.Drawing.PointF[vertResolution * horizResolution];
 

@@ -510,8 +510,8 @@ public sealed class ChannelSetup : ReactiveObject, FenbeRa.Xml.IXmlSaveLoad
     }
 
     // The names the callers (ColorMappingChangeAction, EthernetUC, OutputChannelsUC and
-    // OutputChannelsUC2026) use for Duplicate, CopyFrom, Reset, AddDefaultChannels, AddChannel and
-    // RemoveChannel.
+    // OutputChannelsUC2026) use for Duplicate, CopyFrom, Reset, AddDefaultChannels, AddChannel,
+    // RemoveChannel, MoveToTrash and RestoreFromTrash.
     public ChannelSetup Clone() => Duplicate();
     public ChannelSetup SaveState() => Duplicate();
     public void Copy(ChannelSetup other) => CopyFrom(other);
@@ -519,6 +519,9 @@ public sealed class ChannelSetup : ReactiveObject, FenbeRa.Xml.IXmlSaveLoad
     public void SetDefault() => AddDefaultChannels();
     public void JoinChannels(OptionalValue ch) => AddChannel(ch);
     public void LeaveTrash(OptionalValue ch) => RemoveChannel(ch);
+    public void AppendChannel(OptionalValue ch) => AddChannel(ch);
+    public void AppendTrash(OptionalValue ch) => MoveToTrash(ch);
+    public void RestoreChannel(OptionalValue ch) => RestoreFromTrash(ch);
 
     /// <summary>
     /// Copies the settings from the input configuration setup object

@@ -128,11 +128,14 @@ public sealed class DefaultGrid2 : AnnotationElement {
         GeneratePts();
     }
 
+    // AnnotationElement names the snap TryToSnap.
+    public override bool TryToSnap(ref float x, ref float y, float d) => SnapPoint(ref x, ref y, d);
+
     /// <summary>
     /// Moves the point to the nearest cell centre. With dx = 0.025, x = 0.03 gives round(0.7) = 1,
     /// so x becomes 0.0375. It always returns true.
     /// </summary>
-    public override bool SnapPoint(ref float x, ref float y, float d) {
+    public bool SnapPoint(ref float x, ref float y, float d) {
         float dx = 1f / horizResolution;
         float dy = 1f / vertResolution;
         x = MathF.Round((x - dx / 2f) / dx) * dx + dx / 2f;
@@ -140,12 +143,15 @@ public sealed class DefaultGrid2 : AnnotationElement {
         return true;
     }
 
+    // AnnotationElement calls this node rebuild OnUpdateGridSize.
+    public override void OnUpdateGridSize() => GeneratePts();
+
     /// <summary>
     /// Builds nodes row by row, so node (i, j) sits at index i * horiz_res + j. With resolution 40
     /// and gridExtent 1 there are 120 nodes per axis, from -0.9875 to 1.9875, spaced 2.975 / 119 =
     /// 0.025. That spacing equals one cell, so the nodes match the centres SnapPoint produces.
     /// </summary>
-    public override void GeneratePts() {
+    public void GeneratePts() {
         int i, j;
 
         int vert_res = vertResolution * (gridExtent + 1 + gridExtent);
