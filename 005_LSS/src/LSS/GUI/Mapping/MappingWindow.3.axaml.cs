@@ -30,7 +30,7 @@ namespace LSS.GUI.Mapping
         /// <summary>
         /// On open event handler.
         /// </summary>
-        protected override async void OnOpen()
+        protected override async void OnOpened()
         {
             this.OnOpenBackground();
         }
