@@ -481,4 +481,8 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public long GetCurPosInTicks() => GetSeekPosition();
     public bool IsRunning() => IsHeld();
     public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
+    public long GetTime() => GetSeekPosition();
+    public long GetCurrentTimestamp() => GetCurrentTime();
+    public long GetPauseTimestamp() => GetPausedOffset();
+    public Timeline GetShowPresentation() => GetCurrentSource();
 }

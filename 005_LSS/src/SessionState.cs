@@ -104,4 +104,5 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetDefaultPlaybackRenderer() => GetPlayer();
     public LayerTransitionRenderer GetTimeSource() => GetPlayer();
     public LayerTransitionRenderer GetFrameQueue() => GetPlayer();
+    public LayerTransitionRenderer GetLayerTransitionRenderer() => GetPlayer();
 }

@@ -1757,6 +1757,17 @@ public sealed class Timeline
 	public bool AddNewLine(int index) => InsertTrack(index);
 	public bool RemoveLine(int index) => RemoveTrack(index);
 	public Show Show => GetShow();
+	public long GetPreviewBegin() => GetRangeStart();
+	public void SetPreviewBegin(long starttime) => SetRangeStart(starttime);
+	public long GetPreviewEnd() => GetRangeEnd();
+	public void SetPreviewEnd(long endtime) => SetRangeEnd(endtime);
+	public IntervalMode GetIntervalType() => GetRangeMode();
+	public void SetIntervalType(IntervalMode rangeMode) => SetRangeMode(rangeMode);
+	public TimingState GetControlConfig() => GetState();
+	public bool DeleteLine(int index) => RemoveTrack(index);
+	public bool InsertLine(int index) => InsertTrack(index);
+	public List<TimelineEvent> GetAllEvents() => GetClips();
+	public long CurrentTimeInTicks => GetState().LastTicks;
 
 	#endregion
 }

@@ -43,6 +43,7 @@ public sealed class TimingState
     public long StartInt { get => TotalTicks; set => TotalTicks = value; }
     public long CurrentTime { get => LastTicks; set => LastTicks = value; }
     public long kgv { get => LastTicks; set => LastTicks = value; }
+    public long EstimationTime { get => LastTicks; set => LastTicks = value; }
     public long HighlightTime { get => LastTicks; set => LastTicks = value; }
     public long Position { get => LastTicks; set => LastTicks = value; }
     public long TimePosition { get => LastTicks; set => LastTicks = value; }
