@@ -1,3 +1,4 @@
+global using SceneImporter = ImportSceneOperation;
 using System;
 using System.IO;
 using System.Xml;

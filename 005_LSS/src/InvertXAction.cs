@@ -1,3 +1,4 @@
+global using ChangeInvertXESCommand = InvertXAction;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.GUI.NewDesign.Shell;
 using LSS.GUI.NewDesign.VideoSceneWindow;

@@ -1,3 +1,4 @@
+global using ChangeInvertYESCommand = InvertYAction;
 global using InvertYElementAction = InvertYAction;
 using System;
 
