@@ -135,6 +135,12 @@ public sealed class GridCollection : ReactiveObject, IModule
     public void add(PlotElement grid) => AddGrid(grid);
     public void Add(PlotElement grid) => AddGrid(grid);
     public void RemoveGrid(int index) => RemoveGridAt(index);
+    // The short names of AddGridAction, RemoveGridAction, MainWindow and WorkspaceLoader.2 (jty
+    // where WorkspaceLoader has AddGrid).
+    public void jpo(PlotElement grid) => AddGrid(grid);
+    public void jty(PlotElement grid) => AddGrid(grid);
+    public void jpq(int index) => RemoveGridAt(index);
+    public void jpp(int index, PlotElement grid) => InsertGrid(index, grid);
 
     public void AddGrid(PlotElement grid)
     {

@@ -281,6 +281,11 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     public LedStrip GetLEDStrip(int id) => GetLedStrip(id);
     public LedStrip GetStripByID(int id) => GetLedStrip(id);
     public int IndexOfScene(int id) => IndexOfId(id);
+    public int GetStripJumpIndex(int id) => IndexOfId(id);
+    // MoveStripAction moves a strip by taking it out (eax) and putting it back at its new place
+    // (eaw).
+    public void eax(LedStrip strip) => RemoveStrip(strip);
+    public int eaw(int index, LedStrip strip) => InsertStrip(index, strip);
     public string GetStripsHash() => ComputeChecksum();
     public string GetMappingStrHash() => ComputeChecksum();
 }

@@ -202,6 +202,13 @@ public sealed class SceneBankStore : ReactiveObject, IModule
     public void add(SceneBank bank) => AddBank(bank);
     public void Add(SceneBank bank) => AddBank(bank);
     public string GetUniqueBankName(string name) => EnsureUniqueBankName(name);
+    // The same under the short names of the other name set's files (kbc in McpCommands, ife in
+    // WorkspaceLoader.2 where WorkspaceLoader has AddBank, kbk in MainWindow, ieu in
+    // SceneStartCommandsWindow where SceneEndCommandsWindow has GetWindowsEngineSceneAddress).
+    public Scene kbc(SceneKey address) => GetScene(address);
+    public void ife(SceneBank bank) => AddBank(bank);
+    public void kbk(SceneBank bank) => AddBank(bank);
+    public SceneKey ieu(Scene scene) => FindSceneLocation(scene);
 
     public Scene GetScene(SceneKey SceneAndBankIndex)
     {

@@ -107,6 +107,12 @@ public sealed class SdCardSource : ReactiveObject, IModule
 	public void Add(ExportSettings card) => AddCard(card);
 	public void SetMapping(NetMappingManager mappingManager) => SaveCardsTo(mappingManager);
 	public void CloneStripsFromDcards(NetMappingManager mappingManager) => SaveCardsTo(mappingManager);
+	public void add(ExportSettings card) => AddCard(card);
+	// The short names of WorkspaceLoader.2 (gjn, gjm, where WorkspaceLoader has AddSDCard and
+	// SetMapping) and MainWindow (iag).
+	public void gjn(ExportSettings card) => AddCard(card);
+	public void iag(ExportSettings card) => AddCard(card);
+	public void gjm(NetMappingManager mappingManager) => SaveCardsTo(mappingManager);
 
 	public void InsertCard(int index, ExportSettings item)
 	{

@@ -359,6 +359,10 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     // The names the .ls2 importer (ImportWorkspaceTask) gives FindElement and ClearWorkspace.
     public IModule FindElementByType(Type type) => FindElement(type);
     public void Clear() => ClearWorkspace();
+    // A new workspace clears it as Init (NewWorkspaceCommand) and jjk (MainWindow) where
+    // NewWorkspaceAction calls ClearWorkspace.
+    public void Init() => ClearWorkspace();
+    public void jjk() => ClearWorkspace();
 
     /// <summary>
     /// Clear
