@@ -345,6 +345,18 @@ public sealed partial class MainViewModel : ReactiveObject
     public SingletonRegistry WESingletons => workspace.WESingletons;
     public LayersViewModel WELayers => workspace.WELayers;
 
+    // The callers' names for the timeline views and players kept by Timeline (legacy TimelineUC,
+    // new design TimelineUC2, TimelinePlayer).
+    public TimelineUC GetTimelineUCByTimeline(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC GetTimelineUC(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC GetTimelineControl(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC TimelineWindowFromTimeline(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC2 GetTimelineUC2(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public TimelineUC2 GetTimelineUCNewByTimeline(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public TimelineUC2 FindTimelineUC(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public TimelinePlayer GetTimelinePlayerByTimeline(Timeline timeline) => GetTimelinePlayer(timeline);
+    public TimelinePlayer GetPlayer(Timeline timeline) => GetTimelinePlayer(timeline);
+
     public AnimationLibrary2 Library => library;
 
     public LightAnimationState LiveSettings => liveSettings;
