@@ -1,3 +1,4 @@
+global using GraphPasteAction = PasteTimeGraphAction;
 using System;
 
 /// <summary>
