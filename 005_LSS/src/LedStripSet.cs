@@ -235,6 +235,9 @@ public sealed class LedStripSet
 	public List<ColorCell> GetFrames() => GetStrips();
 	public List<ColorCell> hor() => GetStrips();
 	public ColorCell GetStripArrayEffectFromID(int id) => FindStrip(id);
+	public ColorCell GetSSFromLSandSSID(int id) => FindStrip(id);
+	public ColorCell hos(int id) => FindStrip(id);
+	public void Highlight(List<GridCell> cells, ColorRGBW color) => PaintSegments(cells, color);
 
 	private sealed class RenderSettingsWorker
 	{

@@ -168,4 +168,5 @@ public sealed partial class RenderState2
   public float jhl => ScaleX;
   public float jhm => ScaleY;
   public SKRect WavePredrawQualityLevelValue => Bounds;
+  public SKRect RenderLayoutRect => Bounds;
 }

@@ -150,6 +150,9 @@ public sealed class CanvasState
     public LayerCollection GetStripGroup() => GetSelection();
     public LayerCollection GetRenderData() => GetSelection();
     public LayerCollection GetLedSnapshot() => GetSelection();
+    public ClipState GetRenderTarget() => GetViewport();
+    public ColorAdjustments GetRenderLayerMask() => GetPalette();
+    public SKRect GetRenderModeInfo() => GetBounds();
     public SKRect GetWidth() => GetBounds();
     public bool IsInvertedX() => GetIsDirty();
     public bool GetHeight() => GetIsDirty();
