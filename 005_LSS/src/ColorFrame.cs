@@ -477,4 +477,23 @@ public sealed class ColorFrame
     public void SetAlpha(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
     public System.Collections.Generic.List<ColorSequence> GetPixelGroups() => GetStrips();
     public System.Collections.Generic.List<ColorSequence> GetGroups() => GetStrips();
+    // The same code in both name sets: the render jobs ~ their RuleBase copies (GetColors, iuj,
+    // ApplyLevel), DmxMapping ~ LSS/DmxMapping (GetItems), DigitalAnim.2 ~ DigitalAnim (Create,
+    // CreateStripFrame), StripSceneRenderer's two copies (FromStrip), UniverseBuilder (GetId), and
+    // LedStripSet's cell calls ~ the exporters' and the RenderSettings worker's (the rest).
+    public System.Collections.Generic.List<ColorSequence> GetColors() => GetStrips();
+    public System.Collections.Generic.List<ColorSequence> iuj() => GetStrips();
+    public System.Collections.Generic.List<ColorSequence> GetItems() => GetStrips();
+    public void ApplyLevel(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
+    public static ColorFrame Create(StripPath path, ColorRGBW[] colorArray) => CreateFromColors(path, colorArray);
+    public static ColorFrame CreateStripFrame(StripPath path, ColorRGBW[] colorArray) => CreateFromColors(path, colorArray);
+    public static ColorFrame FromStrip(StripPath path, byte alpha) => CreateBlank(path, alpha);
+    public ColorFrame Clone() => Duplicate();
+    public int GetId() => GetSelectedIndex();
+    public void SetId(int id) => SetSelectedIndex(id);
+    public void CopyFrom(ColorFrame srcFrame) => TryCopyFrom(srcFrame);
+    public void SetBrightness(byte brightness) => ScaleAlpha(brightness);
+    public void Flush() => PremultiplyAll();
+    public void SetDistance(int distance) => BlackOutEveryNth(distance);
+    public void ApplyColor(ColorRGBW color, List<BezierPointRef> cells) => RecolorMatchingStrips(color, cells);
 }
