@@ -53,6 +53,10 @@ public sealed class ColorSequence
         interpolation = value;
     }
 
+    // The name LedStripSet reads it by (its PaintSegments is ColorFrame's RecolorMatchingStrips, which
+    // reads GetInterpolation), issue 6.
+    public BezierPointRef GetGridCell() => GetInterpolation();
+
     /// <summary>
     /// Отримує реверсний масив кольорів, якщо такий був, або сам масив кольорів в протилежному разі.
     /// </summary>

@@ -28,4 +28,14 @@ public interface IReceiverLifecycle : IDisposable
     bool TrySamplePixelsLinear(SamplePoint[] points, PixelColor[] colors, long timestamp, out TextureFrameInfo frameInfo, int timeout);
 
     int ReadRegion(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight);
+
+    // The names the texture-share presenter calls these by (its other copy calls the same members
+    // IsConnected, TryGetPixels, TryGetPixelsAlt and SetOffset), issue 6.
+    bool IsConnected() => IsReady();
+
+    bool SampleColors(SamplePoint[] points, PixelColor[] colors, long timestamp, out TextureFrameInfo frameInfo, int timeout) => TrySamplePixels(points, colors, timestamp, out frameInfo, timeout);
+
+    bool SampleColorsPaced(SamplePoint[] points, PixelColor[] colors, long timestamp, out TextureFrameInfo frameInfo, int timeout) => TrySamplePixelsLinear(points, colors, timestamp, out frameInfo, timeout);
+
+    void ConfigurePacing(double fps, double factor) => SetOffset(fps, factor);
 }

@@ -186,6 +186,10 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
         return receiver;
     }
 
+    // The name the texture-share presenter asks by (its other copy, TextureSharePresenter.Presenter.cs,
+    // does the same through AcquireHandle's role), issue 6.
+    public IReceiverLifecycle? GetReceiver(string serverKey) => AcquireHandle(serverKey);
+
     public IFrameReceiver? OpenServer(string serverKey)
     {
         TextureShareReceiver receiver;
