@@ -650,4 +650,8 @@ public sealed partial class MainViewModel : ReactiveObject
     public CommandUC GetEditInfo(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
     public CommandUC GetDesignationCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
     public CommandUC GetMIDICommandViewUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC GetViewForCommand(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC GetUCForCommand(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC LaunchGUIByCommand(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC GetCommandUserControl(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
 }
