@@ -6,13 +6,8 @@ using System.Xml;
 using System.Runtime.CompilerServices;
 using Avalonia.Collections;
 using LSS;
-using LSS.GUI.HardwareSetup;
-using LSS.Stages;
 using FenbeRa.Xml;
-using LSS.GUI.CommonUtils;
-using LSS.SystemUtils.Plugins;
 using FenbeRa.SystemUtils.Plugins;
-using LSS.GUI.Utils;
 
 public sealed class MidiControlBinding : BindableSetting
 {

@@ -3,11 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using LSS.Data.Controls;
-using LSS.Data.Macro.Control;
-using LSS.Utils;
 using FenbeRa.Xml;
 using Avalonia.Collections;
-using LSS.Data.Enums;
 using ReactiveUI;
 using Melanchall.DryWetMidi.Multimedia;
 

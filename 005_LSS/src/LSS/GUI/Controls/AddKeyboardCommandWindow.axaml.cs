@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using LSS.Commands.Commands.Keyboard;
 using LSS.Commands.Controls.Keyboards;
-using LSS.GUI.ViewModels;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.Controls;

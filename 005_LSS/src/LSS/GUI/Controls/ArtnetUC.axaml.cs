@@ -6,11 +6,9 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using LSS.Client;
 using LSS.Commands.Controls.Artnets;
 using LSS.Data;
 using LSS.Data.Controls;
-using LSS.GUI.Controls.Artnet;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 

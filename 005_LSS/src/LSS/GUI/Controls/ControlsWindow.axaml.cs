@@ -5,7 +5,6 @@ using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using LSS;
-using LSS.GUI.Options;
 using LSS.GUI.Others;
 using FenbeRa;
 using FenbeRa.SystemUtils;
@@ -16,13 +15,8 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Reactive;
 using System.Threading.Tasks;
-using LSS.Options;
-using LSS4.EngineServices;
-using LSS.Toolbar;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia;
-using LSS.Remote;
-using LSS.Protocol;
 
 namespace LSS.GUI.Controls
 {

@@ -3,16 +3,13 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using LSS.Commands.Controls.DMXIns;
 using LSS.Data.Controls;
-using LSS.GUI.Dialogs.MIDINodeDialog;
-using LSS.ViewModels.Controls.KeyGraphController;
 using FenbeRa.GUIUtils;
-using LSS.Utils;
 using System;
 using System.Collections.Generic;
 
 namespace LSS.GUI.Controls
 {
-    public partial class DMXInUC : Controls.ChildWidget
+    public partial class DMXInUC : ChildWidget
     {
         private AddMIDINoteWindow addMidiNoteWindow = null;
 

@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using LSS;
 using LSS.Commands.Controls.Demos;
 using FenbeRa.SystemUtils;
-using LSS.Screenshots;
 
 namespace LSS.GUI.Controls;
 

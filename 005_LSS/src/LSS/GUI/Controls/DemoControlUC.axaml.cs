@@ -4,9 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using LSS.Commands;
 using LSS.Commands.Controls.Demos;
-using LSS.DataContexts.DataModels.Document.Layers;
-using LSS.DataContexts.Windows;
-using LSS.GUI.Service;
 using FenbeRa;
 using FenbeRa.SystemUtils;
 

@@ -10,7 +10,6 @@ using LSS.Commands.Controls;
 using LSS.Commands.Controls.Demos;
 using FenbeRa.GUIUtils;
 using LSS.Data.Controls;
-using LSS.Utils;
 using Avalonia.Media.Imaging;
 using Binding = Avalonia.Data.Binding;
 using FenbeRa.SystemUtils;

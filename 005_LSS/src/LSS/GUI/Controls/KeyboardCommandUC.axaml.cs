@@ -8,13 +8,8 @@ using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using CommunityToolkit.Mvvm.Messaging;
 using LSS.Commands.Controls.Keyboards;
-using LSS.Controls;
-using LSS.Controls.Keyboard;
-using LSS.Controls.Midi;
-using LSS.GUI.ViewModels;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
-using LSS.Controls.Command;
 
 namespace LSS.GUI.Controls
 {

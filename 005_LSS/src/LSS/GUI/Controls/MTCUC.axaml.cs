@@ -24,9 +24,7 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Input;
 
 using LSS;
-using LSS.Common;
 using LSS.Data;
-using LSS.Data.MTC;
 using LSS.Commands.Controls.MTCs;
 using LSS.GUI.Controls;
 

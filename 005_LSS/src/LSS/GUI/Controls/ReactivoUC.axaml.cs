@@ -10,7 +10,6 @@ using Avalonia.Interactivity;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Collections;
-using LSS.Stages.Controls;
 using System;
 using Avalonia.Input;
 
