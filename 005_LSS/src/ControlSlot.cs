@@ -1,3 +1,4 @@
+global using ChannelAddress2 = ControlSlot;
 /// <summary>
 /// Identifies a slot in a command list, optionally tied to a scene
 /// </summary>
