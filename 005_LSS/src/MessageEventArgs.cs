@@ -1,3 +1,4 @@
+global using ValueMessage = MessageEventArgs;
 using LSS.ExceptionHandler;
 using FenbeRa.SystemUtils;
 
