@@ -55,7 +55,7 @@ public sealed class MidiControlBinding : BindableSetting
 
     public override void SaveXmlState(XmlSaveFile save, XmlElement e)
     {
-        XmlUtils.AppendElement(save.XmlDoc, e, "Value", value.ToString());
+        XmlUtils.AppendElement(save.XmlDoc, e, "Value", value_.ToString());
         XmlUtils.AppendElement(save.XmlDoc, e, "IsEnabled", isEnabled.ToString());
 
         XmlElement addrEl = save.XmlDoc.CreateElement("Address");
@@ -76,7 +76,7 @@ public sealed class MidiControlBinding : BindableSetting
             child = n;
 
             // Value is accepted only within 0 to int.MaxValue.
-            if (XmlUtils.TryToLoadInt(child, "Value", 0, int.MaxValue, ref value) ||
+            if (XmlUtils.TryToLoadInt(child, "Value", 0, int.MaxValue, ref value_) ||
                 XmlUtils.TryToLoadBool(child, "IsEnabled", ref isEnabled))
             {
                 continue;
