@@ -167,6 +167,10 @@ public sealed class FadeSettings : ReactiveObject
         FadeOutDurationMs = source._fadeOutDurationMs;
     }
 
+    // The names the overlay scene command calls.
+    public void Save(XmlSaveFile xmlSaveFile, XmlElement e) => WriteXml(xmlSaveFile, e);
+    public bool Load(XmlLoadFile xmlLoadFile, XmlNode node) => ReadXml(xmlLoadFile, node);
+
     long _fadeInDurationMs = 1000;
     long _durationMs = 1000;
     long _fadeOutDurationMs = 1000;
