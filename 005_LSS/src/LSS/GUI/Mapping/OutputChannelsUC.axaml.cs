@@ -9,7 +9,6 @@ using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml;
 using Avalonia.VisualTree;
 using LSS;
-using LSS.GUI.Widgets;
 using FenbeRa.GUIUtils;
 using NP.Utilities;
 using Avalonia.Controls;
@@ -18,7 +17,7 @@ using ReactiveUI;
 
 namespace LSS.GUI.Mapping
 {
-    public partial class OutputChannelsUC : LSS.GUI.Widgets.ChildWidget
+    public partial class OutputChannelsUC : ChildWidget
     {
         #region OutputChannels
 
