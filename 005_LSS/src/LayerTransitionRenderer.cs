@@ -1,3 +1,4 @@
+global using FrameQueue = LayerTransitionRenderer;
 using System.Collections.Generic;
 using System.Diagnostics;
 using FenbeRa.Performance;
@@ -168,6 +169,9 @@ public sealed class LayerTransitionRenderer : IFrameSink
     {
         itemQueue.Clear();
     }
+
+    // The name RenderTask calls Render by (RenderLoop2, the same loop in the other name set, calls Render).
+    public void DefPRTC(ref RenderContext target, ClipState clip) => Render(ref target, clip);
 
     public void Render(ref RenderContext target, ClipState clip)
     {
@@ -465,4 +469,24 @@ public sealed class LayerTransitionRenderer : IFrameSink
     {
         return value % length;
     }
+
+    // Names the timeline commands use for the seek position and the source (through
+    // SessionState.GetPlayback and guv).
+    public long GetPosition() => GetSeekPosition();
+    public long GetTimePosition() => GetSeekPosition();
+    public long mwh() => GetSeekPosition();
+    public void SetPosition(long position) => SetSeekPosition(position);
+    public void mwi(long position) => SetSeekPosition(position);
+    public void SetTimeline(Timeline source) => ChangeSource(source);
+    public void mwo(Timeline source) => ChangeSource(source);
+    // Names the FrameQueue callers use (the play position, the hold that runs the clock, the queue).
+    public long GetTimelinePosition() => GetSeekPosition();
+    public long GetElapsedTime() => GetSeekPosition();
+    public long GetCurPosInTicks() => GetSeekPosition();
+    public bool IsRunning() => IsHeld();
+    public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
+    public long GetTime() => GetSeekPosition();
+    public long GetCurrentTimestamp() => GetCurrentTime();
+    public long GetPauseTimestamp() => GetPausedOffset();
+    public Timeline GetShowPresentation() => GetCurrentSource();
 }

@@ -270,4 +270,22 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
 
     // Names the StripCollection callers use (joined from src/StripCollection.cs).
     public LedStrip? GetStrip(int id) => GetLedStrip(id);
+
+    // The names the other callers give IndexOfId (a strip id to its index in LEDStrips),
+    // GetLedStrip and ComputeChecksum.
+    public int IndexOf(int id) => IndexOfId(id);
+    public int FindIndex(int id) => IndexOfId(id);
+    public int GetAddress(int id) => IndexOfId(id);
+    public int GetStripIndexes(int id) => IndexOfId(id);
+    public int GetAnimationTypeId(int id) => IndexOfId(id);
+    public LedStrip GetLEDStrip(int id) => GetLedStrip(id);
+    public LedStrip GetStripByID(int id) => GetLedStrip(id);
+    public int IndexOfScene(int id) => IndexOfId(id);
+    public int GetStripJumpIndex(int id) => IndexOfId(id);
+    // MoveStripAction moves a strip by taking it out (eax) and putting it back at its new place
+    // (eaw).
+    public void eax(LedStrip strip) => RemoveStrip(strip);
+    public int eaw(int index, LedStrip strip) => InsertStrip(index, strip);
+    public string GetStripsHash() => ComputeChecksum();
+    public string GetMappingStrHash() => ComputeChecksum();
 }

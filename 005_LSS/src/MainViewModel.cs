@@ -328,6 +328,35 @@ public sealed partial class MainViewModel : ReactiveObject
 
     public Workspace2 Workspace => workspace;
 
+    // The workspace's modules, as Workspace2 names them.
+    public ControlRegistry WEControls => workspace.WEControls;
+    public LedStripCollection WEStrips => workspace.WEStrips;
+    public GridCollection WEGrids => workspace.WEGrids;
+    public SceneBankStore WEBanks => workspace.WEBanks;
+    public ExampleCatalog WEExamples => workspace.WEExamples;
+    public LSS.Data.WEShows WEShows => workspace.WEShows;
+    public ViewLayoutSettings WESettings => workspace.WESettings;
+    public LSS.Data.WESelectionGroups WESelectionGroups => workspace.WESelectionGroups;
+    public ArtNetController WEArtNet => workspace.WEArtNet;
+    public SdCardSource WESDCards => workspace.WESDCards;
+    public NetMappingManager WEMapping => workspace.WEMapping;
+    public ViewPreviewSettings WEViews => workspace.WEViews;
+    public StartupCommandList WEStartupCommands => workspace.WEStartupCommands;
+    public SingletonRegistry WESingletons => workspace.WESingletons;
+    public LayersViewModel WELayers => workspace.WELayers;
+
+    // The callers' names for the timeline views and players kept by Timeline (legacy TimelineUC,
+    // new design TimelineUC2, TimelinePlayer).
+    public TimelineUC GetTimelineUCByTimeline(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC GetTimelineUC(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC GetTimelineControl(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC TimelineWindowFromTimeline(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public TimelineUC2 GetTimelineUC2(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public TimelineUC2 GetTimelineUCNewByTimeline(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public TimelineUC2 FindTimelineUC(Timeline timeline) => GetNewDesignTimeline(timeline);
+    public TimelinePlayer GetTimelinePlayerByTimeline(Timeline timeline) => GetTimelinePlayer(timeline);
+    public TimelinePlayer GetPlayer(Timeline timeline) => GetTimelinePlayer(timeline);
+
     public AnimationLibrary2 Library => library;
 
     public LightAnimationState LiveSettings => liveSettings;

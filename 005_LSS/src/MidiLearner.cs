@@ -86,14 +86,14 @@ public sealed class MidiLearner : ActionListBase
     /// <summary>
     /// Ports are opened by UpdatePorts on every ApplyDelta, so nothing is needed here.
     /// </summary>
-    public override void StartMIDI()
+    public override void Start()
     {
     }
 
     /// <summary>
     /// Stop listening to all incoming MIDI and close all ports.
     /// </summary>
-    public override void StopMIDI()
+    public override void Stop()
     {
         lock (this)
         {
@@ -137,10 +137,10 @@ public sealed class MidiLearner : ActionListBase
                 {
                     // Learn entries are queued with a null source, so they skip the condition
                     // check and are always dispatched. Only entries bound to a control are
-                    // filtered by PassesConditions.
+                    // filtered by CanBeAddedToContext.
                     if (acnCommand.Source != null && acnCommand.Source is ControlBinding)
                     {
-                        if (acnCommand.Command.PassesConditions(sc))
+                        if (acnCommand.Command.CanBeAddedToContext(sc))
                         {
                             addTo.Add(acnCommand.Command);
                         }

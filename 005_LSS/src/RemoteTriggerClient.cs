@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using System.Net.Sockets;
 
 /// <summary>
@@ -77,7 +78,7 @@ public sealed class RemoteTriggerClient : ReactivoTriggerTracker
     /// <summary>
     /// Beendet den Trigger-Sync und stoppt den Sync-Thread.
     /// </summary>
-    public override void Stop()
+    public override void Shutdown()
     {
         lock (_sync)
         {

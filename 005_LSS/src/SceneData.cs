@@ -1,3 +1,4 @@
+global using DmxChannel = SceneData;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
 using ReactiveUI;
@@ -135,6 +136,9 @@ public class SceneData : RenderState
 	/// Goes through the setters so bindings update. The command is cloned so the two objects don't
 	/// share one instance.
 	/// </summary>
+	// The name SceneCopy.Duplicate gives CopyFrom.
+	public void Copy(SceneData model) => CopyFrom(model);
+
 	public void CopyFrom(SceneData model)
 	{
 		DMXAddress = model.DMXAddress;
@@ -142,6 +146,11 @@ public class SceneData : RenderState
 		IsEnabled = model.IsEnabled;
 		Command = model.Command?.Clone();
 	}
+
+	// Names the Art-Net control (ArtNetController2) calls, from src/DmxChannel.cs.
+	public void ResetState() => Reset();
+	public void SaveXmlState(XmlSaveFile file, System.Xml.XmlElement element) => SaveXml(file, element);
+	public bool Load(XmlLoadFile file, System.Xml.XmlNode node) => LoadXml(file, node);
 
 	public override void
 		SaveXml(

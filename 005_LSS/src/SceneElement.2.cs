@@ -1,3 +1,4 @@
+global using VideoSceneElement = SceneElement;
 using System.Xml;
 using Avalonia;
 using LSS.Data.Scenes.VideoScenes;
@@ -130,6 +131,17 @@ public sealed class SceneElement : ReactiveObject
             }
         }
     }
+
+    // The callers' names of the members above (the same element under the other name set).
+    public TimedSceneElement IG { get => Generator; set => Generator = value; }
+
+    public TimedSceneElement ImageGenerator { get => Generator; set => Generator = value; }
+
+    public ColorAdjustment VCS { get => ColorSettings; set => ColorSettings = value; }
+
+    public SceneElement GetCopy() => CloneElement();
+
+    public void Clear() => Reset();
 
     internal void Reset()
     {

@@ -96,4 +96,13 @@ public sealed class SessionState : IRequestHandler
     public List<ThumbnailPair> GetMarkers() => GetPlaybackItems();
     public StripCollection GetOwner() => GetStrips();
     public SceneItem GetRenderItem() => GetAnimationStore();
+
+    // The player under the names the timeline commands use.
+    public LayerTransitionRenderer GetPlayback() => GetPlayer();
+    public LayerTransitionRenderer guv() => GetPlayer();
+    public LayerTransitionRenderer GetTransitionRenderer() => GetPlayer();
+    public LayerTransitionRenderer GetDefaultPlaybackRenderer() => GetPlayer();
+    public LayerTransitionRenderer GetTimeSource() => GetPlayer();
+    public LayerTransitionRenderer GetFrameQueue() => GetPlayer();
+    public LayerTransitionRenderer GetLayerTransitionRenderer() => GetPlayer();
 }

@@ -77,6 +77,9 @@ public sealed class ShowSelectionViewModel : ReactiveObject
     return _selectedIndex.Contains(index);
   }
 
+  // The name the demo show view calls.
+  public bool IsSelected (int index) => IsShowSelected(index);
+
   public void ResetSelection ()
   {
     _selection = DemoShowsSelection.NO_SHOWS;
@@ -156,6 +159,12 @@ public sealed class ShowSelectionViewModel : ReactiveObject
     this.RaisePropertyChanged(nameof(ShowIndexes));
     this.RaisePropertyChanged(nameof(AllShows));
   }
+
+  // Names the demo commands use for the members above.
+  public void UseShow (int index) => AddShowIndex(index);
+  public void RemoveShow (int index) => RemoveShowIndex(index);
+  public void ControlShowRemoved (int index) => RemoveShowIndexAndShift(index);
+  public void UseShows (IEnumerable<int> showIndexes) => SetShowIndexes(showIndexes);
 
   #region Save and Load parameters
 

@@ -92,8 +92,8 @@ public sealed class StripPath
 			}
 			if (_with1DPos)
 			{
-				List<PositionedColor> list = series1.GetPoints();
-				List<PositionedColor> list2 = series2.GetPoints();
+				List<Vertex> list = series1.GetPoints();
+				List<Vertex> list2 = series2.GetPoints();
 				int count = list.Count;
 				for (int j = 0; j < count; j++)
 				{
@@ -132,8 +132,8 @@ public sealed class StripPath
 			if (item.GetPoints().Count != 0)
 			{
 				PointSeries series = item.Clone();
-				PositionedColor item2 = series.GetPoints()[0];
-				series.SetPoints(new List<PositionedColor>());
+				Vertex item2 = series.GetPoints()[0];
+				series.SetPoints(new List<Vertex>());
 				series.GetPoints().Add(item2);
 				stripPath2.GetRuns().Add(series);
 			}
@@ -148,7 +148,7 @@ public sealed class StripPath
 		for (int i = 0; i < strip.Segments.Count; i++)
 		{
 			LedBezierCurve segment = strip.Segments[i];
-			List<PositionedColor> list = new List<PositionedColor>();
+			List<Vertex> list = new List<Vertex>();
 			segment.CountLengths();
 			if (segment.NumOfLEDs == 0 || segment.Points.Count == 0)
 			{
@@ -157,7 +157,7 @@ public sealed class StripPath
 			if (segment.NumOfLEDs == 1 || segment.Points.Count == 1)
 			{
 				System.Drawing.PointF main = segment.Points[0].Main;
-				list.Add(new PositionedColor(main.X, main.Y));
+				list.Add(new Vertex(main.X, main.Y));
 			}
 			else
 			{
@@ -168,7 +168,7 @@ public sealed class StripPath
 					// hold fewer points than NumOfLEDs.
 					if (segment.GetRelPos((float)j / (float)(segment.NumOfLEDs - 1), out var result))
 					{
-						list.Add(new PositionedColor(result.X, result.Y));
+						list.Add(new Vertex(result.X, result.Y));
 					}
 				}
 			}
@@ -186,7 +186,7 @@ public sealed class StripPath
 
 	public void ReplaceSegment(LedStrip strip, LedBezierCurve segm)
 	{
-		List<PositionedColor> list = new List<PositionedColor>();
+		List<Vertex> list = new List<Vertex>();
 		segm.CountLengths();
 		int num = ApplicationHost.GetInstance().Context.WEStrips.LEDStrips.IndexOf(strip);
 		int num2 = strip.Segments.IndexOf(segm);
@@ -209,7 +209,7 @@ public sealed class StripPath
 		if (segm.NumOfLEDs == 1 || segm.Points.Count == 1)
 		{
 			System.Drawing.PointF main = segm.Points[0].Main;
-			list.Add(new PositionedColor(main.X, main.Y));
+			list.Add(new Vertex(main.X, main.Y));
 		}
 		else
 		{
@@ -217,7 +217,7 @@ public sealed class StripPath
 			{
 				if (segm.GetRelPos((float)i / (float)(segm.NumOfLEDs - 1), out var result))
 				{
-					list.Add(new PositionedColor(result.X, result.Y));
+					list.Add(new Vertex(result.X, result.Y));
 				}
 			}
 		}
@@ -247,7 +247,7 @@ public sealed class StripPath
 			{
 				continue;
 			}
-			List<PositionedColor> list = new List<PositionedColor>();
+			List<Vertex> list = new List<Vertex>();
 			float num = (float)segment.CountLengths();
 			// Sample count grows with segment length and perc: perc 50 and length 0.2828 give
 			// round(0.5 * 1000 * 0.2828 / 1.4142) = 100 points. A count of one or less yields a
@@ -256,7 +256,7 @@ public sealed class StripPath
 			if (num2 <= 1)
 			{
 				System.Drawing.PointF main = segment.Points[0].Main;
-				list.Add(new PositionedColor(main.X, main.Y));
+				list.Add(new Vertex(main.X, main.Y));
 			}
 			else
 			{
@@ -264,7 +264,7 @@ public sealed class StripPath
 				{
 					if (segment.GetRelPos((float)j / (float)(num2 - 1), out var result))
 					{
-						list.Add(new PositionedColor(result.X, result.Y));
+						list.Add(new Vertex(result.X, result.Y));
 					}
 				}
 			}
@@ -294,7 +294,7 @@ public sealed class StripPath
 				num2++;
 			}
 		}
-		List<PositionedColor> list = new List<PositionedColor>();
+		List<Vertex> list = new List<Vertex>();
 		float num3 = (float)segm.CountLengths();
 		int num4 = (int)Math.Round((double)(perc / 100f * 1000f * num3 / (float)Math.Sqrt(2.0)));
 		// segm needs at least one point, because Points[0] is read whenever the rounded count is
@@ -302,7 +302,7 @@ public sealed class StripPath
 		if (num4 <= 1)
 		{
 			System.Drawing.PointF main = segm.Points[0].Main;
-			list.Add(new PositionedColor(main.X, main.Y));
+			list.Add(new Vertex(main.X, main.Y));
 		}
 		else
 		{
@@ -310,7 +310,7 @@ public sealed class StripPath
 			{
 				if (segm.GetRelPos((float)i / (float)(num4 - 1), out var result))
 				{
-					list.Add(new PositionedColor(result.X, result.Y));
+					list.Add(new Vertex(result.X, result.Y));
 				}
 			}
 		}
@@ -333,8 +333,8 @@ public sealed class StripPath
 			{
 				break;
 			}
-			List<PositionedColor> list = runs[i].GetPoints();
-			List<PositionedColor> list2 = _refD.runs[i].GetPoints();
+			List<Vertex> list = runs[i].GetPoints();
+			List<Vertex> list2 = _refD.runs[i].GetPoints();
 			int count = list.Count;
 			for (int j = 0; j < count; j++)
 			{
@@ -342,9 +342,9 @@ public sealed class StripPath
 				{
 					break;
 				}
-				PositionedColor color2 = list[j];
-				PositionedColor color3 = list2[j];
-				list[j] = new PositionedColor(color2.X, color2.Y, color3.Red, color3.Green, color3.Blue, color3.White, color3.Brightness);
+				Vertex color2 = list[j];
+				Vertex color3 = list2[j];
+				list[j] = new Vertex(color2.X, color2.Y, color3.Red, color3.Green, color3.Blue, color3.White, color3.Brightness);
 			}
 		}
 	}
@@ -356,138 +356,6 @@ public sealed class StripPath
     public bool IsReversed() => IsWrapped();
     public float Spacing() => GetScale();
     public static bool AreEqual(StripLayout a, StripLayout b, bool comparePositions) => AreEquivalent(a, b, comparePositions);
-}
-
-public sealed class ColorMapRenderer : RuleBase
-{
-	private IHasRect target;
-
-	private LayerCollection layers;
-
-	private ColorAdjustments adjustments;
-
-	private I2DEffect effect;
-
-	private DigitalAnim digitalAnim;
-
-	private double sparkTime;
-
-	private SKRect viewBox;
-
-	private bool hMirror;
-
-	private bool vMirror;
-
-	private SKRect sourceViewBox;
-
-	private float bitmapWidth;
-
-	private float bitmapHeight;
-
-	private byte effectAlpha = byte.MaxValue;
-
-	public ColorMapRenderer(IHasRect bmapObj, LayerCollection vScene, ColorAdjustments stripObj, I2DEffect _2DFx, DigitalAnim _da, double _sparkTime, byte _fxAlpha, SKRect _vwBx, bool _hmirr, bool _vmirr, SKRect srcvwBx, float bw, float bh)
-	{
-		target = bmapObj;
-		layers = vScene;
-		adjustments = stripObj;
-		effect = _2DFx;
-		viewBox = _vwBx;
-		hMirror = _hmirr;
-		vMirror = _vmirr;
-		digitalAnim = _da;
-		sparkTime = _sparkTime;
-		effectAlpha = _fxAlpha;
-		sourceViewBox = srcvwBx;
-		bitmapWidth = bw;
-		bitmapHeight = bh;
-	}
-
-	public override void Process(ref RenderContext _container, ref List<ThumbnailPair> _dstLst)
-	{
-		CanvasState canvasState = new CanvasState();
-		canvasState.SetZoomLevel(sparkTime);
-		canvasState.SetSelection(layers);
-		canvasState.SetBounds(viewBox);
-		canvasState.SetIsDirty(hMirror);
-		canvasState.SetIsLocked(vMirror);
-		canvasState.SetPalette(adjustments);
-		effect.nhj(canvasState, effectAlpha, digitalAnim);
-		int[] array;
-		ColorFrame[] array2;
-		if (ApplicationHost.GetInstance().Context.UseParallel)
-		{
-			List<KeyValuePair<int, StripPath>> list = canvasState.GetSelection().lox().ToList();
-			array = new int[list.Count];
-			array2 = new ColorFrame[list.Count];
-			Parallel.ForEach(ParallelHelper.hlc(list, ParallelHelper.hla), new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount }, delegate((IList<KeyValuePair<int, StripPath>>, int) _tup)
-			{
-				IList<KeyValuePair<int, StripPath>> item = _tup.Item1;
-				int item2 = _tup.Item2;
-				for (int i = 0; i < item.Count; i++)
-				{
-					KeyValuePair<int, StripPath> keyValuePair = item[i];
-					int key = keyValuePair.Key;
-					StripPath value = keyValuePair.Value;
-					ColorFrame obj = LedStrip.BuildFrame(value);
-					if (obj != null)
-					{
-						adjustments.ApplyAdjustments(obj.GetStrips());
-					}
-					// Each chunk writes to its own offset range, so results stay in input order.
-					// The container is then filled on this thread only.
-					array[item2 + i] = key;
-					array2[item2 + i] = obj;
-				}
-			});
-			for (int j = 0; j < list.Count; j++)
-			{
-				int num = array[j];
-				ColorFrame colorFrame = array2[j];
-				// Null frames are skipped and not added to the container.
-				if (colorFrame != null)
-				{
-					_container.hou(num, colorFrame);
-				}
-			}
-		}
-		else
-		{
-			foreach (KeyValuePair<int, StripPath> item3 in layers.lox())
-			{
-				int key2 = item3.Key;
-				StripPath value2 = item3.Value;
-				ColorFrame colorFrame2 = LedStrip.BuildFrame(value2);
-				if (colorFrame2 != null)
-				{
-					adjustments.ApplyAdjustments(colorFrame2.GetStrips());
-					_container.hou(key2, colorFrame2);
-				}
-			}
-		}
-		// Without a destination list only the strip frames are produced, and no thumbnail bitmap
-		// is rendered.
-		if (_dstLst == null)
-		{
-			return;
-		}
-		_srctDataToSrcBtmp(out var _w, out var _h, sourceViewBox, bitmapWidth, bitmapHeight);
-		SKBitmap bitmap = effect.nhi(digitalAnim, sparkTime, _w, _h, hMirror, vMirror);
-		_dstLst.Add(new ThumbnailPair(target, bitmap));
-	}
-
-	private void _srctDataToSrcBtmp(out int _w, out int _h, SKRect _srctData, float _btmpW, float _btmpH)
-	{
-		float num = _srctData.Left * _btmpW;
-		float num2 = _srctData.Right * _btmpW;
-		float num3 = _srctData.Top * _btmpH;
-		float num4 = _srctData.Bottom * _btmpH;
-		// The view box is given as fractions of the bitmap, and sizes are absolute differences, so
-		// a reversed box still gives positive sizes. Left 0.25 and Right 0.75 on an 800-wide
-		// bitmap give 400.
-		_w = (int)((num < num2) ? (num2 - num) : (num - num2));
-		_h = (int)((num3 < num4) ? (num4 - num3) : (num3 - num4));
-	}
 }
 
 internal sealed class ColorMapping
@@ -508,7 +376,7 @@ internal sealed class ColorMapping
 					float num2;
 					foreach (PointSeries finaliseViewTab in keyValuePair.Value.GetRuns())
 					{
-						List<PositionedColor> list = finaliseViewTab.GetPoints();
+						List<Vertex> list = finaliseViewTab.GetPoints();
 						for (int j = 0; j < finaliseViewTab.GetPointCount(); j++)
 						{
 							num = (float)list[j].X;
@@ -548,7 +416,7 @@ internal sealed class ColorMapping
 							if (num3 >= 0 && num3 < _w && num4 >= 0 && num4 < _h)
 							{
 								SKColor sKColor = _pixels[num4 * _w + num3];
-								PositionedColor value = list[j];
+								Vertex value = list[j];
 								value.Red = sKColor.Red;
 								value.Green = sKColor.Green;
 								value.Blue = sKColor.Blue;
@@ -566,7 +434,7 @@ internal sealed class ColorMapping
 			{
 				foreach (PointSeries item2 in item.Value.GetRuns())
 				{
-					List<PositionedColor> list2 = item2.GetPoints();
+					List<Vertex> list2 = item2.GetPoints();
 					for (int i = 0; i < item2.GetPointCount(); i++)
 					{
 						float num5 = (float)list2[i].X;
@@ -600,7 +468,7 @@ internal sealed class ColorMapping
 						if (num7 >= 0 && num7 < _w && num8 >= 0 && num8 < _h)
 						{
 							SKColor sKColor2 = _pixels[num8 * _w + num7];
-							PositionedColor value2 = list2[i];
+							Vertex value2 = list2[i];
 							value2.Red = sKColor2.Red;
 							value2.Green = sKColor2.Green;
 							value2.Blue = sKColor2.Blue;
@@ -629,7 +497,7 @@ internal sealed class ColorMapping
 					KeyValuePair<int, StripPath> keyValuePair = item[j];
 					foreach (PointSeries finaliseViewTab in keyValuePair.Value.GetRuns())
 					{
-						List<PositionedColor> list = finaliseViewTab.GetPoints();
+						List<Vertex> list = finaliseViewTab.GetPoints();
 						for (int i = 0; i < finaliseViewTab.GetPointCount(); i++)
 						{
 							float num = (float)list[i].X;
@@ -666,7 +534,7 @@ internal sealed class ColorMapping
 								// assumes 32-bit pixels in SKColor layout and rows with no
 								// padding.
 								SKColor sKColor = *(SKColor*)((byte*)_btmp.GetPixels().ToPointer() + (num4 * _w + num3) * sizeof(SKColor));
-								PositionedColor value = list[i];
+								Vertex value = list[i];
 								value.Red = sKColor.Red;
 								value.Green = sKColor.Green;
 								value.Blue = sKColor.Blue;
@@ -685,7 +553,7 @@ internal sealed class ColorMapping
 			{
 				foreach (PointSeries item2 in item.Value.GetRuns())
 				{
-					List<PositionedColor> list2 = item2.GetPoints();
+					List<Vertex> list2 = item2.GetPoints();
 					for (int i = 0; i < item2.GetPointCount(); i++)
 					{
 						float num5 = (float)list2[i].X;
@@ -719,7 +587,7 @@ internal sealed class ColorMapping
 						if (num7 >= 0 && num7 < _w && num8 >= 0 && num8 < _h)
 						{
 							SKColor sKColor2 = ptr[num8 * _w + num7];
-							PositionedColor value2 = list2[i];
+							Vertex value2 = list2[i];
 							value2.Red = sKColor2.Red;
 							value2.Green = sKColor2.Green;
 							value2.Blue = sKColor2.Blue;
@@ -744,7 +612,7 @@ internal sealed class ColorMapping
 			{
 				foreach (PointSeries item2 in item.Value.GetRuns())
 				{
-					List<PositionedColor> list = item2.GetPoints();
+					List<Vertex> list = item2.GetPoints();
 					for (int j = 0; j < item2.GetPointCount(); j++)
 					{
 						// This overload applies no view box or mirroring, so point coordinates
@@ -760,7 +628,7 @@ internal sealed class ColorMapping
 							byte green = ptr[num2 + 1];
 							byte red = ptr[num2 + 2];
 							byte alpha = ptr[num2 + 3];
-							PositionedColor value = list[j];
+							Vertex value = list[j];
 							value.Red = red;
 							value.Green = green;
 							value.Blue = blue;

@@ -85,14 +85,17 @@ namespace LSS.Data.Scenes.VideoScenes
 
         // Config
         private int speedPerc;
-        private RenderContext rvc = new RenderContext();
+        private CanvasState rvc = new CanvasState();
         private ColorAdjustment vcs = new ColorAdjustment();
 
         // Properties
         private AvaloniaList<SceneElement> elements = new AvaloniaList<SceneElement>();
 
-        public RenderContext RenderContext => rvc;
+        public CanvasState RenderContext => rvc;
         public ColorAdjustment ColorSettings { get => vcs; set => vcs = value; }
+        // The callers' names of ColorSettings (the same scene under the other name set).
+        public ColorAdjustment VCS { get => ColorSettings; set => ColorSettings = value; }
+        public ColorAdjustment SceneColorSettings { get => ColorSettings; set => ColorSettings = value; }
         internal AvaloniaList<SceneElement> Elements => elements;
         private bool isPaused = false;
 
@@ -615,7 +618,7 @@ namespace LSS.Data.Scenes.VideoScenes
             }
 
             // The next PrepareForRender starts with a fresh render context.
-            rvc = new RenderContext();
+            rvc = new CanvasState();
             videoPreviewBitmap = null;
         }
 
