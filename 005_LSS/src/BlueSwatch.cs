@@ -1,3 +1,4 @@
+global using BlueSceneType = BlueSwatch;
 using Avalonia.Media;
 
 public sealed class BlueSwatch : OptionalValue

@@ -1,3 +1,4 @@
+global using EditableColorChannel = ConstantParameter;
 using System;
 using System.Xml;
 using FenbeRa.Xml;

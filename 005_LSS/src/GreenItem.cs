@@ -1,3 +1,4 @@
+global using GreenChannel = GreenItem;
 public sealed class GreenItem : OptionalValue
 {
     public override string Name => "G";

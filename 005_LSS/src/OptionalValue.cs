@@ -1,3 +1,4 @@
+global using Channel = OptionalValue;
 using Avalonia;
 using Avalonia.Media;
 using FenbeRa.Xml;
@@ -40,4 +41,8 @@ public abstract class OptionalValue : ReactiveUI.ReactiveObject
     }
 
     public abstract OptionalValue CreateCopy();
+
+    // The names the callers of src/Channel.cs (left out) use for CreateCopy.
+    public OptionalValue Clone() => CreateCopy();
+    public OptionalValue Copy() => CreateCopy();
 }

@@ -1,3 +1,4 @@
+global using RedChannel = RedSwatch;
 using System.Buffers.Binary;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
