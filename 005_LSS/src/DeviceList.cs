@@ -90,4 +90,6 @@ public sealed class DeviceList : ReactiveObject
     // The ArtNetMapping callers' names for PathOfStrip.
     public ArtNetDevStripPath GetArtNetDevStripPathOf(ArtNetStrip strip) => PathOfStrip(strip);
     public ArtNetDevStripPath FindStripPath(ArtNetStrip strip) => PathOfStrip(strip);
+    // McpCommands.10's name for PathOfDevice.
+    public ArtNetDevStripPath GetPathToArtNetDevice(ControllerSettings device) => PathOfDevice(device);
 }

@@ -240,10 +240,11 @@ public sealed class EthernetDevice
     }
 
     // The names the callers of src/EthernetDevice.cs (left out) use: GetLinkState, GetPayload and
-    // GetConnection there, called GetLinkState, GetData/GetDmxData and GetRelatedDevice.
+    // GetConnection there, called GetLinkState, GetData/GetDmxData/ReadFrame and GetRelatedDevice.
     public int GetLinkState() => GetStatusCode();
     public byte[]? GetData() => ReadBuffer();
     public byte[]? GetDmxData() => ReadBuffer();
+    public byte[]? ReadFrame() => ReadBuffer();
     public INetworkConnection? GetRelatedDevice() => GetLink();
 
     /// <summary>

@@ -522,6 +522,12 @@ public sealed class ChannelSetup : ReactiveObject, FenbeRa.Xml.IXmlSaveLoad
     public void AppendChannel(OptionalValue ch) => AddChannel(ch);
     public void AppendTrash(OptionalValue ch) => MoveToTrash(ch);
     public void RestoreChannel(OptionalValue ch) => RestoreFromTrash(ch);
+    // The .ls2 importer's names (src/WorkspaceImporter.cs) for Reset, AddChannel, ContainsChannelType
+    // and AddToTrash, as Load fills the trash with the colours a setup lacks.
+    public void InitializeNew() => Reset();
+    public void AddColor(OptionalValue ch) => AddChannel(ch);
+    public bool ContainsColor(Type type) => ContainsChannelType(type);
+    public void forcedAddColor(OptionalValue ch) => AddToTrash(ch);
 
     /// <summary>
     /// Copies the settings from the input configuration setup object

@@ -248,6 +248,8 @@ public sealed class DmxMapping : PluginNodeBase
 
 	// The name the callers of the global DmxMapping (src/DmxMapping.cs, left out) use.
 	public byte[] BuildFrame(RenderContext context, IList<LedStrip> strips) => BuildOutputFrame(context, strips);
+	// The .ls2 importer's name (src/WorkspaceImporter.cs) for InsertItemSorted.
+	public void AddOutput(ChannelSlot2 item) => InsertItemSorted(item);
 
 	/// <summary>
 	/// Unmapped channels stay 0. Each slot takes the first colour of the first strip in the frame
