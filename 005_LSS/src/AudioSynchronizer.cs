@@ -21,7 +21,7 @@ public sealed partial class AudioSynchronizer : PluginBase
     /// Set by SetEnabled; cleared by Activate, Deactivate and ResetState.
     /// </summary>
     private bool _uselength;
-    public override bool __n60680fc057cff23950b1ecde()
+    public override bool IsEnabled()
     {
         return _uselength;
     }

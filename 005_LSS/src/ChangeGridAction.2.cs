@@ -747,6 +747,9 @@ public struct SlotKey
 
     public static SlotKey Default = new SlotKey();
 
+    // The name the ShowHandle callers use (joined from src/ShowHandle.cs).
+    public static SlotKey Empty => Default;
+
     public void Reset()
     {
         ClearValue();

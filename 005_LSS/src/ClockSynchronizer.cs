@@ -18,7 +18,7 @@ public sealed partial class ClockSynchronizer : PluginBase
 
     #region Public Methods
 
-    public override bool GetEnabled()
+    public override bool IsEnabled()
     {
         return enabled;
     }

@@ -482,7 +482,11 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public bool IsRunning() => IsHeld();
     public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
     public long GetTime() => GetSeekPosition();
+    public long GetIntTime() => GetSeekPosition();
+    public void SetIntTime(long position) => SetSeekPosition(position);
     public long GetCurrentTimestamp() => GetCurrentTime();
     public long GetPauseTimestamp() => GetPausedOffset();
     public Timeline GetShowPresentation() => GetCurrentSource();
+    public Timeline GetActiveTimeline() => GetCurrentSource();
+    public void SetActiveTimeline(Timeline source) => ChangeSource(source);
 }

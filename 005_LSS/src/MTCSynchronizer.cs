@@ -13,7 +13,7 @@ public sealed partial class MtcSynchronizer : PluginBase
 {
     public override string TypeName { get => "SynchronizerMTC"; }
 
-    public override bool __n60680fc057cff23950b1ecde()
+    public override bool IsEnabled()
     {
         return false;
     }

@@ -105,4 +105,6 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetTimeSource() => GetPlayer();
     public LayerTransitionRenderer GetFrameQueue() => GetPlayer();
     public LayerTransitionRenderer GetLayerTransitionRenderer() => GetPlayer();
+    public LayerTransitionRenderer GetCS() => GetPlayer();
+    public LayerTransitionRenderer GetBlending() => GetPlayer();
 }

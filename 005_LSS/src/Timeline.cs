@@ -1768,6 +1768,11 @@ public sealed class Timeline
 	public bool InsertLine(int index) => InsertTrack(index);
 	public List<TimelineEvent> GetAllEvents() => GetClips();
 	public long CurrentTimeInTicks => GetState().LastTicks;
+	public void SetTimeToUpdate(long starttime) => SetRangeStart(starttime);
+	public void SetUpdateLink(long endtime) => SetRangeEnd(endtime);
+	public TimingState GetTimeSettings() => GetState();
+	public TimingState GetTimelineProperties() => GetState();
+	public void RemoveTimelines(List<Effect> effects, bool is_dispose) => RemoveEffects(effects, is_dispose);
 
 	#endregion
 }

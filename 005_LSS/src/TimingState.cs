@@ -44,6 +44,8 @@ public sealed class TimingState
     public long CurrentTime { get => LastTicks; set => LastTicks = value; }
     public long kgv { get => LastTicks; set => LastTicks = value; }
     public long EstimationTime { get => LastTicks; set => LastTicks = value; }
+    public long NewDefaultTime { get => LastTicks; set => LastTicks = value; }
+    public long TimelineSpeed { get => LastTicks; set => LastTicks = value; }
     public long HighlightTime { get => LastTicks; set => LastTicks = value; }
     public long Position { get => LastTicks; set => LastTicks = value; }
     public long TimePosition { get => LastTicks; set => LastTicks = value; }
