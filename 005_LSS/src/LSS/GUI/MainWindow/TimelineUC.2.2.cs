@@ -92,6 +92,10 @@ namespace LSS.GUI.MainWindow
             }
         }
 
+        // The name the code-built view (src/DALDAREL/GUI/MainWindow/TimelineUC.2.axaml.cs) hooks the
+        // five player-source menu items to.
+        private void playerSourceContextMenuItem_Click(object? sender, RoutedEventArgs e) => OnMusicSourceMenuItemClicked(sender, e);
+
         protected async void OnMusicSourceMenuItemClicked(object? sender, RoutedEventArgs e)
         {
             MenuItem? menuItem = sender as MenuItem;
