@@ -489,4 +489,8 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public Timeline GetShowPresentation() => GetCurrentSource();
     public Timeline GetActiveTimeline() => GetCurrentSource();
     public void SetActiveTimeline(Timeline source) => ChangeSource(source);
+    public Timeline GetPreviewInfo() => GetCurrentSource();
+    public long GetPreviewTime() => GetSeekPosition();
+    public void SetRenderedTimeline(Timeline source) => ChangeSource(source);
+    public void SetTime(long position) => SetSeekPosition(position);
 }

@@ -107,4 +107,6 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetLayerTransitionRenderer() => GetPlayer();
     public LayerTransitionRenderer GetCS() => GetPlayer();
     public LayerTransitionRenderer GetBlending() => GetPlayer();
+    public LayerTransitionRenderer GetPreviewContext() => GetPlayer();
+    public LayerTransitionRenderer GetPreviewModel() => GetPlayer();
 }

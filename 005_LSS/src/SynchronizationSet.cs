@@ -169,4 +169,5 @@ public sealed class SynchronizationSet : ReactiveObject
     // Names the ShowSynchronization callers use (joined from src/ShowSynchronization.cs).
     public void Save(XmlSaveFile saveFile, XmlElement parentElement) => SaveSynchronizers(saveFile, parentElement);
     public bool Load(XmlLoadFile loadFile, XmlNode parentNode) => LoadSynchronizers(loadFile, parentNode);
+    public PluginBase GetElement() => GetSelectedSynchronizer();
 }

@@ -1772,6 +1772,8 @@ public sealed class Timeline
 	public void SetUpdateLink(long endtime) => SetRangeEnd(endtime);
 	public TimingState GetTimeSettings() => GetState();
 	public TimingState GetTimelineProperties() => GetState();
+	public List<TimelineEvent> GetKeyframesEnum() => GetClips();
+	public void CollectElements(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void RemoveTimelines(List<Effect> effects, bool is_dispose) => RemoveEffects(effects, is_dispose);
 
 	#endregion
