@@ -486,7 +486,15 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public bool IsRunning() => IsHeld();
     public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
     public long GetTime() => GetSeekPosition();
+    public long GetIntTime() => GetSeekPosition();
+    public void SetIntTime(long position) => SetSeekPosition(position);
     public long GetCurrentTimestamp() => GetCurrentTime();
     public long GetPauseTimestamp() => GetPausedOffset();
     public Timeline GetShowPresentation() => GetCurrentSource();
+    public Timeline GetActiveTimeline() => GetCurrentSource();
+    public void SetActiveTimeline(Timeline source) => ChangeSource(source);
+    public Timeline GetPreviewInfo() => GetCurrentSource();
+    public long GetPreviewTime() => GetSeekPosition();
+    public void SetRenderedTimeline(Timeline source) => ChangeSource(source);
+    public void SetTime(long position) => SetSeekPosition(position);
 }
