@@ -1,3 +1,4 @@
+global using IScreenRegion = CaptureSession;
 using System.Drawing;
 
 /// <summary>
@@ -5,11 +6,27 @@ using System.Drawing;
 /// </summary>
 public interface CaptureSession
 {
-    Rectangle GetBounds();
+    Rectangle GetBounds() => GetCaptureArea();
 
-    bool Contains(Rectangle area);
+    bool Contains(Rectangle area) => StartCapture(area);
 
-    bool IsVisible();
+    bool IsVisible() => ReleaseBitmap();
 
-    bool HasArea();
+    bool HasArea() => CaptureScreen();
+
+    // The members above are the other copies' names of these, which IGScreenGrabber.2.cs calls
+    // and ScreenCapture.2.cs implements (the parallel lines of IGScreenGrabber.cs, ScreenCapture.cs,
+    // BitmapLayerRenderer.cs and ScreenGrabRenderNode.cs: GetBounds, Contains, IsVisible,
+    // IsEnabled/HasArea); IScreenRegion is this interface's other name.
+    SkiaSharp.SKBitmap GetBitmap();
+
+    Rectangle GetCaptureArea();
+
+    bool StartCapture(Rectangle area);
+
+    bool ReleaseBitmap();
+
+    bool CaptureScreen();
+
+    bool IsEnabled() => CaptureScreen();
 }

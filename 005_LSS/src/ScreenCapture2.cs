@@ -90,6 +90,17 @@ public sealed class ScreenCapture2 : CaptureSession
 	[DllImport("user32.dll", EntryPoint = "GetClientRect")]
 	private static extern bool GetClientRect(nint hWnd, ref Rectangle rect);
 
+	// CaptureSession's names of Bitmap, CaptureArea, Initialize, Release and Capture.
+	public SkiaSharp.SKBitmap GetBitmap() => Bitmap;
+
+	public Rectangle GetCaptureArea() => CaptureArea();
+
+	public bool StartCapture(Rectangle captureArea) => Initialize(captureArea);
+
+	public bool ReleaseBitmap() => Release();
+
+	public bool CaptureScreen() => Capture();
+
 	public Rectangle CaptureArea()
 	{
 		return area;
