@@ -1,5 +1,5 @@
 using System.Drawing;
-using DALDAREL.Renderers.Tools;
+using LSS.Renderers.Tools;
 
 #region ScreenCapture
 
