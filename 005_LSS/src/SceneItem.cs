@@ -688,6 +688,8 @@ public abstract class SceneItem : ReactiveObject, IXmlPersistable, IPlugin
 
     public SceneItem ConvertedToAnySceneLayer() => Duplicate();
 
+    public void SetName(string value) => Name = value;
+
     public void ReleasePreviewImage() => ClearPreviews();
 
     public void ClearPreviewImage() => ClearPreviews();
