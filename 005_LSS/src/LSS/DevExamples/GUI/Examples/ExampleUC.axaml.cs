@@ -229,7 +229,7 @@ namespace LSS.DevExamples.GUI.Examples
 				(new SelectExampleListItemAction(-1),                    // prior to
 					new GroupRefArgument(ExampleLocation.ExampleWorkspaceObject),
 					new InsertExampleGroupAction(newNode),                  // value to replicate
-					new GroupRefArgument(new ExampleLocation() { GroupIndex = nodeCount }),                        // index of created node
+					new GroupRefArgument(new ExampleLocation() { FirstIndex = nodeCount }),                        // index of created node
 					true,
 					"Insert new group"
 				), true
@@ -249,7 +249,7 @@ namespace LSS.DevExamples.GUI.Examples
 			WindowContext.ExecuteCommand(new CompositeCommand
 			(new SelectExampleListItemAction(-1),                        // prior to
 				new GroupRefArgument(ExampleLocation.ExampleWorkspaceObject),
-				new RemoveExampleGroupAction(location.GroupIndex),
+				new RemoveExampleGroupAction(location.FirstIndex),
 				true,
 				"Remove name \"" + AppContext.SelExampleGroup.Name + "\""), true); 
 		}
@@ -273,8 +273,8 @@ namespace LSS.DevExamples.GUI.Examples
 			WindowContext.ExecuteCommand(new CompositeCommand
 			(new SelectExampleListItemAction(-1),                    // prior to
 				new GroupRefArgument(ExampleLocation.ExampleWorkspaceObject),
-				new ObjectInsertArgument(location.GroupIndex, newNode),                  // value to replicate
-				new GroupRefArgument(new ExampleLocation() { GroupIndex = location.GroupIndex, ObjectIndex = nodeCount }),                        // index of created node
+				new ObjectInsertArgument(location.FirstIndex, newNode),                  // value to replicate
+				new GroupRefArgument(new ExampleLocation() { FirstIndex = location.FirstIndex, SecondIndex = nodeCount }),                        // index of created node
 				true,
 				"Insert new object"
 			), true);
