@@ -84,6 +84,8 @@ public sealed class ControlRegistry : ReactiveObject, IModule
     public CommandBase GetActionEffect(System.Type type) => FindControl(type);
     public CommandBase CreateInstance(System.Type type) => FindControl(type);
     public CommandBase GetComponent(System.Type type) => FindControl(type);
+    public CommandBase jwo(System.Type type) => FindControl(type);
+    public CommandBase hcg(System.Type type) => FindControl(type);
 
     /// <summary>
     /// The index is zero-based and counts only controls whose runtime type equals type exactly, so

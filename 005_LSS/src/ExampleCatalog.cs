@@ -167,6 +167,9 @@ public sealed class ExampleCatalog : ReactiveObject, IModule
     public ExampleWorkspaceObject GetItem(ChannelSlot3 slot) => GetObject(slot);
     public void InsertExampleGroup(int index, WorkspaceExample group) => InsertGroup(index, group);
     public void RemoveExampleGroup(int index) => RemoveGroupAt(index);
+    // InsertExampleGroupAction (CommandQueue.cs) adds its group as ejp and undoes it as ejr.
+    public void ejp(WorkspaceExample group) => AddGroup(group);
+    public void ejr(int index) => RemoveGroupAt(index);
 
     public void AddGroup(WorkspaceExample group)
     {

@@ -288,4 +288,5 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     public int eaw(int index, LedStrip strip) => InsertStrip(index, strip);
     public string GetStripsHash() => ComputeChecksum();
     public string GetMappingStrHash() => ComputeChecksum();
+    public string eaz() => ComputeChecksum();
 }
