@@ -344,6 +344,9 @@ public sealed partial class MainViewModel : ReactiveObject
     public StartupCommandList WEStartupCommands => workspace.WEStartupCommands;
     public SingletonRegistry WESingletons => workspace.WESingletons;
     public LayersViewModel WELayers => workspace.WELayers;
+    // The banks as MainWindow.5 asks for them before closing a workspace (none, or one empty bank,
+    // needs no save prompt).
+    public Avalonia.Collections.AvaloniaList<SceneBank> WELSSBanks => workspace.WEBanks.Banks;
 
     // The callers' names for the timeline views and players kept by Timeline (legacy TimelineUC,
     // new design TimelineUC2, TimelinePlayer).
