@@ -492,6 +492,8 @@ namespace LSS.GUI {
         }
 
         public MainViewModel AppContext { get { return ApplicationHost.GetInstance().Context; } }
+        // The strip editor tools ask their window context for the workspace's strips.
+        public LedStripCollection WEStrips => AppContext.WEStrips;
 
         public int MouseSensitivity { get => 10; }
         public int PointSize { get => 6; }
