@@ -1,4 +1,5 @@
 global using RenderLoop2 = RenderTask;
+global using RenderingMachine = RenderTask;
 using FenbeRa.Performance.FrameTrackers;
 using FenbeRa.SystemUtils;
 using System;
