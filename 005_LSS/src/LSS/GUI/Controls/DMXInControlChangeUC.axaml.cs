@@ -17,7 +17,7 @@ using FenbeRa.GUIUtils;
 
 namespace LSS.GUI.Controls
 {
-    public class DMXInControlChangeUC : ReactiveUserControl<ActionContext>
+    public partial class DMXInControlChangeUC : ReactiveUserControl<ActionContext>
     {
         private ClearCommandAction? controlChange;
 
