@@ -20,6 +20,9 @@ namespace LSS.GUI.MainWindow
 {
 	public partial class MainWindow : LSSWindow
 	{
+        // The name the New handlers (MainWindow.5.axaml.cs) ask for the save prompt by.
+        private Task<bool> AskAndSaveProjectForChanges() => HandleSavePromptIfNeededAsync();
+
         private async Task<bool> HandleSavePromptIfNeededAsync()
         {
             var askingConfirmation = false;
