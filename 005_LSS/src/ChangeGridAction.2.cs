@@ -745,6 +745,9 @@ public struct SlotKey
         Index = index;
     }
 
+    // The name the time-graph open/close actions start their key from (no event).
+    public static SlotKey Unknown => Default;
+
     public static SlotKey Default = new SlotKey();
 
     public void Reset()

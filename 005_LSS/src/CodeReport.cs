@@ -46,6 +46,10 @@ public sealed class CodeReport
         return (GetCurrentTime() - startTime) / 10000L;
     }
 
+    // The benchmark reads a timer's time by this name (its repeat ColorMapTest.cs reads the same
+    // time as GetElapsedMilliseconds).
+    public long GetSavedDeltaTime() => ElapsedMilliseconds();
+
     private long GetCurrentTime()
     {
         return DateTime.UtcNow.Ticks;

@@ -1,3 +1,5 @@
+using ReactiveUI;
+
 /// <summary>
 /// One enabled/command pair; a null command means the slot is empty.
 /// </summary>

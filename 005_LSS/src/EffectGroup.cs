@@ -57,6 +57,9 @@ public sealed class EffectGroup : ReactiveObject, Group
 
     public int ItemsCount => _effects.Count;
 
+    // The name the library view counts a group's animations by.
+    public int Count => ItemsCount;
+
     /// <summary>
     /// An unknown animation name is ignored, with no error.
     /// </summary>

@@ -117,4 +117,12 @@ public static class HashUtils
         hash = hash * 31 + Hash(value.Y);
         return hash;
     }
+
+    // GetHash and GetCrc are the names the 2D colour effects and the MJPEG generator fold their
+    // fields into the upload CRC by.
+    internal static long GetHash(Point value) => Hash(value);
+
+    public static long GetCrc(int value) => Hash(value);
+
+    public static long GetCrc(string value) => Hash(value);
 }

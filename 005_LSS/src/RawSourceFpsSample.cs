@@ -6,4 +6,9 @@ public sealed class RawSourceFpsSample
     public long Ticks;
 
     public double Weight;
+
+    // PerformanceMonitor reads and writes the sample as its time in ms and its fps.
+    public long TimestampMs { get => Ticks; set => Ticks = value; }
+
+    public double Fps { get => Weight; set => Weight = value; }
 }

@@ -97,6 +97,14 @@ public sealed class RenderTask : PeriodicLoop
         _StopRenderingTillTime = Now;
     }
 
+    // The names the strip and mapping commands pause rendering by after a change (450 ms, as
+    // RemoveStripCommand's PauseRendering).
+    public void kap(int ms) => PostponeRender(ms);
+
+    public void WaitMiliseconds(int ms) => PostponeRender(ms);
+
+    public void WaitForRenderingToComplete(int ms) => PostponeRender(ms);
+
     /// <summary>
     /// The session is built under the write lock, so OnFrame, which reads it under the read lock,
     /// never sees it half built. Resetting _LastRenderTime lets the first frame pass the interval

@@ -122,6 +122,9 @@ public sealed class SynchronizationSet : ReactiveObject
         return _synchronizers[_selectedSynchronizerIndex];
     }
 
+    // The name MainViewModel takes the preview's synchronizer plugin by.
+    public PluginBase GetPlugin() => GetSelectedSynchronizer();
+
     public void SaveSynchronizers(XmlSaveFile xSave, XmlElement objNode)
     {
         // The selected index is written before the plugins.

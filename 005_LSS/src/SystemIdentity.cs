@@ -1,3 +1,4 @@
+global using TelemetryReporter = SystemIdentity;
   using Microsoft.ApplicationInsights;
   using Microsoft.ApplicationInsights.Channel;
   using Microsoft.ApplicationInsights.DataContracts;
@@ -118,6 +119,14 @@ internal sealed class SystemIdentity
             FlushTelemetry();
         }
     }
+
+    // The names the exception handler reads the user hash and session id and reports the
+    // exception by (its report labels them "Used and Machine ID" and "Session ID").
+    public static string GetBooth() => GetUserHash();
+
+    public static string GetMemBooth() => GetSessionId();
+
+    public static void ExportException(Exception ex) => TrackException(ex);
 
     // Forces all packets to be sent
     internal static void FlushTelemetry()

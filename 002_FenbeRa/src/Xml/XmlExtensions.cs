@@ -42,5 +42,14 @@ namespace FenbeRa.Xml
 
         public static bool TryToLoadEnumAsInt(this XmlNode node, string nodeName, Type enumType, out int loadedValue)
             => XmlUtils.TryToLoadEnumAsInt(node, nodeName, enumType, out loadedValue);
+
+        public static bool GetInt32Attribute(this XmlNode node, string attName, int min, int max, out int attValue)
+            => XmlUtils.GetInt32Attribute(node, attName, min, max, out attValue);
+
+        public static bool GetEnumAttribute(this XmlNode node, string nodeName, Type enumType, out int loadedValue)
+            => XmlUtils.GetEnumAttribute(node, nodeName, enumType, out loadedValue);
+
+        public static void SaveRect(this XmlDocument doc, XmlElement parent, string elemName, Avalonia.Rect rect)
+            => XmlUtils.SaveRect(doc, parent, elemName, rect);
     }
 }

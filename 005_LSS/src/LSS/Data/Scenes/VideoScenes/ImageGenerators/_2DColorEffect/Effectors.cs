@@ -378,6 +378,8 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators._2DColorEffect
         protected double Tolerance = 0.04;
         protected abstract float ComputeParameter(float p0, float p1);
         public abstract I2DEffect CreateCopy();
+        // Clone is the name the 2D colour effect actions copy an effect by.
+        public I2DEffect Clone() => CreateCopy();
         public abstract bool Load(XmlLoadFile xmlFile, XmlNode node);
         public abstract void Save(XmlSaveFile xmlFile, XmlElement node);
         public abstract void ResetDefaults();
