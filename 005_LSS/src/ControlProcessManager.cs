@@ -82,12 +82,14 @@ public sealed class ControlProcessManager : PeriodicLoop
     // Names the callers use for FindProcessOfType (the process of exactly that type, or null).
     public ActionListBase FindProcess(Type type) => FindProcessOfType(type);
     public ActionListBase FindService(Type type) => FindProcessOfType(type);
+    public ActionListBase Get(Type type) => FindProcessOfType(type);
     public ActionListBase GetAC(Type type) => FindProcessOfType(type);
     public ActionListBase GetChannel(Type type) => FindProcessOfType(type);
     public ActionListBase GetComponent(Type type) => FindProcessOfType(type);
     public ActionListBase GetController(Type type) => FindProcessOfType(type);
     public ActionListBase GetEngine(Type type) => FindProcessOfType(type);
     public ActionListBase GetInputControlProcess(Type type) => FindProcessOfType(type);
+    public ActionListBase GetInterface(Type type) => FindProcessOfType(type);
     public ActionListBase GetMachine(Type type) => FindProcessOfType(type);
     public ActionListBase GetModule(Type type) => FindProcessOfType(type);
     public ActionListBase ProcessOfClass(Type type) => FindProcessOfType(type);
