@@ -146,6 +146,17 @@ public sealed partial class MainViewModel : ReactiveObject
 		return points;
 	}
 
+	// The strip editor callers' names (SETEdit, SETool, EditorContext, RemoveStripSegmentsAction,
+	// SetStripPointsAction) for the segment and point selection and the window lookup.
+	public List<LedBezierCurve> GetSelSegments() => GetSelectedSegments();
+	public List<LedBezierCurve> hwy() => GetSelectedSegments();
+	public List<BezierPt> GetSelSegBezierPoints() => GetSelectedBezierPoints();
+	public List<SortKey> hxc() => GetSelectedPointKeys();
+	public void SetSelectedSegments(IEnumerable<BezierPointRef> segments) => SetSegments(segments);
+	public bool InSelSegAddresses(BezierPointRef segment) => IsSegmentSelected(segment);
+	public LSS.GUI.LSSWindow hxi(System.Type type) => FindOpenedWindowOfType(type);
+	public LSS.GUI.LSSWindow GetWindowByType(System.Type type) => FindOpenedWindowOfType(type);
+
 	/// <summary>
 	/// Precedence is Layer, then Category, then Kind. Only the first field that is set is looked
 	/// up, and the result is null when none is set or the library has no entry at that position.
