@@ -6,13 +6,8 @@ using System.Xml;
 using System.Runtime.CompilerServices;
 using Avalonia.Collections;
 using LSS;
-using LSS.GUI.HardwareSetup;
-using LSS.Stages;
 using FenbeRa.Xml;
-using LSS.GUI.CommonUtils;
-using LSS.SystemUtils.Plugins;
 using FenbeRa.SystemUtils.Plugins;
-using LSS.GUI.Utils;
 
 public sealed class MidiControlBinding : BindableSetting
 {
@@ -60,7 +55,7 @@ public sealed class MidiControlBinding : BindableSetting
 
     public override void SaveXmlState(XmlSaveFile save, XmlElement e)
     {
-        XmlUtils.AppendElement(save.XmlDoc, e, "Value", value.ToString());
+        XmlUtils.AppendElement(save.XmlDoc, e, "Value", value_.ToString());
         XmlUtils.AppendElement(save.XmlDoc, e, "IsEnabled", isEnabled.ToString());
 
         XmlElement addrEl = save.XmlDoc.CreateElement("Address");
@@ -81,7 +76,7 @@ public sealed class MidiControlBinding : BindableSetting
             child = n;
 
             // Value is accepted only within 0 to int.MaxValue.
-            if (XmlUtils.TryToLoadInt(child, "Value", 0, int.MaxValue, ref value) ||
+            if (XmlUtils.TryToLoadInt(child, "Value", 0, int.MaxValue, ref value_) ||
                 XmlUtils.TryToLoadBool(child, "IsEnabled", ref isEnabled))
             {
                 continue;

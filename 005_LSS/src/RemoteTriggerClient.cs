@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Net.Sockets;
+using System.Threading;
 
 /// <summary>
 /// Trigger Sync per HTTP vom Gerät.

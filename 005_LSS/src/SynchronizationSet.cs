@@ -122,6 +122,9 @@ public sealed class SynchronizationSet : ReactiveObject
         return _synchronizers[_selectedSynchronizerIndex];
     }
 
+    // The name MainViewModel takes the preview's synchronizer plugin by.
+    public PluginBase GetPlugin() => GetSelectedSynchronizer();
+
     public void SaveSynchronizers(XmlSaveFile xSave, XmlElement objNode)
     {
         // The selected index is written before the plugins.
@@ -169,4 +172,5 @@ public sealed class SynchronizationSet : ReactiveObject
     // Names the ShowSynchronization callers use (joined from src/ShowSynchronization.cs).
     public void Save(XmlSaveFile saveFile, XmlElement parentElement) => SaveSynchronizers(saveFile, parentElement);
     public bool Load(XmlLoadFile loadFile, XmlNode parentNode) => LoadSynchronizers(loadFile, parentNode);
+    public PluginBase GetElement() => GetSelectedSynchronizer();
 }

@@ -3,10 +3,7 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using LSS.Commands.Controls.DMXIns;
 using LSS.Data.Controls;
-using LSS.GUI.Dialogs.MIDINodeDialog;
-using LSS.ViewModels.Controls.KeyGraphController;
 using FenbeRa.GUIUtils;
-using LSS.Utils;
 using System;
 using System.Collections.Generic;
 
