@@ -196,8 +196,9 @@ public sealed class TimelineEvent : ReactiveObject {
         return clone;
     }
 
-    // The name the timeline editor's clipboard uses.
+    // The names the timeline editor's clipboard and drop tool use.
     public TimelineEvent Clone() => Duplicate();
+    public TimelineEvent CloneForPreviews() => Duplicate();
 
     public void CopyFrom(TimelineEvent source) {
         // The effect is cloned so the copy owns its own; the line is not copied, so a duplicate
