@@ -352,6 +352,7 @@ public sealed class Keyframe : IXmlPersistable
     public void jna(float value) => SetPosition(value);
     public ColorPalette KeyColors => GetPalette();
     public ColorPalette jnc() => GetPalette();
+    public ColorPalette PaletteChange => GetPalette();
     public float Brightness => GetBrightness();
     public void jnf(float value) => SetBrightness(value);
     public TransitionType Transition => GetTransitionType();
