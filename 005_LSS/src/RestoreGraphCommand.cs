@@ -1,3 +1,4 @@
+global using SelectTimeGraphAction = RestoreGraphCommand;
 using LSS.GUI.MainWindow;
 using LSS.GUI.NewDesign.MainWindow;
 using LSS.GUI.NewDesign.Timeline2;
