@@ -1,3 +1,4 @@
+global using RepeatShowAction = RepeatModeAction;
 using System;
 using LSS;
 using FenbeRa.Xml;
