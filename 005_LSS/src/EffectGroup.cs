@@ -76,6 +76,9 @@ public sealed class EffectGroup : ReactiveObject, Group
         return false;
     }
 
+    // The name ALEditAnimationDialog gives HasAnimation.
+    public bool Contains(string name) => HasAnimation(name);
+
     public void ClearAnimations()
     {
         _effects.Clear();
