@@ -457,7 +457,7 @@ public partial class VideoSceneLayersUC : DockWidget
             VideoSceneWindow videoSceneWindow = (ApplicationController.GetInstance().Context.LastOpenedWindow as VideoSceneWindow)!;
 
             // get parent videoSceneSettings window
-            VideoSceneSettings? videoSettings = videoSceneWindow.videoSceneSettingsDockWindow;
+            VideoSceneSettingsDockWindow? videoSettings = videoSceneWindow.videoSceneSettingsDockWindow;
 
             AddVideoElementDialog videoElementDialog = new AddVideoElementDialog();
             videoElementDialog.ClickOk += AddVideoElementDialog_ClickOk;
