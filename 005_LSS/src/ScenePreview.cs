@@ -493,7 +493,7 @@ public class ScenePreview : ReactiveObject
         var cy = c.Y;
         LSceneFrameRect = new Avalonia.Rect(cx + (LSceneFrameRect.X - cx) * zoom, cy + (LSceneFrameRect.Y - cy) * zoom, LSceneFrameRect.Width * zoom, LSceneFrameRect.Height * zoom);
         // обрежем до размера кадра
-        if (1.0 < LSceneFrameRect.Width || 1.0 < LSceneFrameRect.Height || LSceneFrameRect.Left < 0 || LSceneFrameRect.Top < 0 || 1.0 < LSceneFrameRect.Right || 1.0 < LSceneFrameRect.Top)
+        if (1.0 < LSceneFrameRect.Width || 1.0 < LSceneFrameRect.Height || LSceneFrameRect.Left < 0 || LSceneFrameRect.Top < 0 || 1.0 < LSceneFrameRect.Right || 1.0 < LSceneFrameRect.Bottom)
         {
             // A frame that no longer fits the unit square after zooming is replaced by the full
             // scene.
