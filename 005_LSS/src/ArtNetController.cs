@@ -120,6 +120,7 @@ public sealed class ArtNetController : ReactiveObject, IModule
 	public ControllerConfig GetArtDevice(ArtNetDevStripPath _path) => FindDevice(_path);
 	internal ArtNetStrip GetArtNetStrip(ArtNetDevStripPath _path) => FindStrip(_path);
 	internal ArtNetStrip GetArtDevStrip(ArtNetDevStripPath _path) => FindStrip(_path);
+	internal ArtNetStrip GetStrip(ArtNetDevStripPath _path) => FindStrip(_path);
 
 	public ArtNetDevStripPath GetStripPath(ControllerConfig _device)
 	{

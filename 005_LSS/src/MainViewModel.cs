@@ -347,6 +347,8 @@ public sealed partial class MainViewModel : ReactiveObject
     // The banks as MainWindow.5 asks for them before closing a workspace (none, or one empty bank,
     // needs no save prompt).
     public Avalonia.Collections.AvaloniaList<SceneBank> WELSSBanks => workspace.WEBanks.Banks;
+    // The version saved as LSSVersion (SaveWorkspaceAction.2, ShowExporter) is Info.ProductVersion.
+    public string LSSVersion => appInfo.ProductVersion;
 
     // The callers' names for the timeline views and players kept by Timeline (legacy TimelineUC,
     // new design TimelineUC2, TimelinePlayer).
