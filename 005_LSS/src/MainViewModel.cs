@@ -349,6 +349,9 @@ public sealed partial class MainViewModel : ReactiveObject
     public Avalonia.Collections.AvaloniaList<SceneBank> WELSSBanks => workspace.WEBanks.Banks;
     // The version saved as LSSVersion (SaveWorkspaceAction.2, ShowExporter) is Info.ProductVersion.
     public string LSSVersion => appInfo.ProductVersion;
+    // The callers' names for FindOpenedWindowOfType (the opened window of exactly that type).
+    public LSSWindow SwGetDockWindow(Type type) => FindOpenedWindowOfType(type);
+    public LSSWindow GetWindow(Type type) => FindOpenedWindowOfType(type);
 
     // The callers' names for the timeline views and players kept by Timeline (legacy TimelineUC,
     // new design TimelineUC2, TimelinePlayer).
