@@ -95,6 +95,9 @@ public partial class StripAnimationUC : ChildWidget
     // The control has no .axaml: its constructor's InitializeComponent is the tree built below.
     private void InitializeComponent(bool loadXaml = true) => BuildLayout(null, this);
 
+    // The window hosting this control (ChildWidget's ParentWindow), as the handlers above name it.
+    private LSSWindow ParentToolWindow => ParentWindow;
+
     /// <summary>
     /// Builds the whole visual tree in code and registers named controls in one name scope, so
     /// element-name bindings to the control itself can resolve. The scope is attached and completed
