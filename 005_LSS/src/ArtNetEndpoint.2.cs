@@ -42,4 +42,11 @@ internal sealed class ArtNetEndpoint
     {
         // currently nothing to do
     }
+
+    // The names UdpLedController calls (joined from src/ArtNetEndpoint.cs).
+    public ControllerSettings GetSource() => GetNetworkAdapter();
+
+    public IPEndPoint GetEndPoint() => GetEndpoint();
+
+    public void Stop() => Shutdown();
 }

@@ -696,6 +696,11 @@ public sealed class DeviceSlot : ReactiveObject
         deviceIndex = other.deviceIndex;
     }
 
+    // The names the SD card (ExportSettings) saves and loads its devices by.
+    public void SaveState(XmlSaveFile file, XmlElement element) => SaveToXml(file, element);
+
+    public bool LoadState(XmlLoadFile file, XmlNode node) => LoadFromXml(file, node);
+
     public void SaveToXml(XmlSaveFile file, XmlElement element)
     {
         XmlUtils.AppendElement(file.XmlDoc, element, "IsActive", IsActive.ToString());

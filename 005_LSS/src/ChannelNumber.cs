@@ -101,4 +101,7 @@ public sealed class ChannelNumber : ReactiveObject
     public ChannelAddress Duplicate() => Copy();
     public void SaveToXml(XmlSaveFile fileX, System.Xml.XmlElement nodeX) => SaveAttributes(fileX, nodeX);
     public void LoadFromXml(XmlLoadFile fileX, System.Xml.XmlNode nodeX) => LoadAttributes(fileX, nodeX);
+    // The names MidiControlBinding saves and loads its address by.
+    public void Save(XmlSaveFile fileX, System.Xml.XmlElement nodeX) => SaveAttributes(fileX, nodeX);
+    public void Load(XmlLoadFile fileX, System.Xml.XmlNode nodeX) => LoadAttributes(fileX, nodeX);
 }

@@ -1,3 +1,4 @@
+global using ColorBalanceTarget = ColorBalanceRef;
 global using VideoClip = TimedSceneElement;
 using Avalonia;
 using Avalonia.Media;
@@ -23,6 +24,14 @@ public struct ColorBalanceRef
     public OutputStrip? Layer;
 
     public DmxOutput? Output;
+
+    // The names the ColorBalanceTarget callers read the owners by (joined from
+    // src/ColorBalanceTarget.cs), and the colour balance view's name for the output.
+    public OutputStrip? animation => Layer;
+
+    public DmxOutput? source => Output;
+
+    public DmxOutput? AnalogVideoOutput => Output;
     
     /// <summary>
     /// Both owners start null, which GetColorBalanceIndex reports as -1.

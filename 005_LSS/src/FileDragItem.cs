@@ -16,6 +16,9 @@ public struct FileDragItem : IXmlPersistable
 
 	public static FileDragItem Unset = new FileDragItem(-1, -1);
 
+	// The name the SD card file view compares a dragged layer against.
+	public static FileDragItem Empty => Unset;
+
 	public FileDragItem()
 	{
 	}

@@ -6,4 +6,7 @@ public struct NamedFlag
 	public string Label;
 
 	public bool Enabled;
+
+	// The name NetworkDevice writes the label by.
+	public string Name { get => Label; set => Label = value; }
 }

@@ -73,6 +73,16 @@ sealed class PacketBuffer
             _byteArray.Array[i] = 0;
         }
     }
+
+    // The names the universe builder and the UDP sender use: GetData is the packet's bytes, qqr
+    // writes the header (priority, 1, universe, data length; out the data and its offset), qqs
+    // clears the data after the header.
+    public ByteArray GetData() => GetBuffer();
+
+    public void qqr(byte header, byte content, UInt16 length, UInt16 lengthBE, out byte[] buffer, out int offset)
+        => WriteHeader(header, content, length, lengthBE, out buffer, out offset);
+
+    public void qqs() => ClearPadding();
 }
 
 sealed partial class EthernetOutput : IPresenter

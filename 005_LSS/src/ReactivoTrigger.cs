@@ -192,6 +192,9 @@ public sealed class ReactivoTrigger : XmlPersistableObject
 
         PluginUtils.SavePlugin("Command", command, f, el);
     }
+    // The name ReactivoDevice loads each trigger by (it saves them by SaveXmlState).
+    public bool Load(XmlLoadFile f, XmlNode parent) => LoadXmlState(f, parent);
+
     public override bool LoadXmlState(XmlLoadFile f, XmlNode parent)
     {
         // Resets first, so elements missing from the file leave the defaults.

@@ -6,6 +6,9 @@ public struct VertexSample
     public float Y;
     public byte R, G, B, W, Alpha;
 
+    // The name the gradient benchmark writes the alpha by.
+    public byte A { get => Alpha; set => Alpha = value; }
+
     #region construction
 
     public VertexSample(float x, float y)

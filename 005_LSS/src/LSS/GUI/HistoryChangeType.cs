@@ -12,5 +12,10 @@ namespace LSS.GUI
         Redo = 4,
         Merge2Commands = 5,
         RemoveLastCommand = 6,
+
+        // The names WindowContext reports an executed command by: inserted into the history, or
+        // inserted after removing the last one.
+        InsertCommand = Execute,
+        InsertCommandAndRemoveLastCommand = RemoveAndExecute,
     }
 }
