@@ -135,9 +135,6 @@ internal sealed class AppStartup
 		// context.
 		EZLogger.CreateLogger(ApplicationHost.GetInstance().Context.Paths.LogFile, false);
 		EZLogger.DebugTraceEnabled = true;
-		// Test mode also starts the diagnostics server (joined from src/Program.cs).
-		if (testMode)
-			DiagnosticsHelper.GetInstance().Start();
 		EZLogger.Info("----------START APPLICATION---------");
 
 		// Settings load before the command-line overrides below, so --mcp, --mcp-network and

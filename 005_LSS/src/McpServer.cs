@@ -1,3 +1,4 @@
+global using DiagnosticsHelper = McpServer;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

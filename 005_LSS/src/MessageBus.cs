@@ -288,10 +288,4 @@ public sealed class MessageBus
             openedRemoteFuncsDic.Remove(name);
         }
     }
-
-    // The names the test-mode server (DiagnosticsHelper) calls: an action run, a getter queried.
-    public bool TryInvoke(string name) => Invoke(name);
-    public bool TryInvoke(string name, Dictionary<string, object> args) => Invoke(name, args);
-    public Dictionary<string, object> InvokeWithResult(string name) => Query(name);
-    public Dictionary<string, object> InvokeWithResult(string name, Dictionary<string, object> args) => Query(name, args);
 }
