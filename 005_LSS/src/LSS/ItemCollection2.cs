@@ -1,4 +1,3 @@
-global using ItemCollection2 = LSS.ItemCollection2;
 using System.Collections.Generic;
 using FenbeRa.Xml;
 
