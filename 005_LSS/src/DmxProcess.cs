@@ -111,9 +111,9 @@ public sealed class DmxProcess : ControlSourceBase {
                     if (mapping != null && mapping.OutputDevice != null) {
                         // A null frame means there was no input this tick, and no commands are
                         // produced.
-                        byte[]? data = mapping.OutputDevice.ReadFrame();
+                        byte[]? data = mapping.OutputDevice.ReadBuffer();
                         if (data != null)
-                            dmxIn.ReadCommands(ref messagesAll, data);
+                            dmxIn.ReadPayload(ref messagesAll, data);
                     }
                 }
 

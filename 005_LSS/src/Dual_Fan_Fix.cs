@@ -730,6 +730,8 @@ public sealed class MtcShowGroup : CommandBase
         this.RaisePropertyChanged("MTCShows");
     }
     public void RemoveShow(int index) => RemoveShowAt(index);
+    public void RemoveShowSettings(int index) => RemoveShowAt(index);
+    public void AddShowSettings(MidiTimecodeSync sdata) => AddShow(sdata);
     /// <summary>
     /// Lets each show process a timecode message.
     /// </summary>
