@@ -155,7 +155,7 @@ public sealed class KeyBinding : XmlPersistableObject
         }
     }
 
-    public KeyboardCommandList Keyboard => ApplicationHost.GetInstance().Context.WEControls.hcg(typeof(KeyboardCommandList)) as KeyboardCommandList;
+    public KeyboardCommandList Keyboard => ApplicationHost.GetInstance().Context.WEControls.FindControl(typeof(KeyboardCommandList)) as KeyboardCommandList;
 
     /// <summary>
     /// Resets this <see cref="KeyBinding"/>.

@@ -117,7 +117,7 @@ public class SceneData : RenderState
 		}
 	}
 
-	public ArtnetControl Artnet => ApplicationController.GetInstance().Context.WEControls.jwo(typeof(ArtnetControl)) as ArtnetControl;
+	public ArtnetControl Artnet => ApplicationController.GetInstance().Context.WEControls.FindControl(typeof(ArtnetControl)) as ArtnetControl;
 
 	/// <summary>
 	/// Writes fields directly, so no change notifications are raised. The command is cleared, not

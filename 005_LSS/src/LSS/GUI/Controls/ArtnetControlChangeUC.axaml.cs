@@ -113,7 +113,7 @@ public partial class ArtnetControlChangeUC : ReactiveUserControl<ActionContext>
 
         var artnetControls = ApplicationController.GetInstance().Context.WEControls;
 
-        var artnetControlFixture = artnetControls.GetComponent(typeof(ArtnetControl)) as ArtnetControl;
+        var artnetControlFixture = artnetControls.FindControl(typeof(ArtnetControl)) as ArtnetControl;
 
         var index =
            artnetControlFixture.ControlChanges.IndexOf(this.controlChange);
@@ -154,7 +154,7 @@ public partial class ArtnetControlChangeUC : ReactiveUserControl<ActionContext>
 
         var artnetControls = ApplicationController.GetInstance().Context.WEControls;
 
-        var artnetControlFixture = artnetControls.GetComponent(typeof(ArtnetControl)) as ArtnetControl;
+        var artnetControlFixture = artnetControls.FindControl(typeof(ArtnetControl)) as ArtnetControl;
 
         var index = artnetControlFixture.ControlChanges.IndexOf(this.controlChange);
 
@@ -192,7 +192,7 @@ public partial class ArtnetControlChangeUC : ReactiveUserControl<ActionContext>
 
         var artnetControls = ApplicationController.GetInstance().Context.WEControls;
 
-        var artnetControlFixture = artnetControls.GetComponent(typeof(ArtnetControl)) as ArtnetControl;
+        var artnetControlFixture = artnetControls.FindControl(typeof(ArtnetControl)) as ArtnetControl;
 
         var index = artnetControlFixture.ControlChanges.IndexOf(this.controlChange);
 
