@@ -493,4 +493,6 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public long GetPreviewTime() => GetSeekPosition();
     public void SetRenderedTimeline(Timeline source) => ChangeSource(source);
     public void SetTime(long position) => SetSeekPosition(position);
+    public long getPreviewTime() => GetSeekPosition();
+    public void setPreviewTime(long position) => SetSeekPosition(position);
 }

@@ -109,4 +109,5 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetBlending() => GetPlayer();
     public LayerTransitionRenderer GetPreviewContext() => GetPlayer();
     public LayerTransitionRenderer GetPreviewModel() => GetPlayer();
+    public LayerTransitionRenderer CurrentControlData => GetPlayer();
 }
