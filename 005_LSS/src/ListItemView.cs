@@ -1,3 +1,4 @@
+global using PlaceholderScene = ListItemView;
 using Avalonia.Controls;
 using Avalonia.Media;
 using LSS;
