@@ -216,7 +216,7 @@ public partial class StripSceneWindow : LSSWindow
             Title = "Import animation(s) from .ptscene file"
         };
 
-        var fileNames = await this.OpenFilePickerAsync(saveFilePickerOptions);
+        var fileNames = await this.StorageProvider.OpenFilePickerAsync(saveFilePickerOptions);
 
         if ((fileNames == null) || (fileNames.Count == 0))
             return;
