@@ -364,6 +364,14 @@ public sealed partial class MainViewModel : ReactiveObject
     public TimelineUC2 FindTimelineUC(Timeline timeline) => GetNewDesignTimeline(timeline);
     public TimelinePlayer GetTimelinePlayerByTimeline(Timeline timeline) => GetTimelinePlayer(timeline);
     public TimelinePlayer GetPlayer(Timeline timeline) => GetTimelinePlayer(timeline);
+    // InsertShowAction.2 and the .ls2 importer (ImportWorkspaceTask) add and drop a show's player
+    // where InsertShowAction and WorkspaceLoader call AddTimelinePlayer/RemoveTimelinePlayer, and
+    // stop sounds and players before loading as StopPlayback and StopOutputs.
+    public void AddTimeline(Timeline timeline) => AddTimelinePlayer(timeline);
+    public void PrepareTimeline(Timeline timeline) => AddTimelinePlayer(timeline);
+    public void RemoveTimeline(Timeline timeline) => RemoveTimelinePlayer(timeline);
+    public void StopPlayback() => StopAllSounds();
+    public void StopOutputs() => ClearTimelinePlayers();
 
     public AnimationLibrary2 Library => library;
 
