@@ -79,7 +79,7 @@ public sealed class ColorBalanceCommand : CommandBase2
         else if (mappingNode != ItemRef.Empty())
         {
             // A mapping target with both a source and an animation only has its source changed.
-            ColorBalanceTarget target = context.Workspace.ResolveMapping(mappingNode);
+            ColorBalanceRef target = context.Workspace.ResolveMapping(mappingNode);
             if (target.source != null)
             {
                 target.source.ColorBalanceIndex = newColorBalanceIndex;
@@ -104,7 +104,7 @@ public sealed class ColorBalanceCommand : CommandBase2
         }
         else if (mappingNode != ItemRef.Empty())
         {
-            ColorBalanceTarget target = context.Workspace.ResolveMapping(mappingNode);
+            ColorBalanceRef target = context.Workspace.ResolveMapping(mappingNode);
             if (target.source != null)
             {
                 target.source.ColorBalanceIndex = origColorBalanceIndex;
@@ -128,7 +128,7 @@ public sealed class ColorBalanceCommand : CommandBase2
         }
         else if (mappingNode != ItemRef.Empty())
         {
-            ColorBalanceTarget target = context.Workspace.ResolveMapping(mappingNode);
+            ColorBalanceRef target = context.Workspace.ResolveMapping(mappingNode);
             if (target.source != null)
             {
                 origColorBalanceIndex = target.source.ColorBalanceIndex;

@@ -24,6 +24,8 @@ public sealed class LedSnapshot
 
     private static UInt64 NextOid = 1;
     public Dictionary<int, StripLayout> GetStrips() { return WELEDs; }
+    // The name the colour mapping walks the strips by.
+    public Dictionary<int, StripLayout> lox() => GetStrips();
     public ulong GetInstanceId() { return Version; }
 
     public bool IsOutdated(ILedStripProvider LEDInfo)

@@ -1,4 +1,3 @@
-global using ColorBalanceTarget = ColorBalanceRef;
 global using VideoClip = TimedSceneElement;
 using Avalonia;
 using Avalonia.Media;
@@ -25,8 +24,8 @@ public struct ColorBalanceRef
 
     public DmxOutput? Output;
 
-    // The names the ColorBalanceTarget callers read the owners by (joined from
-    // src/ColorBalanceTarget.cs), and the colour balance view's name for the output.
+    // The names the callers of the left-out copy src/ColorBalanceTarget.cs read the owners by, and
+    // the colour balance view's name for the output.
     public OutputStrip? animation => Layer;
 
     public DmxOutput? source => Output;

@@ -20,4 +20,7 @@ public interface IFrameReceiver : IDisposable
     int ReadPixelsWithInfo(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight, long timestamp, out TextureFrameInfo frameInfo);
 
     bool TryGetFrame(out byte[] data, out int width, out int height);
+
+    // The name the texture-share generator reads a frame by.
+    bool TryCopyImage(out byte[] data, out int width, out int height) => TryGetFrame(out data, out width, out height);
 }

@@ -119,6 +119,10 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
         }
     }
 
+    // The name the workspace loader refreshes the servers by once a workspace is loaded (its other
+    // copy, WorkspaceLoader.2.cs, calls it there to initialise the textures of the scenes).
+    public void Restart() => Refresh();
+
     /// <summary>
     /// Returns true only when the set of server keys changed; servers whose keys already match keep
     /// their old objects, so other field changes alone are ignored. Callers must hold the write

@@ -774,6 +774,10 @@ public sealed partial class TextureShareReceiver : CaptureSourceBase, IReceiverL
 		return frame != null;
 	}
 
+	// The name TextureServerRegistry reads the latest frame by.
+	public bool TryReadFrame(out byte[]? frame, out int frameWidth, out int frameHeight)
+		=> TryCopyLatestFrameRgba(out frame, out frameWidth, out frameHeight);
+
 	/// <inheritdoc />
 	public bool TryCopyFrameToBuffer(
 			byte[] frame,

@@ -113,10 +113,10 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     /// </summary>
     /// <param name="mappingIndex">This is NetMappingIndex.</param>
     /// <returns></returns>
-    public ColorBalanceTarget ResolveMapping(ItemRef mappingIndex)
+    public ColorBalanceRef ResolveMapping(ItemRef mappingIndex)
     {
         if (mappingIndex == ItemRef.Empty())
-            return ColorBalanceTarget.Empty();
+            return ColorBalanceRef.Empty();
 
         AvaloniaList<NetworkDevice> mappings = WEMapping.NetMappings;
 
@@ -128,7 +128,7 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
         {
             ChannelSlot2 DMXMap = mapping.DmxSection.Items[mappingIndex.SubIndex];
 
-            return new ColorBalanceTarget(DMXMap);
+            return new ColorBalanceRef(DMXMap);
         }
         else if (mappingIndex.Identity != GridCell.CreateEmpty())
         {
@@ -139,20 +139,20 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
             ];
             OutputStrip strip = outputMap.Strips[mappingIndex.Identity.Column];
 
-            return new ColorBalanceTarget(strip);
+            return new ColorBalanceRef(strip);
         }
 
-        return ColorBalanceTarget.Empty();
+        return ColorBalanceRef.Empty();
     }
 
     public ItemRef FindLocation(OutputStrip strip)
     {
-        return FindLocation(new ColorBalanceTarget(strip));
+        return FindLocation(new ColorBalanceRef(strip));
     }
 
     public ItemRef FindLocation(ChannelSlot2 strip)
     {
-        return FindLocation(new ColorBalanceTarget(strip));
+        return FindLocation(new ColorBalanceRef(strip));
     }
 
     /// <summary>
@@ -160,9 +160,9 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     /// </summary>
     /// <param name="outputIndex">This is OutputInde.</param>
     /// <returns></returns>
-    public ItemRef FindLocation(ColorBalanceTarget outputIndex)
+    public ItemRef FindLocation(ColorBalanceRef outputIndex)
     {
-        if (outputIndex == ColorBalanceTarget.Empty())
+        if (outputIndex == ColorBalanceRef.Empty())
             return ItemRef.Empty();
 
         AvaloniaList<NetworkDevice> mappings = WEMapping.NetMappings;

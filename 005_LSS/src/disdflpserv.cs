@@ -356,6 +356,10 @@ public sealed class StripPath
     public bool IsReversed() => IsWrapped();
     public float Spacing() => GetScale();
     public static bool AreEqual(StripLayout a, StripLayout b, bool comparePositions) => AreEquivalent(a, b, comparePositions);
+    internal void CopyPointsFrom(StripLayout other) => CopyColorsFrom(other);
+    // The names the strip scene renderer and the Ethernet mapping walk the runs by.
+    public List<PointSeries> dsp() => GetRuns();
+    public List<PixelGroup2> GetPixelGroups() => GetRuns();
 }
 
 internal sealed class ColorMapping

@@ -62,7 +62,7 @@ namespace DALDAREL.GUI.VideoScenes
         {
             this.colorBalances = colorBalances;
 
-            ColorBalanceTarget outputStrip = ApplicationHost.GetInstance().Context.Workspace.ResolveMapping(outputStripAddr);
+            ColorBalanceRef outputStrip = ApplicationHost.GetInstance().Context.Workspace.ResolveMapping(outputStripAddr);
 
             this.outputStripAddr = outputStripAddr;
 
@@ -201,7 +201,7 @@ namespace DALDAREL.GUI.VideoScenes
         /// <summary>
         /// Resolved anew on each access rather than cached.
         /// </summary>
-        public ColorBalanceTarget OutputStrip =>
+        public ColorBalanceRef OutputStrip =>
             ApplicationHost.GetInstance().Context.Workspace.ResolveMapping(this.outputStripAddr);
 
         public ColorBalanceList ColorBalances => this.colorBalances;
@@ -244,7 +244,7 @@ namespace DALDAREL.GUI.VideoScenes
 
                 if (this.outputStripAddr != ItemRef.Empty())
                 {
-                    ColorBalanceTarget outputStrip = ApplicationHost.GetInstance().Context.Workspace.ResolveMapping(this.outputStripAddr);
+                    ColorBalanceRef outputStrip = ApplicationHost.GetInstance().Context.Workspace.ResolveMapping(this.outputStripAddr);
 
                     if (outputStrip.source != null)
                         return outputStrip.source.ColorBalanceIndex;

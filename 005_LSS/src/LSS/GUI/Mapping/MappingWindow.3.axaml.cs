@@ -154,7 +154,7 @@ namespace LSS.GUI.Mapping
             prms.ContentTitle = "";
             prms.ContentMessage = "Mapping has been changed.\nDo you really want to save it?";
             prms.ButtonDefinitions = ButtonEnum.YesNoCancel;
-            prms.Icon = Icon.None;
+            prms.Icon = MsBox.Avalonia.Enums.Icon.None;
             prms.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             prms.WindowIcon =
                 new WindowIcon(

@@ -325,7 +325,7 @@ public partial class SoftwareSettingsWindow : LSSWindow
                 ButtonDefinitions = ButtonEnum.Ok,
                 ContentTitle = "Error",
                 ContentMessage = "Failed to delete settings files. Please ensure the program has permission to write configurations.",
-                Icon = Icon.Error,
+                Icon = MsBox.Avalonia.Enums.Icon.Error,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             }).ShowWindowDialogAsync(this);
         }

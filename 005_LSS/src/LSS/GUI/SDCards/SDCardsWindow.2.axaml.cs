@@ -65,7 +65,7 @@ public partial class SDCardWindow : LSSWindow
             ContentTitle = "",
             ContentMessage = "Something has been changed.\nDo you really want to save it?",
             ButtonDefinitions = ButtonEnum.YesNoCancel,
-            Icon = Icon.None,
+            Icon = MsBox.Avalonia.Enums.Icon.None,
             WindowStartupLocation = WindowStartupLocation.CenterOwner,
             WindowIcon = new WindowIcon(AssetLoader.Open(new Uri("avares://LSS4/Assets/logo_icon.ico")))
         });

@@ -86,7 +86,7 @@ public partial class CBConfigurationUC : DockWidget
                 new SetColorFadeAction((ColorBalancePreset.ColorBalanceKey)(-1)), // deliberately invalid,
                 true, "Select color balance"), false);
         }
-        else if (ColorBalanceWindowModel.OutputStrip != ColorBalanceTarget.Empty())
+        else if (ColorBalanceWindowModel.OutputStrip != ColorBalanceRef.Empty())
         {
             // The source is checked before the animation; if both are null, the command still
             // runs.
