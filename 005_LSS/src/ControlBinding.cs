@@ -86,9 +86,9 @@ public sealed partial class ControlBinding : BindableSetting
     /// <summary>
     /// Loads the binding's properties from the specified XML element. Returns true if a command is assigned.
     /// </summary>
-    public override bool __nd496c0d3b0269c6eaca56868(XmlLoadFile xs, XmlNode e)
+    public override bool LoadXmlState(XmlLoadFile xs, XmlNode e)
     {
-        base.__nd496c0d3b0269c6eaca56868(xs, e);
+        base.LoadXmlState(xs, e);
 
         // Each child is tried as Condition first, and only otherwise as Parameter; Parameter is
         // read with bounds 0 to int.MaxValue.

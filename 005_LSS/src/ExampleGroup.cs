@@ -84,6 +84,9 @@ public sealed class ExampleGroup : ReactiveObject, IXmlPersistable
     }
 
 
+    // The name InsertExampleGroupAction copies a group by.
+    public ExampleGroup eri() => Clone();
+
     public ExampleGroup Clone()
     {
         ExampleGroup random = new();

@@ -211,7 +211,7 @@ public sealed class KeyBinding : XmlPersistableObject
     /// <summary>
     /// Loads the DTO from an <see cref="XmlDocument"/>.
     /// </summary>
-    public override bool __nd496c0d3b0269c6eaca56868(XmlLoadFile xmlLoadFile, XmlNode xmlNode)
+    public override bool LoadXmlState(XmlLoadFile xmlLoadFile, XmlNode xmlNode)
     {
         // Starting from Reset means an element absent from the file keeps its reset value; for
         // example, IsOn stays false.
@@ -246,5 +246,5 @@ public sealed class KeyBinding : XmlPersistableObject
     public void ResetDefaults() => Reset();
     public KeyboardCommand CloneItem() => Clone();
     public void SaveXml(XmlSaveFile file, System.Xml.XmlElement dataIe) => SaveXmlState(file, dataIe);
-    public bool LoadXml(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode rootIe) => __nd496c0d3b0269c6eaca56868(file, rootIe);
+    public bool LoadXml(FenbeRa.Xml.XmlLoadFile file, System.Xml.XmlNode rootIe) => LoadXmlState(file, rootIe);
 }

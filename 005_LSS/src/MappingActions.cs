@@ -730,6 +730,9 @@ public sealed class ScenePlaybackState
         return layers;
     }
 
+    // The name the video scene takes an element's strip snapshot by.
+    public LayerCollection GetVideoPipesConfig(int a_index) => GetAuxiliary(a_index);
+
     /// <summary>
     /// base + percent/100 × (a_time − reference). For example, base 0, 50% and 2000 ticks give
     /// 1000.

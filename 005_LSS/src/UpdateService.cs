@@ -137,6 +137,9 @@ public sealed class UpdateService
         }
     }
 
+    // The name the new-version window's download button asks by.
+    public static string GetReleaseBinariesUrl() => GetDownloadUrl();
+
     public static string GetDownloadUrl()
     {
         if (OperatingSystem.IsWindows())

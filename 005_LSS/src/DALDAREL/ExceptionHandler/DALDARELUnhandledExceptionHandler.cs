@@ -46,6 +46,13 @@ namespace LSS.ExceptionHandler
                 // The name the AppStartup Main calls.
                 public static void RegisterHandlers() => RegisterExceptionHandlers();
 
+                // The names the exception observer and the rename actions call (their repeats,
+                // ObservableExceptionHandler.cs and RenameShowAction.2.cs, call WriteCrashDumpAndExit
+                // and TestCrash there).
+                public static void WriteMiniDumpReport(Exception ex) => WriteCrashDumpAndExit(ex);
+
+                public static void RunTestCrash() => TestCrash();
+
                 /// <summary>
                 /// Configures unhandled exception logging and so on
                 /// </summary>
