@@ -207,5 +207,7 @@ public abstract class TimeGraphChannel : ReactiveObject
     public TimeGraphCurve GetGraph() => CreateSnapshot();
     public TimeGraphChannel CreateCopy() => Clone();
     public void SetStartPoint(int index, Point point) => SetPoint(index, point);
+    public double __n3edaed5d3d0783891a8645a7(double x_sec) => GetValueAt(x_sec);
+    public bool __nd496c0d3b0269c6eaca56868(XmlLoadFile fs, XmlNode xNode) => LoadXml(fs, xNode);
     public virtual void CopyPointsFrom(TimeGraphChannel src) => SyncGraphPointsWith(src);
 }
