@@ -372,6 +372,13 @@ public sealed partial class MainViewModel : ReactiveObject
     public void RemoveTimeline(Timeline timeline) => RemoveTimelinePlayer(timeline);
     public void StopPlayback() => StopAllSounds();
     public void StopOutputs() => ClearTimelinePlayers();
+    // The command views address the command they edit for a CommandRequest under these names,
+    // where ActivateDemoUC does the same with LocateCommand for a ChangePropertyAction.
+    public ControlSlot GetMinfo(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetIndex(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetItemContext(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetCommandData(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetOSClientCommandFromCommand(CommandBase2 command) => LocateCommand(command);
 
     public AnimationLibrary2 Library => library;
 
