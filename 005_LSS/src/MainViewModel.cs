@@ -379,6 +379,9 @@ public sealed partial class MainViewModel : ReactiveObject
     public ControlSlot GetItemContext(CommandBase2 command) => LocateCommand(command);
     public ControlSlot GetCommandData(CommandBase2 command) => LocateCommand(command);
     public ControlSlot GetOSClientCommandFromCommand(CommandBase2 command) => LocateCommand(command);
+    // The scene and startup command rows build their editor under these names (CreateCommandView).
+    public CommandUC CreateSceneCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public CommandUC CreateUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
 
     public AnimationLibrary2 Library => library;
 
