@@ -380,8 +380,8 @@ public sealed partial class MainViewModel : ReactiveObject
     public ControlSlot GetCommandData(CommandBase2 command) => LocateCommand(command);
     public ControlSlot GetOSClientCommandFromCommand(CommandBase2 command) => LocateCommand(command);
     // The scene and startup command rows build their editor under these names (CreateCommandView).
-    public CommandUC CreateSceneCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
-    public CommandUC CreateUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public LSS.GUI.Commands.CommandUC CreateSceneCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public LSS.GUI.Commands.CommandUC CreateUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
 
     public AnimationLibrary2 Library => library;
 
