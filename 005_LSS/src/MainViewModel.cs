@@ -372,6 +372,16 @@ public sealed partial class MainViewModel : ReactiveObject
     public void RemoveTimeline(Timeline timeline) => RemoveTimelinePlayer(timeline);
     public void StopPlayback() => StopAllSounds();
     public void StopOutputs() => ClearTimelinePlayers();
+    // The command views address the command they edit for a CommandRequest under these names,
+    // where ActivateDemoUC does the same with LocateCommand for a ChangePropertyAction.
+    public ControlSlot GetMinfo(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetIndex(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetItemContext(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetCommandData(CommandBase2 command) => LocateCommand(command);
+    public ControlSlot GetOSClientCommandFromCommand(CommandBase2 command) => LocateCommand(command);
+    // The scene and startup command rows build their editor under these names (CreateCommandView).
+    public LSS.GUI.Commands.CommandUC CreateSceneCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    public LSS.GUI.Commands.CommandUC CreateUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
 
     public AnimationLibrary2 Library => library;
 
