@@ -280,7 +280,7 @@ public partial class LEDStripsUC : DockWidget
         using DisposableLock2 mappingSharedLock = LockManager.Instance.WriteLock();
         string? json = e.Data.GetText();
 
-        DraggedStrips? dStrips = (DraggedStrips?)GUIUtils.DeserializeJson(json!, typeof(DraggedStrips));
+        DraggedStrips dStrips = (DraggedStrips)GUIUtils.DeserializeJson(json!, typeof(DraggedStrips))!;
         // A StripIndex of -1 means the pressed strip was not found in the list when the drag
         // started.
         if (dStrips!.StripIndex == -1)
