@@ -296,7 +296,7 @@ public sealed class EthernetMapping : ConnectableNode
             state.SetStrips(groups);
             state.SetLedController(strips);
             state.SetHasChanges(true);
-            state.SetFrame(_frame);
+            state.SetRgbwFrame(_frame);
             state.SetSelectedIndex(device != null ? device.GetLinkState() : 4);
             _outputBuilder.BuildRgbwFrame(this, state, flag);
             // Iterating backwards lets entries be removed by index without skipping any.

@@ -208,6 +208,9 @@ public sealed class LedOutput : ReactiveObject
         return output;
     }
 
+    // The name the RGBW output builder (Stream.cs) takes the output's colours by.
+    public ColorRGBW[] ActivePrograms(LightState state) => GetColors(state);
+
     /// <summary>
     /// The returned array is reused between calls and overwritten by the next call. A new instance
     /// appears only when the length changes. Returns null when cutting leaves an empty window.

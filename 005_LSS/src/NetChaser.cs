@@ -1,3 +1,4 @@
+global using FrameState = LightState;
 using FenbeRa.LEDNET3.FrameConstruct;
 using System;
 using System.Collections.Generic;
@@ -65,6 +66,19 @@ public sealed class LightState
     {
         this.count = value;
     }
+
+    // The names the FrameState callers use (joined from src/ChangeGridAction.2.FrameState.cs):
+    // the strip set, the strips, the changed flag and the output count; its RGBW frame is
+    // GetRgbwFrame/SetRgbwFrame here.
+    public LedStripSet GetLedController() => GetFrame();
+    public void SetLedController(LedStripSet value) => SetFrame(value);
+    public IList<LedStrip> GetStrips() => GetChannels();
+    public void SetStrips(IList<LedStrip> value) => SetChannels(value);
+    public bool GetHasChanges() => GetIsEnabled();
+    public void SetHasChanges(bool value) => SetIsEnabled(value);
+    public int GetSelectedIndex() => GetCount();
+    public void SetSelectedIndex(int value) => SetCount(value);
+    public LedStrip FindStripById(int id) => FindById(id);
 
     public LedStrip FindById(int id)
     {

@@ -10,12 +10,12 @@ public sealed class RgbwOutputBuilder
 {
     public void BuildRgbwFrame(EthernetMapping engine, FrameState frame, bool forceInsertIfNoLEDs)
     {
-        if (frame.GetFrame() == null)
-            frame.SetFrame(new RGBWFrame());
+        if (frame.GetRgbwFrame() == null)
+            frame.SetRgbwFrame(new RGBWFrame());
 
         // The frame object is reused between calls, so old output data is cleared before new
         // strips are added.
-        frame.GetFrame().Clear();
+        frame.GetRgbwFrame().Clear();
 
         var rgbwData = new RGBWDistributor { OutputIndex = 0 };
         // Outputs at or beyond the selected index are excluded, so a selected index of 0 produces
@@ -121,6 +121,6 @@ public sealed class RgbwOutputBuilder
             }
         }
 
-        frame.GetFrame().AddOutput(rgbwData);
+        frame.GetRgbwFrame().AddOutput(rgbwData);
     }
 }
