@@ -40,7 +40,7 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
             TextureShareReceiver receiver = pair.Value;
             // Only idle receivers are restarted: one that is connected or has a frame request
             // pending is left alone.
-            if (!receiver.IsConnected() && !receiver.IsFrameRequested())
+            if (!receiver.IsConnected && !receiver.IsFrameRequested())
                 StartSamplerIfActive(pair.Key);
         }
     }
@@ -357,7 +357,7 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
             return;
         // An active receiver keeps its state; any other connection change sends it back to
         // Pending.
-        if (receiver.State() == EntryStatus.Active)
+        if (receiver.State == EntryStatus.Active)
             return;
         receiver.ApplyState(EntryStatus.Pending);
     }

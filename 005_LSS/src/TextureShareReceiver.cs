@@ -778,6 +778,28 @@ public sealed partial class TextureShareReceiver : CaptureSourceBase, IReceiverL
 	public bool TryReadFrame(out byte[]? frame, out int frameWidth, out int frameHeight)
 		=> TryCopyLatestFrameRgba(out frame, out frameWidth, out frameHeight);
 
+	// IReceiverLifecycle and IFrameReceiver under this receiver's own names (the same signatures;
+	// the texture-share presenters' repeats call them in the same places).
+	bool IReceiverLifecycle.IsReady() => IsConnected;
+	int IReceiverLifecycle.GetWidth() => SenderWidth;
+	int IReceiverLifecycle.GetHeight() => SenderHeight;
+	TextureSourceFpsOrigin IReceiverLifecycle.GetFpsOrigin() => SourceFpsOrigin;
+	void IReceiverLifecycle.SetOffset(double x, double y) => ConfigurePhaseLock(x, y);
+	bool IReceiverLifecycle.TrySamplePixels(SamplePoint[] points, PixelColor[] colors, long timestamp, out TextureFrameInfo frameInfo, int timeout)
+		=> TryReadColors(points, colors, timestamp, out frameInfo, timeout);
+	bool IReceiverLifecycle.TrySamplePixelsLinear(SamplePoint[] points, PixelColor[] colors, long timestamp, out TextureFrameInfo frameInfo, int timeout)
+		=> TryReadColorsAtTime(points, colors, timestamp, out frameInfo, timeout);
+	int IReceiverLifecycle.ReadRegion(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight)
+		=> CopyFrameRgbaDownscaled(buffer, mode, out width, out height, requestedWidth, requestedHeight);
+	bool IFrameReceiver.IsRunning() => IsConnected;
+	EntryStatus IFrameReceiver.GetFrameInfo() => State;
+	int IFrameReceiver.ReadPixels(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight)
+		=> CopyFrameRgbaDownscaled(buffer, mode, out width, out height, requestedWidth, requestedHeight);
+	int IFrameReceiver.ReadPixelsWithInfo(nint buffer, int mode, out int width, out int height, int requestedWidth, int requestedHeight, long timestamp, out TextureFrameInfo frameInfo)
+		=> CopyFrameRgbaDownscaledAtTime(buffer, mode, out width, out height, requestedWidth, requestedHeight, timestamp, out frameInfo);
+	bool IFrameReceiver.TryGetFrame(out byte[] data, out int width, out int height)
+		=> TryCopyLatestFrameRgba(out data!, out width, out height);
+
 	/// <inheritdoc />
 	public bool TryCopyFrameToBuffer(
 			byte[] frame,
