@@ -23,4 +23,7 @@ public interface IFrameReceiver : IDisposable
 
     // The name the texture-share generator reads a frame by.
     bool TryCopyImage(out byte[] data, out int width, out int height) => TryGetFrame(out data, out width, out height);
+
+    // Asks the source for a frame of this size (the texture-share generator's preview request).
+    void EnsureSize(int width, int height);
 }

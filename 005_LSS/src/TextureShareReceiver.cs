@@ -799,6 +799,7 @@ public sealed partial class TextureShareReceiver : CaptureSourceBase, IReceiverL
 		=> CopyFrameRgbaDownscaledAtTime(buffer, mode, out width, out height, requestedWidth, requestedHeight, timestamp, out frameInfo);
 	bool IFrameReceiver.TryGetFrame(out byte[] data, out int width, out int height)
 		=> TryCopyLatestFrameRgba(out data!, out width, out height);
+	void IFrameReceiver.EnsureSize(int width, int height) => RequestFrame(width, height);
 
 	/// <inheritdoc />
 	public bool TryCopyFrameToBuffer(
