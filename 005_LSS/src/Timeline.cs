@@ -1774,6 +1774,13 @@ public sealed class Timeline
 	public TimingState GetTimelineProperties() => GetState();
 	public List<TimelineEvent> GetKeyframesEnum() => GetClips();
 	public void CollectElements(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public void SetOwner(Show show) => AttachShow(show);
+	public void Assign(Timeline timeline) => CopyFrom(timeline);
+	public void AddLine(EventTrack line) => AddTrack(line);
+	public List<EventTrack> GetRows() => GetTracks();
+	public bool ExtendByOneRow() => AppendTrack();
+	public Show GetPreview() => GetShow();
+	public void AddTimelines(List<Effect> effects, List<int> event_indexes, List<int> line_indexes, List<long> times, List<long> durations) => AddClipsOrdered(effects, event_indexes, line_indexes, times, durations);
 	public void RemoveTimelines(List<Effect> effects, bool is_dispose) => RemoveEffects(effects, is_dispose);
 
 	#endregion
