@@ -382,6 +382,8 @@ public sealed partial class MainViewModel : ReactiveObject
     // The scene and startup command rows build their editor under these names (CreateCommandView).
     public LSS.GUI.Commands.CommandUC CreateSceneCommandUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
     public LSS.GUI.Commands.CommandUC CreateUC(CommandBase2 command, ActionKind kind) => CreateCommandView(command, kind);
+    // ChangeStripSceneAnimAction reads the animation of its ChannelKey as GetStripAnimation.
+    public LSS.Data.Scenes.StripScene.StripAnimation GetStripAnimation(ChannelKey key) => GetAnimation(key);
 
     public AnimationLibrary2 Library => library;
 
