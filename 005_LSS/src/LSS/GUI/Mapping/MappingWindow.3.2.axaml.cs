@@ -25,6 +25,9 @@ using NP.Ava.UniDock;
 #pragma warning disable 0067, 0414
 namespace LSS.GUI.Mapping {
     public partial class MappingWindow : LSSWindow {
+        // The window has no .axaml: its constructor's InitializeComponent is the populate step below.
+        private void InitializeComponent () => PopulateXaml (this);
+
         private static void PopulateXaml (MappingWindow window) {
             // A handler that has been set replaces the normal population step entirely.
             if (populateHandler != null) {
