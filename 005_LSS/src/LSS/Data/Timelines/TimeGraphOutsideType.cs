@@ -9,5 +9,8 @@ namespace LSS.Data.Timelines
         Repeat = 1,
         InverseRepeat = 2,
         Original = 3,
+        // The graph base's name for its default, the flat line outside the range (the repeat
+        // TimeGraphEffect.cs leaves the same field at its default, Constant).
+        ForceLine = Constant,
     }
 }
