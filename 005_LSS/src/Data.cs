@@ -24,8 +24,10 @@ public sealed class LedSnapshot
 
     private static UInt64 NextOid = 1;
     public Dictionary<int, StripLayout> GetStrips() { return WELEDs; }
-    // The name the colour mapping walks the strips by.
+    // The names the colour mapping, the 2D colour effects and the text generator walk the strips by.
     public Dictionary<int, StripLayout> lox() => GetStrips();
+    public Dictionary<int, StripLayout> GetLayouts() => GetStrips();
+    public Dictionary<int, StripLayout> GetPointsData() => GetStrips();
     public ulong GetInstanceId() { return Version; }
 
     public bool IsOutdated(ILedStripProvider LEDInfo)

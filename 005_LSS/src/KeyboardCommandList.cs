@@ -142,6 +142,8 @@ public sealed class KeyboardCommandList : CommandBase
         _KeyCommands.Add(kc);
         this.RaisePropertyChanged("KeyCommands");
     }
+    // The name the workspace importer adds a converted key command by.
+    public void AddKeyboardEvent(KeyBinding kc) => AddKeyCommand(kc);
     public void RemoveKeyCommandAt(int atIndex)
     {
         this._KeyCommands.RemoveAt (atIndex);

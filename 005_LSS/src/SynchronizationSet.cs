@@ -104,6 +104,11 @@ public sealed class SynchronizationSet : ReactiveObject
         return sync;
     }
 
+    // The names the player-source action and the workspace importer find a synchronizer by type by.
+    public PluginBase egj(System.Type type) => FindByType(type);
+
+    public PluginBase GetSynchronizer(System.Type type) => FindByType(type);
+
     public PluginBase GetSelectedSynchronizer()
     {
         if (_synchronizers == null)

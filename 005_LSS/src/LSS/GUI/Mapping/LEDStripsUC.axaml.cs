@@ -317,7 +317,7 @@ public partial class LEDStripsUC : DockWidget
             return;
 
         string? json = e.Data.GetText();
-        DraggedStrips? dStrips = (DraggedStrips?)GUIUtils.DeserializeJson(json!, typeof(DraggedStrips));
+        DraggedStrips dStrips = (DraggedStrips)GUIUtils.DeserializeJson(json!, typeof(DraggedStrips))!;
         if (dStrips!.StripIndex == -1)
             return;
         var index = GetMarginAddress(e);
