@@ -465,6 +465,8 @@ public sealed class ArtNetController2 : CommandBase
 
     // Names the ArtnetControl callers use (joined from src/ArtnetControl.cs).
     public CopyableItem FindControlChangeByCommandType(Type commandType) => FindControlChangeByType(commandType);
+    // The name the workspace importer finds a channel's control change by.
+    public CopyableItem AllowChGerator(Type commandType) => FindControlChangeByType(commandType);
     public void ProcessPacket(ref List<RenderItem> items, byte[] packet) => ParseDmxPacket(ref items, packet);
     public void RemoveSpecialCommand(int index) => RemoveSpecialCommandAt(index);
     public void ReplaceSpecialCommand(int index, ControlConditionAction command) => SetSpecialCommand(index, command);

@@ -232,6 +232,9 @@ public sealed class DmxInputDevice : CommandBase
         return null;
     }
 
+    // The name the workspace importer finds a channel's control by.
+    public CommandHolder AllowChGerator(Type type) => FindControlByType(type);
+
     /// <summary>
     /// Only special commands are indexed here. Past the end it returns null.
     /// </summary>

@@ -85,6 +85,9 @@ public sealed class MidiDeviceMapping : ReactiveUI.ReactiveObject
 
 		return null;
 	}
+	// The names the workspace importer finds a control change and adds a note by.
+	public MidiControlBinding GetControlChange(Type commandType) => FindControlChangeByCommandType(commandType);
+	public void Add(MidiControlItem note) => AddNote(note);
 	public void ClearAll()
 	{
 		// Fields are set directly, so no change notifications are raised here.

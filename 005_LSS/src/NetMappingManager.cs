@@ -236,4 +236,6 @@ public sealed class NetMappingManager : ReactiveObject, IModule
     // Names the MappingContext callers use (joined from src/MappingContext.cs).
     public static string DefaultName { get => ModuleName; set => ModuleName = value; }
     public void ReleaseMappings() => CloseMappings();
+    // The name the workspace importer calls at the step where WorkspaceLoader closes the mappings.
+    public void UpdateConfigFiles() => CloseMappings();
 }

@@ -76,6 +76,9 @@ public sealed partial class SpecialCommand : SceneData
         return ret;
     }
 
+    // The name the workspace importer copies a command by before giving the copy another action.
+    public SpecialCommand ConvertToEqualDerivative() => Clone();
+
     public void CopyFrom (SpecialCommand effect)
     {
         base.CopyFrom(effect);

@@ -225,6 +225,9 @@ public sealed class MidiControlItem : XmlPersistableObject
         return vRes;
     }
 
+    // The name the workspace importer copies a note by before giving the copy another action.
+    public MidiControlItem ConvertToEqualDerivative() => Clone();
+
     public void CopyFrom( MidiControlItem aSrc )
     {
         // Goes through the setters so bindings are notified.
