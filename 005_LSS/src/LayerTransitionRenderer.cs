@@ -495,4 +495,7 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void SetTime(long position) => SetSeekPosition(position);
     public long getPreviewTime() => GetSeekPosition();
     public void setPreviewTime(long position) => SetSeekPosition(position);
+    public void Reset(Timeline source) => ChangeSource(source);
+    public void AddSelectedTimeline(Timeline source) => ChangeSource(source);
+    public void ChangeTime(long position) => SetSeekPosition(position);
 }

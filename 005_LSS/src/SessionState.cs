@@ -110,4 +110,6 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetPreviewContext() => GetPlayer();
     public LayerTransitionRenderer GetPreviewModel() => GetPlayer();
     public LayerTransitionRenderer CurrentControlData => GetPlayer();
+    public LayerTransitionRenderer GetEffectsManager() => GetPlayer();
+    public LayerTransitionRenderer GetEditSoundServices() => GetPlayer();
 }
