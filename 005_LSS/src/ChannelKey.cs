@@ -1,7 +1,4 @@
-using LSS.GUI.Start;
-using LSS.GUI.Objects3D;
-using LSS.Data.Timeline;
-using LSS.Data.SceneChannel;
+global using AnimationAddress = ChannelKey;
 using FenbeRa.Xml;
 using FenbeRa;
 using System.Dynamic;
@@ -23,6 +20,11 @@ public struct ChannelKey
     public ElementAddress Category;
 
     public GridCell2 Kind;
+
+    // The names StripAnimationUC's copies give the strip and video-element parts (they compare
+    // them with StripPosition.Empty and VideoElementRef.Unset, as MainViewModel does Layer and Category).
+    public StripAddress Position { get => Layer; set => Layer = value; }
+    public ElementAddress VideoElement { get => Category; set => Category = value; }
 
     public ChannelKey() {
         Layer = StripAddress.Default;

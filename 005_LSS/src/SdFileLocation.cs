@@ -1,3 +1,4 @@
+global using FileDragItem = SdFileLocation;
 using System;
 using System.Xml;
 using FenbeRa.Xml;
@@ -48,6 +49,9 @@ public struct SdFileLocation : IXmlPersistable
     }
 
     public static SdFileLocation Empty = new SdFileLocation(-1, -1);
+
+    // The name the FileDragItem callers (SDCardStore.FindFileLocation) give Empty.
+    public static SdFileLocation Unset => Empty;
 
     /// <summary>
     /// Packs card+1 into the low 16 bits and file+1 above them, so ordering is by file first, then

@@ -1,3 +1,4 @@
+global using RemoveMarkerAction = SelectEffectCommand;
 using Avalonia.Controls;
 using LSS.GUI.MainWindow;
 using LSS.GUI.NewDesign.MainWindow;

@@ -1,3 +1,4 @@
+global using StripPosition = StripAddress;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using FenbeRa.SystemUtils;
 using FenbeRa.Xml;
@@ -31,6 +32,9 @@ public struct StripAddress : IXmlPersistable
     /// Same value as the parameterless constructor: unset scene, strip -1.
     /// </summary>
     public static StripAddress Default = new StripAddress(SceneKey.Unset, -1);
+
+    // The name the StripPosition callers give Default.
+    public static StripAddress Empty => Default;
 
     public SceneKey GetScene()
     {
