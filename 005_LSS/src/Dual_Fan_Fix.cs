@@ -1,3 +1,4 @@
+global using LdmFileWriter2 = FrameTransport;
 global using MoveLineAction = MoveTimelineLineAction;
 global using MtcShowCollection = MtcShowGroup;
 global using FadeCommand = FadeDurationAction;
@@ -298,6 +299,10 @@ public sealed class FrameTransport
     {
         mDmxUniverse = dmxUniverse;
     }
+
+    // The names LightingPlayback (BankRenderer) gives IsValidPayload and Flush.
+    public bool SendPacket(byte[] data) => IsValidPayload(data);
+    public bool SendingComplete() => Flush();
 
 
     /// <summary>

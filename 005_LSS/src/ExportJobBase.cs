@@ -1,34 +1,35 @@
+global using RenderStateBase = ExportJobBase;
 /// <summary>
-/// Shared state for export jobs. Subclasses implement Start, IsComplete and Stop against these
+/// Shared state for export jobs. Subclasses implement OnStart, TryStart and OnFinish against these
 /// protected fields.
 /// </summary>
 internal abstract class ExportJobBase
 {
-	protected AnimationTimer Pipeline;
+	protected AnimationTimer Context;
 
-    protected FrameQueue Layout;
+    protected FrameQueue Surface;
 
-    protected LightEffectSettings Canvas;
+    protected LightEffectSettings Timeline;
 
-    protected StripCollection Renderer;
+    protected StripCollection Settings;
 
-    protected NetMapping Surface;
+    protected NetMapping Mapper;
 
-    protected int FrameIndex;
+    protected int Index;
 
     protected long StartTicks;
 
     protected long EndTicks;
 
-    protected long LastTicks;
+    protected long Duration;
 
     protected int Priority;
 
-    protected RgbwOutputBuilder Timeline;
+    protected RgbwOutputBuilder State;
 
-    public abstract void Start();
+    public abstract void OnStart();
 
-    public abstract bool IsComplete();
+    public abstract bool TryStart();
 
-    public abstract void Stop();
+    public abstract void OnFinish();
 }

@@ -36,7 +36,7 @@ internal sealed class LedFrameExportJob : RenderStateBase
         State = new RgbwOutputBuilder();
     }
 
-    public override void Begin()
+    public override void OnStart()
     {
     }
 
@@ -119,7 +119,7 @@ internal sealed class LedFrameExportJob : RenderStateBase
         return Priority < Duration;
     }
 
-    public override void Finish()
+    public override void OnFinish()
     {
         // The writer is closed here and nowhere else in this job.
         mWriter.Close();

@@ -1,9 +1,10 @@
+global using BankRenderer = LightingPlayback;
 using Avalonia.Collections;
 
 
 /// <summary>
-/// Plays one effect to the DMX controllers, rendering and sending one frame per RenderFrame call
-/// until TotalFrames frames have gone out.
+/// Plays one effect to the DMX controllers, rendering and sending one frame per TryStart call
+/// until Duration frames have gone out.
 /// </summary>
 internal sealed class LightingPlayback : ExportJobBase
 {
@@ -12,49 +13,49 @@ internal sealed class LightingPlayback : ExportJobBase
 
   public LightingPlayback(LdmFileWriter2 aDmxSender, StripCollection aStrips, NetMapping aMapping, SceneItem aEffect, int aLinesPerInv)
   {
-    Anim = new AnimationTimer();
-    RD = new FrameQueue();
-    Settings = ApplicationController.GetInstance().Context.LiveSettings;
+    Context = new AnimationTimer();
+    Surface = new FrameQueue();
+    Timeline = ApplicationController.GetInstance().Context.LiveSettings;
 
     DmxSender = aDmxSender;
-    LSStrips = aStrips;
-    Mapping = aMapping;
+    Settings = aStrips;
+    Mapper = aMapping;
     Effect = aEffect;
-    LinesPerInv = aLinesPerInv;
+    Index = aLinesPerInv;
 
-    Anim.SetDuration(aEffect.Duration);
-    Anim.SetTime(0);
-    Anim.SetSource(aEffect);
+    Context.SetPlayPosition(aEffect.Duration);
+    Context.SetReferenceTime(0);
+    Context.SetScene(aEffect);
 
-    RD.GetAnimations().Add(Anim);
+    Surface.GetAnimations().Add(Context);
 
-    SpeedPerc = Settings.AnimationSpeedPerc;
-    Duration = aEffect.Duration;
+    StartTicks = Timeline.AnimationSpeedPerc;
+    EndTicks = aEffect.Duration;
     // Frame count scales with lines per interval and shrinks as speed percentage rises; e.g. 2000
     // ms, 10 lines, 100 percent gives 2000*100*10/(1000*100) = 20 frames. A zero or negative
     // duration still yields one frame.
-    TotalFrames = Duration > 0 ? (Duration * 100 * aLinesPerInv) / (1000L * SpeedPerc) : 1;
+    Duration = EndTicks > 0 ? (EndTicks * 100 * aLinesPerInv) / (1000L * StartTicks) : 1;
 
-    Frameset = 0;
+    Priority = 0;
 
-    Framer = new RgbwOutputBuilder();
+    State = new RgbwOutputBuilder();
   }
 
-  public override void Start()
+  public override void OnStart()
   {
     Effect.Play();
   }
 
-  public override bool RenderFrame()
+  public override bool TryStart()
   {
     // Once every frame has been sent, further calls do nothing and report that playback is
     // finished.
-    if (TotalFrames <= Frameset)
+    if (Duration <= Priority)
       return false;
 
     int lastUsedOutput = 0;
 
-    AvaloniaList<EthernetOutput2> outputs = Mapping.Ethernet.Outputs;
+    AvaloniaList<EthernetOutput2> outputs = Mapper.Ethernet.Outputs;
 
     // Finds the highest output index that has strips attached, so the frame selects one past it.
     for (int outputIndex = 0; outputIndex < outputs.Count; outputIndex++)
@@ -71,13 +72,13 @@ internal sealed class LightingPlayback : ExportJobBase
 
     // Maps the frame number back onto effect time; e.g. duration 2000, frame 5, 20 frames, 100
     // percent gives 2000*100*5/(20*100) = 500 ms.
-    long newTime = Effect.Duration * 100 * Frameset / (TotalFrames * SpeedPerc);
+    long newTime = Effect.Duration * 100 * Priority / (Duration * StartTicks);
 
     LedStripSet leds = new LedStripSet();
-    _ = Mapping.OutputDevice;
+    _ = Mapper.OutputDevice;
 
     FrameState frame = new FrameState();
-    frame.SetStrips(LSStrips.LEDStrips);
+    frame.SetStrips(Settings.LEDStrips);
     frame.SetLedController(leds);
     frame.SetHasChanges(true);
     frame.SetSelectedIndex(lastUsedOutput + 1);
@@ -87,39 +88,39 @@ internal sealed class LightingPlayback : ExportJobBase
     state.Time              = newTime;
     state.Progress          = (double)newTime / Effect.Duration;
     state.Brightness        = 255;
-    state.Source            = LSStrips;
+    state.Source            = Settings;
     state.Duration          = Effect.Duration;
     state.Mode              = RenderState2.PreviewQuality.Final;
     state.ColorSource       = new FrameTransform();
     state.ColorSource.ResetState(ApplicationController.GetInstance().Context);
 
-    RD.Render(ref leds, state);
+    Surface.Render(ref leds, state);
     frame.SetLedController(leds);
 
     // An all-zero colour means no override, so the rendered colours are kept.
-    if (Settings.RGB.R != 0 || Settings.RGB.G != 0 || Settings.RGB.B != 0 || Settings.RGB.W != 0)
+    if (Timeline.RGB.R != 0 || Timeline.RGB.G != 0 || Timeline.RGB.B != 0 || Timeline.RGB.W != 0)
     {
-      frame.GetLedController().SetColorAll(Settings.RGB);
+      frame.GetLedController().SetColorAll(Timeline.RGB);
     }
-    frame.GetLedController().SetBrightnessAll(Settings.Brightness);
+    frame.GetLedController().SetBrightnessAll(Timeline.Brightness);
     frame.GetLedController().FlushAll();
 
-    Framer.BuildRgbwFrame(Mapping.Ethernet, frame, false);
+    State.BuildRgbwFrame(Mapper.Ethernet, frame, false);
 
     // Process this
-    byte[] outputPak = Mapping.DMX.DMXFromCommandPak(leds, LSStrips.LEDStrips);
+    byte[] outputPak = Mapper.DMX.DMXFromCommandPak(leds, Settings.LEDStrips);
 
     // And send it
     DmxSender.SendPacket(outputPak);
 
-    Frameset++;
+    Priority++;
 
     // Returns false on the frame that completes the run, so callers can stop without one more
     // call.
-    return Frameset < TotalFrames;
+    return Priority < Duration;
   }
 
-  public override void Stop()
+  public override void OnFinish()
   {
     Effect.Stop();
     bool val = DmxSender.SendingComplete();

@@ -110,7 +110,7 @@ internal sealed class Ln2ExportJob : RenderStateBase
         return Priority < Duration;
     }
 
-    public override void OnStop()
+    public override void OnFinish()
     {
         scene.Stop();
         writer.Close();

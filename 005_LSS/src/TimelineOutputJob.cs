@@ -25,7 +25,7 @@ internal sealed class TimelineOutputJob : RenderStateBase
         State = new RgbwOutputBuilder();
     }
 
-    public override void Prepare()
+    public override void OnStart()
     {
     }
 
@@ -98,7 +98,7 @@ internal sealed class TimelineOutputJob : RenderStateBase
         return Priority < Duration;
     }
 
-    public override void Finish()
+    public override void OnFinish()
     {
         Output.Flush();
     }
