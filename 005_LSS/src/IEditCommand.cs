@@ -245,6 +245,11 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 
 	protected string description5 { get => description; set => description = value; }
 
+	// The names AddMIDINoteWindow (indexer) and AddKeyboardCommandWindow (SetAttribute) give the
+	// int parameter's getter and setter, FindIndex and TestOption(int, int).
+	public int this[int propertyType] { get => FindIndex(propertyType); set => TestOption(propertyType, value); }
+	public bool SetAttribute(int propertyType, int value) => TestOption(propertyType, value);
+
 	// A command overrides one name of each pair; the other name's default reaches that override,
 	// and a command that overrides neither keeps the defaults above.
 	private static readonly System.Collections.Concurrent.ConcurrentDictionary<(Type, string), bool> s_overrides = new();

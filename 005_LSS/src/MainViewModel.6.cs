@@ -438,6 +438,9 @@ public sealed partial class MainViewModel : ReactiveObject
         SelExampleListItemIndex = -1;
     }
 
+    // The name WorkspaceImporter gives it, at the same step of a load as WorkspaceLoader's.
+    public void CloseEditors() => ResetSelection();
+
     /// <summary>
     /// openedWindows is a stack: index 0 is the main window and the last entry is the topmost
     /// window.

@@ -70,7 +70,7 @@ public partial class AddKeyboardCommandWindow : LSSDialogWindow
                 IEditCommand command = ApplicationController.GetInstance().Context.CommandForEdit.Clone();
                 // The base key is read from the unchanged edit command, so repeats rise from it;
                 // for example, a base of 40 with Repeat 3 gives 40, 41, 42.
-                int keyCommand = ApplicationController.GetInstance().Context.CommandForEdit.GetAttribute<int>(0);
+                int keyCommand = ApplicationController.GetInstance().Context.CommandForEdit.FindIndex(0);
                 command.SetAttribute(0, keyCommand + i);
                 commandList.Add(new AddKeyboardCommand(new KeyboardCommand(Avalonia.Input.Key.None, true, true, command)));
                 // New entries are appended, so their indices start at the current count.
