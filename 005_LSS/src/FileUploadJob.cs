@@ -201,7 +201,7 @@ public sealed class FileUploadJob : TaskStateBase
         return clientPath;
     }
 
-    protected override void OnBegin(MainViewModel parent)
+    protected override void OnStarted(MainViewModel parent)
     {
         errorText = "";
         _currentSceneIndex = 0;
@@ -226,12 +226,12 @@ public sealed class FileUploadJob : TaskStateBase
         }
         catch (Exception)
         {
-            // With errorText set, Loop does no further work and returns false.
+            // With errorText set, CanStartCore does no further work and returns false.
             OnError("", 0, $"Cannot open directory \"{clientPath}\"");
         }
     }
 
-    protected override bool Loop(MainViewModel parent)
+    protected override bool CanStartCore(MainViewModel parent)
     {
         // The next batch boundary is the next multiple of the step, capped at the goal. The inner
         // loop keeps calling OnLoop until progress passes it, or until OnLoop reports that work
@@ -290,7 +290,7 @@ public sealed class FileUploadJob : TaskStateBase
         }, null);
     }
 
-    protected override void OnFinishedByUser(MainViewModel parent)
+    protected override void OnConcluded(MainViewModel parent)
     {
         // Stopped is set first, so any OnError raised while the renderer shuts down is ignored.
         _processPhase_ = ExportPhase.Stopped;
@@ -451,7 +451,7 @@ public sealed class FileUploadJob : TaskStateBase
                 if (PrepareUploadFiles(deviceWorkspace))
                 {
                     // The watchdog starts only when preparation succeeded. On failure, errorText
-                    // is already set and Loop stops.
+                    // is already set and CanStartCore stops.
                     _lastUploadPong.Start();
                 }
 

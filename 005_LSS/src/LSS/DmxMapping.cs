@@ -248,6 +248,10 @@ public sealed class DmxMapping : PluginNodeBase
 
 	// The name the callers of the global DmxMapping (src/DmxMapping.cs, left out) use.
 	public byte[] BuildFrame(RenderContext context, IList<LedStrip> strips) => BuildOutputFrame(context, strips);
+	// The names the export jobs give it (TimelineOutputJob, LightingPlayback; their left-out repeat
+	// ShowLdmExporter calls BuildFrame at the same step).
+	public byte[] BuildPacket(RenderContext context, IList<LedStrip> strips) => BuildOutputFrame(context, strips);
+	public byte[] DMXFromCommandPak(RenderContext context, IList<LedStrip> strips) => BuildOutputFrame(context, strips);
 	// The .ls2 importer's name (src/WorkspaceImporter.cs) for InsertItemSorted.
 	public void AddOutput(ChannelSlot2 item) => InsertItemSorted(item);
 
