@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Re-renders every scene preview in batches, one batch per ProcessStep, advancing the progress bar
+/// Re-renders every scene preview in batches, one batch per CanStartCore, advancing the progress bar
 /// after each batch.
 /// </summary>
 public sealed class RenderPreviewsAction : TaskStateBase
@@ -10,7 +10,7 @@ public sealed class RenderPreviewsAction : TaskStateBase
     private int _scenesTotal = 0;
     protected override void OnStarted(MainViewModel manager)
     {
-        // Commands stay disabled from here until OnFinished or OnCancelled re-enables them.
+        // Commands stay disabled from here until OnFinished or OnConcluded re-enables them.
         using (FenbeRa.SystemUtils.LockManager.Instance.ReadLock())
         {
             if (manager.MainWindow != null)
@@ -49,7 +49,7 @@ public sealed class RenderPreviewsAction : TaskStateBase
 
     }
 
-    protected override bool ProcessStep(MainViewModel manager)
+    protected override bool CanStartCore(MainViewModel manager)
     {
         using (var locker = FenbeRa.SystemUtils.LockManager.Instance.WriteLock())
         {
@@ -144,7 +144,7 @@ public sealed class RenderPreviewsAction : TaskStateBase
         }, null);
     }
 
-    protected override void OnCancelled(MainViewModel manager)
+    protected override void OnConcluded(MainViewModel manager)
     {
         UiDispatcher.PostWithWriteLock((arg) =>
         {

@@ -79,7 +79,7 @@ public sealed class SceneExporter : TaskStateBase
     /// Creates the working directory next to the target file, named after the file without its
     /// extension, and takes the resource list that the Resources stage walks.
     /// </summary>
-    protected override void PrepareExecution(MainViewModel ac)
+    protected override void OnStarted(MainViewModel ac)
     {
         using (LockManager.Instance.WriteLock())
         {
@@ -94,16 +94,16 @@ public sealed class SceneExporter : TaskStateBase
             if (!Directory.Exists(sceneRootDir))
                 Directory.CreateDirectory(sceneRootDir);
 
-            // PerformStep handles one entry per call, from resourceIndex 0 up to Count.
+            // CanStartCore handles one entry per call, from resourceIndex 0 up to Count.
             resources = scene.GetResources();
             resourceIndex = 0;
         }
         // The first real stage is chosen in StartProgressDisplay on the UI thread. Until that
-        // runs, state stays Next and PerformStep only posts a progress update.
+        // runs, state stays Next and CanStartCore only posts a progress update.
         UiDispatcher.PostWithWriteLock(_ => StartProgressDisplay(ac), null);
     }
 
-    protected override bool PerformStep(MainViewModel ac)
+    protected override bool CanStartCore(MainViewModel ac)
     {
         // Handles one resource per step, so progress can be reported and the task stopped between
         // files.
@@ -232,7 +232,7 @@ public sealed class SceneExporter : TaskStateBase
         state = ExportStage.Next;
     }
 
-    protected override void OnStopped(MainViewModel ac)
+    protected override void OnConcluded(MainViewModel ac)
     {
         UiDispatcher.PostWithWriteLock(_ => RestoreStoppedUi(ac), null);
         state = ExportStage.Next;

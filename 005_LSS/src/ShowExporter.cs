@@ -8,7 +8,7 @@ using FenbeRa.FileUtils;
 using FenbeRa.SystemUtils;
 
 /// <summary>
-/// Runs in phases, advanced one call of OnStep at a time: audio copy, then one scene resource per
+/// Runs in phases, advanced one call of CanStartCore at a time: audio copy, then one scene resource per
 /// step, then the show XML, then the zip. UI updates are posted to the UI dispatcher.
 /// </summary>
 public sealed class ShowExporter : TaskStateBase
@@ -33,7 +33,7 @@ public sealed class ShowExporter : TaskStateBase
     }
 
     /// <summary>
-    /// OnFinished and OnStop reset this to None, so each run picks its first step again in OnStart.
+    /// OnFinished and OnConcluded reset this to None, so each run picks its first step again in OnStarted.
     /// </summary>
     private StepType step = StepType.None;
 
@@ -63,7 +63,7 @@ public sealed class ShowExporter : TaskStateBase
 
     ExportCursor fileIterator;
 
-    protected override void OnStart(MainViewModel model)
+    protected override void OnStarted(MainViewModel model)
     {
         using (LockManager.Instance.WriteLock())
         {
@@ -143,7 +143,7 @@ public sealed class ShowExporter : TaskStateBase
         }), null);
     }
 
-    protected override bool OnStep(MainViewModel model)
+    protected override bool CanStartCore(MainViewModel model)
     {
         if (step == StepType.ExportParameters)
         {
@@ -270,7 +270,7 @@ public sealed class ShowExporter : TaskStateBase
         {
             UpdateProgress(model);
             // The step becomes NoMachange only inside this posted callback. Until it has run,
-            // OnStep keeps returning true.
+            // CanStartCore keeps returning true.
             if (step == StepType.MakeWorkspace)
                 step = StepType.NoMachange;
         }), null);
@@ -293,7 +293,7 @@ public sealed class ShowExporter : TaskStateBase
         step = StepType.None;
     }
 
-    protected override void OnStop(MainViewModel model)
+    protected override void OnConcluded(MainViewModel model)
     {
         UiDispatcher.PostWithWriteLock(new Action<object>(delegate (object o)
                                                     {
@@ -360,7 +360,7 @@ public sealed class ShowExporter : TaskStateBase
             SceneExport export = exports[sceneIndex];
             if (export.ResourceMap.Count <= resourceIndex)
                 return "";
-            // Keys are picked by position. ResourceMap is not changed after OnStart, so the key
+            // Keys are picked by position. ResourceMap is not changed after OnStarted, so the key
             // order stays the same between calls.
             return export.ResourceMap.Keys.ToList()[resourceIndex];
         }

@@ -5,7 +5,7 @@ using FenbeRa.Xml;
 
 /// <summary>
 /// Exports the workspace and every resource it references into one zip bundle. Work is staged under
-/// the temp directory and advances one step per DoStep call: one file copy per call, then the
+/// the temp directory and advances one step per CanStartCore call: one file copy per call, then the
 /// workspace XML, then the package.
 /// </summary>
 public sealed class WorkspaceExporter : TaskStateBase
@@ -40,10 +40,10 @@ public sealed class WorkspaceExporter : TaskStateBase
     private List<ResourceCopyItem> filesToCopy;
 
     /// <summary>
-    /// A failure while preparing goes straight to OnFailed, so the state stays Idle and the temp
+    /// A failure while preparing goes straight to OnConcluded, so the state stays Idle and the temp
     /// files are removed.
     /// </summary>
-    protected override void OnStart(MainViewModel parent)
+    protected override void OnStarted(MainViewModel parent)
     {
         try
         {
@@ -54,15 +54,15 @@ public sealed class WorkspaceExporter : TaskStateBase
         catch (Exception ex)
         {
             errorText = "Export failed. " + ex.Message;
-            OnFailed(parent);
+            OnConcluded(parent);
         }
     }
 
     /// <summary>
     /// Returns true while steps remain. An exception in any step is reported through errorText and
-    /// ends the run via OnFailed.
+    /// ends the run via OnConcluded.
     /// </summary>
-    protected override bool DoStep(MainViewModel parent)
+    protected override bool CanStartCore(MainViewModel parent)
     {
         try
         {
@@ -109,7 +109,7 @@ public sealed class WorkspaceExporter : TaskStateBase
         catch (Exception ex)
         {
             errorText = "Export failed. " + ex.Message;
-            OnFailed(parent);
+            OnConcluded(parent);
             return false;
         }
     }
@@ -121,7 +121,7 @@ public sealed class WorkspaceExporter : TaskStateBase
         CleanupTemp();
     }
 
-    protected override void OnFailed(MainViewModel parent)
+    protected override void OnConcluded(MainViewModel parent)
     {
         state = ExportState.Idle;
         StopProgress(parent);

@@ -51,7 +51,7 @@ using MsBox.Avalonia.Enums;
                 if ( ! File.Exists ( filePath ) )
                    {
                       error = "\"" + filePath + "\" doesn't exist.";
-                      OnAborted ( context );
+                      OnConcluded ( context );
                       return;
                    }
                 loadFile = new FenbeRa.Xml.XmlLoadFile ();
@@ -59,7 +59,7 @@ using MsBox.Avalonia.Enums;
                 if ( ! loadFile.Open ( filePath, "LSS2", loadingContext ) )
                    {
                       error = "The format is incorrect.";
-                      OnAborted ( context );
+                      OnConcluded ( context );
                       return;
                    }
                 workspace = new Workspace2 ();
@@ -76,7 +76,7 @@ using MsBox.Avalonia.Enums;
                 if ( workspaceNode == null )
                    {
                       error = "The format is incorrect.";
-                      OnAborted ( context );
+                      OnConcluded ( context );
                       return;
                    }
                 state = ImportState.Starting;
@@ -104,7 +104,7 @@ using MsBox.Avalonia.Enums;
                                               context.ProgressBar.Start ();
                                         }, null );
              }
-          protected override bool CanStart ( ActionContext context )
+          protected override bool CanStartCore ( ActionContext context )
              {
                 using ( LockManager.Instance.WriteLock () )
                    {
@@ -204,7 +204,7 @@ using MsBox.Avalonia.Enums;
                    }
                 return false;
              }
-          protected override void OnStopped ( ActionContext context )
+          protected override void OnFinished ( ActionContext context )
              {
                 EZLogger.Info ( "Importing workspace finished" );
                 UiDispatcher.Post2 ( delegate ( object arg )
@@ -231,7 +231,7 @@ using MsBox.Avalonia.Enums;
                                         }, null );
                 state = ImportState.Idle;
              }
-          protected override void OnAborted ( ActionContext context )
+          protected override void OnConcluded ( ActionContext context )
              {
                 EZLogger.Info ( "Loading workspace stopped" );
                 workspace = null;

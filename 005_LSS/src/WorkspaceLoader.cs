@@ -55,7 +55,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
     {
     }
 
-    protected override void OnStart(MainViewModel host)
+    protected override void OnStarted(MainViewModel host)
     {
         host.StopAllSounds();
         host.ClearTimelinePlayers();
@@ -63,12 +63,12 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         host.LastSelectedScene = null;
         loadState = WorkspaceLoadState.Idle;
 
-        // Every failure path sets errorText and calls OnStopped. OnStopped leaves an empty
+        // Every failure path sets errorText and calls OnConcluded. OnConcluded leaves an empty
         // workspace with defaults and shows the error.
         if (!TryPrepareWorkspace(host, FilePath, out LoadedPath, out string prepareError))
         {
             errorText = string.IsNullOrWhiteSpace(prepareError) ? "Unable to prepare workspace for loading." : prepareError;
-            OnStopped(host);
+            OnConcluded(host);
             return;
         }
 
@@ -82,7 +82,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         if (!File.Exists(LoadedPath))
         {
             errorText = "\"" + LoadedPath + "\" doesn't exist.";
-            OnStopped(host);
+            OnConcluded(host);
             return;
         }
 
@@ -92,7 +92,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         if (!loadFile.Open(LoadedPath, "WELSAVIK", loadingContext))
         {
             errorText = "The format is incorrect.";
-            OnStopped(host);
+            OnConcluded(host);
             return;
         }
 
@@ -116,7 +116,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         if (workspaceNode == null)
         {
             errorText = "The format is incorrect.";
-            OnStopped(host);
+            OnConcluded(host);
             return;
         }
 
@@ -175,14 +175,14 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         }, null);
     }
 
-    protected override bool OnUpdate(MainViewModel host)
+    protected override bool CanStartCore(MainViewModel host)
     {
         using (LockManager.Instance.WriteLock())
         {
             if (loadState == WorkspaceLoadState.Idle)
                 return false;
 
-            // Waits here until the posted UI step from OnStart has cleared the windows and
+            // Waits here until the posted UI step from OnStarted has cleared the windows and
             // switched to LoadingElements. Returning true keeps the updates coming.
             if (loadState == WorkspaceLoadState.Starting)
                 return true;
@@ -263,7 +263,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
 
                         PostProcessWorkspace(loadingWorkspace);
                         // The host is cleared and then filled from the loaded copy. The copy is
-                        // then disposed and set to null, so OnStopped does not dispose it a second
+                        // then disposed and set to null, so OnConcluded does not dispose it a second
                         // time.
                         host.Workspace.ClearWorkspace();
                         host.Workspace.CopyFrom(loadingWorkspace);
@@ -455,7 +455,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         loadState = WorkspaceLoadState.Idle;
     }
 
-    protected override void OnStopped(MainViewModel host)
+    protected override void OnConcluded(MainViewModel host)
     {
         if (loadingWorkspace != null)
         {
@@ -744,7 +744,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
     /// <summary>
     /// The result reports whether the "filepath" attribute was read into FilePath.
     /// </summary>
-    public override bool Load(XmlLoadFile file, XmlNode node)
+    public override bool ReadXml(XmlLoadFile file, XmlNode node)
     {
         return XmlUtils.GetNodeAttribute(node, "filepath", out FilePath);
     }

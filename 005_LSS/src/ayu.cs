@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 using System.Xml;
 
 /// <summary>
-/// Background import of a packed bank, one stage per OnNext call: unpack to a temp folder, copy
+/// Background import of a packed bank, one stage per CanStartCore call: unpack to a temp folder, copy
 /// media into the project, load the bank XML, then insert it through one undoable multi-command on
 /// the UI thread.
 /// </summary>
@@ -45,7 +45,7 @@ public sealed class BankImporter : TaskStateBase
 
     private ImportStage phase = ImportStage.Idle;
 
-    protected override void OnExec(MainViewModel context)
+    protected override void OnStarted(MainViewModel context)
     {
         using (LockManager.Instance.WriteLock())
         {
@@ -72,7 +72,7 @@ public sealed class BankImporter : TaskStateBase
         }, null);
     }
 
-    protected override bool OnNext(MainViewModel context)
+    protected override bool CanStartCore(MainViewModel context)
     {
         if (phase == ImportStage.Decompress)
         {
@@ -215,9 +215,9 @@ public sealed class BankImporter : TaskStateBase
                         return;
                     }
 
-                    // Begins bank sync; OnStop and OnFinished end it.
+                    // Begins bank sync; OnConcluded and OnFinished end it.
                     context.NewMainWindow?.BanksUC?.BeginSyncBanks();
-                    // Finished is set only inside this posted delegate, so OnNext keeps returning
+                    // Finished is set only inside this posted delegate, so CanStartCore keeps returning
                     // true until the UI thread has inserted the bank.
                     phase = ImportStage.Finished;
                 }, null);
@@ -231,7 +231,7 @@ public sealed class BankImporter : TaskStateBase
         return phase != ImportStage.Finished;
     }
 
-    protected override void OnStop(MainViewModel context)
+    protected override void OnConcluded(MainViewModel context)
     {
         UiDispatcher.PostWithWriteLock(delegate
         {
@@ -287,7 +287,7 @@ public sealed class BankImporter : TaskStateBase
     }
 
     /// <summary>
-    /// Returns null, not an empty list, when nothing was extracted; OnNext uses that to skip the
+    /// Returns null, not an empty list, when nothing was extracted; CanStartCore uses that to skip the
     /// copy stage.
     /// </summary>
     private List<string> GetExtractedDirs()
