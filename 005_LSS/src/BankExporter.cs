@@ -80,7 +80,7 @@ public sealed class BankExporter : TaskStateBase
     /// Get command execution result continuation logic
     /// </summary>
     /// <param name="context">The command execution context</param>
-    protected override void DoExecuteContinuation(MainViewModel context)
+    protected override void OnStarted(MainViewModel context)
     {
         // The export list is built under the write lock so the bank's scenes and their resources
         // cannot change while they are read.
@@ -163,7 +163,7 @@ public sealed class BankExporter : TaskStateBase
     /// </summary>
     /// <param name="context">The command execution context</param>
     /// <returns>If this value is true then the command is repeated else the command is ended</returns>
-    protected override bool ExecuteCommand(MainViewModel context)
+    protected override bool CanStartCore(MainViewModel context)
     {
         // Each call runs one stage step and copies at most one resource, so progress is posted
         // between files.
@@ -277,7 +277,7 @@ public sealed class BankExporter : TaskStateBase
     /// of the command
     /// </summary>
     /// <param name="context">The command execution context</param>
-    protected override void DoAbortion(MainViewModel context)
+    protected override void OnConcluded(MainViewModel context)
     {
         UiDispatcher.PostWithWriteLock((o) =>
         {

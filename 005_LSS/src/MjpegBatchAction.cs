@@ -28,7 +28,7 @@ public sealed class MjpegBatchAction : TaskStateBase
     UiDispatcher.PostWithWriteLock(_ => { }, null);
   }
 
-  protected override bool Process(MainViewModel context)
+  protected override bool CanStartCore(MainViewModel context)
   {
     using (LockManager.Instance.WriteLock())
     {
@@ -51,7 +51,7 @@ public sealed class MjpegBatchAction : TaskStateBase
     UiDispatcher.PostWithWriteLock(_ => { }, null);
   }
 
-  protected override void OnAborted(MainViewModel context)
+  protected override void OnConcluded(MainViewModel context)
   {
   }
 

@@ -46,7 +46,7 @@ public sealed class VideoRecorder : TaskStateBase
 	/// <summary>
 	/// Resets the frame counter and encoder and disables window commands before the first frame.
 	/// </summary>
-	protected override void __nb899373a5baff7e68f4d1734(MainViewModel viewModel)
+	protected override void OnStarted(MainViewModel viewModel)
 	{
 		using (LockManager.Instance.ReadLock())
 		{
@@ -56,7 +56,7 @@ public sealed class VideoRecorder : TaskStateBase
 		}
 	}
 	
-	protected override bool __n1283adba68f81396db06e2e3(MainViewModel viewModel)
+	protected override bool CanStartCore(MainViewModel viewModel)
 	{
 		// Renders frames for about 250 ms per call and then returns control to the caller. A call
 		// always renders at least one frame, and the last frame may run past the budget.
@@ -237,7 +237,7 @@ public sealed class VideoRecorder : TaskStateBase
 	/// <summary>
 	/// Closes the encoder like OnFinished does, but also resets progress to zero on the UI side.
 	/// </summary>
-	protected override void __n044feccce5d1d5999de2d142(MainViewModel viewModel)
+	protected override void OnConcluded(MainViewModel viewModel)
 	{
 		using (LockManager.Instance.WriteLock())
 		{
