@@ -1774,6 +1774,8 @@ public sealed class Timeline
 	public TimingState GetTimelineProperties() => GetState();
 	public List<TimelineEvent> GetKeyframesEnum() => GetClips();
 	public void CollectElements(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public void CollectRules(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public void UpdateAnimation(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void SetOwner(Show show) => AttachShow(show);
 	public void Assign(Timeline timeline) => CopyFrom(timeline);
 	public void AddLine(EventTrack line) => AddTrack(line);
