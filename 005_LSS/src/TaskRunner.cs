@@ -84,7 +84,7 @@ public sealed class TaskRunner : PeriodicLoop
 	AvaloniaList<TaskStateBase> _closedTasks = new AvaloniaList<TaskStateBase>();
 
 
-	protected override void OnSuspend(long interations)
+	protected override void OnLoopStarted(long interations)
 	{
 	}
 
