@@ -89,7 +89,7 @@ public sealed class StopShowAction : IEditCommand
         }
     }
 
-    public override void RefreshUi(ActionContext arguments)
+    public override void ExecuteCore(ActionContext arguments)
     {
         Timeline? info = arguments.RenderingContext.GetPreviewContext().GetPreviewInfo();
         if (info == null)

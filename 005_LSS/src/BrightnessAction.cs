@@ -23,7 +23,7 @@ public sealed partial class BrightnessAction : IEditCommand
 
     public override ActionKind ActionType => ActionKind.Control;
 
-    public override bool TrySetValue(int paramIdx, double value)
+    public override bool TestOption(int paramIdx, double value)
     {
         if (paramIdx == 0)
         {
@@ -78,7 +78,7 @@ public sealed partial class BrightnessAction : IEditCommand
     /// Each window is redrawn only when it is not already redrawing on its own, so a preview is
     /// never drawn twice for one change.
     /// </summary>
-    public override void RedrawWindows(ActionContext namespace_Rendering_Context)
+    public override void ExecuteCore(ActionContext namespace_Rendering_Context)
     {
         if (namespace_Rendering_Context.MainWindow != null)
         {

@@ -395,7 +395,7 @@ public sealed partial class SetRedAction : IEditCommand
 
     public override ActionKind ActionType => ActionKind.Control;
 
-    public override bool ApplyValue(int name, double value)
+    public override bool TestOption(int name, double value)
     {
         switch (name)
         {
@@ -444,7 +444,7 @@ public sealed partial class SetRedAction : IEditCommand
         // Not supported
     }
 
-    public override void RefreshPreviews(ActionContext classInfo)
+    public override void ExecuteCore(ActionContext classInfo)
     {
         // A window that already redraws on a regular cycle is skipped, so only windows that would
         // otherwise stay stale are redrawn. Either window may be null and each is checked on its

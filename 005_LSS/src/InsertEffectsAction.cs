@@ -156,7 +156,7 @@ public sealed class InsertEffectsAction : IEditCommand
         }
     }
 
-    public override void RefreshViews(ActionContext context)
+    public override void ExecuteCore(ActionContext context)
     {
         var mainWindow = context.MainOpenedWindow;
         if (mainWindow != null)

@@ -73,7 +73,7 @@ public sealed class ReplaceEffectAction : IEditCommand
         clip.Effect = _origEffect.__n3e7e1b4293671705af519192();
     }
 
-    public override void RefreshViews(ActionContext context)
+    public override void ExecuteCore(ActionContext context)
     {
         var timeline = Timeline.GetTimelineOf(_selection);
 

@@ -201,7 +201,7 @@ public sealed class SetEventTimeAndDurationAction : IEditCommand
             tl.GetState().CurrentTime = OrigBegin + OrigDuration1;
         }
     }
-    public override void RefreshViews(ActionContext lss)
+    public override void ExecuteCore(ActionContext lss)
     {
         var NewMW = lss.NewMainWindow;
 

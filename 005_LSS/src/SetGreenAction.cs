@@ -20,7 +20,7 @@ public sealed partial class SetGreenAction : IEditCommand
     /// <summary>
     /// Index 0 maps 0..1 onto 0..255, so 0.5 becomes 128; other indexes are rejected.
     /// </summary>
-    public override bool ApplyNormalizedValue(int index, double value)
+    public override bool TestOption(int index, double value)
     {
         bool done = false;
         switch (index)
@@ -73,7 +73,7 @@ public sealed partial class SetGreenAction : IEditCommand
     /// <summary>
     /// Previews are redrawn only in windows that are not already redrawing on their own.
     /// </summary>
-    public override void RefreshPreviews(ActionContext prj)
+    public override void ExecuteCore(ActionContext prj)
     {
         if (prj.MainWindow != null)
         {

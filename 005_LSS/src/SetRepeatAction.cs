@@ -89,7 +89,7 @@ public sealed partial class SetRepeatAction : IEditCommand
     /// <summary>
     /// Does nothing when no show is selected or its timeline has no control.
     /// </summary>
-    public override void RefreshTimeline(ActionContext editor)
+    public override void ExecuteCore(ActionContext editor)
     {
         Show selectedShow = editor.SelectedShow;
         if (selectedShow == null)

@@ -79,7 +79,7 @@ public sealed class TimelineMarkerAction : IEditCommand
         timeline.RemoveMarker(timeline.GetMarkers().Count - 1);
     }
 
-    public override void RedrawWindows(ActionContext namespace_Rendering_Context)
+    public override void ExecuteCore(ActionContext namespace_Rendering_Context)
     {
         LSS.GUI.MainWindow.MainWindow mainWindow = namespace_Rendering_Context.MainOpenedWindow;
         mainWindow?.RedrawTimeline();
