@@ -182,7 +182,7 @@ public sealed partial class RepeatModeAction : IEditCommand
         get { return m_ShowRepeatMode; }
     }
 
-    public override int GetModeIndex(int oldValue)
+    public override int FindIndex(int oldValue)
     {
         switch (oldValue)
         {
@@ -192,7 +192,7 @@ public sealed partial class RepeatModeAction : IEditCommand
         }
     }
 
-    public override bool TrySetRepeatMode(int version, int value)
+    public override bool TestOption(int version, int value)
     {
         if (version == 1)
         {
@@ -272,12 +272,12 @@ public sealed partial class RepeatModeAction : IEditCommand
         m_Operation.RememberOrigValue(ctx);
     }
 
-    public override void Prepare(ActionContext ctx)
+    public override void ExecuteCore(ActionContext ctx)
     {
         if (m_Operation == null)
             FillOperation(ctx);
 
-        m_Operation.Prepare(ctx);
+        m_Operation.ExecuteCore(ctx);
     }
 
     private void FillOperation(ActionContext ctx)
