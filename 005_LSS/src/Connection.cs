@@ -1,3 +1,4 @@
+global using INetworkConnection = Connection;
 using System;
 using System.Net;
 
@@ -7,29 +8,29 @@ using System.Net;
 /// </summary>
 public interface Connection
 {
-    void AddStateChanged(EventHandler handler);
+    void AddStateListener(EventHandler handler);
 
-    void RemoveStateChanged(EventHandler handler);
+    void RemoveStateListener(EventHandler handler);
 
-    IPAddress GetAddress();
+    IPAddress GetRemoteAddress();
 
-    int GetPort();
+    int GetLocalPort();
 
-    byte[] GetReceiveBuffer();
+    byte[] GetWriteBuffer();
 
     byte[] GetSendBuffer();
 
-    bool TrySend(OutputEnums.CommandKind kind, byte[] data);
+    bool TrySend(OutputProtocol.DeviceCommandKind kind, byte[] data);
 
-    bool IsOpen();
+    bool IsConnected();
 
-    void Reset();
+    void Disconnect();
 
-    string GetDeviceName();
+    string GetHostName();
 
-    uint GetSequence();
+    uint GetTimeout();
 
-    ushort GetChecksum();
+    ushort GetRemotePort();
 
-    int GetTimeout();
+    int GetBufferSize();
 }

@@ -338,7 +338,7 @@ public sealed class FrameTransport
     /// <returns></returns>
     public bool Flush()
     {
-        mDmxUniverse.__naa161b9a8cdec9677c2af952();
+        mDmxUniverse.Flush();
         // Always reports success. The pixel checker call returns nothing to check.
         return true;
     }

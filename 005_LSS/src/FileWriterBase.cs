@@ -1,12 +1,13 @@
+global using IPixelChecker = FileWriterBase;
 /// <summary>
 /// Writer contract. Pixel and buffer writes report success with a bool, while Flush returns
 /// nothing.
 /// </summary>
 public interface FileWriterBase
 {
-    bool TrySetPixel(byte red, byte green, byte blue);
+    bool MatchesColor(byte red, byte green, byte blue);
 
-    bool TryWriteBuffer(byte[] buffer);
+    bool MatchesBuffer(byte[] buffer);
 
     void Flush();
 }

@@ -63,6 +63,10 @@ internal sealed class LdmFileWriter : IPixelChecker
         return true;
     }
 
+    // The writer's flush (IPixelChecker's Flush, which FrameTransport and PacketBatcher call
+    // last) is this Finish.
+    public void Flush() => Finish();
+
     public void Finish()
     {
         // Counts up to 65535 go in the two bytes at offset 4, and larger counts take four bytes at

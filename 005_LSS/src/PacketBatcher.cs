@@ -73,7 +73,7 @@ internal sealed class PacketBatcher
 				return false;
 			}
 		}
-		client.__naa161b9a8cdec9677c2af952();
+		client.Flush();
 		if (pendingPackets != null)
 		{
 			pendingPackets.Clear();
