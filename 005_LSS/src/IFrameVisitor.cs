@@ -1,7 +1,8 @@
+global using IRequestHandler = IFrameVisitor;
 /// <summary>
-/// Single-method contract that receives an ActionContext through Accept.
+/// Single-method contract that receives an ActionContext through Handle.
 /// </summary>
 public interface IFrameVisitor
 {
-    void Accept(ActionContext context);
+    void Handle(ActionContext context);
 }
