@@ -1,4 +1,5 @@
 global using AppState = LSS4_NORVANIX_CALIBRATION.AppState;
+global using Loader = LSS4_NORVANIX_CALIBRATION.AppState;
 using LSS.GUI;
 using LSS.Stuff;
 using System;
@@ -181,6 +182,20 @@ namespace LSS4_NORVANIX_CALIBRATION
         {
             return Path.Combine(Path.GetTempPath(), "WLact9h4pdy" + Convert.ToString(31));
         }
+
+        // The names the Loader callers use (src/Loader.cs, left out: the same state under other names).
+        public static int GetLevel() => GetErrorCount();
+        public static bool GetEnabled() => IsEnabled();
+        public static string GetTitle() => GetLastMessage();
+        public static LogLevel GetMode() => GetCurrentLevel();
+        public static string GetLabel() => GetConfigPath();
+        public static DateTime GetTimestamp() => GetLastChecked();
+        public static string GetTag() => GetSessionToken();
+        public static bool GetFlagA() => IsLicensed();
+        public static bool GetFlagB() => IsTrial();
+        public static bool QueryWithFlag(bool isCustom) => SendBoolSetting(isCustom);
+        public static bool QueryDefault() => ReadStatus();
+        public static void ReloadConfig() => StopSession();
 
         private sealed class PathPair
         {
