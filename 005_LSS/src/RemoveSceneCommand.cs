@@ -1,3 +1,4 @@
+global using SceneIndexCommand = RemoveSceneCommand;
 using Avalonia.Collections;
 
 /// <summary>
