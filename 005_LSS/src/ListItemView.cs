@@ -1,4 +1,5 @@
 global using PlaceholderScene = ListItemView;
+global using WhiteChannel = ListItemView;
 using Avalonia.Controls;
 using Avalonia.Media;
 using LSS;
