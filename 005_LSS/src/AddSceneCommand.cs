@@ -1,4 +1,5 @@
 global using AddSceneStartStopCommand = AddSceneCommand;
+global using AddSceneCommands = AddSceneCommand;
 using LSS.GUI;
 using LSS.GUI.NewDesign.MainWindow;
 using LSS.GUI.NewDesign.Shell;

@@ -1,4 +1,5 @@
 global using AddStartupCommand = AddStartupCommandAction;
+global using ListChangedAddAction = AddStartupCommandAction;
 using LSS.GUI.NewDesign.MainWindow;
 
 public sealed partial class AddStartupCommandAction : CommandBase2

@@ -1,5 +1,6 @@
 global using MoveLibAnimAction = MoveAnimationsCommand;
 global using RemoveSelectionGroupAction = RemoveSelectionGroupCommand;
+global using DoRemoveAt = RemoveSelectionGroupCommand;
 using System;
 using System.Xml;
 using LSS.GUI;

@@ -1,3 +1,4 @@
+global using ListChangedRemovePosAction = RemoveStartupCommand;
 using System.Collections.Generic;
 using System.Numerics;
 using System.Xml.Schema;

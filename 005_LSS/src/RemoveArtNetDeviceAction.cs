@@ -1,3 +1,4 @@
+global using DeviceRemovePayload = RemoveArtNetDeviceAction;
 using FenbeRa.SystemUtils;
 using System;
 

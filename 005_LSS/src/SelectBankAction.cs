@@ -1,3 +1,4 @@
+global using ToggleMultiSceneSelectedBankWindowContent = SelectBankAction;
 using System;
 using System.Xml;
 

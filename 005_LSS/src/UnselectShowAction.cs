@@ -1,4 +1,5 @@
 global using UnselectSdCardShowAction = UnselectShowAction;
+global using UnSelectShow = UnselectShowAction;
 using System;
 using System.ComponentModel;
 using LSS.GUI;
