@@ -1,4 +1,5 @@
 global using RemoveLibGroupEffect = IndexPosition;
+global using GroupRemovalAct = IndexPosition;
 using LSS.GUI;
 using LSS.GUI.NewDesign.Shell;
 
