@@ -1,3 +1,4 @@
+global using StripPointEntry = SetStripPointsAction.StripPointEntry;
 using System;
 using System.Collections.Generic;
 using Avalonia.OpenGL;
