@@ -50,9 +50,6 @@ public struct SdFileLocation : IXmlPersistable
 
     public static SdFileLocation Empty = new SdFileLocation(-1, -1);
 
-    // The name the FileDragItem callers (SDCardStore.FindFileLocation) give Empty.
-    public static SdFileLocation Unset => Empty;
-
     /// <summary>
     /// Packs card+1 into the low 16 bits and file+1 above them, so ordering is by file first, then
     /// by card. Example: card 2, file 3 gives 3 + (4 &lt;&lt; 16) = 262147, and Empty gives 0.
