@@ -202,10 +202,9 @@ public abstract class TaskStateBase : ReactiveObject
     public virtual void SaveXml(XmlSaveFile fs, XmlElement xElem) => WriteXml(fs, xElem);
     public virtual bool LoadXml(XmlLoadFile fs, XmlNode xNode) => ReadXml(fs, xNode);
 
-    // The names the scene loaders give AppendWarning (SceneElement and SceneElement.2 add one
-    // line only when WarningsLines has not moved; IGImages and MjpegImageGenerator the media
-    // warnings the import warnings dialog looks for).
-    public void Warning(string warning) => AppendWarning(warning);
+    // The names the scene loaders give AppendWarning (SceneElement.2 adds one line only when
+    // WarningsLines has not moved; IGImages and MjpegImageGenerator the media warnings the import
+    // warnings dialog looks for).
     public void AddWarning(string warning) => AppendWarning(warning);
     public void AddToLog(string warning) => AppendWarning(warning);
     public void dvf(string warning) => AppendWarning(warning);
