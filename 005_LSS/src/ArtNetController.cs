@@ -117,9 +117,7 @@ public sealed class ArtNetController : ReactiveObject, IModule
 
 	// The names the mapping views give FindDevice and FindStrip.
 	public ControllerConfig GetArtNetDev(ArtNetDevStripPath _path) => FindDevice(_path);
-	public ControllerConfig GetArtDevice(ArtNetDevStripPath _path) => FindDevice(_path);
 	internal ArtNetStrip GetArtNetStrip(ArtNetDevStripPath _path) => FindStrip(_path);
-	internal ArtNetStrip GetArtDevStrip(ArtNetDevStripPath _path) => FindStrip(_path);
 	internal ArtNetStrip GetStrip(ArtNetDevStripPath _path) => FindStrip(_path);
 
 	public ArtNetDevStripPath GetStripPath(ControllerConfig _device)

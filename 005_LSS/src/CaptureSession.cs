@@ -17,7 +17,7 @@ public interface CaptureSession
     // The members above are the other copies' names of these, which IGScreenGrabber.2.cs calls
     // and ScreenCapture.2.cs implements (the parallel lines of IGScreenGrabber.cs, ScreenCapture.cs,
     // BitmapLayerRenderer.cs and ScreenGrabRenderNode.cs: GetBounds, Contains, IsVisible,
-    // IsEnabled/HasArea); IScreenRegion is this interface's other name.
+    // HasArea); IScreenRegion is this interface's other name.
     SkiaSharp.SKBitmap GetBitmap();
 
     Rectangle GetCaptureArea();
@@ -27,6 +27,4 @@ public interface CaptureSession
     bool ReleaseBitmap();
 
     bool CaptureScreen();
-
-    bool IsEnabled() => CaptureScreen();
 }

@@ -75,17 +75,13 @@ public sealed class ControlRegistry : ReactiveObject, IModule
     // The names the callers give FindControl (the first control of exactly that type, or null).
     public CommandBase GetControl(System.Type type) => FindControl(type);
     public CommandBase GetControlByType(System.Type type) => FindControl(type);
-    public CommandBase getWEControlByType(System.Type type) => FindControl(type);
     public CommandBase ControlOfClass(System.Type type) => FindControl(type);
     public CommandBase Get(System.Type type) => FindControl(type);
-    public CommandBase GetControlData(System.Type type) => FindControl(type);
     public CommandBase GetDataInstance(System.Type type) => FindControl(type);
     public CommandBase GetAssociatedToType(System.Type type) => FindControl(type);
     public CommandBase GetActionEffect(System.Type type) => FindControl(type);
     public CommandBase CreateInstance(System.Type type) => FindControl(type);
     public CommandBase GetComponent(System.Type type) => FindControl(type);
-    public CommandBase jwo(System.Type type) => FindControl(type);
-    public CommandBase hcg(System.Type type) => FindControl(type);
 
     /// <summary>
     /// The index is zero-based and counts only controls whose runtime type equals type exactly, so

@@ -29,8 +29,6 @@ public struct ColorBalanceRef
     public OutputStrip? animation => Layer;
 
     public DmxOutput? source => Output;
-
-    public DmxOutput? AnalogVideoOutput => Output;
     
     /// <summary>
     /// Both owners start null, which GetColorBalanceIndex reports as -1.

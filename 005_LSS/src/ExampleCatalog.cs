@@ -159,11 +159,8 @@ public sealed class ExampleCatalog : ReactiveObject, IModule
     public void AddExampleListItem(ExampleWorkspaceObject example) => AddExample(example);
     public ChannelSlot3 IndexOfGroup(WorkspaceExample group) => GetGroupLocation(group);
     public ChannelSlot3 IndexOfGroupObject(ExampleWorkspaceObject example) => FindObjectLocation(example);
-    public WorkspaceExample ResolveGroup(ChannelSlot3 slot) => GetGroup(slot);
     public WorkspaceExample LoadGroup(ChannelSlot3 slot) => GetGroup(slot);
-    public ExampleWorkspaceObject ResolveObject(ChannelSlot3 slot) => GetObject(slot);
     public ExampleWorkspaceObject LoadExampleGerManimation(ChannelSlot3 slot) => GetObject(slot);
-    public ExampleWorkspaceObject GetExampleFor(ChannelSlot3 slot) => GetObject(slot);
     public ExampleWorkspaceObject GetItem(ChannelSlot3 slot) => GetObject(slot);
     public void InsertExampleGroup(int index, WorkspaceExample group) => InsertGroup(index, group);
     public void RemoveExampleGroup(int index) => RemoveGroupAt(index);

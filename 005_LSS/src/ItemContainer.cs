@@ -49,7 +49,6 @@ public sealed class ItemContainer
 	}
 
 	// Names the ItemCollection2 callers use (joined from src/LSS/ItemCollection2.cs).
-	public void AddEntry(PropertyDefinition item) => AddItem(item);
 	public List<PropertyDefinition> GetEntries() => GetItems();
 	public void ClearEntries() => DisposeItems();
 }

@@ -482,7 +482,6 @@ public sealed class LayerTransitionRenderer : IFrameSink
     // Names the FrameQueue callers use (the play position, the hold that runs the clock, the queue).
     public long GetTimelinePosition() => GetSeekPosition();
     public long GetElapsedTime() => GetSeekPosition();
-    public long GetCurPosInTicks() => GetSeekPosition();
     public bool IsRunning() => IsHeld();
     public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
     public long GetTime() => GetSeekPosition();

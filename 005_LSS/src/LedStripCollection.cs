@@ -278,7 +278,6 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     public int GetAddress(int id) => IndexOfId(id);
     public int GetStripIndexes(int id) => IndexOfId(id);
     public int GetAnimationTypeId(int id) => IndexOfId(id);
-    public LedStrip GetLEDStrip(int id) => GetLedStrip(id);
     public LedStrip GetStripByID(int id) => GetLedStrip(id);
     public int IndexOfScene(int id) => IndexOfId(id);
     public int GetStripJumpIndex(int id) => IndexOfId(id);

@@ -74,7 +74,6 @@ public sealed class LightState
     public void SetLedController(LedStripSet value) => SetFrame(value);
     public IList<LedStrip> GetStrips() => GetChannels();
     public void SetStrips(IList<LedStrip> value) => SetChannels(value);
-    public bool GetHasChanges() => GetIsEnabled();
     public void SetHasChanges(bool value) => SetIsEnabled(value);
     public int GetSelectedIndex() => GetCount();
     public void SetSelectedIndex(int value) => SetCount(value);

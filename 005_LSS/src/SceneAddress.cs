@@ -222,8 +222,6 @@ public struct SceneAddress : IXmlPersistable
         return loadedItems >= 2;
     }
 
-    public string GetStringRepr() => Describe();
-
     public string Describe()
     {
 		return "SceneIndex = " + SceneSlot + ",  BankIndex = " + BankSlot + ",  MutliSceneLayerIndex = " + LayerSlot +

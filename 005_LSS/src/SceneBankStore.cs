@@ -183,7 +183,6 @@ public sealed class SceneBankStore : ReactiveObject, IModule
 
     // The names the callers give GetScene, FindSceneLocation, CollectScenesInBank, AddBank and
     // EnsureUniqueBankName.
-    public Scene GetSceneByAddress(SceneKey address) => GetScene(address);
     public Scene GetSceneByKey(SceneKey address) => GetScene(address);
     public Scene GetSceneItem(SceneKey address) => GetScene(address);
     public Scene FindItem(SceneKey address) => GetScene(address);
@@ -191,13 +190,11 @@ public sealed class SceneBankStore : ReactiveObject, IModule
     public Scene GetBank(SceneKey address) => GetScene(address);
     public Scene GetBankConfig(SceneKey address) => GetScene(address);
     public Scene GetSceneNodes(SceneKey address) => GetScene(address);
-    public Scene GetSceneBank(SceneKey address) => GetScene(address);
     public Scene GetZerobankByIndexes(SceneKey address) => GetScene(address);
     public Scene GetWEBank(SceneKey address) => GetScene(address);
     public SceneKey GetWEBank(Scene scene) => FindSceneLocation(scene);
     public SceneKey GetStepByWEBankType(Scene scene) => FindSceneLocation(scene);
     public SceneKey GetWindowsEngineSceneAddress(Scene scene) => FindSceneLocation(scene);
-    public void CollectScenes(ref List<SceneKey> sceneKeys, int bankIndex) => CollectScenesInBank(ref sceneKeys, bankIndex);
     public void addScenesSceneness(ref List<SceneKey> sceneKeys, int bankIndex) => CollectScenesInBank(ref sceneKeys, bankIndex);
     public void add(SceneBank bank) => AddBank(bank);
     public void Add(SceneBank bank) => AddBank(bank);

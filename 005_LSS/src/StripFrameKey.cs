@@ -178,6 +178,5 @@ public struct StripFrameKey : IXmlPersistable
     public int GetStripIndex() => GetStripId();
     public static StripFrameKey Empty => Unassigned;
     public static StripFrameKey Default => Unassigned;
-    public static StripFrameKey ftu => Unassigned;
     public static StripFrameKey NONE => Unassigned;
 }

@@ -1721,7 +1721,6 @@ public sealed class Timeline
 	public static Timeline GetBySelection(ShowSelection s) => GetTimelineOf(s);
 	public static Timeline GetObject(ShowSelection s) => GetTimelineOf(s);
 	public static Timeline GetInstance(ShowSelection s) => GetTimelineOf(s);
-	public static Timeline GetInstanceByType(ShowSelection s) => GetTimelineOf(s);
 	public static Timeline GetWebEffectTimelineViewModelByState(ShowSelection s) => GetTimelineOf(s);
 	public static TimelineEvent izl(ShowSelection s, int event_index) => GetClipFromSelection(s, event_index);
 	public static TimelineEvent izl(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
@@ -1730,7 +1729,6 @@ public sealed class Timeline
 	public static TimelineEvent GetEventByAddress(ShowSelection s, int event_index) => GetClipFromSelection(s, event_index);
 	public static TimelineEvent GetElement(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
 	public static TimelineEvent GetEventByIndex(Timeline timeline, int event_index) => GetClipOf(timeline, event_index);
-	public static TimeGraphChannel izm(ShowLocator locator) => GetEffectOfClip(locator);
 	public static TimeGraphChannel GetGraph(ShowLocator locator) => GetEffectOfClip(locator);
 	public static bool izn(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
 	public static bool TryGetShowSelection(out ShowSelection s, Timeline tl) => TryGetSelection(out s, tl);
@@ -1773,7 +1771,6 @@ public sealed class Timeline
 	public TimingState GetTimeSettings() => GetState();
 	public TimingState GetTimelineProperties() => GetState();
 	public List<TimelineEvent> GetKeyframesEnum() => GetClips();
-	public void CollectElements(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void CollectRules(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void UpdateAnimation(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void SetOwner(Show show) => AttachShow(show);

@@ -35,7 +35,6 @@ public struct GridCell2
     public int Channel { get => column; set => column = value; }
     public int GroupIndex { get => row; set => row = value; }
     public int FolderIndex { get => row; set => row = value; }
-    public int LibraryIndex { get => row; set => row = value; }
     public int AnimationIndex { get => column; set => column = value; }
     public int AnimIndex { get => column; set => column = value; }
 

@@ -126,7 +126,6 @@ public sealed class CanvasState
     public void SetClip(ClipState value) => SetViewport(value);
     public ColorAdjustments GetEffect() => GetPalette();
     public void SetEffect(ColorAdjustments value) => SetPalette(value);
-    public LayerCollection GetMask() => GetSelection();
     public void SetMask(LayerCollection value) => SetSelection(value);
     public bool GetIsEnabled() => GetIsDirty();
     public void SetIsEnabled(bool value) => SetIsDirty(value);

@@ -190,7 +190,6 @@ namespace LSS4_NORVANIX_CALIBRATION
         public static LogLevel GetMode() => GetCurrentLevel();
         public static string GetLabel() => GetConfigPath();
         public static DateTime GetTimestamp() => GetLastChecked();
-        public static string GetTag() => GetSessionToken();
         public static bool GetFlagA() => IsLicensed();
         public static bool GetFlagB() => IsTrial();
         public static bool QueryWithFlag(bool isCustom) => SendBoolSetting(isCustom);
