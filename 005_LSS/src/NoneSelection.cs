@@ -11,16 +11,16 @@ public sealed class NoneSelection : TimedSegment
         this.ResetRange();
     }
 
-    public override string GetLabel() => "None";
+    public override string GetDescription() => "None";
 
-    public override long GetDuration() => 0L;
+    public override long GetLength() => 0L;
 
-    public override void Collect(ref List<ExtensionBase> items, List<AnimationTimer> timers, RenderState2 state)
+    public override void Apply(ref List<ExtensionBase> items, List<AnimationTimer> timers, RenderState2 state)
     {
         // Rendering works on a clone, so the timer cannot alter the caller's state.
         RenderState2 stateCopy = state.Clone();
         // Assumes at least one timer; an empty list throws.
-        timers[0].dqn(ref items, stateCopy);
+        timers[0].Render(ref items, stateCopy);
     }
 
     public override TimedSegment Clone()

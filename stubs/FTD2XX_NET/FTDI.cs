@@ -8,32 +8,23 @@ namespace FTD2XX_NET
         public enum FT_STATUS
         {
             FT_OK,
-            FT_INVALID_HANDLE,
             FT_DEVICE_NOT_FOUND,
-            FT_DEVICE_NOT_OPENED,
-            FT_IO_ERROR,
-            FT_INSUFFICIENT_RESOURCES,
-            FT_INVALID_PARAMETER,
-            FT_INVALID_BAUD_RATE,
-            FT_OTHER_ERROR
+            FT_DEVICE_NOT_OPENED
         }
 
-        public enum FT_DATA_BITS : byte { FT_BITS_7 = 7, FT_BITS_8 = 8 }
+        public enum FT_DATA_BITS : byte { FT_BITS_8 }
 
-        public enum FT_STOP_BITS : byte { FT_STOP_BITS_1 = 0, FT_STOP_BITS_2 = 2 }
+        public enum FT_STOP_BITS : byte { FT_STOP_BITS_2 }
 
-        public enum FT_PARITY : byte { FT_PARITY_NONE, FT_PARITY_ODD, FT_PARITY_EVEN, FT_PARITY_MARK, FT_PARITY_SPACE }
+        public enum FT_PARITY : byte { FT_PARITY_NONE }
 
-        public enum FT_FLOW_CONTROL : ushort { FT_FLOW_NONE = 0x0000, FT_FLOW_RTS_CTS = 0x0100, FT_FLOW_DTR_DSR = 0x0200, FT_FLOW_XON_XOFF = 0x0400 }
+        public enum FT_FLOW_CONTROL : ushort { FT_FLOW_NONE }
 
-        public enum FT_PURGE : uint { FT_PURGE_RX = 1, FT_PURGE_TX = 2 }
+        public enum FT_PURGE : uint { FT_PURGE_RX, FT_PURGE_TX }
 
         /// <summary>One entry of the device list.</summary>
         public class FT_DEVICE_INFO_NODE
         {
-            public uint Flags;
-            public uint ID;
-            public string SerialNumber = string.Empty;
             public string Description = string.Empty;
         }
 

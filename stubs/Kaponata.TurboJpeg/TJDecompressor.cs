@@ -15,10 +15,8 @@ namespace Kaponata.TurboJpeg
     [Flags]
     public enum TJFlags
     {
-        None = 0,
-
         /// <summary>Asks for the fastest inverse DCT; SkiaSharp chooses its own, so it changes nothing here.</summary>
-        FASTDCT = 2048
+        FASTDCT
     }
 
     public class TJDecompressor : IDisposable
@@ -36,7 +34,9 @@ namespace Kaponata.TurboJpeg
                 throw new ObjectDisposedException(nameof(TJDecompressor));
 
             using var data = SKData.CreateCopy(jpegBuf);
-            using var codec = SKCodec.Create(data) ?? throw new InvalidOperationException("Not a JPEG image");
+            using var codec = SKCodec.Create(data);
+            if (codec == null || codec.EncodedFormat != SKEncodedImageFormat.Jpeg)
+                throw new InvalidOperationException("Not a JPEG image");
             var info = new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul);
             using var bitmap = new SKBitmap(info);
             var result = codec.GetPixels(info, bitmap.GetPixels());

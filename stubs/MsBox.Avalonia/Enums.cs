@@ -5,7 +5,6 @@ namespace MsBox.Avalonia.Enums
     public enum ButtonEnum
     {
         Ok,
-        OkCancel,
         OkAbort,
         YesNo,
         YesNoCancel,
@@ -32,12 +31,5 @@ namespace MsBox.Avalonia.Enums
         Warning,
         Error,
         Success
-    }
-
-    /// <summary>How a custom button looks.</summary>
-    public enum ButtonType
-    {
-        Default,
-        Primary
     }
 }

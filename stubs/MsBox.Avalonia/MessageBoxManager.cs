@@ -17,16 +17,14 @@ namespace MsBox.Avalonia
     public static class MessageBoxManager
     {
         public static IMsBox<ButtonResult> GetMessageBoxStandard(string title, string text,
-            ButtonEnum @enum = ButtonEnum.Ok, Icon icon = Icon.None,
-            WindowStartupLocation windowStartupLocation = WindowStartupLocation.CenterScreen)
+            ButtonEnum @enum = ButtonEnum.Ok, Icon icon = Icon.None)
         {
             return GetMessageBoxStandard(new MessageBoxStandardParams
             {
                 ContentTitle = title,
                 ContentMessage = text,
                 ButtonDefinitions = @enum,
-                Icon = icon,
-                WindowStartupLocation = windowStartupLocation
+                Icon = icon
             });
         }
 
@@ -39,7 +37,7 @@ namespace MsBox.Avalonia
         public static IMsBox<string> GetMessageBoxCustom(MessageBoxCustomParams @params)
         {
             var buttons = (@params.ButtonDefinitions ?? Enumerable.Empty<ButtonDefinition>())
-                .Select(b => new MsBoxButton<string>(b.Name, b.Name, b.IsDefault, b.IsCancel, b.Type == ButtonType.Primary || b.ShowAsPrimary))
+                .Select(b => new MsBoxButton<string>(b.Name, b.Name, b.IsDefault, b.IsCancel, b.ShowAsPrimary))
                 .ToList();
             return new MsBox<string>(@params, buttons, null);
         }
@@ -51,7 +49,6 @@ namespace MsBox.Avalonia
 
             return set switch
             {
-                ButtonEnum.OkCancel => [B("Ok", ButtonResult.Ok, isDefault: true), B("Cancel", ButtonResult.Cancel, isCancel: true)],
                 ButtonEnum.OkAbort => [B("Ok", ButtonResult.Ok, isDefault: true), B("Abort", ButtonResult.Abort, isCancel: true)],
                 ButtonEnum.YesNo => [B("Yes", ButtonResult.Yes, isDefault: true), B("No", ButtonResult.No, isCancel: true)],
                 ButtonEnum.YesNoCancel => [B("Yes", ButtonResult.Yes, isDefault: true), B("No", ButtonResult.No), B("Cancel", ButtonResult.Cancel, isCancel: true)],
@@ -113,7 +110,6 @@ namespace MsBox.Avalonia
                 SizeToContent = p.SizeToContent,
                 SystemDecorations = p.SystemDecorations,
                 Width = p.Width,
-                Height = p.Height,
                 MinWidth = p.MinWidth,
                 MinHeight = p.MinHeight,
                 MaxWidth = p.MaxWidth,

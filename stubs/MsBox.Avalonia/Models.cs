@@ -1,6 +1,4 @@
 // Stand-in for MsBox.Avalonia's ButtonDefinition (MsBox.Avalonia.Models), written from the program's callers.
-using MsBox.Avalonia.Enums;
-
 namespace MsBox.Avalonia.Models
 {
     /// <summary>One button of a custom message box; the box answers with its Name.</summary>
@@ -25,9 +23,7 @@ namespace MsBox.Avalonia.Models
         /// <summary>Pressed by Escape.</summary>
         public bool IsCancel { get; set; }
 
-        public ButtonType Type { get; set; } = ButtonType.Default;
-
-        /// <summary>Shows the button as the primary one (as Type = Primary does).</summary>
+        /// <summary>Shows the button as the primary one.</summary>
         public bool ShowAsPrimary { get; set; }
 
         /// <summary>A value the caller keeps with the button; the box answers with Name all the same.</summary>

@@ -24,10 +24,10 @@ namespace MsBox.Avalonia.Windows
     }
 
     /// <summary>One button shown by an MsBoxView: its text, the answer it gives and which keys press it.</summary>
-    public sealed record MsBoxButton<T>(string Text, T Result, bool IsDefault, bool IsCancel, bool IsPrimary);
+    internal sealed record MsBoxButton<T>(string Text, T Result, bool IsDefault, bool IsCancel, bool IsPrimary);
 
     /// <summary>The content of a message box's window.</summary>
-    public class MsBoxView<T> : UserControl, IFullApi<T>
+    internal class MsBoxView<T> : UserControl, IFullApi<T>
     {
         private T _result;
         private readonly IReadOnlyList<MsBoxButton<T>> _buttons;
@@ -80,7 +80,7 @@ namespace MsBox.Avalonia.Windows
             texts.Children.Add(new SelectableTextBlock
             {
                 Text = p.ContentMessage ?? string.Empty,
-                TextWrapping = p.Wrapping ? TextWrapping.Wrap : TextWrapping.NoWrap
+                TextWrapping = TextWrapping.Wrap
             });
             root.Children.Add(texts);
 
@@ -89,7 +89,7 @@ namespace MsBox.Avalonia.Windows
 
         public void SetButtonResult(T result) => _result = result;
 
-        public T GetButtonResult() => _result;
+        internal T GetButtonResult() => _result;
 
         public void Close() => (VisualRoot as Window)?.Close();
 

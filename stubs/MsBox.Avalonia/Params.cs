@@ -18,11 +18,9 @@ namespace MsBox.Avalonia.Dto
         public bool ShowInCenter { get; set; } = true;
         public bool Topmost { get; set; }
         public bool CanResize { get; set; }
-        public bool Wrapping { get; set; } = true;
         public SizeToContent SizeToContent { get; set; } = SizeToContent.WidthAndHeight;
         public SystemDecorations SystemDecorations { get; set; } = SystemDecorations.Full;
         public double Width { get; set; } = double.NaN;
-        public double Height { get; set; } = double.NaN;
         public double MinWidth { get; set; }
         public double MinHeight { get; set; }
         public double MaxWidth { get; set; } = double.PositiveInfinity;

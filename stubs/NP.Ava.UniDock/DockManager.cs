@@ -34,7 +34,7 @@ namespace NP.Ava.UniDock
         }
 
         /// <summary>The groups and panels that use this manager.</summary>
-        public IEnumerable<IDockGroup> AllGroups => _groups;
+        internal IEnumerable<IDockGroup> AllGroups => _groups;
 
         internal void Register(IDockGroup group)
         {

@@ -155,9 +155,6 @@ namespace NP.Ava.UniDock
             set => SetValue(TabStripPlacementProperty, value);
         }
 
-        /// <summary>The tabs' panels: the same list as DockChildren.</summary>
-        public IList<IDockGroup> Items => DockChildren;
-
         public int SelectedIndex
         {
             get => GetValue(SelectedIndexProperty);

@@ -1,5 +1,5 @@
 // Stand-in for the parts of NP.Ava.UniDock's own templates that the program's hand-built dock templates
-// use (DockContentPresenter, DockItemHeaderControl, DockSideControl, DragHeaderBehavior), written from
+// use (DockContentPresenter, DockItemHeaderControl, DragHeaderBehavior), written from
 // those callers. They keep what they are given; the stand-in's groups do not use these templates, and
 // nothing is dragged.
 using Avalonia;
@@ -34,11 +34,6 @@ namespace NP.Ava.UniDock
             AvaloniaProperty.Register<DockItemHeaderControl, IControlTemplate>(nameof(ButtonsTemplate));
 
         public IControlTemplate ButtonsTemplate { get => GetValue(ButtonsTemplateProperty); set => SetValue(ButtonsTemplateProperty, value); }
-    }
-
-    /// <summary>One side of a drop compass; the side is set with DockAttachedProperties.DockSide.</summary>
-    public class DockSideControl : TemplatedControl
-    {
     }
 
     /// <summary>Marks a header that drags its panel out; the stand-in does not drag.</summary>

@@ -8,7 +8,7 @@ namespace PortAudioSharp
     public static class PortAudio
     {
         /// <summary>PortAudio's number for "no device".</summary>
-        public const int NoDevice = -1;
+        private const int NoDevice = -1;
 
         public static void Initialize()
         {
@@ -23,9 +23,9 @@ namespace PortAudioSharp
 
     public enum SampleFormat : uint
     {
-        Int32 = 0x2,
-        Int16 = 0x8,
-        Int8 = 0x10
+        Int32,
+        Int16,
+        Int8
     }
 
     [Flags]
@@ -57,9 +57,6 @@ namespace PortAudioSharp
 
     public struct StreamCallbackTimeInfo
     {
-        public double inputBufferAdcTime;
-        public double currentTime;
-        public double outputBufferDacTime;
     }
 
     public class Stream : IDisposable

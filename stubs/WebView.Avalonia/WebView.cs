@@ -59,13 +59,10 @@ namespace AvaloniaWebView
             _address.Text = url?.ToString() ?? string.Empty;
             if (url == null)
                 return;
-            var starting = new WebViewUrlLoadingEventArgs(url);
-            NavigationStarting?.Invoke(this, starting);
-            if (starting.Cancel)
-                return;
+            NavigationStarting?.Invoke(this, new WebViewUrlLoadingEventArgs());
             // Completion is reported after the setter returns, as a browser reports it later.
             Dispatcher.UIThread.Post(() => NavigationCompleted?.Invoke(this,
-                new WebViewUrlLoadedEventArgs(url, isSuccess: false, rawArgs: "no browser engine is available to show " + url)));
+                new WebViewUrlLoadedEventArgs(isSuccess: false, rawArgs: "no browser engine is available to show " + url)));
         }
     }
 }
@@ -74,23 +71,15 @@ namespace WebViewCore.Events
 {
     public class WebViewUrlLoadingEventArgs : EventArgs
     {
-        public WebViewUrlLoadingEventArgs(Uri url) => Url = url;
-
-        public Uri Url { get; }
-
-        public bool Cancel { get; set; }
     }
 
     public class WebViewUrlLoadedEventArgs : EventArgs
     {
-        public WebViewUrlLoadedEventArgs(Uri url, bool isSuccess, object rawArgs)
+        public WebViewUrlLoadedEventArgs(bool isSuccess, object rawArgs)
         {
-            Url = url;
             IsSuccess = isSuccess;
             RawArgs = rawArgs;
         }
-
-        public Uri Url { get; }
 
         public bool IsSuccess { get; }
 

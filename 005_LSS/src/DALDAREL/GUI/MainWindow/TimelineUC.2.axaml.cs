@@ -240,8 +240,8 @@ public partial class TimelineUC : ChildWidget
 
         // Deferred entries run their builder only when the key is first looked up, not during
         // construction.
-        resources.AddDeferred("TimelineContextMenu", _ => TimelineBuilders.BuildContextMenu(serviceProvider));
-        resources.AddDeferred("TrackContextMenu", _ => TimelineBuilders.BuildTrackContextMenu(serviceProvider));
+        resources.AddDeferred("TimelineContextMenu", _ => TimelineBuilders.BuildContextMenu(control));
+        resources.AddDeferred("TrackContextMenu", _ => TimelineBuilders.BuildTrackContextMenu(control));
 
         var rootGrid = new Grid();
         control.Content = rootGrid;
@@ -324,7 +324,7 @@ public partial class TimelineUC : ChildWidget
             }
         };
         playButton.Bind(Control.TagProperty, playingBinding);
-        playButton.ContentTemplate = BuildTemplate(TimelineBuilders.BuildPlayerControlsGrid);
+        playButton.ContentTemplate = BuildTemplate(_ => TimelineBuilders.BuildPlayerControlsGrid(control));
         controlsGrid.Children.Add(playButton);
 
         var playFromButton = Named(new Button(), "playFromButton");
@@ -336,7 +336,7 @@ public partial class TimelineUC : ChildWidget
         // inner AND on the play button drops it there, so only one of the two is lit.
         playFromButton.Bind(Control.TagProperty, SelfBinding("AppContext.Player.IsPlayingFromHighlightTime"));
         Grid.SetColumn(playFromButton, 1);
-        playFromButton.ContentTemplate = BuildTemplate(TimelineBuilders.BuildPlayPauseGrid);
+        playFromButton.ContentTemplate = BuildTemplate(_ => TimelineBuilders.BuildPlayPauseGrid(control));
         controlsGrid.Children.Add(playFromButton);
 
         var stopButton = Named(new Button(), "stopButton");
@@ -345,7 +345,7 @@ public partial class TimelineUC : ChildWidget
         ToolTip.SetTip(stopButton, "Stop show (Esc)");
         Grid.SetColumn(stopButton, 2);
         stopButton.Bind(Control.TagProperty, SelfBinding("AppContext.Player.IsStoped"));
-        stopButton.ContentTemplate = BuildTemplate(TimelineBuilders.BuildStopGrid);
+        stopButton.ContentTemplate = BuildTemplate(_ => TimelineBuilders.BuildStopGrid(control));
         controlsGrid.Children.Add(stopButton);
 
         var repeatButton = Named(new Button(), "repeatButton");

@@ -156,7 +156,7 @@ namespace LSS.GUI.Controls
             {
                 var wc = ApplicationHost.GetInstance().Context.LastOpenedWindow.WindowContext;
 
-                if (wc.SelectedArtnetSpecialCommands.Count > 0)
+                if (wc.SelectedDMXInSpecialCommands.Count > 0)
                     ApplicationHost.GetInstance().ExecuteCommand(new SelectDMXInSpecialCommand(new List<int>(), true), ActionKind.None, true, false);
 
                 // The press is marked handled so it does not bubble past this panel.
