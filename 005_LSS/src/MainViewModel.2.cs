@@ -300,6 +300,12 @@ public sealed partial class MainViewModel : ReactiveObject
         }
     }
 
+    /// <summary>
+    /// The bank at SelBankIndex, or null when the index is outside the workspace's banks.
+    /// </summary>
+    public SceneBank? SelectedBank =>
+        this.frameIndex >= 0 && this.frameIndex < this.WEBanks.Banks.Count ? this.WEBanks.Banks[this.frameIndex] : null;
+
     public bool SelBankWasChanged => this.isLifetimeAttached;
 
     public int SelBankIndexReadonly => this.frameIndex;
@@ -454,6 +460,12 @@ public sealed partial class MainViewModel : ReactiveObject
             this.RaiseMusicPlayerChanged();
         }
     }
+
+    /// <summary>
+    /// The show at SelShowIndex, or null when none (-1) or the index is past the workspace's shows.
+    /// </summary>
+    public Show? SelectedShow =>
+        this.selShowIndex >= 0 && this.selShowIndex < this.WEShows.Count ? this.WEShows.GetShow(this.selShowIndex) : null;
 
     public int SelShowIndexReadonly => this.selShowIndex;
 

@@ -393,6 +393,66 @@ public sealed partial class MainViewModel : ReactiveObject
         }
     }
     
+    /// <summary>
+    /// The mapping at SelMappingIndex, or null when the index is outside the workspace's mappings.
+    /// </summary>
+    public NetMapping? SelectedMapping =>
+        this.gridColumns >= 0 && this.gridColumns < this.WEMapping.NetMappingsCount ? this.WEMapping[this.gridColumns] : null;
+
+    /// <summary>
+    /// The strip at SelMEOutputStripAddr (output, strip on it) of the selected mapping, or null.
+    /// </summary>
+    public OutputStrip? SelMEOutputStrip
+    {
+        get
+        {
+            GridCell addr = this.SelMEOutputStripAddr;
+            NetMapping? mapping = this.SelectedMapping;
+            if (mapping == null || addr.Row < 0 || addr.Column < 0 || addr.Row >= mapping.Ethernet.Outputs.Count)
+                return null;
+            LedOutput output = mapping.Ethernet.Outputs[addr.Row];
+            return addr.Column < output.Strips.Count ? output.Strips[addr.Column] : null;
+        }
+    }
+
+    /// <summary>
+    /// The first selected strip (selectedStrips holds positions in LEDStrips), or null.
+    /// </summary>
+    public LedStrip? SelectedStrip => this.selectedStrips.Count != 0 ? this.WEStrips.LEDStrips[this.selectedStrips[0]] : null;
+
+    /// <summary>
+    /// The selected strips, in the order of their selection.
+    /// </summary>
+    public List<LedStrip> SelectedStrips
+    {
+        get
+        {
+            List<LedStrip> strips = new List<LedStrip>();
+            foreach (int index in this.selectedStrips)
+                strips.Add(this.WEStrips.LEDStrips[index]);
+            return strips;
+        }
+    }
+
+    /// <summary>
+    /// The animation of the one selected strip in the strip scene under edit (or the selected
+    /// scene); with no strip selected, the animation of the selected 2D colour effect element.
+    /// </summary>
+    public LSS.Data.Scenes.StripScene.StripAnimation? SelStripAnim
+    {
+        get
+        {
+            if (this.selectedStrips.Count == 1)
+            {
+                StripScene2? scene = this.StripSceneForEdit ?? this.SelectedScene as StripScene2;
+                return scene?.GetAnimationForStrip(this.SelectedStrip!.Id);
+            }
+            if (this.selectedStrips.Count == 0 && this.SelVideoElement?.ImageGenerator is IGColorEffect2D effect)
+                return effect.Animation;
+            return null;
+        }
+    }
+
     public int SelArtNetDeviceIndex
     {
         get => this.gridCellSize;

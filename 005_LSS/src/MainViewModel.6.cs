@@ -457,6 +457,10 @@ public sealed partial class MainViewModel : ReactiveObject
         }
     }
 
+    public LSSWindow LSVWindow => LastOpenedWindow;
+
+    public TimelineUC hvs(Timeline timeline) => GetMainWindowTimeline(timeline);
+
     public LSSWindow PrevLastOpenedWindow
     {
         get
