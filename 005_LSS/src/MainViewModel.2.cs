@@ -5,7 +5,7 @@ using LSS.Data.Scenes.MultiScenes;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.GUI.Others;
 using LSS.GUI.Timelines;
-using LSS.WPFWorkspace;
+using Avalonia.Collections;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using ReactiveUI;
@@ -584,4 +584,25 @@ public sealed partial class MainViewModel : ReactiveObject
     public int ActiveControlIndex => DynamicData.ListEx.IndexOf<Type>(WEControls.ControlTypes, this.activeControlType);
 
     public bool IsSomeDemoActive => this.ActiveDemoIndex != -1;
+
+    /// <summary>
+    /// The index of the first active demo of the workspace's demo control, or -1 when none plays.
+    /// </summary>
+    public int ActiveDemoIndex
+    {
+        get
+        {
+            IAvaloniaList<DemoSequence> demos = this.WEControls.DemoControl.Demos;
+            for (int i = 0; i < demos.Count; i++)
+            {
+                if (demos[i].IsActive)
+                    return i;
+            }
+            return -1;
+        }
+    }
+
+    public string ActiveDemoName => this.ActiveDemoIndex != -1 ? this.WEControls.DemoControl.Demos[this.ActiveDemoIndex].Name : string.Empty;
+
+    public bool IsSomeDemoDefined => this.WEControls.DemoControl.Demos.Count != 0;
 }
