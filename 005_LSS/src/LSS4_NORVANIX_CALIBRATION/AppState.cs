@@ -1,15 +1,24 @@
 global using AppState = LSS4_NORVANIX_CALIBRATION.AppState;
 global using Loader = LSS4_NORVANIX_CALIBRATION.AppState;
 using LSS.GUI;
-using LSS.Stuff;
 using System;
 using System.IO;
-using static LSS4_NORVANIX_CALIBRATION.NORVANIXCalibration;
 
 namespace LSS4_NORVANIX_CALIBRATION
 {
     internal static partial class AppState
     {
+        /// <summary>
+        /// The activation level: 0 is no activation (the ArtNet mapping shows its deactivated
+        /// menu), Full an activated copy (no demo watermark on the preview). Nothing else names a
+        /// level.
+        /// </summary>
+        public enum LogLevel
+        {
+            None,
+            Full,
+        }
+
         private static int errorCount;
         private static bool isEnabled;
         private static string lastMessage;

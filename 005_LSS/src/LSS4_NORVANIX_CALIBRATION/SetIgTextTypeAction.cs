@@ -2,7 +2,6 @@ global using SetTextTypeCommand = LSS4_NORVANIX_CALIBRATION.SetIgTextTypeAction;
 using LSS.Data.Scenes;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
-using LSS.GUI.NewDesign.VideoSceneWindow;
 using System.Collections.Generic;
 
 namespace LSS4_NORVANIX_CALIBRATION

@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
-using LSS.GUI.Windows;
 using System;
 using System.IO;
 using System.Text.Json;
@@ -12,12 +11,10 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using LSS.GUI.Views;
 using NP.Ava.UniDock;
 using NP.Ava.Visuals;
 using NP.Ava.Visuals.Behaviors;
 using NP.Ava.Visuals.Converters;
-using LSS.Utility;
 
 namespace LSS.GUI
 {

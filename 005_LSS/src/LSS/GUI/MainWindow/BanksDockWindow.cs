@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using LSS.GUI.MainWindow.CurrentScene;
 using NP.Ava.UniDock;
 
 namespace LSS.GUI.MainWindow;

@@ -6,8 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Platform;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
-using LSS.GUI.Models.ApplicationAPI;
-using LSS.GUI.Windows;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;

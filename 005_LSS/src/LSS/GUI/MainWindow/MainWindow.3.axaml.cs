@@ -17,28 +17,19 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DynamicData;
 using LSS;
-using LSS.Audio;
 using LSS.GUI;
-using LSS.TextSource;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using LSS.ViewModel;
 using FenbeRa.SystemUtils;
-using LSS.Display;
-using LSS.Display.Preview;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using System.Threading.Tasks;
-using LSS.GUI.Preferences;
 using Microsoft.ApplicationInsights;
-using LSS.SystemHooks;
 using FenbeRa.GUIUtils;
-using LSS.GUI.Output;
-using LSS.Options;
 
 namespace LSS.GUI.MainWindow
 {

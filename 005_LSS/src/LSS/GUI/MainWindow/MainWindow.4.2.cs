@@ -1,8 +1,6 @@
 using System.Timers;
 using Avalonia.Controls.Primitives;
 using LSS.Data;
-using LSS.GUI.Helpers;
-using LSS.GUI.Multipurpose;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Enums;
 
@@ -20,7 +18,6 @@ using Avalonia.Styling;
 using FenbeRa.GUIUtils;
 using MsBox.Avalonia;
 using NP.Ava.UniDock;
-using Utils;
 
 public partial class MainWindow : LSSWindow
 {

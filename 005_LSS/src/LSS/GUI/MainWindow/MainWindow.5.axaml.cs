@@ -12,7 +12,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using LSS.Commands;
 using LSS.Commands.Controls;
-using LSS.GUI.LyricCaptions;
 using LSS.GUI.Tools;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;

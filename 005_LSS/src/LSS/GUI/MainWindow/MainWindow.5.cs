@@ -4,17 +4,13 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using LSS.LSSObject.Banks.AbletonLiveBanks;
-using LSS.LSSObject.Banks;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia;
 using FenbeRa.SystemUtils;
 using System.IO;
-using LSS.Tasks;
 using LSS.GUI.Others;
 using Avalonia.Platform;
 using Avalonia.Animation;
-using LSS.APIs;
 
 namespace LSS.GUI.MainWindow
 {

@@ -11,17 +11,6 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using LSS.BuildActions;
-using LSS.BuildRenderer.Render;
-using LSS.BuildRenderer.Render.PrepareScene;
-using LSS.GUI.MainWindow.MappingWindow;
-using LSS.GUI.SettingsWindow;
-using LSS.GUI.SettingsWindow.GlobalRunConfigurations;
-using LSS.GUI.SettingsWindow.WorkspaceSettings;
-using LSS.Options;
-using LSS.Presenters.OutputPresenters;
-using LSS.WorkspaceElements;
-using LSS.WorkspaceElements.WEVariables;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.MainWindow;

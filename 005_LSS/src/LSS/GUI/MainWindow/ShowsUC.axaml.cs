@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LSS.Data;
-using LSS.GUI.Timeline.Timeline;
 using FenbeRa;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
@@ -15,7 +14,6 @@ using System.Diagnostics.CodeAnalysis;
 using Avalonia.Media;
 using Avalonia.LogicalTree;
 using System.Runtime.CompilerServices;
-using LSS.GUI.MainWindow.Scene;
 
 namespace LSS.GUI.MainWindow
 {

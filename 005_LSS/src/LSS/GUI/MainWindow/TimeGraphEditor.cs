@@ -3,15 +3,8 @@ using System;
 using System.Timers;
 using Avalonia;
 using LSS.Data.Timelines;
-using LSS.Data.Events;
-using LSS.Data.Effects;
 using LSS.GUI.Controls;
-using LSS.Undo;
-using LSS.GUI.Base;
-using LSS.Data.Objects;
 using FenbeRa.Mathematics;
-using LSS.Data.Timelines.Automation;
-using LSS.Timelines.Models;
 
 namespace LSS.GUI.MainWindow;
 

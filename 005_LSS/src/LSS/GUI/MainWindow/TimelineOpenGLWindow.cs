@@ -2,7 +2,6 @@ using System.Text.Json;
 using System;
 using Avalonia.Input;
 using Avalonia.Media;
-using LSS.GUI.GLControls;
 using SkiaSharp;
 using System.Collections.Generic;
 using FenbeRa.SystemUtils;

@@ -7,8 +7,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using System;
 
-using LSS.Resources;
-using static LSS.GUI.MainWindow.TimeTools;
 
 namespace LSS.GUI.MainWindow
 {
