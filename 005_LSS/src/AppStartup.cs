@@ -229,6 +229,16 @@ internal sealed class AppStartup
 		EZLogger.CloseLogger();
 	}
 
+	/// <summary>
+	/// Ends the log as the end of Main does, for the exits that end the process before Main
+	/// returns (the exit button).
+	/// </summary>
+	public static void WriteLogFile()
+	{
+		EZLogger.Info("----------FINISHED---------");
+		EZLogger.CloseLogger();
+	}
+
 	private static void InitializeLiveSettingsForStartup()
 	{
 		var liveSettings = ApplicationHost.GetInstance().Context.LiveSettings;

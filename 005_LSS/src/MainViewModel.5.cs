@@ -156,6 +156,22 @@ public sealed partial class MainViewModel : ReactiveObject
 	public bool InSelSegAddresses(BezierPointRef segment) => IsSegmentSelected(segment);
 	public LSS.GUI.LSSWindow hxi(System.Type type) => FindOpenedWindowOfType(type);
 	public LSS.GUI.LSSWindow GetWindowByType(System.Type type) => FindOpenedWindowOfType(type);
+	// The names the other views and commands call for the same selection (point, segment and
+	// strip selection, the animation address, the command's slot, the main window's timeline).
+	public List<SortKey> GetSelPointsAddresses() => GetSelectedPointKeys();
+	public int IndexOfSelPoint(int pointIndex) => IndexOfSelectedPoint(pointIndex);
+	public void SetSelectedPointsInStripEditorUC(IList<int> points) => SetSelectedPoints(points);
+	public List<BezierPt> hwz() => GetSelectedBezierPoints();
+	public List<LedBezierCurve> GetCurveGroups() => GetSelectedSegments();
+	public List<LedBezierCurve> GetSelectedScene() => GetSelectedSegments();
+	public List<LedBezierCurve> GetSelectedCurves() => GetSelectedSegments();
+	public List<LedBezierCurve> GetSelSegs() => GetSelectedSegments();
+	public List<LedBezierCurve> GetSelectedFirstSegments() => GetSelectedSegments();
+	public IList<int> GetSelectedStripIDs() => GetSelectedStripIds();
+	public ChannelKey GetAddress(LSS.Data.Scenes.StripScene.StripAnimation animation) => GetChannelKey(animation);
+	public ControlSlot GetEntity(CommandBase2 command) => LocateCommand(command);
+	public LSS.GUI.MainWindow.TimelineUC GetTimelineUCByShowTimelineType(Timeline timeline) => GetMainWindowTimeline(timeline);
+	public void GetFontFamily(string fontName) => EnsureFontFamily(fontName);
 
 	/// <summary>
 	/// Precedence is Layer, then Category, then Kind. Only the first field that is set is looked

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
+using FenbeRa.SystemUtils;
+using MsBox.Avalonia;
 using LSS.Commands.Controls;
 using ReactiveUI;
 
@@ -101,6 +104,87 @@ public sealed partial class MainViewModel : ReactiveObject
             this.RaisePropertyChanged(nameof(LastNewVersionWindowShownDate));
         }
     }
+
+    /// <summary>
+    /// The version check of the main window: the newest version the settings know of
+    /// (new_available_version) against this one. It reads nothing from the network, so without
+    /// a newer version on record it reports none.
+    /// </summary>
+    public Task<(string latestVersion, string releaseNotes, bool isNewer)> CheckForUpdate()
+    {
+        string latest = NewAvailableVersion ?? "";
+        bool isNewer = Version.TryParse(latest, out Version? available)
+            && Version.TryParse(LSSVersion, out Version? current)
+            && available > current;
+        return Task.FromResult((latest, "", isNewer));
+    }
+
+    /// <summary>
+    /// Tells of a newer version once per version: when the one on record is newer and was not
+    /// shown yet, a message box names it, and the version and the date are remembered (saved with
+    /// the settings).
+    /// </summary>
+    public async void ShowUpdateInfoOnSoftwareOpen()
+    {
+        var (latest, _, isNewer) = await CheckForUpdate();
+        if (!isNewer || LastShownServerVersion == latest)
+            return;
+        LastShownServerVersion = latest;
+        LastNewVersionWindowShownDate = DateTime.Now;
+        await MessageBoxManager.GetMessageBoxStandard("New version", "LED Strip Studio " + latest + " is available.").ShowAsync();
+    }
+
+    /// <summary>
+    /// Runs the action without waiting for it; its exceptions are only logged.
+    /// </summary>
+    public async void LaunchAsyncAndForget(Func<Task> action)
+    {
+        try
+        {
+            await action();
+        }
+        catch (Exception ex)
+        {
+            EZLogger.Error(ex.ToString());
+        }
+    }
+
+    public async void ShowErrMessageBox(string message)
+    {
+        EZLogger.Error(message);
+        await MessageBoxManager.GetMessageBoxStandard("Error", message).ShowAsync();
+    }
+
+    /// <summary>
+    /// Saves what the program keeps between starts (settings.xml and the animation library), as
+    /// the end of AppStartup.Main does; the exit button calls it before it ends the process.
+    /// </summary>
+    public void SaveMenu()
+    {
+        AppController.ExecuteCommand(new SaveSettingsAction(), ActionKind.None, true, false);
+        AppController.ExecuteCommand(new ExportLibraryFileAction(Paths.LibsFile), ActionKind.None, true, false);
+    }
+
+    /// <summary>
+    /// Replaces the workspace by a new one (NewWorkspaceCommand), as the File tab's New does.
+    /// </summary>
+    public void NewWorkspace()
+    {
+        AppController.ExecuteCommand(new NewWorkspaceCommand(), ActionKind.None, true, false);
+    }
+
+    /// <summary>
+    /// The folder the workspace and LSS file dialogs open in: that of the current workspace.
+    /// </summary>
+    public string LastProjectPath => Paths.WorkspaceDirectoryPath;
+
+    public string LastLSS => Paths.WorkspaceDirectoryPath;
+
+    /// <summary>
+    /// The state of the views is reset when the application (re)starts its framework; the
+    /// workspace loaded with the settings stays.
+    /// </summary>
+    public void ResetApplication() => ResetSelection();
 
     public string LastShownServerVersion
     {

@@ -176,6 +176,60 @@ public sealed partial class MainViewModel : ReactiveObject
         isStartupComplete = complete;
     }
 
+    /// <summary>
+    /// The program's state, made once by ApplicationHost (its host): the paths and settings, an
+    /// empty workspace, the animation library and the live settings, with nothing selected (-1
+    /// and the empty addresses, as ResetSelection leaves them) and the settings' defaults.
+    /// </summary>
+    public MainViewModel(ApplicationHost host)
+    {
+        appController = host;
+        appInfo = new AppPaths2();
+        appPaths = new AppPaths();
+        workspace = new Workspace2();
+        library = new AnimationLibrary2();
+        liveSettings = new LightAnimationState();
+        progressBar = new ProgressBar();
+        previewRenderer = new PreviewRenderer2();
+        openedWindows = new List<LSSWindow>();
+        openedShellViews = new List<ShellView>();
+        selectedSegments = new AvaloniaList<BezierPointRef>();
+        selectedIndices = new AvaloniaList<int>();
+        selectedStrips = new AvaloniaList<int>();
+        gridSelection = new AvaloniaList<int>();
+        fontFamilies = new AvaloniaList<IGTextFontFamily>();
+        legacyTimelineViews = new Dictionary<Timeline, TimelineUC>();
+        newDesignTimelines = new Dictionary<Timeline, TimelineUC2>();
+        timelinePlayers = new Dictionary<Timeline, TimelinePlayer>();
+        frameIndex = -1;
+        frameCount = -1;
+        selShowIndex = -1;
+        selLibGroupIndex = -1;
+        gridColumns = -1;
+        gridRows = -1;
+        gridCellSize = -1;
+        outputWidth = -1;
+        outputHeight = -1;
+        selGridIndex = -1;
+        sceneIndex = -1;
+        cueIndex = -1;
+        cueMode = StripFrameKey.Unassigned;
+        playbackController = GridCell.CreateEmpty();
+        outputRouter = ChannelSlot3.Unassigned;
+        mainTopBarsVisible = DefaultIsMainTopBarsVisible;
+        editMode = DefaultEditMode;
+        isEnabledMusicPreview = DefaultIsEnabledMusicPreview;
+        screenMode = DefaultScreenMode;
+        replacingAnimationMode = DefaultViewMode;
+        rowIndex = DefaultPreviewSize;
+        stripIndex = DefaultPreviewFps;
+        columnIndex = DefaultFrameRate;
+        activeColor = DefaultAccentColor;
+        newAvailableVersion = "";
+        currentFilePath = "";
+        mcpToken = "";
+    }
+
     public bool IsWorkspaceLoading
     {
         get { return workspaceLoading; }

@@ -18,6 +18,8 @@ namespace LSS.GUI
     {
 		private partial class ButtonSpinnerTemplateClosure
 		{
+			private static XamlRuntime.XamlContext<OldDesignGlobalStyles> CreateContext(IServiceProvider serviceProvider) => new(serviceProvider);
+
 			/// <summary>
 			/// Builds the spinner template: validation errors wrap a border whose grid holds the
 			/// content in a star column and the buttons in an auto column. Each element is added to

@@ -27,6 +27,8 @@ namespace LSS.GUI
     {
         private partial class DockLayoutBuilder
         {
+            private static XamlRuntime.XamlContext<DockStyles> CreateContext(IServiceProvider serviceProvider) => new(serviceProvider);
+
             // Builds the header strip of a dock group: id text, lock toggle,
             // anchor icon, lock indicator, help and close buttons.
             public static object BuildContent(IServiceProvider serviceProvider)
