@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Timers;
 
 namespace LSS.GUI {
@@ -501,6 +502,18 @@ namespace LSS.GUI {
         /// Reference ke svemu vlastnimu LSSWindow ... pro identifikaci.
         /// </summary>
         public LSSWindow Window { get => window; }
+        // The File and Tools actions of the main window, run through the context of the window
+        // they are called from: the scene, bank and show import and export, and the video render
+        // of the selected scene or show (each opens its dialog and returns).
+        public Task ExportSceneAsync() { (window as MainWindow.MainWindow)?.DockMenuItemExportScene_OnClick(null, null); return Task.CompletedTask; }
+        public Task ExportBankAsync() { (window as MainWindow.MainWindow)?.ExportBankAsync(); return Task.CompletedTask; }
+        public Task ExportShowAsync() { (window as MainWindow.MainWindow)?.DockMenuItemExportShow_OnClick(null, null); return Task.CompletedTask; }
+        public Task ImportSceneAsync() { (window as MainWindow.MainWindow)?.DockMenuItemImportScene_OnClick(null, null); return Task.CompletedTask; }
+        public Task ImportBankAsync() { (window as MainWindow.MainWindow)?.DockMenuItemImportBank_OnClick(null, null); return Task.CompletedTask; }
+        public Task ImportShowAsync() { (window as MainWindow.MainWindow)?.DockMenuItemImportShow_OnClick(null, null); return Task.CompletedTask; }
+        public Task RenderVideoSceneAsync() { (window as MainWindow.MainWindow)?.OpenVideoRenderModeAnimation_Click(null, null); return Task.CompletedTask; }
+        public Task RenderVideoShowAsync() { (window as MainWindow.MainWindow)?.OpenVideoRenderModeShow_Click(null, null); return Task.CompletedTask; }
+
 
         public List<CommandBase2> History { get => history; }
 

@@ -134,7 +134,7 @@ public partial class MainWindow
 		}
 	}
 
-	private async void DockMenuItemImportScene_OnClick(object? sender, RoutedEventArgs e)
+	internal async void DockMenuItemImportScene_OnClick(object? sender, RoutedEventArgs e)
 	{
 		//Importeren
 		using (LockManager.Instance.WriteLock())
@@ -172,7 +172,7 @@ public partial class MainWindow
 		}
 	}
 
-	private async void DockMenuItemImportBank_OnClick(object? sender, RoutedEventArgs e)
+	internal async void DockMenuItemImportBank_OnClick(object? sender, RoutedEventArgs e)
 	{
 		//Importeren
 		using (LockManager.Instance.WriteLock())
@@ -210,7 +210,7 @@ public partial class MainWindow
 		}
 	}
 
-	private async void DockMenuItemImportShow_OnClick(object? sender, RoutedEventArgs e)
+	internal async void DockMenuItemImportShow_OnClick(object? sender, RoutedEventArgs e)
 	{
 		//Importeren
 		using (LockManager.Instance.WriteLock())
@@ -248,7 +248,7 @@ public partial class MainWindow
 		}
 	}
 
-	private async void DockMenuItemExportScene_OnClick(object? sender, RoutedEventArgs e)
+	internal async void DockMenuItemExportScene_OnClick(object? sender, RoutedEventArgs e)
 	{
 		//Exporteren
 		string ansEsName = "";
@@ -304,7 +304,7 @@ public partial class MainWindow
 		}
 	}
 
-	private async void DockMenuItemExportShow_OnClick(object? sender, RoutedEventArgs e)
+	internal async void DockMenuItemExportShow_OnClick(object? sender, RoutedEventArgs e)
 	{
 		//Exporteren
 		string ansEbName = "";

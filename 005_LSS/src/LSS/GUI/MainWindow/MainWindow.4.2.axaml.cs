@@ -345,7 +345,7 @@ public partial class MainWindow : LSSWindow
     }
 
     /* == RUN IN VIDEO RENDER MODE FROM ANIMATIONS PANEL  == */
-    private async void OpenVideoRenderModeAnimation_Click(object  text,
+    internal async void OpenVideoRenderModeAnimation_Click(object  text,
                                                           RoutedEventArgs e)
     {
         using (var enterWriteLock = LockManager.Instance.WriteLock())
@@ -362,7 +362,7 @@ public partial class MainWindow : LSSWindow
         videoRenderWindow.OpenDialog(this, true);
     }
     /* == RUN IN VIDEO RENDER MODE FROM SHOW PLAY TOP PANEL  == */
-    private async void OpenVideoRenderModeShow_Click(object  text,
+    internal async void OpenVideoRenderModeShow_Click(object  text,
                                                      RoutedEventArgs e)
     {
         using (var enterWriteLock = LockManager.Instance.WriteLock())

@@ -206,7 +206,7 @@ public partial class MainWindow : LSSWindow
     /// <summary>
     /// The file name is suggested from the selected bank's name.
     /// </summary>
-    async private void ExportBankAsync()
+    async internal void ExportBankAsync()
     {
         String? fileName = "";
         using (LockManager.Instance.WriteLock())
