@@ -74,3 +74,12 @@ public static class XamlRuntime
         }
     }
 }
+
+/// <summary>
+/// The properties the hand-built templates name as the target of a value they provide (the
+/// property a binding is added to).
+/// </summary>
+public static class PropertyInfoFactory
+{
+    public static object GetBindingsProperty() => typeof(Avalonia.Data.MultiBinding).GetProperty(nameof(Avalonia.Data.MultiBinding.Bindings))!;
+}

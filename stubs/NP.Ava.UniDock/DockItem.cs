@@ -13,8 +13,18 @@ using Avalonia.Media;
 
 namespace NP.Ava.UniDock
 {
-    public class DockItem : ContentControl, IDockGroup
+    public class DockItem : ContentControl, IDockGroup, IRemovable
     {
+        /// <summary>Raised when the panel is taken out of its group (Remove).</summary>
+        public event Action<IRemovable> RemoveEvent;
+
+        /// <summary>Takes the panel out of the group it sits in and tells the listeners.</summary>
+        public void Remove()
+        {
+            DockParent?.DockChildren.Remove(this);
+            RemoveEvent?.Invoke(this);
+        }
+
         public static readonly StyledProperty<object> HeaderProperty =
             AvaloniaProperty.Register<DockItem, object>(nameof(Header));
 

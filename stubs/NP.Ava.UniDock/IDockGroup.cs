@@ -1,4 +1,5 @@
-// Stand-in for NP.Ava.UniDock's dock tree (IDockGroup, DockKind), written from the program's callers.
+// Stand-in for NP.Ava.UniDock's dock tree (IDockGroup, DockKind, IRemovable), written from the program's callers.
+using System;
 using System.Collections.Generic;
 
 namespace NP.Ava.UniDock
@@ -27,5 +28,13 @@ namespace NP.Ava.UniDock
         Right,
         Bottom,
         Center
+    }
+
+    /// <summary>A node that can be taken out of the layout, telling its listeners when it is.</summary>
+    public interface IRemovable
+    {
+        event Action<IRemovable> RemoveEvent;
+
+        void Remove();
     }
 }

@@ -64,7 +64,7 @@ public class ChildGLWidget :      UserControl       ,
         Initialized += ChildGLWidget_Initialized;
         // Kept so Dispose can end the subscription. Every size or position change requests a
         // repaint.
-        subscriptionOfBounds = GetObservable(BoundsProperty).Subscribe(OnBoundsChanged);
+        subscriptionOfBounds = this.GetObservable(BoundsProperty).Subscribe(OnBoundsChanged);
     }
 
     public void Dispose()

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Media;
 using FenbeRa.GUIUtils;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace LSS.GUI.MainWindow
 {

@@ -2,6 +2,7 @@
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia;
+using NP.Ava.UniDock;
 
 namespace LSS.GUI.MainWindow
 {
