@@ -458,6 +458,58 @@ public sealed partial class MainViewModel : ReactiveObject
     }
 
     public LSSWindow LSVWindow => LastOpenedWindow;
+    public LSSWindow LastOrMainWindow => LastOpenedWindow ?? MainWindow;
+
+    // The main window's name for clearing the selection before a workspace is started or left.
+    public void hzc() => ResetSelection();
+
+    /// <summary>
+    /// Puts the path first in the recent workspace files (at most 20 are kept, as AppPaths
+    /// keeps them when a workspace is opened).
+    /// </summary>
+    public void RememberRecentWorkspaceFile(string path)
+    {
+        Paths.RecentWorkspaceFiles.Remove(path);
+        Paths.RecentWorkspaceFiles.Insert(0, path);
+        while (Paths.RecentWorkspaceFiles.Count > 20)
+            Paths.RecentWorkspaceFiles.RemoveAt(Paths.RecentWorkspaceFiles.Count - 1);
+    }
+
+    public void RemoveFromRecentWorkspaceFiles(string path) => Paths.RecentWorkspaceFiles.Remove(path);
+
+    /// <summary>
+    /// Opens the workspace the program was started with (AppPaths.UserActivatedWorkspaceFilePath):
+    /// a .ls4 through WorkspaceImporter, a .ls2 through ImportWorkspaceTask, a bundle through
+    /// WorkspacePackageImporter. False when there is none or it is missing, so the caller starts an
+    /// empty workspace.
+    /// </summary>
+    public bool CommandLineOpenFile()
+    {
+        string path = Paths.UserActivatedWorkspaceFilePath;
+        if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path))
+            return false;
+        string extension = System.IO.Path.GetExtension(path).ToLowerInvariant();
+        if (extension == ".ls2")
+            AppController.TaskMachine.Add(new ImportWorkspaceTask(path));
+        else if (extension == ".lss4bundle")
+            AppController.TaskMachine.Add(new WorkspacePackageImporter(path));
+        else if (extension == ".ls4")
+            AppController.TaskMachine.Add(new WorkspaceImporter(path, false));
+        else
+            return false;
+        return true;
+    }
+
+    /// <summary>
+    /// Starts another copy of the program with these arguments.
+    /// </summary>
+    public void LaunchInNewProcess(string arguments)
+    {
+        string? program = Environment.ProcessPath;
+        if (program != null)
+            System.Diagnostics.Process.Start(program, arguments);
+    }
+
 
     public TimelineUC hvs(Timeline timeline) => GetMainWindowTimeline(timeline);
 

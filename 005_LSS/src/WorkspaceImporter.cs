@@ -31,6 +31,19 @@ using MsBox.Avalonia.Enums;
           private ImportState state;
           private Type[] elementTypes;
 
+          /// <summary>
+          /// Imports the .ls2 workspace at the path: every workspace element type (the IModule
+          /// types the workspace is made of, as Workspace2.InitializeElements finds them) is loaded
+          /// in turn over the first half of the progress bar, then the scene previews are rendered.
+          /// </summary>
+          public ImportWorkspaceTask ( string filePath )
+             {
+                this.filePath = filePath;
+                loadingProgressShare = 0.5;
+                pendingScenes = new List<SceneItem> ();
+                elementTypes = InheritedFinder.FindInheritedFromInterface ( typeof ( IModule ), System.Reflection.Assembly.GetExecutingAssembly () );
+             }
+
           private enum ImportState
              {
                 Idle,
