@@ -478,16 +478,22 @@ public sealed partial class MainViewModel : ReactiveObject
     public void RemoveFromRecentWorkspaceFiles(string path) => Paths.RecentWorkspaceFiles.Remove(path);
 
     /// <summary>
-    /// Opens the workspace the program was started with (AppPaths.UserActivatedWorkspaceFilePath):
-    /// a .ls4 through WorkspaceImporter, a .ls2 through ImportWorkspaceTask, a bundle through
-    /// WorkspacePackageImporter. False when there is none or it is missing, so the caller starts an
-    /// empty workspace.
+    /// Opens the workspace the program was started with (AppPaths.UserActivatedWorkspaceFilePath).
+    /// False when there is none or it is missing, so the caller starts an empty workspace.
     /// </summary>
     public bool CommandLineOpenFile()
     {
         string path = Paths.UserActivatedWorkspaceFilePath;
-        if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path))
-            return false;
+        return !string.IsNullOrEmpty(path) && System.IO.File.Exists(path) && OpenWorkspaceFile(path);
+    }
+
+    /// <summary>
+    /// Queues the load of a workspace file by its extension: a .ls4 through WorkspaceImporter, a
+    /// .ls2 through ImportWorkspaceTask, a bundle through WorkspacePackageImporter; false for any
+    /// other file.
+    /// </summary>
+    public bool OpenWorkspaceFile(string path)
+    {
         string extension = System.IO.Path.GetExtension(path).ToLowerInvariant();
         if (extension == ".ls2")
             AppController.TaskMachine.Add(new ImportWorkspaceTask(path));

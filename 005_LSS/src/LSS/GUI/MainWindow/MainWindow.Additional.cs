@@ -149,7 +149,7 @@ public partial class MainWindow : LSSWindow
     #endregion
 
     #region Workspace creation and import
-    async private Task<bool> ExportWorkspaceAsync()
+    async internal Task<bool> ExportWorkspaceAsync()
     {
         string askedFileName = "";
 
