@@ -1230,6 +1230,32 @@ public abstract class LSSWindow : Window
     {
     }
 
+    /// <summary>
+    /// Logs the exception and shows its message over this window (for the handlers that cannot
+    /// pass it on).
+    /// </summary>
+    protected async Task DisplayExceptionDialog(Exception exception)
+    {
+        EZLogger.Error(exception.ToString());
+        await MessageBoxManager.GetMessageBoxStandard("Error", exception.Message).ShowWindowDialogAsync(this);
+    }
+
+    /// <summary>
+    /// The open window of that type, or a new one.
+    /// </summary>
+    public T GetWindow<T>() where T : Window, new()
+    {
+        if (ApplicationController.GetInstance().Context.Desktop is { } desktop)
+        {
+            foreach (Window window in desktop.Windows)
+            {
+                if (window is T found)
+                    return found;
+            }
+        }
+        return new T();
+    }
+
     public void HideTemporaryTopPanel()
     {
         WindowContext.IsTemporaryShownTopPanel = false;

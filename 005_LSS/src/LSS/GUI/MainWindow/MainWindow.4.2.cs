@@ -190,7 +190,7 @@ public partial class MainWindow : LSSWindow
         this.HideTemporaryTopPanel();
 
         var controller = DockAttachedProperties.GetTheDockManager(this);
-        string? layoutFileFullPath = GetDefaultDockingSystemPath(layoutName: "layout1");
+        string? layoutFileFullPath = GetDefaultDockingSystemPath(subName: "layout1");
 
         RestoreDockWindowsFromFile(layoutFileFullPath);
     }
@@ -207,7 +207,7 @@ public partial class MainWindow : LSSWindow
         this.HideTemporaryTopPanel();
 
         var controller = DockAttachedProperties.GetTheDockManager(this);
-        string? layoutFileFullPath = GetDefaultDockingSystemPath(layoutName: "layout2");
+        string? layoutFileFullPath = GetDefaultDockingSystemPath(subName: "layout2");
 
         RestoreDockWindowsFromFile(layoutFileFullPath);
     }
@@ -224,7 +224,7 @@ public partial class MainWindow : LSSWindow
         this.HideTemporaryTopPanel();
 
         var controller = DockAttachedProperties.GetTheDockManager(this);
-        string? layoutFileFullPath = GetDefaultDockingSystemPath(layoutName: "layout3");
+        string? layoutFileFullPath = GetDefaultDockingSystemPath(subName: "layout3");
 
         RestoreDockWindowsFromFile(layoutFileFullPath);
     }
