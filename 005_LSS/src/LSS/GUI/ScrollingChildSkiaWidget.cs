@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Media;
+using Avalonia.Platform;
 using Avalonia.Rendering.SceneGraph;
 using Avalonia.Skia;
 using ReactiveUI;
@@ -72,6 +73,23 @@ namespace LSS.GUI
             DrawVertScrollbar(canvas);
             DrawHorizScrollbar(canvas);
             DrawCenter(canvas);
+        }
+
+        // The bars as GetVertBarRect/GetHorizBarRect place them, inset by the margin, filled in
+        // the highlight colour while the pointer is over them.
+        void DrawVertScrollbar(SKCanvas canvas) => DrawScrollbar(canvas, GetVertBarRect(), highlightedVertBar);
+
+        void DrawHorizScrollbar(SKCanvas canvas) => DrawScrollbar(canvas, GetHorizBarRect(), highlightedHorizBar);
+
+        void DrawScrollbar(SKCanvas canvas, Rect bar, bool highlighted)
+        {
+            using (SKPaint paint = new SKPaint() { Style = SKPaintStyle.Fill, Color = highlighted ? SCROLLBAR_HIGHLIGHT_COLOR : SCROLLBAR_COLOR })
+            {
+                double m = SCROLLBAR_MARGIN;
+                var rect = new SKRect((float)(bar.X + m), (float)(bar.Y + m), (float)(bar.Right - m), (float)(bar.Bottom - m));
+                float radius = Math.Min(rect.Width, rect.Height) / 2;
+                canvas.DrawRoundRect(rect, radius, radius, paint);
+            }
         }
 
         void DrawCenter(SKCanvas canvas)

@@ -1363,6 +1363,20 @@ namespace LSS.GUI
 
 		public partial class ToolButton
 		{
+			public ToolButton(string name, SKImage image, SKImage blackImage)
+			{
+				this.name = name;
+				this.image = image;
+				this.blackImage = blackImage;
+			}
+
+			public ToolButton(string name, string iconOn, string iconOff)
+			{
+				this.name = name;
+				this.iconOn = iconOn;
+				this.iconOff = iconOff;
+			}
+
 			public string name;
 			public string iconOn;
 			public string iconOff;
