@@ -71,7 +71,7 @@ public struct SortKey : System.IComparable<SortKey>
     // isRightControl, !isRightControl)); the callers' names for them:
     public int egb => groupIndex;
     public int egc => animIndex;
-    public int egd => keyIndex;
+    public int egd { get => keyIndex; set => keyIndex = value; }
     public int StripIndex => groupIndex;
     public int stripIndex => groupIndex;
     public int StripID => groupIndex;

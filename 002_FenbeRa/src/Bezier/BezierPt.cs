@@ -25,7 +25,14 @@ namespace FenbeRa.Bezier
             Curve = Curved,
             Curvelinear = Curved,
             // The selection preview's name: a straight span that ignores the handles.
-            Break = Linear
+            Break = Linear,
+            // The strip editor's shape and hotkey names: a corner with no handles (Exterior), a point
+            // whose two handles move freely (Vector, Discontinuous) or stay in line (Bezier, Continuous).
+            Exterior = Linear,
+            Vector = Curved,
+            Discontinuous = Curved,
+            Bezier = Smooth,
+            Continuous = Smooth
         }
 
 

@@ -4,8 +4,6 @@ using Avalonia.Interactivity;
 using ReactiveUI;
 using System;
 using LSS.Data.Scenes.StripScene;
-using LSS.GUI.Anim;
-using LSS.Utils;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using Avalonia.Input;

@@ -10,8 +10,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
-using LSS.GUI.Dashboard;
-using LSS.GUI.Dialogs;
 using FenbeRa.GUIUtils;
 using LSS.GUI.Others;
 using NP.Ava.UniDock;

@@ -9,13 +9,10 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
-using LSS.GUI.Forms;
 using Avalonia;
 using Avalonia.Input;
 using Avalonia.Threading;
 using NP.Ava.UniDock;
-using LSS.GUI.ToolsBookEditor;
-using LSS.GUI.MappingWindow;
 using Color = Avalonia.Media.Color;
 using Avalonia.Platform;
 

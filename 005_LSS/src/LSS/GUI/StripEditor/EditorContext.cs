@@ -1185,8 +1185,7 @@ namespace LSS.GUI.StripEditor
                 tool!.GetType() != typeof(SETAddRectangle) &&
                 tool!.GetType() != typeof(SETAddHorizLines) &&
                 tool!.GetType() != typeof(SETAddVertLines) &&
-                tool!.GetType() != typeof(SETAddPolygon) &&
-                tool!.GetType() != typeof(SETAddStar))
+                tool!.GetType() != typeof(SETAddPolygon))
                 return;
 
             List<Segment> selected = ApplicationController.GetInstance().Context.hwy();
@@ -1197,7 +1196,7 @@ namespace LSS.GUI.StripEditor
             // selection keeps the earlier copy.
             copiedSegments.Clear();
             foreach (var element in selected)
-                copiedSegments.Add(element.__n3e7e1b4293671705af519192());
+                copiedSegments.Add(element.Clone());
         }
         public void StartPasting()
         {
@@ -1209,8 +1208,7 @@ namespace LSS.GUI.StripEditor
                 tool!.GetType() != typeof(SETAddRectangle) &&
                 tool!.GetType() != typeof(SETAddHorizLines) &&
                 tool!.GetType() != typeof(SETAddVertLines) &&
-                tool!.GetType() != typeof(SETAddPolygon) &&
-                tool!.GetType() != typeof(SETAddStar))
+                tool!.GetType() != typeof(SETAddPolygon))
                 return;
 
             if (ApplicationController.GetInstance().Context.SelectedStrip == null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Avalonia.Input;
-using LSS.LSE.Properties;
 using FenbeRa.Bezier;
 using LSS.GUI.Mapping;
 using SkiaSharp;

@@ -3,7 +3,6 @@ using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Input;
 using LSS.GUI.Mapping;
-using LSS.GUI.Themes;
 using FenbeRa.Bezier;
 using FenbeRa.SystemUtils;
 using SkiaSharp;

@@ -6,9 +6,7 @@ using FenbeRa.Mathematics;
 using LSS.GUI.Mapping;
 using Avalonia.Input;
 using Avalonia;
-using LSS.Mapping;
 using Avalonia.Controls;
-using LSS.Utils;
 using FenbeRa.Bezier;
 using DynamicData;
 

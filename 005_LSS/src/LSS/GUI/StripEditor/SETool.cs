@@ -19,7 +19,6 @@ using SkiaSharp;
 using LSS.GUI.Mapping;
 
 using System.Drawing;
-using LSS.GUI.Pages;
 
 using FenbeRa.Bezier;
 using FenbeRa.Mathematics;

@@ -2,8 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using LSS.Communication;
-using LSS.Tools;
 using FenbeRa.GUIUtils;
 using Window = Avalonia.Controls.Window;
 using LSS.Data.Scenes.StripScene;

@@ -1,9 +1,6 @@
 using Avalonia;
 using Avalonia.Input;
-using LSS.GUI.StripScenes.StripEdit;
 using LSS;
-using LSS.GUI.StripScenes.StripEdit.Strip_Edit_Tools;
-using LSS.GUI.WinForms;
 using FenbeRa.Bezier;
 using FenbeRa.Mathematics;
 using Newtonsoft.Json;
@@ -311,7 +308,7 @@ namespace LSS.GUI.StripScenes
             return -1;
         }
 
-        public GridCell GetObjectByMouse(float x, float y, int ignoreObjIndex)
+        public GridCell GetObjectByMouse(float x, float y, int ignoreObjIndex = -1)
         {
             PointF pt;
             int j;

@@ -14,7 +14,6 @@ using Avalonia.Themes.Fluent;
 using Avalonia.VisualTree;
 using DynamicData;
 using LSS.Data.Scenes.StripScene;
-using LSS.GUI.PhyLEDScene;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using NP.Ava.UniDock;

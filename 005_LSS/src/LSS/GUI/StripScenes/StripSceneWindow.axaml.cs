@@ -7,7 +7,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using LSS.GUI.Pages.StripScene;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia;
@@ -19,25 +18,7 @@ using Newtonsoft.Json;
 using NP.Ava.UniDock;
 using NP.Utilities;
 using System.Windows.Input;
-using LSS.Data.AppState;
-using LSS.GUI.Pages.StripScene.BaseAvaRenderer.Strip;
-using LSS.GUI.Pages.StripScene.MappingsForImport;
-using LSS.Data.CurveEditors.AdjLevelsCurveEditor;
-using LSS.GUI.Pages.StripScene.MappingsForImport.PositionMappings;
-using LSS.Data.CurveEditors.SpeedOverrideCurveEditor;
-using LSS.GUI.Pages.StripScene.MappingsForImport.SpeedOverride;
-using LSS.Data.Scenes.Filter;
-using LSS.GUI.Pages.StripScene.MappingsForImport.Filters;
 using LSS.Data.Scenes.StripScene;
-using LSS.GUI.Pages.StripScene.CommandClasses;
-using LSS.Data.Scenes.Animation.Property;
-using LSS.Data.Scenes.Position.Circles;
-using LSS.Data.Scenes.Animation.Line;
-using LSS.Data.Scenes.Animation.Pie;
-using LSS.Data.Scenes.Multi;
-using LSS.Data.Scenes.Animation.Frame;
-using LSS.Data.Mappings;
-using LSS.GUI.Pages.StripScene.MappingsForImport.Previewing;
 
 namespace LSS.GUI.StripScenes
 {

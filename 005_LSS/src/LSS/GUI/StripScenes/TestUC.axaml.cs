@@ -1,8 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
-using LSS.GUI.StripScenes.StripSceneWindowBackground;
-using LSS.GUI.StripScenes.StripSceneWindowBackground.Layout;
 using System.Diagnostics.CodeAnalysis;
 
 namespace LSS.GUI.StripScenes;
