@@ -63,7 +63,7 @@ namespace FenbeRa.GUIUtils
         /// <summary>
         /// The item containers the list box has created now.
         /// </summary>
-        public static List<ListBoxItem> GetListBoxItems(ListBox listBox)
+        public static List<ListBoxItem> GetListBoxItems(this ListBox listBox)
         {
             return listBox.GetRealizedContainers().OfType<ListBoxItem>().ToList();
         }

@@ -467,6 +467,17 @@ namespace LSS.GUI.AnimationLibrary
             }
         }
 
+        /// <summary>
+        /// The list item shown at the given index among the shown animations; null outside them.
+        /// </summary>
+        private ListBoxItem? ItemAt(int index)
+        {
+            var items = libraryAnimationsListBox.GetListBoxItems();
+            if (index < 0 || items.Count <= index)
+                return null;
+            return items[index];
+        }
+
         private int GetMarginAddress(DragEventArgs e)
         {
             // 'item' represents an AnimationUC. In detail: The visible objects in the ListBox.

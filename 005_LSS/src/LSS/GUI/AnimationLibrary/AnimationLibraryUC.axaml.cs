@@ -522,6 +522,17 @@ namespace LSS.GUI.AnimationLibrary
             groupsListBox.Classes.Clear();
         }
 
+        /// <summary>
+        /// The group panel that shows the library group at the given index; null when none does.
+        /// </summary>
+        private ALGroupUC? ItemAt(int groupIndex)
+        {
+            var groups = AppContext.Library.Groups;
+            if (groupIndex < 0 || groups.Count <= groupIndex)
+                return null;
+            return GetAllListboxItems().FirstOrDefault(item => item.AnimationGroup?.Group == groups[groupIndex]);
+        }
+
         private List<ALGroupUC> GetAllListboxItems()
         {
             List<ALGroupUC> allItems = new List<ALGroupUC>();
