@@ -277,7 +277,7 @@ namespace LSS.GUI.AnimationLibrary
                 if (resultYes == MessageBoxFactory.ButtonResultEnum.Yes)
                 {
                     // Remove group.
-                    var action = new GroupRemovalAct(groupIndex, group.Index);
+                    var action = new GroupRemovalAct(groupIndex);
                     ApplicationController.GetInstance().ExecuteCommand(action, ActionKind.None, true, false);
                 }
             }
@@ -297,27 +297,9 @@ namespace LSS.GUI.AnimationLibrary
                 var resultYes = await MessageBoxFactory.ShowOptionAsync(window, "Confirm Showing Animation Group", $"Are you sure to show all Animations in the Group \"{group.Name}\"?", MessageBoxFactory.ButtonEnum.YesNo);
                 if (resultYes == MessageBoxFactory.ButtonResultEnum.Yes)
                 {
-                    var library2 = AppContext.Library;
-                    var restore = new List<GroupAct>();
-                    var groupIndex2 = library2.Groups.IndexOf(group);
-                    // Indices are taken from the group's full animation list, so each
-                    // JustAnimationAction addresses the animation in the library, not its position
-                    // in the filtered view.
-                    for (int i = 0; i < group.Count; i++)
-                    {
-                        var value = group.Animations[i];
-                        // Default animations are never shown or hidden by this bulk action.
-                        if (value.Hidden == true && value.Type != AnimationType.defaultAnimation)
-                        {
-                            restore.Add(new JustAnimationAction((int)AnimationActionType.ShowSingle, groupIndex2, i));
-                        }
-                    }
-                    // With nothing to change no command is issued, so no empty step lands on the
-                    // undo stack.
-                    if (restore.Count > 0)
-                    {
-                        ApplicationController.GetInstance().ExecuteCommand(new GroupAction(restore), ActionKind.None, true, false);
-                    }
+                    // The group's animations are shown or hidden together by the group's own command.
+                    var groupIndex2 = AppContext.Library.Groups.IndexOf(group);
+                    ApplicationController.GetInstance().ExecuteCommand(new ShowLibGroupAction(groupIndex2), ActionKind.None, true, false);
                 }
             }
         }
@@ -334,21 +316,9 @@ namespace LSS.GUI.AnimationLibrary
                 var resultYes = await MessageBoxFactory.ShowOptionAsync(window, "Confirm Hiding Animation Group", $"Are you sure to hide all Animations in the Group \"{group.Name}\"?", MessageBoxFactory.ButtonEnum.YesNo);
                 if (resultYes == MessageBoxFactory.ButtonResultEnum.Yes)
                 {
-                    var library2 = AppContext.Library;
-                    var restore = new List<GroupAct>();
-                    var groupIndex2 = library2.Groups.IndexOf(group);
-                    for (int i = 0; i < group.Count; i++)
-                    {
-                        var value = group.Animations[i];
-                        if (value.Hidden == false && value.Type != AnimationType.defaultAnimation)
-                        {
-                            restore.Add(new JustAnimationAction((int)AnimationActionType.HideSingle, groupIndex2, i));
-                        }
-                    }
-                    if (restore.Count > 0)
-                    {
-                        ApplicationController.GetInstance().ExecuteCommand(new GroupAction(restore), ActionKind.None, true, false);
-                    }
+                    // The group's animations are shown or hidden together by the group's own command.
+                    var groupIndex2 = AppContext.Library.Groups.IndexOf(group);
+                    ApplicationController.GetInstance().ExecuteCommand(new HideLibGroupAction(groupIndex2), ActionKind.None, true, false);
                 }
             }
         }

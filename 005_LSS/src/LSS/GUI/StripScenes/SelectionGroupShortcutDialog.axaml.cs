@@ -3,6 +3,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using LSS.Data;
 using FenbeRa.SystemUtils;
+using KeyboardUtils = FenbeRa.SystemUtils.KeyboardUtils;
 
 namespace LSS.GUI.StripScenes;
 

@@ -40,6 +40,14 @@ public partial class SelectionGroupUC : ChildWidget
     {
     }
 
+    /// <summary>
+    /// The bounds of the screen that shows this control, in device-independent units.
+    /// </summary>
+    private Rect GetScreenBounds()
+    {
+        return GUIUtils.GetScreenBounds(this).ToRect(1);
+    }
+
     private void shortcutButton_OnClick(object? sender, RoutedEventArgs args)
     {
         using (LockManager.Instance.WriteLock())

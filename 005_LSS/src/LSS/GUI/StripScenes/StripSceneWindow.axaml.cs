@@ -301,8 +301,8 @@ namespace LSS.GUI.StripScenes
                     stripSceneEditorDockWindowUC?.Save();
 
                     var scene = this.AppContext.SceneForEdit;
-                    this.Saved?.Invoke(this);
-                    this.SceneSaved?.Invoke(scene);
+                    this.Saved?.Invoke();
+                    this.SceneSaved?.Invoke(this.AppContext.SceneForEditAddr, this.origScene, scene);
                 }
                 else if (restoreOrig)
                 {
@@ -343,7 +343,7 @@ namespace LSS.GUI.StripScenes
             }
         }
 
-        async Task<ButtonResult>
+        async Task<string>
             ShowMsgBoxOfSceneHasBeenChanged()
         {
             string msgSpan =
@@ -378,7 +378,7 @@ Then another attempt of launching Strip Scene Animator can be done.
 
             // Setting Parent gives the box this window as its owner.
             msgBoxParams.Parent = this;
-            IMsBox<ButtonResult> msgBox =
+            IMsBox<string> msgBox =
                 MessageBoxManager.GetMessageBoxCustom(msgBoxParams);
 
             return await msgBox.ShowAsync();
@@ -400,7 +400,7 @@ Then another attempt of launching Strip Scene Animator can be done.
             // paste button state is set.
             this.stripSceneSettingsDockWindow.UC.UpdateControls();
             this.stripSceneEditorDockWindow.UC.Redraw();
-            this.animationLibraryDockWindow.UC.UpdateControls();
+            this.animationLibraryDockWindow.LibraryView.UpdateControls();
             this.selectionGroupsDockWindow.SelectionGroupsView.UpdateControls();
         }
 

@@ -290,16 +290,16 @@ namespace LSS.GUI.StripScenes
                     AppContext.SceneForEdit = null;
 
 
-                if (savedHandler != null)
-                    savedHandler();
+                if (Saved != null)
+                    Saved();
 
-                if (sceneSavedHandler != null)
+                if (SceneSaved != null)
                 {
                     var addr = this.AppContext.Workspace.GetAddress(scene);
-                    // sceneSavedHandler is only called when there were changes. A save without
+                    // SceneSaved is only called when there were changes. A save without
                     // changes does not notify it.
                     if (this.WindowContext.ChangesDetected)
-                        sceneSavedHandler(addr, this.origScene, scene);
+                        SceneSaved(addr, this.origScene, scene);
                 }
             }
             else
