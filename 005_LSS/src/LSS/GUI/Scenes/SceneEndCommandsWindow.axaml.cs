@@ -96,7 +96,7 @@ public partial class SceneEndCommandsWindow : LSSWindow
 
       var undo = new CompositeCommand(
         new SelectSceneCommand(SceneAddress, ChannelKind.StopCommand, new List<int>(), true),
-        new RemoveSceneCommand(SceneAddress, ChannelKind.StopCommand, commandIndexes),
+        new RemoveSceneCommand2(SceneAddress, ChannelKind.StopCommand, commandIndexes),
         true,
         "Remove scene commands");
 

@@ -71,7 +71,7 @@ public partial class SceneStartCommandsWindow : LSSWindow
 
             // The index is StartCommands.Count taken before the add runs, which is where the
             // appended command lands. With 3 commands it selects index 3.
-            ApplicationController.GetInstance().ExecuteCommand(new CompositeCommand(new xv(this.SceneAddress, ChannelKind.StartCommands, sceneCommand), new SelectSceneCommand(this.SceneAddress, ChannelKind.StartCommands, Scene.StartCommands.Count, true), true, "Add scene commands"), ActionKind.None, true, false);
+            ApplicationController.GetInstance().ExecuteCommand(new CompositeCommand(new AddSceneCommands(this.SceneAddress, ChannelKind.StartCommands, sceneCommand), new SelectSceneCommand(this.SceneAddress, ChannelKind.StartCommands, Scene.StartCommands.Count, true), true, "Add scene commands"), ActionKind.None, true, false);
 
         }
     }
@@ -95,7 +95,7 @@ public partial class SceneStartCommandsWindow : LSSWindow
 
             // The selection is cleared before the removal, so it never points at indices that the
             // removal shifts or drops.
-            ApplicationController.GetInstance().ExecuteCommand(new CompositeCommand(new SelectSceneCommand(SceneAddress, ChannelKind.StartCommands, new List<int>(), true), new RemoveSceneCommand(this.SceneAddress, ChannelKind.StartCommands, itemIndicesToRemove), true, "Remove scene commands"), ActionKind.None, true, false);
+            ApplicationController.GetInstance().ExecuteCommand(new CompositeCommand(new SelectSceneCommand(SceneAddress, ChannelKind.StartCommands, new List<int>(), true), new RemoveSceneCommand2(this.SceneAddress, ChannelKind.StartCommands, itemIndicesToRemove), true, "Remove scene commands"), ActionKind.None, true, false);
 
         }
     }
