@@ -599,24 +599,15 @@ public partial class StripSceneWindow : LSSWindow
 
     /// <summary>
     /// The clipboard animation is cloned again on every paste, so repeated pastes never share an
-    /// instance. Whether existing animations are replaced follows the current LayeringOptions mode.
-    /// The window context is saved right after the command.
+    /// instance. Whether existing animations are replaced follows the current replacing mode.
     /// </summary>
     private async void AddAnimationsToStripScene(StripAnimation animation)
     {
-        using var _ = LockManager.Instance.WriteLock();
+        using (LockManager.Instance.WriteLock())
+            HideTemporaryTopPanel();
 
-        HideTemporaryTopPanel();
-
-        var repl = LayeringOptions.GetReplacingMode();
-
-        this.WindowContext.ExecuteCommand(
-            new AddAnimation(animation.Clone(), repl,
-                AppContext.SelStripIndexes.ToList()), true);
-
-        WindowContext.Save();
-
-        UpdateControls();
+        // AddAnimations replaces or splits as the window's replacing and splitting modes say.
+        AddAnimations(animation.Clone());
     }
 
     private void pasteButton_OnClick(object? sender, RoutedEventArgs args)
