@@ -52,6 +52,16 @@ public partial class LEDStripsUC : DockWidget
         using DisposableLock2 mappingSharedLock = LockManager.Instance.WriteLock();
         ListBoxItem? listBoxItem = (ListBoxItem?)FindParenByType((Control?)sender, typeof(ListBoxItem));
         LedStrip? deletedStrip = listBoxItem!.DataContext as LedStrip;
+        RemoveStrips(new List<LedStrip> { deletedStrip! });
+    }
+
+    /// <summary>
+    /// Removes the strips with every output and DMX entry that refers to them, as one command.
+    /// </summary>
+    public void RemoveStrips(List<LedStrip> deletedStrips)
+    {
+        if (deletedStrips.Count == 0)
+            return;
         NetMappingManager mapping = AppContext.WEMapping!;
         MultiCommand2 stripRemoveCompound = new MultiCommand2();
         for (int i = 0; i < mapping.NetMappings.Count; i++)
@@ -66,17 +76,20 @@ public partial class LEDStripsUC : DockWidget
                 for (int k = eOut.Strips.Count - 1; k >= 0; k--)
                 {
                     OutputStrip strip = eOut.Strips[k];
-                    if (strip.Strip == deletedStrip)
+                    if (deletedStrips.Contains(strip.Strip))
                         stripRemoveCompound.AddCommand(new RemoveMappingCommand(i, new GridCell(j, k)));
                 }
             }
             for (int j = nMap.DmxSection.Items.Count - 1; j >= 0; j--)
             {
                 ChannelSlot2 strip = nMap.DmxSection.Items[j];
-                if (strip.Strip == deletedStrip)
+                if (deletedStrips.Contains(strip.Strip))
                     stripRemoveCompound.AddCommand(new RemoveDmxItemCommand(i, strip.Address));
             }
         }
+
+        foreach (LedStrip deletedStrip in deletedStrips)
+            stripRemoveCompound.AddCommand(new RemoveStripAction(deletedStrip.Id));
 
         // Point, segment and strip selections are cleared before anything is removed. The strip
         // itself goes last, after every output and DMX entry that refers to it.
@@ -86,7 +99,6 @@ public partial class LEDStripsUC : DockWidget
             new UnselectAllStripsAction(),
             new SelectMEOutputStripAction(GridCell.CreateEmpty()),
             stripRemoveCompound,
-            new RemoveStripAction(deletedStrip!.Id),
             true, ""
             ), true);
     }
