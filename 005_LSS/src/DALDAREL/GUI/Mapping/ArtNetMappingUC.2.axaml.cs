@@ -11,7 +11,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
-using static DALDAREL.Stream.ImageStream;
 using System;
 using System.Linq;
 

@@ -16,7 +16,6 @@ using FenbeRa.Ethernet;
 using FenbeRa.GUIUtils;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
-using WELSAVIK;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;

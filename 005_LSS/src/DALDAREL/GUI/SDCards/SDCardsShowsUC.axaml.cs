@@ -9,7 +9,6 @@ using LSS.Data;
 using Avalonia.Media.Imaging;
 using System.Linq;
 using Avalonia.Interactivity;
-using WELSAVIK.DynamicDocLayout;
 using Avalonia.Input.Raw;
 using System.Text.Json;
 using FenbeRa.SystemUtils;

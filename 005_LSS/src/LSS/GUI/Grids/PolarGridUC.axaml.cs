@@ -3,7 +3,6 @@ using System.Drawing;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using LSS.Stimulus;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 

@@ -12,10 +12,7 @@ using Avalonia.Media.Immutable;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using LSS.GUI.Mapping.Visualizers;
-using LSS.GUI.MappingWindow.ArtNet;
 using LSS.GUI.Tools;
-using LSS.GUI.VMs;
 using System;
 
 namespace LSS.GUI.Mapping

@@ -17,15 +17,12 @@ using FenbeRa.Ethernet;
 using FenbeRa.GUIUtils;
 using LSS.GUI.Tools;
 using Avalonia.Controls.ApplicationLifetimes;
-using LSS.GUI.Tools.Misc;
 using System.Timers;
 using Newtonsoft.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 using System.Runtime.CompilerServices;
-using LSS.GUI.Ticks;
-using LSS.GUI.Mapping.Strip;
 using DynamicData;
 using LSS2022;
 

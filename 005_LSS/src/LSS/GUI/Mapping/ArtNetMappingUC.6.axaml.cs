@@ -8,8 +8,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
-using LSS.GUI.Core;
-using LSS.GUI.Mapping.Destinations;
 using NP.Utilities;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -4,8 +4,6 @@ using Avalonia.Media.Imaging;
 using FenbeRa.Mathematics;
 using SkiaSharp;
 using LSS.GUI.Mapping;
-using LSS.GUI.Util;
-using LSS.GUI.WidgetsContainers;
 using Avalonia.Controls.Primitives;
 using FenbeRa.SystemUtils;
 using Avalonia.Input.Platform;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using LSS.GUI.ScenesWindow;
 using LSS.GUI.VideoScenes;
 using FenbeRa;
 using FenbeRa.Mathematics;

@@ -1,4 +1,3 @@
-using LSS.GUI.ViewModels.Mapping;
 using ReactiveUI;
 using System.Reactive.Linq;
 

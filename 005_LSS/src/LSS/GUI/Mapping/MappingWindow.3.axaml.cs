@@ -16,8 +16,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia;
 using System.Threading.Tasks;
-using LSS.Events;
-using LSS.Events.Triggers;
 using FenbeRa;
 
 namespace LSS.GUI.Mapping

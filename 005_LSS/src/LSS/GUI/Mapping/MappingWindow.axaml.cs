@@ -282,7 +282,6 @@ public partial class MappingWindow : LSSWindow
                 if(!lockMarker.IsLocked)
                     return;
 
-                AppContext.HighlightOutputColor = a;
                 AppContext.HighlightOutputColorRGBW = new FenbeRa.Performance.ColorRGBW(a);
                 colorPickerBorder.Background = new SolidColorBrush(a, 1);
                 // Keeps lockMarker reachable for as long as this handler can run.
@@ -300,7 +299,6 @@ public partial class MappingWindow : LSSWindow
         // When the window closes, the picker's current colour is applied a final time, in the same
         // three places as the live handler.
         await dialog.WaitForCloseAsync();
-        AppContext.HighlightOutputColor = dialog.Context.Color;
         AppContext.HighlightOutputColorRGBW = new FenbeRa.Performance.ColorRGBW(dialog.Context.Color);
         colorPickerBorder.Background = new SolidColorBrush(dialog.Context.Color, 1);
 
@@ -348,7 +346,6 @@ public partial class MappingWindow : LSSWindow
                 if(!lockMarker.IsLocked)
                     return;
 
-                AppContext.HighlightOutputColor = a;
                 AppContext.HighlightOutputColorRGBW = new FenbeRa.Performance.ColorRGBW(a);
                 colorPickerBorder.Background = new SolidColorBrush(a, 1);
                 GC.KeepAlive(lockMarker);

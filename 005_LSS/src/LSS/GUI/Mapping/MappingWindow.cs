@@ -1,4 +1,3 @@
-using LSS.Providers;
 using SkiaSharp;
 
 namespace LSS.GUI.Mapping;
@@ -12,7 +11,6 @@ using global::Avalonia.Interactivity;
 using global::Avalonia.Layout;
 using global::Avalonia.Markup.Xaml;
 using global::Avalonia.Media;
-using LSS.Tools;
 
 public partial class MappingWindow : LSSWindow
 {

@@ -14,7 +14,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Controls.Primitives;
 
-using LSS4.ViewModel;
 using System.Linq;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;

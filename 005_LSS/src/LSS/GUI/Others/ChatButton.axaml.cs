@@ -11,11 +11,8 @@ using Avalonia.Media.Imaging;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 
-using LSS.GUI.Visualisers;
 using System.ComponentModel.DataAnnotations;
-using LSS.GUI.Widgets;
 using FenbeRa.SystemUtils;
-using TSAudio;
 using Avalonia.Layout;
 
 namespace LSS.GUI.Others

@@ -3,7 +3,6 @@ using Avalonia.Markup.Xaml;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Dto;
 using Avalonia.Interactivity;
-using LSS.Common;
 using System.Text;
 using Avalonia;
 using NP.Ava.UniDock;

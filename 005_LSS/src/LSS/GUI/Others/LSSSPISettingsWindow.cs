@@ -7,11 +7,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Threading;
 
-using LSS.GUI.Styles;
-using LSS.Item.Input;
-using LSS.Library;
-using LSS.Parser;
-using LSS.Properties;
 
 using MsBox.Avalonia;
 using MsBox.Avalonia.Base;

@@ -14,7 +14,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
-using LSS.GUI.CaptureScene;
 using LSS.GUI.Others;
 using LSS.Settings;
 using FenbeRa.GUIUtils;

@@ -7,7 +7,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using LSS.GUI.Timelines;
-using LSS.Localization.GUIs;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using FenbeRa.GUIUtils;

@@ -12,7 +12,6 @@ using Avalonia.Media.Immutable;
 using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using LSS.GUI.Dialogs;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using NP.Ava.UniDock;

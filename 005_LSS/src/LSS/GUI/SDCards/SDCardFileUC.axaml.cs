@@ -4,8 +4,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using DynamicData;
 using LSS.GUI.Controls;
-using LSS.GUI.Controls.LSSScene;
-using LSS.GUI.Services;
 using FenbeRa.SystemUtils;
 using System.Collections.Generic;
 using System.Text.Json;
