@@ -22,6 +22,14 @@ namespace LSS.GUI.Mapping
         // The control has no .axaml: its constructor's InitializeComponent is the tree built below.
         private void InitializeComponent() => BuildView(null, this);
 
+        // The named controls of the tree built below that the code reads, found in its name scope.
+        private Button bActivation => this.FindControl<Button>("bActivation")!;
+        private ContextMenu menuActivation => this.FindControl<ContextMenu>("menuActivation")!;
+        private Ellipse eActivationStatus => this.FindControl<Ellipse>("eActivationStatus")!;
+        private Label lActivation => this.FindControl<Label>("lActivation")!;
+        private TextBlock tbUniWarrning => this.FindControl<TextBlock>("tbUniWarrning")!;
+        private ListBox lbDevices => this.FindControl<ListBox>("lbDevices")!;
+
         /// <summary>
         /// Builds the whole panel in code: a header row, a device list that takes the remaining
         /// height, and a footer row. Every named element is registered in one NameScope, which is

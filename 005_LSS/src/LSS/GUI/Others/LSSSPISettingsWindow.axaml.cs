@@ -28,6 +28,14 @@ namespace LSS.GUI.Others
         // The window has no .axaml: its constructor's InitializeComponent is the tree built below.
         private void InitializeComponent() => InitializeComponent4(null, this);
 
+        // The help popups of that tree (AddTooltip names each after its icon), found in its name scope.
+        private Popup tooltip1Popup => this.FindControl<Popup>("tooltip1Popup")!;
+        private Popup tooltip3Popup => this.FindControl<Popup>("tooltip3Popup")!;
+        private Popup tooltip4Popup => this.FindControl<Popup>("tooltip4Popup")!;
+        private Popup tooltip5Popup => this.FindControl<Popup>("tooltip5Popup")!;
+        private Popup tooltip6Popup => this.FindControl<Popup>("tooltip6Popup")!;
+        private Popup tooltip7Popup => this.FindControl<Popup>("tooltip7Popup")!;
+
         /// <summary>
         /// Builds the whole settings window in code: resources, styles, header, form rows, tabs and
         /// buttons. Every named element is registered in one local name scope, which is attached to

@@ -73,7 +73,7 @@ public partial class LSSSPISettingsWindow : LSSWindow
         ButtonResult result = await msgBox.ShowAsync();
 
         // ... and close the window or not.
-        return result != ButtonResult.Yes;
+        return result == ButtonResult.Yes;
     }
 
     /// <summary>

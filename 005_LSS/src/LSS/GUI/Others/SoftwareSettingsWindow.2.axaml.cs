@@ -15,7 +15,6 @@ using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
 using LSS.GUI.Others;
-using LSS.Settings;
 using FenbeRa.GUIUtils;
 using NP.Ava.UniDock;
 using ColorPicker = FenbeRa.GUIUtils.ColorPicker;
@@ -30,6 +29,38 @@ namespace LSS.GUI.Others
         private void InitializeComponent()
         {
             BuildWindowLayout(null, this);
+        }
+
+        // The named controls of the layout built below that the code-behind reads, found in its name scope.
+        private CheckBox displayScenePreviewInShowCheckbox => this.FindControl<CheckBox>("displayScenePreviewInShowCheckbox")!;
+        private CheckBox editModeCheckbox => this.FindControl<CheckBox>("editModeCheckbox")!;
+        private CheckBox isEnabledMusicPreviewCheckbox => this.FindControl<CheckBox>("isEnabledMusicPreviewCheckbox")!;
+        private CheckBox mcpControlCheck => this.FindControl<CheckBox>("mcpControlCheck")!;
+        private CheckBox mcpEnabledCheck => this.FindControl<CheckBox>("mcpEnabledCheck")!;
+        private CheckBox mcpExitCheck => this.FindControl<CheckBox>("mcpExitCheck")!;
+        private CheckBox mcpReadOnlyCheck => this.FindControl<CheckBox>("mcpReadOnlyCheck")!;
+        private CheckBox prioritizeTopLayersCheckbox => this.FindControl<CheckBox>("prioritizeTopLayersCheckbox")!;
+        private CheckBox showTopBarsCheckbox => this.FindControl<CheckBox>("showTopBarsCheckbox")!;
+        private CheckBox showsGridCheckbox => this.FindControl<CheckBox>("showsGridCheckbox")!;
+        private ColorPicker effectBackgroundColorColorButton => this.FindControl<ColorPicker>("effectBackgroundColorColorButton")!;
+        private ColorPicker effectForegroundColorColorButton => this.FindControl<ColorPicker>("effectForegroundColorColorButton")!;
+        private ColorPicker selectedEffectColorButton => this.FindControl<ColorPicker>("selectedEffectColorButton")!;
+        private ColorPicker waveColorButton => this.FindControl<ColorPicker>("waveColorButton")!;
+        private NumericUpDown mcpPortNumberUpDown => this.FindControl<NumericUpDown>("mcpPortNumberUpDown")!;
+        private NumericUpDown musicPlaybackLatencyMsNumberUpDown => this.FindControl<NumericUpDown>("musicPlaybackLatencyMsNumberUpDown")!;
+        private NumericUpDown outputFPSNumberUpDown => this.FindControl<NumericUpDown>("outputFPSNumberUpDown")!;
+        private NumericUpDown videoPreviewFPSNumberUpDown => this.FindControl<NumericUpDown>("videoPreviewFPSNumberUpDown")!;
+        private NumericUpDown videoPreviewSizeNumberUpDown => this.FindControl<NumericUpDown>("videoPreviewSizeNumberUpDown")!;
+        private ComboBox mcpBindModeCombo => this.FindControl<ComboBox>("mcpBindModeCombo")!;
+        private TextBlock mcpListeningText => this.FindControl<TextBlock>("mcpListeningText")!;
+        private TextBlock mcpSecurityWarning => this.FindControl<TextBlock>("mcpSecurityWarning")!;
+        private TextBox mcpTokenBox => this.FindControl<TextBox>("mcpTokenBox")!;
+        private TabItem mcpTabItem => this.FindControl<TabItem>("mcpTabItem")!;
+        private TabControl settingsTabControl => this.FindControl<TabControl>("settingsTabControl")!;
+
+        private static class SettingsXamlClosure
+        {
+            public static object BuildDockManager(IServiceProvider serviceProvider) => new DockManager();
         }
 
         private static void BuildWindowLayout(IServiceProvider serviceProvider, SoftwareSettingsWindow window)

@@ -20,6 +20,11 @@ namespace LSS.GUI.SDCards
         // The window has no .axaml: its constructor's InitializeComponent is the tree built below.
         private void InitializeComponent(bool loadXaml = true, bool attachDevTools = true) => PopulateWindow(null, this);
 
+        // The named elements of that tree that the window's code reads, found in its name scope.
+        private TabControl headerTabControl => this.FindControl<TabControl>("headerTabControl")!;
+        private RootDockGroup rootDockGroup => this.FindControl<RootDockGroup>("rootDockGroup")!;
+        private SDCardsBanksDockWindow sdCardsBanksDockWindow => this.FindControl<SDCardsBanksDockWindow>("sdCardsBanksDockWindow")!;
+
         #region Window Layout
 
         /// <summary>
