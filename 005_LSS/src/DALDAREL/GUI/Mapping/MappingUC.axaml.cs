@@ -542,6 +542,30 @@ public partial class MappingUC : DockWidget
     private static extern bool IsIconic(IntPtr hWnd);
 
     #region remove event handler
+    /// <summary>
+    /// Adds a controller (a new mapping at the end of the list) and selects it, through the same
+    /// commands as the MCP's insert_mapping.
+    /// </summary>
+    private void addMappingButton_OnClick(object? sender, RoutedEventArgs args)
+    {
+        using (LockManager.Instance.WriteLock())
+        {
+            NetMappingManager netMapping = AppContext.WEMapping;
+            WindowContext.ExecuteCommand(
+                new MultiCommand2(
+                    new SelectOutputsAction(-1),
+                    new SelectMEOutputStripAction(GridCell.CreateEmpty()),
+                    new CommandIndex(-1),
+                    new SelectMapping(-1),
+                    new InsertMappingCommand(netMapping.NetMappings.Count, new NetworkDevice()),
+                    new SelectMapping(netMapping.NetMappings.Count),
+                    new OrderMappingsAction(),
+                    true,
+                    "Insert mapping"),
+                false);
+        }
+    }
+
     private void removeButton_OnClick(object? sender, RoutedEventArgs args)
     {
         // All outputs of the mapping are blanked before it is removed, so its LEDs are left dark.
@@ -660,6 +684,28 @@ public partial class MappingUC : DockWidget
     private void OnRemoveTimedEvent(object? sender, ElapsedEventArgs e)
     {
         UiDispatcher.PostWithWriteLock(RemoveSelectedMapping, null);
+    }
+
+    /// <summary>
+    /// Removes the selected controller's mapping; the output, strip and command selections are
+    /// cleared first, as the tab and controller changes do.
+    /// </summary>
+    private void RemoveSelectedMapping(object? state)
+    {
+        int index = AppContext.SelMappingIndex;
+        if (index == -1)
+            return;
+
+        WindowContext.ExecuteCommand(
+            new MultiCommand2(
+                new SelectOutputsAction(-1),
+                new SelectMEOutputStripAction(GridCell.CreateEmpty()),
+                new CommandIndex(-1),
+                new SelectMapping(-1),
+                new RemoveNetMappingCommand(index),
+                true,
+                "Remove mapping"),
+            false);
     }
     #endregion Timed Events
 }

@@ -16,8 +16,12 @@ namespace LSS.GUI.Mapping
 
         ArtNetStrip model = new ArtNetStrip();
 
-        public ArtNetStrip Model => model;
+        public ArtNetStrip Model { get => model; set => this.RaiseAndSetIfChanged(ref model, value); }
         public int StripID => Model.GetStripId();
+
+        // The workspace's LED strip that the Art-Net strip outputs, or null when none has its id.
+        [AutoDependsOn(nameof(Model))]
+        public LedStrip? Strip => ApplicationController.GetInstance().Context.WEStrips.GetLedStrip(StripID);
 
         [AutoDependsOn(nameof(Model))]
         public bool IsDigital { get => isDigital; private set => isDigital = value; }

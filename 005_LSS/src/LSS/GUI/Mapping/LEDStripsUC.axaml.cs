@@ -353,6 +353,38 @@ public partial class LEDStripsUC : DockWidget
 
     #region Methods
 
+    /// <summary>
+    /// The gap between rows that the pointer is over: the index of the strip below it, the strip
+    /// count under the last row, or -1 when the pointer is near no gap.
+    /// </summary>
+    private int GetMarginAddress(DragEventArgs e)
+    {
+        List<ListBoxItem> items = GetStripListBoxItems();
+        var strips = AppContext.WEStrips.LEDStrips;
+        int proximity = WindowContext.MouseSensitivity * 3;
+        for (int i = 0; i < items.Count; i++)
+        {
+            int index = strips.IndexOf((LedStrip)items[i].DataContext!);
+            Point dropPoint = GUIUtils.GetPosition(e, items[i]);
+            if (-proximity <= dropPoint.Y && dropPoint.Y <= proximity)
+                return index;
+            if (i == items.Count - 1 && -proximity + items[i].Bounds.Height <= dropPoint.Y && dropPoint.Y <= proximity + items[i].Bounds.Height)
+                return index + 1;
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// The list row that shows the strip at the index, or null when there is none.
+    /// </summary>
+    private ListBoxItem? ItemAt(int index)
+    {
+        var strips = AppContext.WEStrips.LEDStrips;
+        if (index < 0 || strips.Count <= index)
+            return null;
+        return GetStripListBoxItems().FirstOrDefault(item => item.DataContext == strips[index]);
+    }
+
     void ClearDragOverStyles()
     {
         List<ListBoxItem> items = GetStripListBoxItems();
