@@ -732,6 +732,36 @@ namespace LSS.GUI.Mapping
 
         #region Utility
 
+        /// <summary>
+        /// The DMX items that the dragged analog strips would become, one per strip, placed one
+        /// after another from the address under the pointer; null when the drag holds no analog
+        /// strip or the pointer is off the grid.
+        /// </summary>
+        private List<ChannelSlot2>? ParseDragDMXItems(DragEventArgs e)
+        {
+            if (!e.Data.Contains(DataFormats.Text))
+                return null;
+            string? json = e.Data.GetText();
+            if (json == null || GUIUtils.DeserializeJson(json, typeof(DraggedStrips)) is not DraggedStrips dragged)
+                return null;
+
+            int addr = GetDMXItemAddrByGuiCoord(GUIUtils.GetPosition(e, this));
+            if (addr == -1)
+                return null;
+
+            var strips = AppContext.WEStrips.LEDStrips;
+            var items = new List<ChannelSlot2>();
+            foreach (int index in dragged.AnalogStripIndexes)
+            {
+                if (!index.IsInArrayRange(strips))
+                    continue;
+                var item = new ChannelSlot2(strips[index].Id, addr);
+                addr += item.OutputChannels.ChannelsCount;
+                items.Add(item);
+            }
+            return items.Count == 0 ? null : items;
+        }
+
         private int GetDMXItemAddrByGuiCoord(Point point)
         {
             var dmx = AppContext.SelectedMapping.DMX;

@@ -76,7 +76,7 @@ namespace LSS.GUI.Mapping
                     new RenameStripCommand(
                         AppContext.SelStripIndexes[0],
                         nameTextBox.Text),
-                    canUndo: false);
+                    false);
             }
         }
 
@@ -109,7 +109,7 @@ namespace LSS.GUI.Mapping
                     new GlowSizeAction(
                         AppContext.SelStripIndexes,
                         (float)newValue.Value),
-                    canUndo: false);
+                    false);
             }
         }
         private void stripPreviewDensityNumericUpDown_ValueChanged(object? sender, NumericUpDownValueChangedEventArgs e)
@@ -138,7 +138,7 @@ namespace LSS.GUI.Mapping
                     new SetPreviewDensityCommand(
                         AppContext.SelStripIndexes,
                         (float)newValue.Value),
-                    canUndo: false);
+                    false);
             }
         }
 
@@ -167,7 +167,7 @@ namespace LSS.GUI.Mapping
                     new SetMaxBrightnessAction(
                         AppContext.SelStripIndexes,
                         (float)newValue.Value),
-                    canUndo: false);
+                    false);
             }
         }
 

@@ -405,7 +405,7 @@ namespace LSS.GUI.Mapping
 
         // Lines mode joins consecutive pairs of points, so GetDrawPoints must return an even
         // count. Other grid kinds draw dots at their hit points.
-        if (grid.ViewMode == GridViewDistribution.GVD_CARTESIAN)
+        if (grid.ViewMode == GridViewMode.Lines)
         {
           var draw_pnts = grid.GetDrawPoints(window);
 

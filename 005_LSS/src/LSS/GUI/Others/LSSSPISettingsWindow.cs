@@ -86,6 +86,44 @@ public partial class LSSSPISettingsWindow : LSSWindow
         this.Close();
     }
 
+    /// <summary>
+    /// Writes the settings as the settings block of the player's Arduino code (one #define a
+    /// setting, numbers as the window shows them stored) to the text file last exported to, or to
+    /// LSSSPISettings.h in the user's documents the first time.
+    /// </summary>
+    private void ExportSPILEDCode()
+    {
+        SettingsObject? settings = LSSSPISettingsModel?.LSSSPISett;
+        if (settings == null)
+            return;
+
+        string path = string.IsNullOrEmpty(settings.LastUsedExportPath)
+            ? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "LSSSPISettings.h")
+            : settings.LastUsedExportPath;
+
+        var code = new System.Text.StringBuilder();
+        code.AppendLine("// SPI LED player settings exported by LED Strip Studio");
+        code.AppendLine($"#define LSS_MODE {(int)settings.Mode} // 0 = SD card, 1 = pixel");
+        code.AppendLine($"#define LSS_STRIP_TYPE {(int)settings.StripType} // {settings.StripType}");
+        code.AppendLine($"#define LSS_DMX_ADDRESS {settings.DmxAddr}");
+        code.AppendLine($"#define LSS_FILE_TO_PLAY {settings.FileToPlay}");
+        code.AppendLine($"#define LSS_BRIGHTNESS {settings.Brightness}");
+        code.AppendLine($"#define LSS_SPEED {settings.Speed}");
+        code.AppendLine($"#define LSS_FORCE_LED_COUNT {settings.ForceLEDCount}");
+        code.AppendLine($"#define LSS_REPEAT {(settings.Repeat ? 1 : 0)}");
+        code.AppendLine($"#define LSS_PLAY_DMX_FILE {(settings.PlayDMXFile ? 1 : 0)}");
+        code.AppendLine($"#define LSS_DMX_PIXELS {settings.DmxPixels}");
+        code.AppendLine($"#define LSS_LEDS_PER_PIXEL {settings.LedsPerPixel}");
+        code.AppendLine($"#define LSS_DMX_ANIMATION_SWITCH_DELAY {(settings.DMXAnimationSwitchDelay ? 1 : 0)}");
+        code.AppendLine($"#define LSS_SWITCH_DELAY_DURATION {settings.SwitchDelayDuration}");
+        code.AppendLine($"#define LSS_DMX_SYNCHRONIZATION {(settings.DMXSynchronization ? 1 : 0)}");
+        code.AppendLine($"#define LSS_DMX_STEP_SIZE {settings.DMXStepSize}");
+        code.AppendLine($"#define LSS_HOLD_AFTER_DMX_LOST {(settings.HoldAfterDmxLost ? 1 : 0)}");
+
+        System.IO.File.WriteAllText(path, code.ToString());
+        settings.LastUsedExportPath = path;
+    }
+
     private void closeButton_OnClick(object? sender, RoutedEventArgs args)
     {
         this.Close();

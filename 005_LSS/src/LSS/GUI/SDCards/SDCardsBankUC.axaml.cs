@@ -51,7 +51,7 @@ public partial class SDCardsBankUC : ChildWidget
                     // forceUpdate false.
                     if (s.PreviewImage is not null)
                         s.ClearPreviews();
-                    s.UpdateScenePreview(forceUpdate: false);
+                    s.UpdateScenePreview(false);
                 }
             }
             bankIsSettingNow = false;
@@ -194,7 +194,7 @@ public partial class SDCardsBankUC : ChildWidget
         Point currentPos = GUIUtils.GetPosition(e, this);
         Point pressedEventPos = GUIUtils.GetPosition(pressedEventArg!, this);
         // Movement shorter than MouseSensitivity is treated as part of the click.
-        if (currentPos.Distance(pressedEventPos) < WindowContext.MouseSensitivity)
+        if (GUIUtils.Distance(currentPos, pressedEventPos) < WindowContext.MouseSensitivity)
             return;
 
 
