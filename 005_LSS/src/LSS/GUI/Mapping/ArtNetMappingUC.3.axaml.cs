@@ -12,10 +12,7 @@ using Avalonia.Media.Immutable;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using LSS.GUI.Mapping.Visualizers;
-using LSS.GUI.MappingWindow.ArtNet;
 using LSS.GUI.Tools;
-using LSS.GUI.VMs;
 using System;
 
 namespace LSS.GUI.Mapping
@@ -24,6 +21,14 @@ namespace LSS.GUI.Mapping
     {
         // The control has no .axaml: its constructor's InitializeComponent is the tree built below.
         private void InitializeComponent() => BuildView(null, this);
+
+        // The named controls of the tree built below that the code reads, found in its name scope.
+        private Button bActivation => this.FindControl<Button>("bActivation")!;
+        private ContextMenu menuActivation => this.FindControl<ContextMenu>("menuActivation")!;
+        private Ellipse eActivationStatus => this.FindControl<Ellipse>("eActivationStatus")!;
+        private Label lActivation => this.FindControl<Label>("lActivation")!;
+        private TextBlock tbUniWarrning => this.FindControl<TextBlock>("tbUniWarrning")!;
+        private ListBox lbDevices => this.FindControl<ListBox>("lbDevices")!;
 
         /// <summary>
         /// Builds the whole panel in code: a header row, a device list that takes the remaining
