@@ -413,4 +413,23 @@ public sealed class ColorBalancePreset : ReactiveObject
     #endregion
 
 
+    /// <summary>
+    /// The colour of the RGB cube that is selected for editing. White..Yellow index RgbColors
+    /// (0 white, 1..6 red, green, blue, cyan, magenta, yellow); None (-1) is no colour, the value
+    /// the callers cast from -1; NaN marks a colour not set yet and All the whole cube (their
+    /// values are not fixed by any caller, so they follow the plain order).
+    /// </summary>
+    public enum RgbColor
+    {
+        NaN = -2,
+        None = -1,
+        White = 0,
+        Red,
+        Green,
+        Blue,
+        Cyan,
+        Magenta,
+        Yellow,
+        All,
+    }
 }

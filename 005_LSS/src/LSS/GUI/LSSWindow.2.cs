@@ -1295,6 +1295,23 @@ public abstract class LSSWindow : Window
         }
     }
 
+    /// <summary>
+    /// Hooks the header tabs up to the top panel: pressing a tab shows the panel for a while
+    /// (when it is not pinned), and a press elsewhere in the window that no control handles hides
+    /// it again. TabItem handles its own press, so the tabs are hooked with handledEventsToo and
+    /// their presses do not reach the window's handler.
+    /// </summary>
+    protected void InitTopPanel(TabControl? tabControl)
+    {
+        if (tabControl == null)
+            return;
+
+        foreach (var tabItem in tabControl.Items.OfType<TabItem>())
+            tabItem.AddHandler(PointerPressedEvent, OnTabItemPointerPressed, RoutingStrategies.Bubble, true);
+
+        this.AddHandler(PointerPressedEvent, OnWindowPointerPressed, RoutingStrategies.Bubble);
+    }
+
     public bool IsBorderlessFullscreen => blfs is not null;
 
 

@@ -228,6 +228,21 @@ public partial class VideoSceneWindow : DALDARELWindow
     #region Private Methods
 
     /// <summary>
+    /// True while the scene holds edits that were not saved: the window has not saved it and its
+    /// context has recorded changes.
+    /// </summary>
+    private bool IsSceneChangedAfterSaving => !saved && WindowContext.ChangesDetected;
+
+    /// <summary>
+    /// Puts the scene under edit back to the copy taken when the window opened.
+    /// </summary>
+    private void Revert()
+    {
+      if (origScene != null)
+        AppContext.SceneForEdit?.CopyFrom(origScene);
+    }
+
+    /// <summary>
     /// An unchanged scene returns No straight away. A changed scene is reverted and also returns
     /// No, so the close goes ahead with the unsaved edits discarded.
     /// </summary>

@@ -83,7 +83,7 @@ public partial class CBConfigurationUC : DockWidget
 
             WindowContext.ExecuteCommand(new MultiCommand2(
                 new ColorBalanceCommand(ColorBalanceWindowModel.VideoElementAddr, index),
-                new SetColorFadeAction((ColorBalancePreset.ColorBalanceKey)(-1)), // deliberately invalid,
+                new SetColorFadeAction((ColorBalancePreset.RgbColor)(-1)), // deliberately invalid,
                 true, "Select color balance"), false);
         }
         else if (ColorBalanceWindowModel.OutputStrip != ColorBalanceRef.Empty())
@@ -107,7 +107,7 @@ public partial class CBConfigurationUC : DockWidget
 
             WindowContext.ExecuteCommand(new MultiCommand2(
                 new ColorBalanceCommand(ColorBalanceWindowModel.OutputStripAddr, index),
-                new SetColorFadeAction((ColorBalancePreset.ColorBalanceKey)(-1)), // deliberately invalid,
+                new SetColorFadeAction((ColorBalancePreset.RgbColor)(-1)), // deliberately invalid,
                 true, "Select color balance"), false);
         }
     }
