@@ -922,7 +922,7 @@ namespace LSS.GUI {
         /// </summary>
         /// <param name="command"></param>
         /// <param name="explicitRemember"></param>
-        public void ExecuteCommand(CommandBase2 command, bool explicitRemember) {
+        public void ExecuteCommand(CommandBase2 command, bool explicitRemember = true) {
             // Commands arriving while commands are disabled or a workspace is loading are dropped,
             // not queued.
             if (!commandsEnable || ApplicationHost.GetInstance().Context.IsWorkspaceLoading) {

@@ -5,8 +5,6 @@ using Avalonia.Interactivity;
 using LSS.Data.Scenes;
 using LSS.Data.Scenes.MultiScenes;
 using LSS.Data.Scenes.VideoScenes;
-using LSS.GUI.Common;
-using LSS.GUI.LogicUnits.EditSceneValue;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 using System;
@@ -14,7 +12,6 @@ using System.Text.Json;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.VisualTree;
-using LSS.GUI.Common;
 
 namespace LSS.GUI.MultiScenes;
 

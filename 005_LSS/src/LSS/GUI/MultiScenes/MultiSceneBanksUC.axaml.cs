@@ -3,12 +3,9 @@ using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using LSS.GUI.Commands;
 using LSS.GUI.MultiScenes;
-using LSS.GUI.Sequence;
 using FenbeRa.Audio;
 using NP.Utilities;
-using LSS.Controls.Layer;
 using FenbeRa.SystemUtils;
-using LSS.GUI.ViewModels.MixerControls;
 
 namespace LSS.GUI.MultiScenes
 {

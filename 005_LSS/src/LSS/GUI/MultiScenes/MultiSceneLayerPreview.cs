@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Data;
-using LSS.GUI.ViewModels.MixerControls;
 using System.Reflection.Metadata;
 using SkiaSharp;
 using LSS.GUI.Tools;

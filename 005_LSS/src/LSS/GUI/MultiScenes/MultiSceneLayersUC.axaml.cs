@@ -9,7 +9,6 @@ using Avalonia.Media.Immutable;
 using Avalonia.VisualTree;
 using LSS.Data.Scenes.MultiScenes;
 using Avalonia.Data;
-using LSS.Data.Scenes.Elements;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;

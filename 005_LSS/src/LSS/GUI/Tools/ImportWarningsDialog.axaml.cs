@@ -10,8 +10,6 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using DynamicData;
 using LSS;
-using LSS.GUI.Panels;
-using LSS.Recording.Sequencer.Engines;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;

@@ -17,18 +17,14 @@ using Avalonia.Media.Imaging;
 
 using Spectra;
 
-using LSS.Data.Games.WarcraftIII;
 using LSS.Data.Scenes.StripScene;
-using LSS.CommandSystem;
 using FenbeRa;
 using FenbeRa.Performance;
 
-using LSS.GUI.Common;
 using FenbeRa.SystemUtils;
 
 using SLayout = LSS.Data.Scenes.StripScene;
 using StripScene = LSS.Data.Scenes.StripScene;
-using static LSS.GUI.Common.Utilities;
 
 namespace LSS.GUI.Tools
 {

@@ -16,8 +16,6 @@ using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using System.Numerics;
 using System.Xml.Linq;
-using LSS.GUI.Desktop;
-using LSS.Data.Devices;
 
 namespace LSS.GUI.Tools;
 
@@ -159,7 +157,7 @@ public partial class StripAnimationUC : ChildWidget
         for (int i = 0; i < keyframes.Count; i++)
         {
             Keyframe frame = keyframes[i];
-            float pos = frame.GetPosition().ToFloat();
+            float pos = frame.GetPosition();
             if (mouse > pos - accur && mouse < pos + accur)
             {
                 float df = MathF.Abs(mouse - pos);
@@ -276,7 +274,7 @@ public partial class StripAnimationUC : ChildWidget
                 if (sel.index != -1)
                 {
                     Keyframe keyframe = anim.Keyframes[sel.index];
-                    tm = (long)MathF.Round(keyframe.GetPosition().ToFloat() * scene.Duration);
+                    tm = (long)MathF.Round(keyframe.GetPosition() * scene.Duration);
                 }
                 else
                     tm = -1;

@@ -9,7 +9,6 @@ using FenbeRa.GUIUtils;
 using System;
 using System.Linq;
 using FenbeRa.SystemUtils;
-using LSS.GUI.Dialogs;
 
 namespace LSS.GUI.Tools
 {

@@ -7,8 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
-using LSS.GUI.Utils;
-using LSS.ParserDefs;
 using FenbeRa.GUIUtils;
 using FenbeRa.Performance;
 using System;
@@ -18,77 +16,24 @@ namespace LSS.GUI.Tools;
 
 public partial class StripAnimationUC : ChildWidget
 {
-    /// <summary>
-    /// Forwards to the parent window only when this control is hosted in a StripAnimationWindow; in
-    /// any other host the change is silently ignored.
-    /// </summary>
-    private void OnStripFrameSelected()
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.OnFrameSelected();
-    }
-
-    private void OnStripFramePositionSelected()
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.OnStripPositionSelected();
-    }
-
-    private void ApplyColor(ColorRGBW color)
-    {
-        CurrentColor = color;
-        OnStripFrameSelected();
-    }
-
-
-    private void recolorAllPickerButton_ColorChanged(object? sender, RoutedEventArgs e)
-    {
-        NVStripAnimationCanvas.StripAnimationFramesCanvas.InvalidateVisual();
-    }
-
-    /// <summary>
-    /// Committing a recolor clears the recoloring flag before the colors are written, and stores
-    /// the color that was active until now so a later discard can restore it.
-    /// </summary>
-    private void ApplyRecolorAllColor(ColorRGBW color)
-    {
-        IsRecoloringAll = false;
-        OldColor = CopyHelper.Create(StripAnimation.Color);
-        StripAnimation.Color = color;
-        // Each color map entry gets its own copy of the color, so editing one entry afterwards
-        // does not change the animation color or the other entries.
-        foreach (var toneKey in StripAnimation.ColorMap) toneKey.Color = CopyHelper.Create(color);
-    }
-
-    private void invertDirectionButton_OnClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-
-        animationWindow.InvertDirection();
-    }
-
-    private void invertAnimationButton_OnClick(object? sender, RoutedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-
-        animationWindow.InvertAnimation();
-    }
-
-    #region Frame Canvas Context Menu
-
-    private void StripAnimationUC_OnPointerPressed(object? sender, PointerPressedEventArgs e)
-    {
-        if (ParentToolWindow is not StripAnimationWindow animationWindow) return;
-        animationWindow.OnPointerPressed(e);
-    }
-
-    #endregion
-
-    #region Palette Canvas Context Menu
-
-    #endregion
-
     #region Layout
+
+    // The named controls of the tree built below, found in its name scope (kept from the start of
+    // BuildLayout, so the handlers that the editors' start values fire already reach them).
+    private INameScope layoutNameScope = new NameScope();
+    private StripAnimationFramesCanvas stripAnimFramesCanvas => (StripAnimationFramesCanvas)layoutNameScope.Find("stripAnimFramesCanvas")!;
+    private StripAnimationPaletteCanvas stripAnimPaletteCanvas => (StripAnimationPaletteCanvas)layoutNameScope.Find("stripAnimPaletteCanvas")!;
+    private NumericUpDown startPosNumericUpDown => (NumericUpDown)layoutNameScope.Find("startPosNumericUpDown")!;
+    private NumericUpDown endPosNumericUpDown => (NumericUpDown)layoutNameScope.Find("endPosNumericUpDown")!;
+    private NumericUpDown framePosNumericUpDown => (NumericUpDown)layoutNameScope.Find("framePosNumericUpDown")!;
+    private NumericUpDown colorPosNumericUpDown => (NumericUpDown)layoutNameScope.Find("colorPosNumericUpDown")!;
+    private ColorPicker colorPickerButton => (ColorPicker)layoutNameScope.Find("colorPickerButton")!;
+    private ComboBox transisionComboBox => (ComboBox)layoutNameScope.Find("transisionComboBox")!;
+    private NumericUpDown repeatNumericUpDown => (NumericUpDown)layoutNameScope.Find("repeatNumericUpDown")!;
+    private NumericUpDown palettePosNumericUpDown => (NumericUpDown)layoutNameScope.Find("palettePosNumericUpDown")!;
+    private NumericUpDown brightnessNumericUpDown => (NumericUpDown)layoutNameScope.Find("brightnessNumericUpDown")!;
+    private NumericUpDown timeOffsetNumericUpDown => (NumericUpDown)layoutNameScope.Find("timeOffsetNumericUpDown")!;
+    private ColorPicker recolorAllPickerButton => (ColorPicker)layoutNameScope.Find("recolorAllPickerButton")!;
 
     private const string SelfName = "selfUC";
 
@@ -106,6 +51,7 @@ public partial class StripAnimationUC : ChildWidget
     private static void BuildLayout(IServiceProvider serviceProvider, StripAnimationUC control)
     {
         var nameScope = new NameScope();
+        control.layoutNameScope = nameScope;
 
         // The control registers itself under SelfName so bindings created by CreateSelfBinding can
         // find it by element name.
@@ -127,7 +73,7 @@ public partial class StripAnimationUC : ChildWidget
         framesCanvas.PointerExited += control.OnFramesCanvasPointerLeave;
         // The frames canvas, the position editors and most palette rows are shown only for digital
         // strips.
-        BindVisibility(framesCanvas, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(framesCanvas, nameScope, "Animation.IsDigital");
         framesCanvas.ContextMenu = new ContextMenu
         {
             Items =
@@ -168,7 +114,7 @@ public partial class StripAnimationUC : ChildWidget
             Children = { startPosEdit, endPosEdit, framePosEdit }
         };
         Grid.SetRow(positionsGrid, 1);
-        BindVisibility(positionsGrid, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(positionsGrid, nameScope, "Animation.IsDigital");
 
         // Palette header
         var startText = new TextBlock
@@ -239,7 +185,7 @@ public partial class StripAnimationUC : ChildWidget
         transitionComboBox.Items.Add(new ComboBoxItem { Content = "Morph" });
         transitionComboBox.Items.Add(new ComboBoxItem { Content = "Constant" });
         var transitionRow = CreateLabeledRow(4, "Transition", transitionComboBox);
-        BindVisibility(transitionRow, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(transitionRow, nameScope, "Animation.IsDigital");
 
         var repeatEdit = CreateNumericUpDown(nameScope, "repeatNumericUpDown",
             control.repeatNumericUpDown_ValueChanged, 0xFF1A9000, 1m);
@@ -247,17 +193,17 @@ public partial class StripAnimationUC : ChildWidget
         repeatEdit.FormatString = "0.00";
         repeatEdit.Increment = 0.05m;
         var repeatRow = CreateLabeledRow(5, "Repeat", repeatEdit);
-        BindVisibility(repeatRow, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(repeatRow, nameScope, "Animation.IsDigital");
 
         var palettePosEdit = CreateNumericUpDown(nameScope, "palettePosNumericUpDown",
             control.palettePosNumericUpDown_ValueChanged, 0xFF07119C, 0m);
         var palettePosRow = CreateLabeledRow(6, "Position", palettePosEdit);
-        BindVisibility(palettePosRow, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(palettePosRow, nameScope, "Animation.IsDigital");
 
         var brightnessEdit = CreateNumericUpDown(nameScope, "brightnessNumericUpDown",
             control.brightnessNumericUpDown_ValueChanged, 0xFF777777, 100m);
         var brightnessRow = CreateLabeledRow(7, "Brightness", brightnessEdit);
-        BindVisibility(brightnessRow, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(brightnessRow, nameScope, "Animation.IsDigital");
 
         var paletteGrid = new Grid
         {
@@ -294,22 +240,18 @@ public partial class StripAnimationUC : ChildWidget
         recolorAllPicker.AddHandler(ColorPicker.ClickEvent,
             new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_OnClick));
         recolorAllPicker.AddHandler(ColorPicker.ColorChangedEvent,
-            new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_ColorChanged));
+            new EventHandler<RoutedEventArgs>(control.RecolorAll_OnClick));
         recolorAllPicker.AddHandler(ColorPicker.DiscardChangesEvent,
             new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_DiscardChanges));
-        // Both the live and the final color change only redraw the frames canvas; the colors
-        // themselves are written in ApplyRecolorAllColor.
-        recolorAllPicker.AddHandler(ColorPicker.FinalColorChangedEvent,
-            new EventHandler<RoutedEventArgs>(control.recolorAllPickerButton_ColorChanged));
         var colorStyleRow = CreateLabeledRow(4, "Color Style", recolorAllPicker);
 
         // Invert buttons for digital strips
-        var invertDirectionButton = CreateButton("Invert Direction", control.invertDirectionButton_OnClick,
+        var invertDirectionButton = CreateButton("Invert Direction", control.InvertDirection_OnClick,
             new Thickness(2d, 2d, 4d, 2d));
         Grid.SetColumn(invertDirectionButton, 0);
-        BindVisibility(invertDirectionButton, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(invertDirectionButton, nameScope, "Animation.IsDigital");
 
-        var invertAnimationButton = CreateButton("Invert Animation", control.invertAnimationButton_OnClick,
+        var invertAnimationButton = CreateButton("Invert Animation", control.InvertAnimation_OnClick,
             new Thickness(4d, 2d, 2d, 2d));
         Grid.SetColumn(invertAnimationButton, 1);
 
@@ -319,10 +261,10 @@ public partial class StripAnimationUC : ChildWidget
             Children = { invertDirectionButton, invertAnimationButton }
         };
         Grid.SetRow(digitalInvertGrid, 5);
-        BindVisibility(digitalInvertGrid, nameScope, "StripAnimation.IsDigital");
+        BindVisibility(digitalInvertGrid, nameScope, "Animation.IsDigital");
 
         // Invert button for analog strips
-        var analogInvertButton = CreateButton("Invert Animation", control.invertDirectionButton_OnClick,
+        var analogInvertButton = CreateButton("Invert Animation", control.InvertDirection_OnClick,
             new Thickness(4d, 2d, 2d, 2d));
         Grid.SetColumn(analogInvertButton, 0);
 
@@ -336,7 +278,7 @@ public partial class StripAnimationUC : ChildWidget
         Grid.SetRow(analogInvertGrid, 6);
         // This row binds to IsAnalog while the digital row binds to IsDigital, so normally only
         // one set of invert buttons is visible.
-        BindVisibility(analogInvertGrid, nameScope, "StripAnimation.IsAnalog");
+        BindVisibility(analogInvertGrid, nameScope, "Animation.IsAnalog");
 
         var rootGrid = new Grid
         {

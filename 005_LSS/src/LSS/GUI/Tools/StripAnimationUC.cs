@@ -8,11 +8,9 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using LSS.AppHandling;
 using LSS.Data.Scenes;
 using LSS.GUI.Controls;
 using LSS.GUI.StripScenes;
-using LSS.Sacn;
 using FenbeRa.SystemUtils;
 using NP.Utilities;
 using StripScene = LSS.Data.Scenes.StripScene;
@@ -69,6 +67,7 @@ namespace LSS.GUI.Tools
             MT_NONE,
             MT_PALETTE,
             MT_GAMUT,
+            MT_NEXT_FRAMES,
         }
 
         private async void RecolorAll_OnClick(object? sender, RoutedEventArgs e)

@@ -12,7 +12,6 @@ using System.Timers;
 using Avalonia.Controls.Primitives;
 using Avalonia.Media;
 using Avalonia.Markup.Xaml;
-using LSS.GUI.Layers;
 using ReactiveUI;
 using Avalonia.Input;
 using MsBox.Avalonia;

@@ -3,7 +3,6 @@ using Avalonia.Input;
 using LSS.GUI;
 using LSS.GUI.Tools;
 using FenbeRa.Laser;
-using LSS.GUI.UndoRedo;
 using Avalonia.Styling;
 using Avalonia;
 using FenbeRa.SystemUtils;

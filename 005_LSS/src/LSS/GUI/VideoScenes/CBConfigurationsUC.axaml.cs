@@ -11,8 +11,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.VisualTree;
 using DynamicData;
-using LSS.VideoScenes;
-using LSS.VideoScenes.ColorBalance;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.VideoScenes;

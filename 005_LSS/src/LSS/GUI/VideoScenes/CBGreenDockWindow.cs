@@ -1,4 +1,3 @@
-using LSS.GUI.DockControl;
 using LSS.GUI.Tools;
 
 namespace LSS.GUI.VideoScenes;

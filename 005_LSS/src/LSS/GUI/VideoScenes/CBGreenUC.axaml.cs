@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 
-using LSS.GUI.DockControl;
 using LSS.GUI.Tools;
 
 // FenbeRa

@@ -1,4 +1,3 @@
-using LSS.GUI.DockControl;
 
 namespace LSS.GUI.VideoScenes;
 

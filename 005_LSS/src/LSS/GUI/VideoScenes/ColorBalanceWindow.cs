@@ -8,20 +8,11 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using LSS.Observables;
 using NP.Ava.UniDock;
-using LSS.VSS.Domain.ApplicationAndScene;
-using LSS.VSS.Domain.ApplicationAndScene.FileBank;
-using LSS.VSS.Domain.ApplicationAndScene.RegularLayerManagement;
-using LSS.VSS.Domain.Commands;
 using FenbeRa.SystemUtils;
 using MsBox.Avalonia.Enums;
 using MsBox.Avalonia.Dto;
 using MsBox.Avalonia;
-using LSS.Stasher;
-using LSS.GUI.ApplicationAndScene;
-using LSS.VSS.Domain.AV;
-using LSS.Commands.AppAndScene;
 
 // ReSharper disable InconsistentNaming
 

@@ -1,7 +1,6 @@
 #nullable disable
 
 using Avalonia;
-using LSS.GUI.VideoCompArranger;
 using ReactiveUI;
 using System;
 using System.Reactive.Linq;

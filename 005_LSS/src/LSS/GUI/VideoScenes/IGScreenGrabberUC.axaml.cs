@@ -3,8 +3,6 @@ using Avalonia.Controls;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.Data.Scenes.VideoScenes;
 
-using LSS.GUI.BaseControls;
-using LSS.GUI.Interfaces;
 using Avalonia;
 using FenbeRa.SystemUtils;
 

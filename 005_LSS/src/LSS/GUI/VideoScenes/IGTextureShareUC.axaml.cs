@@ -9,8 +9,6 @@ using Avalonia.Markup.Xaml;
 
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using FenbeRa.SystemUtils;
-using LSS.Utilities;
-using LSS.Web.CGS;
 
 namespace LSS.GUI.VideoScenes
 {

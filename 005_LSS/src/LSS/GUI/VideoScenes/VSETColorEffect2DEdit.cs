@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Controls.Shapes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators._2DColorEffect;
-using LSS.GUI.VideoScenes.Abstract;
 using FenbeRa.Mathematics;
 using SkiaSharp;
 

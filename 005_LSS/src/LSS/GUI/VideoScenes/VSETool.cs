@@ -9,7 +9,6 @@ using FenbeRa.Bezier;
 using SkiaSharp;
 using Color = SkiaSharp.SKColor;
 using Avalonia.Media;
-using LSS.Graphics;
 using FenbeRa.GUIUtils;
 using LSS.Data.Scenes.VideoScenes;
 

@@ -6,7 +6,6 @@ using Avalonia.Platform;
 using NP.Ava.UniDock;
 using System;
 using FenbeRa.SystemUtils;
-using LSS.GUI.Shared;
 using System.Collections.Concurrent;
 using CommunityToolkit.Mvvm.Input;
 using MsBox.Avalonia.Dto;

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Input.GestureRecognizers;
 using Avalonia.Threading;
-using LSS.Data.Scenes.VideoScenes.ColorProviders;
 using Avalonia.Collections;
 using static LSS.GUI.VideoScenes.VideoScenePreviewPresenter;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;

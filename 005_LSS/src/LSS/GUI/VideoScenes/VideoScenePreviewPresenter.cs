@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.ReactiveUI;
 using LSS.Data;
 using LSS.GUI.VideoScenes;
-using LSS.GUI.VisualElements;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.VideoScenes

@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Markup.Xaml;
-using LSS.GUI.VisualElements;
 using FenbeRa.SystemUtils;
 
 namespace LSS.GUI.VideoScenes

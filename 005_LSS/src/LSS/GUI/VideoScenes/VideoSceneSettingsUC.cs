@@ -9,10 +9,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using LSS.Data;
-using LSS.Data.Scenes.VideoScenes.ColorEffects;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
-using LSS.GUI.VideoScenes.Commands;
-using LSS.GUI.VisualElements;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
 
