@@ -5,3 +5,4 @@ global using LSSSlider = FenbeRa.GUIUtils.DALDARELSlider;
 global using LSSColorizedSlider = FenbeRa.GUIUtils.DALDARELColorizedSlider;
 global using MsBoxCustomParams = MsBox.Avalonia.Dto.MessageBoxCustomParams;
 global using MsBoxStandardParams = MsBox.Avalonia.Dto.MessageBoxStandardParams;
+global using ColorPicker = FenbeRa.GUIUtils.ColorPicker;

@@ -63,7 +63,7 @@ namespace FenbeRa.GUIUtils
         /// <summary>
         /// The item containers the list box has created now.
         /// </summary>
-        public static List<ListBoxItem> GetListBoxItems(ListBox listBox)
+        public static List<ListBoxItem> GetListBoxItems(this ListBox listBox)
         {
             return listBox.GetRealizedContainers().OfType<ListBoxItem>().ToList();
         }
@@ -121,6 +121,32 @@ namespace FenbeRa.GUIUtils
 
             var files = await topLevel.StorageProvider.OpenFilePickerAsync(options);
             return files.Count > 0 ? files[0].TryGetLocalPath() : null;
+        }
+
+        /// <summary>
+        /// Opens a window centred on the screen that holds the mouse pointer. Avalonia reports the
+        /// pointer only through a window's own input, so the pointer's screen is taken as the one the
+        /// active window of the program stands on; anything that is not a window (a message box
+        /// that builds its window itself) is left to centre itself.
+        /// </summary>
+        public static void CenterWindowOnScreenWhereIsTheMousePointer(object target)
+        {
+            if (target is not Window window)
+                return;
+
+            var active = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?
+                .Windows.FirstOrDefault(w => w.IsActive);
+            var screen = active?.Screens.ScreenFromWindow(active) ?? window.Screens.Primary;
+            if (screen == null)
+                return;
+
+            window.WindowStartupLocation = WindowStartupLocation.Manual;
+            window.Opened += (_, _) =>
+            {
+                var area = screen.WorkingArea;
+                var size = PixelSize.FromSize(window.Bounds.Size, window.RenderScaling);
+                window.Position = new PixelPoint(area.X + (area.Width - size.Width) / 2, area.Y + (area.Height - size.Height) / 2);
+            };
         }
 
         /// <summary>

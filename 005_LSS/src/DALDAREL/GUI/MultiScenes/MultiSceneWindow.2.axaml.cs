@@ -50,7 +50,7 @@ public partial class MultiSceneWindow : DALDARELWindow
         var resources = new ResourceDictionary();
         // The deferred factory runs on the first lookup of the key, so the dock manager is built
         // only when the window or the root dock group first asks for it.
-        resources.AddDeferred("TheDockManager", _ => MultiSceneWindowXamlBuilder.BuildDockManager(serviceProvider));
+        resources.AddDeferred("TheDockManager", _ => new DockManager());
         window.Resources = resources;
 
         NativeMenu.SetMenu(window, CreateNativeMenu());

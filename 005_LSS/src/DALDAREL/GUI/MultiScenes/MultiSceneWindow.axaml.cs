@@ -8,7 +8,6 @@ using Avalonia.Threading;
 using LSS.Data.Scenes;
 using LSS.Data.Scenes.MultiScenes;
 using NP.Ava.UniDock;
-using ActionService = DALDAREL.Stl.ActionService;
 using Avalonia.Input;
 using FenbeRa.SystemUtils;
 using LSS.GUI.Scenes;
@@ -53,6 +52,45 @@ public partial class MultiSceneWindow : DALDARELWindow
     string title;
 
     /// <summary>
+    /// Opens the multi scene (a bank's multi scene, or the foreground or background layers) for
+    /// editing under the given title; the scene as it was is kept to revert to.
+    /// </summary>
+    public MultiSceneWindow(MultiScene scene, string title)
+    {
+        this.title = title;
+        Title = title;
+        multiScene = scene;
+        origScene = (MultiScene)scene.CloneTyped();
+        model = new MultiSceneWindowModel(scene);
+        Init();
+
+        WindowContext.IsShownTopPanel = AppContext.IsTopPanelForMultiSceneWindowShown;
+        ApplicationController.GetInstance().Context.SceneForEdit = scene;
+
+        SaveAndCloseCommand = new RelayCommand(OnSaveAndClose);
+        SaveCommand = new RelayCommand(OnSave);
+        UndoCommand = new RelayCommand(OnUndo);
+        RedoCommand = new RelayCommand(OnRedo);
+        ResetCommand = new RelayCommand(OnReset);
+        Layout1Command = new RelayCommand(OnLayout1);
+        Layout2Command = new RelayCommand(OnLayout2);
+        HelpCommand = new RelayCommand(OnHelpClick);
+        AboutCommand = new RelayCommand(OnAboutClick);
+
+        DataContext = this;
+        InitializeComponent();
+        InitTopPanel(headerTabControl);
+    }
+
+    // The window has no .axaml: its tree is built in code (MultiSceneWindow.2.axaml.cs), and its
+    // named parts are found in the name scope that build leaves on the window.
+    private void InitializeComponent() => BuildWindowContent(null!, this);
+    private RootDockGroup rootDockGroup => this.FindControl<RootDockGroup>("rootDockGroup")!;
+    private TabControl headerTabControl => this.FindControl<TabControl>("headerTabControl")!;
+    private MutliSceneBanksDockWindow multiSceneBanksDockWindow => this.FindControl<MutliSceneBanksDockWindow>("multiSceneBanksDockWindow")!;
+    private MultiSceneLayersDockWindow multiSceneLayersDockWindow => this.FindControl<MultiSceneLayersDockWindow>("multiSceneLayersDockWindow")!;
+
+    /// <summary>
     /// Returning false keeps the window open and true lets it close. Once the saved flag is set,
     /// the prompt is skipped entirely.
     /// </summary>
@@ -82,14 +120,12 @@ public partial class MultiSceneWindow : DALDARELWindow
 
         // Topmost keeps the question above the docked panels, which may be floating windows.
         // HandleCtrlC and HandleCtrlV are turned off.
-        MsBoxStandardParams par = new()
+        MsBoxCustomParams par = new()
         {
             ButtonDefinitions = definitions,
-            IconType = MsBox.Avalonia.Enums.Icon.Question,
+            Icon = MsBox.Avalonia.Enums.Icon.Question,
             ShowInCenter = true,
             Topmost = true,
-            HandleCtrlC = false,
-            HandleCtrlV = false,
             ContentMessage = "Scene has been changed! Save?",
             ContentTitle = "Multi Scene",
             WindowIcon = new WindowIcon("resources/Images/Logo.ico"),
@@ -102,7 +138,7 @@ public partial class MultiSceneWindow : DALDARELWindow
 
         var mainWindow = AppContext.MainWindow;
 
-        var box = MessageBoxManager.GetMessageBoxStandard(par);
+        var box = MessageBoxManager.GetMessageBoxCustom(par);
 
         // The box is centred on the screen under the mouse pointer only when a main window exists.
         // Otherwise it keeps the CenterOwner and ShowInCenter settings.
@@ -112,8 +148,9 @@ public partial class MultiSceneWindow : DALDARELWindow
         }
 
 
+        // The custom box answers with the pressed button's name; closing it counts as Cancel.
         var result = await box.ShowAsync();
-        return result;
+        return result == definitionNo.Name ? ButtonResult.No : ButtonResult.Cancel;
 
 
     }

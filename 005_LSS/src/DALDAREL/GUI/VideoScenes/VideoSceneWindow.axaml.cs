@@ -5,6 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
+using Avalonia.VisualTree;
 using DynamicData;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.GUI.AnimationLibrary;
@@ -211,16 +212,17 @@ public partial class VideoSceneWindow : DALDARELWindow
     #region Protected Methods
 
     /// <summary>
-    /// Returning true cancels the close, and returning false lets it continue.
+    /// Returning false keeps the window open, and returning true lets it close (LSSWindow closes
+    /// the window once OnClosing answers true).
     /// </summary>
     protected override async Task<bool> OnClosing()
     {
-      // Show msg box and return true if the scene is changed and not saved 
+      // Show msg box and keep the window open if the scene is changed and not saved 
       // and the user selects cancel.
       if (await ShowMsgBoxOfSceneHasBeenChanged() is ButtonResult.Cancel)
-        return true;
+        return false;
 
-      return false;
+      return true;
     }
 
     #endregion

@@ -56,7 +56,7 @@ namespace LSS.GUI.MultiScenes
         {
             var typeface = new Avalonia.Media.Typeface(fontFamily);
             var formattedText = new Avalonia.Media.FormattedText(
-                text: text ?? string.Empty,
+                textToFormat: text ?? string.Empty,
                 culture: System.Globalization.CultureInfo.CurrentUICulture,
                 flowDirection: Avalonia.Media.FlowDirection.LeftToRight,
                 typeface: typeface,

@@ -63,7 +63,7 @@ namespace LSS.GUI.MultiScenes
                 return;
 
             // Renames are kept out of the undo history.
-            WindowContext.ExecuteCommand(new RenameSceneCommand(nameTextbox.Text), historyTracking: false);
+            WindowContext.ExecuteCommand(new RenameSceneCommand(nameTextbox.Text), explicitRemember: false);
         }
 
         private void layersListbox_OnPointerPressed(object? sender, PointerPressedEventArgs e)
@@ -72,7 +72,7 @@ namespace LSS.GUI.MultiScenes
             // A press on the list clears the current selection. SelectionChanged then sets it
             // again when an item is chosen.
             if (MultiSceneWindowModel.SelectedLayer != null)
-                WindowContext.ExecuteCommand(new SelectLayerAction(-1), historyTracking: false);
+                WindowContext.ExecuteCommand(new SelectLayerAction(-1), explicitRemember: false);
         }
 
         private void layersListboxItem_OnPointerMoved(object? sender, PointerEventArgs e)
@@ -91,7 +91,7 @@ namespace LSS.GUI.MultiScenes
             if (GUIUtils.Distance(pos, pressedPos) < WindowContext.MouseSensitivity)
                 return;
 
-            var parentListBoxItem = FindParenByType(pressedEventSender, typeof(ListBoxItem)) as ListBoxItem;
+            var parentListBoxItem = FindParenByType((StyledElement)pressedEventSender, typeof(ListBoxItem)) as ListBoxItem;
             var dragData = new DataObject();
 
             using (var _ = LockManager.Instance.WriteLock())
@@ -393,10 +393,10 @@ namespace LSS.GUI.MultiScenes
             {
                 var found = e.AddedItems[0] as SceneLayer;
                 var index = MultiScene.LayerIndexOf(found);
-                WindowContext.ExecuteCommand(new SelectLayerAction(index), historyTracking: false);
+                WindowContext.ExecuteCommand(new SelectLayerAction(index), explicitRemember: false);
             }
             else
-                WindowContext.ExecuteCommand(new SelectLayerAction(-1), historyTracking: false);
+                WindowContext.ExecuteCommand(new SelectLayerAction(-1), explicitRemember: false);
         }
 
         /// <summary>

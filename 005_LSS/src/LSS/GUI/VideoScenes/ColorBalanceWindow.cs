@@ -36,7 +36,7 @@ namespace LSS.GUI.VideoScenes
             Init();
 
             // ReSharper disable once VirtualMemberCallInConstructor
-            InitializeComponent(loadXaml: true, attachDevTools: true);
+            InitializeComponent(loadXaml: true);
         }
 
         public ColorBalanceWindow(ColorBalanceSet colorBalances, VideoElementRef videoAdjustmentsAddr)
@@ -46,7 +46,7 @@ namespace LSS.GUI.VideoScenes
             Init();
 
             // ReSharper disable once VirtualMemberCallInConstructor
-            InitializeComponent(loadXaml: true, attachDevTools: true);
+            InitializeComponent(loadXaml: true);
         }
 
         public ColorBalanceWindow(ColorBalanceSet colorBalances, ElementKey outputStripAddr)
@@ -56,7 +56,7 @@ namespace LSS.GUI.VideoScenes
             Init();
 
             // ReSharper disable once VirtualMemberCallInConstructor
-            InitializeComponent(loadXaml: true, attachDevTools: true);
+            InitializeComponent(loadXaml: true);
         }
 
         /// <summary>

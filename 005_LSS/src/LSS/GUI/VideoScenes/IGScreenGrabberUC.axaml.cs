@@ -1,3 +1,4 @@
+using System;
 using Avalonia.Controls;
 
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
