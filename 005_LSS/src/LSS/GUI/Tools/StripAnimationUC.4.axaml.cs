@@ -370,7 +370,7 @@ public partial class StripAnimationUC : ChildWidget
             float pos = (float)mouseX / width;
             Keyframe keyframe = anim.Keyframes[AppContext.SelAnimFrameAddr.GetIndex()];
             ColorPalette palette = keyframe.GetPalette();
-            int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.Color));
+            int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.ColorRGBW));
             Execute(new CompositeCommand(new ChangeIndexCommand(-1),
                 new AnimationChange(animAddr, anim, ""),
                 new ChangeIndexCommand(bestIndex),
@@ -603,7 +603,7 @@ public partial class StripAnimationUC : ChildWidget
         Size size1 = bounds1.Size;
         float width1 = (float)size1.Width;
         float pos = (float)mouseX / width1;
-        int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.Color));
+        int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.ColorRGBW));
         if (animation is AnalogAnim && animAddr.animType == AddressKind.ANIMTYPE_DIGITAL)
         {
             long tw = -1;

@@ -576,8 +576,8 @@ public partial class VideoAdjustmentsUC : DockWidget
 
                 // Both fields are set before either notification, so a handler of either event
                 // reads a matching adjustments/address pair.
-                RaisePropertyChanged(nameof(VideoElemAddr));
-                RaisePropertyChanged(nameof(VideoAdjustments));
+                this.RaisePropertyChanged(nameof(VideoElemAddr));
+                this.RaisePropertyChanged(nameof(VideoAdjustments));
             }
         }
 
