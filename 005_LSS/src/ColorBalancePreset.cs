@@ -12,6 +12,58 @@ using FenbeRa.Performance;
 
 public sealed class ColorBalancePreset : ReactiveObject
 {
+    /// <summary>
+    /// A colour of the preset's RGB cube: the value is the index into RgbColors (white first, then
+    /// red, green, blue, cyan, magenta, yellow). None (also NaN) is -1, no colour; All selects no
+    /// single colour, so every cube button stays released.
+    /// </summary>
+    public enum RgbColor
+    {
+        None = -1,
+        NaN = None,
+        White = 0,
+        Red = 1,
+        Green = 2,
+        Blue = 3,
+        Cyan = 4,
+        Magenta = 5,
+        Yellow = 6,
+        All = 7,
+    }
+
+    /// <summary>
+    /// The same RGB cube index under the other name set (NoColor, None and
+    /// RGBCCI_InvalidColorIndex are -1).
+    /// </summary>
+    public enum ColorBalanceKey
+    {
+        None = -1,
+        NoColor = None,
+        RGBCCI_InvalidColorIndex = None,
+        White = 0,
+        Red = 1,
+        Green = 2,
+        Blue = 3,
+        Cyan = 4,
+        Magenta = 5,
+        Yellow = 6,
+    }
+
+    /// <summary>
+    /// The output channel whose fade a command changes, in the order of ColorFades (R, G, B, W);
+    /// None changes no fade.
+    /// </summary>
+    public enum ColorBalanceTarget
+    {
+        None = -1,
+        Red = 0,
+        Green = 1,
+        Blue = 2,
+        White = 3,
+        FadeR = Red,
+        FadeG = Green,
+    }
+
     // #########################################################################################
     #region Constructors
     // #########################################################################################

@@ -357,6 +357,7 @@ public sealed class ColorBalanceSelectCommand : IEditCommand {
     public ColorBalanceSelectCommand(ColorBalancePreset.RgbColor newColor) {
         m_newColor = newColor;
     }
+    public ColorBalanceSelectCommand(ColorBalancePreset.ColorBalanceKey newColor) : this((ColorBalancePreset.RgbColor)newColor) {}
 
     public override string TypeName {
         get { return "SelCBColor"; }
