@@ -2,6 +2,13 @@ global using AddLibraryGroupAction = AddLibGroupAction;
 [ByteTag(1)]
 public sealed class AddLibGroupAction : IEditCommand
 {
+    public AddLibGroupAction() { }
+
+    public AddLibGroupAction(string name)
+    {
+        _Name = name;
+    }
+
     public override string TypeName => "AddLibGroup";
 
     public override ActionKind ActionType => ActionKind.EditLibrary;

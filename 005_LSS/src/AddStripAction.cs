@@ -1,14 +1,5 @@
 global using AddStripCommand = AddStripAction;
 using LSS.GUI.MainWindow;
-using LSS.Music;
-using LSS.SystemUtils;
-using LSS.LEDStrip;
-using LSS.Labeling;
-using LSS.Output;
-using LSS.GUI.MTC;
-using LSS.Settings.Software.MIDISetup;
-using LSS.GUI.NewDesign.Strips;
-using LSS.GUI.Strips;
 
 /// <summary>
 /// Clear gives index -1, an empty name and a digital strip.
@@ -21,6 +12,15 @@ public sealed class AddStripAction : IEditCommand
     bool isAnalog;
 
     //implementation of abstract methods
+
+    public AddStripAction() { }
+
+    public AddStripAction(int index, string name, bool isAnalog)
+    {
+        this.index = index;
+        this.name = name;
+        this.isAnalog = isAnalog;
+    }
 
     public override string TypeName
     {

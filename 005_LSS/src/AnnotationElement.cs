@@ -2,7 +2,6 @@ global using PlotElement = AnnotationElement;
 using System;
 using System.Linq;
 using System.Xml;
-using LSS.Data.Grids;
 using SkiaSharp;
 using System.Drawing;
 using System.Drawing.Imaging;

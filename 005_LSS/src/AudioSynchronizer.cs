@@ -14,6 +14,8 @@ public sealed partial class AudioSynchronizer : PluginBase
 
     public int SyncOffset;
 
+    public AudioSynchronizer(ScenePreview host) : base(host) { }
+
 
     public override string TypeName { get => "SynchronizerAudio"; }
 

@@ -60,6 +60,16 @@ public sealed class BankExporter : TaskStateBase
     private SceneBank Bank;
 
     /// <summary>
+    /// Exports bank to the file at filePath, in the LSS2 format when isLSS2Type (.ls2eb).
+    /// </summary>
+    public BankExporter(string filePath, SceneBank bank, bool isLSS2Type)
+    {
+        FilePath = filePath;
+        Bank = bank;
+        this.isLSS2Type = isLSS2Type;
+    }
+
+    /// <summary>
     /// progress bar
     /// </summary>
     private ProgressBar LocalProgressBar = null;

@@ -15,6 +15,15 @@ public sealed class ChangeGridAction : IEditCommand
     PlotElement origGrid;
     string description;
 
+    public ChangeGridAction() { }
+
+    public ChangeGridAction(int gridIndex, PlotElement newGrid)
+    {
+        this.gridIndex = gridIndex;
+        this.newGrid = newGrid;
+        description = "";
+    }
+
     public override string TypeName => "ChangeGrid";
 
     public override ActionKind ActionType => ActionKind.Edit;

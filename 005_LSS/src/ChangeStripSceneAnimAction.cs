@@ -25,6 +25,21 @@ public sealed class ChangeStripSceneAnimAction : CommandBase2
     private string strAnimationID;
 
 
+    public ChangeStripSceneAnimAction() { }
+
+    /// <summary>
+    /// Sets the animation of the strip at addr to newStripAnim. A non-empty strAnimationID makes
+    /// consecutive edits with the same id one edit (see CompareProperty).
+    /// </summary>
+    public ChangeStripSceneAnimAction(StripAddress addr, StripAnimation? newStripAnim, string description, string strAnimationID = "")
+    {
+        Clear();
+        animId = new ChannelKey(addr);
+        this.newStripAnim = newStripAnim;
+        description5 = description;
+        this.strAnimationID = strAnimationID;
+    }
+
     public override string TypeName => "ChangeStripSceneAnim";
 
     public override ActionKind ActionType => ActionKind.Edit;

@@ -10,6 +10,8 @@ public sealed partial class ClockSynchronizer : PluginBase
 
     #endregion
 
+    public ClockSynchronizer(ScenePreview host) : base(host) { }
+
     #region Public Properties
 
     public override string TypeName => "SynchronizerClock";

@@ -5,18 +5,11 @@ using System.Xml;
 using Avalonia.Collections;
 using LSS;
 using ReactiveUI;
-using LSS.GUI.HardwareSetup;
-using LSS.REST;
 using LSS.Stages;
 using LSS.GUI.CustomEffects;
 using FenbeRa.Xml;
-using LSS.GUI.CommonUtils;
-using LSS.Logging.Events;
-using LSS.SystemUtils.Plugins;
 using FenbeRa.SystemUtils.Plugins;
 using LSS.GUI.Utils;
-using LSS.GUI.MIDI;
-using LSS.GUI.CommonOperations;
 
 /// <summary>
 /// Index 0 holds ColorBalancePreset.None after construction, Stop, CopyFrom and Load. Save relies

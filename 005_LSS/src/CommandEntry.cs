@@ -1,5 +1,4 @@
 global using StartupCommandModel = CommandEntry;
-using LSS.Control.BriefWindows.Multimon;
 using LSS.GUI.NewDesign.VideoSceneWindow.Keyboard;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;

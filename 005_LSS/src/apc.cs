@@ -534,6 +534,17 @@ public sealed class InsertExampleAction:CommandBase2
 
 public sealed class WorkspaceImporter:WorkspaceLoader
 {
+	public WorkspaceImporter() { }
+
+	/// <summary>
+	/// Loads the workspace file at filePath; changesDetected marks the loaded workspace as changed
+	/// (a crash-recovery copy that is not saved yet).
+	/// </summary>
+	public WorkspaceImporter(string filePath, bool changesDetected)
+	{
+		FilePath=filePath;
+		ChangesDetected=changesDetected;
+	}
 	#region Public Methods
 	/// <summary>
 	/// Passes the requested cell through unchanged with an empty path value and always reports

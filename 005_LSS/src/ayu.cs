@@ -43,6 +43,17 @@ public sealed class BankImporter : TaskStateBase
 
     private Avalonia.Controls.ProgressBar progressBar;
 
+    public BankImporter() { }
+
+    /// <summary>
+    /// Imports the exported bank at path; asExported reads it as an LSS2 bank (.ls2eb).
+    /// </summary>
+    public BankImporter(string path, bool asExported)
+    {
+        this.path = path;
+        this.asExported = asExported;
+    }
+
     private ImportStage phase = ImportStage.Idle;
 
     protected override void OnStarted(MainViewModel context)
@@ -409,6 +420,13 @@ public sealed class RemoveShowCommand : CommandBase2
     private MidiTimecodeSync removedShowControl = null;
 
     private string mRemovedName;
+
+    public RemoveShowCommand() { }
+
+    public RemoveShowCommand(int showIndex)
+    {
+        this.showIndex = showIndex;
+    }
 
     public override string TypeName => "RemoveShow";
 

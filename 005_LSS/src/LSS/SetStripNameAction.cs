@@ -18,6 +18,14 @@ public sealed class SetStripNameAction : CommandBase2
 
 	private string oldName;
 
+	public SetStripNameAction() { }
+
+	public SetStripNameAction(int stripIndex, string newName)
+	{
+		this.stripIndex = stripIndex;
+		this.newName = newName;
+	}
+
 	public override string TypeName => "SetStripName";
 
 	public override ActionKind ActionType { get; } = ActionKind.Edit;

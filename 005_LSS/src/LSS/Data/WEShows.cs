@@ -1,6 +1,3 @@
-using LSS.DevExamples.WinApp;
-using LSS.Interfaces;
-using LSS.Stats;
 using FenbeRa.FileUtils;
 using FenbeRa.SystemUtils;
 using FenbeRa.Xml;

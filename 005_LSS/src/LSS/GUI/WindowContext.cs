@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Threading;
-using LSS.Control.NDI;
 using LSS.Data;
 using LSS.Data.Scenes.StripScene;
 using FenbeRa.SystemUtils;

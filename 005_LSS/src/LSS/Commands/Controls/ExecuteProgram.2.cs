@@ -16,6 +16,14 @@ namespace LSS.Commands.Controls;
 public sealed class ExecuteProgram : IEditCommand
 {
 	// Public properties
+	public ExecuteProgram() { }
+
+	public ExecuteProgram(string programPath, string arguments)
+	{
+		this.programPath = programPath;
+		this.arguments = arguments;
+	}
+
 	public override string TypeName => "ExecuteProgram";
 	public override string DisplayName => "Execute Program";
 	public override ActionKind ActionType => ActionKind.Control;

@@ -19,6 +19,13 @@ namespace LSS.Commands.Controls
     {
         string mSoundFilePath;
 
+        public PlaySound() { }
+
+        public PlaySound(string soundFilePath)
+        {
+            mSoundFilePath = soundFilePath;
+        }
+
         public override string TypeName => "PlaySound";
         public override string DisplayName => "Play Sound";
         

@@ -8,15 +8,8 @@ using UserControl = Avalonia.Controls.UserControl;
 
 namespace LSS.GUI.Commands
 {
-    public class EnableShowRepeatUC : CommandUC
+    public partial class EnableShowRepeatUC : CommandUC
     {
-        // Fields
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-        internal UserControl selfUC;
-
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-        internal ComboBox repeatModeCombobox;
-
         public EnableShowRepeatUC(RepeatModeAction command, ActionKind cmdActionType)
             : base(command, cmdActionType)
         {
@@ -38,19 +31,5 @@ namespace LSS.GUI.Commands
         }
 
         private RepeatModeAction EnableShowRepeatCmd => this.Command as RepeatModeAction;
-
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-        [ExcludeFromCodeCoverage]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-
-            INameScope nameScope = NameScopeExtensions.FindNameScope(this);
-            this.selfUC = nameScope != null ? NameScopeExtensions.Find<UserControl>(nameScope, "selfUC") : null;
-            this.repeatModeCombobox = nameScope != null ? NameScopeExtensions.Find<ComboBox>(nameScope, "repeatModeCombobox") : null;
-        }
     }
 }

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using LSS.Commands.Controls;
-using LSS.GUI.Input;
 using FenbeRa;
 using FenbeRa.SystemUtils;
 

@@ -83,7 +83,7 @@ namespace LSS.GUI.Controls
                 var controls = ApplicationController.GetInstance().Context.WEControls;
                 // Tab order in the markup must match the order of WEControls.Controls, since the
                 // selected index is used directly as the list index.
-                var type = controls.Controls[controlsTabs.SelectedIndex];
+                var type = controls.Controls[controlsTabs.SelectedIndex].GetType();
 
                 WindowContext.ExecuteCommand(new LSS.Commands.Controls.SelectControl(type), true);
             }

@@ -16,7 +16,6 @@ using Avalonia.Styling;
 using Avalonia.VisualTree;
 using LSS.GUI.CaptureScene;
 using LSS.GUI.Others;
-using LSS.Settings;
 using FenbeRa.GUIUtils;
 using NP.Ava.UniDock;
 using ColorPicker = FenbeRa.GUIUtils.ColorPicker;

@@ -1,7 +1,6 @@
 using Avalonia.Data.Converters;
 using Avalonia.Media;
 using LSS.GUI.MainWindow;
-using LSS.Settings;
 using Enums = LSS.GUI.Timelines;
 using FenbeRa.SystemUtils;
 using ReactiveUI;

@@ -1,6 +1,5 @@
 using System;
 using LSS;
-using LSS.GUI.Lyrics;
 using ReactiveUI;
 
 namespace LSS.GUI.Timelines

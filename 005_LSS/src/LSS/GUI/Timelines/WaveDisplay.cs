@@ -63,7 +63,7 @@ public class WaveDisplay
         if (fileName == "")
             return false;
 
-        if (!ams.jry(out wavInfo, fileName))
+        if (!FileHeaderReader.TryReadHeader(out wavInfo, fileName))
             return false;
 
         try

@@ -34,6 +34,14 @@ public class WavePlayerMacOS : IWavePlayer
     bool isPlaying = false;
     string lastFilePath = "";
 
+    /// <summary>
+    /// latencyMs of 0 or less opens the stream with a default buffer size.
+    /// </summary>
+    public WavePlayerMacOS(int latencyMs)
+    {
+        this.latencyMs = latencyMs;
+    }
+
     public bool IsOpened => paStream is not null;
     public bool IsPlaying => isPlaying;
     public int LatencyMs

@@ -19,7 +19,7 @@ public class WavePlayerMacOSStream : IDisposable
     public bool Open(string filePath)
     {
         wavInfo = default;
-        if (!ams.jry(out wavInfo, filePath))
+        if (!FileHeaderReader.TryReadHeader(out wavInfo, filePath))
         {
             wavInfo = default;
             return false;

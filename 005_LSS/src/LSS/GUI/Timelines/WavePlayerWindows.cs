@@ -9,6 +9,14 @@ public class WavePlayerWindows : IWavePlayer
 {
 	int latencyMs;
 	string lastFilePath = "";
+
+	/// <summary>
+	/// latencyMs of 0 or less opens the output with its default latency.
+	/// </summary>
+	public WavePlayerWindows(int latencyMs)
+	{
+		this.latencyMs = latencyMs;
+	}
 	DirectSoundOut? waveOut;
 	WaveStream? waveFileReader;
 

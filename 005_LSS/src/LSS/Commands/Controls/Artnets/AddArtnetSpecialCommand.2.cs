@@ -14,6 +14,8 @@ namespace LSS.Commands.Controls.Artnets
         /// </summary>
         SpecialCommand __specialCommand;
 
+        public AddArtnetSpecialCommand() { }
+
         public AddArtnetSpecialCommand(SpecialCommand specialCommand)
         {
             __specialCommand = specialCommand;

@@ -13,6 +13,8 @@ namespace LSS.Commands.Controls.DMXIns
         /// </summary>
         ControlConditionItem __specialCommand;
 
+        public AddDMXInSpecialCommand() { }
+
         public AddDMXInSpecialCommand(ControlConditionItem specialCommand)
         {
             __specialCommand = specialCommand;

@@ -21,6 +21,8 @@ namespace LSS.Commands.Controls.Keyboards
         public override ActionKind ActionType => ActionKind.Edit;
 
         // Public constructors
+        public AddKeyboardCommand() { }
+
         public AddKeyboardCommand(KeyboardCommand kc)
         {
             item = kc;

@@ -10,6 +10,21 @@ namespace LSS.Commands.Controls.LSSRemote
     public sealed class ChangeLSSRemote : IEditCommand
     {
         // Public properties
+        public ChangeLSSRemote() { }
+
+        // The device name is Clear's default.
+        public ChangeLSSRemote(bool isEnabled)
+        {
+            Clear();
+            this.isEnabled = isEnabled;
+        }
+
+        public ChangeLSSRemote(bool isEnabled, string deviceName)
+        {
+            this.isEnabled = isEnabled;
+            this.deviceName = deviceName;
+        }
+
         public override string TypeName => "ChangeLSSRemote";
         public override ActionKind ActionType => ActionKind.Edit;
 

@@ -13,6 +13,8 @@ public sealed partial class ChangeMCPAllowApplicationExit : EditAction
     /// </summary>
     private bool _allowApplicationExit;
 
+    public ChangeMCPAllowApplicationExit() { }
+
     public ChangeMCPAllowApplicationExit(bool allowApplicationExit)
     {
         _allowApplicationExit = allowApplicationExit;

@@ -13,6 +13,13 @@ public sealed class ChangeMCPBind : EditAction
     private string _bindMode;
 
     #region Command overrides
+    public ChangeMCPBind() { }
+
+    public ChangeMCPBind(string bindMode)
+    {
+        _bindMode = bindMode;
+    }
+
     public override string TypeName => "ChangeMCPBind";
 
     public override ActionKind ActionType => ActionKind.Edit;

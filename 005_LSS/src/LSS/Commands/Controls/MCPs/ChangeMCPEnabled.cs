@@ -12,6 +12,8 @@ public sealed partial class ChangeMCPEnabled : EditAction
     /// </summary>
     private bool _mcpEnabled;
     
+    public ChangeMCPEnabled() { }
+
     public ChangeMCPEnabled(bool mcpEnabled)
     {
         _mcpEnabled = mcpEnabled;

@@ -13,6 +13,13 @@ public sealed class ChangeMCPToken : EditAction
     private string _token;
     
     #region Command overrides
+    public ChangeMCPToken() { }
+
+    public ChangeMCPToken(string token)
+    {
+        _token = token;
+    }
+
     public override string TypeName => "ChangeMCPToken";
 
     public override ActionKind ActionType => ActionKind.Edit;

@@ -9,6 +9,8 @@ public sealed partial class AddMIDINote : EditAction
 {
     private MidiControlItem _midiCommand;
     
+    public AddMIDINote() { }
+
     public AddMIDINote(MidiControlItem midiCommand)
     {
         _midiCommand = midiCommand;

@@ -9,6 +9,8 @@ public sealed partial class AddMIDISpecialCommand : EditAction
 {
     private ControlBinding _specialCommand;
     
+    public AddMIDISpecialCommand() { }
+
     public AddMIDISpecialCommand(ControlBinding specialCommand)
     {
         _specialCommand = specialCommand;

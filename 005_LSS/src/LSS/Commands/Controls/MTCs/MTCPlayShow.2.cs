@@ -6,6 +6,8 @@ namespace LSS.Commands.Controls.MTCs
 {
     public sealed partial class MTCPlayShow : IEditCommand
     {
+        public MTCPlayShow() { }
+
         /// <summary>
         /// startTime is the show time that playback starts from when this command runs.
         /// </summary>

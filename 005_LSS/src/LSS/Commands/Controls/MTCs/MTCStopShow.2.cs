@@ -6,6 +6,8 @@ namespace LSS.Commands.Controls.MTCs
 {
     public sealed partial class MTCStopShow : IEditCommand
     {
+        public MTCStopShow() { }
+
         public MTCStopShow(long startTime)
         {
             this.mStartTime = startTime;

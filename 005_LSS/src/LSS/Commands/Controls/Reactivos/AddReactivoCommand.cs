@@ -17,6 +17,8 @@ public sealed partial class AddReactivoCommand : CommandBase2
 
     #endregion
 
+    public AddReactivoCommand() { }
+
     public AddReactivoCommand(ReactivoTrigger p)
     {
         // Stored as given, not duplicated. Later changes the caller makes to p are seen here.

@@ -11,6 +11,8 @@ namespace LSS.Commands.Controls.Reactivos;
 public sealed partial class ChangeReactivoActive : CommandBase2
 {
     #region Constructor
+    public ChangeReactivoActive() { }
+
     public ChangeReactivoActive(bool newValue)
     {
         // This is the state to set, not a toggle, so running the command twice leaves the same

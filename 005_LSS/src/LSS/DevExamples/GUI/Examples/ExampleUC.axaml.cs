@@ -16,8 +16,6 @@ namespace LSS.DevExamples.GUI.Examples
 	using FenbeRa.SystemUtils;
 	using FenbeRa.Performance;
 	
-	using LSS.DevExamples.GUI.Examples.Setup;
-	using LSS.DevExamples.GUI.Examples.UI;
 	using LSS.DevExamples;
 	
 

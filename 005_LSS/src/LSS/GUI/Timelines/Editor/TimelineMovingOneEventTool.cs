@@ -1,4 +1,3 @@
-using LSS.Core;
 using System;
 
 namespace LSS.GUI.Timelines.Editor

@@ -1,5 +1,4 @@
 using Avalonia.Input;
-using LSS.Core;
 using System;
 using System.Collections.Generic;
 using System.IO.Pipes;

@@ -1,9 +1,7 @@
 using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Input;
-using LSS.Core;
 using LSS.GUI.MainWindow;
-using LSS.Settings;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;

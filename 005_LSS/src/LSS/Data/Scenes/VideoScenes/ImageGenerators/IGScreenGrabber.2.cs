@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Xml;
-using static LSS.ApplicationDesc;
 
 namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 {
