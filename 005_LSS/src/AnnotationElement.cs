@@ -303,4 +303,5 @@ public abstract class AnnotationElement : ReactiveObject, IPlugin, IXmlPersistab
     // Names the PlotElement callers use (joined from src/PlotElement.cs).
     public static float PixelsPerUnit() => GetGuiScale();
     public bool TrySnapToGrid(ref float ptx, ref float pty, float radius) => TryToSnap(ref ptx, ref pty, radius);
+    public bool Snap(ref float x, ref float y, float radius) => TryToSnap(ref x, ref y, radius);
 }

@@ -430,6 +430,18 @@ public sealed class AppPaths : ReactiveObject
         return path;
     }
 
+    /// <summary>
+    /// The recent workspace file to open: the path made OS-dependent, or null when it is empty or
+    /// no longer exists, so there is nothing to open.
+    /// </summary>
+    public string HandleMissingRecentFileAndShield(string path)
+    {
+        if (string.IsNullOrEmpty(path))
+            return null;
+        FileUtils.PreparePathOSDependingPath(ref path);
+        return File.Exists(path) ? path : null;
+    }
+
     //It iterates numbers, kind of png1, png2
     public string GetUniqueFilePath(string prefix, string ext)
     {

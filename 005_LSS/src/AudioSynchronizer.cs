@@ -54,6 +54,12 @@ public sealed partial class AudioSynchronizer : PluginBase
     public AudioLoadError GetStatus() => GetLoadStatus();
     public string GetFile() => GetFullAudioPath();
     public void SetFile(string value) => SetAudioPath(value);
+    public string GetTitle() => GetAudioPath();
+    public void SetSoundPath(string value) => SetAudioPath(value);
+    // The video export hands the audio file to the encoder under this name, as the recorder does.
+    public string GetQuality() => GetFullAudioPath();
+    // The LSS2 show import sets each synchronizer's flag from the show's loop flag.
+    public void AsyncStart(bool loop) => SetEnabled(loop);
 
     /// <summary>
     /// Get full audio file path, resolved against the workspace directory.

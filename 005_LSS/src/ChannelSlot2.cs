@@ -86,6 +86,11 @@ public sealed class ChannelSlot2 : ReactiveObject
 
     public int AnalogStripIndex => m_StripSize;
 
+    /// <summary>
+    /// The strip this output drives: AnalogStripIndex holds its id, as the DMX channel views read it.
+    /// </summary>
+    public LedStrip Strip => ApplicationHost.GetInstance().Context.WEStrips.FindStripById(AnalogStripIndex);
+
     public int ColorBalanceIndex
     {
         get => m_ADs_Selected;

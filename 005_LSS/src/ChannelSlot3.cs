@@ -25,6 +25,8 @@ public struct ChannelSlot3
   public int FirstIndex { get => ChannelIndex; set => ChannelIndex = value; }
   public int SecondIndex { get => GroupIndex; set => GroupIndex = value; }
   public static ChannelSlot3 Empty => Unassigned;
+  // The path the example view's list commands select first, to drop the group selection.
+  public static ChannelSlot3 ExampleWorkspaceObject => Unassigned;
 
   /// <summary>
   /// GroupIndex goes in the upper bits and ChannelIndex in the low 16, with -1 mapping to 0. For

@@ -12,6 +12,9 @@ public sealed partial class ClockSynchronizer : PluginBase
 
     public ClockSynchronizer(ScenePreview host) : base(host) { }
 
+    // The LSS2 show import sets each synchronizer's flag from the show's loop flag.
+    public void AsyncStart(bool loop) => SetEnabled(loop);
+
     #region Public Properties
 
     public override string TypeName => "SynchronizerClock";

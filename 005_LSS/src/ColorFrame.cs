@@ -1,4 +1,6 @@
 global using ColorCell = ColorFrame;
+using System;
+using System.Collections.Generic;
 using FenbeRa;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
@@ -472,6 +474,7 @@ public sealed class ColorFrame
     // (SetColor), the render jobs ~ their RuleBase copies (the opacity), LedOutput ~ EthernetOutput2
     // and ColorSequenceRenderer ~ StripSequenceRenderer (the pixel groups).
     public void SetColor(ColorRGBW color) => MaxWithColor(color);
+    public void SetAlternateColor(ColorRGBW color) => RecolorAll(color);
     public void ApplyOpacity(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
     public void SetBitmapOpacity(byte alpha) => ScaleAlphaUnlessOpaque(alpha);
     public void SetAlpha(byte alpha) => ScaleAlphaUnlessOpaque(alpha);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 public sealed class CrossFadeEffect : TimedSegment
 {
     public CrossFadeEffect()

@@ -569,4 +569,6 @@ public sealed class WorkspaceImporter:WorkspaceLoader
 	{
 		WorkspaceLoader.ResetWorkspace(workspace);
 	}
+	// The name the LSS2 workspace import calls before rendering the previews.
+	public static void InitializeLoad(Workspace2 workspace) => Reset(workspace);
 }

@@ -713,6 +713,20 @@ public sealed class ChannelSetup : ReactiveObject, FenbeRa.Xml.IXmlSaveLoad
     }
 
     /// <summary>
+    /// Moves the channel at fromIndex to toIndex within the enabled channels (a drag in the
+    /// output channel list); the others keep their order.
+    /// </summary>
+    public void MoveWithinChannels(int fromIndex, int toIndex)
+    {
+        if (fromIndex == toIndex)
+            return;
+        m_outputChannelCurves.Move(fromIndex, toIndex);
+        UpdateOutputChannels();
+
+        this.RaisePropertyChanged("Channels");
+    }
+
+    /// <summary>
     /// Moves the specified channel into trash (removes it from the configuration)
     /// </summary>
     /// <param name="ch">The channel to remove from configuration</param>

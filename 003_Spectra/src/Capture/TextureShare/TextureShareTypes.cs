@@ -8,7 +8,9 @@ public enum TextureShareProcessingMode
     Gpu,
     Cpu,
     /// <summary>The receiver's name for the CPU side: pixels are transferred to memory as BGRA.</summary>
-    PixelTransferBgra = Cpu
+    PixelTransferBgra = Cpu,
+    /// <summary>The texture-share scene's name for the GPU side: frames are passed through, not read back.</summary>
+    PassthroughOnly = Gpu
 }
 
 /// <summary>Origin of a Spout/Syphon source-frame estimate.</summary>

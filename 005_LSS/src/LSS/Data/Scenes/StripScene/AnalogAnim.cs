@@ -34,6 +34,11 @@ public class AnalogAnim : StripAnimation
 
     public ColorPalette Palette { get => palette; set => palette = value; }
 
+    /// <summary>
+    /// An animation without colour points, as a conversion from an empty digital one gives.
+    /// </summary>
+    public bool IsNone => !System.Linq.Enumerable.Any(palette.GetColors());
+
     public static AnalogAnim GenerateEmptyAnim()
     {
         return new AnalogAnim();

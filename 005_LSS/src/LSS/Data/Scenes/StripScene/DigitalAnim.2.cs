@@ -87,6 +87,27 @@ namespace LSS.Data.Scenes.StripScene
 			return anim;
 		}
 		/// <summary>
+		/// The inverse of AnalogAnim.ConvertToDigital: each keyframe becomes one colour point, its
+		/// palette's first colour, at the keyframe's position. With no keyframes the result IsNone.
+		/// </summary>
+		public AnalogAnim ConvertToAnalog()
+		{
+			AnalogAnim result = new AnalogAnim();
+			result.StripId = StripId;
+			result.TimeOffset = TimeOffset;
+
+			foreach (var keyframe in Keyframes)
+			{
+				foreach (var c in keyframe.GetPalette().GetColors())
+				{
+					result.Palette.InsertNewPoint(keyframe.GetPosition(), c.GetColor());
+					break;
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
 		/// anim must be a DigitalAnim. Keyframes are cloned, so later edits to either animation do
 		/// not affect the other.
 		/// </summary>

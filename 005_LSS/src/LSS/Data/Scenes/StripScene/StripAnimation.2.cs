@@ -24,6 +24,8 @@ namespace LSS.Data.Scenes.StripScene
 			get { return stripId; }
 			set { stripId = value; }
 		}
+		// The name the strip scene window's copy and paste reads.
+		public int Id => StripId;
 		public PositionValue TimeOffset
 		{
 			get { return timeOffset; }
