@@ -20,6 +20,8 @@ public sealed partial class AddGridAction :
 	AnnotationElement grid;
 
 	// ==============================================================================
+	public AddGridAction() { }
+
 	public AddGridAction(AnnotationElement grid)
 	{
 		// Stores the reference, and Copy shares this same grid object between clones rather than

@@ -5,6 +5,8 @@ public sealed partial class AddSceneLayerCommand : IEditCommand
 {
     private SceneLayer sceneLayer;
 
+    public AddSceneLayerCommand() { }
+
     public AddSceneLayerCommand(SceneLayer sceneLayer)
     {
         // Detaches the caller's scene from its bank before storing it. A null layer throws here.

@@ -6,6 +6,8 @@ public sealed partial class AddStartupCommandAction : CommandBase2
 {
     #region Constructors & destructors
 
+    public AddStartupCommandAction() { }
+
     public AddStartupCommandAction(CommandEntry newCommand)
     {
         _newStartupCommand = newCommand;

@@ -6,6 +6,8 @@ public sealed partial class BrightnessAction : IEditCommand
 {
     private double brightness;
 
+    public BrightnessAction() { }
+
     public BrightnessAction(double brightnessDbl)
     {
         brightness = brightnessDbl;

@@ -12,6 +12,8 @@ public sealed partial class ControlBinding : BindableSetting
     ControlCondition m_cond;
     int m_parameter;
 
+    public ControlBinding() { }
+
     public ControlBinding (ChannelNumber type, bool bIntRange, ControlCondition cond, int parameter, CommandBase2 vidAct) : base (type, bIntRange, vidAct)
     {
         m_cond = cond;

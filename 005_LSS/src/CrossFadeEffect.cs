@@ -7,7 +7,7 @@ public sealed class CrossFadeEffect : TimedSegment
         ResetRange();
     }
 
-    public override string TypeName => "Refade2";
+    public override string GetDescription() => "Refade2";
 
     public override TimedSegment Clone()
     {

@@ -223,7 +223,7 @@ public partial class MIDIDeviceUC : ChildWidget
 					new CompositeCommand( 
 							new AddMIDISpecialCommand( new MidiSpecialCommand( 
 						new ChannelAddress( 1, 1),
-						isControlCondition: true,
+						true,
 						ControlCondition.Greatear,
 						64,
 						midiControl.MIDI.SupportedCommands[0].Clone())),

@@ -7,6 +7,13 @@ namespace LSS.Commands.Controls.Demos
     {
         private string _fixtureName = "";
 
+        public AddDemo() { }
+
+        public AddDemo(string name)
+        {
+            _fixtureName = name;
+        }
+
         public override string TypeName
         {
             get { return ("AddDemo"); }

@@ -11,6 +11,14 @@ namespace LSS.Commands.Controls.Demos
         private int     _demoIndex  = -1;
         private string  _name       = "";
 
+        public ChangeDemoName() { }
+
+        public ChangeDemoName(int demoIndex, string name)
+        {
+            _demoIndex = demoIndex;
+            _name = name;
+        }
+
         public override string TypeName
         {
             get { return ("ChangeDemoName"); }

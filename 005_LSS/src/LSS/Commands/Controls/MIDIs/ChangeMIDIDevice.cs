@@ -13,6 +13,13 @@ public sealed class ChangeMIDIDevice : EditAction
     private string _midiDeviceName;
 
     #region Command overrides
+    public ChangeMIDIDevice() { }
+
+    public ChangeMIDIDevice(string midiDeviceName)
+    {
+        _midiDeviceName = midiDeviceName;
+    }
+
     public override string TypeName => "ChangeMIDIDevice";
 
     public override ActionKind ActionType => ActionKind.Edit;

@@ -20,6 +20,14 @@ namespace LSS.Commands.Controls.MTCs
 
 		#region CommandBase2 METHODS
 
+		public ChangeMTCDevice() { }
+
+		public ChangeMTCDevice(int index, string deviceName)
+		{
+			this.index = index;
+			this.deviceName = deviceName;
+		}
+
 		public override string TypeName => nameof(ChangeMTCDevice);
 		public override ActionKind ActionType => ActionKind.Edit;
 
