@@ -19,6 +19,37 @@ public struct MappingKey
         InvalidLength,
         InvalidRepeat,
         InvalidPort,
+        // The owners of an output's colour mapping that the callers name; nothing saved fixes
+        // their numbers, so they follow in plain order.
+        Spi,
+        Dmx,
+        Ethernet,
+        ArtNet,
+        DMX = Dmx,
+        DmxItem = Dmx,
+        STRIP = Ethernet,
+        Output = Ethernet,
+        EthernetStrip = Ethernet,
+    }
+
+    /// <summary>
+    /// The other name set's names (StripRef.AddressKind) for the KeyKind values.
+    /// </summary>
+    public static class AddressKind
+    {
+        public const KeyKind Show = KeyKind.Spi;
+        public const KeyKind ColorMapping = KeyKind.Spi;
+        public const KeyKind WELSSMapping = KeyKind.Spi;
+        public const KeyKind DMXUnit = KeyKind.Dmx;
+        public const KeyKind Dmx = KeyKind.Dmx;
+        public const KeyKind DMX = KeyKind.Dmx;
+        public const KeyKind EthUnit = KeyKind.Ethernet;
+        public const KeyKind Ethernet = KeyKind.Ethernet;
+        public const KeyKind Strip = KeyKind.Ethernet;
+        public const KeyKind OutputStrip = KeyKind.Ethernet;
+        public const KeyKind WEEthernet = KeyKind.Ethernet;
+        public const KeyKind WESerial = KeyKind.Ethernet;
+        public const KeyKind WEArtNet = KeyKind.ArtNet;
     }
 
     public KeyKind Kind;

@@ -36,6 +36,13 @@ public sealed partial class OutputStrip : ReactiveObject
 
     public string Title => Strip.Name ?? "";
 
+    /// <summary>
+    /// The workspace strip this output strip sends, found by StripID.
+    /// </summary>
+    public LedStrip Strip => ApplicationHost.GetInstance().Context.WEStrips.GetLedStrip(stripID);
+
+    public int LEDsCount => Strip?.NumOfLEDs ?? 0;
+
     public int StripID
     {
         get => stripID;

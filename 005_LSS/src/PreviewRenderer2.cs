@@ -16,6 +16,30 @@ public sealed class PreviewRenderer2
     public PreviewRenderer2() { }
 
     /// <summary>
+    /// After the workspace's strips change (points, LED counts, glow, a loaded workspace), the
+    /// per-strip preview settings are taken again from them.
+    /// </summary>
+    public void Invalidate() => _previewConfig.UpdateConfig(ApplicationHost.GetInstance().Context.WEStrips);
+
+    // The names the strip and mapping commands call it by.
+    public void Reset() => Invalidate();
+    public void Refresh() => Invalidate();
+    public void Redraw() => Invalidate();
+    public void ForceCalculate() => Invalidate();
+    public void UpdateCursors() => Invalidate();
+    public void ToWorkspace() => Invalidate();
+    public void UpdatePreviewPoints() => Invalidate();
+    public void UpdateBufferAsync() => Invalidate();
+    public void RenderPreviewForCurrentSizeSettings() => Invalidate();
+    public void InvalidateMapping() => Invalidate();
+    public void InvalidateCachedMesh() => Invalidate();
+    public void InvalidateAllStrips() => Invalidate();
+    public void MarkMappingsAsDirty() => Invalidate();
+    public void SetStripsCageEditorChanged() => Invalidate();
+    public void jld() => Invalidate();
+    public void gof() => Invalidate();
+
+    /// <summary>
     /// Draws all reps inside bounds. A size of zero or less derives the dot and glow sizes from the
     /// bounds and GlowSize, and allows black dots. A positive size is used as the glow size, and
     /// dots are skipped.

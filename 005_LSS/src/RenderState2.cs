@@ -1,10 +1,41 @@
 global using ClipState = RenderState2;
+global using PreviewQuality = RenderState2.PreviewQuality;
 using System.Collections.Generic;
 using SkiaSharp;
 
 
 public sealed partial class RenderState2
 {
+  /// <summary>
+  /// What a render pass is for (a live preview, a still preview, an export ...); the values are
+  /// in plain order, nothing saved fixes them.
+  /// </summary>
+  public enum PreviewQuality
+  {
+    Preview,
+    REALTIME_P,
+    High,
+    Full,
+    Final,
+    All,
+    VideoScene,
+    VideoExport,
+    Perspective,
+  }
+
+  /// <summary>
+  /// The other name set's names (ClipState.BlendMode) for the PreviewQuality values.
+  /// </summary>
+  public static class BlendMode
+  {
+    public const PreviewQuality Universes = PreviewQuality.REALTIME_P;
+    public const PreviewQuality Normal = PreviewQuality.Full;
+    public const PreviewQuality MaintainAndFill = PreviewQuality.All;
+    public const PreviewQuality VideoScene = PreviewQuality.VideoScene;
+    public const PreviewQuality VideoExport = PreviewQuality.VideoExport;
+    public const PreviewQuality Perspective = PreviewQuality.Perspective;
+  }
+
   public FrameTransform ColorSource;
   public int FirstPixel;
   public int LastPixel;

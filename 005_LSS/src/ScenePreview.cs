@@ -365,7 +365,7 @@ public class ScenePreview : ReactiveObject
     /// <param name="aPreviewHeight">Размер изображения</param>
     /// <param name="aDetalisation">Уровень детализации рендера эскиза. 0 - полная детализация</param>
     /// <param name="aPreviewMarkBmp">Отметка для растра, отображаемая справа сверху. Если значение пустое - не отображается.</param>
-    public virtual SKBitmap RenderFrame(long aPreviewTime, int aPreviewWidth, int aPreviewHeight, int aDetalisation, ClipState.BlendMode aPurpose, SKBitmap? aPreviewMarkBmp)
+    public virtual SKBitmap RenderFrame(long aPreviewTime, int aPreviewWidth, int aPreviewHeight, int aDetalisation, ClipState.PreviewQuality aPurpose, SKBitmap? aPreviewMarkBmp)
     {
         // выбрать источники кадра
         var LFrameSources = new List<RuleBase>();
