@@ -11,6 +11,35 @@ public sealed class MultiCommand2 : CommandBase2
 {
     public override string TypeName => "MultiCommand";
 
+    public MultiCommand2()
+    {
+        commands = new List<CommandBase2>();
+        Clear();
+    }
+
+    /// <summary>
+    /// The form the callers build it by: the child commands in execution order, then whether undo
+    /// runs them back to front, then the description (new MultiCommand2(a, b, true, "Add group")).
+    /// </summary>
+    public MultiCommand2(params object[] args) : this()
+    {
+        foreach (object arg in args)
+        {
+            if (arg is CommandBase2 command)
+            {
+                commands.Add(command);
+            }
+            else if (arg is bool reverse)
+            {
+                reverseUndo = reverse;
+            }
+            else if (arg is string text)
+            {
+                description = text;
+            }
+        }
+    }
+
     /// <summary>
     /// Reports the highest child kind in enum order, or None when there are no children.
     /// </summary>
@@ -311,6 +340,8 @@ public sealed class MultiCommand2 : CommandBase2
 
     // The callers' names of AddCommand (each appends one child command).
     public void Add(CommandBase2 command) => AddCommand(command);
+
+    public void AddCommandDoFirst(CommandBase2 command) => commands.Insert(0, command);
 
     public void AppendAction(CommandBase2 command) => AddCommand(command);
 
