@@ -18,6 +18,28 @@ public static partial class McpCommands
 		/// </summary>
 		public static readonly CommandDispatcher Instance = new CommandDispatcher();
 
+		// The delegates the handlers build on first use and post again on every later call.
+		static Action TabCommandHandler010;
+		static Action TabCommandHandler018;
+		static Action TabCommandHandler177;
+		static Action PauseShowAction;
+		static Action StopSoundAction;
+		static Action OpenVideoSceneWindowHandler;
+		static Action AddVideoSceneHandler;
+		static Action AddVideoColorEffectHandler;
+		static Action CloseMappingWindowHandler;
+		static Action CloseVideoSceneWindowHandler;
+		static Action CloseStripSceneWindowHandler;
+		static Action CloseMultiSceneWindowHandler;
+		static Action InsertMappingAction;
+		static Action ClearSdCardAction;
+		static Action ExportSdCardLn2Action;
+		static Action ExportSdCardLdmAction;
+		static Action CloseBackgroundAction;
+		static Action CachedStartupAction;
+		static Func<Dictionary<string, object>> CrashDialogStateCache;
+		static Func<Dictionary<string, object>> OpenDialogTypeCache;
+
 		/// <summary>
 		/// The match is on the exact, case-sensitive control name. IsBanksTabTwo, IsBanksTabThree
 		/// and IsBanksTabFour apply the same test.

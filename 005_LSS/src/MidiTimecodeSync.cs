@@ -560,7 +560,7 @@ public sealed class MidiTimecodeSync : ReactiveObject
                         // line as 0..3. Example: value 0x7 gives hour bit 4 set and SMPTE type 3.
                         _IS.timecodeLast.Hour |= ((value & 0x1) << 4);
 
-                        _IS.timecodeLast.SMPTE = (SmpteType)((value & 0x6) >> 1);
+                        _IS.timecodeLast.SMPTE = (SmpteFormat)((value & 0x6) >> 1);
 
                         // This counts as playing only when the time is at or past the offset and
                         // differs from the previous complete time. A repeated identical time means

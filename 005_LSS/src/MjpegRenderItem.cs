@@ -417,6 +417,26 @@ public sealed partial class MjpegRenderItem : ExtensionBase
 	}
 
 
+	/// <summary>
+	/// Copies a decoded frame (width x height samples, 4 bytes each in Mode, Red, Green, Blue
+	/// order, row-major, as the sampling above reads them) into the bitmap one pixel at a time;
+	/// what lies outside either is left as it is.
+	/// </summary>
+	private static void TurboJpegSlowDecoding(SKBitmap bitmap, IMemoryPool buffer, int width, int height)
+	{
+		byte[] data = buffer.Buffer;
+		for (int y = 0; y < Math.Min(height, bitmap.Height); y++)
+		{
+			for (int x = 0; x < Math.Min(width, bitmap.Width); x++)
+			{
+				int idx = (y * width + x) * 4;
+				if (idx + 3 >= data.Length)
+					return;
+				bitmap.SetPixel(x, y, new SKColor(data[idx + 1], data[idx + 2], data[idx + 3]));
+			}
+		}
+	}
+
 	private void ReleasePools()
 	{
 		if (MainBuffer != null)

@@ -1,3 +1,4 @@
+global using ScenesPointsCollection = StripPath;
 using System;
 
 /// <summary>

@@ -17,7 +17,28 @@ public sealed partial class PlayShowAction : CommandBase2
     /// <summary>
     /// The repeat mode for the playback.
     /// </summary>
-    public enum ShowRepeatMode { DoNotRun, RunOnce, TakeOverRepeatState }
+    public enum ShowRepeatMode
+    {
+        DoNotRun, RunOnce, TakeOverRepeatState,
+        // The names the play buttons, the show controls and the MCP pass: each plays with the
+        // repeat state the player holds (set just before, where they set it).
+        Play = TakeOverRepeatState,
+        Playing = TakeOverRepeatState,
+        FromStartTime = TakeOverRepeatState,
+        Global = TakeOverRepeatState,
+        ExtendedPropertyRange = TakeOverRepeatState,
+    }
+
+    /// <summary>
+    /// The other name set's names (StartTimeAction.RepeatSetting) for the ShowRepeatMode values.
+    /// </summary>
+    public static class RepeatSetting
+    {
+        public const ShowRepeatMode Milliseconds = ShowRepeatMode.TakeOverRepeatState;
+        public const ShowRepeatMode Keep = ShowRepeatMode.TakeOverRepeatState;
+        public const ShowRepeatMode Default = ShowRepeatMode.TakeOverRepeatState;
+        public const ShowRepeatMode Loop = ShowRepeatMode.RunOnce;
+    }
 
     /// <summary>
     /// Type of the action.
@@ -32,6 +53,10 @@ public sealed partial class PlayShowAction : CommandBase2
     /// <summary>
     /// Constructor.
     /// </summary>
+    public PlayShowAction()
+    {
+    }
+
     public PlayShowAction(long startTime, bool wasRepeatSelected, ShowRepeatMode repeatMode = ShowRepeatMode.TakeOverRepeatState)
     {
         this.startTime = startTime;
