@@ -44,6 +44,15 @@ public sealed partial class MtcSynchronizer : PluginBase
         return c.MTCShows[index];
     }
 
+    /// <summary>
+    /// A show imported from an LSS2 workspace hands its Loop flag to the synchronizer it names:
+    /// the MTC show then plays it repeating (RunOnce) or not (DoNotRun).
+    /// </summary>
+    public void AsyncStart(bool loop)
+    {
+        GetMtcShow().RepeatType = loop ? PlayShowAction.ShowRepeatMode.RunOnce : PlayShowAction.ShowRepeatMode.DoNotRun;
+    }
+
     public override void Activate()
     {
     }

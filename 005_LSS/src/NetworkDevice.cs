@@ -530,8 +530,15 @@ public sealed class NetworkDevice : ReactiveObject
         foreach (var m in _mappings)
             m.Disconnect();
     }
+    // While an export to files runs, the device gets no frames from the render loop.
+    bool renderingStopped;
+    public void StopRendering() => renderingStopped = true;
+    public void StartRendering() => renderingStopped = false;
+
     public void ApplyMappings(RenderContext context, IList<LedStrip> strips, bool do_include_macros)
     {
+        if (renderingStopped)
+            return;
         foreach (var m in _mappings)
             m.ApplyEffect(context, strips, _artnetdevice, do_include_macros);
     }

@@ -1,6 +1,5 @@
 using FenbeRa.Mathematics;
 using FenbeRa;
-using LSS.Plugins.ArtNetOutput;
 using System;
 using System.Runtime.InteropServices;
 

@@ -334,7 +334,12 @@ public sealed class RemoteController
 			full.Level = 0;
 			full.Rank = 0;
 			full.Header.ProtocolVersion = 257;
-			full.Header.DeviceCount = 1;
+			// The header's fields go by the names PackedSettings gives them, in its byte order:
+			// device count, current scene and scene flags are its three mode bytes, the brightness
+			// range its Config record (maximum, value), the speed table its Payload, the play state
+			// its Channel, the speed range its Calibration packet, the playlist index its Reserved
+			// byte and the active show its Offset.
+			full.Header.BrightnessMode = 1;
 
 			int bankCount = 0;
 			int[] scenesPerBank = new int[0];
@@ -354,21 +359,21 @@ public sealed class RemoteController
 					currentScene = sceneNumber;
 			}
 
-			full.Header.CurrentScene = (byte)currentScene;
-			full.Header.SceneFlags = 0;
-			full.Header.Brightness.Maximum = 256;
-			full.Header.PlayState = 1;
-			full.Header.SpeedRange.Maximum = 256;
-			full.Header.PlaylistIndex = 0;
-			full.Header.ActiveShow = -1;
+			full.Header.GammaMode = (byte)currentScene;
+			full.Header.FadeMode = 0;
+			full.Header.Config.BlockSize = 256;
+			full.Header.Channel = 1;
+			full.Header.Calibration.PacketType = 256;
+			full.Header.Reserved = 0;
+			full.Header.Offset = -1;
 			full.Origin.SecondByte = 1;
 			full.Origin.ThirdByte = 0;
 
 			// All 256 speed-table entries carry the same value, scaled from 0-200 to 0-255.
 			for (int i = 0; i < 256; i++)
-				full.Header.SpeedTable[i] = (byte)(proj.Index * 255.0 / 200.0);
+				full.Header.Payload[i] = (byte)(proj.Index * 255.0 / 200.0);
 
-			full.Header.Brightness.Value = proj.Mode;
+			full.Header.Config.Kind = proj.Mode;
 
 			for (int i = 0; i < 256; i++)
 				full.Payload[i] = 0;

@@ -1,9 +1,6 @@
 global using RemoveBankCommand = RemoveBankAction;
 using System;
 using LSS.GUI.NewDesign.Shell;
-using LSS.GUI.NewDesign.Shell.StatusBar;
-using LSS.GUI.NewDesign.Symbols;
-using LSS.GUI.SimpleProps;
 using FenbeRa.SystemUtils;
 
 /// <summary>
