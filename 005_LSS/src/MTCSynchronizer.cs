@@ -13,6 +13,10 @@ public sealed partial class MtcSynchronizer : PluginBase
 {
     public override string TypeName { get => "SynchronizerMTC"; }
 
+    public MtcSynchronizer(ScenePreview host) : base(host)
+    {
+    }
+
     public override bool IsEnabled()
     {
         return false;

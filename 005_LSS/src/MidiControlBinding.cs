@@ -11,6 +11,14 @@ using FenbeRa.SystemUtils.Plugins;
 
 public sealed class MidiControlBinding : BindableSetting
 {
+    public MidiControlBinding()
+    {
+    }
+
+    public MidiControlBinding(ChannelNumber address, bool isEnabled, CommandBase2 command) : base(address, isEnabled, command)
+    {
+    }
+
     /// <summary>
     /// This is a linear search over every device by list membership. It returns null when no device
     /// lists this binding.

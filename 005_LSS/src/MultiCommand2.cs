@@ -315,7 +315,7 @@ public sealed class MultiCommand2 : CommandBase2
     /// Returns false when this instance is of the given type itself. Otherwise the result is true
     /// if any child reports true.
     /// </summary>
-    public override bool __n8d2acbbb4e015cda6870dec6(Type type)
+    public override bool IsObjectType(Type type)
     {
         if (GetType() == type)
         {
@@ -324,7 +324,7 @@ public sealed class MultiCommand2 : CommandBase2
 
         foreach (CommandBase2 command in commands)
         {
-            if (command.__n8d2acbbb4e015cda6870dec6(type))
+            if (command.IsObjectType(type))
             {
                 return true;
             }

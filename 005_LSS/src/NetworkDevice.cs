@@ -159,8 +159,8 @@ public sealed class NetworkDevice : ReactiveObject
             if (_artnetdevice == null || _artnetdevice.GetPortNumber() == 0)
                 return "";
             // Example: a port number of 0x0102 gives "1.2".
-            uint minor = (_artnetdevice.GetPortNumber() & 0xFF00) >> 8;
-            uint major = (_artnetdevice.GetPortNumber() & 0xFF);
+            uint minor = (uint)(_artnetdevice.GetPortNumber() & 0xFF00) >> 8;
+            uint major = (uint)(_artnetdevice.GetPortNumber() & 0xFF);
             return $"{minor}.{major}";
         }
     }

@@ -1,5 +1,6 @@
 global using NoneSelectionOption = NoneSelection;
 #nullable disable
+using System.Collections.Generic;
 
 /// <summary>
 /// Placeholder segment with zero length and the label "None".

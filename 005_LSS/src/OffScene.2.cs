@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using LSS.Data.Scenes;
 
 /// <summary>

@@ -9,6 +9,15 @@ public sealed class OpenBackgroundAction : CommandBase2
 {
     private string mPath;
     private string mOrigPath;
+    public OpenBackgroundAction()
+    {
+    }
+
+    public OpenBackgroundAction(string path)
+    {
+        mPath = path;
+    }
+
     public override string TypeName
     {
         get { return "OpenCloseBackground"; }

@@ -13,7 +13,7 @@ public sealed class RefadeEffect : TimedSegment
 
     #region Public Methods
 
-    public override string GetTitle()
+    public override string GetDescription()
     {
         return "Refade";
     }

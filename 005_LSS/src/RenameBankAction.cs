@@ -25,6 +25,16 @@ public sealed class RenameBankAction : CommandBase2
     private int bankId;
     #endregion
 
+    public RenameBankAction()
+    {
+    }
+
+    public RenameBankAction(int bankId, string newName)
+    {
+        this.bankId = bankId;
+        this.newName = newName;
+    }
+
     public override string GenerateDescription(MainViewModel engine)
     {
         return "Rename " + this.newName;

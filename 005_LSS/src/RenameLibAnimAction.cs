@@ -11,6 +11,16 @@ public sealed class RenameLibAnimAction : CommandBase2
 {
   GridCell2 cell;
   string newName;
+  public RenameLibAnimAction()
+  {
+  }
+
+  public RenameLibAnimAction(GridCell2 cell, string newName)
+  {
+    this.cell = cell;
+    this.newName = newName;
+  }
+
   public override string TypeName => "SetLibAnimName";
   public override ActionKind ActionType => ActionKind.EditLibrary;
 

@@ -8,6 +8,15 @@ public sealed class RenameSceneCommand : IEditCommand
    private string _name;
    private string _origName;
 
+   public RenameSceneCommand( )
+   {
+   }
+
+   public RenameSceneCommand( string name )
+   {
+      _name = name;
+   }
+
    #region IEditCommand Impl
    public override string TypeName => "SetMultiSceneName";
    public override ActionKind ActionType => ActionKind.Edit;

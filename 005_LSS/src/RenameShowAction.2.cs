@@ -14,6 +14,12 @@ public sealed class RenameShowAction : IEditCommand
     public RenameShowAction()
     {
     }
+
+    public RenameShowAction(int showIndex, string newName)
+    {
+        m_ShowIndex = showIndex;
+        m_NewName = newName;
+    }
     #endregion
 
     #region Properties
@@ -141,6 +147,10 @@ public sealed class RenameShowAction : IEditCommand
 
 public sealed partial class RepeatModeAction : IEditCommand
 {
+    public RepeatModeAction()
+    {
+    }
+
     public RepeatModeAction(SetRepeatAction.RepeatKind showRepeatMode)
     {
         this.m_ShowRepeatMode = showRepeatMode;

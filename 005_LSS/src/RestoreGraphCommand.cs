@@ -15,6 +15,15 @@ public sealed class RestoreGraphCommand : IEditCommand
 
     protected string selectionLabel;
 
+    public RestoreGraphCommand()
+    {
+    }
+
+    public RestoreGraphCommand(ShowLocator graph)
+    {
+        sourceGraph = graph;
+    }
+
     public override string TypeName => "SelectTimeGraph";
 
     public override ActionKind ActionType => ActionKind.Select;
