@@ -104,7 +104,7 @@ public static partial class McpCommands
                 // A missing show timeline ends the handler silently, with no log line.
                 if (curTimeline == null) return;
 
-                ShowSelection? selection;
+                ShowSelection selection;
                 // Without a current selection nothing is moved and nothing is logged.
                 if (!Timeline.TryGetSelection(out selection, curTimeline)) return;
 
@@ -138,7 +138,7 @@ public static partial class McpCommands
                 Timeline? curTimeline = GetSelectedShowTimeline(ac);
                 if (curTimeline == null) return;
 
-                ShowSelection? selection;
+                ShowSelection selection;
                 if (!Timeline.TryGetSelection(out selection, curTimeline)) return;
 
                 // Only "custom", in any letter case, selects Custom. Every other value, including

@@ -37,8 +37,15 @@ public static partial class McpCommands
 		static Action ExportSdCardLdmAction;
 		static Action CloseBackgroundAction;
 		static Action CachedStartupAction;
+		// (named apart from the command types FlipXAction, StopShowAction ... that share their names)
+		static Action FlipXHandler;
+		static Action FlipYHandler;
+		static Action InvertDirectionHandler;
+		static Action NewWorkspaceHandler;
+		static Action StopShowHandler;
 		static Func<Dictionary<string, object>> CrashDialogStateCache;
 		static Func<Dictionary<string, object>> OpenDialogTypeCache;
+		static Func<TabControl, bool> BanksTabFilter;
 
 		/// <summary>
 		/// The match is on the exact, case-sensitive control name. IsBanksTabTwo, IsBanksTabThree

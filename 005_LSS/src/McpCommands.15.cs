@@ -345,7 +345,7 @@ public static partial class McpCommands
         // format=flip_x
         internal void PostFlipX(Dictionary<string, object> data)
         {
-            Dispatcher.UIThread.Post(FlipXAction ??= new Action(Instance.FlipX));
+            Dispatcher.UIThread.Post(FlipXHandler ??= new Action(Instance.FlipX));
         }
 
         internal void FlipX()
@@ -382,7 +382,7 @@ public static partial class McpCommands
         // format=flip_y
         internal void PostFlipY(Dictionary<string, object> data)
         {
-            Dispatcher.UIThread.Post(FlipYAction ??= new Action(() =>
+            Dispatcher.UIThread.Post(FlipYHandler ??= new Action(() =>
             {
                 try
                 {
@@ -415,7 +415,7 @@ public static partial class McpCommands
         // format=invert_direction
         internal void PostInvertDirection(Dictionary<string, object> data)
         {
-            Dispatcher.UIThread.Post(InvertDirectionAction ??= new Action(() =>
+            Dispatcher.UIThread.Post(InvertDirectionHandler ??= new Action(() =>
             {
                 try
                 {
@@ -493,7 +493,7 @@ public static partial class McpCommands
         // format=new_workspace
         internal void PostNewWorkspace(Dictionary<string, object> data)
         {
-            Dispatcher.UIThread.Post(NewWorkspaceAction ??= new Action(Instance.NewWorkspace));
+            Dispatcher.UIThread.Post(NewWorkspaceHandler ??= new Action(Instance.NewWorkspace));
         }
 
         internal void NewWorkspace()
@@ -533,7 +533,7 @@ public static partial class McpCommands
         // format=stop_show_cmd
         internal void PostStopShow(Dictionary<string, object> data)
         {
-            Dispatcher.UIThread.Post(StopShowAction ??= new Action(Instance.StopShow));
+            Dispatcher.UIThread.Post(StopShowHandler ??= new Action(Instance.StopShow));
         }
 
         internal void StopShow()

@@ -68,7 +68,7 @@ public static partial class McpCommands
         }
 
         bool hasDockedWindowFilter = !string.IsNullOrEmpty(dockedWindowFilter);
-        ParentDockWindow? dockedWindow = null;
+        Visual? dockedWindow = null; // a ParentDockWindow, held as the Visual the positions are taken against
 
         if (hasDockedWindowFilter)
         {

@@ -230,6 +230,45 @@ public static partial class McpCommands
         }
     }
 
+    /// <summary>
+    /// remove_mapping: removes the mapping at mapping_index (0 when not given), as select_mapping
+    /// selects one: the output, strip and DMX selections are cleared with it.
+    /// </summary>
+    private sealed class ArgumentsHolder2
+    {
+        public Dictionary<string, object> Arguments;
+
+        internal void Execute()
+        {
+            try
+            {
+                int mappingIndex = 0;
+                if (Arguments != null && Arguments.ContainsKey("mapping_index"))
+                {
+                    mappingIndex = Convert.ToInt32(Arguments["mapping_index"].ToString());
+                }
+
+                using (LockManager.Instance.WriteLock())
+                {
+                    ApplicationHost.GetInstance().ExecuteCommand(
+                        new MultiCommand2(
+                            new SelectOutputsAction(-1),
+                            new SelectMEOutputStripAction(GridCell.CreateEmpty()),
+                            new CommandIndex(-1),
+                            new SelectMapping(-1),
+                            new RemoveNetMappingCommand(mappingIndex),
+                            true,
+                            "Remove mapping"),
+                        ActionKind.None, true, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("!!! MCP: remove_mapping command error: " + ex.Message + " !!!");
+            }
+        }
+    }
+
     private sealed class ChangeMidiSpecialCommandHandler
     {
         public Dictionary<string, object> Arguments;

@@ -1,3 +1,4 @@
+global using Owner = ParameterKind;
 using System.Drawing;
 using System.Numerics;
 using Avalonia.Controls;
@@ -28,7 +29,7 @@ public sealed class ParameterBase : ShowElement
     /// <param name="enabled">Enabled flag.</param>
     public ParameterBase(string name, bool enabled)
     {
-        Initialize(Owner.il, name, "");
+        Initialize(Owner.None, name, "");
         // This must come after Initialize, which clears the flag; in the other order the parameter
         // would always end up disabled.
         _enabled = enabled;

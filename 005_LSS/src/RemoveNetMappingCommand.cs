@@ -53,4 +53,19 @@ public sealed class RemoveNetMappingCommand : CommandBase2
         s.Copy(this);
         return s;
     }
+
+    /// <summary>
+    /// Takes the mapping at the index out of the workspace's mappings and keeps it for undo.
+    /// </summary>
+    public override void Execute(MainViewModel context)
+    {
+        NetMappingManager mappings = context.Workspace.WEMapping;
+        mRemovedMapping = mappings[mIndex];
+        mappings.RemoveMapping(mRemovedMapping);
+    }
+
+    public override void InvExecute(MainViewModel context)
+    {
+        context.Workspace.WEMapping.InsertMapping(mIndex, mRemovedMapping);
+    }
 }

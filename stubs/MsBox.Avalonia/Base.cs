@@ -14,10 +14,14 @@ namespace MsBox.Avalonia.Base
     }
 
     /// <summary>What the shown box's content offers: answer it from code and close it.</summary>
-    public interface IFullApi<T>
+    public interface IFullApi<T> : IClose
     {
         void SetButtonResult(T result);
+    }
 
+    /// <summary>Closes the shown box's window.</summary>
+    public interface IClose
+    {
         void Close();
     }
 }
