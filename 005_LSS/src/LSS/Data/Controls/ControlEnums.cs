@@ -30,6 +30,46 @@ namespace LSS.Data.Controls
         Selected = SELECTED_BANKS,
     }
 
+    // The demo's selection mode, saved as its int value (DemoSequence.Save); the plain order, as
+    // nothing else fixes it.
+    public enum DemoSelectionMode
+    {
+        RANDOM = 0,
+        SEQUENTIAL = 1,
+        // Names the callers use for the same modes.
+        Random = RANDOM,
+        Sequential = SEQUENTIAL,
+    }
+
+    // RANDOM: a random duration between the demo's minimum and maximum; ORIGINAL: the started
+    // scene's or show's own duration. Saved as its int value; the plain order, as nothing else fixes it.
+    public enum DemoDurationMode
+    {
+        RANDOM = 0,
+        ORIGINAL = 1,
+        // Names the callers use for the same modes.
+        Random = RANDOM,
+        Original = ORIGINAL,
+    }
+
+    // NONE: round after round until stopped; ONCE: one round, then playing stops; ALWAYS: the
+    // demo is deactivated after the first item it starts. Not saved; the plain order.
+    public enum DemoRepeatKind
+    {
+        NONE = 0,
+        ONCE = 1,
+        ALWAYS = 2,
+        // Names the callers use for the same modes (the demo commands, ActivateDemo's play modes,
+        // the MCP "repeat", "finite" and "single").
+        REPEAT_ALL = NONE,
+        LOOP_REPEAT = NONE,
+        Continuous = NONE,
+        FORWARD_REPEAT = ONCE,
+        Finite = ONCE,
+        FORWARD_ONETIME = ALWAYS,
+        Single = ALWAYS,
+    }
+
     public enum MTCAutoStopAction
     {
         NoAction = 0,
