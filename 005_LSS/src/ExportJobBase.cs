@@ -27,6 +27,12 @@ internal abstract class ExportJobBase
 
     protected RgbwOutputBuilder State;
 
+    // The export's two options as the jobs read them: IsPaused applies the colour map on export,
+    // IsActive the live settings (colour filter and brightness).
+    protected bool IsPaused;
+
+    protected bool IsActive;
+
     public abstract void OnStart();
 
     public abstract bool TryStart();

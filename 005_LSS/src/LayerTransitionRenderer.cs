@@ -501,4 +501,18 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void Reset(Timeline source) => ChangeSource(source);
     public void AddSelectedTimeline(Timeline source) => ChangeSource(source);
     public void ChangeTime(long position) => SetSeekPosition(position);
+    // Names the timeline and show commands use for the steps before they hand on a timeline: the
+    // queued scenes are dropped (ClearQueue), the source is set (ChangeSource), the stop time is
+    // the seek position, and a held playback is released.
+    public void ClearCache() => ClearQueue();
+    public void mwt() => ClearQueue();
+    public void ResetRendering() => ClearQueue();
+    public void ResetPreview() => ClearQueue();
+    public void ResetTransition() => ClearQueue();
+    public void ClearSelections() => ClearQueue();
+    public void AddPreviewInfo(Timeline source) => ChangeSource(source);
+    public void AddShowPresentation(Timeline source) => ChangeSource(source);
+    public void SetPreviewStopTime(long position) => SetSeekPosition(position);
+    public bool WasActivated() => IsHeld();
+    public void UpdateWasActivated() => Release();
 }
