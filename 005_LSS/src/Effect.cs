@@ -255,6 +255,11 @@ public abstract class Effect : ReactiveObject, IPlugin {
 	public virtual void OnInitialize() { }
 
 	/// <summary>
+	/// Releases what the effect holds beyond its graphs; the base effect holds nothing more.
+	/// </summary>
+	public virtual void ReleaseResources() { }
+
+	/// <summary>
 	/// Gets graph in index
 	/// </summary>
 	/// <param name="n"></param>

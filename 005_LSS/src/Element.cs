@@ -422,6 +422,19 @@ public abstract class TimedSceneElement : ReactiveObject,
         {
         }
 
+        // The scene's names for the element's resource files (its dependencies), and for loading
+        // them into memory ahead of playback and releasing them: the elements here read their
+        // files as they play, so there is nothing to load ahead.
+        public List<string> GetResources() => GetDependencyNames();
+
+        public virtual void LoadToRam()
+        {
+        }
+
+        public virtual void UnloadFromRam()
+        {
+        }
+
     #endregion
 
     #region Tools

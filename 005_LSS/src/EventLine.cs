@@ -193,6 +193,7 @@ public sealed class EventLine
 
     // Names the EventTrack callers use (joined from src/EventTrack.cs).
     public Timeline? GetOwner() => GetLine();
+    public List<TimelineEvent> Animations => GetEvents();
     public void SetOwner(Timeline? value) => SetLine(value);
     public EventTrack Duplicate() => Clone();
 }

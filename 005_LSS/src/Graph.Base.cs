@@ -210,4 +210,11 @@ public abstract class TimeGraphChannel : ReactiveObject
     public double __n3edaed5d3d0783891a8645a7(double x_sec) => GetValueAt(x_sec);
     public bool __nd496c0d3b0269c6eaca56868(XmlLoadFile fs, XmlNode xNode) => LoadXml(fs, xNode);
     public virtual void CopyPointsFrom(TimeGraphChannel src) => SyncGraphPointsWith(src);
+    // The paste command's name for CopyFrom (a curve copies its points too).
+    public void ReplaceWith(TimeGraphChannel src) => CopyFrom(src);
+
+    /// <summary>A graph holds no resource of its own; Effect calls this as it drops its old graphs.</summary>
+    public virtual void Dispose()
+    {
+    }
 }

@@ -351,6 +351,7 @@ public sealed class Keyframe : IXmlPersistable
     public void MovePaletteTo(float value) => SetPosition(value);
     public void jna(float value) => SetPosition(value);
     public ColorPalette KeyColors => GetPalette();
+    public ColorPalette Palette => GetPalette();
     public ColorPalette jnc() => GetPalette();
     public ColorPalette PaletteChange => GetPalette();
     public float Brightness => GetBrightness();

@@ -468,6 +468,10 @@ public sealed class LedStrip :
     public static ColorFrame jom(StripPath rep) => BuildFrame(rep);
 
     public static ColorFrame BuildColorCell(StripPath rep) => BuildFrame(rep);
+    // The curve action's name for the rebuild after a change of LED counts, and LedStripSet's for
+    // GetFrame.
+    public void NeedUpdateOutputsCachedValue() => RebuildRepresentations();
+    public ColorFrame GetCell(byte brightness) => GetFrame(brightness);
 
     #endregion
 }

@@ -18,7 +18,7 @@ using ReactiveUI;
 /// </summary>
 [ByteMarker( 1 )]
 [ByteTag( 0 )]
-public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
+public sealed class LedStripCollection : ReactiveObject, IModule, ILedController, IEnumerable<LedStrip>
 {
   AvaloniaList<LedStrip> strips = new AvaloniaList<LedStrip>();
 
@@ -288,4 +288,9 @@ public sealed class LedStripCollection : ReactiveObject, IModule, ILedController
     public string GetStripsHash() => ComputeChecksum();
     public string GetMappingStrHash() => ComputeChecksum();
     public string eaz() => ComputeChecksum();
+    // Data's step that refreshes a strip by id before its points are remapped.
+    public void UpdateStrip(int id) => GetLedStrip(id)?.RebuildRepresentations();
+    // The output controllers enumerate the strips themselves (UdpLedController).
+    public IEnumerator<LedStrip> GetEnumerator() => strips.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }
