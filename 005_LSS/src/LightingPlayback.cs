@@ -11,7 +11,7 @@ internal sealed class LightingPlayback : ExportJobBase
   public LdmFileWriter2 DmxSender;
   public SceneItem Effect;
 
-  public LightingPlayback(LdmFileWriter2 aDmxSender, StripCollection aStrips, NetMapping aMapping, SceneItem aEffect, int aLinesPerInv)
+  public LightingPlayback(LdmFileWriter2 aDmxSender, StripCollection aStrips, NetMapping aMapping, SceneItem aEffect, int aLinesPerInv, bool aApplyLiveSettings)
   {
     Context = new AnimationTimer();
     Surface = new FrameQueue();
@@ -22,6 +22,7 @@ internal sealed class LightingPlayback : ExportJobBase
     Mapper = aMapping;
     Effect = aEffect;
     Index = aLinesPerInv;
+    IsActive = aApplyLiveSettings;
 
     Context.SetPlayPosition(aEffect.Duration);
     Context.SetReferenceTime(0);
@@ -97,13 +98,17 @@ internal sealed class LightingPlayback : ExportJobBase
     Surface.Render(ref leds, state);
     frame.SetLedController(leds);
 
-    // An all-zero colour means no override, so the rendered colours are kept.
-    if (Timeline.RGB.R != 0 || Timeline.RGB.G != 0 || Timeline.RGB.B != 0 || Timeline.RGB.W != 0)
+    // The live settings apply only when the export asks for them (as in TimelineOutputJob).
+    if (IsActive)
     {
-      frame.GetLedController().SetColorAll(Timeline.RGB);
+      // An all-zero colour means no override, so the rendered colours are kept.
+      if (Timeline.RGB.R != 0 || Timeline.RGB.G != 0 || Timeline.RGB.B != 0 || Timeline.RGB.W != 0)
+      {
+        frame.GetLedController().SetColorAll(Timeline.RGB);
+      }
+      frame.GetLedController().SetBrightnessAll(Timeline.Brightness);
+      frame.GetLedController().FlushAll();
     }
-    frame.GetLedController().SetBrightnessAll(Timeline.Brightness);
-    frame.GetLedController().FlushAll();
 
     State.BuildRgbwFrame(Mapper.Ethernet, frame, false);
 

@@ -208,37 +208,37 @@ namespace FenbeRa.Xml
         /// "2.5" becomes 2500000, and "0.000001" becomes 1. After that the value is clamped into
         /// [min, max]. A missing attribute gives min and false.
         /// </summary>
-        public static bool GetInt32Attribute(XmlNode node, string attName, int min, int max,
-            out int attValue)
+        public static bool GetInt32Attribute(XmlNode xml_node, string name, int value_min, int value_max,
+            out int value)
         {
             string strValue;
-            if (GetNodeAttribute(node, attName, out strValue))
+            if (GetNodeAttribute(xml_node, name, out strValue))
             {
-                int value;
+                int number;
                 try {
-                    value = int.Parse(strValue);
+                    number = int.Parse(strValue);
                 } catch {
                     // The float product is cast to int, so fractions below one millionth are
                     // truncated toward zero.
-                    value = (int)(float.Parse(strValue) * 1000000.0f);
+                    number = (int)(float.Parse(strValue) * 1000000.0f);
                 }
-                if (value < min)
+                if (number < value_min)
                 {
-                    attValue = min;
+                    value = value_min;
                 }
-                else if (max < value)
+                else if (value_max < number)
                 {
-                    attValue = max;
+                    value = value_max;
                 }
                 else
                 {
-                    attValue = value;
+                    value = number;
                 }
                 return true;
             }
             else
             {
-                attValue = min;
+                value = value_min;
                 return false;
             }
         }
@@ -247,35 +247,35 @@ namespace FenbeRa.Xml
         /// Same integer-or-scaled-fraction rule as the Int32 version, using double and long: "1.5"
         /// becomes 1500000.
         /// </summary>
-        public static bool GetInt64Attribute(XmlNode node, string attName, long min, long max,
-            out long attValue)
+        public static bool GetInt64Attribute(XmlNode xml_node, string name, long value_min, long value_max,
+            out long value)
         {
             string strValue;
-            if (GetNodeAttribute(node, attName, out strValue))
+            if (GetNodeAttribute(xml_node, name, out strValue))
             {
-                long value;
+                long number;
                 try {
-                    value = long.Parse(strValue);
+                    number = long.Parse(strValue);
                 } catch {
-                    value = (long)(double.Parse(strValue) * 1000000.0);
+                    number = (long)(double.Parse(strValue) * 1000000.0);
                 }
-                if (value < min)
+                if (number < value_min)
                 {
-                    attValue = min;
+                    value = value_min;
                 }
-                else if (max < value)
+                else if (value_max < number)
                 {
-                    attValue = max;
+                    value = value_max;
                 }
                 else
                 {
-                    attValue = value;
+                    value = number;
                 }
                 return true;
             }
             else
             {
-                attValue = min;
+                value = value_min;
                 return false;
             }
         }
@@ -285,21 +285,21 @@ namespace FenbeRa.Xml
         /// Unparsable text gives false but still returns true. Only a missing attribute returns
         /// false. bool.Parse accepts "True"/"False" in any case with surrounding whitespace.
         /// </summary>
-        public static bool GetBoolAttribute(XmlNode node, string attName, out bool attValue)
+        public static bool GetBoolAttribute(XmlNode xml_node, string name, out bool value)
         {
             string strValue;
-            if (GetNodeAttribute(node, attName, out strValue))
+            if (GetNodeAttribute(xml_node, name, out strValue))
             {
                 try {
-                    attValue = bool.Parse(strValue);
+                    value = bool.Parse(strValue);
                 } catch {
-                    attValue = false;
+                    value = false;
                 }
                 return true;
             }
             else
             {
-                attValue = false;
+                value = false;
                 return false;
             }
         }
@@ -333,15 +333,15 @@ namespace FenbeRa.Xml
         /// attribute is absent. Empty, unrecognised or unparsable text still returns true, with
         /// Transparent as the value.
         /// </summary>
-        public static bool GetColorRGBWAttribute(XmlNode node, string attName, out ColorRGBW attValue)
+        public static bool GetColorRGBWAttribute(XmlNode xml_node, string name, out ColorRGBW value)
         {
-            attValue = ColorRGBWs.Transparent;
+            value = ColorRGBWs.Transparent;
             string strValue;
-            if (GetNodeAttribute(node, attName, out strValue))
+            if (GetNodeAttribute(xml_node, name, out strValue))
             {
                 if (string.IsNullOrWhiteSpace(strValue))
                 {
-                    attValue = ColorRGBWs.Transparent;
+                    value = ColorRGBWs.Transparent;
                     return true;
                 }
 
@@ -357,7 +357,7 @@ namespace FenbeRa.Xml
                             byte r = Convert.ToByte(hex.Substring(0, 2), 16);
                             byte g = Convert.ToByte(hex.Substring(2, 2), 16);
                             byte b = Convert.ToByte(hex.Substring(4, 2), 16);
-                            attValue = new ColorRGBW(r, g, b, 0, 255);
+                            value = new ColorRGBW(r, g, b, 0, 255);
                             return true;
                         }
                         else if (hex.Length == 8)
@@ -366,10 +366,10 @@ namespace FenbeRa.Xml
                             byte g = Convert.ToByte(hex.Substring(2, 2), 16);
                             byte b = Convert.ToByte(hex.Substring(4, 2), 16);
                             byte a = Convert.ToByte(hex.Substring(6, 2), 16);
-                            attValue = new ColorRGBW(r, g, b, 0, a);
+                            value = new ColorRGBW(r, g, b, 0, a);
                             return true;
                         }
-                        attValue = ColorRGBWs.Transparent;
+                        value = ColorRGBWs.Transparent;
                         return true;
                     }
 
@@ -409,11 +409,11 @@ namespace FenbeRa.Xml
                                         a = (byte)Math.Clamp(int.Parse(aStr), 0, 255);
                                     }
                                 }
-                                attValue = new ColorRGBW(r, g, b, 0, a);
+                                value = new ColorRGBW(r, g, b, 0, a);
                                 return true;
                             }
                         }
-                        attValue = ColorRGBWs.Transparent;
+                        value = ColorRGBWs.Transparent;
                         return true;
                     }
 
@@ -433,42 +433,42 @@ namespace FenbeRa.Xml
                             byte r = (byte)Math.Clamp(int.Parse(parts[idx + 0].Trim()), 0, 255);
                             byte g = (byte)Math.Clamp(int.Parse(parts[idx + 1].Trim()), 0, 255);
                             byte b = (byte)Math.Clamp(int.Parse(parts[idx + 2].Trim()), 0, 255);
-                            attValue = new ColorRGBW(r, g, b, 0, a);
+                            value = new ColorRGBW(r, g, b, 0, a);
                             return true;
                         }
-                        attValue = ColorRGBWs.Transparent;
+                        value = ColorRGBWs.Transparent;
                         return true;
                     }
 
                     // transparent
                     if (string.Equals(strValue, "transparent", StringComparison.OrdinalIgnoreCase))
                     {
-                        attValue = ColorRGBWs.Transparent;
+                        value = ColorRGBWs.Transparent;
                         return true;
                     }
                     if (string.Equals(strValue, "white", StringComparison.OrdinalIgnoreCase))
                     {
-                        attValue = ColorRGBWs.White;
+                        value = ColorRGBWs.White;
                         return true;
                     }
                     if (string.Equals(strValue, "black", StringComparison.OrdinalIgnoreCase))
                     {
-                        attValue = ColorRGBWs.Black;
+                        value = ColorRGBWs.Black;
                         return true;
                     }
 
-                    attValue = ColorRGBWs.Transparent;
+                    value = ColorRGBWs.Transparent;
                     return true;
                 }
                 catch
                 {
-                    attValue = ColorRGBWs.Transparent;
+                    value = ColorRGBWs.Transparent;
                     return true;
                 }
             }
             else
             {
-                attValue = ColorRGBWs.Transparent;
+                value = ColorRGBWs.Transparent;
                 return false;
             }
         }
