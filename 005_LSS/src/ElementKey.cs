@@ -1,4 +1,3 @@
-using LSS.Data.Audio;
 
 /// <summary>
 /// Addresses an element either by layer and strip or by layer and slot; a field left unused keeps

@@ -1,7 +1,4 @@
 global using ThumbnailPair = BlendSample;
-using LSS.GUI.Utils;
-using LSS.GUI.Plugins.VideoSceneContexts;
-using LSS.GUI.DialogConstructor;
 using SkiaSharp;
 using System.Collections.Generic;
 using System.Text.Json;

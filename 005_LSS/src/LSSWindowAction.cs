@@ -6,7 +6,6 @@ using System.Linq;
 using FenbeRa.Xml;
 using LSS.GUI;
 using LSS.GUI.Mapping;
-using LSS.GUI.Previews;
 using LSS.GUI.Controls;
 using LSS.GUI.NewDesign.Mapping;
 
