@@ -164,7 +164,7 @@ public sealed class EffectGroup : ReactiveObject, Group
                         // A plugin-loaded effect without a Name attribute is dropped.
                         if (XmlUtils.GetNodeAttribute(effectElem, "Name", out string effectName))
                         {
-                            _effects.Add(new StripSceneEntry( effectName, anim));
+                            _effects.Add(new StripSceneEntry { Name = effectName, Animation = anim });
                         }
                     }
                     else
@@ -196,7 +196,7 @@ public sealed class EffectGroup : ReactiveObject, Group
                         if (stripEffect == null)
                             continue;
                         stripEffect.Load(file, effectElem);
-                        _effects.Add(new StripSceneEntry(effectElem.Attributes["Name"].Value, stripEffect));
+                        _effects.Add(new StripSceneEntry { Name = effectElem.Attributes["Name"].Value, Animation = stripEffect });
                     }
                 }
             }

@@ -316,7 +316,7 @@ public sealed class EthernetMapping : ConnectableNode
             // _rawData is passed by ref, so the helper may reuse or replace the array held across
             // frames.
             _frame.ExportRawRGBW().ToArrayNoCreate(ref _rawData);
-            _parent.SendPacket(OutputEnums.CommandKind.Frame, _rawData);
+            _parent.SendPacket(OutputProtocol.DeviceCommandKind.ImageData, _rawData);
         }
         catch (Exception)
         {
@@ -335,6 +335,14 @@ public sealed class EthernetMapping : ConnectableNode
     {
         _blackoutRequests.Clear();
     }
+
+    /// <summary>
+    /// Starts the mapping afresh: the pending blackouts are dropped (the outputs keep their strips).
+    /// </summary>
+    public override void Initialize() => ClearBlackouts();
+
+    // Clear, Reset and Disconnect's name for Initialize.
+    private void OnStart() => Initialize();
 
     /// <summary>
     /// Writes one Output element per output, in list order, which Load relies on.

@@ -37,4 +37,7 @@ public sealed partial class ExceptionObserver : IObserver<Exception>
         }
         RxApp.MainThreadScheduler.Schedule(ThrowNotImplemented);
     }
+
+    // A completed exception stream is not expected: it surfaces on the UI thread, as the errors do.
+    private static void ThrowNotImplemented() => throw new NotImplementedException();
 }

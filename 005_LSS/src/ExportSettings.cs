@@ -350,6 +350,24 @@ public sealed partial class ExportSettings : ReactiveUI.ReactiveObject
 
     private SdCardFileEntry[] _files = CreateFileKeepers();
 
+    /// <summary>
+    /// The card's 255 file slots (CopyFrom copies that many; a slot's number is sent as a byte).
+    /// </summary>
+    private static SdCardFileEntry[] CreateFileKeepers()
+    {
+        var files = new SdCardFileEntry[255];
+        for (int i = 0; i < files.Length; i++)
+            files[i] = new SdCardFileEntry();
+        return files;
+    }
+
+    // Each slot finds its index through its parent card (SdCardFileEntry.Index).
+    public ExportSettings()
+    {
+        foreach (var file in _files)
+            file.ParentSDCard = this;
+    }
+
     #endregion
 
     // Names the SdCard callers use (joined from src/SdCard.cs).

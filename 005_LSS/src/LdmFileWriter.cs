@@ -63,6 +63,29 @@ internal sealed class LdmFileWriter : IPixelChecker
         return true;
     }
 
+    /// <summary>
+    /// Appends one frame (the packet the export job built) to the open file and counts it; Finish
+    /// writes the count into the header. False when no file is open or the write fails.
+    /// </summary>
+    public bool MatchesBuffer(byte[] buffer)
+    {
+        if (writer == null)
+            return false;
+
+        try
+        {
+            writer.Write(buffer);
+        }
+        catch (System.Exception ex)
+        {
+            FenbeRa.SystemUtils.EZLogger.Error(ex.ToString());
+            return false;
+        }
+
+        frameCount++;
+        return true;
+    }
+
     // The writer's flush (IPixelChecker's Flush, which FrameTransport and PacketBatcher call
     // last) is this Finish.
     public void Flush() => Finish();

@@ -147,6 +147,9 @@ public sealed class LedDeviceConnection : INetworkConnection
         return lec3.CmdData;
     }
 
+    // The interface's other name for GetWriteBuffer.
+    public byte[] GetSendBuffer() => GetWriteBuffer();
+
     public bool TrySend(OutputProtocol.DeviceCommandKind cmd, byte[] data)
     {
         if (!this.IsConnected())

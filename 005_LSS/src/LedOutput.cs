@@ -24,7 +24,7 @@ public sealed class LedOutput : ReactiveObject
     private int _currentChannelLength;
     private bool _inverted;
     private ColorRGBW[]? _cachedColors;
-    private readonly IncreasingArray<ColorRGBW> _concatenatedArray = [];
+    private readonly IncreasingArray<ColorRGBW> _concatenatedArray = new();
 
     public string Title => $"Output {Index + 1}";
 

@@ -16,7 +16,7 @@ public sealed class ListItemView : Channel
 	/// <summary>
 	/// There is no per-instance state, so a clone is simply a new instance.
 	/// </summary>
-	public override Channel Clone()
+	public override Channel CreateCopy()
 	{
 		return new ListItemView();
 	}

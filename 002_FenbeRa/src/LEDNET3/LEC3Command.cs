@@ -27,6 +27,16 @@ public class LEC3Command
 		ChaChaFrame = 8,
 		ChaChaDMX = 9,
 		FrameRGBW = 0xA,
+		/// <summary>
+		/// The network connection's name for Frame (the image data of one frame).
+		/// </summary>
+		CMD_IMAGE_DATA = Frame,
+		/// <summary>
+		/// A single colour for all LEDs and the dimmer of a slave controller: no caller sends
+		/// either, and nothing fixes their numbers; they follow FrameRGBW.
+		/// </summary>
+		CMD_SINGLE_COLOR_SET = 0xB,
+		CMD_SLAVE_DIMMER = 0xC,
 		UploadAnyFile = 110,
 		/// <summary>
 		/// The uploader's name for UploadAnyFile; the device answers under the same number.
