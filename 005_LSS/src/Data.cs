@@ -387,6 +387,8 @@ public sealed partial class SetRedAction : IEditCommand
 {
     private int redToSet;
 
+    public SetRedAction() { }
+
     public SetRedAction(int colorSet) { redToSet = colorSet; }
 
     public override string TypeName => "SetRed";

@@ -828,6 +828,10 @@ public sealed partial class FadeDurationAction : CommandBase2
     /// </summary>
     private int dFadeDuration;
 
+    public FadeDurationAction()
+    {
+    }
+
     /// <summary>
     /// Constructor from FadeDuration value provided on input
     /// </summary>

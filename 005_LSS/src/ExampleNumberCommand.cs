@@ -10,6 +10,10 @@ public sealed partial class ExampleNumberCommand : IEditCommand
 	double fNewNumber;
 	double fPrevNumber;
 
+	public ExampleNumberCommand()
+	{
+	}
+
 	public ExampleNumberCommand( double newNumber)
 	{
 		fNewNumber = newNumber;

@@ -237,6 +237,8 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	public virtual double GetParameterValue(int identifier) => GetScale(identifier);
 	public virtual string GetParameterName(int identifier) => GetLabel(identifier);
 	public virtual bool IsObjectType(Type type) => IsOfType(type);
+	// MultiCommand2's name for the same test, which it extends to its children.
+	public virtual bool __n8d2acbbb4e015cda6870dec6(Type type) => IsOfType(type);
 	public virtual void Run(ActionContext visualEditor) => ExecuteOnce(visualEditor);
 	public virtual bool IsSameAs(IEditCommand prev) => CanMerge(prev);
 	public virtual bool CanBeAddedToContext(ActionContext context) => IsCreateAction(context);

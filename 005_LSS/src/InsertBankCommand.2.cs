@@ -2,6 +2,10 @@ public sealed partial class InsertBankCommand : IEditCommand
 {
     private SceneBank _bank;
 
+    public InsertBankCommand()
+    {
+    }
+
     public InsertBankCommand(SceneBank b)
     {
         _bank = b;
@@ -53,6 +57,6 @@ public sealed partial class InsertBankCommand : IEditCommand
     {
         // Undo removes the last bank. This relies on Execute having appended it and on no bank
         // being added after it.
-        ctx.WEBanks.RemoveBank(ctx.WEBanks.Banks.Count - 1);
+        ctx.WEBanks.RemoveBankAt(ctx.WEBanks.Banks.Count - 1);
     }
 }

@@ -13,6 +13,10 @@ public sealed partial class InsertDmxItemAction : IEditCommand
 	/// <summary>
 	/// The same DmxOutput instance is later passed to RemoveItem on undo.
 	/// </summary>
+	public InsertDmxItemAction()
+	{
+	}
+
 	public InsertDmxItemAction( DmxOutput newItem )
 	{
 		_newItem = newItem;

@@ -8,6 +8,10 @@ public sealed partial class InsertShowAction : IEditCommand
 	/// </summary>
 	private Show show;
 
+	public InsertShowAction()
+	{
+	}
+
 	public InsertShowAction(Show show)
 	{
 		this.show = show;
