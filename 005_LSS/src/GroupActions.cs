@@ -1,4 +1,5 @@
 global using SceneIndexList = SelectSDCardSceneAction;
+global using DurationMode = IntervalMode;
 using System.Collections.Generic;
 
 using Avalonia.Controls;

@@ -333,15 +333,15 @@ namespace FenbeRa.Xml
         /// attribute is absent. Empty, unrecognised or unparsable text still returns true, with
         /// Transparent as the value.
         /// </summary>
-        public static bool GetColorRGBWAttribute(XmlNode xml_node, string name, out ColorRGBW value)
+        public static bool GetColorRGBWAttribute(XmlNode xml_node, string name, out ColorRGBW rgbw)
         {
-            value = ColorRGBWs.Transparent;
+            rgbw = ColorRGBWs.Transparent;
             string strValue;
             if (GetNodeAttribute(xml_node, name, out strValue))
             {
                 if (string.IsNullOrWhiteSpace(strValue))
                 {
-                    value = ColorRGBWs.Transparent;
+                    rgbw = ColorRGBWs.Transparent;
                     return true;
                 }
 
@@ -357,7 +357,7 @@ namespace FenbeRa.Xml
                             byte r = Convert.ToByte(hex.Substring(0, 2), 16);
                             byte g = Convert.ToByte(hex.Substring(2, 2), 16);
                             byte b = Convert.ToByte(hex.Substring(4, 2), 16);
-                            value = new ColorRGBW(r, g, b, 0, 255);
+                            rgbw = new ColorRGBW(r, g, b, 0, 255);
                             return true;
                         }
                         else if (hex.Length == 8)
@@ -366,10 +366,10 @@ namespace FenbeRa.Xml
                             byte g = Convert.ToByte(hex.Substring(2, 2), 16);
                             byte b = Convert.ToByte(hex.Substring(4, 2), 16);
                             byte a = Convert.ToByte(hex.Substring(6, 2), 16);
-                            value = new ColorRGBW(r, g, b, 0, a);
+                            rgbw = new ColorRGBW(r, g, b, 0, a);
                             return true;
                         }
-                        value = ColorRGBWs.Transparent;
+                        rgbw = ColorRGBWs.Transparent;
                         return true;
                     }
 
@@ -409,11 +409,11 @@ namespace FenbeRa.Xml
                                         a = (byte)Math.Clamp(int.Parse(aStr), 0, 255);
                                     }
                                 }
-                                value = new ColorRGBW(r, g, b, 0, a);
+                                rgbw = new ColorRGBW(r, g, b, 0, a);
                                 return true;
                             }
                         }
-                        value = ColorRGBWs.Transparent;
+                        rgbw = ColorRGBWs.Transparent;
                         return true;
                     }
 
@@ -433,42 +433,42 @@ namespace FenbeRa.Xml
                             byte r = (byte)Math.Clamp(int.Parse(parts[idx + 0].Trim()), 0, 255);
                             byte g = (byte)Math.Clamp(int.Parse(parts[idx + 1].Trim()), 0, 255);
                             byte b = (byte)Math.Clamp(int.Parse(parts[idx + 2].Trim()), 0, 255);
-                            value = new ColorRGBW(r, g, b, 0, a);
+                            rgbw = new ColorRGBW(r, g, b, 0, a);
                             return true;
                         }
-                        value = ColorRGBWs.Transparent;
+                        rgbw = ColorRGBWs.Transparent;
                         return true;
                     }
 
                     // transparent
                     if (string.Equals(strValue, "transparent", StringComparison.OrdinalIgnoreCase))
                     {
-                        value = ColorRGBWs.Transparent;
+                        rgbw = ColorRGBWs.Transparent;
                         return true;
                     }
                     if (string.Equals(strValue, "white", StringComparison.OrdinalIgnoreCase))
                     {
-                        value = ColorRGBWs.White;
+                        rgbw = ColorRGBWs.White;
                         return true;
                     }
                     if (string.Equals(strValue, "black", StringComparison.OrdinalIgnoreCase))
                     {
-                        value = ColorRGBWs.Black;
+                        rgbw = ColorRGBWs.Black;
                         return true;
                     }
 
-                    value = ColorRGBWs.Transparent;
+                    rgbw = ColorRGBWs.Transparent;
                     return true;
                 }
                 catch
                 {
-                    value = ColorRGBWs.Transparent;
+                    rgbw = ColorRGBWs.Transparent;
                     return true;
                 }
             }
             else
             {
-                value = ColorRGBWs.Transparent;
+                rgbw = ColorRGBWs.Transparent;
                 return false;
             }
         }
