@@ -1461,3 +1461,17 @@ public sealed partial class TextureShareReceiver : CaptureSourceBase, IReceiverL
 		}
 	}
 }
+
+/// <summary>
+/// The state of a texture-share receiver's link to its server: Idle (no link), Connecting,
+/// Connected; the registry moves a receiver whose link changed to Pending unless it is Active.
+/// Nothing saves or sends the values, so they stand in plain order.
+/// </summary>
+public enum EntryStatus
+{
+	Idle,
+	Connecting,
+	Connected,
+	Pending,
+	Active
+}

@@ -1287,3 +1287,14 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         return peak;
     }
 }
+
+/// <summary>
+/// Which way a time graph's curve runs beside a point: toward larger values, toward smaller ones,
+/// or neither (flat, or no neighbour).
+/// </summary>
+public enum CurveSide
+{
+    None,
+    ToMore,
+    ToLess
+}

@@ -515,3 +515,27 @@ public sealed class TypedValue
         return objectValue;
     }
 }
+
+/// <summary>
+/// The kind of value a TypedValue holds (None for an empty one), in the order of its constructors.
+/// </summary>
+public enum ValueKind
+{
+    None,
+    Bool,
+    Int,
+    Float,
+    Int2,
+    Int3,
+    Int4,
+    Int5,
+    IntList,
+    StringList,
+    String,
+    Point,
+    PointF,
+    Rectangle,
+    RectangleF,
+    Color,
+    Object
+}

@@ -7,6 +7,7 @@ using System.Xml;
 using Avalonia.Collections;
 using DynamicData;
 using LSS.Data.Scenes.VideoScenes;
+using FenbeRa.Bezier;
 using FenbeRa.SystemUtils;
 using FenbeRa.Xml;
 using ReactiveUI;
@@ -455,4 +456,84 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
         _IsChanged = false;
         return true;
     }
+
+    // ----- Lookups by index and address. A strip is found by its index in WEStrips, a segment by
+    // (strip, segment) and a point by (strip, segment, point); the callers name each lookup under
+    // several names, which forward to the one written.
+
+    public LedStrip GetStrip(int stripIndex) => WEStrips.LEDStrips[stripIndex];
+    public LedStrip jiw(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetVixenStrip(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetStripByIndex(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetStripFromAddress(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetMapping(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetApaCurveA(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip StripOf(int stripIndex) => GetStrip(stripIndex);
+
+    /// <summary>
+    /// The segment at (Row = strip index, Column = segment index).
+    /// </summary>
+    public Segment GetSegment(GridCell address) => GetStrip(address.Row).Segments[address.Column];
+    public Segment GetStrip(GridCell address) => GetSegment(address);
+    public Segment hih(GridCell address) => GetSegment(address);
+    public Segment SegByAddress(GridCell address) => GetSegment(address);
+    public Segment GetPatternContainer(GridCell address) => GetSegment(address);
+
+    /// <summary>
+    /// The segment a point reference names (StripIndex, and PointIndex as the segment index).
+    /// </summary>
+    public LedBezierCurve GetCurve(BezierPointRef reference) => GetStrip(reference.StripIndex).Segments[reference.PointIndex];
+    public LedBezierCurve jiu(BezierPointRef reference) => GetCurve(reference);
+    public LedBezierCurve GetBezierCurve(BezierPointRef reference) => GetCurve(reference);
+    public LedBezierCurve GetCageForStrip(BezierPointRef reference) => GetCurve(reference);
+    public LedBezierCurve GetStripSegment(BezierPointRef reference) => GetCurve(reference);
+
+    /// <summary>
+    /// The address (strip, segment) of a segment, or GridCell.CreateEmpty() when no strip holds it.
+    /// </summary>
+    public GridCell GetSegAddress(Segment segment)
+    {
+        AvaloniaList<LedStrip> strips = WEStrips.LEDStrips;
+        for (int i = 0; i < strips.Count; i++)
+        {
+            int segmentIndex = strips[i].Segments.IndexOf(segment);
+            if (segmentIndex != -1)
+                return new GridCell(i, segmentIndex);
+        }
+        return GridCell.CreateEmpty();
+    }
+    public GridCell GetAddressBySegment(Segment segment) => GetSegAddress(segment);
+    public GridCell GetAddressByPatternContainer(Segment segment) => GetSegAddress(segment);
+
+    /// <summary>
+    /// The point at (strip, segment, point) of a point address.
+    /// </summary>
+    public BezierPt GetPoint(PointAddress address) => GetStrip(address.groupIndex).Segments[address.animIndex].Points[address.keyIndex];
+    public BezierPt PointByAddress(PointAddress address) => GetPoint(address);
+    public BezierPt GetPointByAddress(PointAddress address) => GetPoint(address);
+    public BezierPt GetPointByAddr(PointAddress address) => GetPoint(address);
+    public BezierPt GetSelectedSegmentPoint(PointAddress address) => GetPoint(address);
+
+    /// <summary>
+    /// The scene at a scene address (bank and scene index), null where none stands.
+    /// </summary>
+    public Scene FindScene(SceneKey address) => WEBanks.GetScene(address);
+    public Scene GetScene(SceneKey address) => FindScene(address);
+    public Scene hhy(SceneKey address) => FindScene(address);
+    public Scene jil(SceneKey address) => FindScene(address);
+    public Scene FindSceneByAddress(SceneKey address) => FindScene(address);
+    public Scene GetObject(SceneKey address) => FindScene(address);
+    public Scene Find(SceneKey address) => FindScene(address);
+    public Scene FindObject(SceneKey address) => FindScene(address);
+    public Scene Lookup(SceneKey address) => FindScene(address);
+
+    /// <summary>
+    /// The address of a scene in the banks (SceneKey.Unset where no bank holds it).
+    /// </summary>
+    public SceneKey GetSceneAddress(Scene scene) => WEBanks.FindSceneLocation(scene);
+    public SceneKey hhz(Scene scene) => GetSceneAddress(scene);
+    public SceneKey jim(Scene scene) => GetSceneAddress(scene);
+    public SceneKey GetScene(Scene scene) => GetSceneAddress(scene);
+    public SceneKey GetUID(Scene scene) => GetSceneAddress(scene);
+    public SceneKey GetVideoSceneForEdit(Scene scene) => GetSceneAddress(scene);
 }

@@ -1,0 +1,6 @@
+namespace LSS.GUI.NewDesign.VideoSceneWindow;
+
+// ***************************** Video Scene Screen of the shell **********************************
+public class VideoSceneView : ShellView
+{
+}
