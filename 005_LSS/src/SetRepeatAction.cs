@@ -3,6 +3,11 @@ public sealed partial class SetRepeatAction : IEditCommand
 {
     private RepeatKind mRepeatMode;
 
+    public SetRepeatAction()
+    {
+        mRepeatMode = RepeatKind.Off;
+    }
+
     public SetRepeatAction(RepeatKind repeatMode)
     {
         mRepeatMode = repeatMode;
@@ -104,5 +109,41 @@ public sealed partial class SetRepeatAction : IEditCommand
             timelineUC.UpdatePlayerControls();
             timelineUC.Redraw();
         }
+    }
+
+    /// <summary>
+    /// Off, On or Switch (toggle) of the global show repeat; saved as its int (RepeatModeAction),
+    /// so the values stand in that order. The other names are those the callers use.
+    /// </summary>
+    public enum RepeatKind
+    {
+        Off,
+        On,
+        Switch,
+        RT_Off = Off,
+        RT_On = On,
+        RT_Toggle = Switch,
+        SwitchOff = Off,
+        SwitchOn = On,
+        Toggle = Switch,
+        Once = Off,
+        Repeat = On
+    }
+
+    /// <summary>
+    /// The same three settings under the name the show commands (ShowControl, McpCommands) give
+    /// them; a SetRepeatAction made from one holds the RepeatKind of the same value.
+    /// </summary>
+    public enum RepeatSetting
+    {
+        Off = RepeatKind.Off,
+        On = RepeatKind.On,
+        Switch = RepeatKind.Switch,
+        SwitchOff = Off,
+        SwitchOn = On
+    }
+
+    public SetRepeatAction(RepeatSetting repeatMode) : this((RepeatKind)repeatMode)
+    {
     }
 }

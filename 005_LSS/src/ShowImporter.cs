@@ -505,3 +505,17 @@ public sealed partial class ShowImporter : RunnableTask
         }
     }
 }
+
+/// <summary>
+/// The step a show import is at: each Process call runs one (unzip the .ls4esh, create the show,
+/// load it into the workspace, finish) until Stop; None before the import starts.
+/// </summary>
+public enum ImportStage
+{
+    None,
+    Unzip,
+    Create,
+    Load,
+    Finish,
+    Stop
+}

@@ -214,3 +214,14 @@ public sealed class ShowSelectionViewModel : ReactiveObject
 
   #endregion Save and Load parameters
 }
+
+/// <summary>
+/// Which shows a demo plays: none, all, or the ones selected; saved as its int, in the order of
+/// the demo view's choices ("Don't use shows", "All Shows", "Selected Shows").
+/// </summary>
+public enum DemoShowsSelection
+{
+  NO_SHOWS,
+  ALL_SHOWS,
+  SELECTED_SHOWS
+}

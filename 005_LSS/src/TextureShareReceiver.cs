@@ -1475,3 +1475,17 @@ public enum EntryStatus
 	Pending,
 	Active
 }
+
+/// <summary>
+/// How a texture-share source's frames are read on this platform: on Windows the default (Auto)
+/// read, elsewhere passed through without the frame lock. The other names are those the callers
+/// give the two.
+/// </summary>
+public enum PlatformKind
+{
+	Default,
+	PassthroughOnlyWithoutLock,
+	Auto = Default,
+	Windows = Default,
+	Other = PassthroughOnlyWithoutLock
+}

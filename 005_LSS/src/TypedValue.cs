@@ -539,3 +539,19 @@ public enum ValueKind
     Color,
     Object
 }
+
+/// <summary>
+/// The object a TypedValue holds as ValueKind.Object, empty of its own: a value kept by a deep
+/// CopyFrom is the copy Duplicate gives, and Refresh is called on the old one before it is let go.
+/// </summary>
+public class EmptyRecord
+{
+    public virtual void Refresh()
+    {
+    }
+
+    public virtual EmptyRecord Duplicate()
+    {
+        return (EmptyRecord)MemberwiseClone();
+    }
+}

@@ -446,3 +446,12 @@ public sealed class ValueRangeMapping : PropertyDefinition
         return units;
     }
 }
+
+/// <summary>
+/// The kind of a property a definition or a value range stands for; the code names only None
+/// (a definition not set yet).
+/// </summary>
+public enum ParameterKind
+{
+    None
+}
