@@ -4,6 +4,8 @@ public sealed class IntPair
     public int First;
     public int Second;
 
+    public IntPair() { }
+
     /// <summary>
     /// Second is left at its default of zero.
     /// </summary>

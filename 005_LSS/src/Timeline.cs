@@ -1771,6 +1771,15 @@ public sealed class Timeline
 	public TimingState GetTimeSettings() => GetState();
 	public TimingState GetTimelineProperties() => GetState();
 	public List<TimelineEvent> GetKeyframesEnum() => GetClips();
+	public long GetStartTime() => GetStart();
+	public long GetDuration() => GetEnd();
+	// After events move, the range end is set to the latest clip end (MoveEffect, MoveElementsAction).
+	public long GetUpdateIndex() => GetLatestClipEnd();
+	public long ixl() => GetLatestClipEnd();
+	public void Clear() => ClearContents();
+	public void Render(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public void MakeEffectRenderSources(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public Show GetSelectedPreview() => GetShow();
 	public void CollectRules(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void UpdateAnimation(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void SetOwner(Show show) => AttachShow(show);
