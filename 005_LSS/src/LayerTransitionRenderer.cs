@@ -483,6 +483,13 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public long GetTimelinePosition() => GetSeekPosition();
     public long GetElapsedTime() => GetSeekPosition();
     public bool IsRunning() => IsHeld();
+    // The workspace loaders stop the show playing before a load (WorkspaceLoader: IsPlaying, Stop,
+    // SetTimeline; the .ls2 importer: IsSelected, Unselect, Select).
+    public bool IsPlaying() => IsHeld();
+    public void Stop() => Release();
+    public bool IsSelected() => IsHeld();
+    public void Unselect() => Release();
+    public void Select(Timeline source) => ChangeSource(source);
     public EnhancedList<ScenePlaybackState> GetAnimations() => GetItemQueue();
     public long GetTime() => GetSeekPosition();
     public long GetIntTime() => GetSeekPosition();

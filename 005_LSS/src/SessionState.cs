@@ -112,4 +112,10 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer CurrentControlData => GetPlayer();
     public LayerTransitionRenderer GetEffectsManager() => GetPlayer();
     public LayerTransitionRenderer GetEditSoundServices() => GetPlayer();
+    public LayerTransitionRenderer GetRenderer() => GetPlayer();
+    public LayerTransitionRenderer GetTimelinePlayer() => GetPlayer();
+    public LayerTransitionRenderer GetSelection() => GetPlayer();
+    public LayerTransitionRenderer GetShow() => GetPlayer();
+    public LayerTransitionRenderer GetShowTimeDisplay() => GetPlayer();
+    public LayerTransitionRenderer TimeManager => GetPlayer();
 }
