@@ -190,7 +190,7 @@ public sealed class SceneBank : ReactiveObject, IXmlPersistable
                 scene.ClearPreviews();
             }
 
-            scene.UpdateScenePreview(recalculatePreview: false);
+            scene.UpdateScenePreview(false);
         }
     }
 
@@ -337,6 +337,15 @@ public sealed class SceneBank : ReactiveObject, IXmlPersistable
     }
 
     private string name = "BankName";
+
+    public SceneBank()
+    {
+    }
+
+    public SceneBank(string bankName)
+    {
+        name = bankName;
+    }
 
     private AvaloniaList<SceneItem> scenes = new AvaloniaList<SceneItem>();
 

@@ -208,4 +208,11 @@ public abstract class TaskStateBase : ReactiveObject
     public void AddWarning(string warning) => AppendWarning(warning);
     public void AddToLog(string warning) => AppendWarning(warning);
     public void dvf(string warning) => AppendWarning(warning);
+    // A part of a scene that can't be read (its start or end commands) is one line of the
+    // warnings the import warnings dialog lists.
+    public void AddMajorError(string warning) => AddWarningOnce(warning);
+
+    // The names the task subclasses (ImportWorkspaceTask) give the two texts.
+    protected string error { get => errorText; set => errorText = value; }
+    protected string warnings { get => warningText; set => warningText = value; }
 }

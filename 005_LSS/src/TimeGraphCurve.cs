@@ -244,7 +244,7 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         }
     }
 
-    public override void Multiply(double factor)
+    public override void SetScale(double factor)
     {
         int i = 0;
         while (i < points.Count)
@@ -1222,7 +1222,7 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         return preview_y_step;
     }
 
-    public override double GetPreviewRange()
+    public override double GetLength()
     {
         return preview_y_range;
     }

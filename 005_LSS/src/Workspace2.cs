@@ -364,6 +364,10 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     // NewWorkspaceAction calls ClearWorkspace.
     public void Init() => ClearWorkspace();
     public void jjk() => ClearWorkspace();
+    // A new workspace of the .ls2 importer creates its modules (InitialiseNew) and is taken over
+    // by the program's workspace (Set), as WorkspaceLoader does with InitializeElements and CopyFrom.
+    public void InitialiseNew() => InitializeElements();
+    public void Set(Workspace2 copyFrom) => CopyFrom(copyFrom);
 
     /// <summary>
     /// Clear
