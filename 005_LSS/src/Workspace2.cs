@@ -473,6 +473,9 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     public LedStrip GetMapping(int stripIndex) => GetStrip(stripIndex);
     public LedStrip GetApaCurveA(int stripIndex) => GetStrip(stripIndex);
     public LedStrip StripOf(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetStrips(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip GetMappingViewForSchema(int stripIndex) => GetStrip(stripIndex);
+    public LedStrip FindView(int stripIndex) => GetStrip(stripIndex);
 
     /// <summary>
     /// The segment at (Row = strip index, Column = segment index).
@@ -482,6 +485,11 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     public Segment hih(GridCell address) => GetSegment(address);
     public Segment SegByAddress(GridCell address) => GetSegment(address);
     public Segment GetPatternContainer(GridCell address) => GetSegment(address);
+    public Segment GetStripLayout(GridCell address) => GetSegment(address);
+    public Segment GetMappingForSchema(GridCell address) => GetSegment(address);
+    public Segment GetMappingGroup(GridCell address) => GetSegment(address);
+    public Segment GetMappingCurveCont(GridCell address) => GetSegment(address);
+    public Segment FindAdMapping(GridCell address) => GetSegment(address);
 
     /// <summary>
     /// The segment a point reference names (StripIndex, and PointIndex as the segment index).
@@ -540,4 +548,38 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     public SceneKey GetScene(Scene scene) => GetSceneAddress(scene);
     public SceneKey GetUID(Scene scene) => GetSceneAddress(scene);
     public SceneKey GetVideoSceneForEdit(Scene scene) => GetSceneAddress(scene);
+
+    // ----- Colour balances: a SourceRef names one by its list (the video colour balances, a
+    // singleton, or the mapping's) and its index there.
+
+    public ColorBalanceList GetColorBalances(SourceRef.SourceKind kind)
+    {
+        if (kind == SourceRef.SourceKind.Video)
+            return WESingletons.GetSingleton(typeof(VideoColorBalanceEffect)) as VideoColorBalanceEffect;
+        if (kind == SourceRef.SourceKind.Mapping)
+            return WEMapping.ColorBalances;
+        return null;
+    }
+
+    public ColorBalancePreset GetColorBankById(SourceRef reference) => GetColorBalances(reference.GetKind()).Items[reference.GetIndex()];
+    public ColorBalancePreset GetCB(SourceRef reference) => GetColorBankById(reference);
+    public ColorBalancePreset GetCBRgbCube(SourceRef reference) => GetColorBankById(reference);
+
+    /// <summary>
+    /// The reference of a colour balance: the video list is searched first, then the mapping's;
+    /// SourceRef.Empty where neither holds it.
+    /// </summary>
+    public SourceRef GetReference(ColorBalancePreset preset)
+    {
+        foreach (SourceRef.SourceKind kind in new[] { SourceRef.SourceKind.Video, SourceRef.SourceKind.Mapping })
+        {
+            int index = GetColorBalances(kind)?.IndexOf(preset) ?? -1;
+            if (index != -1)
+                return new SourceRef(kind, index);
+        }
+        return SourceRef.Empty;
+    }
+    public SourceRef GetSelectedColorBalance(ColorBalancePreset preset) => GetReference(preset);
+    public SourceRef GetColorBalanceIndex(ColorBalancePreset preset) => GetReference(preset);
+    public SourceRef GetCBWAndClear(ColorBalancePreset preset) => GetReference(preset);
 }
