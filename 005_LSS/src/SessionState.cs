@@ -46,6 +46,16 @@ public sealed class SessionState : IRequestHandler
 
     internal LayerTransitionRenderer GetPlayer() => player;
 
+    /// <summary>
+    /// Fills the session from the program's context before it renders (RenderTask, the export
+    /// jobs): the workspace's strips and a player of its own.
+    /// </summary>
+    public void Handle(ActionContext context)
+    {
+        strips = context.WEStrips;
+        player = new LayerTransitionRenderer();
+    }
+
     public long GetPosition() => position;
 
     public void SetPosition(long value) => position = value;

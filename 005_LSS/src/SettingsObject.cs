@@ -48,7 +48,7 @@ public sealed class SettingsObject : ReactiveObject, IMappingPlugin
     [XmlSoltetixSerialized(SaveName = "Mode")]
     private SpiMode _mode = SpiMode.SDCard;
     [XmlSoltetixSerialized(SaveName = "StripType")]
-    private StripType.AvTypes _stripType = StripType.AvTypes.Undefined;
+    private StripType.AvTypes _stripType = FenbeRa.LEDNET3.StripType.AvTypes.Undefined;
     [XmlSoltetixSerialized(SaveName = "DMXAdd")]
     private ushort _dmxAddr = GetDmxAddressMin();
     [XmlSoltetixSerialized(SaveName = "FileToPlay")]

@@ -364,7 +364,7 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         type_start = other.GetStartOutsideType();
         type_end = other.GetEndOutsideType();
         preview_y_step = other.GetRange();
-        preview_y_range = other.GetPreviewRange();
+        preview_y_range = other.GetLength();
         isAllowedY = other.IsAllowedY;
         foreach (CurveHandles point in other.points)
         {

@@ -1793,3 +1793,22 @@ public sealed class Timeline
 
 	#endregion
 }
+
+/// <summary>
+/// A track the render pass visits (Timeline.GetLineInfoList): its index and whether a clip stands
+/// there at the render time; an entry without one is terminal and ends the pass.
+/// </summary>
+public sealed class ActiveClip
+{
+	public ActiveClip(int lineIndex, bool hasClip)
+	{
+		LineIndex = lineIndex;
+		HasClip = hasClip;
+	}
+
+	public int LineIndex { get; }
+
+	public bool HasClip { get; }
+
+	public bool IsTerminal => !HasClip;
+}

@@ -159,6 +159,9 @@ public sealed class TimelineEvent : ReactiveObject {
     public void Reset() {
         Release();
     }
+
+    // A clip removed from its timeline (Timeline.RemoveEffect) is released the same way.
+    public void Dispose() => Release();
     #region Private
 
 
