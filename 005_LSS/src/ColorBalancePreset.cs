@@ -413,4 +413,18 @@ public sealed class ColorBalancePreset : ReactiveObject
     #endregion
 
 
+    /// <summary>
+    /// The colour channel a fade command changes (SetColorFadeCommand): none, or red, green, blue,
+    /// white, the order of ColorFades; FadeR and FadeG are the colour balance views' names.
+    /// </summary>
+    public enum ColorBalanceTarget
+    {
+        None,
+        Red,
+        Green,
+        Blue,
+        White,
+        FadeR = Red,
+        FadeG = Green
+    }
 }

@@ -5,7 +5,6 @@ using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 using FenbeRa.Laser;
 using FenbeRa.Xml;
-using Mapping.Mapping;
 using ColorBalanceTarget = ColorBalancePreset.ColorBalanceTarget;
 
 #nullable enable

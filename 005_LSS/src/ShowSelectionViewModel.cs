@@ -223,5 +223,8 @@ public enum DemoShowsSelection
 {
   NO_SHOWS,
   ALL_SHOWS,
-  SELECTED_SHOWS
+  SELECTED_SHOWS,
+  None = NO_SHOWS,
+  All = ALL_SHOWS,
+  Selected = SELECTED_SHOWS
 }

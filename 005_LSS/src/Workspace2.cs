@@ -229,6 +229,34 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
         return videoElement.ColorSettings;
     }
 
+    public ColorAdjustments GetVideoAdjustmentsModel(ElementAddress address) => ResolveVideoTarget(address);
+
+    /// <summary>
+    /// The address of a video scene's or video element's colour settings (the inverse of
+    /// ResolveVideoTarget), ElementAddress.Unset where no scene of the banks holds them.
+    /// </summary>
+    public ElementAddress GetVCSAddr(ColorAdjustments settings)
+    {
+        for (int bankIndex = 0; bankIndex < WEBanks.Banks.Count; bankIndex++)
+        {
+            SceneBank bank = WEBanks.Banks[bankIndex];
+            for (int sceneIndex = 0; sceneIndex < bank.Scenes.Count; sceneIndex++)
+            {
+                if (bank.Scenes[sceneIndex] is not VideoScene videoScene)
+                    continue;
+                SceneKey key = new SceneKey(sceneIndex, bankIndex);
+                for (int elementIndex = -1; elementIndex < videoScene.Elements.Count; elementIndex++)
+                {
+                    ElementAddress address = new ElementAddress(key, elementIndex);
+                    if (ResolveVideoTarget(address) == settings)
+                        return address;
+                }
+            }
+        }
+        return ElementAddress.Unset;
+    }
+    public ElementAddress GetElemAddr(ColorAdjustments settings) => GetVCSAddr(settings);
+
     /// <summary>
     /// ResetBanks
     /// </summary>
