@@ -52,6 +52,16 @@ public partial class LEDStripsUC : DockWidget
         using DisposableLock2 mappingSharedLock = LockManager.Instance.WriteLock();
         ListBoxItem? listBoxItem = (ListBoxItem?)FindParenByType((Control?)sender, typeof(ListBoxItem));
         LedStrip? deletedStrip = listBoxItem!.DataContext as LedStrip;
+        RemoveStrips(new List<LedStrip> { deletedStrip! });
+    }
+
+    /// <summary>
+    /// Removes the strips with every output and DMX entry that refers to them, as one command.
+    /// </summary>
+    public void RemoveStrips(List<LedStrip> deletedStrips)
+    {
+        if (deletedStrips.Count == 0)
+            return;
         NetMappingManager mapping = AppContext.WEMapping!;
         MultiCommand2 stripRemoveCompound = new MultiCommand2();
         for (int i = 0; i < mapping.NetMappings.Count; i++)
@@ -66,17 +76,20 @@ public partial class LEDStripsUC : DockWidget
                 for (int k = eOut.Strips.Count - 1; k >= 0; k--)
                 {
                     OutputStrip strip = eOut.Strips[k];
-                    if (strip.Strip == deletedStrip)
+                    if (deletedStrips.Contains(strip.Strip))
                         stripRemoveCompound.AddCommand(new RemoveMappingCommand(i, new GridCell(j, k)));
                 }
             }
             for (int j = nMap.DmxSection.Items.Count - 1; j >= 0; j--)
             {
                 ChannelSlot2 strip = nMap.DmxSection.Items[j];
-                if (strip.Strip == deletedStrip)
+                if (deletedStrips.Contains(strip.Strip))
                     stripRemoveCompound.AddCommand(new RemoveDmxItemCommand(i, strip.Address));
             }
         }
+
+        foreach (LedStrip deletedStrip in deletedStrips)
+            stripRemoveCompound.AddCommand(new RemoveStripAction(deletedStrip.Id));
 
         // Point, segment and strip selections are cleared before anything is removed. The strip
         // itself goes last, after every output and DMX entry that refers to it.
@@ -86,7 +99,6 @@ public partial class LEDStripsUC : DockWidget
             new UnselectAllStripsAction(),
             new SelectMEOutputStripAction(GridCell.CreateEmpty()),
             stripRemoveCompound,
-            new RemoveStripAction(deletedStrip!.Id),
             true, ""
             ), true);
     }
@@ -340,6 +352,38 @@ public partial class LEDStripsUC : DockWidget
     #endregion
 
     #region Methods
+
+    /// <summary>
+    /// The gap between rows that the pointer is over: the index of the strip below it, the strip
+    /// count under the last row, or -1 when the pointer is near no gap.
+    /// </summary>
+    private int GetMarginAddress(DragEventArgs e)
+    {
+        List<ListBoxItem> items = GetStripListBoxItems();
+        var strips = AppContext.WEStrips.LEDStrips;
+        int proximity = WindowContext.MouseSensitivity * 3;
+        for (int i = 0; i < items.Count; i++)
+        {
+            int index = strips.IndexOf((LedStrip)items[i].DataContext!);
+            Point dropPoint = GUIUtils.GetPosition(e, items[i]);
+            if (-proximity <= dropPoint.Y && dropPoint.Y <= proximity)
+                return index;
+            if (i == items.Count - 1 && -proximity + items[i].Bounds.Height <= dropPoint.Y && dropPoint.Y <= proximity + items[i].Bounds.Height)
+                return index + 1;
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// The list row that shows the strip at the index, or null when there is none.
+    /// </summary>
+    private ListBoxItem? ItemAt(int index)
+    {
+        var strips = AppContext.WEStrips.LEDStrips;
+        if (index < 0 || strips.Count <= index)
+            return null;
+        return GetStripListBoxItems().FirstOrDefault(item => item.DataContext == strips[index]);
+    }
 
     void ClearDragOverStyles()
     {
