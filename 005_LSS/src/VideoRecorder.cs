@@ -133,7 +133,7 @@ public sealed class VideoRecorder : TaskStateBase
 					                      width,
 					                      height,
 					                      audioPath,
-					                      frameRepeat: repeat))
+					                      audioRepeat: repeat))
 				{
 					errorText = "Could not open " + this.videoPath;
 					return false;

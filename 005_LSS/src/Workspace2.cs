@@ -86,6 +86,10 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
         return logoList;
     }
 
+    // The names the savers give GetMediaPaths (SaveWorkspaceAction.2, WorkspaceExporter).
+    public List<string> GetPathsFromImages() => GetMediaPaths();
+    public List<string> jii() => GetMediaPaths();
+
     /// <summary>
     /// Get bank index.
     /// </summary>

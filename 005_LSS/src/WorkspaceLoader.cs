@@ -667,6 +667,21 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         }
     }
 
+    /// <summary>
+    /// Brings a loaded workspace up to date before it replaces the program's: the select-scene
+    /// commands of its controls (MIDI, Art-Net, DMX in, keyboard) become scene controls, and its
+    /// demos keep only the bank and show indexes that exist.
+    /// </summary>
+    private static void PostProcessWorkspace(Workspace2 workspace)
+    {
+        ControlRegistry controls = workspace.WEControls;
+        ConvertMidiSceneCommands(controls.MIDI);
+        ConvertArtNetSceneCommands(controls.Artnet);
+        ConvertDmxSceneCommands(controls.DMXIn);
+        ConvertKeyboardSceneCommands(controls.Keyboard);
+        RemoveInvalidDemoIndexes(controls.DemoControl, workspace.WEBanks, workspace.WEShows);
+    }
+
     private static void ConvertMidiSceneCommands(MidiDeviceSet deviceSet)
     {
         foreach (MidiDeviceMapping device in (IEnumerable<MidiDeviceMapping>)deviceSet.MidiDevices)
