@@ -33,7 +33,7 @@ public partial class BanksUC : DockWidget
             if (AppContext.SelectedScene == null)
                 return;
 
-            WindowContext!.CopyScene(AppContext.SelectedScene, withSync: true);
+            WindowContext!.CopyScene(AppContext.SelectedScene, true);
             UpdateControls();
             return;
         }
@@ -44,7 +44,7 @@ public partial class BanksUC : DockWidget
                 return;
 
             // Copied without sync because the source scene is removed right after.
-            WindowContext!.CopyScene(AppContext.SelectedScene, withSync: false);
+            WindowContext!.CopyScene(AppContext.SelectedScene, false);
             UpdateControls();
 
             // Bank and scene are selected first so removal targets the scene shown; the trailing
@@ -58,7 +58,7 @@ public partial class BanksUC : DockWidget
                     new SceneIndexCommand(AppContext.SelSceneIndex),
                     true,
                     "Remove " + AppContext.SelectedBank!.Scenes[AppContext.SelSceneIndex].Name
-                    ), wasUserAction: true);
+                    ), true);
 
             return;
         }
@@ -107,7 +107,7 @@ public partial class BanksUC : DockWidget
                 );
             }
 
-            WindowContext.ExecuteCommand(command, wasUserAction: true);
+            WindowContext.ExecuteCommand(command, true);
 
             return;
         }
@@ -128,7 +128,7 @@ public partial class BanksUC : DockWidget
                     new SceneIndexCommand(AppContext.SelSceneIndex),
                     true,
                     "Cut " + AppContext.SelectedBank!.Scenes[AppContext.SelSceneIndex].Name
-                    ), wasUserAction: true);
+                    ), true);
         }
     }
 
@@ -171,7 +171,7 @@ public partial class BanksUC : DockWidget
                        new SelectBank(newIndex),
                        true,
                        "Remove bank"
-                    ), wasUserAction: false);
+                    ), false);
 
     }
 }

@@ -144,7 +144,7 @@ public partial class MainWindow : LSSWindow
         // executed command.
         this.WindowContext.ExecuteCommand(new CompositeCommand(
             new SceneSelector(-1, 0, false, true, false),
-            compoundMessage, silent: true, commandName: "Remove unused scenes"), true);
+            compoundMessage, true, "Remove unused scenes"), true);
     }
 
     private void removeUnusedScenesButton_OnClick(object? sender, RoutedEventArgs args)

@@ -54,7 +54,7 @@ namespace LSS.GUI.MainWindow
 
 
                             true, "Remove " + AppContext.WEBanks[0].Name),
-                        setModified: true);
+                        true);
                     return;
                 }
 
@@ -78,7 +78,7 @@ namespace LSS.GUI.MainWindow
 
 
                             true, "Remove " + AppContext.WEBanks[0].Name),
-                        setModified: true);
+                        true);
 
                     return;
                 }
@@ -102,7 +102,7 @@ namespace LSS.GUI.MainWindow
 
 
                         true, "Remove " + AppContext.WEBanks[AppContext.SelBankIndex].Name),
-                    setModified: true);
+                    true);
             }
         }
 
@@ -160,7 +160,7 @@ namespace LSS.GUI.MainWindow
                         new SelectSceneAction3(AppContext.SelectedBank.Scenes.Count, 0, false, true, false),
 
                         true, ""),
-                    setModified: true);
+                    true);
 
             }
         }
@@ -192,7 +192,7 @@ namespace LSS.GUI.MainWindow
                         new SelectSceneAction3(AppContext.SelectedBank.Scenes.Count, 0, false, true, false),
 
                         true, ""),
-                    setModified: true);
+                    true);
 
             }
         }
@@ -225,7 +225,7 @@ namespace LSS.GUI.MainWindow
                         new SelectSceneAction3(AppContext.SelectedBank.Scenes.Count, 0, false, true, false),
 
                         true, ""),
-                    setModified: true);
+                    true);
             }
         }
 
@@ -261,7 +261,7 @@ namespace LSS.GUI.MainWindow
                         new RemoveSceneCommand(AppContext.SelSceneIndex),
 
                         true, "Remove " + AppContext.SelectedBank.Scenes[AppContext.SelSceneIndex].Name),
-                    setModified: true);
+                    true);
             }
         }
 
@@ -447,7 +447,7 @@ namespace LSS.GUI.MainWindow
                         new SelectShowAction(AppContext.WEShows.Count),
 
                         true, ""),
-                    setModified: true);
+                    true);
             }
         }
 
@@ -469,7 +469,7 @@ namespace LSS.GUI.MainWindow
                 int bankIndex = AppContext.WEBanks.Banks.IndexOf(bank);
 
                 WindowContext.ExecuteCommand(
-                    new RenameBankAction(bankIndex, name), setModified: true);
+                    new RenameBankAction(bankIndex, name), true);
             }
         }
 
@@ -512,7 +512,7 @@ namespace LSS.GUI.MainWindow
                 int n = AppContext.WEShows.IndexOf(show);
 
                 WindowContext.ExecuteCommand(
-                    new RenameShowAction(n, name), setModified: true);
+                    new RenameShowAction(n, name), true);
             }
         }
 
@@ -582,7 +582,7 @@ namespace LSS.GUI.MainWindow
                             new ActivateTimelineAction(ShowSelection.Empty),
 
                             true, "Remove " + show.Name),
-                        setModified: true);
+                        true);
                 }
             }
         }

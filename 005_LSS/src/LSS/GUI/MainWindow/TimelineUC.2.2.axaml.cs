@@ -770,13 +770,13 @@ namespace LSS.GUI.MainWindow
 					// // //
 
 					graphWindow.Open(
-						controlEvent: ev,
+						event_: ev,
 						parentWidth: Bounds.Width,
 						parentHeight: Bounds.Height,
 						x: posX, y: posY,
 						width: width,
 						height: height,
-						timelineWidth: timelineWidth);
+						graphWidth: timelineWidth);
 				}
 			}
 

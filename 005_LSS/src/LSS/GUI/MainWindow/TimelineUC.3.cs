@@ -243,7 +243,7 @@ namespace LSS.GUI.MainWindow
                 {
                     // Runs on the calling thread so the window is closed before the flag below is
                     // set.
-                    WindowContext.ExecuteCommand(new CloseTimeGraphAction(graphWindow.Event.Effect), executeInOtherThread: false);
+                    WindowContext.ExecuteCommand(new CloseTimeGraphAction(graphWindow.Event.Effect), false);
 
                     // Marks the next mouse event to be ignored after the close.
                     ignoreNextMouseEvent = true;
