@@ -46,7 +46,7 @@ namespace LSS4_NORVANIX_CALIBRATION
         {
         }
 
-        public override void Load(FenbeRa.Xml.XmlLoadFile loadFile, System.Xml.XmlNode? xmlNode)
+        public override void LoadFromXml(FenbeRa.Xml.XmlLoadFile loadFile, System.Xml.XmlNode? xmlNode)
         {
         }
     }

@@ -81,7 +81,7 @@ public class ChildWidget :      ReactiveUserControl<MainViewModel>,
         Console.WriteLine("UserControl is closing. Performing cleanup...");
         // Subclass hooks run before the view model is disposed, so they can still use it.
         OnClosing();
-        if (ViewModel is IDisposable disposable)
+        if ((object)ViewModel is IDisposable disposable)
             disposable.Dispose();
         DetachedFromLogicalTree-= OnClosingEvent;
     }

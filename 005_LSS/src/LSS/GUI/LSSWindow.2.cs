@@ -534,7 +534,7 @@ public abstract class LSSWindow : Window
     /// The parent's temporary top panel is hidden before the dialog opens. On Windows a guard ties
     /// the dialog to the parent until the dialog's Closed handler disposes it.
     /// </summary>
-    public void OpenDialog(Window? parentWindow, bool useSaving)
+    public void OpenDialog(Window? parentWindow, bool useSaving = false)
     {
         LSSWindow? lssWindow = parentWindow as LSSWindow;    
         if (lssWindow != null)

@@ -37,9 +37,9 @@ namespace LSS.GUI.MainWindow
                 return new SKRect
                     (
                     0,
-                    timelineUC.TopPanelHeight,
-                    timelineUC.LeftPanelWidth,
-                    (int)timelineUC.Bounds.Height - timelineUC.TopPanelHeight
+                    (float)timelineUC.TopPanelHeight,
+                    (float)timelineUC.LeftPanelWidth,
+                    (float)((int)timelineUC.Bounds.Height - timelineUC.TopPanelHeight)
                     );
             }
         }

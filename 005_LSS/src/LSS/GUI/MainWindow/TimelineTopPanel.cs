@@ -358,7 +358,7 @@ namespace LSS.GUI.MainWindow
                                 ApplicationController.GetInstance().ExecuteCommand(
                                                        new CompositeCommand(new SceneSelector(-1, 0, false, true, false),
                                                                             new SelectTimelineCommand(timelineUC.Timeline),
-                                                                            new SelectEffectsAction(null),
+                                                                            new SelectEffectsAction((Effect)null),
                                                                             new SelectEffectCommand(selectedEffect, i),
                                                                             true, "Unselect effect"),
                                                        ActionKind.None, true, false);
@@ -385,7 +385,7 @@ namespace LSS.GUI.MainWindow
                         ApplicationController.GetInstance().ExecuteCommand(
                                                new CompositeCommand(new SceneSelector(-1, 0, false, true, false),
                                                                     new SelectTimelineCommand(timelineUC.Timeline),
-                                                                    new SelectEffectsAction(null),
+                                                                    new SelectEffectsAction((Effect)null),
                                                                     new TimelineMarkerAction(selectedEffect, currentTime),
                                                                     true, "Unselect effect"),
                                                ActionKind.None, true, false);
@@ -399,7 +399,7 @@ namespace LSS.GUI.MainWindow
                     ApplicationController.GetInstance().ExecuteCommand(
                                                new CompositeCommand(new SceneSelector(-1, 0, false, true, false),
                                                                     new SelectTimelineCommand(timelineUC.Timeline),
-                                                                    new SelectEffectsAction(null),
+                                                                    new SelectEffectsAction((Effect)null),
                                                                     true, "Unselect effect"),
                                                ActionKind.None, true, false);
 

@@ -82,7 +82,7 @@ namespace LSS.GUI.MainWindow
       }
 
       // Restores the saved matrix so later drawing on this canvas is not scrolled or zoomed.
-      canvas.SetMatrix(ref old);
+      canvas.SetMatrix(old);
     }
   }
 }
