@@ -8,6 +8,11 @@ namespace LSS2022
 {
     public partial class ActivationKeyWindow : Window
     {
+        public ActivationKeyWindow()
+        {
+            InitializeComponent();
+        }
+
         public string? Code { get; set; }
 
         private void OnActivate(object? sender, RoutedEventArgs e)

@@ -29,7 +29,7 @@ namespace LSS4_NORVANIX_CALIBRATION
         public override string GenerateDescription(MainViewModel iface)
         {
             VideoScene videoScene = iface.VideoSceneForEdit;
-            List<SceneElement> elements = videoScene.Elements;
+            IList<SceneElement> elements = videoScene.Elements;
             SceneElement element = elements[m_indexInList];
 
             return ("Set type: " + m_newType.ToString());

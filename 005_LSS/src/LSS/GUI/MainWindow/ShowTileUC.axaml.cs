@@ -34,7 +34,7 @@ public partial class ShowTileUC : ChildWidget
             ProgressFill.RenderTransform = _progressTransform;
         }
 
-        GetObservable(ShowProperty).Subscribe(new System.Action<Show?>(OnShowChanged));
+        this.GetObservable(ShowProperty).Subscribe(new System.Action<Show?>(OnShowChanged));
     }
 
     public Show? Show
