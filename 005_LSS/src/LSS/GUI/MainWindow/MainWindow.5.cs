@@ -19,6 +19,10 @@ namespace LSS.GUI.MainWindow
         // The name the New handlers (MainWindow.5.axaml.cs) ask for the save prompt by.
         private Task<bool> AskAndSaveProjectForChanges() => HandleSavePromptIfNeededAsync();
 
+        // The open-recent handler's name for it, answering 2 when the user cancelled (the close
+        // stops) and 0 when it may go on.
+        private async Task<int> AskAndSaveProject(bool _) => await HandleSavePromptIfNeededAsync() ? 0 : 2;
+
         private async Task<bool> HandleSavePromptIfNeededAsync()
         {
             var askingConfirmation = false;
