@@ -1000,6 +1000,38 @@ public sealed partial class TextureShareReceiver : CaptureSourceBase, IReceiverL
 	}
 
 	/// <summary>
+	/// Copies the reader's frame for the given time, scaled to width x height, into the RGBA
+	/// buffer (pinned for the call); the reader's result is returned as it gives it.
+	/// </summary>
+	private static int CopyFrameFromReader(
+			IPhaseLockedTextureReader reader,
+			byte[] destination,
+			int width,
+			int height,
+			long presentationTimestamp,
+			out int sourceWidth,
+			out int sourceHeight)
+	{
+		GCHandle handle = GCHandle.Alloc(destination, GCHandleType.Pinned);
+		try
+		{
+			return reader.CopyFrameRgbaDownscaledAtTime(
+					handle.AddrOfPinnedObject(),
+					destination.Length,
+					out sourceWidth,
+					out sourceHeight,
+					width,
+					height,
+					presentationTimestamp,
+					out _);
+		}
+		finally
+		{
+			handle.Free();
+		}
+	}
+
+	/// <summary>
 	/// Returns false when no frame could be taken, and the caller then retries after
 	/// FrameRetryDelayMilliseconds. A black or near-empty probe also counts as a failure, so dark
 	/// frames are never published. sawFrame is true only once the job has been marked ready.
@@ -1463,6 +1495,28 @@ public sealed partial class TextureShareReceiver : CaptureSourceBase, IReceiverL
 }
 
 /// <summary>
+/// The base of a capture source (the texture-share receiver): the status and error messages it
+/// reports, and the scale and time of the frames it hands on, which it takes as they come
+/// (scale 1; no frame time of its own).
+/// </summary>
+public abstract class CaptureSourceBase
+{
+	public event Action<string>? MessageReceived;
+
+	public event Action<string>? ErrorReceived;
+
+	protected void ReportMessage(string message) => MessageReceived?.Invoke(message);
+
+	protected void ReportError(string error) => ErrorReceived?.Invoke(error);
+
+	public virtual double GetScaleX() => 1.0;
+
+	public virtual double GetScaleY() => 1.0;
+
+	public virtual long GetFrameTimestamp() => 0;
+}
+
+/// <summary>
 /// The state of a texture-share receiver's link to its server: Idle (no link), Connecting,
 /// Connected; the registry moves a receiver whose link changed to Pending unless it is Active.
 /// Nothing saves or sends the values, so they stand in plain order.
@@ -1488,4 +1542,25 @@ public enum PlatformKind
 	Auto = Default,
 	Windows = Default,
 	Other = PassthroughOnlyWithoutLock
+}
+
+/// <summary>
+/// How a phase-locked reader aligns the frames it hands on to the output: by the input lag, the
+/// one alignment Spectra's reader makes.
+/// </summary>
+public enum PhaseLockAlignmentMode
+{
+	InputLagSeconds
+}
+
+internal static class PhaseLockedTextureReaderExtensions
+{
+	/// <summary>
+	/// The receiver's form of ConfigurePhaseLock. Spectra's reader aligns by the input lag with
+	/// its default buffer and takes no phase ratio, so the ratio stays with the receiver.
+	/// </summary>
+	public static void ConfigurePhaseLock(this IPhaseLockedTextureReader reader, double destinationFps, PhaseLockAlignmentMode alignment, double phaseRatio)
+	{
+		reader.ConfigurePhaseLock(destinationFps);
+	}
 }

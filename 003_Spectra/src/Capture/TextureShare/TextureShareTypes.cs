@@ -46,6 +46,8 @@ public enum TextureFrameStatus
     PhaseLockDisabled,
     BufferTooSmall,
     InvalidTargetSize,
+    /// <summary>The sampler is connected but could not read the shared texture.</summary>
+    AirGapUnavailable,
     /// <summary>The receiver's names: a frame was read (Available), no sender is there yet (NotConnected).</summary>
     Ok = Available,
     WaitingForSender = NotConnected
