@@ -16,8 +16,6 @@ using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using System.Numerics;
 using System.Xml.Linq;
-using LSS.GUI.Desktop;
-using LSS.Data.Devices;
 
 namespace LSS.GUI.Tools;
 
@@ -159,7 +157,7 @@ public partial class StripAnimationUC : ChildWidget
         for (int i = 0; i < keyframes.Count; i++)
         {
             Keyframe frame = keyframes[i];
-            float pos = frame.GetPosition().ToFloat();
+            float pos = frame.GetPosition();
             if (mouse > pos - accur && mouse < pos + accur)
             {
                 float df = MathF.Abs(mouse - pos);
@@ -276,7 +274,7 @@ public partial class StripAnimationUC : ChildWidget
                 if (sel.index != -1)
                 {
                     Keyframe keyframe = anim.Keyframes[sel.index];
-                    tm = (long)MathF.Round(keyframe.GetPosition().ToFloat() * scene.Duration);
+                    tm = (long)MathF.Round(keyframe.GetPosition() * scene.Duration);
                 }
                 else
                     tm = -1;
@@ -372,7 +370,7 @@ public partial class StripAnimationUC : ChildWidget
             float pos = (float)mouseX / width;
             Keyframe keyframe = anim.Keyframes[AppContext.SelAnimFrameAddr.GetIndex()];
             ColorPalette palette = keyframe.GetPalette();
-            int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.Color));
+            int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.ColorRGBW));
             Execute(new CompositeCommand(new ChangeIndexCommand(-1),
                 new AnimationChange(animAddr, anim, ""),
                 new ChangeIndexCommand(bestIndex),
@@ -605,7 +603,7 @@ public partial class StripAnimationUC : ChildWidget
         Size size1 = bounds1.Size;
         float width1 = (float)size1.Width;
         float pos = (float)mouseX / width1;
-        int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.Color));
+        int bestIndex = palette.InsertNewPoint(pos, new ColorRGBW(colorPickerButton.ColorRGBW));
         if (animation is AnalogAnim && animAddr.animType == AddressKind.ANIMTYPE_DIGITAL)
         {
             long tw = -1;
