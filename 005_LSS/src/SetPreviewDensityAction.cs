@@ -1,6 +1,7 @@
 global using SetPreviewDensityCommand = SetPreviewDensityAction;
 using LSS;
 using FenbeRa;
+using System.Collections.Generic;
 
 /// <summary>
 /// Undoable edit that sets one preview density on several strips. Undo restores each strip's own

@@ -1,18 +1,13 @@
 global using LibraryAnimation = StripSceneEntry;
 using FenbeRa;
-using LSS.GUI.Controls.ColorPicker;
 using Avalonia;
 using Avalonia.Platform.Storage;
 
-using LSS.GUI.Start;
-using LSS.Utils;
 using System.Xml;
 
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Layout;
-using LSS.CommunityUtils;
-using LSS.Plugins.MTCBase;
 using Avalonia.Media;
 using DynamicData;
 using NP.Utilities;
