@@ -246,6 +246,9 @@ public abstract class IEditCommand : ReactiveUI.ReactiveObject, IPlugin
 	public bool IsActive(ActionContext context) => IsCreateAction(context);
 
 	protected string description5 { get => description; set => description = value; }
+	// The same under the names TimelineMarkerAction and SelectHeaderTabAction read it by.
+	protected string descriptionText { get => description; set => description = value; }
+	protected string ibf { get => description; set => description = value; }
 
 	// The names AddMIDINoteWindow (indexer) and AddKeyboardCommandWindow (SetAttribute) give the
 	// int parameter's getter and setter, FindIndex and TestOption(int, int).

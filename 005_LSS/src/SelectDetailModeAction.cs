@@ -12,6 +12,10 @@ public sealed partial class SelectDetailModeAction : CommandBase2
     private LSS.GUI.NewDesign.Mapping.MappingDeviceDetailMode mode;
     private LSS.GUI.NewDesign.Mapping.MappingDeviceDetailMode origMode;
     
+    public SelectDetailModeAction()
+    {
+    }
+
     public SelectDetailModeAction(LSS.GUI.NewDesign.Mapping.MappingDeviceDetailMode mode)
     {
         this.mode = mode;

@@ -20,6 +20,10 @@ public sealed partial class SelectEthernetOrDmxAction : CommandBase2
     private SelectionMode Option;
     private SelectionMode OrigValue;
 
+    public SelectEthernetOrDmxAction()
+    {
+    }
+
     /// <summary>
     /// The undo value is taken to be the opposite of the chosen one, so undo switches back. None
     /// leaves OrigValue at None, and undo then does nothing.

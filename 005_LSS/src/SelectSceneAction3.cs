@@ -264,11 +264,11 @@ public sealed class SelectSceneAction3 : CommandBase2
 		int num = 0;
 		foreach (XmlNode childNode in actionElem.ChildNodes)
 		{
-			if (XmlUtils.TryToLoadBool(childNode, "IsUsedBank", out _isUsedBank))
+			if (XmlUtils.TryToLoadBool(childNode, "IsUsedBank", ref _isUsedBank))
 			{
 				num++;
 			}
-			else if (XmlUtils.TryToLoadBool(childNode, "Refade", out _refade))
+			else if (XmlUtils.TryToLoadBool(childNode, "Refade", ref _refade))
 			{
 				num++;
 			}

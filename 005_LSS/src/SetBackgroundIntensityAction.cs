@@ -13,6 +13,10 @@ public sealed partial class SetBackgroundIntensityAction : IEditCommand
 	float m_intensity;
 	float m_prevIntensity;
 
+	public SetBackgroundIntensityAction()
+	{
+	}
+
 	public SetBackgroundIntensityAction(float intensity)
 	{
 		m_intensity = intensity;

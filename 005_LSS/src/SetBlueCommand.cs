@@ -10,6 +10,10 @@ public sealed partial class SetBlueCommand : CommandBase2
     /// </summary>
     int newBlue = 0;
 
+    public SetBlueCommand()
+    {
+    }
+
     public SetBlueCommand(int newBlue)
     {
         this.newBlue = newBlue;

@@ -124,7 +124,7 @@ public sealed class SetCurveLedsAction : IEditCommand
 	/// <param name="aWorkspaceEditor">WorkspaceEditor, который относится к этому действию.</param>
 	public override void Execute(ActionContext aWorkspaceEditor)
 	{
-		GridCell mapping = null;
+		GridCell mapping = GridCell.CreateEmpty();
 		LedStrip curve;
 		int origNumOfLEDs;
 		// The editor-wide count is set before the loop, so it holds the new value whatever the

@@ -6,6 +6,10 @@ public sealed partial class SetGreenAction : IEditCommand
     private int value;
 
 
+    public SetGreenAction()
+    {
+    }
+
     public SetGreenAction(int value)
     {
         this.value = value;

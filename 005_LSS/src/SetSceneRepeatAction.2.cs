@@ -9,6 +9,10 @@ public sealed partial class SetSceneRepeatAction : IEditCommand
     private bool newRepeat;
     private SceneAddress sceneAddress;
 
+    public SetSceneRepeatAction()
+    {
+    }
+
     public SetSceneRepeatAction(SceneItem scene, bool repeat)
     {
         newRepeat = repeat;

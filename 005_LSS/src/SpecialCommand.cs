@@ -10,6 +10,10 @@ public sealed partial class SpecialCommand : SceneData
     ControlCondition condition;
     int parameter;
 
+    public SpecialCommand()
+    {
+    }
+
     public SpecialCommand (int effectID, bool isLocked, ControlCondition condition, 
                                 int parameter, IEditCommand command) : 
         base (effectID, isLocked, command)

@@ -11,6 +11,10 @@ public sealed partial class StripSceneDurationAction : CommandBase2
     /// </summary>
     private long duration;
     private long origDuration;
+    public StripSceneDurationAction()
+    {
+    }
+
     public StripSceneDurationAction(long duration)
     {
         this.duration = duration;

@@ -1795,20 +1795,20 @@ public sealed class Timeline
 }
 
 /// <summary>
-/// A track the render pass visits (Timeline.GetLineInfoList): its index and whether a clip stands
-/// there at the render time; an entry without one is terminal and ends the pass.
+/// A track the render pass visits (Timeline.GetLineInfoList): its index and whether the track is
+/// enabled; an entry that names no track (a negative index) is terminal and ends the pass.
 /// </summary>
 public sealed class ActiveClip
 {
-	public ActiveClip(int lineIndex, bool hasClip)
+	public ActiveClip(int lineIndex, bool isEnabled)
 	{
 		LineIndex = lineIndex;
-		HasClip = hasClip;
+		IsEnabled = isEnabled;
 	}
 
 	public int LineIndex { get; }
 
-	public bool HasClip { get; }
+	public bool IsEnabled { get; }
 
-	public bool IsTerminal => !HasClip;
+	public bool IsTerminal => LineIndex < 0;
 }

@@ -11,6 +11,10 @@ public sealed partial class VideoSceneDurationAction : CommandBase2
     long m_val;
     long m_origVal;
 
+    public VideoSceneDurationAction()
+    {
+    }
+
     public VideoSceneDurationAction (long val)
     {
         m_val = val;

@@ -18,6 +18,10 @@ public sealed partial class WhiteCommand : IEditCommand
 
     #region Construction
 
+    public WhiteCommand()
+    {
+    }
+
     public WhiteCommand(int a)
     {
         White = a;
