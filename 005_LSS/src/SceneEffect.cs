@@ -82,7 +82,7 @@ public sealed class SceneEffect : EffectBase
 
     public override Point Pos => new Point(posX, posY);
 
-    public override void OnActivated()
+    public override void OnReset()
     {
         ClearGraphs();
     }
@@ -103,11 +103,11 @@ public sealed class SceneEffect : EffectBase
         };
         AddGraph(alphaGraph);
         AddGraph(phaseGraph);
-        currentGraph = alphaGraph;
+        CurrentGraph = alphaGraph;
     }
 
     /// <summary>
-    /// This nulls phaseGraph, so CanExecute is false until ResetState runs again.
+    /// This nulls phaseGraph, so IsAnimated is false until ResetState runs again.
     /// </summary>
     protected override void ClearGraphs()
     {
@@ -121,7 +121,7 @@ public sealed class SceneEffect : EffectBase
     /// Builds a new graph on every call and never returns the stored one. Any name other than Alpha
     /// or Phase gives null.
     /// </summary>
-    public override TimeGraphEffect _GetTimeGraph(string name)
+    public override TimeGraphEffect CreateGraph(string name)
     {
         if (name == "Alpha")
         {
@@ -161,7 +161,7 @@ public sealed class SceneEffect : EffectBase
         sceneKey = sceneEffect.SceneAddress;
     }
 
-    public override EffectBase CreateNewInstance()
+    public override EffectBase Clone()
     {
         SceneEffect clone = new SceneEffect();
         clone.CopyFrom(this);
@@ -171,12 +171,12 @@ public sealed class SceneEffect : EffectBase
     /// <summary>
     /// False after ClearGraphs or ReleaseResources has nulled phaseGraph.
     /// </summary>
-    public override bool CanExecute()
+    public override bool IsAnimated()
     {
         return phaseGraph is not null;
     }
 
-    public override void PrepareForRender(ref List<RuleBase> allocationTable, ClipState clipState)
+    public override void CollectItems(ref List<RuleBase> allocationTable, ClipState clipState)
     {
         Scene scene = Scene;
         // A zero duration is skipped, which also keeps the phase ratio below from dividing by
