@@ -326,7 +326,7 @@ public class ScenePreview : ReactiveObject
                 var T = FTimeline.GetSelectedPreview();
                 if (T != null && T.Synchronization.SelectedSynchronizer != null)
                 {
-                    var p = T.Synchronization.SelectedSynchronizer.CreateNewPlayer(T);
+                    var p = T.Synchronization.SelectedSynchronizer.CreatePlayer(T);
                     p.Activate();
                     int L = FTimeline.GetAppState().SelectedTimeLineFlatDuration;
                     // The saved flat duration is put back after drawing, so the editor's own

@@ -18,6 +18,10 @@ public sealed partial class SetShowRepeatExclusive : CommandBase2
     private SetShowRepeatAction.RepeatSetting _repeat;
     private MultiCommand2 _command;
 
+    public SetShowRepeatExclusive()
+    {
+    }
+
     /// <summary>
     /// Constructor takes the repeat setting to apply.
     /// </summary>

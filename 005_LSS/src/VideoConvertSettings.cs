@@ -56,4 +56,10 @@ public sealed class VideoConvertSettings : ActivationBase
     public void Initialize()
     {
     }
+
+    // The settings section under the names the plug-in loader (PluginLoader, settings.xml) calls.
+    string ActivationBase.GetName() => GetGuid();
+    void ActivationBase.SaveXml(XmlSaveFile file, XmlElement element) => WriteSettings(file, element);
+    bool ActivationBase.LoadXml(XmlLoadFile file, XmlNode node) => ReadSettings(file, node);
+    void ActivationBase.ResetToDefaults() => Initialize();
 }

@@ -49,4 +49,10 @@ internal sealed class OnlineActivationState : ActivationBase
     public void Initialize()
     {
     }
+
+    // The settings section under the names the plug-in loader (PluginLoader, settings.xml) calls.
+    string ActivationBase.GetName() => SectionName;
+    void ActivationBase.SaveXml(XmlSaveFile file, XmlElement element) => SaveRequestState(file, element);
+    bool ActivationBase.LoadXml(XmlLoadFile file, XmlNode node) => LoadRequestState(file, node);
+    void ActivationBase.ResetToDefaults() => Initialize();
 }
