@@ -5,7 +5,6 @@ using Avalonia.OpenGL;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 using LSS.Data;
-using LSS.Data.VideoLayouts.Mapping;
 using LSS.GUI.Mapping;
 using FenbeRa.Bezier;
 using FenbeRa.Xml;
@@ -215,7 +214,7 @@ public sealed class SetStripPointsAction : IEditCommand
                     {
                         var view = touchedTris[tri];
 
-                        view.InvalidateStripCacheForMapping(tri);
+                        view.RefreshForCurve(tri);
 
                     }
 
@@ -259,7 +258,7 @@ public sealed class SetStripPointsAction : IEditCommand
                 {
                     var view = touchedTris[tri];
 
-                    view.InvalidateStripCacheForMapping(tri);
+                    view.RefreshForCurve(tri);
                 }
 
 
@@ -304,7 +303,7 @@ public sealed class SetStripPointsAction : IEditCommand
                     {
                         var view = touchedTris[tri];
 
-                        view.InvalidateStripCacheForMapping(tri);
+                        view.RefreshForCurve(tri);
 
                     }
 
@@ -344,7 +343,7 @@ public sealed class SetStripPointsAction : IEditCommand
                 {
                     var view = touchedTris[tri];
 
-                    view.InvalidateStripCacheForMapping(tri);
+                    view.RefreshForCurve(tri);
                 }
 
                 appContext.PreviewRenderer.InvalidateCachedMesh();
