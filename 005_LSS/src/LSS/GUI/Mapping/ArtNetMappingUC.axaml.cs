@@ -16,6 +16,7 @@ using NP.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace LSS.GUI.Mapping
 {
@@ -47,6 +48,23 @@ namespace LSS.GUI.Mapping
         bool selectionFireEnabled = true;
 
         static System.Net.IPAddress LastUsedIP = System.Net.IPAddress.Parse("192.168.1.66");
+
+        // The network card the search polls from.
+        static readonly NetworkCard device_list = new NetworkCard();
+
+        /// <summary>
+        /// A network card, by its address: the first IPv4 address of an operational card that is
+        /// not the loopback one, or null when the machine has none.
+        /// </summary>
+        sealed class NetworkCard
+        {
+            public IPAddress? IpAddress { get; set; } = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up
+                         && n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+                .Select(a => a.Address)
+                .FirstOrDefault(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+        }
 
 
         public ArtNetMappingUC()
