@@ -459,6 +459,9 @@ public sealed class DmxMapping : PluginNodeBase
 		return copy;
 	}
 
+	// Like Reset: a device that was sent DMX is blanked.
+	public override void Disconnect() => Reset();
+
 	/// <summary>
 	/// Unlike Reset, this sends the zeroed packet to connected devices whether or not output was
 	/// active or a parent is set.

@@ -14,6 +14,11 @@ public class ArtNetDeviceVM : ReactiveObject
         this.WireAutoDependsOn();
     }
 
+    public ArtNetDeviceVM(ControllerConfig model) : this()
+    {
+        Model = model;
+    }
+
     List<uint> usedUniverses = new List<uint>();
     public List<uint> UsedUniverses
     {

@@ -392,6 +392,37 @@ namespace LSS.GUI.Mapping
             await ShowAddElementWindow(item, ArtNetIPLine.CreateLineForStrip(item.Model, item.StripID, out DevStripMap map));
         }
 
+        /// <summary>
+        /// The index in DevicesVM of the device whose row holds the clicked control, or -1.
+        /// </summary>
+        int GetDevSelecIndexFromSender(object sender)
+        {
+            for (var element = sender as StyledElement; element != null; element = element.Parent)
+                if (element.DataContext is ArtNetDeviceVM device)
+                    return DevicesVM.IndexOf(device);
+            return -1;
+        }
+
+        /// <summary>
+        /// Opens the strip's settings (titled with its line) and applies what they return as one
+        /// command.
+        /// </summary>
+        async System.Threading.Tasks.Task ShowAddElementWindow(ArtNetStripVM strip, string line)
+        {
+            var settings = new ArtNetStripSettings
+            {
+                AStrip = strip,
+                AStripAdd = AppContext.WEArtNet.Mapping.PathOfStrip(strip.Model),
+                Title = line,
+                EditFinished = cmd =>
+                {
+                    using (LockManager.Instance.WriteLock())
+                        WindowContext.ExecuteCommand(cmd, true);
+                }
+            };
+            await settings.ShowDialog(AppContext.LastOpenedWindow);
+        }
+
         void OnRemoveStrip(object sender, RoutedEventArgs e)
         {
             if (sender == null)
