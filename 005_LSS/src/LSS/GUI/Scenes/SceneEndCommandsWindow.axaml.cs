@@ -10,8 +10,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
-using LSS.GUI.Dashboard;
-using LSS.GUI.Dialogs;
 using FenbeRa.GUIUtils;
 using LSS.GUI.Others;
 using NP.Ava.UniDock;
@@ -98,7 +96,7 @@ public partial class SceneEndCommandsWindow : LSSWindow
 
       var undo = new CompositeCommand(
         new SelectSceneCommand(SceneAddress, ChannelKind.StopCommand, new List<int>(), true),
-        new RemoveSceneCommand(SceneAddress, ChannelKind.StopCommand, commandIndexes),
+        new RemoveSceneCommand2(SceneAddress, ChannelKind.StopCommand, commandIndexes),
         true,
         "Remove scene commands");
 

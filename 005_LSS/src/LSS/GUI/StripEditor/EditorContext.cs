@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace LSS.GUI.StripEditor
 {
     public class EditorContext
@@ -1181,8 +1185,7 @@ namespace LSS.GUI.StripEditor
                 tool!.GetType() != typeof(SETAddRectangle) &&
                 tool!.GetType() != typeof(SETAddHorizLines) &&
                 tool!.GetType() != typeof(SETAddVertLines) &&
-                tool!.GetType() != typeof(SETAddPolygon) &&
-                tool!.GetType() != typeof(SETAddStar))
+                tool!.GetType() != typeof(SETAddPolygon))
                 return;
 
             List<Segment> selected = ApplicationController.GetInstance().Context.hwy();
@@ -1193,7 +1196,7 @@ namespace LSS.GUI.StripEditor
             // selection keeps the earlier copy.
             copiedSegments.Clear();
             foreach (var element in selected)
-                copiedSegments.Add(element.__n3e7e1b4293671705af519192());
+                copiedSegments.Add(element.Clone());
         }
         public void StartPasting()
         {
@@ -1205,8 +1208,7 @@ namespace LSS.GUI.StripEditor
                 tool!.GetType() != typeof(SETAddRectangle) &&
                 tool!.GetType() != typeof(SETAddHorizLines) &&
                 tool!.GetType() != typeof(SETAddVertLines) &&
-                tool!.GetType() != typeof(SETAddPolygon) &&
-                tool!.GetType() != typeof(SETAddStar))
+                tool!.GetType() != typeof(SETAddPolygon))
                 return;
 
             if (ApplicationController.GetInstance().Context.SelectedStrip == null)
