@@ -161,6 +161,9 @@ namespace NP.Ava.UniDock
             set => SetValue(SelectedIndexProperty, value);
         }
 
+        /// <summary>The panels shown as tabs: the group's DockChildren.</summary>
+        public IList<IDockGroup> Items => DockChildren;
+
         protected override Control BuildHost()
         {
             var tabs = new TabControl

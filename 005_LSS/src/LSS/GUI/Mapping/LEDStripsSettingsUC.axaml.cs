@@ -204,7 +204,7 @@ namespace LSS.GUI.Mapping
                 this.WindowContext.ExecuteCommand(
                     new SetCurveLedsAction(
                         ApplicationController.GetInstance().Context.SelSegAddresses,
-                        newNumOfLEDs), canUndo: false);
+                        newNumOfLEDs), false);
             }
         }
     }
