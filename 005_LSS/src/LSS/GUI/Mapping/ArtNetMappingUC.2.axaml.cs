@@ -18,7 +18,6 @@ using LSS.GUI.Windows;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Presenters;
 using Newtonsoft.Json;
-using LS3.Utils;
 using LS3.Sys;
 
 namespace LSS.GUI.Mapping

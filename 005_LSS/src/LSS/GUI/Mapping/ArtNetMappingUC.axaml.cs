@@ -49,6 +49,9 @@ namespace LSS.GUI.Mapping
 
         static System.Net.IPAddress LastUsedIP = System.Net.IPAddress.Parse("192.168.1.66");
 
+        // Where the panel's dialogs show: null opens each in a window of its own.
+        Action<Control>? _onPanelShowRequested;
+
         // The network card the search polls from.
         static readonly NetworkCard device_list = new NetworkCard();
 
@@ -390,6 +393,31 @@ namespace LSS.GUI.Mapping
             if (item == null)
                 return;
             await ShowAddElementWindow(item, ArtNetIPLine.CreateLineForStrip(item.Model, item.StripID, out DevStripMap map));
+        }
+
+        /// <summary>
+        /// The network card's IPv4 address as the four bytes of an Int32 (BitConverter's order),
+        /// or the fallback when the machine has none.
+        /// </summary>
+        int GetLocalIP(int fallback = 0)
+        {
+            var ip = device_list.IpAddress;
+            return ip == null ? fallback : BitConverter.ToInt32(ip.GetAddressBytes(), 0);
+        }
+
+        /// <summary>
+        /// Opens the device again in the panel: the list is rebuilt with the device selected.
+        /// </summary>
+        void DoNewOpening(ArtNetMappingUC panel, ControllerConfig device) =>
+            panel.DataChanged(AppContext.WEArtNet.Mapping.PathOfDevice(device));
+
+        /// <summary>
+        /// Sends the Art-Net packet to the device on the Art-Net port.
+        /// </summary>
+        void SendArtNetCommand(ControllerConfig device, Art_Net.Nodes.OpPoll poll)
+        {
+            using var udp = new System.Net.Sockets.UdpClient();
+            udp.Send(poll.ToBytes(), new IPEndPoint(device.GetIpAddress(), 6454));
         }
 
         /// <summary>
