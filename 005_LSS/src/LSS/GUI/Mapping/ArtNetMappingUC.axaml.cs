@@ -198,11 +198,13 @@ namespace LSS.GUI.Mapping
                 return;
             var name = expName;
 
-            string devLine = ArtNetIPLine.CreateArtNetIP(new ArtNetIPLine(name, node.IPAddress), out DevStripMap map);
-            // Device creation goes through a MacroCommand run by AppContext.WEExecuteCommand
-            // instead of changing the mapping directly.
-            var cmd = new MacroCommand(false, x => AppContext.WEArtNet.Mapping.CreateDevice(node, x, devLine, map));
-            AppContext.WEExecuteCommand(cmd);
+            // Device creation goes through the add-device command (as the MCP's add_artnet_device
+            // runs it) instead of changing the mapping directly.
+            var device = new ControllerConfig();
+            device.SetIpAddress(node.IPAddress);
+            var cmd = new AddArtNetDeviceAction { NewDevices = { device } };
+            cmd.CaptureMapping(AppContext.WEArtNet);
+            WindowContext.ExecuteCommand(new CompositeCommand(cmd, true, $"Add new Art-Net device {name} on IP {node.IPAddress}"), false);
         }
 
         void SearchArtNetDevices_Click(object sender, RoutedEventArgs e)
@@ -392,7 +394,7 @@ namespace LSS.GUI.Mapping
             ArtNetStripVM? item = DevicesVM[selectedIndex].SelectedStrip;
             if (item == null)
                 return;
-            await ShowAddElementWindow(item, ArtNetIPLine.CreateLineForStrip(item.Model, item.StripID, out DevStripMap map));
+            await ShowAddElementWindow(item, item.ToString());
         }
 
         /// <summary>
