@@ -124,6 +124,32 @@ namespace FenbeRa.GUIUtils
         }
 
         /// <summary>
+        /// Opens a window centred on the screen that holds the mouse pointer. Avalonia reports the
+        /// pointer only through a window's own input, so the pointer's screen is taken as the one the
+        /// active window of the program stands on; anything that is not a window (a message box
+        /// that builds its window itself) is left to centre itself.
+        /// </summary>
+        public static void CenterWindowOnScreenWhereIsTheMousePointer(object target)
+        {
+            if (target is not Window window)
+                return;
+
+            var active = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?
+                .Windows.FirstOrDefault(w => w.IsActive);
+            var screen = active?.Screens.ScreenFromWindow(active) ?? window.Screens.Primary;
+            if (screen == null)
+                return;
+
+            window.WindowStartupLocation = WindowStartupLocation.Manual;
+            window.Opened += (_, _) =>
+            {
+                var area = screen.WorkingArea;
+                var size = PixelSize.FromSize(window.Bounds.Size, window.RenderScaling);
+                window.Position = new PixelPoint(area.X + (area.Width - size.Width) / 2, area.Y + (area.Height - size.Height) / 2);
+            };
+        }
+
+        /// <summary>
         /// Opens a web address, or a help page given relative to the program's folder, in the
         /// system's browser.
         /// </summary>
