@@ -278,7 +278,7 @@ public sealed class DmxMapping : PluginNodeBase
 			if (frame != null)
 			{
 				// An empty frame falls back to black.
-				color = ((frame.GetStrips().Count > 0) ? frame.GetStrips()[0].ifs()[0] : new FenbeRa.Performance.ColorRGBW(0, 0, 0));
+				color = ((frame.GetStrips().Count > 0) ? frame.GetStrips()[0].GetColors()[0] : new FenbeRa.Performance.ColorRGBW(0, 0, 0));
 				balance = item.ColorBalance;
 				// A ColorBalanceIndex of 0 or below skips balancing even when a preset is
 				// attached.

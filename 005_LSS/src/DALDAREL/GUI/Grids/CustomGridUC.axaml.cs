@@ -132,7 +132,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             if (newGrid!.IsActive == true)
                 return;
             newGrid.IsActive = true;
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: true);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), true);
         }
     }
 
@@ -146,7 +146,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             if (newGrid!.IsActive == false)
                 return;
             newGrid.IsActive = false;
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: true);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), true);
         }
     }
 
@@ -162,7 +162,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             if (grid!.ViewModeIsLine == true)
                 return;
             newGrid.ViewMode = GridViewMode.Line;
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: true);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), true);
         }
     }
 
@@ -176,7 +176,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             if (grid!.ViewModeIsLine == false)
                 return;
             newGrid.ViewMode = GridViewMode.Circle;
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: true);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), true);
         }
     }
 
@@ -198,7 +198,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             newGrid!.AdvancedX = patternXTextbox.Text;
             // saveNow is false because this runs on every keystroke. The enable and view-mode
             // toggles save at once instead.
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: false);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), false);
         }
     }
 
@@ -216,7 +216,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             int index = gridsCollection.Grids.IndexOf(grid!);
             CustomGridShape? newGrid = grid!.Clone() as CustomGridShape;
             newGrid!.AdvancedY = patternYTextbox.Text;
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: false);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), false);
         }
     }
 
@@ -241,7 +241,7 @@ public partial class CustomGridUC : ChildWidget, IGridUC
             var newGrid = grid!.Clone();
             newGrid!.StartPt = newStartPt;
             newGrid!.EndPt = newEndPt;
-            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), saveNow: false);
+            this.WindowContext.ExecuteCommand(new ChangeGridAction(index, newGrid), false);
         }
     }
 

@@ -71,7 +71,7 @@ namespace LSS.GUI.Grids
                 // toggles pass true.
                 this.WindowContext.ExecuteCommand(
                     new ChangeGridAction(index, newGrid),
-                    canPrevoiusChangeContinue: false
+                    false
                 );
             }
         }
@@ -97,7 +97,7 @@ namespace LSS.GUI.Grids
 
                 this.WindowContext.ExecuteCommand(
                     new ChangeGridAction(index, newGrid),
-                    canPrevoiusChangeContinue: false
+                    false
                 );
             }
         }
@@ -121,7 +121,7 @@ namespace LSS.GUI.Grids
 
                 this.WindowContext.ExecuteCommand(
                     new ChangeGridAction(index, newGrid),
-                    canPrevoiusChangeContinue: true
+                    true
                 );
             }
         }
@@ -143,7 +143,7 @@ namespace LSS.GUI.Grids
 
                 this.WindowContext.ExecuteCommand(
                     new ChangeGridAction(index, newGrid),
-                    canPrevoiusChangeContinue: true
+                    true
                 );
             }
         }
@@ -165,7 +165,7 @@ namespace LSS.GUI.Grids
 
                 this.WindowContext.ExecuteCommand(
                     new ChangeGridAction(index, newGrid),
-                    canPrevoiusChangeContinue: true
+                    true
                 );
             }
         }
@@ -187,7 +187,7 @@ namespace LSS.GUI.Grids
 
                 this.WindowContext.ExecuteCommand(
                     new ChangeGridAction(index, newGrid),
-                    canPrevoiusChangeContinue: true
+                    true
                 );
             }
         }

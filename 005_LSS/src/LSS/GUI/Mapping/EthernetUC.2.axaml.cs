@@ -141,7 +141,7 @@ namespace LSS.GUI.Mapping
                 new AddressArgument(outputIndex < dest_index ? dest_index - 1 : dest_index),
                 true, "Move output"
                 ),
-                canRedo: false
+                false
                 );
         }
 

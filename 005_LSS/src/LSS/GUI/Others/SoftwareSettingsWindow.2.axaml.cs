@@ -17,7 +17,6 @@ using Avalonia.VisualTree;
 using LSS.GUI.Others;
 using FenbeRa.GUIUtils;
 using NP.Ava.UniDock;
-using ColorPicker = FenbeRa.GUIUtils.ColorPicker;
 
 namespace LSS.GUI.Others
 {

@@ -195,12 +195,12 @@ namespace LSS.GUI.SDCards
                         this.WindowContext.ExecuteCommand(new RefreshItemCommand(rowsToSelect), false);
 
                     else
-                        this.WindowContext.ExecuteCommand(new CompositeCommand(new SceneDeselectPart(), new BeginGroupCommand(), allowUndo: true, description: "Unselect SD card"), false);
+                        this.WindowContext.ExecuteCommand(new CompositeCommand(new SceneDeselectPart(), new BeginGroupCommand(), true, "Unselect SD card"), false);
                 }
                 else if (!sdcardModel.SelectedSDCardFiles.Contains(file))
                 {
                     // select the current row only
-                    var composite = new CompositeCommand(new SceneDeselectPart(), new BeginGroupCommand(), new RefreshItemCommand(selectedRowIndex), allowUndo: true, description: "Select SD card");
+                    var composite = new CompositeCommand(new SceneDeselectPart(), new BeginGroupCommand(), new RefreshItemCommand(selectedRowIndex), true, "Select SD card");
                     this.WindowContext.ExecuteCommand(composite, false);
                 }
                 // Kept so PointerMoved can measure the drag distance from the press point. Handled

@@ -350,10 +350,10 @@ namespace LSS.GUI.SDCards
                 new CompositeCommand(
                     new BeginGroupCommand(),
                     batch,
-                    addToUndo: true,
+                    true,
                     "Export bank to SD card"
                 ),
-                isSavable:true
+                true
             );
         }
 
@@ -395,10 +395,10 @@ namespace LSS.GUI.SDCards
             WindowContext.ExecuteCommand(new CompositeCommand(
                     new BeginGroupCommand(), 
                     batch, 
-                    addToUndo:true, 
+                    true, 
                     "Clear SD card"
                 ), 
-                isSavable:true
+                true
             );
         }
 
@@ -431,10 +431,10 @@ namespace LSS.GUI.SDCards
 
             WindowContext.ExecuteCommand(new CompositeCommand(
                     new BeginGroupCommand(), 
-                    batch, addToUndo:true,
+                    batch, true,
                     "Clear selected files"
                 ), 
-                isSavable:true
+                true
             );
         }
 
