@@ -16,6 +16,7 @@ using NP.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace LSS.GUI.Mapping
 {
@@ -47,6 +48,26 @@ namespace LSS.GUI.Mapping
         bool selectionFireEnabled = true;
 
         static System.Net.IPAddress LastUsedIP = System.Net.IPAddress.Parse("192.168.1.66");
+
+        // Where the panel's dialogs show: null opens each in a window of its own.
+        Action<Control>? _onPanelShowRequested;
+
+        // The network card the search polls from.
+        static readonly NetworkCard device_list = new NetworkCard();
+
+        /// <summary>
+        /// A network card, by its address: the first IPv4 address of an operational card that is
+        /// not the loopback one, or null when the machine has none.
+        /// </summary>
+        sealed class NetworkCard
+        {
+            public IPAddress? IpAddress { get; set; } = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up
+                         && n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses)
+                .Select(a => a.Address)
+                .FirstOrDefault(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+        }
 
 
         public ArtNetMappingUC()
@@ -177,11 +198,13 @@ namespace LSS.GUI.Mapping
                 return;
             var name = expName;
 
-            string devLine = ArtNetIPLine.CreateArtNetIP(new ArtNetIPLine(name, node.IPAddress), out DevStripMap map);
-            // Device creation goes through a MacroCommand run by AppContext.WEExecuteCommand
-            // instead of changing the mapping directly.
-            var cmd = new MacroCommand(false, x => AppContext.WEArtNet.Mapping.CreateDevice(node, x, devLine, map));
-            AppContext.WEExecuteCommand(cmd);
+            // Device creation goes through the add-device command (as the MCP's add_artnet_device
+            // runs it) instead of changing the mapping directly.
+            var device = new ControllerConfig();
+            device.SetIpAddress(node.IPAddress);
+            var cmd = new AddArtNetDeviceAction { NewDevices = { device } };
+            cmd.CaptureMapping(AppContext.WEArtNet);
+            WindowContext.ExecuteCommand(new CompositeCommand(cmd, true, $"Add new Art-Net device {name} on IP {node.IPAddress}"), false);
         }
 
         void SearchArtNetDevices_Click(object sender, RoutedEventArgs e)
@@ -371,7 +394,63 @@ namespace LSS.GUI.Mapping
             ArtNetStripVM? item = DevicesVM[selectedIndex].SelectedStrip;
             if (item == null)
                 return;
-            await ShowAddElementWindow(item, ArtNetIPLine.CreateLineForStrip(item.Model, item.StripID, out DevStripMap map));
+            await ShowAddElementWindow(item, item.ToString());
+        }
+
+        /// <summary>
+        /// The network card's IPv4 address as the four bytes of an Int32 (BitConverter's order),
+        /// or the fallback when the machine has none.
+        /// </summary>
+        int GetLocalIP(int fallback = 0)
+        {
+            var ip = device_list.IpAddress;
+            return ip == null ? fallback : BitConverter.ToInt32(ip.GetAddressBytes(), 0);
+        }
+
+        /// <summary>
+        /// Opens the device again in the panel: the list is rebuilt with the device selected.
+        /// </summary>
+        void DoNewOpening(ArtNetMappingUC panel, ControllerConfig device) =>
+            panel.DataChanged(AppContext.WEArtNet.Mapping.PathOfDevice(device));
+
+        /// <summary>
+        /// Sends the Art-Net packet to the device on the Art-Net port.
+        /// </summary>
+        void SendArtNetCommand(ControllerConfig device, Art_Net.Nodes.OpPoll poll)
+        {
+            using var udp = new System.Net.Sockets.UdpClient();
+            udp.Send(poll.ToBytes(), new IPEndPoint(device.GetIpAddress(), 6454));
+        }
+
+        /// <summary>
+        /// The index in DevicesVM of the device whose row holds the clicked control, or -1.
+        /// </summary>
+        int GetDevSelecIndexFromSender(object sender)
+        {
+            for (var element = sender as StyledElement; element != null; element = element.Parent)
+                if (element.DataContext is ArtNetDeviceVM device)
+                    return DevicesVM.IndexOf(device);
+            return -1;
+        }
+
+        /// <summary>
+        /// Opens the strip's settings (titled with its line) and applies what they return as one
+        /// command.
+        /// </summary>
+        async System.Threading.Tasks.Task ShowAddElementWindow(ArtNetStripVM strip, string line)
+        {
+            var settings = new ArtNetStripSettings
+            {
+                AStrip = strip,
+                AStripAdd = AppContext.WEArtNet.Mapping.PathOfStrip(strip.Model),
+                Title = line,
+                EditFinished = cmd =>
+                {
+                    using (LockManager.Instance.WriteLock())
+                        WindowContext.ExecuteCommand(cmd, true);
+                }
+            };
+            await settings.ShowDialog(AppContext.LastOpenedWindow);
         }
 
         void OnRemoveStrip(object sender, RoutedEventArgs e)
