@@ -298,10 +298,10 @@ namespace LSS.GUI.StripEditor
                 // The single segment gets five points: the four corners plus a closing point back
                 // at the first corner.
                 cmd.AddCommand(new SetBezierPointsCommand(new(segAddr.Row, segAddr.Column), new(), new(), new(), new(), new()));
-                cmd.AddCommand(new SelectSegmentCommand(new(segAddr.Row, segAddr.Column)));
+                cmd.AddCommand(new SelectSegmentCommand(new GridCell(segAddr.Row, segAddr.Column)));
                 // The whole closed outline carries numOfXPoints LEDs; numOfYPoints is not used in
                 // this mode.
-                cmd.AddCommand(new SetCurveLedsAction(new(segAddr.Row, segAddr.Column), numOfXPoints));
+                cmd.AddCommand(new SetCurveLedsAction(new GridCell(segAddr.Row, segAddr.Column), numOfXPoints));
             } else {
                 // Four edge segments in clockwise order from the top-left: top, right, bottom,
                 // left. Segments 0 and 2 are horizontal and take the X count; segments 1 and 3
@@ -320,10 +320,10 @@ namespace LSS.GUI.StripEditor
                 selSegAddrs.Add(new(segAddr.Row, segAddr.Column + 2));
                 selSegAddrs.Add(new(segAddr.Row, segAddr.Column + 3));
                 cmd.AddCommand(new SelectSegmentCommand(selSegAddrs));
-                cmd.AddCommand(new SetCurveLedsAction(new(segAddr.Row, segAddr.Column), numOfXPoints));
-                cmd.AddCommand(new SetCurveLedsAction(new(segAddr.Row, segAddr.Column + 1), numOfYPoints));
-                cmd.AddCommand(new SetCurveLedsAction(new(segAddr.Row, segAddr.Column + 2), numOfXPoints));
-                cmd.AddCommand(new SetCurveLedsAction(new(segAddr.Row, segAddr.Column + 3), numOfYPoints));
+                cmd.AddCommand(new SetCurveLedsAction(new GridCell(segAddr.Row, segAddr.Column), numOfXPoints));
+                cmd.AddCommand(new SetCurveLedsAction(new GridCell(segAddr.Row, segAddr.Column + 1), numOfYPoints));
+                cmd.AddCommand(new SetCurveLedsAction(new GridCell(segAddr.Row, segAddr.Column + 2), numOfXPoints));
+                cmd.AddCommand(new SetCurveLedsAction(new GridCell(segAddr.Row, segAddr.Column + 3), numOfYPoints));
             }
 
             return cmd;

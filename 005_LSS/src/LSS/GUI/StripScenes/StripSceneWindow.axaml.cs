@@ -343,7 +343,7 @@ namespace LSS.GUI.StripScenes
             }
         }
 
-        async Task<string>
+        async Task<ButtonResult>
             ShowMsgBoxOfSceneHasBeenChanged()
         {
             string msgSpan =
@@ -381,7 +381,9 @@ Then another attempt of launching Strip Scene Animator can be done.
             IMsBox<string> msgBox =
                 MessageBoxManager.GetMessageBoxCustom(msgBoxParams);
 
-            return await msgBox.ShowAsync();
+            // The custom box answers with the name of the button pressed.
+            string pressed = await msgBox.ShowAsync();
+            return Enum.TryParse(pressed, true, out ButtonResult result) ? result : ButtonResult.None;
         }
 
         public override void UpdateControls()
