@@ -406,6 +406,14 @@ public partial class SelectionGroupsUC : DockWidget
         this.selectionGroupsListbox.SelectedItem = this.AppContext.SelSelectionGroup;
     }
 
+    /// <summary>
+    /// Called when the strip-scene window saves. Every change to a selection group goes into the
+    /// workspace's WESelectionGroups through a command at once, so nothing is left to write here.
+    /// </summary>
+    public void Save()
+    {
+    }
+
     private ListBoxItem? ItemAt(int index)
     {
         List<ListBoxItem> items = GUIUtils.GetListBoxItems(this.selectionGroupsListbox);

@@ -1,3 +1,4 @@
+global using StripSceneEditorUserControl = LSS.GUI.StripScenes.StripSceneEditorUC;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -50,6 +51,14 @@ public class StripSceneEditorUC : ScrollingChildSkiaWidget
     public override bool IsHelpVisible => true;
 
     public SSEContext EditorContext => editorContext;
+
+    /// <summary>
+    /// Called when the strip-scene window saves. The editor's tools change the scene through
+    /// commands as they act, so nothing is left to write here.
+    /// </summary>
+    public void Save()
+    {
+    }
 
     public override void OnHelp()
     {
