@@ -25,32 +25,7 @@ public partial class SelectionGroupsUC : DockWidget
     private object? pressedEventSender;
     private PointerPressedEventArgs? pressedEventArg;
 
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    internal UserControl selfUC;
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    internal ScrollViewer scrollViewer;
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    internal ListBox selectionGroupsListbox;
-
     #region Constructors
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-
-        INameScope nameScope = this.FindNameScope();
-        selfUC = nameScope?.Find<UserControl>("selfUC")!;
-        scrollViewer = nameScope?.Find<ScrollViewer>("scrollViewer")!;
-        selectionGroupsListbox = nameScope?.Find<ListBox>("selectionGroupsListbox")!;
-        addGroupButton = nameScope?.Find<Button>("addGroupButton")!;
-    }
 
     public SelectionGroupsUC()
     {
