@@ -13,6 +13,10 @@ public sealed partial class MtcSynchronizer : PluginBase
 {
     public override string TypeName { get => "SynchronizerMTC"; }
 
+    public MtcSynchronizer(ScenePreview host) : base(host)
+    {
+    }
+
     public override bool IsEnabled()
     {
         return false;
@@ -42,6 +46,15 @@ public sealed partial class MtcSynchronizer : PluginBase
         int index = shows.IndexOf(this.host);
 
         return c.MTCShows[index];
+    }
+
+    /// <summary>
+    /// A show imported from an LSS2 workspace hands its Loop flag to the synchronizer it names:
+    /// the MTC show then plays it repeating (RunOnce) or not (DoNotRun).
+    /// </summary>
+    public void AsyncStart(bool loop)
+    {
+        GetMtcShow().RepeatType = loop ? PlayShowAction.ShowRepeatMode.RunOnce : PlayShowAction.ShowRepeatMode.DoNotRun;
     }
 
     public override void Activate()

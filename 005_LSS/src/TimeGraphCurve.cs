@@ -244,7 +244,7 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         }
     }
 
-    public override void Multiply(double factor)
+    public override void SetScale(double factor)
     {
         int i = 0;
         while (i < points.Count)
@@ -364,7 +364,7 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         type_start = other.GetStartOutsideType();
         type_end = other.GetEndOutsideType();
         preview_y_step = other.GetRange();
-        preview_y_range = other.GetPreviewRange();
+        preview_y_range = other.GetLength();
         isAllowedY = other.IsAllowedY;
         foreach (CurveHandles point in other.points)
         {
@@ -1222,7 +1222,7 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         return preview_y_step;
     }
 
-    public override double GetPreviewRange()
+    public override double GetLength()
     {
         return preview_y_range;
     }
@@ -1286,4 +1286,15 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         }
         return peak;
     }
+}
+
+/// <summary>
+/// Which way a time graph's curve runs beside a point: toward larger values, toward smaller ones,
+/// or neither (flat, or no neighbour).
+/// </summary>
+public enum CurveSide
+{
+    None,
+    ToMore,
+    ToLess
 }
