@@ -13,9 +13,10 @@ public enum ReplacingAnimationMode2
 
     ReplaceAutomatically = Always,
     Automatically = Always,
-    Replace = Always,
     Yes = Always,
     Ask = AlwaysAskMe,
     AskUser = AlwaysAskMe,
+    // ALAnimationUC asks "Do you want to replace animation(s)?" in this mode.
+    Replace = AlwaysAskMe,
     AlwaysAskUser = AlwaysAskMe,
 }
