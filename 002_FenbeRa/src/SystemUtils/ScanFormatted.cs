@@ -7,7 +7,9 @@ namespace FenbeRa.SystemUtils;
 /// Finds a scanf-style pattern in a line of text: %d reads an int, %f a float, both after any
 /// whitespace; whitespace in the pattern matches any run of whitespace (or none); other
 /// characters must match exactly. The pattern is searched for along the line: the first place
-/// where all of it matches wins, else the first place where at least one value was read.
+/// where all of it matches wins, else the first place where at least one value was read. A value
+/// counts only when the pattern text after it (up to the next value or the end) matched too, so
+/// "%dx" reads 320 from "320x240" and nothing from "59.37".
 /// </summary>
 public class ScanFormatted
 {
@@ -51,11 +53,18 @@ public class ScanFormatted
     private static bool Match(string input, int pos, string format, List<object> values)
     {
         int f = 0;
+        object? pending = null;
         while (f < format.Length)
         {
             char fc = format[f];
             if (fc == '%' && f + 1 < format.Length && (format[f + 1] == 'd' || format[f + 1] == 'f'))
             {
+                if (pending != null)
+                {
+                    values.Add(pending);
+                    pending = null;
+                }
+
                 while (pos < input.Length && char.IsWhiteSpace(input[pos]))
                 {
                     pos++;
@@ -74,7 +83,7 @@ public class ScanFormatted
                     {
                         return false;
                     }
-                    values.Add(i);
+                    pending = i;
                 }
                 else
                 {
@@ -82,7 +91,7 @@ public class ScanFormatted
                     {
                         return false;
                     }
-                    values.Add(v);
+                    pending = v;
                 }
 
                 pos = end;
@@ -107,6 +116,10 @@ public class ScanFormatted
             }
         }
 
+        if (pending != null)
+        {
+            values.Add(pending);
+        }
         return true;
     }
 

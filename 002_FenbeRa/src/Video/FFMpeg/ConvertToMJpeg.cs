@@ -245,7 +245,7 @@ public class ConvertToMJpeg
         int newWidth = (int)(width0 * scale);
         int newHeight = (int)(height0 * scale);
 
-        return string.Format("-vf scale=32:-1,scale={0}:-1 -vframes:v {1}", newWidth, newHeight);
+        return string.Format("-vf scale={0}:{1}", newWidth, newHeight);
     }
 
     private void RaiseProgress(object state)

@@ -116,7 +116,7 @@ public static class FFMpegUtils
     public static VideoInfo GetVideoInfo(string inputFilename)
     {
         // The probe without an output file prints stream details and exits; those details go to
-        // stderr, which is redirected but not read here.
+        // stderr, which is read below with stdout.
         string getArg = string.Format("-hide_banner -i \"{0}\"", EscapeArgument(inputFilename));
 
         // get infomation of input file
@@ -139,18 +139,16 @@ public static class FFMpegUtils
         {
             return null;
         }
-        // Waiting before reading a redirected stream can block if the child fills the pipe buffer;
-        // here output is small.
+        // Both streams are read to their end before waiting, so a child that fills a pipe buffer
+        // cannot block.
+        var stderrText = process.StandardError.ReadToEndAsync();
+        string stdoutText = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
 
         VideoInfo videoInfo = new VideoInfo();
         List<string> messages = new List<string>();
-        StreamReader stdout = process.StandardOutput;
-        string? lineout;
-        while ((lineout = stdout.ReadLine()) != null)
-        {
-            messages.Add(lineout);
-        }
+        messages.AddRange(stdoutText.Split('\n'));
+        messages.AddRange(stderrText.Result.Split('\n'));
 
         ScanFormatted scan = new ScanFormatted();
         foreach (string lineout1 in messages)
@@ -161,13 +159,15 @@ public static class FFMpegUtils
             {
                 videoInfo.nb_frames = (int)scan.Results[0];
             }
-            if (scan.Parse(lineout1, "%dx") > 0 && scan.Results[0] is int)
+            // The size follows a comma in the stream line ("yuv420p, 320x240"), which keeps the
+            // hexadecimal tags of that line ("[0x1]", "0x31637661") from being read as a size.
+            if (scan.Parse(lineout1, ", %dx") > 0 && scan.Results[0] is int)
             {
                 videoInfo.width = (int)scan.Results[0];
             }
-            if (scan.Parse(lineout1, "x%d") > 0 && scan.Results[0] is int)
+            if (scan.Parse(lineout1, ", %dx%d") > 1 && scan.Results[1] is int)
             {
-                videoInfo.height = (int)scan.Results[0];
+                videoInfo.height = (int)scan.Results[1];
             }
             if (scan.Parse(lineout1, "%f fps") > 0 && scan.Results[0] is float)
             {
