@@ -14,7 +14,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Controls.Primitives;
 
-using LSS4.ViewModel;
 using System.Linq;
 using FenbeRa.GUIUtils;
 using FenbeRa.SystemUtils;
@@ -406,7 +405,7 @@ namespace LSS.GUI.Mapping
 
         // Lines mode joins consecutive pairs of points, so GetDrawPoints must return an even
         // count. Other grid kinds draw dots at their hit points.
-        if (grid.ViewMode == GridViewDistribution.GVD_CARTESIAN)
+        if (grid.ViewMode == GridViewMode.Lines)
         {
           var draw_pnts = grid.GetDrawPoints(window);
 
