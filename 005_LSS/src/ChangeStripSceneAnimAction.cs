@@ -40,6 +40,18 @@ public sealed class ChangeStripSceneAnimAction : CommandBase2
         this.strAnimationID = strAnimationID;
     }
 
+    /// <summary>
+    /// The same for the animation at animAddr, the address the strip animation editor holds.
+    /// </summary>
+    public ChangeStripSceneAnimAction(ChannelKey animAddr, StripAnimation? newStripAnim, string description, string strAnimationID = "")
+    {
+        Clear();
+        animId = animAddr;
+        this.newStripAnim = newStripAnim;
+        description5 = description;
+        this.strAnimationID = strAnimationID;
+    }
+
     public override string TypeName => "ChangeStripSceneAnim";
 
     public override ActionKind ActionType => ActionKind.Edit;

@@ -48,7 +48,7 @@ namespace LSS.GUI.MultiScenes
                 // so a single undo restores both.
                 WindowContext.ExecuteCommand(new CompositeCommand(new SelectSceneCommand2(-1),
                     new ToggleMultiSceneSelectedBankWindowContent(banksTabs.SelectedIndex),
-                    asUndo: true, "Select bank"), refreshUI: false);
+                    true, "Select bank"), explicitRemember: false);
             }
         }
     }

@@ -145,7 +145,7 @@ namespace LSS.GUI.MultiScenes
                         new CompositeCommand(new SelectLayerAction(-1),
                                              new RemoveMultiSceneLayerAction(layerIndex),
                                              true, "Remove " + Layer.Scene.Name),
-                        committable: true);
+                        explicitRemember: true);
             }
 
         }

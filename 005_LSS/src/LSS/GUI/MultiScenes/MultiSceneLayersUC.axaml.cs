@@ -286,7 +286,7 @@ namespace LSS.GUI.MultiScenes
                 new SelectLayerAction(-1),
                 new MoveMultiSceneLayerAction(fromLayerIndex, addr),
                 new SelectLayerAction(addr2),
-                true, "Move \"" + fromLayer.Scene.Name + "\""), historyTracking: true);
+                true, "Move \"" + fromLayer.Scene.Name + "\""), explicitRemember: true);
         }
 
         private void layersListbox_DragLeave(object? sender, DragEventArgs e)
