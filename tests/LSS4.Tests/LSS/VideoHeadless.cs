@@ -1,0 +1,13 @@
+using Avalonia;
+using Avalonia.Headless;
+
+[assembly: AvaloniaTestApplication(typeof(LSS4.Tests.LSS.VideoHeadless))]
+
+namespace LSS4.Tests.LSS;
+
+// The Avalonia platform the view tests run their windows on: headless, no display and no theme.
+public static class VideoHeadless
+{
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+}
