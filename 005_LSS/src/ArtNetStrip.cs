@@ -98,6 +98,14 @@ public sealed partial class ArtNetStrip : IXmlLoadObjectInitAfter
     _OutChannels = newOutput;
   }
 
+  /// <summary>
+  /// The workspace strip this output sends, found by its id; null when no strip has it.
+  /// </summary>
+  public LedStrip GetTargetStrip()
+  {
+    return ApplicationHost.GetInstance().Context.WEStrips.FindStripById(_StripID);
+  }
+
   public string GetOutputName()
   {
     if (GetTargetStrip() == null)

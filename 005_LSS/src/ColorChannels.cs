@@ -1,3 +1,4 @@
+global using RgbwColor = ColorChannels;
 using FenbeRa.Xml;
 using ReactiveUI;
 using System.Collections.Generic;

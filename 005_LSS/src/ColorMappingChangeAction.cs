@@ -259,10 +259,10 @@ public sealed class ColorMappingChangeAction : IEditCommand
     }
 
     /// <summary>
-    /// The new-design mapping view takes precedence. Otherwise only a MappingWindow that was opened
+    /// The refresh after Execute and InvExecute. The new-design mapping view takes precedence. Otherwise only a MappingWindow that was opened
     /// last is refreshed; any other window is left alone.
     /// </summary>
-    public override void RefreshMappingUi(ActionContext env)
+    public override void ExecuteCore(ActionContext env)
     {
         LSS.GUI.NewDesign.Mapping.MappingView view = env.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.Mapping.MappingView;
 
@@ -288,9 +288,9 @@ public sealed class ColorMappingChangeAction : IEditCommand
     }
 
     /// <summary>
-    /// Same refresh as RefreshMappingUi, used after redo.
+    /// Same refresh as ExecuteCore, for the single run after an undo.
     /// </summary>
-    public override void RefreshMappingUiOnRedo(ActionContext env)
+    public override void ExecuteOnce(ActionContext env)
     {
         LSS.GUI.NewDesign.Mapping.MappingView view = env.NewShellWindow?.ActiveView as LSS.GUI.NewDesign.Mapping.MappingView;
 
