@@ -1,4 +1,3 @@
-global using RgbwColor = ColorChannels;
 using FenbeRa.Xml;
 using ReactiveUI;
 using System.Collections.Generic;

@@ -5,355 +5,197 @@ using System.Xml;
 using FenbeRa.Xml;
 using ReactiveUI;
 
-internal sealed class UInt16Value : ValueBase
+public sealed class RgbwColor : ReactiveObject
 {
-    private ushort value;
+    public readonly byte[] channels = new byte[4];
 
-    public ushort GetUInt16()
+    public RgbwColor()
     {
-        return value;
     }
 
-    public void SetUInt16(ushort newValue)
+    public byte R
     {
-        value = newValue;
+        get
+        {
+            return channels[0];
+        }
+        set
+        {
+            if (channels[0] == value)
+            {
+                return;
+            }
+
+            channels[0] = value;
+            this.RaisePropertyChanged("R");
+            this.RaisePropertyChanged("Channels");
+        }
     }
 
-    public override object ReadValue()
+    public byte G
     {
-        return GetUInt16();
+        get
+        {
+            return channels[1];
+        }
+        set
+        {
+            if (channels[1] == value)
+            {
+                return;
+            }
+
+            channels[1] = value;
+            this.RaisePropertyChanged("G");
+            this.RaisePropertyChanged("Channels");
+        }
     }
 
-    public override void WriteValue(object source)
+    public byte B
     {
-        if (source is short)
+        get
         {
-            // Casts are unchecked: out-of-range values wrap, e.g. -1 becomes 65535 and 70000
-            // becomes 4464; floats and doubles are truncated toward zero.
-            SetUInt16((ushort)(short)source);
-            return;
+            return channels[2];
         }
-
-        if (source is int)
+        set
         {
-            SetUInt16((ushort)(int)source);
-            return;
-        }
+            if (channels[2] == value)
+            {
+                return;
+            }
 
-        if (source is long)
-        {
-            SetUInt16((ushort)(long)source);
-            return;
+            channels[2] = value;
+            this.RaisePropertyChanged("B");
+            this.RaisePropertyChanged("Channels");
         }
-
-        if (source is uint)
-        {
-            SetUInt16((ushort)(uint)source);
-            return;
-        }
-
-        if (source is ulong)
-        {
-            SetUInt16((ushort)(ulong)source);
-            return;
-        }
-
-        if (source is float)
-        {
-            SetUInt16((ushort)(float)source);
-            return;
-        }
-
-        if (source is double)
-        {
-            SetUInt16((ushort)(double)source);
-            return;
-        }
-
-        // Any other type goes through Convert, which throws on out-of-range or unconvertible input
-        // instead of wrapping.
-        SetUInt16(Convert.ToUInt16(source));
     }
 
-    public override ValueBase Clone()
+    public byte W
     {
-        UInt16Value copy = new UInt16Value();
-        copy.SetUInt16(value);
-        copy.SetMetadata(GetMetadata());
+        get
+        {
+            return channels[3];
+        }
+        set
+        {
+            if (channels[3] == value)
+            {
+                return;
+            }
+
+            channels[3] = value;
+            this.RaisePropertyChanged("W");
+            this.RaisePropertyChanged("Channels");
+        }
+    }
+
+    /// <summary>
+    /// These setters and the indexer write the array directly without raising change notifications,
+    /// so bound views are not updated.
+    /// </summary>
+    public void SetChannels(byte r, byte g, byte b)
+    {
+        channels[0] = r;
+        channels[1] = g;
+        channels[2] = b;
+    }
+
+    public void SetChannels(byte r, byte g, byte b, byte w)
+    {
+        channels[0] = r;
+        channels[1] = g;
+        channels[2] = b;
+        channels[3] = w;
+    }
+
+    public byte this[int index]
+    {
+        get
+        {
+            return channels[index];
+        }
+        set
+        {
+            channels[index] = value;
+        }
+    }
+
+    public RgbwColor Clone()
+    {
+        RgbwColor copy = new RgbwColor();
+        copy.CopyFrom(this);
         return copy;
     }
 
-    public override ValueBase ConvertFrom(ValueBase source)
-    {
-        // Metadata is copied before the kind check, so it is already taken over even when an
-        // unknown kind throws.
-        SetMetadata(source.GetMetadata());
-        int kind = source.GetKind();
-        switch (kind)
-        {
-            case 0:
-                SetUInt16((ushort)(long)((IntPtrValue)source).GetIntPtr());
-                return this;
-            case 1:
-                SetUInt16((ushort)((SingleValue)source).GetSingle());
-                return this;
-            case 3:
-                SetUInt16((ushort)((DoubleValue)source).GetDouble());
-                return this;
-            case 7:
-                // Unlike the neighbouring casts, Convert throws for a negative sbyte or a ulong
-                // above 65535 rather than wrapping.
-                SetUInt16(Convert.ToUInt16(((SByteValue)source).GetSByte()));
-                return this;
-            case 8:
-                SetUInt16((ushort)((Int16Value)source).GetInt16());
-                return this;
-            case 12:
-                SetUInt16(((UInt16ArrayValue)source).GetUInt16());
-                return this;
-            case 13:
-                SetUInt16((ushort)((Int32Value)source).GetInt32());
-                return this;
-            case 14:
-                SetUInt16((ushort)((DecimalValue)source).GetDecimal());
-                return this;
-            case 15:
-                SetUInt16(Convert.ToByte(((ByteValue)source).GetByte()));
-                return this;
-            case 16:
-                SetUInt16(((UInt16Value)source).GetUInt16());
-                return this;
-            case 17:
-                SetUInt16((ushort)((UInt32Value)source).GetUInt32());
-                return this;
-            case 19:
-                SetUInt16(Convert.ToUInt16(((UInt64Value)source).GetUInt64()));
-                return this;
-            case 20:
-                SetUInt16((ushort)(ulong)((UIntPtrValue)source).GetUIntPtr());
-                return this;
-            case 22:
-                SetUInt16((ushort)((CharValue)source).GetChar());
-                return this;
-            case 26:
-                SetUInt16(((BooleanValue)source).GetBoolean() ? (ushort)1 : (ushort)0);
-                return this;
-            default:
-                // Kinds not listed here cannot be converted to a 16-bit unsigned value.
-                throw new ArgumentOutOfRangeException();
-        }
-    }
-}
-
-internal sealed class CompressedTransform : IBlockTransform, IDisposable
-{
-    private readonly SourceInfo sourceInfo;
-
-    private readonly bool inverted;
-
-    private readonly bool useDefaultOnly;
-
-    private readonly int inputBlockSize;
-
-    private readonly int outputBlockSize;
-
-    private sealed class Slot
-    {
-        public bool IsFallback;
-
-        public IBlockTransform Inner;
-    }
-
-    private Slot slot;
-
-    private bool initialized;
-
-    private readonly object syncRoot = new object();
-
-    public CompressedTransform(bool inverted, SourceInfo sourceInfo, bool useDefaultOnly = false)
-    {
-        this.inverted = inverted;
-        this.sourceInfo = sourceInfo;
-        this.useDefaultOnly = useDefaultOnly;
-        // Overrides the parameter just stored, so the alternate engine is never tried and the
-        // fallback path below stays inactive whatever the caller passes.
-        this.useDefaultOnly = true;
-        int bitLength = sourceInfo.GetKey().GetBitLength();
-        inputBlockSize = ComputeInputBlockSize(bitLength, inverted);
-        outputBlockSize = ComputeOutputBlockSize(bitLength, inverted);
-    }
-
-    public bool IsInverted()
-    {
-        return inverted;
-    }
-
-    public int GetInputBlockSize()
-    {
-        return inputBlockSize;
-    }
-
-    public int GetOutputBlockSize()
-    {
-        return outputBlockSize;
-    }
-
-    private static int ComputeInputBlockSize(int bitLength, bool inverted)
-    {
-        if (inverted)
-        {
-            // Example: a 2048-bit key gives 255 input bytes when inverted and 256 output bytes, so
-            // one block in this direction is always one byte shorter than the key length.
-            return (bitLength - 1) / 8;
-        }
-
-        return (bitLength + 7) / 8;
-    }
-
-    private static int ComputeOutputBlockSize(int bitLength, bool inverted)
-    {
-        if (inverted)
-        {
-            return (bitLength + 7) / 8;
-        }
-
-        // Mirror of the input size: the direction that reads whole key-length blocks writes blocks
-        // one byte short, e.g. 256 in and 255 out for 2048 bits.
-        return (bitLength - 1) / 8;
-    }
-
-    public int TransformBlock(byte[] input, int inputOffset, int length, byte[] output, int outputOffset, RandomNumberGenerator random)
-    {
-        EnsureInitialized();
-        // The slot is read once into a local so a concurrent switch cannot change which engine
-        // this call uses or whether the catch filter applies.
-        Slot current = slot;
-        try
-        {
-            return current.Inner.TransformBlock(input, inputOffset, length, output, outputOffset, random);
-        }
-        catch when (current.IsFallback)
-        {
-            SwitchToDefault();
-            current = slot;
-            return current.Inner.TransformBlock(input, inputOffset, length, output, outputOffset, random);
-        }
-    }
-
     /// <summary>
-    /// Replaces the alternate engine with the default one under the lock; several threads may fail
-    /// at once, and only the first one swaps, the rest see a non-fallback slot and return.
+    /// Copies as many channels as the source holds and then notifies every property, even unchanged
+    /// ones.
     /// </summary>
-    private void SwitchToDefault()
+    public void CopyFrom(RgbwColor source)
     {
-        lock (syncRoot)
+        for (int i = 0; i < source.channels.Length; i++)
         {
-            Slot current = slot;
-            if (!current.IsFallback)
-            {
-                return;
-            }
+            channels[i] = source.channels[i];
+        }
 
-            // Disposal errors of the failed engine are swallowed so the replacement is still
-            // installed.
-            try
+        this.RaisePropertyChanged("R");
+        this.RaisePropertyChanged("G");
+        this.RaisePropertyChanged("B");
+        this.RaisePropertyChanged("W");
+        this.RaisePropertyChanged("Channels");
+    }
+
+    public void SaveXml(XmlSaveFile file, XmlElement element)
+    {
+        uint[] values = new uint[channels.Length];
+        for (int i = 0; i < channels.Length; i++)
+        {
+            values[i] = channels[i];
+        }
+
+        // Channels are widened to uint because the XML helper stores 32-bit arrays; all four are
+        // always written.
+        XmlUtils.SaveUInt32Array(file, element, "Channels", values);
+    }
+
+    public bool LoadXml(XmlLoadFile file, XmlNode node)
+    {
+        List<uint> values;
+        int i;
+        bool loaded = false;
+        values = new List<uint>();
+        // Every matching child is applied in order, so a later valid "Channels" entry overwrites
+        // an earlier one.
+        foreach (XmlNode child in node.ChildNodes)
+        {
+            if (XmlUtils.TryToLoadUInt32Array(child, "Channels", ref values))
             {
-                IDisposable disposable = current.Inner as IDisposable;
-                if (disposable != null)
+                // Three values are accepted as RGB with white forced to 0; other counts are
+                // skipped without failing the load.
+                if (values.Count == 3 || values.Count == 4)
                 {
-                    disposable.Dispose();
+                    for (i = 0; i < values.Count; i++)
+                    {
+                        if (values[i] > byte.MaxValue)
+                        {
+                            // A value above 255 aborts the whole load, but channels already
+                            // written before it stay changed and no notifications are raised.
+                            return false;
+                        }
+
+                        channels[i] = (byte)values[i];
+                    }
+
+                    if (values.Count == 3)
+                    {
+                        channels[3] = 0;
+                    }
+
+                    loaded = true;
                 }
             }
-            catch
-            {
-            }
-
-            IBlockTransform replacement = CreateDefaultCipher(inverted, sourceInfo);
-            if (replacement == null)
-            {
-                throw new InvalidOperationException();
-            }
-
-            Slot next = new Slot();
-            next.IsFallback = false;
-            next.Inner = replacement;
-            // A new Slot is published rather than mutating the old one, so readers holding the old
-            // reference keep a consistent IsFallback/Inner pair.
-            slot = next;
-        }
-    }
-
-    /// <summary>
-    /// Double-checked lazy creation: the outer check avoids locking on every block, the inner one
-    /// stops two threads from both building an engine.
-    /// </summary>
-    private void EnsureInitialized()
-    {
-        if (initialized)
-        {
-            return;
         }
 
-        lock (syncRoot)
-        {
-            if (initialized)
-            {
-                return;
-            }
-
-            IBlockTransform cipher;
-            if (!useDefaultOnly)
-            {
-                if ((cipher = CreateAlternateCipher(inverted, sourceInfo)) != null)
-                {
-                    Slot alternate = new Slot();
-                    alternate.IsFallback = true;
-                    alternate.Inner = cipher;
-                    slot = alternate;
-                    // initialized is set only after slot is assigned, so a thread passing the
-                    // unlocked check sees a ready slot.
-                    initialized = true;
-                    return;
-                }
-            }
-
-            cipher = CreateDefaultCipher(inverted, sourceInfo);
-            if (cipher == null)
-            {
-                // A null default engine leaves initialized false, so the next call tries again and
-                // throws again.
-                throw new InvalidOperationException();
-            }
-
-            Slot standard = new Slot();
-            standard.IsFallback = false;
-            standard.Inner = cipher;
-            slot = standard;
-            initialized = true;
-        }
-    }
-
-    protected IBlockTransform CreateDefaultCipher(bool inverted, SourceInfo sourceInfo)
-    {
-        return new DefaultBlockTransform(inverted, sourceInfo);
-    }
-
-    protected IBlockTransform CreateAlternateCipher(bool inverted, SourceInfo sourceInfo)
-    {
-        return AlternateTransform.Create(inverted, sourceInfo);
-    }
-
-    public void Dispose()
-    {
-        // Only a disposable engine clears the slot; otherwise the slot is kept as is.
-        IDisposable disposable = slot?.Inner as IDisposable;
-        if (disposable == null)
-        {
-            return;
-        }
-
-        disposable.Dispose();
-        slot = null;
+        return loaded;
     }
 }
-

@@ -515,3 +515,43 @@ public sealed class TypedValue
         return objectValue;
     }
 }
+
+/// <summary>
+/// The kind of value a TypedValue holds (None for an empty one), in the order of its constructors.
+/// </summary>
+public enum ValueKind
+{
+    None,
+    Bool,
+    Int,
+    Float,
+    Int2,
+    Int3,
+    Int4,
+    Int5,
+    IntList,
+    StringList,
+    String,
+    Point,
+    PointF,
+    Rectangle,
+    RectangleF,
+    Color,
+    Object
+}
+
+/// <summary>
+/// The object a TypedValue holds as ValueKind.Object, empty of its own: a value kept by a deep
+/// CopyFrom is the copy Duplicate gives, and Refresh is called on the old one before it is let go.
+/// </summary>
+public class EmptyRecord
+{
+    public virtual void Refresh()
+    {
+    }
+
+    public virtual EmptyRecord Duplicate()
+    {
+        return (EmptyRecord)MemberwiseClone();
+    }
+}
