@@ -9,7 +9,6 @@ using FenbeRa.SystemUtils.KeyboardUtils;
 
 using System.Drawing.Drawing2D;
 using FenbeRa.Xml;
-using LSS.Plugins.ArtNetOutput;
 
 public static class ArtNetUniverseAllocator
 {

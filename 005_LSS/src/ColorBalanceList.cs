@@ -5,11 +5,8 @@ using System.Xml;
 using Avalonia.Collections;
 using LSS;
 using ReactiveUI;
-using LSS.Stages;
-using LSS.GUI.CustomEffects;
 using FenbeRa.Xml;
 using FenbeRa.SystemUtils.Plugins;
-using LSS.GUI.Utils;
 
 /// <summary>
 /// Index 0 holds ColorBalancePreset.None after construction, Stop, CopyFrom and Load. Save relies

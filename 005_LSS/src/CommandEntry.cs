@@ -1,5 +1,4 @@
 global using StartupCommandModel = CommandEntry;
-using LSS.GUI.NewDesign.VideoSceneWindow.Keyboard;
 using FenbeRa.SystemUtils.Plugins;
 using FenbeRa.Xml;
 using ReactiveUI;

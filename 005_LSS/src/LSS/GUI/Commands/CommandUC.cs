@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
 using LSS.Commands.Controls;
-using LSS.GUI.ViewModels;
 
 namespace LSS.GUI.Commands
 {

@@ -56,7 +56,7 @@ public class AnalogAnim : StripAnimation
         foreach (var c in Palette.GetColors()) {
             Keyframe keyframe = new Keyframe();
             keyframe.SetPalette(new ColorPalette(c.GetColor()));
-            keyframe.SetPosition((PositionValue)c.GetPosition().GetFloatVal());
+            keyframe.SetTime((PositionValue)c.GetPosition().GetFloatVal());
             result.Keyframes.Add(keyframe);
         }
         return result;

@@ -88,7 +88,7 @@ namespace LSS.Data.Scenes.StripScene
 		}
 		/// <summary>
 		/// The inverse of AnalogAnim.ConvertToDigital: each keyframe becomes one colour point, its
-		/// palette's first colour, at the keyframe's position. With no keyframes the result IsNone.
+		/// palette's first colour, at the keyframe's time. With no keyframes the result IsNone.
 		/// </summary>
 		public AnalogAnim ConvertToAnalog()
 		{
@@ -100,7 +100,7 @@ namespace LSS.Data.Scenes.StripScene
 			{
 				foreach (var c in keyframe.GetPalette().GetColors())
 				{
-					result.Palette.InsertNewPoint(keyframe.GetPosition(), c.GetColor());
+					result.Palette.InsertNewPoint(keyframe.GetTime(), c.GetColor());
 					break;
 				}
 			}
