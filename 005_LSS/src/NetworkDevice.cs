@@ -159,8 +159,8 @@ public sealed class NetworkDevice : ReactiveObject
             if (_artnetdevice == null || _artnetdevice.GetPortNumber() == 0)
                 return "";
             // Example: a port number of 0x0102 gives "1.2".
-            uint minor = (_artnetdevice.GetPortNumber() & 0xFF00) >> 8;
-            uint major = (_artnetdevice.GetPortNumber() & 0xFF);
+            uint minor = (uint)(_artnetdevice.GetPortNumber() & 0xFF00) >> 8;
+            uint major = (uint)(_artnetdevice.GetPortNumber() & 0xFF);
             return $"{minor}.{major}";
         }
     }
@@ -530,8 +530,15 @@ public sealed class NetworkDevice : ReactiveObject
         foreach (var m in _mappings)
             m.Disconnect();
     }
+    // While an export to files runs, the device gets no frames from the render loop.
+    bool renderingStopped;
+    public void StopRendering() => renderingStopped = true;
+    public void StartRendering() => renderingStopped = false;
+
     public void ApplyMappings(RenderContext context, IList<LedStrip> strips, bool do_include_macros)
     {
+        if (renderingStopped)
+            return;
         foreach (var m in _mappings)
             m.ApplyEffect(context, strips, _artnetdevice, do_include_macros);
     }
