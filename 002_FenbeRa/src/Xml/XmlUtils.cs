@@ -309,17 +309,17 @@ namespace FenbeRa.Xml
         /// members. Combined flag values that are not themselves defined are rejected. The (int)
         /// unboxing requires an int-based enum.
         /// </summary>
-        public static bool GetEnumAttribute(XmlNode node, string nodeName, Type enumType, out int loadedValue)
+        public static bool GetEnumAttribute(XmlNode xml_node, string name, Type enum_type, out int result)
         {
-            if (!GetInt32Attribute(node, nodeName, int.MinValue, int.MaxValue, out loadedValue))
+            if (!GetInt32Attribute(xml_node, name, int.MinValue, int.MaxValue, out result))
             {
-                loadedValue = 0;
+                result = 0;
                 return false;
             }
 
-            foreach (object val in Enum.GetValues(enumType))
+            foreach (object val in Enum.GetValues(enum_type))
             {
-                if ((int)val == loadedValue)
+                if ((int)val == result)
                 {
                     return true;
                 }
