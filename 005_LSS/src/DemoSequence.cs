@@ -284,7 +284,7 @@ public sealed class DemoSequence : ReactiveObject
     }
 
     // Duration mode:
-    //		- RANDOM - the duration of the started show or scene is used; otherwise a random duration between the minimum and maximum values
+    //		- ORIGINAL - the duration of the started show or scene is used; otherwise a random duration between the minimum and maximum values
     //		- otherwise - a duration between the minimum and maximum values
 
     DemoDurationMode mDurationMode = DemoDurationMode.RANDOM;
@@ -361,7 +361,7 @@ public sealed class DemoSequence : ReactiveObject
     {
         get
         {
-            return (int)mDurationMode != (int)DemoDurationMode.RANDOM;
+            return (int)mDurationMode != (int)DemoDurationMode.ORIGINAL;
         }
     }
 
@@ -789,7 +789,7 @@ public sealed class DemoSequence : ReactiveObject
 
         long nt;
 
-        if (mDurationMode == DemoDurationMode.RANDOM)	// duration of the started show or scene
+        if (mDurationMode == DemoDurationMode.ORIGINAL)	// duration of the started show or scene
         {
             // A show's timeline duration wins when positive, and its stored Duration is used
             // otherwise. A scene that cannot be found counts as 0 and is raised to 1.
