@@ -395,6 +395,19 @@ public sealed class DemoSequence : ReactiveObject
     long mNextTime = 0;
     Random mRandom = new Random();
 
+    // A new demo gets its own bank and show selections, pointed back at it, then the defaults.
+    public DemoSequence()
+    {
+        mBanks = new DemoBanksViewModel(this);
+        mShows = new ShowSelectionViewModel(this);
+        Reset();
+    }
+
+    public DemoSequence(string name) : this()
+    {
+        mName = name;
+    }
+
     /// <summary>
     /// Fields are written directly, so no change notifications are raised. Banks and Shows must
     /// already be assigned, since their selections are reset in place.

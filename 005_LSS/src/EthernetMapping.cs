@@ -228,6 +228,7 @@ public sealed class EthernetMapping : ConnectableNode
 
     // The callers' names for GetStripAt and FindStripLocation.
     public OutputStrip StripAt(GridCell address) => GetStripAt(address);
+    public OutputStrip GetOutputStrip(GridCell address) => GetStripAt(address);
     public OutputStrip GetUnit(GridCell address) => GetStripAt(address);
     public GridCell GetAddressOf(OutputStrip strip) => FindStripLocation(strip);
     public GridCell GetAddrOfOutputStrip(OutputStrip strip) => FindStripLocation(strip);

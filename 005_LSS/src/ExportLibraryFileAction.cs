@@ -21,6 +21,16 @@ public class ExportLibraryFileAction : CommandBase2
 
     #endregion
 
+    public ExportLibraryFileAction()
+    {
+    }
+
+    /// <summary>The file the library is written to (libs.ini when the program closes).</summary>
+    public ExportLibraryFileAction(string filePath)
+    {
+        _filePath = filePath;
+    }
+
     #region Methods
 
     public override void Clear()

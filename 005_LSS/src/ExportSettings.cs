@@ -361,6 +361,11 @@ public sealed partial class ExportSettings : ReactiveUI.ReactiveObject
         return files;
     }
 
+    public ExportSettings(string name) : this()
+    {
+        _name = name;
+    }
+
     // Each slot finds its index through its parent card (SdCardFileEntry.Index).
     public ExportSettings()
     {

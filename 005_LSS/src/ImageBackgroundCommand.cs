@@ -22,6 +22,20 @@ public sealed partial class ImageBackgroundCommand : IEditCommand
 
 	#endregion // Private Fields
 
+	public ImageBackgroundCommand()
+	{
+	}
+
+	/// <summary>
+	/// Sets the image path of the image layer at igIndex in the video scene at sceneAddress.
+	/// </summary>
+	public ImageBackgroundCommand(SceneAddress sceneAddress, int igIndex, string imagePath)
+	{
+		m_vsIterator = sceneAddress;
+		m_IGIndex = igIndex;
+		m_imagePath = imagePath;
+	}
+
 	#region Public Properties
 
 	public override string TypeName => "SetIGImagesFilePath";

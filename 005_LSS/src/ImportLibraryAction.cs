@@ -15,6 +15,16 @@ public sealed class ImportLibraryAction : CommandBase2
 {
     private string pathToFile;
 
+    public ImportLibraryAction()
+    {
+    }
+
+    /// <summary>The library file whose groups are merged in (libs.ini at the start).</summary>
+    public ImportLibraryAction(string pathToFile)
+    {
+        this.pathToFile = pathToFile;
+    }
+
     public override string TypeName { get => "ImportLibraryFile"; }
     public override string DisplayName => "Open library";
 

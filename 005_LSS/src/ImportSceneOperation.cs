@@ -52,6 +52,18 @@ public sealed class ImportSceneOperation : RunnableTask
     private ProgressBar progressBar;
     private ImportState state;
 
+    /// <summary>
+    /// The archive to import; a legacy archive (.ls2es) holds its scene under ExportedScenes and
+    /// its XML under the "LSS2" root.
+    /// </summary>
+    public ImportSceneOperation(string archivePath, bool isLegacyFormat)
+    {
+        this.archivePath = archivePath;
+        this.isLegacyFormat = isLegacyFormat;
+        loadingContext = new XmlLoadingContext();
+        state = ImportState.Idle;
+    }
+
     protected override void OnStarted(ActionContext Context)
     {
         using (LockManager.Instance.WriteLock())

@@ -25,6 +25,12 @@ public sealed class WorkspacePackageImporter : WorkspaceLoader
 {
     private string PackagePath;
 
+    /// <summary>The workspace package (or workspace file) to load.</summary>
+    public WorkspacePackageImporter(string filePath)
+    {
+        FilePath = filePath;
+    }
+
     protected override bool TryPrepareWorkspace(MainViewModel api, string value, out string normalizedValue, out string error)
     {
         normalizedValue = "";

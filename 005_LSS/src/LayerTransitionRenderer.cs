@@ -486,7 +486,12 @@ public sealed class LayerTransitionRenderer : IFrameSink
     // The workspace loaders stop the show playing before a load (WorkspaceLoader: IsPlaying, Stop,
     // SetTimeline; the .ls2 importer: IsSelected, Unselect, Select).
     public bool IsPlaying() => IsHeld();
-    public void Stop() => Release();
+    // Stop hands back the timeline it played (PlayShowAction redraws it).
+    public Timeline Stop()
+    {
+        Release();
+        return currentSource;
+    }
     public bool IsSelected() => IsHeld();
     public void Unselect() => Release();
     public void Select(Timeline source) => ChangeSource(source);
@@ -522,4 +527,16 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void SetPreviewStopTime(long position) => SetSeekPosition(position);
     public bool WasActivated() => IsHeld();
     public void UpdateWasActivated() => Release();
+    // Names the show, MTC and timeline commands use: the played timeline (the second show), playing
+    // from a time (Hold), pausing (Release) and the play position.
+    public Timeline GetSecondShow() => GetCurrentSource();
+    public void SetSecondShow(Timeline source) => SetCurrentSource(source);
+    public void Play(long tickCount, bool loop) => Hold(tickCount, loop);
+    public void Start(long tickCount, bool loop) => Hold(tickCount, loop);
+    public void StopPlayingShowFromTime(long position) => SetSeekPosition(position);
+    public void PauseToSelecte() => Release();
+    public void Redraw(Timeline source) => ChangeSource(source);
+    public void SetCurrentTime(long position) => SetSeekPosition(position);
+    public void ResetHighlightedIndexes(Timeline source) => ChangeSource(source);
+    public void SetMouseTime(long position) => SetSeekPosition(position);
 }
