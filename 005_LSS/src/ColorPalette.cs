@@ -173,4 +173,6 @@ public sealed class ColorPalette : IXmlPersistable, IEnumerable<PositionedColor>
     public EnhancedList<PositionedColor> Points => GetColors();
     public EnhancedList<PositionedColor> GetPoints() => GetColors();
     public int InsertNewPoint(PositionValue position, ColorRGBW color) => AddColor(new PositionedColor(position, color));
+    public int SafeInsert(PositionedColor point) => AddColor(point);
+    public EnhancedList<PositionedColor> ebf() => GetColors();
 }
