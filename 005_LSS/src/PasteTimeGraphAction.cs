@@ -18,6 +18,10 @@ public sealed partial class PasteTimeGraphAction : IEditCommand
     /// </summary>
     private TimeGraphChannel previousGraph;
 
+    public PasteTimeGraphAction()
+    {
+    }
+
     public PasteTimeGraphAction(ShowLocator render, TimeGraphChannel timeG)
     {
         locator = render;

@@ -145,7 +145,7 @@ public class PropertyDefinition
    /// CreateState returns a default IntPair and ApplyState ignores its argument, so saving and
    /// applying state has no effect at this level.
    /// </summary>
-   public IntPair CreateState( ) => new IntPair( );
+   public IntPair CreateState( ) => new IntPair( 0, 0 );
 
    public bool GetIsSelected( ) => isSelected;
 

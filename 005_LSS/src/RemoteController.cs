@@ -116,7 +116,7 @@ public sealed class RemoteController
 				if (scene is { } s)
 				{
 					_pendingOperations.Add(new CommandEntry2(null,
-						new SceneControl(s, autoContinue: true, isManual: true, automatic: true)));
+						new SceneControl(s, true, true, true)));
 				}
 			}
 		}

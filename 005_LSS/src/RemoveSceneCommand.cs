@@ -77,7 +77,7 @@ public sealed class RemoveSceneCommand : CommandBase2
     {
         // Inserting a fresh copy leaves the snapshot intact, so undo still works after repeated
         // redo and undo.
-        Scene s = removedScene.CreateCopy();
+        Scene s = removedScene.Duplicate();
         if (s.PreviewImage != null)
         {
             s.ClearPreviewImage();
@@ -92,7 +92,7 @@ public sealed class RemoveSceneCommand : CommandBase2
     public override void RememberOrigValue(MainViewModel c)
     {
         SceneBank b = GetBank(c);
-        removedScene = b.Scenes[(int)sceneKey.SceneIndex].CreateCopy();
+        removedScene = b.Scenes[(int)sceneKey.SceneIndex].Duplicate();
     }
 
     private Scene GetScene(MainViewModel c)
