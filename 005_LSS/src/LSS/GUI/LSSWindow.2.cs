@@ -27,16 +27,13 @@ using System.Xml.Serialization;
 using Avalonia.Platform;
 using LSS.GUI.MainWindow;
 using Avalonia.VisualTree;
-using LSS.Stages;
 using Avalonia.Threading;
 using keysAlias = Avalonia.Input.Key;
-using LSS.GUI.Behaviours;
 using System.Xml.Linq;
 using FenbeRa.Xml;
 using SkiaSharp;
 using LSS.GUI.Others;
 using Avalonia.Layout;
-using LSS.Stages.CameraTypes;
 using System.Runtime.InteropServices;
 using FenbeRa.GUIUtils;
 using Egorozh.ColorPicker;
@@ -1293,6 +1290,23 @@ public abstract class LSSWindow : Window
 
             this.HideTemporaryTopPanel();
         }
+    }
+
+    /// <summary>
+    /// Hooks the header tabs up to the top panel: pressing a tab shows the panel for a while
+    /// (when it is not pinned), and a press elsewhere in the window that no control handles hides
+    /// it again. TabItem handles its own press, so the tabs are hooked with handledEventsToo and
+    /// their presses do not reach the window's handler.
+    /// </summary>
+    protected void InitTopPanel(TabControl? tabControl)
+    {
+        if (tabControl == null)
+            return;
+
+        foreach (var tabItem in tabControl.Items.OfType<TabItem>())
+            tabItem.AddHandler(PointerPressedEvent, OnTabItemPointerPressed, RoutingStrategies.Bubble, true);
+
+        this.AddHandler(PointerPressedEvent, OnWindowPointerPressed, RoutingStrategies.Bubble);
     }
 
     public bool IsBorderlessFullscreen => blfs is not null;

@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Threading;
-using LSS.Control.NDI;
 using LSS.Data;
 using LSS.Data.Scenes.StripScene;
 using FenbeRa.SystemUtils;
@@ -922,7 +921,7 @@ namespace LSS.GUI {
         /// </summary>
         /// <param name="command"></param>
         /// <param name="explicitRemember"></param>
-        public void ExecuteCommand(CommandBase2 command, bool explicitRemember) {
+        public void ExecuteCommand(CommandBase2 command, bool explicitRemember = true) {
             // Commands arriving while commands are disabled or a workspace is loading are dropped,
             // not queued.
             if (!commandsEnable || ApplicationHost.GetInstance().Context.IsWorkspaceLoading) {
