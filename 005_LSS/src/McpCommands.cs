@@ -128,8 +128,8 @@ public static partial class McpCommands
             // Only "stop" in any letter case stops the show; every other action, including unknown
             // ones, starts it.
             showControl.ControlType = action.ToLower() == "stop" 
-                ? ShowControl.Type.stop 
-                : ShowControl.Type.start;
+                ? ShowControl.Type.Stop
+                : ShowControl.Type.Start;
         }
         
         return command;
