@@ -1771,6 +1771,15 @@ public sealed class Timeline
 	public TimingState GetTimeSettings() => GetState();
 	public TimingState GetTimelineProperties() => GetState();
 	public List<TimelineEvent> GetKeyframesEnum() => GetClips();
+	public long GetStartTime() => GetStart();
+	public long GetDuration() => GetEnd();
+	// After events move, the range end is set to the latest clip end (MoveEffect, MoveElementsAction).
+	public long GetUpdateIndex() => GetLatestClipEnd();
+	public long ixl() => GetLatestClipEnd();
+	public void Clear() => ClearContents();
+	public void Render(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public void MakeEffectRenderSources(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
+	public Show GetSelectedPreview() => GetShow();
 	public void CollectRules(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void UpdateAnimation(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void SetOwner(Show show) => AttachShow(show);
@@ -1783,4 +1792,23 @@ public sealed class Timeline
 	public void RemoveTimelines(List<Effect> effects, bool is_dispose) => RemoveEffects(effects, is_dispose);
 
 	#endregion
+}
+
+/// <summary>
+/// A track the render pass visits (Timeline.GetLineInfoList): its index and whether a clip stands
+/// there at the render time; an entry without one is terminal and ends the pass.
+/// </summary>
+public sealed class ActiveClip
+{
+	public ActiveClip(int lineIndex, bool hasClip)
+	{
+		LineIndex = lineIndex;
+		HasClip = hasClip;
+	}
+
+	public int LineIndex { get; }
+
+	public bool HasClip { get; }
+
+	public bool IsTerminal => !HasClip;
 }
