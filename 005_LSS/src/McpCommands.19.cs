@@ -438,7 +438,7 @@ public static partial class McpCommands
                 }
 
                 ApplicationHost.GetInstance().ExecuteCommand(
-                    new RepeatShowAction(setting),
+                    new RepeatShowAction((SetRepeatAction.RepeatKind)setting),
                     ActionKind.None, true, false);
             }
             catch (System.Exception ex)
