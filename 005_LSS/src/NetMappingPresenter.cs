@@ -28,6 +28,12 @@ internal sealed class NetMappingPresenter : IPresenter
   {
   }
 
+  public NetMappingPresenter(MappingContext devs, StripCollection strips)
+  {
+    _Devs = devs;
+    _Strips = strips;
+  }
+
   /// <summary>
   /// Indicate whether this component is active.
   /// </summary>

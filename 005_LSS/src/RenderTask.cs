@@ -119,6 +119,9 @@ public sealed class RenderTask : PeriodicLoop
 
             _Context.Handle(ApplicationHost.GetInstance().Context);
 
+            // Each frame goes on to the workspace's controllers through their mappings.
+            _Context.GetViewWindows().Add(new MappingPresenter(ApplicationHost.GetInstance().Context.WEMapping, ApplicationHost.GetInstance().Context.WEStrips));
+
             _Context.SetPosition(Timestamp);
 
             _LastRenderTime = 0;
