@@ -48,14 +48,10 @@ public sealed partial class MtcSynchronizer : PluginBase
         return c.MTCShows[index];
     }
 
-    /// <summary>
-    /// A show imported from an LSS2 workspace hands its Loop flag to the synchronizer it names:
-    /// the MTC show then plays it repeating (RunOnce) or not (DoNotRun).
-    /// </summary>
-    public void AsyncStart(bool loop)
-    {
-        GetMtcShow().RepeatType = loop ? PlayShowAction.ShowRepeatMode.RunOnce : PlayShowAction.ShowRepeatMode.DoNotRun;
-    }
+    // The LSS2 show import sets each synchronizer's flag from the show's loop flag, as the clock
+    // and audio synchronizers take it.
+    public void AsyncStart(bool loop) => SetEnabled(loop);
+
 
     public override void Activate()
     {
