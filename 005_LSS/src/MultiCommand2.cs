@@ -343,6 +343,10 @@ public sealed class MultiCommand2 : CommandBase2
 
     public void AddCommandDoFirst(CommandBase2 command) => commands.Insert(0, command);
 
+    // The name the strip scene window's animation import calls EnsureDescription by, with the
+    // context the description is made from.
+    public void SetContext(MainViewModel context) => EnsureDescription(context);
+
     public void AppendAction(CommandBase2 command) => AddCommand(command);
 
     public void AddEditCommand(CommandBase2 command) => AddCommand(command);
