@@ -706,6 +706,53 @@ public static partial class McpCommands
             }));
         }
 
+        // format=insert_me_output_strip
+        /// <summary>
+        /// Inserts a workspace strip at the front of an output of the selected mapping, as the
+        /// mapping window's insert button does: mapping_index selects the mapping first (else the
+        /// selected one), output_index is the output (else the first selected), strip_index the
+        /// workspace strip (else the selected one). Nothing is inserted when one of them is missing.
+        /// </summary>
+        internal void HandleInsertMeOutputStrip(Dictionary<string, object> data)
+        {
+            Dispatcher.UIThread.Post(() =>
+            {
+                try
+                {
+                    var context = ApplicationHost.GetInstance().Context;
+                    using (LockManager.Instance.WriteLock())
+                    {
+                        if (data != null && data.ContainsKey("mapping_index"))
+                        {
+                            ApplicationHost.GetInstance().ExecuteCommand(new SelectMapping(Convert.ToInt32(data["mapping_index"].ToString())), ActionKind.None, false, false);
+                        }
+
+                        int outputIndex = data != null && data.ContainsKey("output_index")
+                            ? Convert.ToInt32(data["output_index"].ToString())
+                            : (context.SelMEOutputIndexes.Count > 0 ? context.SelMEOutputIndexes[0] : -1);
+                        LedStrip strip = data != null && data.ContainsKey("strip_index")
+                            ? context.WEStrips.LEDStrips[Convert.ToInt32(data["strip_index"].ToString())]
+                            : context.SelectedStrip;
+
+                        if (context.SelectedMapping == null || strip == null || outputIndex < 0)
+                        {
+                            Console.WriteLine("!!! MCP: insert_me_output_strip needs a selected mapping, an output and a strip !!!");
+                            return;
+                        }
+
+                        var newStrip = new OutputStrip { StripID = strip.Id };
+                        ApplicationHost.GetInstance().ExecuteCommand(new MultiCommand2(
+                            new InsertStripCommand(new GridCell { OutputIndex = outputIndex }, newStrip),
+                            true, "Insert " + strip.Name + " to mapping"), ActionKind.None, true, false);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("!!! MCP: insert_me_output_strip command error: " + ex.Message + " !!!");
+                }
+            });
+        }
+
         internal void DispatchCommand352(Dictionary<string, object> data)
         {
             ChangeIpAddressCommand payload = new ChangeIpAddressCommand();
