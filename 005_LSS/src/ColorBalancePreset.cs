@@ -1,3 +1,4 @@
+global using ColorChannels = RgbwColor;
 using System;
 using System.Collections.Generic;
 using System.Xml;
