@@ -76,6 +76,8 @@ public partial class MappingUC : DockWidget
         // Setting SelectedIndex raises ComboBox_SelectionChanged. That handler returns when a
         // command is processing.
         ipAddressComboBox.SelectedIndex = AppContext.SelMappingIndex;
+        // The IP field shows the selected controller's address (none selected: the default).
+        ipAddress.IPAddress = AppContext.SelectedMapping?.DeviceAddress!;
         ipAddress.UpdateControls();
         EthernetUC.UpdateControls();
         DMXUC.UpdateControls();

@@ -41,7 +41,7 @@ public partial class IPAddressUC : ChildWidget
     #region Private Fields
 
     //Used to do the reset.
-    private IPAddress defaultIpAddress;
+    private IPAddress defaultIpAddress = IPAddress.Any;
 
     //the IP address
     private IPAddress ipAddress;
@@ -53,6 +53,18 @@ public partial class IPAddressUC : ChildWidget
     //Value in the Avalonia Property system.
     public static readonly AvaloniaProperty<IPAddress?> IPAddressProperty =
         AvaloniaProperty.Register<IPAddressUC, IPAddress?>(nameof(IPAddress));
+
+    static IPAddressUC()
+    {
+        // A value set or bound through the Avalonia property reaches the control's own address.
+        IPAddressProperty.Changed.AddClassHandler<IPAddressUC>((control, e) => OnIPAddressPropertyChanged(control, e));
+    }
+
+    public IPAddressUC()
+    {
+        ipAddress = defaultIpAddress.Clone()!;
+        InitializeComponent();
+    }
 
     //Used when the property change.
     private static void OnIPAddressPropertyChanged(Control element, AvaloniaPropertyChangedEventArgs e)

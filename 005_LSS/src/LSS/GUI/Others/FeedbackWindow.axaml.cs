@@ -24,6 +24,12 @@ public partial class FeedbackWindow : LSSWindow
 {
     string feedbackLink;
 
+    public FeedbackWindow()
+    {
+        Init();
+        InitializeComponent();
+    }
+
     public override bool AllowSavingWindowsGeometries => false;
 
     public override RootDockGroup RootDockGroup => null;

@@ -7,6 +7,11 @@ namespace LSS.GUI.Others;
 
 public partial class NewVersionWindow : Window
 {
+    public NewVersionWindow()
+    {
+        InitializeComponent();
+    }
+
     /// <summary>
     /// A direct property with SetAndRaise, so the ElementName bindings refresh when SetVersionInfo
     /// runs after construction.
