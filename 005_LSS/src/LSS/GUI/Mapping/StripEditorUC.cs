@@ -42,6 +42,15 @@ namespace LSS.GUI.Mapping
 
     #endregion // Event Handling
 
+    /// <summary>
+    /// The editor starts with the tool of inserting points, the strip editor tab's tool.
+    /// </summary>
+    public StripEditorUC()
+    {
+        editorContext = new StripEditor.EditorContext(this);
+        editorContext.SetTool(typeof(SETAdd));
+    }
+
     public override bool IsHelpVisible => true;
 
     public StripEditor.EditorContext EditorContext => this.editorContext;
