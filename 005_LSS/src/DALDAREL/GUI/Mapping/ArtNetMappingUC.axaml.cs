@@ -29,6 +29,24 @@ namespace LSS.GUI.Mapping
             /// root control is resolved from the service provider so that button clicks and
             /// selection changes reach handlers on the owning ArtNetMappingUC.
             /// </summary>
+            /// <summary>
+            /// The context a device row is built in: the services of the one it is made in (the
+            /// owning ArtNetMappingUC as root object), and the type descriptor context the row's
+            /// image setters load their assets through.
+            /// </summary>
+            private sealed class MappingViewContext : XamlRuntime.XamlContext<ArtNetMappingUC>, ITypeDescriptorContext
+            {
+                public MappingViewContext(IServiceProvider serviceProvider) : base(serviceProvider) { }
+
+                public IContainer? Container => null;
+                public object? Instance => RootObject;
+                public PropertyDescriptor? PropertyDescriptor => null;
+                public bool OnComponentChanging() => false;
+                public void OnComponentChanged() { }
+            }
+
+            private static MappingViewContext CreateContext(IServiceProvider serviceProvider) => new(serviceProvider);
+
             public static unsafe object BuildMappingView(IServiceProvider serviceProvider)
             {
                 var context = CreateContext(serviceProvider);

@@ -323,7 +323,10 @@ namespace LSS.GUI.Mapping
             // Every ArtNetDeviceVM item gets a fresh view from MappingViewBuilder. The device
             // argument is not passed in, so the view picks up its data through the item's
             // DataContext.
-            devicesList.ItemTemplate = new FuncDataTemplate<ArtNetDeviceVM>((device, scope) => MappingViewBuilder.BuildMappingView(serviceProvider) as Control);
+            // The rows are built with this control as their root object, the owner of the handlers
+            // their buttons and strip lists call.
+            var rowServices = new XamlRuntime.XamlContext<ArtNetMappingUC>(serviceProvider) { RootObject = control, BaseUri = new Uri("avares://LSS4/") };
+            devicesList.ItemTemplate = new FuncDataTemplate<ArtNetDeviceVM>((device, scope) => MappingViewBuilder.BuildMappingView(rowServices) as Control);
 
             // Footer with search and add buttons
             Grid footerGrid = new Grid
