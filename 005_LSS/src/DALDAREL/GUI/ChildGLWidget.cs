@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Platform;
 using Avalonia.Rendering.SceneGraph;
 using Avalonia.Skia;
 using Avalonia.Threading;
@@ -64,7 +65,7 @@ public class ChildGLWidget :      UserControl       ,
         Initialized += ChildGLWidget_Initialized;
         // Kept so Dispose can end the subscription. Every size or position change requests a
         // repaint.
-        subscriptionOfBounds = GetObservable(BoundsProperty).Subscribe(OnBoundsChanged);
+        subscriptionOfBounds = this.GetObservable(BoundsProperty).Subscribe(OnBoundsChanged);
     }
 
     public void Dispose()
