@@ -295,7 +295,7 @@ namespace LSS.GUI.StripScenes
 
                 if (SceneSaved != null)
                 {
-                    var addr = this.AppContext.Workspace.GetAddress(scene);
+                    var addr = this.AppContext.Workspace.GetSceneAddress(scene);
                     // SceneSaved is only called when there were changes. A save without
                     // changes does not notify it.
                     if (this.WindowContext.ChangesDetected)
