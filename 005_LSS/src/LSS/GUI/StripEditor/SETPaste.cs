@@ -85,7 +85,7 @@ namespace LSS.GUI.StripEditor
                 // Shifts each copy so the group's bounding-box center lands on the snapped cursor
                 // while the segments keep their spacing. For example, with the center at (10,5)
                 // and the cursor at (30,20), each copy moves by (20,15).
-                seg.MoveRel(previewMouse.X - point.X, previewMouse.Y - point.Y);
+                seg.OffsetPoints(previewMouse.X - point.X, previewMouse.Y - point.Y);
 
                 cmds.Add(toAdd);
                 commands.Add(new InsertStripSegmentAction(toAdd, seg));
@@ -135,7 +135,7 @@ namespace LSS.GUI.StripEditor
                 foreach (var s in editorContext.CopiedSegments)
                 {
                     var ss = s.Clone();
-                    ss.MoveRel(delta.X, delta.Y);
+                    ss.OffsetPoints(delta.X, delta.Y);
                     projSegments.Add(ss);
                 }
 
