@@ -177,7 +177,7 @@ public partial class ALAnimationUC : ChildWidget
             {
                 foreach (int selStripIndex in AppContext.SelStripIndexes)
                 {
-                    currAnim = ApplicationController.GetInstance().Context.Workspace.GetStripAnimationByAddr(new StripPosition(fsa, selStripIndex));
+                    currAnim = ApplicationController.GetInstance().Context.Workspace.GetLayerAnimation(new StripPosition(fsa, selStripIndex));
                     if (currAnim != null)
                         doReplace = true;
                 }

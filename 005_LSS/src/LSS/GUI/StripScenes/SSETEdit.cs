@@ -160,7 +160,7 @@ namespace LSS.GUI.StripScenes
 
         addrOfAni = new StripPosition(sceneToEdit, stripIndex);
 
-        var curAni = ApplicationController.GetInstance().Context.Workspace.GetStripAnimation(addrOfAni);
+        var curAni = ApplicationController.GetInstance().Context.Workspace.GetLayerAnimation(addrOfAni);
 
         // The question is asked only when the strip already has an animation and the replace mode
         // is Ask. In any other mode an existing animation is replaced without asking.

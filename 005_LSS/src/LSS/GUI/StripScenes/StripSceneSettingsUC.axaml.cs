@@ -162,7 +162,7 @@ public partial class StripSceneSettingsUC : DockWidget
         using (LockManager.Instance.WriteLock())
         {
             var anim    = ApplicationController.GetInstance().Context.SelStripAnim;
-            var stripInfo = ApplicationController.GetInstance().Context.Workspace.FindAnyStripAnimEditor(anim);
+            var stripInfo = ApplicationController.GetInstance().Context.Workspace.FindLayer(anim);
             // Passing null as the new animation removes it at the strip found for the current
             // selection.
             WindowContext.ExecuteCommand(new CompositeCommand(new ChangeIndexCommand(-1), new CommandTarget(FrameAddress.Empty), new AnimationChange(stripInfo, null, ""), true, "Remove Animation"), true);

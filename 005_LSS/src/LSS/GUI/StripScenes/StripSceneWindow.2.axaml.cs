@@ -468,7 +468,7 @@ public partial class StripSceneWindow : LSSWindow
             var animation = scene.GetAnimationForStrip(strip.Id);
 
             var workspace =
-                ApplicationHost.GetInstance().Context.Workspace.FindStripAnimationsWorkspace(animation);
+                ApplicationHost.GetInstance().Context.Workspace.FindLayer(animation);
 
             cmd.AddCommand(new ChangeStripSceneAnimAction(workspace, null, ""));
         }
@@ -531,7 +531,7 @@ public partial class StripSceneWindow : LSSWindow
             var animation = scene.GetAnimationForStrip(strip.Id);
 
             var workspace =
-                ApplicationHost.GetInstance().Context.Workspace.FindStripAnimationsWorkspace(animation);
+                ApplicationHost.GetInstance().Context.Workspace.FindLayer(animation);
 
             cmd.AddCommand(new ChangeStripSceneAnimAction(workspace, null, ""));
         }

@@ -29,7 +29,7 @@ namespace LSS.GUI.StripScenes
                     //Find strip animations which would be replaced
                     foreach (var index in AppContext.SelStripIndexes)
                     {
-                        var existing = ApplicationHost.GetInstance().Context.Workspace.GetStripAnimation(new StripAddress(scene, index));
+                        var existing = ApplicationHost.GetInstance().Context.Workspace.GetLayerAnimation(new StripAddress(scene, index));
                         if (existing == null)
                             continue;
 
