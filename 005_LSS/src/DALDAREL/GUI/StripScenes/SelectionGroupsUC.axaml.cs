@@ -306,7 +306,7 @@ public partial class SelectionGroupsUC : DockWidget
                 this.WindowContext.ExecuteCommand(
                     new CompositeCommand(
                         new ChangeIndexCommand(-1),
-                        new CommandTarget(FrameAddress.Strip),
+                        new CommandTarget(FrameAddress.Empty),
                         new ClearSelectionCommand(),
                         new SelectSelectionGroupAction(-1),
                         true,
