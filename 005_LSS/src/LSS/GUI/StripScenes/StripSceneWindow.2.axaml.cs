@@ -263,7 +263,7 @@ public partial class StripSceneWindow : LSSWindow
                 guy.Unlock();
 
                 // The selection is cleared before the import command runs.
-                AppContext.ClearSelection(true);
+                AppContext.ClearSelectedStrips();
                 this.WindowContext.ExecuteCommand(cmd, true);
             }
             catch (Exception ex)
