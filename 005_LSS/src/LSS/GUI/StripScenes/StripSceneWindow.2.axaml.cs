@@ -263,7 +263,7 @@ public partial class StripSceneWindow : LSSWindow
                 guy.Unlock();
 
                 // The selection is cleared before the import command runs.
-                AppContext.ClearSelection(true);
+                AppContext.ClearSelectedStrips();
                 this.WindowContext.ExecuteCommand(cmd, true);
             }
             catch (Exception ex)
@@ -468,7 +468,7 @@ public partial class StripSceneWindow : LSSWindow
             var animation = scene.GetAnimationForStrip(strip.Id);
 
             var workspace =
-                ApplicationHost.GetInstance().Context.Workspace.FindStripAnimationsWorkspace(animation);
+                ApplicationHost.GetInstance().Context.Workspace.FindLayer(animation);
 
             cmd.AddCommand(new ChangeStripSceneAnimAction(workspace, null, ""));
         }
@@ -531,7 +531,7 @@ public partial class StripSceneWindow : LSSWindow
             var animation = scene.GetAnimationForStrip(strip.Id);
 
             var workspace =
-                ApplicationHost.GetInstance().Context.Workspace.FindStripAnimationsWorkspace(animation);
+                ApplicationHost.GetInstance().Context.Workspace.FindLayer(animation);
 
             cmd.AddCommand(new ChangeStripSceneAnimAction(workspace, null, ""));
         }
