@@ -33,6 +33,25 @@ public class VideoMjpegTests
         Directory.Delete(dir, true);
     }
 
+    // A file that is no video stops the conversion before ffmpeg runs: Convert answers false and
+    // names the file in LastError, which the dialog shows.
+    [Fact]
+    public void ConvertToMJpegRefusesAFileThatIsNoVideo()
+    {
+        if (!RunsOnPath("ffmpeg"))
+            return;
+
+        string input = Path.Combine(Path.GetTempPath(), "lss-no-video.txt");
+        File.WriteAllText(input, "not a video");
+        string output = input + ".mjpeg";
+
+        var converter = new ConvertToMJpeg(null!);
+        Assert.False(converter.Convert(input, output, true));
+        Assert.Contains("lss-no-video.txt", converter.LastError);
+        Assert.False(File.Exists(output));
+        File.Delete(input);
+    }
+
     private static bool RunsOnPath(string tool)
     {
         try { Run(tool, "-version"); return true; }
