@@ -1,35 +1,50 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 using FenbeRa.Video.FFMpeg;
+using LSS.GUI.Tools;
 using Xunit;
 
 namespace LSS4.Tests.LSS;
 
 public class VideoMjpegTests
 {
-    // The MJPEG conversion of IGMjpegFileConverterDialog: FenbeRa's converter probes the clip,
-    // scales it into the dialog's size limits and writes a stream of JPEG frames through ffmpeg.
-    [Fact]
-    public void ConvertToMJpegScalesAClipIntoTheLimitsAndKeepsEveryFrame()
+    // The MJPEG conversion as IGMjpegUC (or a video dropped onto a bank) opens it: the dialog
+    // names the converted file beside the clip, and FenbeRa's converter probes the clip, scales it
+    // into the dialog's size limits and writes every frame as JPEG through ffmpeg.
+    [AvaloniaFact]
+    public void TheConverterDialogWritesTheClipScaledIntoItsLimits()
     {
         if (!RunsOnPath("ffmpeg"))
             return; // the job needs the system's ffmpeg (Debian's package); without it there is nothing to run
 
         string dir = Directory.CreateTempSubdirectory("lss-mjpeg").FullName;
         string input = Path.Combine(dir, "clip.mp4");
-        string output = Path.Combine(dir, "clip.mjpeg");
         Run("ffmpeg", $"-y -f lavfi -i testsrc=size=320x240:rate=50 -t 3 -pix_fmt yuv420p \"{input}\"");
 
-        var info = FFMpegUtils.GetVideoInfo(input);
-        Assert.Equal(320, info.width);
-        Assert.Equal(240, info.height);
+        var dialog = new IGMjpegFileConverterDialog(input);
+        string? converted = null;
+        dialog.VideoFileConverted += path => converted = path;
+        dialog.Show();
+        dialog.FindControl<NumericUpDown>("maxWidthNumericUpDown")!.Value = 160;
+        dialog.FindControl<NumericUpDown>("maxHeightNumericUpDown")!.Value = 160;
+        dialog.FindControl<Button>("stopButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-        var converter = new ConvertToMJpeg(null!) { MaxWidth = 160, MaxHeight = 160 };
-        Assert.True(converter.Convert(input, output, true));
+        var until = DateTime.Now.AddSeconds(60);
+        while (converted == null && DateTime.Now < until)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(20);
+        }
 
-        string frames = Run("ffprobe", $"-v error -count_frames -select_streams v:0 -show_entries stream=width,height,nb_read_frames -of csv=p=0 \"{output}\"");
-        Assert.Equal("160,120,150", frames.Trim());
+        Assert.Equal(Path.Combine(dir, "clip-160x160.mjpeg.avi"), converted);
+        string frames = Run("ffprobe", $"-v error -count_frames -select_streams v:0 -show_entries stream=codec_name,width,height,nb_read_frames -of csv=p=0 \"{converted}\"");
+        Assert.Equal("mjpeg,160,120,150", frames.Trim());
         Directory.Delete(dir, true);
     }
 

@@ -174,8 +174,11 @@ public partial class IGMjpegFileConverterDialog : Window
         public Context_(string inputFilePath)
         {
             this.inputFilePath = inputFilePath;
-            // Output starts as the input path; Start derives the sized name from this value.
-            this.outputFilePath = inputFilePath;
+            // Output starts as the converted file's name beside the input ("clip.mp4" gives
+            // "clip.mjpeg.avi", as the program's other conversions name it); Start derives the
+            // sized name from this value ("clip-1280x720.mjpeg.avi").
+            this.outputFilePath = Path.Combine(Path.GetDirectoryName(inputFilePath) ?? "",
+                Path.GetFileNameWithoutExtension(inputFilePath) + ".mjpeg.avi");
             this.lastError = "";
         }
 
