@@ -531,8 +531,8 @@ namespace FenbeRa.Xml
         }
 
         /// <summary>
-        /// Reads integers separated by spaces or commas. Tokens that do not parse are skipped
-        /// without error, so "1,x,3" gives [1, 3]. Empty text gives an empty list and true. The
+        /// Reads integers separated by spaces, commas or the semicolons SaveUInt32Array writes. Tokens
+        /// that do not parse are skipped without error, so "1,x,3" gives [1, 3]. Empty text gives an empty list and true. The
         /// list is always replaced when the name matches.
         /// </summary>
         public static bool TryToLoadUInt32Array(XmlNode node, string elemName, ref List<uint> list)
@@ -548,7 +548,7 @@ namespace FenbeRa.Xml
             }
 
             list = new List<uint>();
-            string[] strs = node.InnerText.Split(new char[] { ' ', ',' });
+            string[] strs = node.InnerText.Split(new char[] { ' ', ',', ';' });
             list = new List<uint>();
             for (int strIdx = 0; strIdx < strs.Length; strIdx++)
             {
@@ -579,7 +579,7 @@ namespace FenbeRa.Xml
         }
 
         /// <summary>
-        /// Same token rules as the unsigned list: spaces or commas separate values, and bad tokens
+        /// Same token rules as the unsigned list: spaces, commas or semicolons separate values, and bad tokens
         /// are dropped.
         /// </summary>
         public static bool TryToLoadInt32Array(XmlNode node, string elemName, int min, int max, ref List<int> list)
@@ -590,7 +590,7 @@ namespace FenbeRa.Xml
             }
 
             list = new List<int>();
-            string[] strs = node.InnerText.Split(new char[] { ' ', ',' });
+            string[] strs = node.InnerText.Split(new char[] { ' ', ',', ';' });
             list = new List<int>();
             for (int strIdx = 0; strIdx < strs.Length; strIdx++)
             {

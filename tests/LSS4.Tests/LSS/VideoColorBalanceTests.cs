@@ -1,4 +1,6 @@
+using System.Xml;
 using FenbeRa.Performance;
+using FenbeRa.Xml;
 using Xunit;
 
 namespace LSS4.Tests.LSS;
@@ -27,5 +29,34 @@ public class VideoColorBalanceTests
         var half = new ColorRGBW(128, 0, 0);
         preset.ApplyColorBalance(ref half);
         Assert.Equal((100, 0, 15), (half.R, half.G, half.B));
+    }
+
+    // A configuration of the colour balance window is saved with the workspace and read back
+    // whole: the calibrated colours in their cube order and the four channel curves.
+    [Fact]
+    public void ASavedConfigurationReadsBackAndBalancesTheSame()
+    {
+        var preset = new ColorBalancePreset();
+        preset.InitializeDefaults();
+        preset.Name = "Stage left";
+        preset.SetChannelColor((int)ColorBalancePreset.RgbColor.Green, new byte[] { 10, 180, 0 });
+        preset.FadeG.AddPoint(128, 64);
+
+        var doc = new XmlDocument();
+        var root = doc.CreateElement("ColorBalance");
+        doc.AppendChild(root);
+        preset.SaveXml(new XmlSaveFile(doc, "balance.xml"), root);
+
+        var loaded = new ColorBalancePreset();
+        loaded.InitializeDefaults();
+        Assert.True(loaded.LoadXml(new XmlLoadFile(doc, "balance.xml"), root));
+        Assert.Equal("Stage left", loaded.Name);
+
+        var expected = new ColorRGBW(0, 255, 0);
+        preset.ApplyColorBalance(ref expected);
+        var actual = new ColorRGBW(0, 255, 0);
+        loaded.ApplyColorBalance(ref actual);
+        Assert.Equal((expected.R, expected.G, expected.B), (actual.R, actual.G, actual.B));
+        Assert.NotEqual((byte)180, actual.G);
     }
 }
