@@ -25,32 +25,7 @@ public partial class SelectionGroupsUC : DockWidget
     private object? pressedEventSender;
     private PointerPressedEventArgs? pressedEventArg;
 
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    internal UserControl selfUC;
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    internal ScrollViewer scrollViewer;
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    internal ListBox selectionGroupsListbox;
-
     #region Constructors
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.6.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-
-        INameScope nameScope = this.FindNameScope();
-        selfUC = nameScope?.Find<UserControl>("selfUC")!;
-        scrollViewer = nameScope?.Find<ScrollViewer>("scrollViewer")!;
-        selectionGroupsListbox = nameScope?.Find<ListBox>("selectionGroupsListbox")!;
-        addGroupButton = nameScope?.Find<Button>("addGroupButton")!;
-    }
 
     public SelectionGroupsUC()
     {
@@ -404,6 +379,14 @@ public partial class SelectionGroupsUC : DockWidget
     public override void UpdateControls()
     {
         this.selectionGroupsListbox.SelectedItem = this.AppContext.SelSelectionGroup;
+    }
+
+    /// <summary>
+    /// Called when the strip-scene window saves. Every change to a selection group goes into the
+    /// workspace's WESelectionGroups through a command at once, so nothing is left to write here.
+    /// </summary>
+    public void Save()
+    {
     }
 
     private ListBoxItem? ItemAt(int index)
