@@ -1,4 +1,5 @@
 global using AudioLoadError = MediaStatus;
+global using ResourceStatuses = MediaStatus;
 
 /// <summary>
 /// The load state of a show's music file (AudioSynchronizer.GetStatus): read (Ready), or the file
@@ -14,4 +15,6 @@ public enum MediaStatus
 
     Loaded = Ready,
     NotFound = TriedToReadButFileMissing,
+    Normal = Ready,
+    Unknown = TriedToReadButFileMissing,
 }
