@@ -7,6 +7,12 @@ public sealed class ChangeExampleTextAction : CommandBase2
 {
     private String newText;
     private String origText;
+    public ChangeExampleTextAction() { }
+    public ChangeExampleTextAction(String newText)
+    {
+        Clear();
+        this.newText = newText;
+    }
     public override String TypeName => "ChangeExampleText";
     public override ActionKind ActionType => ActionKind.Edit;
     public override String GenerateDescription(MainViewModel main)
