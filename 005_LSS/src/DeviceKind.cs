@@ -7,7 +7,4 @@ public enum DeviceKind
     ArtNet = 0,
     Ethernet = 1,
     LedPro = 2,
-    // The names DeviceViewModel uses for the same kinds.
-    EtherDream = Ethernet,
-    BothNodeKinds = LedPro,
 }
