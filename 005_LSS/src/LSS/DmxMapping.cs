@@ -278,7 +278,7 @@ public sealed class DmxMapping : PluginNodeBase
 			if (frame != null)
 			{
 				// An empty frame falls back to black.
-				color = ((frame.GetStrips().Count > 0) ? frame.GetStrips()[0].ifs()[0] : new FenbeRa.Performance.ColorRGBW(0, 0, 0));
+				color = ((frame.GetStrips().Count > 0) ? frame.GetStrips()[0].GetColors()[0] : new FenbeRa.Performance.ColorRGBW(0, 0, 0));
 				balance = item.ColorBalance;
 				// A ColorBalanceIndex of 0 or below skips balancing even when a preset is
 				// attached.
@@ -458,6 +458,9 @@ public sealed class DmxMapping : PluginNodeBase
 		copy.Parent = parent;
 		return copy;
 	}
+
+	// Like Reset: a device that was sent DMX is blanked.
+	public override void Disconnect() => Reset();
 
 	/// <summary>
 	/// Unlike Reset, this sends the zeroed packet to connected devices whether or not output was
