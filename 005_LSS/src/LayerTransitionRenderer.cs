@@ -539,4 +539,6 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void SetCurrentTime(long position) => SetSeekPosition(position);
     public void ResetHighlightedIndexes(Timeline source) => ChangeSource(source);
     public void SetMouseTime(long position) => SetSeekPosition(position);
+    // ActivateDemo's name for the running demo (the demo player's target; DemoControl2 clears it).
+    public void SetActiveDemo(DemoSequence demo) => SetCurrentTarget(demo);
 }
