@@ -143,6 +143,8 @@ internal sealed class AppStartup
 			new LoadSettingsAction(), ActionKind.None, true, false);
 		ApplicationHost.GetInstance().ExecuteCommand(
 			new ImportLibraryAction(ApplicationHost.GetInstance().Context.Paths.LibsFile), ActionKind.None, true, false);
+		// The installed fonts, which text elements fall back on (FontFallback).
+		ApplicationHost.GetInstance().Context.RefreshFontFamilies();
 
 		if (mcpPortOverride != null)
 		{
