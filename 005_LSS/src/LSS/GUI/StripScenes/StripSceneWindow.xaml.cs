@@ -29,7 +29,7 @@ namespace LSS.GUI.StripScenes
                     //Find strip animations which would be replaced
                     foreach (var index in AppContext.SelStripIndexes)
                     {
-                        var existing = ApplicationHost.GetInstance().Context.Workspace.GetStripAnimation(new StripAddress(scene, index));
+                        var existing = ApplicationHost.GetInstance().Context.Workspace.GetLayerAnimation(new StripAddress(scene, index));
                         if (existing == null)
                             continue;
 
@@ -295,7 +295,7 @@ namespace LSS.GUI.StripScenes
 
                 if (SceneSaved != null)
                 {
-                    var addr = this.AppContext.Workspace.GetAddress(scene);
+                    var addr = this.AppContext.Workspace.GetSceneAddress(scene);
                     // SceneSaved is only called when there were changes. A save without
                     // changes does not notify it.
                     if (this.WindowContext.ChangesDetected)
