@@ -195,7 +195,7 @@ public sealed partial class PlayShowAction : CommandBase2
         }
 
         // This still runs when Player is null, and then repeatSelected stays false.
-        gui.RenderingContext.GetShowTimeDisplay().Start(startTime, repeatSelected);
+        gui.RenderingContext.GetShowTimeDisplay().Hold(startTime, repeatSelected);
     }
 
     /// <summary>
@@ -208,8 +208,8 @@ public sealed partial class PlayShowAction : CommandBase2
             return;
         }
 
-        // Stop hands back the timeline to draw; null leaves nothing to refresh.
-        Timeline timeline = gui.RenderingContext.GetShowTimeDisplay().Stop();
+        // The time display hands back the timeline it plays; null leaves nothing to refresh.
+        Timeline timeline = gui.RenderingContext.GetShowTimeDisplay().GetCurrentSource();
 
         if (timeline == null)
         {
