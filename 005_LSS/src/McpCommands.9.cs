@@ -132,7 +132,7 @@ public static partial class McpCommands
 
                 ShowSelection lssIndex;
 
-                if (!Timeline.GetWELStripIndex(out lssIndex, wel))
+                if (!Timeline.TryGetSelection(out lssIndex, wel))
                     return;
 
                 ApplicationHost.GetInstance().ExecuteCommand(
@@ -173,7 +173,7 @@ public static partial class McpCommands
 
                 ShowSelection lssIndex;
 
-                if (!Timeline.GetWELStripIndex(out lssIndex, wel))
+                if (!Timeline.TryGetSelection(out lssIndex, wel))
                     return;
 
                 ApplicationHost.GetInstance().ExecuteCommand(
@@ -314,7 +314,7 @@ public static partial class McpCommands
 
                 ShowSelection lssIndex;
 
-                if (!Timeline.GetWELStripIndex(out lssIndex, wel))
+                if (!Timeline.TryGetSelection(out lssIndex, wel))
                     return;
 
                 List<int> eventIDs = new List<int>();

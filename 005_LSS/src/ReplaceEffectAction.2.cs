@@ -95,7 +95,7 @@ public sealed class ReplaceEffectAction : IEditCommand
         var mainView = context.NewMainWindow;
         if (mainView != null)
         {
-            mainView.MainWindowModel.PreviewTime = context.RenderingContext.dpj().klc();
+            mainView.MainWindowModel.PreviewTime = context.RenderingContext.GetRenderer().GetPreviewTime();
         }
     }
 
