@@ -114,6 +114,9 @@ public sealed class McpServer
         try
         {
             _listener.Start();
+            // The remote actions the server runs are registered on MessageBus only while this flag
+            // is set (--test-mode sets it too), so a started server turns it on.
+            ApplicationHost.SetInitialized(true);
             _ = Task.Run(() => AcceptLoop(_cts.Token));
             EZLogger.Info($"MCP Server started on {prefix} (generation {_generation})");
         }
