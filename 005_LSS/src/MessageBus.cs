@@ -219,16 +219,19 @@ public sealed class MessageBus
     public Dictionary<string, object> Query(string name)
     {
         Func<Dictionary<string, object>> action;
+        Func<Dictionary<string, object>, Dictionary<string, object>> action2 = null;
 
         lock (lockActions)
         {
-            if (!openedRemoteFuncs.TryGetValue(name, out action))
+            // As Invoke(name) does, a getter registered with arguments is called with none.
+            if (!openedRemoteFuncs.TryGetValue(name, out action)
+                && !openedRemoteFuncsDic.TryGetValue(name, out action2))
                 return null;
         }
 
         try
         {
-            return action();
+            return action != null ? action() : action2(null);
         }
         catch (Exception)
         {
