@@ -1,3 +1,4 @@
+global using CommandBinding = CommandSlot;
 using ReactiveUI;
 
 /// <summary>
@@ -79,6 +80,9 @@ public sealed class CommandSlot : ReactiveObject {
 
         return retval;
     }
+
+    // The name the CommandBinding callers give Clone (src/InterruptableCommand.CommandBinding.cs).
+    public CommandSlot Duplicate() => Clone();
 
     public void CopyFrom(CommandSlot src) {
         this.IsEnabled = src.m_isEnabled;
