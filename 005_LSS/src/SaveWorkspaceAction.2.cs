@@ -12,6 +12,20 @@ public sealed class SaveWorkspaceAction : IEditCommand
     private string path;
     private bool isExport;
 
+    public SaveWorkspaceAction()
+    {
+    }
+
+    /// <summary>
+    /// Saves the workspace to the path; an export (or the crash copy) leaves the current workspace
+    /// path as it is.
+    /// </summary>
+    public SaveWorkspaceAction(string path, bool isExport)
+    {
+        this.path = path;
+        this.isExport = isExport;
+    }
+
     public override string TypeName { get { return "SaveWorkspace"; } }
     public override string DisplayName { get { return "Save workspace"; } }
     public override string GenerateDescription(ActionContext execContext)

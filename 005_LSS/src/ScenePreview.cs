@@ -187,6 +187,17 @@ public class ScenePreview : ReactiveObject
         }
     }
 
+    public ScenePreview()
+    {
+        FTimeline = new Timeline();
+        _init();
+    }
+
+    public ScenePreview(string name) : this()
+    {
+        FName = name;
+    }
+
     /// <summary>
     /// Конструктор
     /// </summary>

@@ -76,6 +76,20 @@ public sealed class SceneExporter : TaskStateBase
     #region Instance methods
 
     /// <summary>
+    /// Exports the scene to the file (.ls4es, or .ls2es when exportedScene asks for the LSS2
+    /// format), with its resources in a folder beside it.
+    /// </summary>
+    public SceneExporter(string fileName, Scene scene, bool exportedScene)
+    {
+        this.fileName = fileName;
+        this.scene = scene;
+        this.exportedScene = exportedScene;
+        resources = new List<string>();
+        resSubdirNames = new List<string>();
+        savingContext = new XmlSavingContext();
+    }
+
+    /// <summary>
     /// Creates the working directory next to the target file, named after the file without its
     /// extension, and takes the resource list that the Resources stage walks.
     /// </summary>

@@ -63,6 +63,20 @@ public sealed class ShowExporter : TaskStateBase
 
     ExportCursor fileIterator;
 
+    /// <summary>
+    /// Exports the show to the file (.ls4esh, or .ls2esh in the LSS2 format) with the scenes its
+    /// timeline plays and their resources.
+    /// </summary>
+    public ShowExporter(string filepath, ScenePreview show, bool lss2)
+    {
+        this.filepath = filepath;
+        this.show = show;
+        LSS2 = lss2;
+        scenes = new List<Scene>();
+        webanksIndex = new Dictionary<SceneKey, int>();
+        savingContext = new FenbeRa.Xml.XmlSavingContext();
+    }
+
     protected override void OnStarted(MainViewModel model)
     {
         using (LockManager.Instance.WriteLock())

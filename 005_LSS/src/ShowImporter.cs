@@ -31,6 +31,16 @@ public sealed partial class ShowImporter : RunnableTask
     private ImportStage _stage;
 
     /// <summary>
+    /// Imports the show package (.ls4esh, or .ls2esh made by LSS2) into the workspace.
+    /// </summary>
+    public ShowImporter(string pkgPath, bool isLss2Show)
+    {
+        _pkgPath = pkgPath;
+        IsLss2Show = isLss2Show;
+        _xmlContext = new XmlLoadingContext();
+    }
+
+    /// <summary>
     /// Picks a fresh unpack directory next to the package, then hands progress-bar setup to the UI
     /// thread.
     /// </summary>

@@ -24,6 +24,26 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
 
     public event Action<string>? ServerKeyChanged;
 
+    /// <summary>
+    /// The servers come from the provider (Spectra's receiver lists those it finds): a monitor
+    /// polls it and hands each changed list on, and a timer restarts the idle receivers of the
+    /// servers that scenes use.
+    /// </summary>
+    public TextureServerRegistry(Func<IReadOnlyList<AvailableTextureServer>> serverProvider)
+    {
+        _serverProvider = serverProvider;
+        _refCounts = new ConcurrentDictionary<string, int>();
+        _servers = new AvaloniaList<AvailableTextureServer>();
+        _serverKeys = new HashSet<string>();
+        _receivers = new ConcurrentDictionary<string, TextureShareReceiver>();
+        _monitor = new TextureServerMonitor(serverProvider);
+        _monitor.ServersChanged += OnServersChanged;
+        _monitor.ServerDiscovered += LogDiscovery;
+        _monitor.PollError += OnMonitorError;
+        _monitor.Start();
+        _pollTimer = new Timer(OnPollTimer, null, 1000, 1000);
+    }
+
     private void OnPollTimer(object? state)
     {
         if (_disposed)

@@ -40,6 +40,16 @@ public sealed class WorkspaceExporter : TaskStateBase
     private List<ResourceCopyItem> filesToCopy;
 
     /// <summary>
+    /// Exports the workspace with its media as a bundle at the path (.lss4bundle).
+    /// </summary>
+    public WorkspaceExporter(string path)
+    {
+        requestedPath = path;
+        resourceMap = new Dictionary<string, string>();
+        filesToCopy = new List<ResourceCopyItem>();
+    }
+
+    /// <summary>
     /// A failure while preparing goes straight to OnConcluded, so the state stays Idle and the temp
     /// files are removed.
     /// </summary>
