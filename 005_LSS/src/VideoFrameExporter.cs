@@ -39,6 +39,35 @@ public sealed class VideoFrameExporter : RunnableTask
 
     private int _repeat;
 
+    /// <summary>
+    /// Renders the scene, frame by frame at the rate, into the video (.mp4) or a numbered picture
+    /// per frame (.png), the whole played the given number of times.
+    /// </summary>
+    public VideoFrameExporter(SceneItem scene, string videoPath, int width, int height, int fps, int repeat)
+        : this(videoPath, width, height, fps, repeat, scene.Duration)
+    {
+        render = scene;
+    }
+
+    public VideoFrameExporter(Show show, string videoPath, int width, int height, int fps, int repeat)
+        : this(videoPath, width, height, fps, repeat, show.Duration)
+    {
+        renderSketch = show;
+    }
+
+    /// <summary>
+    /// One frame every 1000 / fps ms over the duration: frame i is rendered at i * 1000 / fps ms.
+    /// </summary>
+    private VideoFrameExporter(string videoPath, int width, int height, int fps, int repeat, long durationMs)
+    {
+        _videoPath = videoPath;
+        _width = width;
+        _height = height;
+        _repeat = repeat;
+        _renderEndPosition = fps;
+        numberOfRanges = (int)(durationMs * fps / 1000);
+    }
+
     public string VideoPath
     {
         get => _videoPath;
