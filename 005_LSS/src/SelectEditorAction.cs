@@ -13,6 +13,19 @@ using LSS.GUI.Mapping;
 /// </summary>
 public sealed class SelectEditorAction : IEditCommand
 {
+    public SelectEditorAction()
+    {
+    }
+
+    /// <summary>
+    /// Selects the mapping editor's tool of the type; a description, when given, names the step.
+    /// </summary>
+    public SelectEditorAction(Type tool, string description = null)
+    {
+        oldPerform = tool;
+        this.description = description;
+    }
+
     public override string TypeName => "SelectEditorTool";
 
     public override ActionKind ActionType => ActionKind.Select;

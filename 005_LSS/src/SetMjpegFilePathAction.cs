@@ -23,6 +23,28 @@ public sealed class SetMjpegFilePathAction : CommandBase2
         get { return ActionKind.Edit; }
     }
 
+    public SetMjpegFilePathAction()
+    {
+    }
+
+    /// <summary>
+    /// Sets the file of the MJPEG element at the position in the video scene at the address.
+    /// </summary>
+    public SetMjpegFilePathAction(SceneKey scene, int elementPosition, string filePath)
+    {
+        vsGuid = scene;
+        this.elementPosition = elementPosition;
+        strFilePath = filePath;
+    }
+
+    /// <summary>
+    /// The same in the video scene being edited (the element views' form).
+    /// </summary>
+    public SetMjpegFilePathAction(int elementPosition, string filePath)
+        : this(ApplicationHost.GetInstance().Context.Workspace.GetSceneAddress(ApplicationHost.GetInstance().Context.VideoSceneForEdit), elementPosition, filePath)
+    {
+    }
+
     private SceneKey vsGuid;
     private int elementPosition;
     private string strFilePath = null;

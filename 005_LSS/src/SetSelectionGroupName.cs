@@ -8,6 +8,16 @@ using LSS.GUI.NewDesign.Shell;
 /// </summary>
 public sealed class SetSelectionGroupName : CommandBase2
 {
+    public SetSelectionGroupName()
+    {
+    }
+
+    public SetSelectionGroupName(int groupIndex, string newName)
+    {
+        this.groupIndex = groupIndex;
+        this.newName = newName;
+    }
+
     private int groupIndex;
     private string newName;
     private string origName;

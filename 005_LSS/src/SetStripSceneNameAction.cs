@@ -9,6 +9,11 @@ public sealed class SetStripSceneNameAction : CommandBase2
     public SetStripSceneNameAction()
     { }
 
+    public SetStripSceneNameAction(string newName)
+    {
+        m_newName = newName;
+    }
+
     public override string TypeName { get { return "SetStripSceneName"; } }
     public override ActionKind ActionType { get { return ActionKind.Edit; } }
 

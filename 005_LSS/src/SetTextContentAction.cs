@@ -13,6 +13,16 @@ using LSS.GUI.NewDesign.Shell;
 /// </summary>
 public sealed class SetTextContentAction : IEditCommand
 {
+    public SetTextContentAction()
+    {
+    }
+
+    public SetTextContentAction(int elementIndex, string text)
+    {
+        this.elementIndex = elementIndex;
+        this.text = text;
+    }
+
     /// <summary>
     /// Index into VideoSceneForEdit.Elements. Clear sets it to -1, so a cleared command must be
     /// filled again before it runs.

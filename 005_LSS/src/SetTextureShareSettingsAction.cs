@@ -4,6 +4,23 @@ global using ChangeTextureShareCommand = SetTextureShareSettingsAction;
 /// </summary>
 public sealed class SetTextureShareSettingsAction : CommandBase2
 {
+    public SetTextureShareSettingsAction()
+    {
+    }
+
+    /// <summary>
+    /// Sets the texture-share element at the index to the server, processing mode, source rate
+    /// override and sampling window.
+    /// </summary>
+    public SetTextureShareSettingsAction(int elementIndex, string serverKey, Spectra.Capture.TextureShare.TextureShareProcessingMode processingMode, double phaseLockFps, int samplingWindowSize)
+    {
+        this.elementIndex = elementIndex;
+        this.serverKey = serverKey;
+        this.processingMode = processingMode;
+        this.phaseLockFps = phaseLockFps;
+        this.samplingWindowSize = samplingWindowSize;
+    }
+
     private int elementIndex;
     private string serverKey;
     private Spectra.Capture.TextureShare.TextureShareProcessingMode processingMode;

@@ -17,6 +17,11 @@ public sealed class SetVideoSceneNameCommand : CommandBase2
     {
     }
 
+    public SetVideoSceneNameCommand(string name)
+    {
+        _Name = name;
+    }
+
     public override string TypeName
     {
         get

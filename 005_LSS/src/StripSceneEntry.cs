@@ -24,6 +24,19 @@ using LSS.Data.Scenes.StripScene;
 /// </summary>
 public sealed class StripSceneEntry : ReactiveObject
 {
+    public StripSceneEntry()
+    {
+    }
+
+    /// <summary>
+    /// A library entry: the animation under its name.
+    /// </summary>
+    public StripSceneEntry(string name, StripAnimation animation)
+    {
+        this.name = name;
+        this.animation = animation;
+    }
+
     private string name;
     public string Name
     {
