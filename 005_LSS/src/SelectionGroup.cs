@@ -15,6 +15,21 @@ public sealed class SelectionGroup : ReactiveObject
     AvaloniaList<int> stripIDs;
     FenbeRa.SystemUtils.KeyboardUtils.Hotkey hotkey;
 
+    public SelectionGroup()
+    {
+        name = "";
+        stripIDs = new AvaloniaList<int>();
+    }
+
+    /// <summary>
+    /// A group of the strips with the ids, under the name.
+    /// </summary>
+    public SelectionGroup(string name, System.Collections.Generic.IEnumerable<int> stripIds) : this()
+    {
+        this.name = name;
+        stripIDs.AddRange(stripIds);
+    }
+
     /// <summary>
     /// Strips IDs
     /// </summary>
