@@ -83,7 +83,7 @@ namespace LSS.GUI.Mapping
                 else if (address.Kind == StripRef.AddressKind.WEEthernet ||
                          address.Kind == StripRef.AddressKind.WESerial)
                 {
-                    OutputChannels = AppContext.SelectedMapping.Compose(address);
+                    OutputChannels = AppContext.SelectedMapping.GetOutputChannels(address);
                 }
                 else if (address.Kind == StripRef.AddressKind.WEArtNet)
                 {
@@ -136,7 +136,7 @@ namespace LSS.GUI.Mapping
                 else if (address.Kind == StripRef.AddressKind.WEEthernet ||
                          address.Kind == StripRef.AddressKind.WESerial)
                 {
-                    OutputChannels = AppContext.SelectedMapping.Compose(address);
+                    OutputChannels = AppContext.SelectedMapping.GetOutputChannels(address);
                 }
                 else if (address.Kind == StripRef.AddressKind.WEArtNet)
                 {
