@@ -185,7 +185,7 @@ public partial class ALEditAnimationDialog : Window
                 // Cancel or any other close without OK writes a clone of the snapshot taken at
                 // construction back over the library animation, so frame edits made in the dialog
                 // are undone. The clone keeps the snapshot itself unchanged.
-                var cmd = new AnimationChange(refLib, _origLibAnim!.Animation.Clone(), "");
+                var cmd = new AnimationChange(new AnimationAddress(refLib), _origLibAnim!.Animation.Clone(), "");
 
                 ApplicationController.GetInstance().ExecuteCommand(cmd, ActionKind.None, true, false);
             }
