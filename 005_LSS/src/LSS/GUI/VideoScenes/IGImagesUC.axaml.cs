@@ -33,8 +33,8 @@ namespace LSS.GUI.VideoScenes
                 using var access = LockManager.Instance.WriteLock();
                 var backImagePath = path[0];
                 var vs = AppContext.Workspace.GetVideoSceneForEdit(AppContext.VideoSceneForEdit);
-                WindowContext.ExecuteCommand(new ImageBackgroundCommand(IGIndex, backImagePath), true);
-                WindowContext.ExecuteCommand(GenerateCommandForApplyingImageAspectRatio(vs, 0), true);
+                WindowContext.ExecuteCommand(new ImageBackgroundCommand(vs, IGIndex, backImagePath), true);
+                WindowContext.ExecuteCommand(GenerateCommandForApplyingImageAspectRatio(vs, IGIndex), true);
                 // Merging lets one undo revert both the background change and the aspect-ratio
                 // adjustment together.
                 WindowContext.MergeTwoLastCommands();
