@@ -155,6 +155,22 @@ public partial class MultiSceneWindow : DALDARELWindow
 
     }
 
+    /// <summary>
+    /// A saved multi scene drops its old previews and the window's listeners get the scene before
+    /// and after the edit; no scene is left under edit.
+    /// </summary>
+    protected override void OnClosed()
+    {
+        if (!saved)
+            return;
+
+        multiScene.ClearPreviews();
+        ApplicationController.GetInstance().Context.SceneForEdit = null;
+
+        Saved?.Invoke();
+        SceneSaved?.Invoke(AppContext.Workspace.GetSceneAddress(multiScene), origScene, multiScene);
+    }
+
     public override void OnSceneChanged(SceneAddress sceneAddr, SceneItem origScene, SceneItem newScene)
     {
 

@@ -225,6 +225,26 @@ public partial class VideoSceneWindow : DALDARELWindow
       return true;
     }
 
+    /// <summary>
+    /// A saved scene drops its old previews, so they are made again from the edited scene, and the
+    /// window's listeners (the bank, the timeline, a multi scene's layer) get the scene before and
+    /// after the edit. Editing then returns to the multi scene this window was opened from, or
+    /// leaves no scene under edit.
+    /// </summary>
+    protected override void OnClosed()
+    {
+      var scene = AppContext.SceneForEdit;
+      if (!saved || scene == null)
+        return;
+
+      scene.ClearPreviews();
+      AppContext.SceneForEdit = (AppContext.PrevLastOpenedWindow as LSS.GUI.MultiScenes.MultiSceneWindow)?.MultiScene;
+
+      savedHandler?.Invoke();
+      if (origScene != null)
+        sceneSavedHandler?.Invoke(AppContext.Workspace.GetSceneAddress(scene), origScene, scene);
+    }
+
     #endregion
 
     #region Private Methods
