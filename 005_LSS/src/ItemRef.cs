@@ -1,3 +1,4 @@
+global using ElementKey = ItemRef;
 /// <summary>
 /// -1 indexes and an empty GridCell mean no reference. Empty and Reset produce this same state.
 /// </summary>

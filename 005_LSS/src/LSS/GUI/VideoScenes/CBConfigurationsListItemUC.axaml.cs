@@ -198,20 +198,20 @@ public partial class CBConfigurationsListItemUC : ChildWidget
 			{
 				if (strip.GetColorBalanceIndex() == index)
 				{
-					cm.Commands.Add(new SetColorBalanceAction(AppContext.Workspace.GetObjWithColorAddr(strip), 0));
+					cm.Commands.Add(new SetColorBalanceAction(AppContext.Workspace.FindLocation(strip), 0));
 				}
 				else if (index < strip.GetColorBalanceIndex())
 				{
 					// Add throws if the same ColorBalanceRef key appears twice.
 					dict.Add(strip, strip.GetColorBalanceIndex() - 1);
-					cm.Commands.Add(new SetColorBalanceAction(AppContext.Workspace.GetObjWithColorAddr(strip), 0));
+					cm.Commands.Add(new SetColorBalanceAction(AppContext.Workspace.FindLocation(strip), 0));
 				}
 			}
 
 			cm.Commands.Add(new ColorBalanceCopy(ColorBalanceWindowModel.ColorBalances, index));
 
 			foreach (var kv in dict)
-				cm.Commands.Add(new SetColorBalanceAction(AppContext.Workspace.GetObjWithColorAddr(kv.Key), kv.Value));
+				cm.Commands.Add(new SetColorBalanceAction(AppContext.Workspace.FindLocation(kv.Key), kv.Value));
 
 
 			WindowContext.ExecuteCommand(cm, true);

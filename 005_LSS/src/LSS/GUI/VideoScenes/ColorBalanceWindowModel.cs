@@ -62,17 +62,17 @@ public class ColorBalanceWindowModel : WindowModel
 
         var workspace = ApplicationController.GetInstance().Context.Workspace;
 
-        var outputStrip = workspace.GetOutputStripModel(outputStripAddr);
+        var outputStrip = workspace.ResolveMapping(outputStripAddr);
 
         this.outputStripAddr = outputStripAddr;
 
         // The source is chosen once, here. If the strip gains a DMX output or layer later, no
         // subscription follows it. If it has neither, the window is never refreshed by index
         // changes.
-        if (outputStrip.DmxOutput != null)
+        if (outputStrip.Output != null)
         {
             // Subscribe to value change notifications
-            outputStrip.DmxOutput.WhenAnyValue(x => x.ColorBalanceIndex)
+            outputStrip.Output.WhenAnyValue(x => x.ColorBalanceIndex)
                 .Subscribe(x =>
                     {
                         this.RaisePropertyChanged(nameof(SelCB));
@@ -216,7 +216,7 @@ public class ColorBalanceWindowModel : WindowModel
     /// <summary>
     /// The strip model is looked up on every read rather than cached.
     /// </summary>
-    public ColorBalanceRef OutputStrip => ApplicationController.GetInstance().Context.Workspace.GetOutputStripModel(outputStripAddr);
+    public ColorBalanceRef OutputStrip => ApplicationController.GetInstance().Context.Workspace.ResolveMapping(outputStripAddr);
 
 
     public ColorBalanceSet ColorBalances => colorBalances;
@@ -256,11 +256,11 @@ public class ColorBalanceWindowModel : WindowModel
 
             if (outputStripAddr != ElementKey.Empty())
             {
-                var outputStrip = ApplicationController.GetInstance().Context.Workspace.GetOutputStripModel(outputStripAddr);
-                // DmxOutput is checked before Layer, the same order the output-strip constructor
+                var outputStrip = ApplicationController.GetInstance().Context.Workspace.ResolveMapping(outputStripAddr);
+                // Output (the DMX output) is checked before Layer, the same order the output-strip constructor
                 // uses. That keeps the index read here in line with the source being observed.
-                if (outputStrip.DmxOutput != null)
-                    return outputStrip.DmxOutput.ColorBalanceIndex;
+                if (outputStrip.Output != null)
+                    return outputStrip.Output.ColorBalanceIndex;
                 else if (outputStrip.Layer != null)
                     return outputStrip.Layer.ColorBalanceIndex;
             }
