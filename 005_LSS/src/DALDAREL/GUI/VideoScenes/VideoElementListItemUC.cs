@@ -80,7 +80,7 @@ namespace LSS.GUI.VideoScenes
             // it appears as a single undoable step.
             WindowContext.ExecuteCommand(new CompositeCommand(
                 new ChangeIndexCommand(-1),
-                new CommandTarget(FrameAddress.Current),
+                new CommandTarget(FrameAddress.Unassigned),
                 new AddressEdit(-1L),
                 new ElementIndexOperand(-1),
                 new RemoveVideoElementAction(index),

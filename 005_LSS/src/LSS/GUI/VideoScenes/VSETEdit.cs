@@ -183,7 +183,7 @@ namespace LSS.GUI.VideoScenes
                         this.capturedControl = ctrlType;
                         
                         this.editorUC.WindowContext.ExecuteCommand(new CompositeCommand(new ChangeIndexCommand(-1),
-                            new CommandTarget(FrameAddress.VideoScenes),
+                            new CommandTarget(FrameAddress.Unassigned),
                             new AddressEdit(-1L),
                             new ElementIndexOperand(selVideoElementIndex),
                             true, "Select video element"), false);
@@ -222,7 +222,7 @@ namespace LSS.GUI.VideoScenes
                 this.capturedElemIndex = elemIndex;
 
                 this.editorUC.WindowContext.ExecuteCommand(new CompositeCommand(new ChangeIndexCommand(-1),
-                    new CommandTarget(FrameAddress.VideoScenes),
+                    new CommandTarget(FrameAddress.Unassigned),
                     new AddressEdit(-1L),
                     new ElementIndexOperand(elemIndex),
                     true, "Select video element"), false);
@@ -233,7 +233,7 @@ namespace LSS.GUI.VideoScenes
             // drag does nothing.
             this.capturedElemIndex = -1;
             this.editorUC.WindowContext.ExecuteCommand(new CompositeCommand(new ChangeIndexCommand(-1),
-                new CommandTarget(FrameAddress.VideoScenes),
+                new CommandTarget(FrameAddress.Unassigned),
                 new AddressEdit(-1L),
                 new ElementIndexOperand(-1),
                 true, "Unselect all video elements"), false);

@@ -48,13 +48,13 @@ public class VideoSceneEditorUC : ScrollingChildSkiaWidget
         // undock, so previews are requested only while docked.
         presenter = new VideoScenePreviewPresenter(this);
 
-        ApplicationController.GetInstance().RenderingMachine.Context.GetRenderingRequests().Add(presenter);
+        ApplicationController.GetInstance().RenderingMachine.Context.GetViewWindows().Add(presenter);
     }
 
     public override void Undocked()
     {
         // Undocked assumes Docked ran first; otherwise a null presenter is passed to Remove.
-        ApplicationController.GetInstance().RenderingMachine.Context.GetRenderingRequests().Remove(presenter!);
+        ApplicationController.GetInstance().RenderingMachine.Context.GetViewWindows().Remove(presenter!);
         presenter = null;
     }
 

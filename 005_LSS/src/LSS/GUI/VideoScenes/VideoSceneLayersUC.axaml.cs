@@ -208,7 +208,7 @@ public partial class VideoSceneLayersUC : DockWidget
             this.WindowContext.ExecuteCommand(
                 new CompositeCommand(
                     new ChangeIndexCommand(-1),
-                    new CommandTarget(FrameAddress.Video),
+                    new CommandTarget(FrameAddress.Unassigned),
                     new AddressEdit(-1L),
                     new ElementIndexOperand(-1),
                     new MoveVideoElementCommand(videoElementAddress, marginAddress),
@@ -398,7 +398,7 @@ public partial class VideoSceneLayersUC : DockWidget
                 this.WindowContext.ExecuteCommand(
                     new CompositeCommand(
                         new ChangeIndexCommand(-1),
-                        new CommandTarget(FrameAddress.Video),
+                        new CommandTarget(FrameAddress.Unassigned),
                         new AddressEdit(-1L),
                         new ElementIndexOperand(selItemAddress),
                         true, ""),
@@ -414,7 +414,7 @@ public partial class VideoSceneLayersUC : DockWidget
             this.WindowContext.ExecuteCommand(
                 new CompositeCommand(
                     new ChangeIndexCommand(-1),
-                    new CommandTarget(FrameAddress.Video),
+                    new CommandTarget(FrameAddress.Unassigned),
                     new AddressEdit(-1L),
                     new ElementIndexOperand(-1),
                     true, ""),
@@ -438,7 +438,7 @@ public partial class VideoSceneLayersUC : DockWidget
             this.WindowContext.ExecuteCommand(
                 new CompositeCommand(
                     new ChangeIndexCommand(-1),
-                    new CommandTarget(FrameAddress.Video),
+                    new CommandTarget(FrameAddress.Unassigned),
                     new AddressEdit(-1L),
                     new ElementIndexOperand(-1),
                     true, ""),
@@ -502,7 +502,7 @@ public partial class VideoSceneLayersUC : DockWidget
             WindowContext.ExecuteCommand(
                 new CompositeCommand(
                     new ChangeIndexCommand(-1),
-                    new CommandTarget(FrameAddress.Video),
+                    new CommandTarget(FrameAddress.Unassigned),
                     new AddressEdit(-1L),
                     new ElementIndexOperand(-1),
                     new AddLayerParameter(videoElement),

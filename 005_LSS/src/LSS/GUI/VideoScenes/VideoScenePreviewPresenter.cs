@@ -75,7 +75,7 @@ namespace LSS.GUI.VideoScenes
             {
                 // Previews are sent on every frame, even when no redraw follows, so the editor has
                 // current data for its next redraw.
-                sceneEditorUC.RequestForRender(new RequestForRender(rc.ColorSource.GetPreviews()));
+                sceneEditorUC.RequestForRender(new RequestForRender(rc.ColorSource.GetPlaybackItems()));
 
                 var windowContext = ApplicationController.GetInstance().Context.MainOpenedWindow;
                 // With no main window open, or one that does not redraw continuously, the editor
