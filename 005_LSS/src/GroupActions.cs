@@ -1,5 +1,4 @@
 global using SceneIndexList = SelectSDCardSceneAction;
-global using DurationMode = IntervalMode;
 using System.Collections.Generic;
 
 using Avalonia.Controls;
