@@ -35,6 +35,33 @@ public sealed class TextureSharePresenter : ExtensionBase
 	private long lastPacingUpdate;
 
 	/// <summary>
+	/// One frame's sampling of a texture-share element onto the LED strips: the element, the strips,
+	/// the colour adjustment, the server, how its frames are read, the source rate override and
+	/// sampling window, the opacity, the element's rectangle and flips, and the element's buffers.
+	/// </summary>
+	public TextureSharePresenter(ITimelineItem timelineItem, LedSnapshot snapshot, ColorAdjustment colorAdjustment,
+		string channelName, TextureShareProcessingMode processingMode, PlatformKind platform, double pacingFactor,
+		int sampleTimeout, byte level, SKRect sourceRegion, bool flipHorizontal, bool flipVertical,
+		SamplePoint[] samplePoints, PixelColor[] sampledColors, byte[] previewBuffer)
+	{
+		this.timelineItem = timelineItem;
+		this.snapshot = snapshot;
+		this.colorAdjustment = colorAdjustment;
+		this.channelName = channelName;
+		this.processingMode = processingMode;
+		this.platform = platform;
+		this.pacingFactor = pacingFactor;
+		this.sampleTimeout = sampleTimeout;
+		this.level = level;
+		this.sourceRegion = sourceRegion;
+		this.flipHorizontal = flipHorizontal;
+		this.flipVertical = flipVertical;
+		this.samplePoints = samplePoints;
+		this.sampledColors = sampledColors;
+		this.previewBuffer = previewBuffer;
+	}
+
+	/// <summary>
 	/// Both fields are static, so the frame baseline for a channel is shared by every presenter
 	/// reading that channel.
 	/// </summary>
