@@ -18,20 +18,6 @@ using LSS.GUI.NewDesign.Console.Debug;
 /// </summary>
 public sealed class SetPlayerSourceAction : IEditCommand
 {
-    public SetPlayerSourceAction()
-    {
-    }
-
-    /// <summary>
-    /// Makes the synchronizer of the type (and name) the player source of the show at the index.
-    /// </summary>
-    public SetPlayerSourceAction(int showIndex, Type sourceType, string sourceName)
-    {
-        this.showIndex = showIndex;
-        newSourceType = sourceType;
-        newSourceName = sourceName;
-    }
-
     /// <summary>
     /// Indexes both WEShows.Shows and MTC.MTCShows, so the two lists must line up. It is -1 after
     /// Clear and must be set before Execute runs.

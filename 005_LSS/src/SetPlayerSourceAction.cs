@@ -23,6 +23,21 @@ public sealed class SetPlayerSourceAction : CommandBase2
     private Type oldSourceType;
     private string oldSourcePath;
 
+    public SetPlayerSourceAction()
+    {
+    }
+
+    /// <summary>
+    /// Makes the synchronizer of the type (with the path it plays, if any) the player source of
+    /// the show at the index.
+    /// </summary>
+    public SetPlayerSourceAction(int showIndex, Type sourceType, string sourcePath)
+    {
+        this.showIndex = showIndex;
+        newSourceType = sourceType;
+        newSourcePath = sourcePath;
+    }
+
     public override string TypeName { get
         {
             return "SetShowPlayerSource";
