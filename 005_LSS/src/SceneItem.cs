@@ -251,6 +251,9 @@ public abstract class SceneItem : ReactiveObject, IXmlPersistable, IPlugin
 
     #region Rendering and Previews
 
+    // A scene changed in place (ChangeSceneCommand copies into it) renders its previews again.
+    public void Refresh() => UpdateScenePreview(true);
+
     /// <summary>
     /// Update full and small scene previews
     /// </summary>

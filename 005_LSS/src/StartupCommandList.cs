@@ -120,6 +120,7 @@ public sealed class StartupCommandList : ReactiveObject, IModule
 
     // The name AddStartupCommandAction gives AddCommand.
     public void AddStartupCommand(CommandEntry command) => AddCommand(command);
+    public int IndexOf(CommandEntry command) => mCommands.IndexOf(command);
     public void Add(CommandEntry command) => AddCommand(command);
     public void RemoveAt(int index) => RemoveCommandAt(index);
     public int GetCommandIndex(CommandEntry command) => IndexOfCommand(command);

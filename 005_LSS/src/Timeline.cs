@@ -1780,6 +1780,11 @@ public sealed class Timeline
 	public void Render(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void MakeEffectRenderSources(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public Show GetSelectedPreview() => GetShow();
+	public Show GetScenePreview() => GetShow();
+	// The automatic interval spans the clips (SetTimelineIntervalAction): 0 to the latest clip end.
+	public long GetRenderingTime() => GetLatestClipEnd();
+	// A show's timeline keeps at least this many tracks (as FixWorkspaceStrips adds them).
+	public static int GetTracksCount() => GetMajorVersion();
 	public void CollectRules(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void UpdateAnimation(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void SetOwner(Show show) => AttachShow(show);

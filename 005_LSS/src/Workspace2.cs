@@ -391,6 +391,7 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
 
     // The names the .ls2 importer (ImportWorkspaceTask) gives FindElement and ClearWorkspace.
     public IModule FindElementByType(Type type) => FindElement(type);
+    public IModule getCore(Type type) => FindElement(type);
     public void Clear() => ClearWorkspace();
     // A new workspace clears it as Init (NewWorkspaceCommand) and jjk (MainWindow) where
     // NewWorkspaceAction calls ClearWorkspace.
@@ -570,6 +571,40 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     public Scene Find(SceneKey address) => FindScene(address);
     public Scene FindObject(SceneKey address) => FindScene(address);
     public Scene Lookup(SceneKey address) => FindScene(address);
+
+    /// <summary>
+    /// The animation a strip scene plays on one strip (StripAddress: the scene and the strip's
+    /// entry in its animations), null where the address names no strip scene.
+    /// </summary>
+    public LSS.Data.Scenes.StripScene.StripAnimation GetLayerAnimation(StripAddress address)
+    {
+        if (FindScene(address.GetScene()) is not LedStripScene scene)
+            return null;
+        return scene.Animations[address.GetStripIndex()];
+    }
+    public LSS.Data.Scenes.StripScene.StripAnimation GetStripAnimation(StripAddress address) => GetLayerAnimation(address);
+
+    /// <summary>
+    /// The address of an animation in the strip scenes of the banks (StripAddress.Default where
+    /// none plays it).
+    /// </summary>
+    public StripAddress FindLayer(LSS.Data.Scenes.StripScene.StripAnimation animation)
+    {
+        for (int bankIndex = 0; bankIndex < WEBanks.Banks.Count; bankIndex++)
+        {
+            SceneBank bank = WEBanks.Banks[bankIndex];
+            for (int sceneIndex = 0; sceneIndex < bank.Scenes.Count; sceneIndex++)
+            {
+                if (bank.Scenes[sceneIndex] is not LedStripScene scene)
+                    continue;
+                int index = scene.Animations.IndexOf(animation);
+                if (index != -1)
+                    return new StripAddress(new SceneKey(sceneIndex, bankIndex), index);
+            }
+        }
+        return StripAddress.Default;
+    }
+    public StripAddress FindStripAnimationsWorkspace(LSS.Data.Scenes.StripScene.StripAnimation animation) => FindLayer(animation);
 
     /// <summary>
     /// The address of a scene in the banks (SceneKey.Unset where no bank holds it).

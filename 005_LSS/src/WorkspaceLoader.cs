@@ -672,6 +672,9 @@ public abstract partial class WorkspaceLoader : TaskStateBase
     /// commands of its controls (MIDI, Art-Net, DMX in, keyboard) become scene controls, and its
     /// demos keep only the bank and show indexes that exist.
     /// </summary>
+    // The name the .ls4 and .ls2 importers (WorkspaceImporter.Reset, InitializeLoad) call it by.
+    public static void ResetWorkspace(Workspace2 workspace) => PostProcessWorkspace(workspace);
+
     private static void PostProcessWorkspace(Workspace2 workspace)
     {
         ControlRegistry controls = workspace.WEControls;
