@@ -1227,6 +1227,11 @@ public sealed class TimeGraphCurve : TimeGraphChannel
         return preview_y_range;
     }
 
+    // The display range (an alpha of 0..1 shown as 0..100) under the names the graph editors read
+    // it by: the unit its grid is divided in, and the scale of a shown value.
+    public double GetDisplayUnit() => GetLength();
+    public double Relto_YScale() => GetLength();
+
     /// <summary>
     /// This returns the live instance, not a copy.
     /// </summary>
