@@ -1781,6 +1781,12 @@ public sealed class Timeline
 	public void MakeEffectRenderSources(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public Show GetSelectedPreview() => GetShow();
 	public Show GetScenePreview() => GetShow();
+	// A show's preview draws its synchronizer with the timeline's view state (GetAppState), and a
+	// loaded show recalculates the range end from the tracks just added (GetSelectedLine, then
+	// RepairSelectedLine), as its other copy (Show.cs) does with GetState, GetEnd and SetRangeEnd.
+	public TimingState GetAppState() => GetState();
+	public long GetSelectedLine() => GetEnd();
+	public void RepairSelectedLine(long end) => SetRangeEnd(end);
 	// The automatic interval spans the clips (SetTimelineIntervalAction): 0 to the latest clip end.
 	public long GetRenderingTime() => GetLatestClipEnd();
 	// A show's timeline keeps at least this many tracks (as FixWorkspaceStrips adds them).

@@ -67,5 +67,6 @@ public sealed class TimingState
     public int MsPerPixel { get => Capacity; set => Capacity = value; }
     public int Ratio { get => Capacity; set => Capacity = value; }
     public int Delta { get => Capacity; set => Capacity = value; }
+    public int SelectedTimeLineFlatDuration { get => Capacity; set => Capacity = value; }
 }
 #endregion
