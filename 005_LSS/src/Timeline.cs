@@ -1629,9 +1629,10 @@ public sealed class Timeline
 		if (sh != null)
 		{
 			s.showIndex = Workspace.WEShows.IndexOf(sh);
-			// -1 for Start and End marks no selected range.
-			s.selection.Start = -1;
-			s.selection.End = -1;
+			// A show's selection names no bank scene (its other copy calls the scene address
+			// selection).
+			s.sceneAddress.SceneIndex = -1;
+			s.sceneAddress.BankIndex = -1;
 
 			return true;
 		}
