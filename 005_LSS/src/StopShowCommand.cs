@@ -5,7 +5,7 @@ global using StopShowAction2 = StopShowCommand;
 /// </summary>
 public sealed class StopShowCommand : CommandBase2
 {
-    public StopShowCommand() : base(0, true)
+    public StopShowCommand()
     {
 
     }

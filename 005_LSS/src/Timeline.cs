@@ -1786,6 +1786,9 @@ public sealed class Timeline
 	// loaded show recalculates the range end from the tracks just added (GetSelectedLine, then
 	// RepairSelectedLine), as its other copy (Show.cs) does with GetState, GetEnd and SetRangeEnd.
 	public TimingState GetAppState() => GetState();
+	// A paused show resumes from the offset it reached (StopShowCommand; its other copy sets the
+	// range start).
+	public void SetPause(long offset) => SetRangeStart(offset);
 	public long GetSelectedLine() => GetEnd();
 	public void RepairSelectedLine(long end) => SetRangeEnd(end);
 	// The automatic interval spans the clips (SetTimelineIntervalAction): 0 to the latest clip end.
