@@ -1629,9 +1629,10 @@ public sealed class Timeline
 		if (sh != null)
 		{
 			s.showIndex = Workspace.WEShows.IndexOf(sh);
-			// -1 for Start and End marks no selected range.
-			s.selection.Start = -1;
-			s.selection.End = -1;
+			// A show's selection names no bank scene (its other copy calls the scene address
+			// selection).
+			s.sceneAddress.SceneIndex = -1;
+			s.sceneAddress.BankIndex = -1;
 
 			return true;
 		}
@@ -1780,6 +1781,20 @@ public sealed class Timeline
 	public void Render(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void MakeEffectRenderSources(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public Show GetSelectedPreview() => GetShow();
+	public Show GetScenePreview() => GetShow();
+	// A show's preview draws its synchronizer with the timeline's view state (GetAppState), and a
+	// loaded show recalculates the range end from the tracks just added (GetSelectedLine, then
+	// RepairSelectedLine), as its other copy (Show.cs) does with GetState, GetEnd and SetRangeEnd.
+	public TimingState GetAppState() => GetState();
+	// A paused show resumes from the offset it reached (StopShowCommand; its other copy sets the
+	// range start).
+	public void SetPause(long offset) => SetRangeStart(offset);
+	public long GetSelectedLine() => GetEnd();
+	public void RepairSelectedLine(long end) => SetRangeEnd(end);
+	// The automatic interval spans the clips (SetTimelineIntervalAction): 0 to the latest clip end.
+	public long GetRenderingTime() => GetLatestClipEnd();
+	// A show's timeline keeps at least this many tracks (as FixWorkspaceStrips adds them).
+	public static int GetTracksCount() => GetMajorVersion();
 	public void CollectRules(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void UpdateAnimation(ref List<ExtensionBase> dat, RenderState2 data) => ApplyEffects(ref dat, data);
 	public void SetOwner(Show show) => AttachShow(show);
