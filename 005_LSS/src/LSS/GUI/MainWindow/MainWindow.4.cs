@@ -173,6 +173,9 @@ namespace LSS.GUI.MainWindow
 			}
         }
 
+		// The window's start, once it is open (LSSWindow calls OnOpened).
+		protected override void OnOpened() => InitMainWindowAsync();
+
 		public async void InitMainWindowAsync()
 		{
 			string selectedPath = "";
