@@ -458,7 +458,6 @@ public sealed partial class MainViewModel : ReactiveObject
     }
 
     public LSSWindow LSVWindow => LastOpenedWindow;
-    public LSSWindow LastOrMainWindow => LastOpenedWindow ?? MainWindow;
 
     // The main window's name for clearing the selection before a workspace is started or left.
     public void hzc() => ResetSelection();
@@ -478,16 +477,6 @@ public sealed partial class MainViewModel : ReactiveObject
     public void RemoveFromRecentWorkspaceFiles(string path) => Paths.RecentWorkspaceFiles.Remove(path);
 
     /// <summary>
-    /// Opens the workspace the program was started with (AppPaths.UserActivatedWorkspaceFilePath).
-    /// False when there is none or it is missing, so the caller starts an empty workspace.
-    /// </summary>
-    public bool CommandLineOpenFile()
-    {
-        string path = Paths.UserActivatedWorkspaceFilePath;
-        return !string.IsNullOrEmpty(path) && System.IO.File.Exists(path) && OpenWorkspaceFile(path);
-    }
-
-    /// <summary>
     /// Queues the load of a workspace file by its extension: a .ls4 through WorkspaceImporter, a
     /// .ls2 through ImportWorkspaceTask, a bundle through WorkspacePackageImporter; false for any
     /// other file.
@@ -505,19 +494,6 @@ public sealed partial class MainViewModel : ReactiveObject
             return false;
         return true;
     }
-
-    /// <summary>
-    /// Starts another copy of the program with these arguments.
-    /// </summary>
-    public void LaunchInNewProcess(string arguments)
-    {
-        string? program = Environment.ProcessPath;
-        if (program != null)
-            System.Diagnostics.Process.Start(program, arguments);
-    }
-
-
-    public TimelineUC hvs(Timeline timeline) => GetMainWindowTimeline(timeline);
 
     public LSSWindow PrevLastOpenedWindow
     {

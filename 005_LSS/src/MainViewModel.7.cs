@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using FenbeRa.SystemUtils;
-using MsBox.Avalonia;
 using LSS.Commands.Controls;
 using ReactiveUI;
 
@@ -117,42 +115,6 @@ public sealed partial class MainViewModel : ReactiveObject
             && Version.TryParse(LSSVersion, out Version? current)
             && available > current;
         return Task.FromResult((latest, "", isNewer));
-    }
-
-    /// <summary>
-    /// Tells of a newer version once per version: when the one on record is newer and was not
-    /// shown yet, a message box names it, and the version and the date are remembered (saved with
-    /// the settings).
-    /// </summary>
-    public async void ShowUpdateInfoOnSoftwareOpen()
-    {
-        var (latest, _, isNewer) = await CheckForUpdate();
-        if (!isNewer || LastShownServerVersion == latest)
-            return;
-        LastShownServerVersion = latest;
-        LastNewVersionWindowShownDate = DateTime.Now;
-        await MessageBoxManager.GetMessageBoxStandard("New version", "LED Strip Studio " + latest + " is available.").ShowAsync();
-    }
-
-    /// <summary>
-    /// Runs the action without waiting for it; its exceptions are only logged.
-    /// </summary>
-    public async void LaunchAsyncAndForget(Func<Task> action)
-    {
-        try
-        {
-            await action();
-        }
-        catch (Exception ex)
-        {
-            EZLogger.Error(ex.ToString());
-        }
-    }
-
-    public async void ShowErrMessageBox(string message)
-    {
-        EZLogger.Error(message);
-        await MessageBoxManager.GetMessageBoxStandard("Error", message).ShowAsync();
     }
 
     /// <summary>
