@@ -495,6 +495,12 @@ public sealed partial class MainViewModel : ReactiveObject
         return true;
     }
 
+    // The native Open Recent menu loads a workspace through LLazyWESettingsAsync.LoadWorkspaceAsync:
+    // the file is queued by its extension (OpenWorkspaceFile), false for a file of another kind.
+    public MainViewModel LLazyWESettingsAsync => this;
+
+    public System.Threading.Tasks.Task<bool> LoadWorkspaceAsync(string path) => System.Threading.Tasks.Task.FromResult(OpenWorkspaceFile(path));
+
     public LSSWindow PrevLastOpenedWindow
     {
         get
