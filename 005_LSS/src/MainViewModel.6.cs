@@ -459,6 +459,8 @@ public sealed partial class MainViewModel : ReactiveObject
 
     public LSSWindow LSVWindow => LastOpenedWindow;
 
+    public TimelineUC hvs(Timeline timeline) => GetMainWindowTimeline(timeline);
+
     // The main window's name for clearing the selection before a workspace is started or left.
     public void hzc() => ResetSelection();
 
