@@ -440,6 +440,7 @@ public sealed partial class MainViewModel : ReactiveObject
 
     // The name WorkspaceImporter gives it, at the same step of a load as WorkspaceLoader's.
     public void CloseEditors() => ResetSelection();
+    public void ClearSelection(bool clear) => ResetSelection();
 
     /// <summary>
     /// openedWindows is a stack: index 0 is the main window and the last entry is the topmost
