@@ -111,7 +111,7 @@ namespace LSS.GUI.MainWindow
                                 new SelectTimelineCommand(ShowSelection.Empty),
                                 new ShowSelector(iShow),
                                 new SelectTimelineCommand(show.Timeline),
-                                new StartTimeAction(show.Timeline.CurrentTimeInTicks, false, RepeatSetting.Default),
+                                new StartTimeAction(show.Timeline.CurrentTimeInTicks, false, StartTimeAction.RepeatSetting.Default),
                                 true,
                                 "Select " + show.Name), true);
                     }
@@ -121,7 +121,7 @@ namespace LSS.GUI.MainWindow
                         ApplicationController.GetInstance().ExecuteCommand(
                                 new CompositeCommand(
                                     new SelectTimelineCommand(show.Timeline),
-                                    new StartTimeAction(show.Timeline.CurrentTimeInTicks, false, RepeatSetting.Default),
+                                    new StartTimeAction(show.Timeline.CurrentTimeInTicks, false, StartTimeAction.RepeatSetting.Default),
                                     true,
                                     ""), ActionKind.None, true, false);
                     }
