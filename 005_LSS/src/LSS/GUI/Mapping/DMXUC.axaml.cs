@@ -73,7 +73,7 @@ public partial class DMXUC : ChildWidget
         {
             ColorBalanceList? colorBalance = AppContext.WEMapping.ColorBalances;
             ColorBalanceWindow? colorBalanceWindow = new ColorBalanceWindow(colorBalance,
-                AppContext.Workspace.GetColorBalanceControllerFor(new ColorBalanceRef(AppContext.SelDMXItem)));
+                AppContext.Workspace.FindLocation(new ColorBalanceRef(AppContext.SelDMXItem)));
             colorBalanceWindow.Saved += colorBalancesWindow_Saved;
             colorBalanceWindow.OpenDialog(ApplicationHost.GetInstance().Context.PrevLastOpenedWindow, true);
 

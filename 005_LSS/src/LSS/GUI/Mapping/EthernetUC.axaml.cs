@@ -304,7 +304,7 @@ public partial class EthernetUC : ChildWidget
 
         var colorBalances = AppContext.WEMapping.ColorBalances;
 
-        ColorBalanceWindow colorBalancesWindow = new ColorBalanceWindow(colorBalances, AppContext.Workspace.GetColorMap(new ColorBalanceRef(AppContext.SelMEOutputStrip)));
+        ColorBalanceWindow colorBalancesWindow = new ColorBalanceWindow(colorBalances, AppContext.Workspace.FindLocation(new ColorBalanceRef(AppContext.SelMEOutputStrip)));
 
         colorBalancesWindow.Saved += colorBalancesWindow_Saved;
         colorBalancesWindow.OpenDialog(ApplicationController.GetInstance().Context.PrevLastOpenedWindow, true);
