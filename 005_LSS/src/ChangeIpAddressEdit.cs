@@ -98,6 +98,15 @@ public sealed class ChangeIpAddressEdit : CommandBase2
     }
 
     /// <summary>
+    /// Tells what is bound to the selected mapping that its address changed; replacedIP is the
+    /// address it held before this step.
+    /// </summary>
+    private void BroadcastToCurrentState(MainViewModel state, IPAddress replacedIP)
+    {
+        state.RaisePropertyChanged(nameof(MainViewModel.SelectedMapping));
+    }
+
+    /// <summary>
     /// Any two IP changes match regardless of which mapping they target.
     /// </summary>
     public override bool CompareProperty(CommandBase2 command)
