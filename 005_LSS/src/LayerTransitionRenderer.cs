@@ -541,4 +541,8 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void SetMouseTime(long position) => SetSeekPosition(position);
     // ActivateDemo's name for the running demo (the demo player's target; DemoControl2 clears it).
     public void SetActiveDemo(DemoSequence demo) => SetCurrentTarget(demo);
+    // The preview time the file and interrupt commands read back (through SessionState's
+    // GetContext and GetTimer).
+    public long getTime() => GetSeekPosition();
+    public long GetCurrentSceneTime() => GetSeekPosition();
 }
