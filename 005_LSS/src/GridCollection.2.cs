@@ -195,4 +195,13 @@ public sealed class GridCollection : ReactiveObject, IModule
             grids.Add(grid.Clone());
         }
     }
+
+    /// <summary>
+    /// The main window's question before it closes: whether the workspace the grids belong to
+    /// holds unsaved changes (Workspace2.IsChanged).
+    /// </summary>
+    public System.Threading.Tasks.Task<bool> HaveChangesAsync()
+    {
+        return System.Threading.Tasks.Task.FromResult(ApplicationHost.GetInstance().Context?.Workspace?.IsChanged ?? false);
+    }
 }
