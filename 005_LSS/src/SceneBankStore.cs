@@ -206,6 +206,9 @@ public sealed class SceneBankStore : ReactiveObject, IModule
     public void ife(SceneBank bank) => AddBank(bank);
     public void kbk(SceneBank bank) => AddBank(bank);
     public SceneKey ieu(Scene scene) => FindSceneLocation(scene);
+    // The banks a new workspace's main window loads the contents of (MainWindow's new-workspace
+    // handlers): a bank holds no loaded flag, so every bank.
+    public IEnumerable<SceneBank> hvb() => Banks;
 
     public Scene GetScene(SceneKey SceneAndBankIndex)
     {
