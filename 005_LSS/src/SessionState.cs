@@ -128,4 +128,18 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetShow() => GetPlayer();
     public LayerTransitionRenderer GetShowTimeDisplay() => GetPlayer();
     public LayerTransitionRenderer TimeManager => GetPlayer();
+    public LayerTransitionRenderer GetTimeline() => GetPlayer();
+    public LayerTransitionRenderer GetMediaSync() => GetPlayer();
+    public LayerTransitionRenderer GetPreviewController() => GetPlayer();
+    public LayerTransitionRenderer GetDemoPlayer() => GetPlayer();
+    public LayerTransitionRenderer GetGlobalFrame() => GetPlayer();
+    public LayerTransitionRenderer GetOpenGlRendering() => GetPlayer();
+    public LayerTransitionRenderer GetContext() => GetPlayer();
+    public LayerTransitionRenderer GetTimer() => GetPlayer();
+    public LayerTransitionRenderer GetTimelineRenderingSettings() => GetPlayer();
+
+    // The presenters a frame is handed to (the video scene editor registers its preview presenter)
+    // and the previews a frame made, under the names their callers use.
+    public List<IFrameOutput> GetRenderingRequests() => GetViewWindows();
+    public List<ThumbnailPair> GetPreviews() => GetPlaybackItems();
 }
