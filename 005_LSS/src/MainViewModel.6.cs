@@ -440,6 +440,7 @@ public sealed partial class MainViewModel : ReactiveObject
 
     // The name WorkspaceImporter gives it, at the same step of a load as WorkspaceLoader's.
     public void CloseEditors() => ResetSelection();
+    public void ClearSelection(bool clear) => ResetSelection();
 
     /// <summary>
     /// openedWindows is a stack: index 0 is the main window and the last entry is the topmost
@@ -458,7 +459,8 @@ public sealed partial class MainViewModel : ReactiveObject
     }
 
     public LSSWindow LSVWindow => LastOpenedWindow;
-    public LSSWindow LastOrMainWindow => LastOpenedWindow ?? MainWindow;
+
+    public TimelineUC hvs(Timeline timeline) => GetMainWindowTimeline(timeline);
 
     // The main window's name for clearing the selection before a workspace is started or left.
     public void hzc() => ResetSelection();
@@ -476,16 +478,6 @@ public sealed partial class MainViewModel : ReactiveObject
     }
 
     public void RemoveFromRecentWorkspaceFiles(string path) => Paths.RecentWorkspaceFiles.Remove(path);
-
-    /// <summary>
-    /// Opens the workspace the program was started with (AppPaths.UserActivatedWorkspaceFilePath).
-    /// False when there is none or it is missing, so the caller starts an empty workspace.
-    /// </summary>
-    public bool CommandLineOpenFile()
-    {
-        string path = Paths.UserActivatedWorkspaceFilePath;
-        return !string.IsNullOrEmpty(path) && System.IO.File.Exists(path) && OpenWorkspaceFile(path);
-    }
 
     /// <summary>
     /// Queues the load of a workspace file by its extension: a .ls4 through WorkspaceImporter, a
@@ -506,18 +498,11 @@ public sealed partial class MainViewModel : ReactiveObject
         return true;
     }
 
-    /// <summary>
-    /// Starts another copy of the program with these arguments.
-    /// </summary>
-    public void LaunchInNewProcess(string arguments)
-    {
-        string? program = Environment.ProcessPath;
-        if (program != null)
-            System.Diagnostics.Process.Start(program, arguments);
-    }
+    // The native Open Recent menu loads a workspace through LLazyWESettingsAsync.LoadWorkspaceAsync:
+    // the file is queued by its extension (OpenWorkspaceFile), false for a file of another kind.
+    public MainViewModel LLazyWESettingsAsync => this;
 
-
-    public TimelineUC hvs(Timeline timeline) => GetMainWindowTimeline(timeline);
+    public System.Threading.Tasks.Task<bool> LoadWorkspaceAsync(string path) => System.Threading.Tasks.Task.FromResult(OpenWorkspaceFile(path));
 
     public LSSWindow PrevLastOpenedWindow
     {
