@@ -235,27 +235,10 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
 
     public ColorAdjustments GetVideoAdjustmentsModel(ElementAddress address) => ResolveVideoTarget(address);
 
-    // The output strip addresses of the colour balance views are ElementKeys (the layer is the
-    // mapping, the target the output and strip, the slot the DMX item), the ItemRef of
-    // ResolveMapping and FindLocation in the other name set.
-    public ColorBalanceRef GetOutputStripModel(ElementKey key)
-    {
-        if (key.slot != -1)
-            return ResolveMapping(new ItemRef(key.layer, key.slot));
-        if (key.target != GridCell.CreateEmpty())
-            return ResolveMapping(new ItemRef(key.layer, key.target));
-        return ColorBalanceRef.Empty();
-    }
-
-    public ElementKey GetObjWithColorAddr(ColorBalanceRef output)
-    {
-        ItemRef location = FindLocation(output);
-        if (location.SubIndex != -1)
-            return new ElementKey(location.Index, location.SubIndex);
-        if (location.Identity != GridCell.CreateEmpty())
-            return new ElementKey(location.Index, location.Identity);
-        return ElementKey.Empty();
-    }
+    // The output strip address of the colour balance views (ElementKey, an ItemRef) under their
+    // names for ResolveMapping and FindLocation.
+    public ColorBalanceRef GetOutputStripModel(ElementKey key) => ResolveMapping(key);
+    public ElementKey GetObjWithColorAddr(ColorBalanceRef output) => FindLocation(output);
     public ElementKey GetColorMap(ColorBalanceRef output) => GetObjWithColorAddr(output);
     public ElementKey GetColorBalanceControllerFor(ColorBalanceRef output) => GetObjWithColorAddr(output);
 
