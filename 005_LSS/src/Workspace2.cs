@@ -235,6 +235,13 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
 
     public ColorAdjustments GetVideoAdjustmentsModel(ElementAddress address) => ResolveVideoTarget(address);
 
+    // The output strip address of the colour balance views (ElementKey, an ItemRef) under their
+    // names for ResolveMapping and FindLocation.
+    public ColorBalanceRef GetOutputStripModel(ElementKey key) => ResolveMapping(key);
+    public ElementKey GetObjWithColorAddr(ColorBalanceRef output) => FindLocation(output);
+    public ElementKey GetColorMap(ColorBalanceRef output) => GetObjWithColorAddr(output);
+    public ElementKey GetColorBalanceControllerFor(ColorBalanceRef output) => GetObjWithColorAddr(output);
+
     /// <summary>
     /// The address of a video scene's or video element's colour settings (the inverse of
     /// ResolveVideoTarget), ElementAddress.Unset where no scene of the banks holds them.
