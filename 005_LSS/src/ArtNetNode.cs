@@ -37,3 +37,15 @@ public static class ArtNetIPAddressExtensions
     /// </summary>
     public static string GetStableXmlLine(this IPAddress ip) => $"<IPAddress>{ip}</IPAddress>";
 }
+
+public static class ArtNetNameExtensions
+{
+    /// <summary>
+    /// An Art-Net name field (ASCII, ended by a zero byte or the field's end) as text.
+    /// </summary>
+    public static string AsString(this byte[] name)
+    {
+        int end = System.Array.IndexOf(name, (byte)0);
+        return System.Text.Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end);
+    }
+}
