@@ -19,6 +19,8 @@ public sealed partial class SpeedCommand : IEditCommand
     /// </summary>
     int speed;
 
+    public SpeedCommand() { }
+
     public SpeedCommand(int speed)
     {
         this.speed = speed;
