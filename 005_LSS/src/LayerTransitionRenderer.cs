@@ -110,6 +110,9 @@ public sealed class LayerTransitionRenderer : IFrameSink
         isHeld = false;
     }
 
+    // AppStartup's name (GetLiveData().Goto) for queueing the next scene, null fading out (written by area start).
+    public void Goto(Scene scene, bool force) => QueueItem(scene, force);
+
     public void QueueItem(Scene scene, bool force)
     {
         // Re-queueing the scene already last in the queue is ignored unless forced, so the

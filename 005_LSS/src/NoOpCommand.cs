@@ -5,7 +5,22 @@ global using NoOpAction = NoOpCommand;
 /// </summary>
 public sealed class NoOpCommand : IEditCommand
 {
-    private string description;
+    private string description = "";
+
+    public NoOpCommand()
+    {
+    }
+
+    /// <summary>
+    /// An empty step named by its description, as the window's history opens with "(Start)".
+    /// Written by area start (WindowContext creates it).
+    /// </summary>
+    public NoOpCommand(string description)
+    {
+        this.description = description;
+    }
+
+    public override string GenerateDescription(ActionContext a) => description;
 
     public override string TypeName
     {

@@ -38,6 +38,8 @@ public sealed partial class PlayShowAction : CommandBase2
         public const ShowRepeatMode Keep = ShowRepeatMode.TakeOverRepeatState;
         public const ShowRepeatMode Default = ShowRepeatMode.TakeOverRepeatState;
         public const ShowRepeatMode Loop = ShowRepeatMode.RunOnce;
+        // The timeline's play and play-from-highlight (written by area start): the player's repeat state.
+        public const ShowRepeatMode FROM_MODEL_POSITION = ShowRepeatMode.TakeOverRepeatState;
     }
 
     /// <summary>

@@ -109,6 +109,8 @@ public sealed class SessionState : IRequestHandler
 
     // The player under the names the timeline commands use.
     public LayerTransitionRenderer GetPlayback() => GetPlayer();
+    // AppStartup's name for it when it fades the preview out at the end (written by area start).
+    public LayerTransitionRenderer GetLiveData() => GetPlayer();
     public LayerTransitionRenderer guv() => GetPlayer();
     public LayerTransitionRenderer GetTransitionRenderer() => GetPlayer();
     public LayerTransitionRenderer GetDefaultPlaybackRenderer() => GetPlayer();

@@ -127,7 +127,9 @@ public sealed partial class SetRepeatAction : IEditCommand
         SwitchOn = On,
         Toggle = Switch,
         Once = Off,
-        Repeat = On
+        Repeat = On,
+        // The timeline's repeat button toggles (written by area start).
+        LOOP = Switch,
     }
 
     /// <summary>

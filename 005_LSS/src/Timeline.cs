@@ -1767,6 +1767,10 @@ public sealed class Timeline
 	public bool InsertLine(int index) => InsertTrack(index);
 	public List<TimelineEvent> GetAllEvents() => GetClips();
 	public long CurrentTimeInTicks => GetState().LastTicks;
+
+	// The music's start offset, which the shows dock resets before a show plays from its current
+	// position (written by area start).
+	public long AudioStartTicks { get; set; }
 	public void SetTimeToUpdate(long starttime) => SetRangeStart(starttime);
 	public void SetUpdateLink(long endtime) => SetRangeEnd(endtime);
 	public TimingState GetTimeSettings() => GetState();

@@ -46,6 +46,10 @@ public sealed class ViewLayoutSettings : ReactiveObject, IModule
     /// </summary>
     public bool SaveWindowPositionReadonly => _SaveWindowPosition;
 
+    // Whether the main window puts back the position and size it opened with before the layout is
+    // saved, when window positions are not saved (written by area start; nothing sets it yet).
+    public bool UseLastPositionAndSize { get; set; }
+
     private Point _WindowPosition;
     public Point WindowPosition
     {

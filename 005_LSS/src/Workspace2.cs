@@ -614,6 +614,44 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     public StripAddress FindStripAnimationsWorkspace(LSS.Data.Scenes.StripScene.StripAnimation animation) => FindLayer(animation);
 
     /// <summary>
+    /// The animation of a video scene's 2D colour effect element (ElementAddress: the scene and
+    /// the element's index), null where the address names no such element. Written by area start
+    /// (MainViewModel.GetAnimation calls it).
+    /// </summary>
+    public LSS.Data.Scenes.StripScene.StripAnimation GetCategoryAnimation(ElementAddress address)
+    {
+        if (FindScene(address.GetScene()) is not VideoScene scene)
+            return null;
+        int index = address.GetVideoElementIndex();
+        if (index < 0 || index >= scene.Elements.Count)
+            return null;
+        return (scene.Elements[index].ImageGenerator as LSS.Data.Scenes.VideoScenes.ImageGenerators.IGColorEffect2D)?.Animation;
+    }
+
+    /// <summary>
+    /// The address of an animation among the 2D colour effect elements of the banks' video scenes
+    /// (ElementAddress.Unset where none plays it).
+    /// </summary>
+    public ElementAddress FindCategory(LSS.Data.Scenes.StripScene.StripAnimation animation)
+    {
+        for (int bankIndex = 0; bankIndex < WEBanks.Banks.Count; bankIndex++)
+        {
+            SceneBank bank = WEBanks.Banks[bankIndex];
+            for (int sceneIndex = 0; sceneIndex < bank.Scenes.Count; sceneIndex++)
+            {
+                if (bank.Scenes[sceneIndex] is not VideoScene scene)
+                    continue;
+                for (int index = 0; index < scene.Elements.Count; index++)
+                {
+                    if ((scene.Elements[index].ImageGenerator as LSS.Data.Scenes.VideoScenes.ImageGenerators.IGColorEffect2D)?.Animation == animation)
+                        return new ElementAddress(new SceneKey(sceneIndex, bankIndex), index);
+                }
+            }
+        }
+        return ElementAddress.Unset;
+    }
+
+    /// <summary>
     /// The address of a scene in the banks (SceneKey.Unset where no bank holds it).
     /// </summary>
     public SceneKey GetSceneAddress(Scene scene) => WEBanks.FindSceneLocation(scene);

@@ -16,6 +16,13 @@ namespace LSS.GUI.Timelines
 
         private Window parentWindow;
 
+        // The timeline's music source button makes one over its window (written by area start).
+        public MP3ToWavConverter(Window parentWindow)
+        {
+            this.parentWindow = parentWindow;
+            converter = new ConvertorMP3toWMA();
+        }
+
         /// <summary>
         /// Returns a usable WAV path: the input itself when it is already 16-bit 44.1 kHz stereo
         /// WAV, the converted path after the user agrees, or an empty string when the user declines
