@@ -21,6 +21,9 @@ public sealed class ControllerSettings
     [XmlSoltetixSerialized(SaveName = "Strip")]
     private List<ArtNetStrip> strips = new List<ArtNetStrip>();
 
+    [XmlSoltetixSerialized(SaveName = "NameShort")]
+    private string nameShort = "";
+
     [XmlSoltetixSerialized(SaveName = "SendSync")]
     private bool sendSynchroPacket = true;
 
@@ -88,6 +91,26 @@ public sealed class ControllerSettings
 
         return output;
     }
+
+    /// <summary>
+    /// The device's short name as an Art-Net node holds it: 18 ASCII bytes, the last one zero.
+    /// </summary>
+    public byte[] NameShort
+    {
+        get
+        {
+            var bytes = new byte[18];
+            System.Text.Encoding.ASCII.GetBytes(nameShort, 0, System.Math.Min(nameShort.Length, 17), bytes, 0);
+            return bytes;
+        }
+    }
+
+    public void SetNameShort(string name) => nameShort = name.Length > 17 ? name.Substring(0, 17) : name;
+
+    /// <summary>
+    /// The device alone, without its strips, as one XML line.
+    /// </summary>
+    public string GetDeviceOnlyXmlLine() => $"<Device IP=\"{ip}\" Serial=\"{serial}\" SendSync=\"{sendSynchroPacket}\" />";
 
     public override string ToString()
     {

@@ -378,5 +378,34 @@ public sealed partial class ExportSettings : ReactiveUI.ReactiveObject
     // Names the SdCard callers use (joined from src/SdCard.cs).
     public void SetFile( int index, SdCardFile file ) => SetFileSlot(index, file);
     public SdCard Clone() => Duplicate();
+
+    /// <summary>
+    /// What the card holds, to compare with a copy: its export options and, slot by slot, the
+    /// scene and show each file plays.
+    /// </summary>
+    public SdCardContent Content => new SdCardContent(
+        new SdCardMetadata(_outputDirPath, _uploadToDevice, _applyColorMapOnExport, _applyLiveSettingsOnExport),
+        _files.Select(file => (file.SceneAddr, file.ShowIndex)).ToArray());
     public void SyncDevices( MappingContext mapping ) => SyncDevicesToMapping(mapping);
+}
+
+/// <summary>
+/// A card's export options; an empty output folder is one not set yet.
+/// </summary>
+public sealed record SdCardMetadata(string OutputDirPath, bool UploadToDevice, bool ApplyColorMapOnExport, bool ApplyLiveSettingsOnExport)
+{
+    /// <summary>
+    /// These options with what they leave unset (the output folder) taken from the other's.
+    /// </summary>
+    public SdCardMetadata FillOnly(SdCardMetadata other) => OutputDirPath == "" ? this with { OutputDirPath = other.OutputDirPath } : this;
+}
+
+/// <summary>
+/// A card's options and the scene and show of each of its file slots.
+/// </summary>
+public sealed record SdCardContent(SdCardMetadata Metadata, (SceneKey Scene, int Show)[] Slots)
+{
+    public bool Equals(SdCardContent? other) => other != null && Metadata == other.Metadata && Slots.SequenceEqual(other.Slots);
+
+    public override int GetHashCode() => Metadata.GetHashCode();
 }

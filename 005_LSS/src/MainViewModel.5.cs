@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Avalonia.Collections;
 using FenbeRa.Bezier;
 using FenbeRa.LEDNET3;
@@ -163,6 +164,15 @@ public sealed partial class MainViewModel : ReactiveObject
 	public void SetSelectedPointsInStripEditorUC(IList<int> points) => SetSelectedPoints(points);
 	public List<BezierPt> hwz() => GetSelectedBezierPoints();
 	public List<LedBezierCurve> GetCurveGroups() => GetSelectedSegments();
+	// The mapping window's names: the segments being edited and their points, whose types set its
+	// line-type buttons.
+	public List<LedBezierCurve> SelectedEditSegments => GetSelectedSegments();
+	public List<BezierPt> AverageControlPoints => GetSelectedSegments().SelectMany(segment => segment.Points).ToList();
+
+	/// <summary>
+	/// The Art-Net nodes the ArtNet panel's search found.
+	/// </summary>
+	public ArtNetHub ArtNetHub { get; } = new ArtNetHub();
 	public List<LedBezierCurve> GetSelectedScene() => GetSelectedSegments();
 	public List<LedBezierCurve> GetSelectedCurves() => GetSelectedSegments();
 	public List<LedBezierCurve> GetSelSegs() => GetSelectedSegments();

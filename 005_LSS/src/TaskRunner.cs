@@ -50,6 +50,12 @@ public sealed class TaskRunner : PeriodicLoop
 		_tasks.Clear();
 	}
 
+	/// <summary>
+	/// Starts a new batch of tasks with no finished ones listed, so a window that waits on the
+	/// closed list counts only its own (the running ones go on).
+	/// </summary>
+	public void Load() => _closedTasks.Clear();
+
 	public void EnqueueTask(TaskStateBase task)
 	{
 		var context = ApplicationHost.GetInstance().Context;

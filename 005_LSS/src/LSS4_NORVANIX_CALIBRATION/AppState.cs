@@ -205,6 +205,12 @@ namespace LSS4_NORVANIX_CALIBRATION
         public static bool QueryDefault() => ReadStatus();
         public static void ReloadConfig() => StopSession();
 
+        // The ArtNet activation menu's purchase entries (buy, buy more universes, renew): no shop
+        // can be reached from here, so nothing is bought and the activation stays as it is.
+        public static void RebuildIndex() { }
+        public static void SyncRecords() { }
+        public static void FlushBuffers() { }
+
         private sealed class PathPair
         {
             public string Source;

@@ -175,6 +175,8 @@ namespace LSS.GUI.Mapping
         {
             if (seeker.IP != null)
             {
+                // The node the seeker found is known to the hub the device is added from.
+                AppContext.ArtNetHub.AddFoundNode(seeker.SelectedNode!);
                 // The accept callback can come from outside the UI thread, so adding the device is
                 // marshalled to the UI thread.
                 Dispatcher.UIThread.Invoke(() =>
