@@ -25,6 +25,13 @@ public struct ChannelKey
     // them with StripPosition.Empty and VideoElementRef.Unset, as MainViewModel does Layer and Category).
     public StripAddress Position { get => Layer; set => Layer = value; }
     public ElementAddress VideoElement { get => Category; set => Category = value; }
+    // The kind StripAnimationUC's copies read under these names and compare with AddressKind.Time
+    // (also named ANIMTYPE_DIGITAL, AnimationOnSampler, AnalogAnimation): an animation addressed by
+    // time, on a strip or video element of a scene, whose edits move the scene's playhead; a
+    // library animation keeps its library cell.
+    public GridCell2 animType => Layer != StripAddress.Default || Category != ElementAddress.Unset ? GridCell2.Time : Kind;
+    public GridCell2 Type => animType;
+    public GridCell2 DimmerType => animType;
 
     public ChannelKey() {
         Layer = StripAddress.Default;

@@ -28,6 +28,14 @@ public struct GridCell2
 
     public static GridCell2 Unset = new GridCell2(-1, -1);
 
+    // The kind of an animation address that is addressed by time (ChannelKey.animType); no
+    // library cell has it. StripAnimationUC's copies name it Time, ANIMTYPE_DIGITAL,
+    // AnimationOnSampler and AnalogAnimation.
+    public static GridCell2 Time = new GridCell2(-2, -2);
+    public static GridCell2 ANIMTYPE_DIGITAL => Time;
+    public static GridCell2 AnimationOnSampler => Time;
+    public static GridCell2 AnalogAnimation => Time;
+
     // The names the callers of src/AddressKind.cs (left out) use: the group (or folder) and the
     // animation index of a library entry, and the unset value.
     public static GridCell2 Unassigned => Unset;

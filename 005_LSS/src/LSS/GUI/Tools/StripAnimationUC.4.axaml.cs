@@ -358,7 +358,7 @@ public partial class StripAnimationUC : ChildWidget
             SceneItem scene = ApplicationController.GetInstance().Context.SceneForEdit;
             Execute(new CompositeCommand(
                 new CommandTarget(FrameAddress.NONE), new AnimationChange(animAddr, anim, ""),
-                new CommandTarget(new FrameAddress(animAddr.deviceAddress.GetDeviceIndex(), bestIndex)),
+                new CommandTarget(new FrameAddress(animAddr.Position.GetStripIndex(), bestIndex)),
                 animAddr.animType == AddressKind.ANIMTYPE_DIGITAL ? new AddressEdit((long)MathF.Round(pos * scene.Duration)) : (IEditCommand)new NoOpCommand(),
                 true, "Insert animation frame"), true);
         }
