@@ -545,4 +545,5 @@ public sealed class LayerTransitionRenderer : IFrameSink
     // GetContext and GetTimer).
     public long getTime() => GetSeekPosition();
     public long GetCurrentSceneTime() => GetSeekPosition();
+    public long klc() => GetSeekPosition();
 }

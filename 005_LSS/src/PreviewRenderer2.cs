@@ -38,6 +38,7 @@ public sealed class PreviewRenderer2
     public void SetStripsCageEditorChanged() => Invalidate();
     public void jld() => Invalidate();
     public void gof() => Invalidate();
+    public void Render() => Invalidate();
 
     /// <summary>
     /// Draws all reps inside bounds. A size of zero or less derives the dot and glow sizes from the

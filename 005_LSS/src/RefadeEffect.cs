@@ -9,6 +9,14 @@ public sealed class RefadeEffect : TimedSegment
         ResetRange();
     }
 
+    /// <summary>
+    /// A fade that starts at start and lasts length (LayerTransitionRenderer's crossfades).
+    /// </summary>
+    public RefadeEffect(long start, long length)
+    {
+        SetRange(start, length);
+    }
+
     #endregion
 
     #region Public Methods

@@ -56,6 +56,10 @@ public sealed class SessionState : IRequestHandler
         player = new LayerTransitionRenderer();
     }
 
+    // The export jobs' names for Handle (LedFrameExportJob, LightingPlayback).
+    public void Initialize(ActionContext context) => Handle(context);
+    public void ResetState(ActionContext context) => Handle(context);
+
     public long GetPosition() => position;
 
     public void SetPosition(long value) => position = value;
@@ -136,6 +140,7 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetOpenGlRendering() => GetPlayer();
     public LayerTransitionRenderer GetContext() => GetPlayer();
     public LayerTransitionRenderer GetTimer() => GetPlayer();
+    public LayerTransitionRenderer dpj() => GetPlayer();
     public LayerTransitionRenderer GetTimelineRenderingSettings() => GetPlayer();
 
     // The presenters a frame is handed to (the video scene editor registers its preview presenter)

@@ -1032,6 +1032,12 @@ public sealed class Timeline
 	}
 
 	/// <summary>
+	/// The copy the player renders from after it lets go of the workspace lock (LayerTransitionRenderer):
+	/// a clone, which shares this timeline's timing state.
+	/// </summary>
+	public Timeline GetEffective() => Clone();
+
+	/// <summary>
 	/// Duplicate other object.
 	/// </summary>
 	/// <param name="timeline">Original.</param>
