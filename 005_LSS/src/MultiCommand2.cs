@@ -18,8 +18,9 @@ public sealed class MultiCommand2 : CommandBase2
     }
 
     /// <summary>
-    /// The form the callers build it by: the child commands in execution order, then whether undo
-    /// runs them back to front, then the description (new MultiCommand2(a, b, true, "Add group")).
+    /// The form the callers build it by: the child commands in execution order (one by one or as
+    /// a list), then whether undo runs them back to front, then the description
+    /// (new MultiCommand2(a, b, true, "Add group")).
     /// </summary>
     public MultiCommand2(params object[] args) : this()
     {
@@ -28,6 +29,10 @@ public sealed class MultiCommand2 : CommandBase2
             if (arg is CommandBase2 command)
             {
                 commands.Add(command);
+            }
+            else if (arg is IEnumerable<CommandBase2> list)
+            {
+                commands.AddRange(list);
             }
             else if (arg is bool reverse)
             {
