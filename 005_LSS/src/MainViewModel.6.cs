@@ -480,6 +480,31 @@ public sealed partial class MainViewModel : ReactiveObject
     public void RemoveFromRecentWorkspaceFiles(string path) => Paths.RecentWorkspaceFiles.Remove(path);
 
     /// <summary>
+    /// Whether closing a scene's window checks the edited scene against the scenes the workspace
+    /// file saves (ScenesForFile) and reports it saved when it differs.
+    /// </summary>
+    public bool PromptOnSceneChange { get; set; } = true;
+
+    /// <summary>
+    /// The scenes as the workspace file saves them: the workspace's scene banks.
+    /// </summary>
+    public SceneBankStore ScenesForFile => WEBanks;
+
+    private readonly System.Collections.Generic.List<string> recentStripSceneAnimationFiles = new();
+
+    /// <summary>
+    /// Puts the path first in the recent strip-scene animation (.ptscene) files, at most 20 kept, as
+    /// the recent workspace files are.
+    /// </summary>
+    public void AddRecentStripSceneAnimationFile(string path)
+    {
+        recentStripSceneAnimationFiles.Remove(path);
+        recentStripSceneAnimationFiles.Insert(0, path);
+        while (recentStripSceneAnimationFiles.Count > 20)
+            recentStripSceneAnimationFiles.RemoveAt(recentStripSceneAnimationFiles.Count - 1);
+    }
+
+    /// <summary>
     /// Queues the load of a workspace file by its extension: a .ls4 through WorkspaceImporter, a
     /// .ls2 through ImportWorkspaceTask, a bundle through WorkspacePackageImporter; false for any
     /// other file.

@@ -164,6 +164,23 @@ public sealed class SceneBankStore : ReactiveObject, IModule
     }
 
     /// <summary>
+    /// Puts the scene in place of the scene of the same name, in the first bank holding one; with
+    /// no such scene the banks stay as they are.
+    /// </summary>
+    public void ReplaceSceneWithId(Scene scene)
+    {
+        foreach (SceneBank bank in _Banks)
+        {
+            int index = bank.IndexOfScene(scene.Name);
+            if (index == -1)
+                continue;
+            bank.RemoveSceneAt(index, false);
+            bank.InsertScene(index, scene);
+            return;
+        }
+    }
+
+    /// <summary>
     /// Appends to the caller's list. An out-of-range bank leaves the list unchanged.
     /// </summary>
     public void CollectScenesInBank(ref List<SceneKey> SceneAndBankIndexes, int BankIndex)

@@ -25,6 +25,12 @@ public abstract class SceneItem : ReactiveObject, IXmlPersistable, IPlugin
     protected SKBitmap smallPreviewBitmap = null;
     protected WriteableBitmap previewImageSource = null;
 
+    /// <summary>
+    /// The behaviours the scene carries beside its content (the strip-scene window hands them on to
+    /// a restored copy of the scene).
+    /// </summary>
+    public BehaviorSet? BehaviorSet { get; set; }
+
     public abstract string TypeName { get; }
     public abstract bool IsReadyToRendering { get; }
     public abstract long Duration { get; set; }
@@ -694,6 +700,41 @@ public abstract class SceneItem : ReactiveObject, IXmlPersistable, IPlugin
     public void SetName(string value) => Name = value;
 
     public void ReleasePreviewImage() => ClearPreviews();
+
+    /// <summary>
+    /// Takes the previews of another copy of this scene: a scene left unchanged in its window takes
+    /// back the previews of the copy made when the window opened.
+    /// </summary>
+    public void CopyPreviewImageFrom(SceneItem source)
+    {
+        previewBitmap = source.previewBitmap;
+        smallPreviewBitmap = source.smallPreviewBitmap;
+        previewImageSource = source.previewImageSource;
+        this.RaisePropertyChanged("PreviewImage");
+        this.RaisePropertyChanged("PreviewImageSource");
+        this.RaisePropertyChanged("SmallPreviewImage");
+    }
+
+    /// <summary>
+    /// Whether this scene differs, in its saved form, from the scene that the given banks hold at its
+    /// place; null when they hold it nowhere, so nothing can be compared.
+    /// </summary>
+    public bool? IsDifferentFrom(SceneBankStore scenes)
+    {
+        Scene stored = scenes.GetScene(scenes.FindSceneLocation(this));
+        if (stored == null)
+            return null;
+        return SavedText(stored) != SavedText(this);
+    }
+
+    private static string SavedText(SceneItem scene)
+    {
+        var doc = new XmlDocument();
+        XmlElement root = doc.CreateElement("Scene");
+        doc.AppendChild(root);
+        scene.Save(new XmlSaveFile(doc, ""), root);
+        return doc.OuterXml;
+    }
 
     public void ClearPreviewImage() => ClearPreviews();
 

@@ -40,6 +40,13 @@ public sealed class SessionState : IRequestHandler
     // items played in the session
     private List<ThumbnailPair> playbackItems = new();
 
+    private readonly PreviewOverlay overlay = new();
+
+    /// <summary>
+    /// The marks laid over the preview beside the scene, which the strip-scene editor resets.
+    /// </summary>
+    public PreviewOverlay GetOverlay() => overlay;
+
     public SessionState()
     {
     }

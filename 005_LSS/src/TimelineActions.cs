@@ -23,6 +23,16 @@ public sealed class SetLibGroupNameAction : CommandBase2
 
 	string NewGroupName;
 
+	public SetLibGroupNameAction()
+	{
+	}
+
+	public SetLibGroupNameAction(int groupIdx, string newGroupName)
+	{
+		GroupIdx = groupIdx;
+		NewGroupName = newGroupName;
+	}
+
 	public override string TypeName => "SetLibGroupName";
 
 	public override ActionKind ActionType => ActionKind.EditLibrary;
