@@ -587,7 +587,12 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     {
         if (FindScene(address.GetScene()) is not LedStripScene scene)
             return null;
-        return scene.Animations[address.GetStripIndex()];
+        // The address names the strip by its index in WEStrips (ChangeStripSceneAnimAction stamps
+        // the strip's id from there); the scene keys its animations by the strip's id.
+        int stripIndex = address.GetStripIndex();
+        if (stripIndex < 0 || WEStrips.LEDStrips.Count <= stripIndex)
+            return null;
+        return scene.FindAnimationByStripId(WEStrips.LEDStrips[stripIndex].Id);
     }
     public LSS.Data.Scenes.StripScene.StripAnimation GetStripAnimation(StripAddress address) => GetLayerAnimation(address);
 
@@ -604,14 +609,55 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
             {
                 if (bank.Scenes[sceneIndex] is not LedStripScene scene)
                     continue;
-                int index = scene.Animations.IndexOf(animation);
-                if (index != -1)
-                    return new StripAddress(new SceneKey(sceneIndex, bankIndex), index);
+                if (scene.Animations.IndexOf(animation) == -1)
+                    continue;
+                // The address names the strip by its index in WEStrips, as GetLayerAnimation reads it.
+                for (int stripIndex = 0; stripIndex < WEStrips.LEDStrips.Count; stripIndex++)
+                {
+                    if (WEStrips.LEDStrips[stripIndex].Id == animation.StripId)
+                        return new StripAddress(new SceneKey(sceneIndex, bankIndex), stripIndex);
+                }
             }
         }
         return StripAddress.Default;
     }
     public StripAddress FindStripAnimationsWorkspace(LSS.Data.Scenes.StripScene.StripAnimation animation) => FindLayer(animation);
+
+    /// <summary>
+    /// The animation of a video scene's colour-effect element (null where the address holds none).
+    /// </summary>
+    public LSS.Data.Scenes.StripScene.StripAnimation GetCategoryAnimation(ElementAddress address)
+    {
+        if (FindScene(address.GetScene()) is not LSS.Data.Scenes.VideoScenes.VideoScene scene)
+            return null;
+        int index = address.GetVideoElementIndex();
+        if (index < 0 || scene.Elements.Count <= index)
+            return null;
+        return (scene.Elements[index].Generator as LSS.Data.Scenes.VideoScenes.ImageGenerators.IGColorEffect2D)?.Animation;
+    }
+
+    /// <summary>
+    /// The address of an animation among the video scenes' colour-effect elements
+    /// (ElementAddress.Unset where none plays it).
+    /// </summary>
+    public ElementAddress FindCategory(LSS.Data.Scenes.StripScene.StripAnimation animation)
+    {
+        for (int bankIndex = 0; bankIndex < WEBanks.Banks.Count; bankIndex++)
+        {
+            SceneBank bank = WEBanks.Banks[bankIndex];
+            for (int sceneIndex = 0; sceneIndex < bank.Scenes.Count; sceneIndex++)
+            {
+                if (bank.Scenes[sceneIndex] is not LSS.Data.Scenes.VideoScenes.VideoScene scene)
+                    continue;
+                for (int index = 0; index < scene.Elements.Count; index++)
+                {
+                    if (scene.Elements[index].Generator is LSS.Data.Scenes.VideoScenes.ImageGenerators.IGColorEffect2D effect && effect.Animation == animation)
+                        return new ElementAddress(new SceneKey(sceneIndex, bankIndex), index);
+                }
+            }
+        }
+        return ElementAddress.Unset;
+    }
 
     /// <summary>
     /// The address of a scene in the banks (SceneKey.Unset where no bank holds it).
