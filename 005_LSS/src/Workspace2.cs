@@ -587,7 +587,12 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     {
         if (FindScene(address.GetScene()) is not LedStripScene scene)
             return null;
-        return scene.Animations[address.GetStripIndex()];
+        // The address names the strip by its index in WEStrips (ChangeStripSceneAnimAction stamps
+        // the strip's id from there); the scene keys its animations by the strip's id.
+        int stripIndex = address.GetStripIndex();
+        if (stripIndex < 0 || WEStrips.LEDStrips.Count <= stripIndex)
+            return null;
+        return scene.FindAnimationByStripId(WEStrips.LEDStrips[stripIndex].Id);
     }
     public LSS.Data.Scenes.StripScene.StripAnimation GetStripAnimation(StripAddress address) => GetLayerAnimation(address);
 
@@ -604,9 +609,14 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
             {
                 if (bank.Scenes[sceneIndex] is not LedStripScene scene)
                     continue;
-                int index = scene.Animations.IndexOf(animation);
-                if (index != -1)
-                    return new StripAddress(new SceneKey(sceneIndex, bankIndex), index);
+                if (scene.Animations.IndexOf(animation) == -1)
+                    continue;
+                // The address names the strip by its index in WEStrips, as GetLayerAnimation reads it.
+                for (int stripIndex = 0; stripIndex < WEStrips.LEDStrips.Count; stripIndex++)
+                {
+                    if (WEStrips.LEDStrips[stripIndex].Id == animation.StripId)
+                        return new StripAddress(new SceneKey(sceneIndex, bankIndex), stripIndex);
+                }
             }
         }
         return StripAddress.Default;
