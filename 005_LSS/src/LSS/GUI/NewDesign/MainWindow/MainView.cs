@@ -10,6 +10,7 @@ public class MainView : ShellView
 
     public ShowsUC? ShowsUC => null;
     public PreviewUC? PreviewUC => null;
+    public BanksUC? BanksUC => null;
 
     /// <summary>
     /// Does nothing; callers get no redraw or update.

@@ -18,6 +18,9 @@ public class MappingWorkspaceState
     public PlotElement? SelectedGrid { get => selectedGrid; set => selectedGrid = value; }
     public MappingStripRow? SelectedStripRow { get => selectedStripRow; set => selectedStripRow = value; }
 
+    // The part of the selected device the detail pane shows (SelectDetailModeAction).
+    public MappingDeviceDetailMode DeviceDetailMode { get; set; }
+
     /// <summary>
     /// Returns a new empty list on every read, so items added to it are lost.
     /// </summary>
