@@ -2,6 +2,7 @@ global using ChangeIpAddressCommand = ChangeIpAddressEdit;
 using LSS.GUI.NewDesign.Mapping;
 using LSS.GUI.NewDesign.Shell;
 using System.Net;
+using ReactiveUI;
 
 /// <summary>
 /// Undoable change of the selected mapping's IP address.
