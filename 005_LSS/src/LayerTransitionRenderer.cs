@@ -487,6 +487,7 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void mwo(Timeline source) => ChangeSource(source);
     // Names the FrameQueue callers use (the play position, the hold that runs the clock, the queue).
     public long GetTimelinePosition() => GetSeekPosition();
+    public long GetRefTime() => GetSeekPosition();
     public long GetElapsedTime() => GetSeekPosition();
     public bool IsRunning() => IsHeld();
     // The workspace loaders stop the show playing before a load (WorkspaceLoader: IsPlaying, Stop,

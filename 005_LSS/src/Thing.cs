@@ -114,6 +114,13 @@ public struct PositionValue : IComparable
     public float GetFloat() { return seconds; }
     public float GetFloatRatio() { return milliseconds / 1000000.0F; }
     public double GetDouble() { return milliseconds / 1000000.0; }
+    // The names the image generators and animations read these by.
+    public float GetValue() => GetFloat();
+    public long GetTimeVal() => GetMicrosLong();
+    public int gif() => GetMicros();
+    public float gij() => GetFloatRatio();
+    public void gil(int part, int whole) => SetFromRatio(part, whole);
+    public float MillionthParts => GetFloatRatio();
     /// <summary>
     /// The value is widened to long before multiplying so a large stored int cannot overflow.
     /// 500000 returns 500.

@@ -3,6 +3,7 @@ using LSS.Data.Scenes;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using System.Collections.Generic;
+using LSS.GUI.NewDesign.VideoSceneWindow;
 
 namespace LSS4_NORVANIX_CALIBRATION
 {

@@ -1,0 +1,49 @@
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// The discovery message UdpLedController answers device searches with. The code names no field of
+/// it, so it carries none: its bytes are what its layout gives.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+internal struct DetectMessage
+{
+}
+
+/// <summary>The discovery answer's size: the bytes of a DetectMessage.</summary>
+internal static class DetectResponse
+{
+    public static readonly int Length = Marshal.SizeOf<DetectMessage>();
+}
+
+internal static class BinaryDataHelper
+{
+    /// <summary>
+    /// Writes a struct's fields into target in their layout order, each multi-byte field in network
+    /// (big-endian) order.
+    /// </summary>
+    public static void ConvertStructToByteArrayBigEndian<T>(T value, byte[] target) where T : struct
+    {
+        int size = Marshal.SizeOf<T>();
+        IntPtr buffer = Marshal.AllocHGlobal(size);
+        try
+        {
+            Marshal.StructureToPtr(value, buffer, false);
+            Marshal.Copy(buffer, target, 0, Math.Min(size, target.Length));
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(buffer);
+        }
+        if (BitConverter.IsLittleEndian)
+        {
+            foreach (var field in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                int offset = (int)Marshal.OffsetOf<T>(field.Name);
+                int length = field.FieldType.IsEnum ? Marshal.SizeOf(Enum.GetUnderlyingType(field.FieldType)) : field.FieldType.IsPrimitive ? Marshal.SizeOf(field.FieldType) : 1;
+                if (length > 1 && offset + length <= target.Length)
+                    Array.Reverse(target, offset, length);
+            }
+        }
+    }
+}
