@@ -85,6 +85,16 @@ public sealed class CopyBuffer
     // add each event with its track index, then normalize the track indices and the times.
     public void StartCopying() => ResetState();
 
+    public void Clear() => ResetState();
+
+    /// <summary>The timeline the copied events come from, and the time they are placed against.</summary>
+    public Timeline CopySource;
+    public long CopyTime;
+
+    public void SetCopySourceActiveTimeline(Timeline timeline) => CopySource = timeline;
+
+    public void SetCopyTime(long time) => CopyTime = time;
+
     public void SetDescription(String description) => SetTitle(description);
 
     public void AddItem(TimelineEvent timelineEvent, int line) => AddEvent(timelineEvent, line);

@@ -15,7 +15,7 @@ using ReactiveUI;
 /// <summary>
 /// A class that encapsulates the Ethernet network service
 /// </summary>
-public sealed class EthernetDevice
+public sealed class EthernetDevice : Spectra.TCPOutputDevice
 {
     /// <summary>
     /// Handlers called when the Ethernet connection is closed
@@ -163,6 +163,9 @@ public sealed class EthernetDevice
             return 0;
         return mEtherDevice.GetRemotePort();
     }
+
+    /// <summary>The controller's TCP port (GetPortNumber).</summary>
+    public int Port => GetPortNumber();
 
     /// <summary>
     /// Opens an etherDevice for network communication

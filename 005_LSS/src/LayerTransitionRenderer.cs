@@ -488,6 +488,13 @@ public sealed class LayerTransitionRenderer : IFrameSink
     // Names the FrameQueue callers use (the play position, the hold that runs the clock, the queue).
     public long GetTimelinePosition() => GetSeekPosition();
     public long GetRefTime() => GetSeekPosition();
+    // The names the timeline editors call to hand the edited timeline and time to the player; the
+    // player reads the timeline object itself, so nothing comes back from it to the editor.
+    public void UpdateTimelines(Timeline timeline) => ChangeSource(timeline);
+    public void SynchCoreParamsFromUi(Timeline timeline) => ChangeSource(timeline);
+    public void SynchUiParamsFromCore(Timeline timeline) { }
+    public void SetTimeMarkerTime(long time) => SetSeekPosition(time);
+    public void SetCorePlayBackTime(long time) => SetSeekPosition(time);
     public long GetElapsedTime() => GetSeekPosition();
     public bool IsRunning() => IsHeld();
     // The workspace loaders stop the show playing before a load (WorkspaceLoader: IsPlaying, Stop,

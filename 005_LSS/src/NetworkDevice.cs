@@ -75,6 +75,16 @@ public sealed class NetworkDevice : ReactiveObject
         }
     }
     public IPAddress IPReadonly => _ip;
+
+    // A manual address change holds the change notices back until it ends, so the views see the
+    // new address once.
+    private IDisposable ipChangeNotices;
+    public void BeginIpChangeManualAddress() => ipChangeNotices = DelayChangeNotifications();
+    public void EndIpChangeManualAddress()
+    {
+        ipChangeNotices?.Dispose();
+        ipChangeNotices = null;
+    }
     /// <summary>
     /// Changes only the last octet and does not detach or attach any output device.
     /// </summary>

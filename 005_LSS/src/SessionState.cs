@@ -150,6 +150,12 @@ public sealed class SessionState : IRequestHandler
     public LayerTransitionRenderer GetContext() => GetPlayer();
     public LayerTransitionRenderer GetTimer() => GetPlayer();
     public LayerTransitionRenderer dpj() => GetPlayer();
+    public LayerTransitionRenderer GetProjectInterface() => GetPlayer();
+    public LayerTransitionRenderer GetCoreParamsDataLocker() => GetPlayer();
+
+    // The timeline editor's copy buffer.
+    private readonly CopyBuffer clipboard = new CopyBuffer();
+    public CopyBuffer GetClipboard() => clipboard;
     public LayerTransitionRenderer GetTimelineRenderingSettings() => GetPlayer();
 
     // The presenters a frame is handed to (the video scene editor registers its preview presenter)

@@ -1037,6 +1037,19 @@ public sealed class Timeline
 	/// </summary>
 	public Timeline GetEffective() => Clone();
 
+	/// <summary>The tracks, as the layer count is worked out from them.</summary>
+	public List<EventTrack> CreateLines() => GetTracks();
+
+	/// <summary>
+	/// The layer count a show needs: the empty tracks past the last one holding a clip are removed,
+	/// one track always stays.
+	/// </summary>
+	public void RecalcOptimalLayerCount(List<EventTrack> lines)
+	{
+		while (lines.Count > 1 && lines[lines.Count - 1].GetEvents().Count == 0)
+			RemoveTrack(lines.Count - 1);
+	}
+
 	/// <summary>
 	/// Duplicate other object.
 	/// </summary>

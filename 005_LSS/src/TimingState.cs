@@ -52,6 +52,8 @@ public sealed class TimingState
     public long CountdownAtStart { get => LastTicks; set => LastTicks = value; }
     public long PlaybackPositionTime { get => LastTicks; set => LastTicks = value; }
     public long PreviewSamplePosMS { get => LastTicks; set => LastTicks = value; }
+    public long TimeMarker { get => LastTicks; set => LastTicks = value; }
+    public long StopDisplay { get => LastTicks; set => LastTicks = value; }
     public int ViewPositionY { get => Count; set => Count = value; }
     public int ViewTop { get => Count; set => Count = value; }
     public int Line { get => Count; set => Count = value; }

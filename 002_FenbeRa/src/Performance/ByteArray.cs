@@ -34,6 +34,9 @@ namespace FenbeRa.Performance
             capacity = usedLength;
         }
 
+        /// <summary>A new zeroed array of the given length, all of it in use.</summary>
+        public ByteArray(int length) : this(new Byte[length], length) { }
+
         public int LowestAppendSize { get => lowestAppendSize; set => lowestAppendSize = value; }
 
         public static String ByteArrayToHEXString(Byte[] data, Char? splitter = ' ', Int32 start = 0, Int32 count = 0, Int32 rowSize = 0) {

@@ -23,6 +23,10 @@ public class MainView : ShellView
     {
     }
 
+    public void OnScenePreview(SceneKey sceneAddress)
+    {
+    }
+
     public void SetPositionAndSizeFromSettings(ViewSettings weSettings)
     {
     }
