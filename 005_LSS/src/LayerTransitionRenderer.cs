@@ -480,8 +480,7 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public long mwh() => GetSeekPosition();
     public void SetPosition(long position) => SetSeekPosition(position);
     public void mwi(long position) => SetSeekPosition(position);
-    // The timeline's preview time, -1 for none (through SessionState.GetPreviewController; written by area start).
-    public long GetPreviewTime() => GetSeekPosition();
+    // The timeline's preview time setter, -1 for none (through SessionState.GetPreviewController; written by area start).
     public void SetPreviewTime(long time) => SetSeekPosition(time);
     public void SetTimeline(Timeline source) => ChangeSource(source);
     public void mwo(Timeline source) => ChangeSource(source);
