@@ -11,6 +11,12 @@ public sealed class ExampleGroup : ReactiveObject, IXmlPersistable
 {
     private string _name;
 
+    public ExampleGroup()
+    {
+    }
+
+    public ExampleGroup(string name) => _name = name;
+
 
     public string Name
     {

@@ -14,6 +14,16 @@ public sealed class ExampleWorkspaceItem : ReactiveObject, IXmlPersistable
   private string m_ExampleText;
   private double m_ExampleDoubleNumber;
 
+  public ExampleWorkspaceItem()
+  {
+  }
+
+  public ExampleWorkspaceItem(string exampleText, double exampleDoubleNumber)
+  {
+    m_ExampleText = exampleText;
+    m_ExampleDoubleNumber = exampleDoubleNumber;
+  }
+
   public string ExampleText
   {
     get
