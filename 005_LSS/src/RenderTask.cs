@@ -47,7 +47,7 @@ public sealed class RenderTask : PeriodicLoop
         }
     }
 
-    private ClipState? _DefaultRC;
+    private ClipState? _DefaultRC = new ClipState();
 
     public ClipState? DefaultRC
     {
