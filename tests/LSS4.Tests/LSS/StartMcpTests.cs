@@ -1,0 +1,38 @@
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace LSS4.Tests.LSS;
+
+// Job 3 of the start: with MCP enabled (what --mcp and --mcp-port set on the context), the started
+// subsystems' McpServer answers GET /state on this machine.
+public class StartMcpTests
+{
+    [Fact]
+    public async Task TheStartedMcpServerAnswersTheStateOnThisMachine()
+    {
+        ApplicationHost.GetInstance().StartSubsystems();
+        var context = ApplicationHost.GetInstance().Context;
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        context.McpEnabled = true;
+        context.McpPort = port;
+
+        McpServer.Instance().Start();
+        try
+        {
+            using var client = new HttpClient();
+            string state = await client.GetStringAsync($"http://127.0.0.1:{port}/state");
+            Assert.Contains("\"status\":\"running\"", state);
+            Assert.Contains("\"mcpEnabled\":true", state);
+        }
+        finally
+        {
+            McpServer.Instance().Stop2();
+        }
+    }
+}
