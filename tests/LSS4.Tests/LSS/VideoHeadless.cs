@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Headless;
+using Avalonia.ReactiveUI;
 
 [assembly: AvaloniaTestApplication(typeof(LSS4.Tests.LSS.VideoHeadless))]
 
@@ -9,5 +10,5 @@ namespace LSS4.Tests.LSS;
 public static class VideoHeadless
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<Application>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 }
