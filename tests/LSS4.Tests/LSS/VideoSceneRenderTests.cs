@@ -1,14 +1,15 @@
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using Avalonia;
 using FenbeRa.Bezier;
+using LSS.Data.Scenes.MultiScenes;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using Xunit;
 
 namespace LSS4.Tests.LSS;
 
+[Collection("ApplicationHost")]
 public class VideoSceneRenderTests
 {
     // Job 1: a video scene with a colour effect element renders onto the LED positions of a strip
@@ -16,30 +17,64 @@ public class VideoSceneRenderTests
     [Fact]
     public void AColourEffectElementColoursTheLedsUnderIt()
     {
-        ApplicationHost.GetInstance().StartSubsystems();
-        var strip = new LedStrip { Id = 1 };
-        var segment = new Segment { NumOfLEDs = 10 };
-        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
-        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
-        strip.Curves.Add(segment);
-        strip.Rebuild();
-        var strips = new LedStripCollection();
-        strips.LEDStrips.Add(strip);
+        var strips = Strips(0.5f);
+        var set = Render(ColourEffectScene(new Rect(0, 0, 1, 1)), strips);
+        Assert.True(Lit(set, 1));
+    }
 
+    // Job 4: a multi scene renders its layers together: each layer's video scene colours the
+    // strip under its own element, the top strip by one layer and the bottom strip by the other.
+    [Fact]
+    public void AMultiSceneRendersEachOfItsLayers()
+    {
+        var strips = Strips(0.25f, 0.75f);
+        var multi = new MultiScene();
+        multi.AddLayer(new SceneLayer(ColourEffectScene(new Rect(0, 0, 1, 0.5))));
+        multi.AddLayer(new SceneLayer(ColourEffectScene(new Rect(0, 0.5, 1, 0.5))));
+        Assert.Equal(2, multi.Layers.Count);
+
+        var set = Render(multi, strips);
+        Assert.True(Lit(set, 1));
+        Assert.True(Lit(set, 2));
+    }
+
+    // One horizontal strip of ten LEDs across the scene at each given height, ids from 1.
+    private static LedStripCollection Strips(params float[] heights)
+    {
+        ApplicationHost.GetInstance().StartSubsystems();
+        var strips = new LedStripCollection();
+        for (int i = 0; i < heights.Length; i++)
+        {
+            var strip = new LedStrip { Id = i + 1 };
+            var segment = new Segment { NumOfLEDs = 10 };
+            segment.Points.Add(new BezierPt(new PointF(0.1f, heights[i])));
+            segment.Points.Add(new BezierPt(new PointF(0.9f, heights[i])));
+            strip.Curves.Add(segment);
+            strip.Rebuild();
+            strips.LEDStrips.Add(strip);
+        }
+        return strips;
+    }
+
+    private static VideoScene ColourEffectScene(Rect rect)
+    {
         var scene = new VideoScene();
-        scene.Elements.Add(new SceneElement(new IGColorEffect2D(), scene));
+        scene.Elements.Add(new SceneElement(new IGColorEffect2D(), scene) { Rect = rect });
+        return scene;
+    }
+
+    private static LedStripSet Render(SceneItem scene, LedStripCollection strips)
+    {
         var state = new RenderState2 { Source = strips, Brightness = 255, Mode = RenderState2.PreviewQuality.Full, Duration = 1000 };
         var tasks = new List<ExtensionBase>();
         scene.PrepareForRender(ref tasks, state);
-
         var set = new LedStripSet(strips);
         var samples = new List<BlendSample>();
         foreach (var task in tasks)
             task.Process(ref set, ref samples);
-        Assert.NotEmpty(tasks);
-        var cell = set.FindStrip(1);
-        Assert.NotNull(cell);
-        var colors = cell.SampleStripToArray(0, 10);
-        Assert.Contains(colors, c => c.R + c.G + c.B > 0);
+        return set;
     }
+
+    private static bool Lit(LedStripSet set, int id) =>
+        System.Array.Exists(set.FindStrip(id).SampleStripToArray(0, 10), c => c.R + c.G + c.B > 0);
 }

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace LSS4.Tests.LSS;
 
+[Collection("ApplicationHost")]
 public class VideoTextureShareTests
 {
     // Job 3: a video scene with a texture-share element whose server is not there (none runs on
