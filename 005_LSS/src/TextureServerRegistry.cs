@@ -134,7 +134,11 @@ public sealed class TextureServerRegistry : ReactiveObject, IDisposable
     {
         using (LockManager.Instance.WriteLock())
         {
-            UpdateServers(_serverProvider());
+            // Texture sharing needs Syphon or Spout; on another system there are no servers.
+            IReadOnlyList<AvailableTextureServer> servers;
+            try { servers = _serverProvider(); }
+            catch (PlatformNotSupportedException) { servers = Array.Empty<AvailableTextureServer>(); }
+            UpdateServers(servers);
             RefreshScenePreviews();
         }
     }

@@ -89,7 +89,7 @@ public abstract partial class WorkspaceLoader : TaskStateBase
         loadFile = new XmlLoadFile();
         XmlLoadingContext loadingContext = new XmlLoadingContext();
         // The file must open with this identifier; otherwise it is reported as a format error.
-        if (!loadFile.Open(LoadedPath, "WELSAVIK", loadingContext))
+        if (!loadFile.Open(LoadedPath, "LSS4", loadingContext))
         {
             errorText = "The format is incorrect.";
             OnConcluded(host);
@@ -98,15 +98,18 @@ public abstract partial class WorkspaceLoader : TaskStateBase
 
         loadingWorkspace = new Workspace2();
         loadingWorkspace.InitializeElements();
+        // The modules are loaded one per update, in the order the workspace found them.
+        elementTypes = InheritedFinder.FindInheritedFromInterface(typeof(IModule), typeof(Workspace2).Assembly);
+        previewBatch = new List<Scene>();
 
         XmlNode rootNode = loadFile.RootNode;
         foreach (XmlNode node in rootNode.ChildNodes)
         {
             if (node.Name == "Workspace")
             {
-                // Only the first Workspace node is considered. If it lacks DALDARELVersion,
+                // Only the first Workspace node is considered. If it lacks LSSVersion,
                 // workspaceNode stays null and the load fails with a format error.
-                if (node.Attributes["DALDARELVersion"] == null)
+                if (node.Attributes["LSSVersion"] == null)
                     break;
                 workspaceNode = node;
                 break;
