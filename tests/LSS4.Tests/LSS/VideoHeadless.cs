@@ -1,13 +1,15 @@
 using Avalonia;
 using Avalonia.Headless;
+using Avalonia.ReactiveUI;
 
 [assembly: AvaloniaTestApplication(typeof(LSS4.Tests.LSS.VideoHeadless))]
 
 namespace LSS4.Tests.LSS;
 
-// The Avalonia platform the view tests run their windows on: headless, no display and no theme.
+// The Avalonia platform the view tests run their windows on: headless, no display and no theme,
+// with ReactiveUI's view activation as AppStartup's builder has it.
 public static class VideoHeadless
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
 }
