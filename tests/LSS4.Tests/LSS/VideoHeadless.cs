@@ -6,7 +6,8 @@ using Avalonia.ReactiveUI;
 
 namespace LSS4.Tests.LSS;
 
-// The Avalonia platform the view tests run their windows on: headless, no display and no theme.
+// The Avalonia platform the view tests run their windows on: headless, no display and no theme,
+// with ReactiveUI's view activation as AppStartup's builder has it.
 public static class VideoHeadless
 {
     public static AppBuilder BuildAvaloniaApp() =>
