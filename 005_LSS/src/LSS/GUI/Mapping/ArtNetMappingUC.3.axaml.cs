@@ -22,13 +22,13 @@ namespace LSS.GUI.Mapping
         // The control has no .axaml: its constructor's InitializeComponent is the tree built below.
         private void InitializeComponent() => BuildView(null, this);
 
-        // The named controls of the tree built below that the code reads, found in its name scope.
-        private Button bActivation => this.FindControl<Button>("bActivation")!;
-        private ContextMenu menuActivation => this.FindControl<ContextMenu>("menuActivation")!;
-        private Ellipse eActivationStatus => this.FindControl<Ellipse>("eActivationStatus")!;
-        private Label lActivation => this.FindControl<Label>("lActivation")!;
-        private TextBlock tbUniWarrning => this.FindControl<TextBlock>("tbUniWarrning")!;
-        private ListBox lbDevices => this.FindControl<ListBox>("lbDevices")!;
+        // The named controls of the tree built below that the code reads, found in its name scope (none before it is built).
+        private Button bActivation => NameScope.GetNameScope(this)?.Find<Button>("bActivation")!;
+        private ContextMenu menuActivation => NameScope.GetNameScope(this)?.Find<ContextMenu>("menuActivation")!;
+        private Ellipse eActivationStatus => NameScope.GetNameScope(this)?.Find<Ellipse>("eActivationStatus")!;
+        private Label lActivation => NameScope.GetNameScope(this)?.Find<Label>("lActivation")!;
+        private TextBlock tbUniWarrning => NameScope.GetNameScope(this)?.Find<TextBlock>("tbUniWarrning")!;
+        private ListBox lbDevices => NameScope.GetNameScope(this)?.Find<ListBox>("lbDevices")!;
 
         /// <summary>
         /// Builds the whole panel in code: a header row, a device list that takes the remaining

@@ -12,6 +12,8 @@ namespace LSS.GUI.StripEditor
     {
         SETool origTool;
         PointF previewMouse;
+        // The editor context makes one of each tool with no arguments; StartPasting makes its own.
+        public SETPaste() : this(null!) { }
         public SETPaste(SETool origTool) : base() 
         {
             // This runs before origTool is assigned, so OnInit must not rely on it.
