@@ -1,0 +1,38 @@
+using System.Xml;
+using FenbeRa.Xml;
+using Xunit;
+
+namespace LSS4.Tests.LSS;
+
+public class StripsLayoutTests
+{
+    // Job 1: a strip added to the workspace's strips takes the next free id; the Strips module
+    // saves it with its settings and reads it back under that id.
+    [Fact]
+    public void AddedStripIsSavedWithItsSettingsAndReadBack()
+    {
+        // The strips' LED points are built against the program's context, as at the start.
+        ApplicationHost host = ApplicationHost.GetInstance();
+        if (host.Context == null)
+            host.StartSubsystems();
+        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
+            host.Context.Workspace.InitializeElements();
+        var strips = new LedStripCollection();
+        var strip = new LedStrip { Id = -1, Name = "Front", GlowSize = 12, MaxBrightness = 40 };
+        int id = strips.AddStrip(strip);
+        Assert.NotEqual(-1, id);
+
+        var doc = new XmlDocument();
+        XmlElement element = doc.CreateElement("Strips");
+        doc.AppendChild(element);
+        strips.Save(new XmlSaveFile(doc, "ws.xml"), element);
+        var loaded = new LedStripCollection();
+        loaded.Load(new XmlLoadFile(doc, "ws.xml"), element);
+
+        LedStrip back = Assert.Single(loaded.LEDStrips);
+        Assert.Equal(id, back.Id);
+        Assert.Equal("Front", back.Name);
+        Assert.Equal(12f, back.GlowSize);
+        Assert.Equal(40f, back.MaxBrightness);
+    }
+}
