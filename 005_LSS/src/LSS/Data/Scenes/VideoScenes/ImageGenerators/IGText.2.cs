@@ -69,7 +69,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
         #region Font
 
-        private FontSettings font;
+        private FontSettings font = new FontSettings { Family = new IGTextFontFamily("Consolas") };
         public FontSettings Font
         {
             get => font;
