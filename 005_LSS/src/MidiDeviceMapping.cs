@@ -16,7 +16,21 @@ public sealed class MidiDeviceMapping : ReactiveUI.ReactiveObject
 {
 	string deviceName;
 	bool isActive;
-	Avalonia.Collections.AvaloniaList<MidiControlBinding> controlChanges;
+	// The fixed control-change slots, the same commands as the ArtNet and DMX input rows; disabled
+	// and unaddressed until set or learned.
+	Avalonia.Collections.AvaloniaList<MidiControlBinding> controlChanges = new()
+	{
+		new MidiControlBinding(new ChannelNumber(), false, new BrightnessCommand()),
+		new MidiControlBinding(new ChannelNumber(), false, new SelectSceneAction3()),
+		new MidiControlBinding(new ChannelNumber(), false, new SetSpeedAction()),
+		new MidiControlBinding(new ChannelNumber(), false, new SetRedAction()),
+		new MidiControlBinding(new ChannelNumber(), false, new GreenCommand()),
+		new MidiControlBinding(new ChannelNumber(), false, new SetBlueCommand()),
+		new MidiControlBinding(new ChannelNumber(), false, new SetWhiteAction()),
+		new MidiControlBinding(new ChannelNumber(), false, new LSS.Commands.Controls.SelectBank()),
+		new MidiControlBinding(new ChannelNumber(), false, new FadeDurationAction()),
+		new MidiControlBinding(new ChannelNumber(), false, new LSS.Commands.Controls.ShowOverlayScene()),
+	};
 	Avalonia.Collections.AvaloniaList<MidiControlItem> notes = new();
 	Avalonia.Collections.AvaloniaList<ControlBinding> specialCommands = new();
 	/// <summary>

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace LSS4.Tests.LSS;
 
+[Collection("ArtNet port 6454")]
 public class MappingArtNetTests
 {
     // The ArtNet panel's search: an ArtPoll goes out from the Art-Net port, and a node's

@@ -8,6 +8,7 @@ namespace LSS4.Tests.LSS;
 
 // Job 3 of the start: with MCP enabled (what --mcp and --mcp-port set on the context), the started
 // subsystems' McpServer answers GET /state on this machine.
+[Collection("ArtNet port 6454")] // its StartSubsystems replaces the context the ArtNet learner test reads
 public class StartMcpTests
 {
     [Fact]
