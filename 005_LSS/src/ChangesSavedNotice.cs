@@ -206,6 +206,17 @@ public sealed class ChangesSavedNotice : IEditCommand
             appData.DebugPresenterTiming.ToString());
         root.AppendChild(debugElem);
 
+        // MCP: any bind mode other than Network is saved as "local".
+        XmlElement mcpElem = saveFile.XmlDoc.CreateElement("mcp");
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "enabled", appData.McpEnabled.ToString());
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "port", appData.McpPort.ToString());
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "bind", appData.McpBindMode == McpBindMode2.Network ? "network" : "local");
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "token", appData.McpToken);
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "allowReadOnly", appData.McpAllowReadOnly.ToString());
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "allowControl", appData.McpAllowControl.ToString());
+        XmlUtils.AppendAttribute(saveFile.XmlDoc, mcpElem, "allowApplicationExit", appData.McpAllowApplicationExit.ToString());
+        root.AppendChild(mcpElem);
+
         XmlElement appInfoElem = saveFile.XmlDoc.CreateElement("appinfo");
 
         XmlUtils.AppendAttribute(saveFile.XmlDoc, appInfoElem

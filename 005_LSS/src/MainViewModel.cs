@@ -525,7 +525,7 @@ public sealed partial class MainViewModel : ReactiveObject
     public VideoColorBalanceEffect VideoColorBalances => WESingletons.GetSingleton(typeof(VideoColorBalanceEffect)) as VideoColorBalanceEffect;
 
     #region CustomColors
-    AvaloniaList<Color> customColors;
+    AvaloniaList<Color> customColors = new AvaloniaList<Color>();
 
     public AvaloniaList<Color> CustomColors
     {

@@ -8,6 +8,8 @@ namespace LSS4.Tests.LSS;
 
 // Job 3 of the start: with MCP enabled (what --mcp and --mcp-port set on the context), the started
 // subsystems' McpServer answers GET /state on this machine.
+// Shares the one ApplicationHost context with the other tests of the "ApplicationHost" collection, so they run one at a time.
+[Collection("ApplicationHost")]
 public class StartMcpTests
 {
     [Fact]
