@@ -8,6 +8,7 @@ namespace LSS4.Tests.LSS;
 
 // Job 3 of the start: with MCP enabled (what --mcp and --mcp-port set on the context), the started
 // subsystems' McpServer answers GET /state on this machine.
+[Collection("McpServer")]
 public class StartMcpTests
 {
     [Fact]
