@@ -6,6 +6,7 @@ namespace LSS4.Tests.LSS;
 
 // LSS Remote job: the remote's HTTP server takes /setautoplay.html?brightness=&speed= from this
 // machine and hands the clamped values to the listeners the remote control registers.
+[Collection("RemoteHttp")]
 public class ControlsRemoteTests
 {
     [Fact]
