@@ -26,7 +26,8 @@ public static class BindingHelpers
 
     public static void SetPanelBackground(Panel panel, BindingPriority priority, object? value) => Apply(panel, Panel.BackgroundProperty, priority, value);
 
-    public static void ApplyPanelBackground(Panel panel, object? value) => Apply(panel, Panel.BackgroundProperty, BindingPriority.LocalValue, value);
+    // A colour resource paints as its brush, as markup converts it.
+    public static void ApplyPanelBackground(Panel panel, object? value) => Apply(panel, Panel.BackgroundProperty, BindingPriority.LocalValue, value is Color color ? new SolidColorBrush(color) : value);
 
     public static void SetPresenterContent(ContentPresenter presenter, BindingPriority priority, object? value) => Apply(presenter, ContentPresenter.ContentProperty, priority, value);
 

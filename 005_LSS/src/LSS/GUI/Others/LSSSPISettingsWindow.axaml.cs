@@ -116,12 +116,12 @@ namespace LSS.GUI.Others
             void AddTooltip(Grid row, string name, string text, EventHandler<PointerPressedEventArgs> pointerPressed)
             {
                 var image = new Image();
+                image.Name = name;
                 row.Children.Add(image);
                 Grid.SetColumn(image, 2);
                 image.Source = LoadBitmap("/Assets/Ribbon/guide.png");
                 image.Classes.Add("tooltip");
                 ToolTip.SetTip(image, text);
-                image.Name = name;
                 nameScope.Register(name, image);
                 // Direct | Bubble lets the handler run whether the press lands on the image itself
                 // or bubbles up to it.
@@ -129,8 +129,8 @@ namespace LSS.GUI.Others
                 image.Cursor = new Cursor(StandardCursorType.Hand);
 
                 var popup = new Popup();
-                row.Children.Add(popup);
                 popup.Name = name + "Popup";
+                row.Children.Add(popup);
                 nameScope.Register(popup.Name, popup);
                 popup.Classes.Add("tooltipPopup");
                 // An empty path binds to the named icon itself, so the popup is anchored next to
@@ -272,8 +272,8 @@ namespace LSS.GUI.Others
             rootGrid.RowDefinitions = new RowDefinitions("Auto,*,Auto");
 
             var header = new Grid();
-            rootGrid.Children.Add(header);
             header.Name = "header";
+            rootGrid.Children.Add(header);
             nameScope.Register("header", header);
             Grid.SetRow(header, 0);
             header.ColumnDefinitions = new ColumnDefinitions("*,Auto,*");
@@ -319,9 +319,9 @@ namespace LSS.GUI.Others
             var modeRow = FormRow(body, 1, "Auto,*");
             modeRow.Children.Add(FormLabel("Mode"));
             var modeCombobox = new ComboBox();
+            modeCombobox.Name = "modeCombobox";
             modeRow.Children.Add(modeCombobox);
             Grid.SetColumn(modeCombobox, 1);
-            modeCombobox.Name = "modeCombobox";
             nameScope.Register("modeCombobox", modeCombobox);
             modeCombobox.HorizontalAlignment = HorizontalAlignment.Stretch;
             // The selection is stored by index, so the item order must stay "SD Card" = 0 and
@@ -333,9 +333,9 @@ namespace LSS.GUI.Others
             var stripTypeRow = FormRow(body, 2, "Auto,*");
             stripTypeRow.Children.Add(FormLabel("IC (Used Chip)"));
             var stripTypeCombobox = new ComboBox();
+            stripTypeCombobox.Name = "stripTypeCombobox";
             stripTypeRow.Children.Add(stripTypeCombobox);
             Grid.SetColumn(stripTypeCombobox, 1);
-            stripTypeCombobox.Name = "stripTypeCombobox";
             nameScope.Register("stripTypeCombobox", stripTypeCombobox);
             stripTypeCombobox.HorizontalAlignment = HorizontalAlignment.Stretch;
             stripTypeCombobox.Bind(ItemsControl.ItemsSourceProperty, SettingBinding("AppContext.StripTypes"));
@@ -360,9 +360,9 @@ namespace LSS.GUI.Others
             AddTooltip(dmxAddressRow, "tooltip1", "Starting DMX address, used for both modes (SD card or Pixel)", window.tooltip1_PointerPressed);
 
             var parentOfTabControl = new Grid();
+            parentOfTabControl.Name = "parentOfTabControl";
             body.Children.Add(parentOfTabControl);
             Grid.SetRow(parentOfTabControl, 5);
-            parentOfTabControl.Name = "parentOfTabControl";
             nameScope.Register("parentOfTabControl", parentOfTabControl);
 
             var tabControl = new TabControl();
@@ -456,10 +456,10 @@ namespace LSS.GUI.Others
             // The "*,200,*" layout centres a 200 px export button.
             var exportRow = FormRow(body, 7, "*,200,*");
             var exportButton = new Button();
+            exportButton.Name = "exportButton";
             exportRow.Children.Add(exportButton);
             Grid.SetColumn(exportButton, 1);
             exportButton.Classes.Add("standard");
-            exportButton.Name = "exportButton";
             nameScope.Register("exportButton", exportButton);
             exportButton.HorizontalAlignment = HorizontalAlignment.Stretch;
             exportButton.AddHandler(Button.ClickEvent, new EventHandler<RoutedEventArgs>(window.exportButton_OnClick), RoutingStrategies.Direct | RoutingStrategies.Bubble);
@@ -469,10 +469,10 @@ namespace LSS.GUI.Others
             // half.
             var footer = FormRow(rootGrid, 2, "*,*");
             var cancelButton = new Button();
+            cancelButton.Name = "cancelButton";
             footer.Children.Add(cancelButton);
             Grid.SetColumn(cancelButton, 1);
             cancelButton.Classes.Add("standard");
-            cancelButton.Name = "cancelButton";
             nameScope.Register("cancelButton", cancelButton);
             cancelButton.HorizontalAlignment = HorizontalAlignment.Stretch;
             cancelButton.AddHandler(Button.ClickEvent, new EventHandler<RoutedEventArgs>(window.closeButton_OnClick), RoutingStrategies.Direct | RoutingStrategies.Bubble);
