@@ -33,7 +33,7 @@ namespace LSS.DevExamples.GUI.Examples {
                 pendingCallback(view);
                 return;
             }
-            InitializeComponent2(XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), view);
+            InitializeComponent2(new RootObjectServices(view, XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null)), view);
         }
 
         private partial class ExampleItemTemplates

@@ -5,6 +5,7 @@ namespace LSS.DevExamples.GUI.Examples
     using Avalonia.Controls.Templates;
     using Avalonia.Data;
     using Avalonia.Layout;
+    using Avalonia.Markup.Xaml;
     using Avalonia.Markup.Xaml.XamlIl.Runtime;
 
     public partial class ExampleUC
@@ -12,6 +13,25 @@ namespace LSS.DevExamples.GUI.Examples
         // The named controls of the view that InitializeComponent2 builds, read from its name scope.
         private TextBox exampleTextBox => this.FindControl<TextBox>("exampleTextBox")!;
         private NumericUpDown exampleNumericUpDown => this.FindControl<NumericUpDown>("exampleNumericUpDown")!;
+
+        // The services the view's deferred item templates ask for: the view itself as the root
+        // object (BuildView reads it), the rest from the runtime's root provider.
+        private sealed class RootObjectServices : IServiceProvider, IRootObjectProvider
+        {
+            private readonly IServiceProvider inner;
+
+            public RootObjectServices(object root, IServiceProvider inner)
+            {
+                RootObject = root;
+                this.inner = inner;
+            }
+
+            public object RootObject { get; }
+
+            public object IntermediateRootObject => RootObject;
+
+            public object? GetService(Type serviceType) => serviceType == typeof(IRootObjectProvider) ? this : inner.GetService(serviceType);
+        }
 
         private partial class ExampleItemTemplates
         {
