@@ -20,27 +20,27 @@ public static partial class McpCommands
                 // If the key exists but holds null, ToString throws, and the catch below logs it.
                 string tool = Arguments != null && Arguments.ContainsKey("tool") ? Arguments["tool"].ToString() : "edit";
 
-                string baseName = "LSS.GUI.NewDesign.StripEditor.";
+                string baseName = "LSS.GUI.StripEditor.";
                 // The match ignores case, so "Polar_Grid" selects the polar grid tool.
                 string toolName = tool.ToLowerInvariant();
 
                 string typeName = toolName switch
                 {
-                    "edit" => baseName + "SETEdit2",
-                    "add" => baseName + "SETAdd2",
-                    "rectangle" => baseName + "SETAddRectangle2",
-                    "polygon" => baseName + "SETAddPolygon2",
-                    "polar_grid" => baseName + "SETAddPolarGrid2",
-                    "cartesian_grid" => baseName + "SETAddCartesianGrid2",
-                    "custom_grid" => baseName + "SETAddCustomGrid2",
-                    "circle" => baseName + "SETAddCircle2",
-                    "horiz_lines" => baseName + "SETAddHorizLines2",
-                    "vert_lines" => baseName + "SETAddVertLines2",
-                    "scale" => baseName + "SETScale2",
-                    "paste" => baseName + "SETPaste2",
-                    "rotate" => baseName + "SETRotate2",
-                    "resize_grid" => baseName + "SETResizeGrid2",
-                    _ => baseName + "SETEdit2",
+                    "edit" => baseName + "SETEdit",
+                    "add" => baseName + "SETAdd",
+                    "rectangle" => baseName + "SETAddRectangle",
+                    "polygon" => baseName + "SETAddPolygon",
+                    "polar_grid" => baseName + "SETAddPolarGrid",
+                    "cartesian_grid" => baseName + "SETAddCartesianGrid",
+                    "custom_grid" => baseName + "SETAddCustomGrid",
+                    "circle" => baseName + "SETAddCircle",
+                    "horiz_lines" => baseName + "SETAddHorizLines",
+                    "vert_lines" => baseName + "SETAddVertLines",
+                    "scale" => baseName + "SETScale",
+                    "paste" => baseName + "SETPaste",
+                    "rotate" => baseName + "SETRotate",
+                    "resize_grid" => baseName + "SETResizeGrid",
+                    _ => baseName + "SETEdit",
                 };
 
                 // Without an assembly-qualified name, Type.GetType looks only in the calling

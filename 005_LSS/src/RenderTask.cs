@@ -11,7 +11,8 @@ using System.Reflection;
 /// </summary>
 public sealed class RenderTask : PeriodicLoop
 {
-    private bool _AllowRender;
+    // Rendering runs from the start; only an SD-card export holds it off while it renders the files itself.
+    private bool _AllowRender = true;
 
     public override string Name
     {

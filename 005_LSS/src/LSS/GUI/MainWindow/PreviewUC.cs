@@ -10,6 +10,9 @@ namespace LSS.GUI.MainWindow
     {
         public MainWindow MainWindow => (MainWindow)this.ParentWindow;
 
+        // As the video preview does, the preview registers its presenter, which the render loop feeds each frame.
+        public PreviewUC() => ApplicationHost.GetInstance().RenderingMachine.Context.GetViewWindows().Add(new PreviewPresenter(this));
+
         SKBitmap? watermarkBitmap = null;
 
         RenderContext? frame;
