@@ -41,7 +41,7 @@ public sealed class MidiTimecodeSync : ReactiveObject
     MTCAutoStopAction _AutoStopAction;
     long _AutoStopDelay;
 
-    private TimecodeTracker _IS;
+    private TimecodeTracker _IS = new TimecodeTracker();
     #endregion ***** Variables *****
 
     #region ***** Properties *****
