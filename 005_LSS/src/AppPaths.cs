@@ -17,10 +17,9 @@ public sealed class AppPaths : ReactiveObject
     string workspacePath = "";
     string workspaceDirectoryPath = "";
     /// <summary>
-    /// Assign RecentWorkspaceFiles before setting a non-empty WorkspacePath, because the setter
-    /// uses this list without a null check.
+    /// Starts empty (a first start has no settings.xml to fill it); the settings loaders replace it.
     /// </summary>
-    AvaloniaList<string> recentWorkspaceFiles;
+    AvaloniaList<string> recentWorkspaceFiles = new AvaloniaList<string>();
     string importedWorkspacePath = "";
 
     public string userActivatedFilePath = "";
