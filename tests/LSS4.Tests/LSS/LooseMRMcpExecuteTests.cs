@@ -4,7 +4,10 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Xunit;
 
 namespace LSS4.Tests.LSS;
@@ -14,6 +17,8 @@ namespace LSS4.Tests.LSS;
 [Collection("McpServer")]
 public class LooseMRMcpExecuteTests
 {
+    private static global::LSS.GUI.MainWindow.MainWindow window;
+
     private static async Task Run(System.Func<System.Func<string, Task<string>>, Task> body)
     {
         var host = ApplicationHost.GetInstance();
@@ -27,9 +32,10 @@ public class LooseMRMcpExecuteTests
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null)
             await Task.Delay(10);
-        McpCommands.RegisterComponent(new global::LSS.GUI.MainWindow.MainWindow());
-
+        // As at the start, the server runs before the main window registers its names.
         McpServer.Instance().Start();
+        window = new global::LSS.GUI.MainWindow.MainWindow();
+        McpCommands.RegisterComponent(window);
         try
         {
             using var client = new HttpClient();
@@ -54,6 +60,46 @@ public class LooseMRMcpExecuteTests
         Assert.Contains("\"success\":true", await post("{\"Action\":\"add_bank\"}"));
         string after = await post("{\"Action\":\"get_banks_scenes\",\"Get\":true}");
         Assert.Equal(banks + 1, after.Split("\"name\":").Length);
+    });
+
+    // Catalogue job: every getter the registration lists in /actions answers through the host.
+    [AvaloniaFact]
+    public Task EveryListedGetterAnswers() => Run(async post =>
+    {
+        using var client = new HttpClient();
+        string actions = await client.GetStringAsync($"http://127.0.0.1:{ApplicationHost.GetInstance().Context.McpPort}/actions");
+        var getters = System.Text.Json.JsonDocument.Parse(actions).RootElement.GetProperty("data").GetProperty("actions")
+            .EnumerateArray().Select(a => a.GetProperty("name").GetString()).Where(n => n.StartsWith("get_") || n.StartsWith("is_")).ToList();
+        Assert.Contains("get_banks_scenes", getters);
+        var failed = new System.Collections.Generic.List<string>();
+        foreach (string getter in getters)
+        {
+            string answer = await post("{\"Action\":\"" + getter + "\",\"Get\":true}");
+            if (!answer.Contains("\"error\":null"))
+                failed.Add(getter + ": " + answer);
+        }
+        Assert.Empty(failed);
+    });
+
+    // Input job: pointer_down, pointer_move and pointer_up reach the control at the given place of the
+    // main window as a press, a move and a release there.
+    [AvaloniaFact]
+    public Task PointerEventsReachTheControlAtTheirPlace() => Run(async post =>
+    {
+        ApplicationHost.GetInstance().Context.MainWindow = window;
+        window.Show();
+        window.UpdateLayout();
+        var banks = window.BanksUC;
+        var at = banks.TranslatePoint(new Point(banks.Bounds.Width / 2, banks.Bounds.Height / 2), window).Value;
+        var got = new System.Collections.Generic.List<string>();
+        banks.AddHandler(InputElement.PointerPressedEvent, (_, e) => got.Add("down " + e.GetPosition(window)), handledEventsToo: true);
+        banks.AddHandler(InputElement.PointerMovedEvent, (_, e) => got.Add("move " + e.GetPosition(window)), handledEventsToo: true);
+        banks.AddHandler(InputElement.PointerReleasedEvent, (_, e) => got.Add("up " + e.GetPosition(window)), handledEventsToo: true);
+        foreach (string action in new[] { "pointer_down", "pointer_move", "pointer_up" })
+            Assert.Contains("\"success\":true", await post($"{{\"Action\":\"{action}\",\"Params\":{{\"x\":{(int)at.X},\"y\":{(int)at.Y}}}}}"));
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        var place = new Point((int)at.X, (int)at.Y).ToString();
+        Assert.Equal(new[] { "down " + place, "move " + place, "up " + place }, got);
     });
 
     // Mapping job: add_artnet_device adds a controller on the given address to the Art-Net mapping.
