@@ -36,11 +36,12 @@ namespace LSS.DevExamples.GUI.Examples {
             };
 
             // Looks in the panel's resource scope first and falls back to the application. Without
-            // an application it returns null, and the setter then gets a null brush.
+            // an application it returns null, and the setter then gets a null brush. A colour
+            // resource is given as its brush, as compiled markup converts it.
             object FindStaticResource(string key) {
-                if (rootInstance.TryFindResource(key, out var value))
-                    return value;
-                return Application.Current?.FindResource(key);
+                if (!rootInstance.TryFindResource(key, out var value))
+                    value = Application.Current?.FindResource(key);
+                return value is Color color ? new ImmutableSolidColorBrush(color) : value;
             }
 
             // Opens the asset immediately, so a missing file fails while the panel is built, not
