@@ -47,4 +47,17 @@ public sealed class InsertMappingCommand : CommandBase2
 		obj.Copy(this);
 		return obj;
 	}
+
+	/// <summary>
+	/// Puts the device into the workspace's mappings at the index.
+	/// </summary>
+	public override void Execute(MainViewModel context)
+	{
+		context.Workspace.WEMapping.InsertMapping(index, device);
+	}
+
+	public override void InvExecute(MainViewModel context)
+	{
+		context.Workspace.WEMapping.RemoveMapping(device);
+	}
 }
