@@ -64,6 +64,8 @@ public sealed class ChangeIpAddressEdit : CommandBase2
         state.SelectedMapping.IP = m_IP;
         if (state.SelectedMapping != null)
             state.SelectedMapping.EndIpChangeManualAddress();
+        // The mapping connects again on the new address (ReleaseDevice opens the link).
+        state.SelectedMapping.ReleaseDevice();
 
         // The broadcast gets the address being replaced: the original here, the new one on undo.
         this.BroadcastToCurrentState(state, m_OriginalIP);
@@ -85,6 +87,8 @@ public sealed class ChangeIpAddressEdit : CommandBase2
         state.SelectedMapping.IP = m_OriginalIP;
         if (state.SelectedMapping != null)
             state.SelectedMapping.EndIpChangeManualAddress();
+        // The mapping connects again on the new address (ReleaseDevice opens the link).
+        state.SelectedMapping.ReleaseDevice();
 
         BroadcastToCurrentState(state, m_IP);
 
