@@ -238,11 +238,11 @@ namespace LSS.GUI.SDCards
             var mainMenu = new NativeMenu();
 
             var fileMenu = new NativeMenu();
-            // This binding has no Source, unlike the others, so it resolves against the window's
-            // DataContext rather than the window itself.
-            fileMenu.Items.Add(CreateMenuItem("Save & Close", new Binding("SaveAndCloseCommand")));
+            // The window's DataContext is set only after this tree is built, so these bind to the
+            // window (its own DataContext) as the others do.
+            fileMenu.Items.Add(CreateMenuItem("Save & Close", WindowBinding("SaveAndCloseCommand")));
             // The "cmd" gesture form is used here, while the ribbon tooltips advertise Ctrl+S.
-            fileMenu.Items.Add(CreateMenuItem("Save", new Binding("SaveCommand"), "cmd+s"));
+            fileMenu.Items.Add(CreateMenuItem("Save", WindowBinding("SaveCommand"), "cmd+s"));
             mainMenu.Items.Add(new NativeMenuItem { Header = "File", Menu = fileMenu });
 
             var editMenu = new NativeMenu();
@@ -278,7 +278,6 @@ namespace LSS.GUI.SDCards
 
             // Root grid
             var rootGrid = new Grid();
-            window.Content = rootGrid;
             // Rows from top to bottom: the header, the ribbon top panel, the docking area (which
             // takes the remaining space), and the status bar.
             rootGrid.RowDefinitions = new RowDefinitions("Auto,Auto,*,Auto");
@@ -652,7 +651,8 @@ namespace LSS.GUI.SDCards
 
             // The scope is attached to the window and then completed last, after every element has
             // been registered. Registering anything after Complete would not be resolvable through
-            // this scope.
+            // this scope. The tree joins the (styled) window only now, once every element is named.
+            window.Content = rootGrid;
             NameScope.SetNameScope(window, nameScope);
             nameScope.Complete();
         }
