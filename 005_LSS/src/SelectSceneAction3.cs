@@ -1,4 +1,6 @@
 global using SceneSelector = SelectSceneAction3;
+using System.Collections.Generic;
+using System.Linq;
 using FenbeRa.Xml;
 using System.Xml;
 using LSS.GUI.MainWindow;
@@ -201,6 +203,55 @@ public sealed class SelectSceneAction3 : CommandBase2
 		SelectSceneAction3 action = new SelectSceneAction3();
 		action.Copy(this);
 		return action;
+	}
+
+	/// <summary>
+	/// Selects the scene at the bank and scene index (an index outside the bank selects none). When
+	/// the selection changes, the scene left runs its enabled end commands and the scene selected
+	/// its enabled start commands.
+	/// </summary>
+	public override void Execute(MainViewModel context)
+	{
+		Scene previous = context.SelectedScene;
+		SelectAt(context, _bankIndex, _sceneIndex);
+		Scene current = context.SelectedScene;
+		if (current == previous)
+		{
+			return;
+		}
+		RunCommands(context, previous?.StopCommands);
+		RunCommands(context, current?.StartCommands);
+	}
+
+	public override void InvExecute(MainViewModel context)
+	{
+		SelectAt(context, _origBankIndex, _origSceneIndex);
+	}
+
+	private void SelectAt(MainViewModel context, int bankIndex, int sceneIndex)
+	{
+		if (bankIndex >= 0 && bankIndex < context.WEBanks.Banks.Count)
+		{
+			context.SelBankIndex = bankIndex;
+		}
+		SceneBank bank = context.SelectedBank;
+		if (bank == null)
+		{
+			return;
+		}
+		context.SelectScene(sceneIndex >= 0 && sceneIndex < bank.Scenes.Count ? bank.Scenes[sceneIndex] : null, _refade);
+	}
+
+	private static void RunCommands(MainViewModel context, IEnumerable<CommandSlot> commands)
+	{
+		foreach (CommandSlot slot in commands?.ToList() ?? new List<CommandSlot>())
+		{
+			if (slot.IsEnabled && slot.Command != null)
+			{
+				slot.Command.Execute(context);
+				slot.Command.ExecuteCore(context);
+			}
+		}
 	}
 
 	public override void ExecuteCore(MainViewModel renderingContext)
