@@ -105,6 +105,9 @@ namespace LSS.GUI.MainWindow
         public TimelineUC()
         {
             this.InitializeComponent();
+            // The markup (TimelineUC.axaml) lacks the two menus its code-built copy (TimelineUC.2.axaml.cs) holds.
+            this.Resources["TimelineContextMenu"] = TimelineBuilders.BuildContextMenu(this);
+            this.Resources["TrackContextMenu"] = TimelineBuilders.BuildTrackContextMenu(this);
 
             this.timelineMenu = this.Resources["TimelineContextMenu"] as ContextMenu;
             this.trackMenu = this.Resources["TrackContextMenu"] as ContextMenu;
