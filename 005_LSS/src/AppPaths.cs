@@ -17,10 +17,10 @@ public sealed class AppPaths : ReactiveObject
     string workspacePath = "";
     string workspaceDirectoryPath = "";
     /// <summary>
-    /// Assign RecentWorkspaceFiles before setting a non-empty WorkspacePath, because the setter
-    /// uses this list without a null check.
+    /// Starts empty: the WorkspacePath setter adds to it, also on a first start, when no settings
+    /// file has handed in a list.
     /// </summary>
-    AvaloniaList<string> recentWorkspaceFiles;
+    AvaloniaList<string> recentWorkspaceFiles = new AvaloniaList<string>();
     string importedWorkspacePath = "";
 
     public string userActivatedFilePath = "";

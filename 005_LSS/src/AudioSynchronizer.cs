@@ -14,7 +14,7 @@ public sealed partial class AudioSynchronizer : PluginBase
 
     public int SyncOffset;
 
-    public AudioSynchronizer(ScenePreview host) : base(host) { }
+    public AudioSynchronizer(ScenePreview host) : base(host) { ResetState(); }
 
 
     public override string TypeName { get => "SynchronizerAudio"; }

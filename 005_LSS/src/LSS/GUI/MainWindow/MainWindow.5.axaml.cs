@@ -205,7 +205,7 @@ namespace LSS.GUI.MainWindow
         {
             using (LockManager.Instance.WriteLock())
             {
-                var firstFilter = GUIUtils.CreateFilterFromExtensions("Workspace Files", "lssp");
+                var firstFilter = GUIUtils.CreateFilterFromExtensions("Workspace Files", "ls4", "ls2", "lss4bundle");
 
                 var fileName = await GUIUtils.GetOpenFileNameUsingFilters(
                     "Choose LSS Workspace file", [firstFilter],
@@ -221,7 +221,7 @@ namespace LSS.GUI.MainWindow
         {
             using (LockManager.Instance.WriteLock())
             {
-                var firstFilter = GUIUtils.CreateFilterFromExtensions("Workspace Files", "lssp");
+                var firstFilter = GUIUtils.CreateFilterFromExtensions("Workspace Files", "ls4", "ls2", "lss4bundle");
 
                 var fileName = await GUIUtils.GetOpenFileNameUsingFilters(
                     "Choose LSS Workspace file", [firstFilter],
