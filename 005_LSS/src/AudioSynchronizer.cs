@@ -14,6 +14,9 @@ public sealed partial class AudioSynchronizer : PluginBase
 
     public int SyncOffset;
 
+    // The loader (PluginUtils) creates a saved synchronizer without a host; SetHost hands it its show.
+    public AudioSynchronizer() : this(null) { }
+
     public AudioSynchronizer(ScenePreview host) : base(host) { ResetState(); }
 
 

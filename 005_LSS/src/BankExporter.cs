@@ -67,6 +67,7 @@ public sealed class BankExporter : TaskStateBase
         FilePath = filePath;
         Bank = bank;
         this.isLSS2Type = isLSS2Type;
+        SavingContext = new XmlSavingContext();
     }
 
     /// <summary>

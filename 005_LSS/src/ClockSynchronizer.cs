@@ -10,6 +10,9 @@ public sealed partial class ClockSynchronizer : PluginBase
 
     #endregion
 
+    // The loader (PluginUtils) creates a saved synchronizer without a host; SetHost hands it its show.
+    public ClockSynchronizer() : this(null) { }
+
     public ClockSynchronizer(ScenePreview host) : base(host) { }
 
     // The LSS2 show import sets each synchronizer's flag from the show's loop flag.

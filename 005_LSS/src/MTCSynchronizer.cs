@@ -13,6 +13,9 @@ public sealed partial class MtcSynchronizer : PluginBase
 {
     public override string TypeName { get => "SynchronizerMTC"; }
 
+    // The loader (PluginUtils) creates a saved synchronizer without a host; SetHost hands it its show.
+    public MtcSynchronizer() : this(null) { }
+
     public MtcSynchronizer(ScenePreview host) : base(host)
     {
     }

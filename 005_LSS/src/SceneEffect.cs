@@ -216,6 +216,10 @@ public sealed class SceneEffect : EffectBase
     /// Elements are written as SceneAddress, Phase, Alpha, SelectedGraph. LoadXml matches them by
     /// name, so their order does not matter on load.
     /// </summary>
+    // The timeline event saves and loads its effect through Effect's Save and Load.
+    public override void Save(XmlSaveFile xsf, System.Xml.XmlElement retNode) => SaveXml(xsf, retNode);
+    public override bool Load(XmlLoadFile xlf, System.Xml.XmlNode elementNode) => LoadXml(xlf, elementNode);
+
     public void SaveXml(XmlSaveFile xsf, System.Xml.XmlElement retNode)
     {
         System.Xml.XmlElement xmlElement = xsf.XmlDoc.CreateElement("SceneAddress");

@@ -75,6 +75,8 @@ public sealed class ShowExporter : TaskStateBase
         scenes = new List<Scene>();
         webanksIndex = new Dictionary<SceneKey, int>();
         savingContext = new FenbeRa.Xml.XmlSavingContext();
+        fileInfos = new List<SceneExport>();
+        usedNames = new List<string>();
     }
 
     protected override void OnStarted(MainViewModel model)
