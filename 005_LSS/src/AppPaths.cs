@@ -17,8 +17,7 @@ public sealed class AppPaths : ReactiveObject
     string workspacePath = "";
     string workspaceDirectoryPath = "";
     /// <summary>
-    /// Starts empty: the WorkspacePath setter adds to it, also on a first start, when no settings
-    /// file has handed in a list.
+    /// Starts empty (a first start has no settings.xml to fill it); the settings loaders replace it.
     /// </summary>
     AvaloniaList<string> recentWorkspaceFiles = new AvaloniaList<string>();
     string importedWorkspacePath = "";
