@@ -494,6 +494,10 @@ public partial class VideoSceneLayersUC : DockWidget
 
             videoElementElement 
                 = (TimedSceneElement?)Activator.CreateInstance(t!);
+            // A new text's font stands in the font list, as a loaded text's does (IGText's Load),
+            // so its settings view shows the font and its render finds the family.
+            if (videoElementElement is LSS.Data.Scenes.VideoScenes.ImageGenerators.IGText text)
+                AppContext.GetFontFamily(text.Font.Family.Name);
 
             SceneElement videoElement = new SceneElement
             {

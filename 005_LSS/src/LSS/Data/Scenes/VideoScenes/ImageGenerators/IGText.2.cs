@@ -42,7 +42,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
         #region TextToRender, TextToRenderReadOnly
 
-        private string textToRender;
+        private string textToRender = "Text";
 
         public string TextToRender
         {
@@ -89,7 +89,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
         #region TextType, UsedDuration
 
-        private TextAnimationType textType;
+        private TextAnimationType textType = TextAnimationType.Scrolling;
         public TextAnimationType TextType
         {
             get => textType;
@@ -116,7 +116,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
         #region DrawSize, DrawSizePercent
 
-        private float drawSize;
+        private float drawSize = 1.0f;
         public float DrawSize
         {
             get => drawSize;
@@ -184,7 +184,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
             }
         }
 
-        private ColorRGBW textColor;
+        private ColorRGBW textColor = new ColorRGBW(255, 255, 255, 0);
         public ColorRGBW TextColorRGBW
         {
             get => textColor;
@@ -211,7 +211,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
         #region DurationMs
 
-        private long durationMs;
+        private long durationMs = 10000;
         public override long DurationMs
         {
             get => durationMs;
