@@ -203,6 +203,29 @@ public sealed class SelectSceneAction3 : CommandBase2
 		return action;
 	}
 
+	/// <summary>
+	/// Selects the scene at SceneIndex of the selected bank (first the bank at BankIndex when
+	/// IsUsedBank is set); -1 or an index past the bank's scenes selects none. With Refade the
+	/// scene is queued again even when it is already the one playing.
+	/// </summary>
+	public override void Execute(MainViewModel renderingContext) => Select(renderingContext, _bankIndex, _sceneIndex);
+
+	public override void InvExecute(MainViewModel renderingContext) => Select(renderingContext, _origBankIndex, _origSceneIndex);
+
+	private void Select(MainViewModel context, int bankIndex, int sceneIndex)
+	{
+		if (_isUsedBank && bankIndex >= 0)
+		{
+			context.SelBankIndex = bankIndex;
+		}
+		SceneBank bank = context.SelectedBank;
+		if (bank == null)
+		{
+			return;
+		}
+		context.SelectScene(sceneIndex >= 0 && sceneIndex < bank.Scenes.Count ? bank.Scenes[sceneIndex] : null, _refade);
+	}
+
 	public override void ExecuteCore(MainViewModel renderingContext)
 	{
 		MainWindow mainWindow = renderingContext.MainWindow;
