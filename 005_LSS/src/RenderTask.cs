@@ -11,7 +11,8 @@ using System.Reflection;
 /// </summary>
 public sealed class RenderTask : PeriodicLoop
 {
-    private bool _AllowRender;
+    // The loop renders from its start; an export to files holds it (ExportingToFilesWindow).
+    private bool _AllowRender = true;
 
     public override string Name
     {
