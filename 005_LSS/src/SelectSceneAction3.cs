@@ -203,6 +203,22 @@ public sealed class SelectSceneAction3 : CommandBase2
 		return action;
 	}
 
+	public override void Execute(MainViewModel context) => Select(context, _sceneIndex, _bankIndex);
+
+	public override void InvExecute(MainViewModel context) => Select(context, _origSceneIndex, _origBankIndex);
+
+	/// <summary>
+	/// Selects the scene at the index of the bank; an index of -1 (or past the bank's scenes)
+	/// unselects the scene and keeps the selected bank.
+	/// </summary>
+	private static void Select(MainViewModel context, int sceneIndex, int bankIndex)
+	{
+		if (sceneIndex >= 0 && bankIndex >= 0)
+			context.SelBankIndex = bankIndex;
+		var scenes = context.SelectedBank.Scenes;
+		context.SelectScene(sceneIndex >= 0 && sceneIndex < scenes.Count ? scenes[sceneIndex] : null, false);
+	}
+
 	public override void ExecuteCore(MainViewModel renderingContext)
 	{
 		MainWindow mainWindow = renderingContext.MainWindow;
