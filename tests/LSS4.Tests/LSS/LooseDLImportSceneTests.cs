@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Xunit;
+using MainWindow = LSS.GUI.MainWindow.MainWindow;
+
+namespace LSS4.Tests.LSS;
+
+// Job 3 of the loose D-L files: the main window's Export scene and Import scene menu items queue
+// these tasks on the host's task runner; the imported scene goes after the last scene of the
+// selected bank, named after its file, and is selected.
+[Collection("ApplicationHost")]
+public class LooseDLImportSceneTests
+{
+    [AvaloniaFact]
+    public void ExportedSceneIsImportedIntoTheSelectedBankAndSelected()
+    {
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        host.RenderingMachine.Start();
+        host.TaskMachine.Start();
+        while (host.RenderingMachine.Context == null) { }
+        // The UI thread's context, which the window hands to UiDispatcher as the program's does.
+        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
+        var window = new MainWindow();
+        context.MainWindow = window;
+        window.DataContext = context;
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        string dir = Path.Combine(Path.GetTempPath(), "scene-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "Intro.ls4es");
+        try
+        {
+            var bank = context.SelectedBank;
+            window.WindowContext.ExecuteCommand(new InsertSceneAction(new SceneAddress(bank.Scenes.Count, context.SelBankIndex), new LedStripScene { Name = "Sunrise" }), true);
+            int count = bank.Scenes.Count;
+
+            host.TaskMachine.AddActionToQueue(new SceneExporter(file, bank.Scenes[count - 1], false));
+            RunUntil(() => File.Exists(file) && !Directory.Exists(Path.Combine(dir, "Intro")));
+            host.TaskMachine.AddActionToQueue(new ImportSceneOperation(file, false));
+            RunUntil(() => bank.Scenes.Count == count + 1 && context.SelSceneIndex == count);
+
+            Assert.Equal("Intro", bank.Scenes[count].Name);
+            Assert.IsType<LedStripScene>(bank.Scenes[count]);
+            Assert.Same(bank.Scenes[count], context.LastSelectedScene);
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+            host.TaskMachine.Stop();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    private static void RunUntil(Func<bool> done)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!done())
+        {
+            Assert.True(DateTime.UtcNow < end, "timed out");
+            Dispatcher.UIThread.RunJobs();
+            System.Threading.Thread.Sleep(20);
+        }
+    }
+}
