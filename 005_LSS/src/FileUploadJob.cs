@@ -257,8 +257,10 @@ public sealed class FileUploadJob : TaskStateBase
                 this.RaisePropertyChanged(nameof(ProgressPerc));
                 this.RaisePropertyChanged(nameof(ProgressStr));
             }, null);
-        // Looping continues while the goal is not reached and no error is set.
-        return (_progressValue < _progressGoal && errorText == "");
+        // Looping continues while the goal is not reached and no error is set, and during the
+        // upload until DoUploading has seen the goal reached (an upload callback may reach it
+        // between two of its calls) and finished the job.
+        return ((_progressValue < _progressGoal || _processPhase_ == ExportPhase.Uploading) && errorText == "");
     }
     private bool OnLoop()
     {
