@@ -40,24 +40,31 @@ public class StripsSceneCommandsTests
         host.StartSubsystems();
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null) { }
-        var context = host.Context;
-        context.Library.ClearGroups();
-        var bank = new SceneBank();
-        var scene = new LedStripScene();
-        scene.StartCommands.Add(new CommandSlot(new AddLibGroupAction("Started")));
-        scene.StartCommands.Add(new CommandSlot(false, new AddLibGroupAction("Disabled")));
-        scene.StopCommands.Add(new CommandSlot(new AddLibGroupAction("Ended")));
-        bank.AddScene(scene);
-        context.WEBanks.AddBank(bank);
-        int bankIndex = context.WEBanks.Banks.IndexOf(bank);
+        try
+        {
+            var context = host.Context;
+            context.Library.ClearGroups();
+            var bank = new SceneBank();
+            var scene = new LedStripScene();
+            scene.StartCommands.Add(new CommandSlot(new AddLibGroupAction("Started")));
+            scene.StartCommands.Add(new CommandSlot(false, new AddLibGroupAction("Disabled")));
+            scene.StopCommands.Add(new CommandSlot(new AddLibGroupAction("Ended")));
+            bank.AddScene(scene);
+            context.WEBanks.AddBank(bank);
+            int bankIndex = context.WEBanks.Banks.IndexOf(bank);
 
-        new SelectSceneAction3(0, bankIndex).Execute(context);
-        Assert.Same(scene, context.SelectedScene);
-        Assert.Equal(new[] { "Started" }, context.Library.Groups.Select(g => g.Name));
+            new SelectSceneAction3(0, bankIndex).Execute(context);
+            Assert.Same(scene, context.SelectedScene);
+            Assert.Equal(new[] { "Started" }, context.Library.Groups.Select(g => g.Name));
 
-        new SelectSceneAction3(-1, bankIndex).Execute(context);
-        Assert.Null(context.SelectedScene);
-        Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
-        context.Library.ClearGroups();
+            new SelectSceneAction3(-1, bankIndex).Execute(context);
+            Assert.Null(context.SelectedScene);
+            Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
+            context.Library.ClearGroups();
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+        }
     }
 }

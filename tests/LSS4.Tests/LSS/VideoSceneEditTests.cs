@@ -26,8 +26,14 @@ public class VideoSceneEditTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
+        // The start's StartupTask gives the render state its preview size before the loop runs.
+        var rc = host.RenderingMachine.DefaultRC.Clone();
+        rc.FirstPixel = rc.LastPixel = MainViewModel.DefaultPreviewSize;
+        host.RenderingMachine.DefaultRC = rc;
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null) { }
+        try
+        {
         SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
         var main = new MainWindow();
         context.MainWindow = main;
@@ -62,8 +68,12 @@ public class VideoSceneEditTests
             Thread.Sleep(20);
         }
         window.Close();
-        host.RenderingMachine.Stop();
         Assert.True(previewed);
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+        }
     }
 
     private static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
