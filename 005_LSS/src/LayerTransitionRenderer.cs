@@ -533,7 +533,8 @@ public sealed class LayerTransitionRenderer : IFrameSink
     public void ClearCache() => ClearQueue();
     public void mwt() => ClearQueue();
     public void ResetRendering() => ClearQueue();
-    public void ResetPreview() => ClearQueue();
+    // The show stop's first step, where its other copies stop the playback (StopPlayback, Stop).
+    public void ResetPreview() => Release();
     public void ResetTransition() => ClearQueue();
     public void ClearSelections() => ClearQueue();
     public void AddPreviewInfo(Timeline source) => ChangeSource(source);
