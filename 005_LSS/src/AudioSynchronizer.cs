@@ -14,7 +14,10 @@ public sealed partial class AudioSynchronizer : PluginBase
 
     public int SyncOffset;
 
-    public AudioSynchronizer(ScenePreview host) : base(host) { }
+    // The loader (PluginUtils) creates a saved synchronizer without a host; SetHost hands it its show.
+    public AudioSynchronizer() : this(null) { }
+
+    public AudioSynchronizer(ScenePreview host) : base(host) { ResetState(); }
 
 
     public override string TypeName { get => "SynchronizerAudio"; }
