@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Xunit;
+using MainWindow = LSS.GUI.MainWindow.MainWindow;
+
+namespace LSS4.Tests.LSS;
+
+// Job 2 of the start: the .ls4 path Main takes from the first argument (UserActivatedWorkspaceFilePath;
+// Main applies it on Windows only) is the workspace the main window loads when it opens.
+[Collection("ApplicationHost")]
+public class StartOpenArgumentTests
+{
+    [AvaloniaFact]
+    public void TheActivatedWorkspaceIsLoadedWhenTheMainWindowOpens()
+    {
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        string path = Path.Combine(Path.GetTempPath(), "start-arg-" + Guid.NewGuid().ToString("N") + ".ls4");
+        try
+        {
+            context.Workspace.ClearWorkspace();
+            context.Workspace.WEBanks.AddBank(new SceneBank("Front"));
+            context.Workspace.WEBanks.AddBank(new SceneBank("Back"));
+            new SaveWorkspaceAction(path, true).Execute(context);
+            context.Workspace.ClearWorkspace();
+            context.Paths.UserActivatedWorkspaceFilePath = path;
+
+            SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
+            host.InitTextureServer();
+            host.RenderingMachine.Start();
+            host.TaskMachine.Start();
+            while (host.RenderingMachine.Context == null) { }
+            var window = new MainWindow();
+            context.MainWindow = window;
+            window.DataContext = context;
+            window.Show();
+            for (int i = 0; i < 500 && context.WEBanks.Banks.Count < 2; i++) { Thread.Sleep(10); Dispatcher.UIThread.RunJobs(); }
+
+            Assert.Equal(new[] { "Front", "Back" }, context.WEBanks.Banks.Select(b => b.Name).ToArray());
+        }
+        finally
+        {
+            host.TaskMachine.Stop();
+            host.RenderingMachine.Stop();
+            File.Delete(path);
+        }
+    }
+}
