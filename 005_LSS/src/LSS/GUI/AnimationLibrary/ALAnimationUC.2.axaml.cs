@@ -22,6 +22,8 @@ namespace LSS.GUI.AnimationLibrary
 		// The control has no .axaml: its constructor's InitializeComponent is the tree built below.
 		private void InitializeComponent() => InitializeComponent3(null, this);
 
+		private ListBox libraryAnimationsListBox;
+
 		/// <summary>
 		/// Builds the whole visual tree in code and wires it to this control. Every element whose
 		/// visibility follows the selection state binds by element name "selfUC", so the name scope
@@ -175,6 +177,7 @@ namespace LSS.GUI.AnimationLibrary
 				BorderThickness = new Thickness(0)
 			};
 			nameScope.Register("libraryAnimationsListBox", animationsListBox);
+			control.libraryAnimationsListBox = animationsListBox;
 			Grid.SetRow(animationsListBox, 0);
 			animationsListBox.Bind(ItemsControl.ItemsSourceProperty, new Binding("Animations"));
 			// With horizontal scrolling disabled, items are measured to the list's width instead

@@ -210,11 +210,12 @@ public partial class ALGroupUC
             var dragAndDrop = new Border();
             content.Children.Add(dragAndDrop);
             dragAndDrop.Classes.Add("dragAndDrop");
-            // Visibility follows CanDrag on the element named "selfUC", not the item's
-            // DataContext.
+            // Visibility follows CanDrag on the enclosing group control ("selfUC"), not the
+            // item's DataContext. The item is built with no name scope, so it is found as the
+            // ancestor.
             dragAndDrop.Bind(
                 Visual.IsVisibleProperty,
-                new Binding("CanDrag") { ElementName = "selfUC" });
+                new Binding("CanDrag") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ALGroupUC) } });
             // The hint is not hit-test visible, so pointer input passes through to the animation
             // view beneath it.
             dragAndDrop.IsHitTestVisible = false;
