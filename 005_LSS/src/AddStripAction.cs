@@ -40,6 +40,21 @@ public sealed class AddStripAction : IEditCommand
         return "Add strip " + this.name;
     }
 
+    /// <summary>
+    /// Adds a new, empty strip with this id (-1 takes the next free one), name and type to the
+    /// workspace's strips.
+    /// </summary>
+    public override void Execute(ActionContext runner)
+    {
+        var strip = new LedStrip { Id = this.index, Name = this.name, IsAnalog = this.isAnalog };
+        this.index = runner.WEStrips.AddStrip(strip);
+    }
+
+    public override void InvExecute(ActionContext runner)
+    {
+        runner.WEStrips.RemoveStripById(this.index);
+    }
+
     public override void Clear()
     {
         this.index = -1;

@@ -35,4 +35,23 @@ public class StripsLayoutTests
         Assert.Equal(12f, back.GlowSize);
         Assert.Equal(40f, back.MaxBrightness);
     }
+
+    // Job 1: the strip editor's add-strip command (Ctrl+Q/Ctrl+W in the mapping window) puts a
+    // new strip of that id, name and type into the workspace's strips; its undo takes it out.
+    [Fact]
+    public void AddStripPutsANewStripIntoTheWorkspaceAndUndoTakesItOut()
+    {
+        var context = new MainViewModel(ApplicationHost.GetInstance());
+        context.Workspace.InitializeElements();
+        int id = context.WEStrips.NextFreeId();
+        var add = new AddStripAction(id, "Ring", true);
+
+        add.Execute(context);
+        LedStrip strip = Assert.Single(context.WEStrips.LEDStrips, s => s.Id == id);
+        Assert.Equal("Ring", strip.Name);
+        Assert.True(strip.IsAnalog);
+
+        add.InvExecute(context);
+        Assert.DoesNotContain(context.WEStrips.LEDStrips, s => s.Id == id);
+    }
 }
