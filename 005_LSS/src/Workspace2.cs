@@ -581,13 +581,14 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
 
     /// <summary>
     /// The animation a strip scene plays on one strip (StripAddress: the scene and the strip's
-    /// entry in its animations), null where the address names no strip scene.
+    /// index in the workspace's strips, whose id keys the animation as ReplaceAnimation keys it),
+    /// null where the address names no strip scene or the strip has no animation.
     /// </summary>
     public LSS.Data.Scenes.StripScene.StripAnimation GetLayerAnimation(StripAddress address)
     {
         if (FindScene(address.GetScene()) is not LedStripScene scene)
             return null;
-        return scene.Animations[address.GetStripIndex()];
+        return scene.GetAnimationForStrip(WEStrips.LEDStrips[address.GetStripIndex()].Id);
     }
     public LSS.Data.Scenes.StripScene.StripAnimation GetStripAnimation(StripAddress address) => GetLayerAnimation(address);
 
