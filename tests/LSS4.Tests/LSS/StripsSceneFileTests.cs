@@ -25,4 +25,31 @@ public class StripsSceneFileTests
 
         Assert.False(await new StripSceneFactory().LoadAsync("<Workspace/>", new CommandChannelsCollection(0, null), new MissingAppearancesDescription(), true));
     }
+
+    // Job 2: the strip-scene window's Add Animation puts an animation on the chosen strip of the
+    // scene, keyed by that strip's id, and undo takes it off again.
+    [Fact]
+    public void AddedAnimationGoesToTheChosenStripAndUndoRemovesIt()
+    {
+        ApplicationHost host = ApplicationHost.GetInstance();
+        if (host.Context == null)
+            host.StartSubsystems();
+        var context = host.Context;
+        var strip = new LedStrip { Id = -1, Name = "Ring" };
+        context.WEStrips.AddStrip(strip);
+        int stripIndex = context.WEStrips.LEDStrips.IndexOf(strip);
+        var bank = new SceneBank();
+        var scene = new LedStripScene();
+        bank.AddScene(scene);
+        context.WEBanks.AddBank(bank);
+        var add = new ChangeStripSceneAnimAction(new StripAddress(context.WEBanks.FindSceneLocation(scene), stripIndex), DigitalAnim.GenerateEmptyAnim(), "");
+
+        add.RememberOrigValue(context);
+        add.Execute(context);
+        Assert.Equal(strip.Id, Assert.Single(scene.Animations).StripId);
+
+        add.InvExecute(context);
+        Assert.Empty(scene.Animations);
+        context.WEStrips.RemoveStrip(strip);
+    }
 }
