@@ -37,11 +37,12 @@ public class StripsSceneCommandsTests
     public void SelectingAndLeavingASceneRunsItsStartAndEndCommands()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
+        if (host.Context == null)
+            host.StartSubsystems();
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null) { }
-        var context = host.Context;
-        context.Library.ClearGroups();
+        var context = new MainViewModel(host);
+        context.Workspace.InitializeElements();
         var bank = new SceneBank();
         var scene = new LedStripScene();
         scene.StartCommands.Add(new CommandSlot(new AddLibGroupAction("Started")));
@@ -58,6 +59,5 @@ public class StripsSceneCommandsTests
         new SelectSceneAction3(-1, bankIndex).Execute(context);
         Assert.Null(context.SelectedScene);
         Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
-        context.Library.ClearGroups();
     }
 }

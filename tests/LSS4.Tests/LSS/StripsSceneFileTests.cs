@@ -26,30 +26,26 @@ public class StripsSceneFileTests
         Assert.False(await new StripSceneFactory().LoadAsync("<Workspace/>", new CommandChannelsCollection(0, null), new MissingAppearancesDescription(), true));
     }
 
-    // Job 2: the strip-scene window's Add Animation puts an animation on the chosen strip of the
-    // scene, keyed by that strip's id, and undo takes it off again.
+    // Job 2: the strip-scene window finds a strip's animation (to edit it, or to ask before an
+    // added one replaces it) by the id of the workspace strip at the address's index; a strip
+    // with no animation has none.
     [Fact]
-    public void AddedAnimationGoesToTheChosenStripAndUndoRemovesIt()
+    public void AStripsAnimationIsFoundByTheIdOfTheStripAtTheIndex()
     {
-        ApplicationHost host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
-        var context = host.Context;
-        var strip = new LedStrip { Id = -1, Name = "Ring" };
-        context.WEStrips.AddStrip(strip);
-        int stripIndex = context.WEStrips.LEDStrips.IndexOf(strip);
+        var context = new MainViewModel(ApplicationHost.GetInstance());
+        context.Workspace.InitializeElements();
+        context.WEStrips.AddStrip(new LedStrip { Id = -1, Name = "Left" });
+        var right = new LedStrip { Id = -1, Name = "Right" };
+        context.WEStrips.AddStrip(right);
         var bank = new SceneBank();
         var scene = new LedStripScene();
+        var animation = new DigitalAnim { StripId = right.Id };
+        scene.Animations.Add(animation);
         bank.AddScene(scene);
         context.WEBanks.AddBank(bank);
-        var add = new ChangeStripSceneAnimAction(new StripAddress(context.WEBanks.FindSceneLocation(scene), stripIndex), DigitalAnim.GenerateEmptyAnim(), "");
+        var sceneAddress = context.WEBanks.FindSceneLocation(scene);
 
-        add.RememberOrigValue(context);
-        add.Execute(context);
-        Assert.Equal(strip.Id, Assert.Single(scene.Animations).StripId);
-
-        add.InvExecute(context);
-        Assert.Empty(scene.Animations);
-        context.WEStrips.RemoveStrip(strip);
+        Assert.Same(animation, context.Workspace.GetLayerAnimation(new StripAddress(sceneAddress, 1)));
+        Assert.Null(context.Workspace.GetLayerAnimation(new StripAddress(sceneAddress, 0)));
     }
 }
