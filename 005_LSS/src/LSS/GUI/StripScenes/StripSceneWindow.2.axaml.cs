@@ -253,11 +253,11 @@ public partial class StripSceneWindow : LSSWindow
 
                 foreach (var anim in guy.Animations)
                 {
-                    // Each imported animation is applied to the strip whose index equals the
-                    // animation's Id in the edited scene.
+                    // Each imported animation is applied to the workspace strip whose id is the
+                    // animation's Id (its strip id, as the export wrote it) in the edited scene.
                     cmd.Commands.Add(new ChangeStripSceneAnimAction(
                         new StripAddress(
-                            addr, anim.Id), anim, ""));
+                            addr, AppContext.WEStrips.IndexOfId(anim.Id)), anim, ""));
                 }
 
                 guy.Unlock();
