@@ -63,6 +63,8 @@ namespace LSS.GUI.StripScenes
         public ICommand AlwaysAskForReplacingAnimationCommand => alwaysAskForReplacingAnimationCommand;
 
         public ICommand ImportCommand => importCommand;
+        public ICommand ImportLibraryCommand => new RelayCommand(OnLoadAnimationLibraryClick);
+        public ICommand ExportLibraryCommand => new RelayCommand(OnWriteToJsonFile);
         public ICommand ExportCommand => exportCommand;
         
         public ICommand ResetCommand => resetCommand;
