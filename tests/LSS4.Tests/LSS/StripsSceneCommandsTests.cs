@@ -42,8 +42,8 @@ public class StripsSceneCommandsTests
         while (host.RenderingMachine.Context == null) { }
         try
         {
-            var context = host.Context;
-            context.Library.ClearGroups();
+            var context = new MainViewModel(host);
+            context.Workspace.InitializeElements();
             var bank = new SceneBank();
             var scene = new LedStripScene();
             scene.StartCommands.Add(new CommandSlot(new AddLibGroupAction("Started")));
@@ -60,7 +60,6 @@ public class StripsSceneCommandsTests
             new SelectSceneAction3(-1, bankIndex).Execute(context);
             Assert.Null(context.SelectedScene);
             Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
-            context.Library.ClearGroups();
         }
         finally
         {
