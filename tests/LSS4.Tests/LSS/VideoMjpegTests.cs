@@ -16,7 +16,8 @@ public class VideoMjpegTests
 {
     // The MJPEG conversion as IGMjpegUC (or a video dropped onto a bank) opens it: the dialog
     // names the converted file beside the clip, and FenbeRa's converter probes the clip, scales it
-    // into the dialog's size limits and writes every frame as JPEG through ffmpeg.
+    // into the dialog's size limits and writes every frame as JPEG through ffmpeg, into the AVI
+    // that a video layer's reader opens.
     [AvaloniaFact]
     public void TheConverterDialogWritesTheClipScaledIntoItsLimits()
     {
@@ -45,6 +46,10 @@ public class VideoMjpegTests
         Assert.Equal(Path.Combine(dir, "clip-160x160.mjpeg.avi"), converted);
         string frames = Run("ffprobe", $"-v error -count_frames -select_streams v:0 -show_entries stream=codec_name,width,height,nb_read_frames -of csv=p=0 \"{converted}\"");
         Assert.Equal("mjpeg,160,120,150", frames.Trim());
+        var reader = new global::FenbeRa.Video.MJpeg.MJpegFileReader();
+        Assert.True(reader.Open(converted!)); // the reader a video layer plays the file with
+        Assert.Equal(150, reader.NumOfFrames);
+        reader.Close();
         Directory.Delete(dir, true);
     }
 

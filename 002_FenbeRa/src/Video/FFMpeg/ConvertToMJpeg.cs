@@ -95,8 +95,9 @@ public class ConvertToMJpeg
             string resize = string.Empty;
             resize = GetNewSize(videoInfo.width, videoInfo.height, this.MaxWidth, this.MaxHeight);
             // -y lets the encoder overwrite an existing output file without prompting; resize may
-            // be empty, leaving a double space that the argument parser ignores.
-            string arg = string.Format("-y -i \"{0}\" {1} -f mjpeg \"{2}\"",
+            // be empty, leaving a double space that the argument parser ignores. The frames go as
+            // JPEG images into an AVI, the container MJpegFileReader reads.
+            string arg = string.Format("-y -i \"{0}\" {1} -vcodec mjpeg -f avi \"{2}\"",
                                                             FFMpegUtils.EscapeArgument(inputFilename), resize, FFMpegUtils.EscapeArgument(outputFilename));
             this.mProcess = new Process
             {

@@ -267,7 +267,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
 
 
         #region internal
-        string _filePath;
+        string _filePath = "";
         PositionValue _previewTime;
         int _startFrame;
         int _endFrame;
