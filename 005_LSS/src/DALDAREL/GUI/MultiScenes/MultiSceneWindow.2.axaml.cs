@@ -331,8 +331,9 @@ public partial class MultiSceneWindow : DALDARELWindow
         {
             var menu = new NativeMenu();
             // These command bindings have no source, so they resolve against the window's
-            // DataContext. The Help and About items below are bound to the window itself through
-            // "selfUC".
+            // DataContext (the window itself; a menu item has no DataContext, so CreateMenuItem
+            // hands them the window). The Help and About items below are bound to the window
+            // itself through "selfUC".
             menu.Items.Add(CreateSubmenu("File",
                 CreateMenuItem("Save & Close", new Binding("SaveAndCloseCommand")),
                 CreateMenuItem("Save", new Binding("SaveCommand"), "cmd+s")));
@@ -361,7 +362,7 @@ public partial class MultiSceneWindow : DALDARELWindow
         NativeMenuItem CreateMenuItem(string header, IBinding command, string? gesture = null)
         {
             var item = new NativeMenuItem { Header = header };
-            item.Bind(NativeMenuItem.CommandProperty, command);
+            item.Bind(NativeMenuItem.CommandProperty, command is Binding { ElementName: null } binding ? new Binding(binding.Path) { Source = window.DataContext } : command);
             // Items without a gesture get no shortcut. KeyGesture.Parse throws if the string is
             // not a valid gesture.
             if (gesture != null)
@@ -488,7 +489,7 @@ public partial class MultiSceneWindow : DALDARELWindow
 
         static Bitmap LoadBitmap(string path)
         {
-            using var stream = AssetLoader.Open(new Uri("avares://WELSAVIK" + path));
+            using var stream = AssetLoader.Open(new Uri("avares://LSS4" + path));
             return new Bitmap(stream);
         }
     }
