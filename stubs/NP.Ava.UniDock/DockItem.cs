@@ -160,6 +160,10 @@ namespace NP.Ava.UniDock
             };
             SetDock(header, Dock.Top);
             Children.Add(header);
+            // A panel's own Width and Height take no part in the layout (its group shares out its
+            // length), so the panel fills the cell the group gives it.
+            item.ClearValue(WidthProperty);
+            item.ClearValue(HeightProperty);
             Children.Add(item);
         }
 
