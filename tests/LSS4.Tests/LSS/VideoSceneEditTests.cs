@@ -8,6 +8,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.Data.Scenes.VideoScenes.ImageGenerators;
+using LSS.GUI.MultiScenes;
 using LSS.GUI.VideoScenes;
 using Xunit;
 using MainWindow = LSS.GUI.MainWindow.MainWindow;
@@ -24,16 +25,8 @@ public class VideoSceneEditTests
     public void ATextElementAddedInTheSceneWindowRendersIntoTheEditorsPreview()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
+        var main = OpenMainWindow(host);
         var context = host.Context;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var main = new MainWindow();
-        context.MainWindow = main;
-        main.DataContext = context;
-        main.Show();
-        Dispatcher.UIThread.RunJobs();
 
         main.WindowContext.ExecuteCommand(new InsertBankCommand(new SceneBank("Video")), true);
         int bank = context.WEBanks.Banks.ToList().FindIndex(b => b.Name == "Video");
@@ -64,6 +57,46 @@ public class VideoSceneEditTests
         window.Close();
         host.RenderingMachine.Stop();
         Assert.True(previewed);
+    }
+
+    // Job 4: the main window's Background button opens MultiSceneWindow on the workspace's
+    // background layers; its layers view's Add Layer dialog adds a video scene layer.
+    [AvaloniaFact]
+    public void MultiSceneWindowAddsAVideoSceneLayerToTheBackground()
+    {
+        var host = ApplicationHost.GetInstance();
+        var main = OpenMainWindow(host);
+        var background = host.Context.WELayers.Background;
+        int before = background.Layers.Count;
+
+        var window = new MultiSceneWindow(background, "Background");
+        window.OpenDialog(main, true);
+        Dispatcher.UIThread.RunJobs();
+        Click(window.GetVisualDescendants().OfType<Button>().First(b => b.Name == "addLayerButton"));
+        Dispatcher.UIThread.RunJobs();
+        var dialog = window.OwnedWindows.OfType<AddMultiSceneLayeDialog>().Single();
+        dialog.FindControl<ListBox>("layersTypeListbox")!.SelectedIndex = 1;
+        Click(dialog.FindControl<Button>("okButton")!);
+
+        Assert.Equal(before + 1, background.Layers.Count);
+        Assert.IsType<VideoScene>(background.Layers[before].Scene);
+        window.Close();
+        host.RenderingMachine.Stop();
+    }
+
+    // The main window open with the render loop running, as the program's start leaves them.
+    private static MainWindow OpenMainWindow(ApplicationHost host)
+    {
+        host.StartSubsystems();
+        host.RenderingMachine.Start();
+        while (host.RenderingMachine.Context == null) { }
+        SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
+        var main = new MainWindow();
+        host.Context.MainWindow = main;
+        main.DataContext = host.Context;
+        main.Show();
+        Dispatcher.UIThread.RunJobs();
+        return main;
     }
 
     private static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
