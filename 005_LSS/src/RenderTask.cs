@@ -11,7 +11,7 @@ using System.Reflection;
 /// </summary>
 public sealed class RenderTask : PeriodicLoop
 {
-    // The loop renders from its start; an export to files holds it (ExportingToFilesWindow).
+    // Rendering runs from the start; only an SD-card export holds it off while it renders the files itself.
     private bool _AllowRender = true;
 
     public override string Name

@@ -27,6 +27,8 @@ public class VideoSceneEditTests
         var host = ApplicationHost.GetInstance();
         var main = OpenMainWindow(host);
         var context = host.Context;
+        try
+        {
 
         main.WindowContext.ExecuteCommand(new InsertBankCommand(new SceneBank("Video")), true);
         int bank = context.WEBanks.Banks.ToList().FindIndex(b => b.Name == "Video");
@@ -55,8 +57,12 @@ public class VideoSceneEditTests
             Thread.Sleep(20);
         }
         window.Close();
-        host.RenderingMachine.Stop();
         Assert.True(previewed);
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+        }
     }
 
     // Job 4: the main window's Background button opens MultiSceneWindow on the workspace's
@@ -66,6 +72,8 @@ public class VideoSceneEditTests
     {
         var host = ApplicationHost.GetInstance();
         var main = OpenMainWindow(host);
+        try
+        {
         var background = host.Context.WELayers.Background;
         int before = background.Layers.Count;
 
@@ -81,13 +89,21 @@ public class VideoSceneEditTests
         Assert.Equal(before + 1, background.Layers.Count);
         Assert.IsType<VideoScene>(background.Layers[before].Scene);
         window.Close();
-        host.RenderingMachine.Stop();
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+        }
     }
 
     // The main window open with the render loop running, as the program's start leaves them.
     private static MainWindow OpenMainWindow(ApplicationHost host)
     {
         host.StartSubsystems();
+        // The start's StartupTask gives the render state its preview size before the loop runs.
+        var rc = host.RenderingMachine.DefaultRC.Clone();
+        rc.FirstPixel = rc.LastPixel = MainViewModel.DefaultPreviewSize;
+        host.RenderingMachine.DefaultRC = rc;
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null) { }
         SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
