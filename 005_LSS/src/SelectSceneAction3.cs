@@ -1,4 +1,6 @@
 global using SceneSelector = SelectSceneAction3;
+using System.Collections.Generic;
+using System.Linq;
 using FenbeRa.Xml;
 using System.Xml;
 using LSS.GUI.MainWindow;
@@ -203,20 +205,53 @@ public sealed class SelectSceneAction3 : CommandBase2
 		return action;
 	}
 
-	public override void Execute(MainViewModel context) => Select(context, _sceneIndex, _bankIndex);
-
-	public override void InvExecute(MainViewModel context) => Select(context, _origSceneIndex, _origBankIndex);
-
 	/// <summary>
-	/// Selects the scene at the index of the bank; an index of -1 (or past the bank's scenes)
-	/// unselects the scene and keeps the selected bank.
+	/// Selects the scene at the bank and scene index (an index outside the bank selects none). When
+	/// the selection changes, the scene left runs its enabled end commands and the scene selected
+	/// its enabled start commands.
 	/// </summary>
-	private static void Select(MainViewModel context, int sceneIndex, int bankIndex)
+	public override void Execute(MainViewModel context)
 	{
-		if (sceneIndex >= 0 && bankIndex >= 0)
+		Scene previous = context.SelectedScene;
+		SelectAt(context, _bankIndex, _sceneIndex);
+		Scene current = context.SelectedScene;
+		if (current == previous)
+		{
+			return;
+		}
+		RunCommands(context, previous?.StopCommands);
+		RunCommands(context, current?.StartCommands);
+	}
+
+	public override void InvExecute(MainViewModel context)
+	{
+		SelectAt(context, _origBankIndex, _origSceneIndex);
+	}
+
+	private void SelectAt(MainViewModel context, int bankIndex, int sceneIndex)
+	{
+		if (bankIndex >= 0 && bankIndex < context.WEBanks.Banks.Count)
+		{
 			context.SelBankIndex = bankIndex;
-		var scenes = context.SelectedBank.Scenes;
-		context.SelectScene(sceneIndex >= 0 && sceneIndex < scenes.Count ? scenes[sceneIndex] : null, false);
+		}
+		SceneBank bank = context.SelectedBank;
+		if (bank == null)
+		{
+			return;
+		}
+		context.SelectScene(sceneIndex >= 0 && sceneIndex < bank.Scenes.Count ? bank.Scenes[sceneIndex] : null, _refade);
+	}
+
+	private static void RunCommands(MainViewModel context, IEnumerable<CommandSlot> commands)
+	{
+		foreach (CommandSlot slot in commands?.ToList() ?? new List<CommandSlot>())
+		{
+			if (slot.IsEnabled && slot.Command != null)
+			{
+				slot.Command.Execute(context);
+				slot.Command.ExecuteCore(context);
+			}
+		}
 	}
 
 	public override void ExecuteCore(MainViewModel renderingContext)
