@@ -21,6 +21,16 @@ public sealed class NetworkDevice : ReactiveObject
     string _old_device_type = "";
     string _old_serial_number = "";
 
+    /// <summary>
+    /// A device starts with its two output mappings, Ethernet then DMX: Clone's CopyFrom fills
+    /// them by position and LoadXml by type.
+    /// </summary>
+    public NetworkDevice()
+    {
+        _ = Ethernet;
+        _ = DmxSection;
+    }
+
     public byte IpLowByte
     {
         get

@@ -4,6 +4,8 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Drawing;
 using System.IO;
+using System.Xml;
+using FenbeRa.Xml;
 using FenbeRa.Bezier;
 using FenbeRa.Cryptography;
 using FenbeRa.LEDNET3;
@@ -41,11 +43,17 @@ public class LooseDLEthernetOutputTests
         var context = host.Context;
         if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
             context.Workspace.InitializeElements();
-        var red = new LedStrip { Id = -1, Name = "Red" };
+        var red = new LedStrip { Id = -1, Name = "Red", MaxBrightness = 100 };
         red.Curves.Add(Line(2));
-        var blue = new LedStrip { Id = -1, Name = "Blue" };
+        var blue = new LedStrip { Id = -1, Name = "Blue", MaxBrightness = 100 };
         blue.Curves.Add(Line(3));
-        int redId = context.WEStrips.AddStrip(red), blueId = context.WEStrips.AddStrip(blue);
+        int redId, blueId;
+        // Under the write lock, as the strip commands change the strips the render loop reads.
+        using (LockManager.Instance.WriteLock())
+        {
+            redId = context.WEStrips.AddStrip(red);
+            blueId = context.WEStrips.AddStrip(blue);
+        }
         var mapping = new NetworkDevice { IP = IPAddress.Loopback };
         foreach (int id in new[] { blueId, redId })
         {
@@ -86,8 +94,11 @@ public class LooseDLEthernetOutputTests
         {
             mapping.RefreshDevice();
             context.WEMapping.NetMappings.Remove(mapping);
-            context.WEStrips.RemoveStrip(red);
-            context.WEStrips.RemoveStrip(blue);
+            using (LockManager.Instance.WriteLock())
+            {
+                context.WEStrips.RemoveStrip(red);
+                context.WEStrips.RemoveStrip(blue);
+            }
             EthernetDevice.ConnectionCounts.Remove("127.0.0.1");
             LEC3Device.BinaryKeyDatabase = programKeys;
             listener.Stop();
@@ -100,5 +111,24 @@ public class LooseDLEthernetOutputTests
         line.Points.Add(new BezierPt(new PointF(0, 0)));
         line.Points.Add(new BezierPt(new PointF(100, 0)));
         return line;
+    }
+
+    // A mapping read back from the workspace (into a new device) keeps its outputs' strips, and so
+    // does its copy (the mapping window works on one).
+    [Fact]
+    public void MappingReadBackFromTheWorkspaceKeepsItsOutputStrips()
+    {
+        ApplicationHost.GetInstance().StartSubsystems();
+        var mapping = new NetworkDevice();
+        mapping.Ethernet.Outputs[1].AddStrip(new OutputStrip(7));
+        var doc = new XmlDocument();
+        XmlElement element = doc.CreateElement("NetMapping");
+        doc.AppendChild(element);
+        mapping.SaveXml(new XmlSaveFile(doc, "ws.xml"), element);
+
+        var loaded = new NetworkDevice();
+        loaded.LoadXml(new XmlLoadFile(doc, "ws.xml"), element);
+
+        Assert.Equal(7, Assert.Single(loaded.Clone().Ethernet.Outputs[1].Strips).StripID);
     }
 }
