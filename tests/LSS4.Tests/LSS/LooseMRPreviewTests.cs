@@ -1,0 +1,64 @@
+using System.Drawing;
+using System.Reflection;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using FenbeRa.Bezier;
+using LSS.Data.Scenes.VideoScenes;
+using LSS.Data.Scenes.VideoScenes.ImageGenerators;
+using LSS.GUI.MainWindow;
+using Xunit;
+
+namespace LSS4.Tests.LSS;
+
+// Render job: while the render loop runs, the scene selected in a bank is rendered each tick and
+// handed to the main window's preview, whose frame then holds the scene's colours on the
+// workspace's strip.
+[Collection("ApplicationHost")]
+public class LooseMRPreviewTests
+{
+    [AvaloniaFact]
+    public async Task TheSelectedSceneReachesThePreview()
+    {
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
+            context.Workspace.InitializeElements();
+        var strip = new LedStrip { Id = 1, MaxBrightness = 100 };
+        var segment = new Segment { NumOfLEDs = 10 };
+        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
+        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
+        strip.Curves.Add(segment);
+        strip.Rebuild();
+        context.WEStrips.LEDStrips.Add(strip);
+        var scene = new VideoScene();
+        scene.Elements.Add(new SceneElement(new IGColorEffect2D(), scene) { Rect = new Avalonia.Rect(0, 0, 1, 1) });
+        var bank = new SceneBank();
+        bank.AddScene(scene);
+        context.WEBanks.AddBank(bank);
+
+        host.RenderingMachine.Start();
+        try
+        {
+            while (host.RenderingMachine.Context == null)
+                await Task.Delay(10);
+            var preview = new PreviewUC();
+            new SelectSceneAction3(0, context.WEBanks.Banks.IndexOf(bank)).Execute(context);
+
+            var frameField = typeof(PreviewUC).GetField("frame", BindingFlags.NonPublic | BindingFlags.Instance)!;
+            bool lit = false;
+            for (int i = 0; i < 200 && !lit; i++)
+            {
+                await Task.Delay(10);
+                var frame = frameField.GetValue(preview) as LedStripSet;
+                lit = frame?.FindStrip(1) != null
+                    && System.Array.Exists(frame.FindStrip(1).SampleStripToArray(0, 10), c => c.R + c.G + c.B > 0);
+            }
+            Assert.True(lit);
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+        }
+    }
+}
