@@ -23,6 +23,8 @@ public class LooseMRMcpExecuteTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
+        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
+            host.Context.Workspace.InitializeElements();
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;

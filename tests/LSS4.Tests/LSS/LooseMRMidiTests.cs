@@ -30,6 +30,8 @@ public class LooseMRMidiTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
+        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
+            host.Context.Workspace.InitializeElements();
         host.RenderingMachine.Start();
         try
         {

@@ -59,5 +59,6 @@ public class StripsSceneCommandsTests
         Assert.Null(context.SelectedScene);
         Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
         context.Library.ClearGroups();
+        host.RenderingMachine.Stop();
     }
 }

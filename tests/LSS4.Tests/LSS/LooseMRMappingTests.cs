@@ -1,0 +1,78 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using FenbeRa.Bezier;
+using FenbeRa.LEDNET3;
+using FenbeRa.LEDNET3.LEC3Keys;
+using FenbeRa.SystemUtils;
+using Xunit;
+using static LSS4.Tests.FenbeRa.LEC3FakeController;
+
+namespace LSS4.Tests.LSS;
+
+// Mapping job: a controller inserted into the workspace's mappings, with a strip on its first
+// output and its address changed to this machine (where a fake LEC3 listens), is connected by the
+// address change and gets each render tick's frame as image data.
+[Collection("ApplicationHost")]
+public class LooseMRMappingTests
+{
+    [Fact]
+    public async Task EachRenderTickSendsTheFrameToTheController()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        // The program's per-address port table points this machine's controllers at the fake.
+        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
+            context.Workspace.InitializeElements();
+        var strip = new LedStrip { Id = 1, MaxBrightness = 100 };
+        var segment = new Segment { NumOfLEDs = 10 };
+        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
+        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
+        strip.Curves.Add(segment);
+        strip.Rebuild();
+        context.WEStrips.LEDStrips.Add(strip);
+
+        var controller = new NetworkDevice();
+        controller.Ethernet.Outputs[0].InsertStrip(0, new OutputStrip { StripID = 1 });
+        new InsertMappingCommand(0, controller).Execute(context);
+        context.SelMappingIndex = 0;
+        new ChangeIpAddressEdit(IPAddress.Loopback).Execute(context);
+        // The fake controller (serial 1, firmware 3.0) holds a key whose public half the program's
+        // key database gives, so the session takes the AES key and frames go out encrypted.
+        var keys = new LEC3KeyDatabase();
+        keys.GenerateDatabase(1, 1, 1024);
+        var database = new MemoryStream();
+        keys.SaveBinaryPublicDB(database);
+        LEC3Device.BinaryKeyDatabase = database;
+        host.RenderingMachine.Start();
+        try
+        {
+            using var device = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5));
+            var stream = device.GetStream();
+            Assert.Equal(1u, (await ReadPacket(stream)).cmd.CmdType);
+            await stream.WriteAsync(Command(1, MarshalUtils.ConvertStructureToByte(Config(1, 3, 0))));
+            var (head, key) = await ReadPacket(stream).WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(("LMMC", 6u), (head, key.CmdType));
+            await stream.WriteAsync(Command(6, new byte[] { 0, 0 }));
+
+            uint type;
+            do
+                type = (await ReadPacket(stream).WaitAsync(TimeSpan.FromSeconds(5))).cmd.CmdType;
+            while (type != (uint)LEC3Command.Commands.CryptedAESFrame);
+        }
+        finally
+        {
+            host.RenderingMachine.Stop();
+            controller.RefreshDevice();
+            EthernetDevice.ConnectionCounts.Remove("127.0.0.1");
+            listener.Stop();
+        }
+    }
+}
