@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Xunit;
+using MainWindow = LSS.GUI.MainWindow.MainWindow;
+
+namespace LSS4.Tests.LSS;
+
+// Runs a long task as the task runner does (start, steps while it asks for more, then complete),
+// with what it posts to the UI thread run between its steps as the UI thread would.
+internal sealed class TaskRun : SynchronizationContext, IDisposable
+{
+    private readonly Queue<(SendOrPostCallback, object)> posts = new();
+    private readonly SynchronizationContext previous;
+    public readonly MainViewModel Context;
+
+    public TaskRun()
+    {
+        var app = ApplicationHost.GetInstance();
+        app.StartSubsystems();
+        app.InitTextureServer();
+        Context = app.Context;
+        previous = app.SynchronizationContext;
+        app.SynchronizationContext = this;
+    }
+
+    public override void Post(SendOrPostCallback d, object state) => posts.Enqueue((d, state));
+
+    public void Drain()
+    {
+        while (posts.Count > 0) { var (d, s) = posts.Dequeue(); d(s); }
+    }
+
+    public void Run(TaskStateBase task)
+    {
+        task.Start(Context);
+        Drain();
+        for (int i = 0; i < 1000 && task.CanStart(Context); i++)
+            Drain();
+        task.Complete(Context);
+        Drain();
+        Assert.Equal("", task.Error);
+    }
+
+    // The importers hand their result to the open window's undo history, as in the program.
+    public MainWindow OpenMainWindow()
+    {
+        var host = ApplicationHost.GetInstance();
+        // The program's App resources the timeline markup names.
+        Avalonia.Application.Current!.Resources["BoolAnd"] = new global::FenbeRa.GUIUtils.BoolAndConverter();
+        Avalonia.Application.Current.Resources["BoolOr"] = new global::FenbeRa.GUIUtils.BoolOrConverter();
+        host.RenderingMachine.Start();
+        while (host.RenderingMachine.Context == null) { }
+        var window = new MainWindow();
+        Context.MainWindow = window;
+        window.DataContext = Context;
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        ApplicationHost.GetInstance().SynchronizationContext = this;
+        return window;
+    }
+
+    public void Dispose() => ApplicationHost.GetInstance().SynchronizationContext = previous;
+
+    public static string TempPath(string extension) => Path.Combine(Path.GetTempPath(), "lsz-" + Guid.NewGuid().ToString("N") + extension);
+}
+
+[Collection("ApplicationHost")]
+public class LooseSZFileTaskTests
+{
+    // Job 3: a show exported (.ls4esh, with the scenes its timeline plays) and imported into a
+    // cleared workspace comes back with its event at its time, playing the imported scene.
+    [AvaloniaFact]
+    public void AnExportedShowIsImportedWithItsSceneEvent()
+    {
+        using var run = new TaskRun();
+        var context = run.Context;
+        run.OpenMainWindow();
+        string file = TaskRun.TempPath(".ls4esh");
+        try
+        {
+            context.Workspace.ClearWorkspace();
+            var scene = new LedStripScene { Name = "Intro" };
+            var bank = new SceneBank("Front");
+            bank.AddScene(scene);
+            context.WEBanks.AddBank(bank);
+            var show = new ScenePreview("Gala");
+            show.Timeline.AddClip(new SceneEffect(scene), 0, 2000, 3000);
+            context.WEShows.Add(show);
+            run.Run(new ShowExporter(file, show, false));
+
+            context.Workspace.ClearWorkspace();
+            run.Run(new ShowImporter(file, false));
+
+            ScenePreview imported = context.WEShows.GetShow(context.WEShows.Count - 1);
+            TimelineEvent loaded = imported.Timeline.GetEvents().Single();
+            Assert.Equal(2000, loaded.Time);
+            Assert.Equal("Intro", loaded.Effect.Scene.Name);
+        }
+        finally
+        {
+            ApplicationHost.GetInstance().RenderingMachine.Stop();
+            File.Delete(file);
+        }
+    }
+
+    // Job 2: a workspace exported as a bundle (.lss4bundle: the .ls4 with its media, zipped) and
+    // opened again (WorkspacePackageImporter unpacks it beside itself and loads the .ls4) holds
+    // the same banks and shows.
+    [AvaloniaFact]
+    public void AnExportedBundleOpensWithTheSameBanksAndShows()
+    {
+        using var run = new TaskRun();
+        var context = run.Context;
+        run.OpenMainWindow();
+        string file = TaskRun.TempPath(".lss4bundle");
+        try
+        {
+            context.Workspace.ClearWorkspace();
+            context.WEBanks.AddBank(new SceneBank("Front"));
+            context.WEShows.Add(new ScenePreview("Gala"));
+            run.Run(new WorkspaceExporter(file));
+
+            context.Workspace.ClearWorkspace();
+            context.WEBanks.AddBank(new SceneBank("New")); // as a new workspace has
+            run.Run(new WorkspacePackageImporter(file));
+
+            Assert.Equal(new[] { "Front" }, context.WEBanks.Banks.Select(b => b.Name).ToArray());
+            Assert.Equal("Gala", context.WEShows.GetShow(0).Name);
+        }
+        finally
+        {
+            ApplicationHost.GetInstance().RenderingMachine.Stop();
+            File.Delete(file);
+            string unpacked = Path.ChangeExtension(file, null);
+            if (Directory.Exists(unpacked)) Directory.Delete(unpacked, true);
+        }
+    }
+}
