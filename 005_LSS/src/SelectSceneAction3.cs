@@ -203,6 +203,34 @@ public sealed class SelectSceneAction3 : CommandBase2
 		return action;
 	}
 
+	/// <summary>
+	/// Selects the scene of the selected bank (of the command's bank when IsUsedBank); -1
+	/// deselects. Undo selects again the scene that was selected before.
+	/// </summary>
+	public override void Execute(MainViewModel context)
+	{
+		Select(context, _isUsedBank ? _bankIndex : context.SelBankIndex, _sceneIndex);
+	}
+
+	public override void InvExecute(MainViewModel context)
+	{
+		Select(context, _origBankIndex, _origSceneIndex);
+	}
+
+	private static void Select(MainViewModel context, int bankIndex, int sceneIndex)
+	{
+		if (bankIndex >= 0 && bankIndex < context.WEBanks.Banks.Count)
+		{
+			context.SelBankIndex = bankIndex;
+		}
+		SceneBank bank = context.SelectedBank;
+		if (bank == null)
+		{
+			return;
+		}
+		context.SelectScene(sceneIndex >= 0 && sceneIndex < bank.Scenes.Count ? bank.Scenes[sceneIndex] : null);
+	}
+
 	public override void ExecuteCore(MainViewModel renderingContext)
 	{
 		MainWindow mainWindow = renderingContext.MainWindow;
