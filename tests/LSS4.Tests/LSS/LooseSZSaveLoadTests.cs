@@ -1,59 +1,48 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using Avalonia.Headless.XUnit;
 using Xunit;
 
 namespace LSS4.Tests.LSS;
 
-// Job 1: a workspace saved with SaveWorkspaceAction (.ls4) and opened again by the loader the main
-// window schedules (WorkspaceImporter over WorkspaceLoader) holds the same banks.
+// Job 1 (and loose-a-c job 2, the loader in apc.cs): a workspace saved with SaveWorkspaceAction
+// (.ls4) and opened again by the loader the main window schedules (WorkspaceImporter over
+// WorkspaceLoader) holds the same banks, their scenes and the shows with their scene events.
 [Collection("ApplicationHost")]
 public class LooseSZSaveLoadTests
 {
-    // Holds what the loader posts to the UI thread, run between its steps as the UI thread would.
-    private sealed class QueuedContext : SynchronizationContext
+    [AvaloniaFact]
+    public void ASavedWorkspaceLoadsBackWithTheSameBanksAndShows()
     {
-        public readonly Queue<(SendOrPostCallback, object)> Posts = new();
-        public override void Post(SendOrPostCallback d, object state) => Posts.Enqueue((d, state));
-        public void Drain() { while (Posts.Count > 0) { var (d, s) = Posts.Dequeue(); d(s); } }
-    }
-
-    [Fact]
-    public void ASavedWorkspaceLoadsBackWithTheSameBanks()
-    {
-        var app = ApplicationHost.GetInstance();
-        app.StartSubsystems();
-        app.InitTextureServer();
-        MainViewModel context = app.Context;
-        context.Paths.RecentWorkspaceFiles ??= new Avalonia.Collections.AvaloniaList<string>(); // as StartupTask sets it
-        var ui = new QueuedContext();
-        SynchronizationContext previous = app.SynchronizationContext;
-        app.SynchronizationContext = ui;
-        string path = Path.Combine(Path.GetTempPath(), "lszs-" + Guid.NewGuid().ToString("N") + ".ls4");
+        using var run = new TaskRun();
+        var context = run.Context;
+        var host = ApplicationHost.GetInstance();
+        host.RenderingMachine.Start();
+        while (host.RenderingMachine.Context == null) { }
+        string path = TaskRun.TempPath(".ls4");
         try
         {
             context.Workspace.ClearWorkspace();
-            context.Workspace.WEBanks.AddBank(new SceneBank("Front"));
+            var front = new SceneBank("Front");
+            front.AddScene(new LedStripScene { Name = "Intro" });
+            context.Workspace.WEBanks.AddBank(front);
             context.Workspace.WEBanks.AddBank(new SceneBank("Back"));
+            var show = new ScenePreview("Gala");
+            show.Timeline.AddClip(new SceneEffect(front.Scenes[0]), 0, 2000, 3000);
+            context.WEShows.Add(show);
             new SaveWorkspaceAction(path, true).Execute(context);
             context.Workspace.ClearWorkspace();
 
-            var loader = new WorkspaceImporter(path, false);
-            loader.Start(context);
-            ui.Drain();
-            for (int i = 0; i < 1000 && loader.CanStart(context); i++)
-                ui.Drain();
-            loader.Complete(context);
-            ui.Drain();
+            run.Run(new WorkspaceImporter(path, false));
 
-            Assert.Equal("", loader.Error);
             Assert.Equal(new[] { "Front", "Back" }, context.Workspace.WEBanks.Banks.Select(b => b.Name).ToArray());
+            TimelineEvent loaded = context.WEShows.GetShow(0).Timeline.GetEvents().Single();
+            Assert.Equal(2000, loaded.Time);
+            Assert.Equal("Intro", loaded.Effect.Scene.Name);
         }
         finally
         {
-            app.SynchronizationContext = previous;
+            host.RenderingMachine.Stop();
             File.Delete(path);
         }
     }
