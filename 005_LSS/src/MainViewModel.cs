@@ -195,6 +195,8 @@ public sealed partial class MainViewModel : ReactiveObject
         liveSettings = new LightAnimationState();
         progressBar = new ProgressBar();
         previewRenderer = new PreviewRenderer2();
+        mainVideoRenderModel = new VideoRenderWindowModel();
+        secondaryVideoRenderModel = new VideoRenderWindowModel();
         openedWindows = new List<LSSWindow>();
         openedShellViews = new List<ShellView>();
         selectedSegments = new AvaloniaList<BezierPointRef>();
