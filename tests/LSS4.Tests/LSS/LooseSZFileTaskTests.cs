@@ -28,11 +28,16 @@ internal sealed class TaskRun : SynchronizationContext, IDisposable
         app.SynchronizationContext = this;
     }
 
-    public override void Post(SendOrPostCallback d, object state) => posts.Enqueue((d, state));
+    public override void Post(SendOrPostCallback d, object state) { lock (posts) posts.Enqueue((d, state)); }
 
     public void Drain()
     {
-        while (posts.Count > 0) { var (d, s) = posts.Dequeue(); d(s); }
+        while (true)
+        {
+            (SendOrPostCallback d, object s) post;
+            lock (posts) { if (posts.Count == 0) return; post = posts.Dequeue(); }
+            post.d(post.s);
+        }
     }
 
     public void Run(TaskStateBase task)
@@ -139,5 +144,33 @@ public class LooseSZFileTaskTests
             string unpacked = Path.ChangeExtension(file, null);
             if (Directory.Exists(unpacked)) Directory.Delete(unpacked, true);
         }
+    }
+
+    // Job 6: the task runner ends a cancelled (terminated) export on its next frame: the task is
+    // concluded and closed, no bundle is written and its staging folder is removed.
+    [AvaloniaFact]
+    public void TheTaskRunnerEndsACancelledExportWithoutItsBundle()
+    {
+        using var run = new TaskRun();
+        TaskRunner runner = ApplicationHost.GetInstance().TaskMachine;
+        string file = TaskRun.TempPath(".lss4bundle");
+        string name = Path.GetFileNameWithoutExtension(file);
+        var exporter = new WorkspaceExporter(file);
+        runner.Add(exporter);
+        Assert.NotEmpty(Directory.GetDirectories(Path.GetTempPath(), name + "-*"));
+
+        exporter.Terminate();
+        runner.Start();
+        for (int i = 0; i < 500 && !runner.ClosedTasks.Contains(exporter); i++)
+        {
+            run.Drain();
+            Thread.Sleep(10);
+        }
+        runner.Stop();
+
+        Assert.Contains(exporter, runner.ClosedTasks);
+        Assert.False(exporter.IsRunning);
+        Assert.False(File.Exists(file));
+        Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), name + "-*"));
     }
 }
