@@ -1,4 +1,6 @@
 global using SceneSelector = SelectSceneAction3;
+using System.Collections.Generic;
+using System.Linq;
 using FenbeRa.Xml;
 using System.Xml;
 using LSS.GUI.MainWindow;
@@ -204,20 +206,30 @@ public sealed class SelectSceneAction3 : CommandBase2
 	}
 
 	/// <summary>
-	/// Selects the scene of the selected bank (of the command's bank when IsUsedBank); -1
-	/// deselects. Undo selects again the scene that was selected before.
+	/// Selects the scene at the scene index of the selected bank, or of the command's bank when it
+	/// names one (IsUsedBank; an index outside the bank selects none). When
+	/// the selection changes, the scene left runs its enabled end commands and the scene selected
+	/// its enabled start commands.
 	/// </summary>
 	public override void Execute(MainViewModel context)
 	{
-		Select(context, _isUsedBank ? _bankIndex : context.SelBankIndex, _sceneIndex);
+		Scene previous = context.SelectedScene;
+		SelectAt(context, _isUsedBank ? _bankIndex : context.SelBankIndex, _sceneIndex);
+		Scene current = context.SelectedScene;
+		if (current == previous)
+		{
+			return;
+		}
+		RunCommands(context, previous?.StopCommands);
+		RunCommands(context, current?.StartCommands);
 	}
 
 	public override void InvExecute(MainViewModel context)
 	{
-		Select(context, _origBankIndex, _origSceneIndex);
+		SelectAt(context, _origBankIndex, _origSceneIndex);
 	}
 
-	private static void Select(MainViewModel context, int bankIndex, int sceneIndex)
+	private void SelectAt(MainViewModel context, int bankIndex, int sceneIndex)
 	{
 		if (bankIndex >= 0 && bankIndex < context.WEBanks.Banks.Count)
 		{
@@ -228,7 +240,19 @@ public sealed class SelectSceneAction3 : CommandBase2
 		{
 			return;
 		}
-		context.SelectScene(sceneIndex >= 0 && sceneIndex < bank.Scenes.Count ? bank.Scenes[sceneIndex] : null);
+		context.SelectScene(sceneIndex >= 0 && sceneIndex < bank.Scenes.Count ? bank.Scenes[sceneIndex] : null, _refade);
+	}
+
+	private static void RunCommands(MainViewModel context, IEnumerable<CommandSlot> commands)
+	{
+		foreach (CommandSlot slot in commands?.ToList() ?? new List<CommandSlot>())
+		{
+			if (slot.IsEnabled && slot.Command != null)
+			{
+				slot.Command.Execute(context);
+				slot.Command.ExecuteCore(context);
+			}
+		}
 	}
 
 	public override void ExecuteCore(MainViewModel renderingContext)
