@@ -206,14 +206,15 @@ public sealed class SelectSceneAction3 : CommandBase2
 	}
 
 	/// <summary>
-	/// Selects the scene at the bank and scene index (an index outside the bank selects none). When
+	/// Selects the scene at the scene index of the selected bank, or of the command's bank when it
+	/// names one (IsUsedBank; an index outside the bank selects none). When
 	/// the selection changes, the scene left runs its enabled end commands and the scene selected
 	/// its enabled start commands.
 	/// </summary>
 	public override void Execute(MainViewModel context)
 	{
 		Scene previous = context.SelectedScene;
-		SelectAt(context, _bankIndex, _sceneIndex);
+		SelectAt(context, _isUsedBank ? _bankIndex : context.SelBankIndex, _sceneIndex);
 		Scene current = context.SelectedScene;
 		if (current == previous)
 		{

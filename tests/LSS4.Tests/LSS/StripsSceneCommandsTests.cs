@@ -53,11 +53,11 @@ public class StripsSceneCommandsTests
             context.WEBanks.AddBank(bank);
             int bankIndex = context.WEBanks.Banks.IndexOf(bank);
 
-            new SelectSceneAction3(0, bankIndex).Execute(context);
+            new SelectSceneAction3(0, bankIndex, true).Execute(context);
             Assert.Same(scene, context.SelectedScene);
             Assert.Equal(new[] { "Started" }, context.Library.Groups.Select(g => g.Name));
 
-            new SelectSceneAction3(-1, bankIndex).Execute(context);
+            new SelectSceneAction3(-1, bankIndex, true).Execute(context);
             Assert.Null(context.SelectedScene);
             Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
         }
