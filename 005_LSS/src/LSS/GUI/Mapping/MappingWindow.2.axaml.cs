@@ -64,7 +64,11 @@ namespace LSS.GUI.Mapping
         private void OnSave()
         {
             using (LockManager.Instance.WriteLock())
+            {
                 saved = true;
+                // The SD cards get one device slot per saved controller, as Workspace2.CopyFrom gives them.
+                AppContext.WESDCards.CloneStripsFromDcards(AppContext.WEMapping);
+            }
         }
 
         private void saveButton_OnClick(object? sender, Avalonia.Interactivity.RoutedEventArgs args) => OnSave();
