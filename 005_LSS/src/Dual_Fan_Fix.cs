@@ -164,8 +164,8 @@ public sealed class EthernetDevice : Spectra.TCPOutputDevice
         return mEtherDevice.GetRemotePort();
     }
 
-    /// <summary>The controller's TCP port (GetPortNumber).</summary>
-    public int Port => GetPortNumber();
+    /// <summary>The controller's TCP port (GetChannelCount: the connection's device port; GetPortNumber is its firmware version).</summary>
+    public int Port => GetChannelCount();
 
     /// <summary>
     /// Opens an etherDevice for network communication
