@@ -36,11 +36,11 @@ namespace LSS.DevExamples.GUI.Examples {
             };
 
             // Looks in the panel's resource scope first and falls back to the application. Without
-            // an application it returns null, and the setter then gets a null brush. A colour
+            // an application or the resource it returns null, and the setter then gets a null brush. A colour
             // resource is given as its brush, as compiled markup converts it.
             object FindStaticResource(string key) {
                 if (!rootInstance.TryFindResource(key, out var value))
-                    value = Application.Current?.FindResource(key);
+                    Application.Current?.TryFindResource(key, out value);
                 return value is Color color ? new ImmutableSolidColorBrush(color) : value;
             }
 
