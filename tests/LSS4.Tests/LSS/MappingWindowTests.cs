@@ -1,0 +1,78 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using LSS.GUI.Mapping;
+using Xunit;
+
+namespace LSS4.Tests.LSS;
+
+[Collection("ApplicationHost")]
+public class MappingWindowTests
+{
+    private static ApplicationHost Start()
+    {
+        var host = ApplicationHost.GetInstance();
+        if (host.Context == null)
+            host.StartSubsystems();
+        return host;
+    }
+
+    // Job 1: the mapping window opens with its docks (LED strips, strip settings, strip editor,
+    // mapping, ArtNet), each holding its panel.
+    [AvaloniaFact]
+    public void MappingWindowOpensWithItsDocks()
+    {
+        Start();
+        var window = new MappingWindow();
+        window.Show();
+        foreach (var name in new[] { "ledStripsDockWindow", "ledStripsSettingsDockWindow", "stripEditorDockWindow", "mappingDockWindow", "artNetDockWindow" })
+            Assert.NotNull(window.FindControl<ContentControl>(name)?.Content);
+    }
+
+    // Job 2: the mapping panel's Add puts a controller into the workspace's mappings, and the
+    // address set in its IP field (the edit the field's timer sends) connects it to the LEC3
+    // controller there, which is first asked for its config (command 1).
+    [AvaloniaFact]
+    public void AddedControllerConnectsToTheControllerAtItsAddress()
+    {
+        var host = Start();
+        var window = new MappingWindow();
+        window.Show();
+        // The controller on this machine listens on a free port; the per-address port table points
+        // the device there instead of the default 9764.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var mappings = host.Context.WEMapping.NetMappings;
+        int count = mappings.Count;
+        NetworkDevice? added = null;
+        try
+        {
+            window.MappingDockWindow.UC.FindControl<Button>("addMappingButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Equal(count + 1, mappings.Count);
+            added = host.Context.SelectedMapping;
+            Assert.NotNull(added);
+
+            window.WindowContext.ExecuteCommand(new MultiCommand2(new ChangeIpAddressEdit(IPAddress.Loopback), new OrderMappingsAction(), true, "Change IP address"), false);
+
+            var accept = Task.Run(listener.AcceptTcpClient);
+            Assert.True(accept.Wait(TimeSpan.FromSeconds(5)));
+            using var controller = accept.Result;
+            var header = new byte[12];
+            int read = 0;
+            while (read < 12) read += controller.GetStream().Read(header, read, 12 - read);
+            Assert.Equal(1u, BitConverter.ToUInt32(header, 4));
+        }
+        finally
+        {
+            // Removing the controller closes its connection.
+            if (added != null) host.Context.WEMapping.RemoveMapping(added);
+            EthernetDevice.ConnectionCounts.Remove("127.0.0.1");
+            listener.Stop();
+        }
+    }
+}
