@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using LSS.GUI.Others;
+using Xunit;
+
+namespace LSS4.Tests.LSS;
+
+[Collection("ApplicationHost")]
+public class MappingSettingsTests
+{
+    // Job 8: the software settings window's OK stores what it shows in the program's settings and
+    // saves them to settings.xml.
+    [AvaloniaFact]
+    public void SoftwareSettingsOkStoresAndSavesWhatItShows()
+    {
+        string? xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        string dir = Path.Combine(Path.GetTempPath(), "lss-settings-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+        try
+        {
+            var host = ApplicationHost.GetInstance();
+            if (host.Context == null)
+                host.StartSubsystems();
+            if ((host.RenderingMachine.Thread.ThreadState & ThreadState.Unstarted) != 0)
+                host.RenderingMachine.Start();
+            SpinWait.SpinUntil(() => host.RenderingMachine.Context != null, 5000);
+            bool prioritize = !host.Context.PrioritizeTopLayers;
+            var window = new SoftwareSettingsWindow();
+            window.Show();
+
+            window.FindControl<CheckBox>("prioritizeTopLayersCheckbox")!.IsChecked = prioritize;
+            window.FindControl<Button>("okButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+            Assert.Equal(prioritize, host.Context.PrioritizeTopLayers);
+            string saved = File.ReadAllText(Path.Combine(host.Context.Paths.IniDirectory, "settings.xml"));
+            Assert.Contains($"prioritizeTopLayers=\"{prioritize}\"", saved);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
+            Directory.Delete(dir, true);
+        }
+    }
+}
