@@ -75,4 +75,22 @@ public class MappingWindowTests
             listener.Stop();
         }
     }
+
+    // Job 7: a Cartesian grid added and selected in the mapping window gets its view, whose
+    // resolution field sets the grid's resolution.
+    [AvaloniaFact]
+    public void CartesianGridViewSetsTheGridsResolution()
+    {
+        var host = Start();
+        var window = new MappingWindow();
+        window.Show();
+        var grids = host.Context.WEGrids.Grids;
+        int index = grids.Count;
+
+        window.WindowContext.ExecuteCommand(new MultiCommand2(new SelectGridAction(-1), new AddGridAction(new CartesianGridShape()), new SelectGridAction(index), true, "Add grid"), false);
+        var view = Assert.IsType<global::LSS.GUI.Grids.CartesianGridUC>(Assert.Single(window.FindControl<StackPanel>("selGridPanel")!.Children));
+        view.FindControl<NumericUpDown>("horizontalNumEdit")!.Value = 7;
+
+        Assert.Equal(7, ((CartesianGridShape)host.Context.WEGrids.Grids[index]).HorizResolution);
+    }
 }
