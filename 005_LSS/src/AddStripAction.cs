@@ -47,6 +47,8 @@ public sealed class AddStripAction : IEditCommand
     public override void Execute(ActionContext runner)
     {
         var strip = new LedStrip { Id = this.index, Name = this.name, IsAnalog = this.isAnalog };
+        // Its point sets are built (as a loaded strip's are) before the renderer can see it.
+        strip.RebuildRepresentations();
         this.index = runner.WEStrips.AddStrip(strip);
     }
 
