@@ -343,10 +343,11 @@ public sealed class MultiCommand2 : CommandBase2
         commands.Add(command);
     }
 
-    // The callers' names of AddCommand (each appends one child command).
+    // The callers' names of AddCommand (each appends one child command; the cartesian grid tool
+    // builds deselect, add, select as the polar grid tool does with Add).
     public void Add(CommandBase2 command) => AddCommand(command);
 
-    public void AddCommandDoFirst(CommandBase2 command) => commands.Insert(0, command);
+    public void AddCommandDoFirst(CommandBase2 command) => AddCommand(command);
 
     // The name the strip scene window's animation import calls EnsureDescription by, with the
     // context the description is made from.

@@ -214,8 +214,7 @@ public class SETAddCartesianGrid : SETool
     {
         var cmd = new CompositeCommand(true, "");
 
-        // AddCommandDoFirst prepends each command, so these may run in reverse of the order they
-        // are written.
+        // The commands run in the order they are written: deselect, add the grid, select it.
         cmd.AddCommandDoFirst(new SelectGridCommand(-1));
         cmd.AddCommandDoFirst(new GridItemCommand(new CartesianGrid()));
         cmd.AddCommandDoFirst(new SelectGridCommand(gridIndex));
