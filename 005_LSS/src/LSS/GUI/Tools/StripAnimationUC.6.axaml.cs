@@ -85,7 +85,7 @@ public partial class StripAnimationUC : ChildWidget
                 CreateMenuItem("Delete", control.OnDeleteFrameClick),
                 new Separator(),
                 CreateMenuItem("Default Animation", control.OnDefaultAnimationClick),
-                CreateMenuItem("Repeat for All", control.OnRepeatForAllClick)
+                CreateMenuItem("Repeat for All", control.RepeatForAll_OnClick)
             }
         };
 
