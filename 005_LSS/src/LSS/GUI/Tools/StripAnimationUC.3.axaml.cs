@@ -297,10 +297,12 @@ namespace LSS.GUI.Tools
             using (LockManager.Instance.WriteLock())
             {
                 // If a command is already executing, for example during undo or redo replay, the
-                // control change it causes is not turned into a new command. The early return here
-                // leaves refreshProcessing set.
+                // control change it causes is not turned into a new command.
                 if(ApplicationController.GetInstance().CommandIsProcessing)
+                {
+                    refreshProcessing = false;
                     return;
+                }
 
                 var digitalAnim = animation as DigitalAnim;
 
