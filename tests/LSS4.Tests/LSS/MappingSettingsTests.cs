@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -23,12 +22,10 @@ public class MappingSettingsTests
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
         try
         {
+            // The subsystems as the program starts them (again, where an earlier run stopped its render loop).
             var host = ApplicationHost.GetInstance();
-            if (host.Context == null)
+            if (host.Context == null || host.RenderingMachine.DefaultRC == null)
                 host.StartSubsystems();
-            if ((host.RenderingMachine.Thread.ThreadState & ThreadState.Unstarted) != 0)
-                host.RenderingMachine.Start();
-            SpinWait.SpinUntil(() => host.RenderingMachine.Context != null, 5000);
             bool prioritize = !host.Context.PrioritizeTopLayers;
             var window = new SoftwareSettingsWindow();
             window.Show();
