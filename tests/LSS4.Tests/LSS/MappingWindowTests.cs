@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Avalonia.Controls;
@@ -70,7 +71,9 @@ public class MappingWindowTests
         finally
         {
             // Removing the controller closes its connection.
-            if (added != null) host.Context.WEMapping.RemoveMapping(added);
+            if (added != null)
+                using (global::FenbeRa.SystemUtils.LockManager.Instance.WriteLock())
+                    host.Context.WEMapping.RemoveMapping(added);
             EthernetDevice.ConnectionCounts.Remove("127.0.0.1");
             listener.Stop();
         }
@@ -92,5 +95,37 @@ public class MappingWindowTests
         view.FindControl<NumericUpDown>("horizontalNumEdit")!.Value = 7;
 
         Assert.Equal(7, ((CartesianGridShape)host.Context.WEGrids.Grids[index]).HorizResolution);
+    }
+
+    // Job 3: with a controller and an analog strip selected, the DMX panel's insert puts the
+    // strip into the controller's DMX output at the first free address.
+    [AvaloniaFact]
+    public void DmxInsertPutsTheSelectedStripIntoTheControllersDmxOutput()
+    {
+        var host = Start();
+        var window = new MappingWindow();
+        window.Show();
+        NetworkDevice? added = null;
+        try
+        {
+            window.MappingDockWindow.UC.FindControl<Button>("addMappingButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            added = host.Context.SelectedMapping!;
+            window.WindowContext.ExecuteCommand(new AddStripAction(-1, "Lamp", true), false);
+            var strip = host.Context.WEStrips.LEDStrips[host.Context.WEStrips.LEDStrips.Count - 1];
+            window.WindowContext.ExecuteCommand(new SelectStripAction(host.Context.WEStrips.LEDStrips.Count - 1), false);
+
+            var dmxView = window.MappingDockWindow.UC.FindControl<DMXUC>("DMXUC")!;
+            typeof(DMXUC).GetMethod("insertDMXUC_OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(dmxView, new object?[] { null, null });
+
+            var item = Assert.Single(added.DMX.Items);
+            Assert.Equal(0, item.Address);
+            Assert.Equal(strip.Id, item.AnalogStripIndex);
+        }
+        finally
+        {
+            if (added != null)
+                using (global::FenbeRa.SystemUtils.LockManager.Instance.WriteLock())
+                    host.Context.WEMapping.RemoveMapping(added);
+        }
     }
 }
