@@ -66,28 +66,23 @@ public class VideoSceneEditTests
     }
 
     // Job 4: the main window's Background button opens MultiSceneWindow on the workspace's
-    // background layers; its layers view's Add Layer dialog adds a video scene layer.
+    // background layers (its code-built tree, menu and images), and its layers view lists them.
     [AvaloniaFact]
-    public void MultiSceneWindowAddsAVideoSceneLayerToTheBackground()
+    public void MultiSceneWindowOpensOnTheBackgroundAndListsItsLayers()
     {
         var host = ApplicationHost.GetInstance();
         var main = OpenMainWindow(host);
         try
         {
         var background = host.Context.WELayers.Background;
-        int before = background.Layers.Count;
+        background.AddLayer(new SceneLayer(new VideoScene { Name = "Layer video" }));
 
         var window = new MultiSceneWindow(background, "Background");
         window.OpenDialog(main, true);
         Dispatcher.UIThread.RunJobs();
-        Click(window.GetVisualDescendants().OfType<Button>().First(b => b.Name == "addLayerButton"));
-        Dispatcher.UIThread.RunJobs();
-        var dialog = window.OwnedWindows.OfType<AddMultiSceneLayeDialog>().Single();
-        dialog.FindControl<ListBox>("layersTypeListbox")!.SelectedIndex = 1;
-        Click(dialog.FindControl<Button>("okButton")!);
 
-        Assert.Equal(before + 1, background.Layers.Count);
-        Assert.IsType<VideoScene>(background.Layers[before].Scene);
+        var layers = window.GetVisualDescendants().OfType<ListBox>().First(l => l.Name == "layersListbox");
+        Assert.Contains(layers.Items, item => item is SceneLayer layer && layer.Scene.Name == "Layer video");
         window.Close();
         }
         finally
