@@ -183,6 +183,15 @@ public sealed class ColorBalancePreset : ReactiveObject
     // #########################################################################################
     #region Cloning
     // #########################################################################################
+    /// <summary>
+    /// A new preset starts with the default colours and fades: LoadXml fills them in place, and the
+    /// colour-balance window reads a new preset's colours.
+    /// </summary>
+    public ColorBalancePreset()
+    {
+        InitializeDefaults();
+    }
+
     public void InitializeDefaults()
     {
         RgbColors = new ColorChannels[7];
