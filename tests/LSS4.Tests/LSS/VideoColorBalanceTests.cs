@@ -14,7 +14,6 @@ public class VideoColorBalanceTests
     public void ACalibratedRedBalancesRedAtEveryBrightness()
     {
         var preset = new ColorBalancePreset();
-        preset.InitializeDefaults();
 
         var untouched = new ColorRGBW(255, 0, 0);
         preset.ApplyColorBalance(ref untouched);
@@ -31,13 +30,13 @@ public class VideoColorBalanceTests
         Assert.Equal((100, 0, 15), (half.R, half.G, half.B));
     }
 
-    // A configuration of the colour balance window is saved with the workspace and read back
-    // whole: the calibrated colours in their cube order and the four channel curves.
+    // A configuration of the colour balance window (a new preset, as its Add Configuration makes)
+    // is saved with the workspace and read back whole into a new preset: the calibrated colours in
+    // their cube order and the four channel curves.
     [Fact]
     public void ASavedConfigurationReadsBackAndBalancesTheSame()
     {
         var preset = new ColorBalancePreset();
-        preset.InitializeDefaults();
         preset.Name = "Stage left";
         preset.SetChannelColor((int)ColorBalancePreset.RgbColor.Green, new byte[] { 10, 180, 0 });
         preset.FadeG.AddPoint(128, 64);
@@ -48,7 +47,6 @@ public class VideoColorBalanceTests
         preset.SaveXml(new XmlSaveFile(doc, "balance.xml"), root);
 
         var loaded = new ColorBalancePreset();
-        loaded.InitializeDefaults();
         Assert.True(loaded.LoadXml(new XmlLoadFile(doc, "balance.xml"), root));
         Assert.Equal("Stage left", loaded.Name);
 
