@@ -25,4 +25,22 @@ public class VideoToolDialogTests
 
         Assert.Equal(IPAddress.Parse("10.1.2.20"), changed);
     }
+
+    // The number dialog that the adjustment sliders' pencils open: it starts at the given value
+    // and OK hands on the value its box then holds.
+    [AvaloniaFact]
+    public void EditNumberDialogHandsOnTheEditedValue()
+    {
+        var dialog = new EditNumberDialog("Contrast", 0m, -100m, 100m, "0");
+        double? confirmed = null;
+        dialog.DoubleValueConfirmed += value => confirmed = value;
+        dialog.Show();
+
+        var box = dialog.FindControl<NumericUpDown>("valueNumberUpDown")!;
+        Assert.Equal(0m, box.Value);
+        box.Value = 40;
+        dialog.FindControl<Button>("okButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Assert.Equal(40.0, confirmed);
+    }
 }
