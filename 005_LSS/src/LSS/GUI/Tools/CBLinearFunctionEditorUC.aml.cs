@@ -12,7 +12,11 @@ namespace LSS.GUI.Tools
 {
     public class CBLinearFunctionCanvas : ChildGLWidget
     {
-        SKColor selColor, highligtedColor, notSelColor, disabledColor;
+        // Nothing else sets the curve's colours (left unset they drew it transparent): the editors'
+        // selection and highlight colours beside it (VSEContext, StripAnimationUC), white for the
+        // curve and its points, the blank grey while the editor is disabled.
+        SKColor selColor = new SKColor(187, 67, 196), highligtedColor = new SKColor(255, 64, 64),
+            notSelColor = SKColors.White, disabledColor = new SKColor(80, 80, 80);
         bool pressed, doubleClicked;
         Avalonia.Point lastClickPos;
 
