@@ -44,6 +44,7 @@ public class ControlsDemoTests
         finally
         {
             demos.Demos.Remove(demo);
+            context.WEBanks.Banks.Remove(bank);
         }
     }
 }
