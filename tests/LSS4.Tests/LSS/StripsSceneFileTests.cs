@@ -25,4 +25,27 @@ public class StripsSceneFileTests
 
         Assert.False(await new StripSceneFactory().LoadAsync("<Workspace/>", new CommandChannelsCollection(0, null), new MissingAppearancesDescription(), true));
     }
+
+    // Job 2: the strip-scene window finds a strip's animation (to edit it, or to ask before an
+    // added one replaces it) by the id of the workspace strip at the address's index; a strip
+    // with no animation has none.
+    [Fact]
+    public void AStripsAnimationIsFoundByTheIdOfTheStripAtTheIndex()
+    {
+        var context = new MainViewModel(ApplicationHost.GetInstance());
+        context.Workspace.InitializeElements();
+        context.WEStrips.AddStrip(new LedStrip { Id = -1, Name = "Left" });
+        var right = new LedStrip { Id = -1, Name = "Right" };
+        context.WEStrips.AddStrip(right);
+        var bank = new SceneBank();
+        var scene = new LedStripScene();
+        var animation = new DigitalAnim { StripId = right.Id };
+        scene.Animations.Add(animation);
+        bank.AddScene(scene);
+        context.WEBanks.AddBank(bank);
+        var sceneAddress = context.WEBanks.FindSceneLocation(scene);
+
+        Assert.Same(animation, context.Workspace.GetLayerAnimation(new StripAddress(sceneAddress, 1)));
+        Assert.Null(context.Workspace.GetLayerAnimation(new StripAddress(sceneAddress, 0)));
+    }
 }
