@@ -572,7 +572,7 @@ public static partial class McpCommands
                 }
 
                 // Find the opened BankUC tied to the SelectedBank
-                var tc = context.MainOpenedWindow.GetVisualDescendants().OfType<TabControl>().FirstOrDefault(t => t.Name == "masterTab");
+                var tc = context.MainOpenedWindow.GetVisualDescendants().OfType<TabControl>().FirstOrDefault(t => t.Name == "banksTabs");
                 var bankUC = tc?.GetVisualDescendants().OfType<BankUC>().FirstOrDefault(b => b.Bank == context.SelectedBank);
                 if (bankUC == null) return;
 

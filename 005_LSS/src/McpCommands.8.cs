@@ -179,7 +179,7 @@ public static partial class McpCommands
 
                 // May be null if no TabControl has this name. Then no bank control is found, and
                 // the selected bank is listed with scene names but no bounds.
-                var mainTabControl = mainWindow.GetVisualDescendants().OfType<TabControl>().FirstOrDefault(tc => tc.Name == "MainTabcontrol");
+                var mainTabControl = mainWindow.GetVisualDescendants().OfType<TabControl>().FirstOrDefault(tc => tc.Name == "banksTabs");
                 // Stays -1 when nothing is selected or the selected bank is not in WEBanks.Banks.
                 // Matching is by reference.
                 int selectedBankIndex = -1;
