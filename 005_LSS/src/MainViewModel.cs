@@ -38,8 +38,8 @@ public sealed partial class MainViewModel : ReactiveObject
     private Workspace2 workspace;
     private AnimationLibrary2 library;
     private LightAnimationState liveSettings;
-    private VideoRenderWindowModel mainVideoRenderModel;
-    private VideoRenderWindowModel secondaryVideoRenderModel;
+    private VideoRenderWindowModel mainVideoRenderModel = new();
+    private VideoRenderWindowModel secondaryVideoRenderModel = new();
     private List<LSSWindow> openedWindows;
     private List<ShellView> openedShellViews;
     private ProgressBar progressBar;
@@ -195,6 +195,8 @@ public sealed partial class MainViewModel : ReactiveObject
         liveSettings = new LightAnimationState();
         progressBar = new ProgressBar();
         previewRenderer = new PreviewRenderer2();
+        mainVideoRenderModel = new VideoRenderWindowModel();
+        secondaryVideoRenderModel = new VideoRenderWindowModel();
         openedWindows = new List<LSSWindow>();
         openedShellViews = new List<ShellView>();
         selectedSegments = new AvaloniaList<BezierPointRef>();

@@ -42,8 +42,8 @@ public class StripsSceneCommandsTests
         while (host.RenderingMachine.Context == null) { }
         try
         {
-            var context = host.Context;
-            context.Library.ClearGroups();
+            var context = new MainViewModel(host);
+            context.Workspace.InitializeElements();
             var bank = new SceneBank();
             var scene = new LedStripScene();
             scene.StartCommands.Add(new CommandSlot(new AddLibGroupAction("Started")));
@@ -53,14 +53,13 @@ public class StripsSceneCommandsTests
             context.WEBanks.AddBank(bank);
             int bankIndex = context.WEBanks.Banks.IndexOf(bank);
 
-            new SelectSceneAction3(0, bankIndex).Execute(context);
+            new SelectSceneAction3(0, bankIndex, true).Execute(context);
             Assert.Same(scene, context.SelectedScene);
             Assert.Equal(new[] { "Started" }, context.Library.Groups.Select(g => g.Name));
 
-            new SelectSceneAction3(-1, bankIndex).Execute(context);
+            new SelectSceneAction3(-1, bankIndex, true).Execute(context);
             Assert.Null(context.SelectedScene);
             Assert.Equal(new[] { "Started", "Ended" }, context.Library.Groups.Select(g => g.Name));
-            context.Library.ClearGroups();
         }
         finally
         {
