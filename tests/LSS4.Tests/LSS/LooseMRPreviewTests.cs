@@ -43,7 +43,8 @@ public class LooseMRPreviewTests
             while (host.RenderingMachine.Context == null)
                 await Task.Delay(10);
             var preview = new PreviewUC();
-            new SelectSceneAction3(0, context.WEBanks.Banks.IndexOf(bank)).Execute(context);
+            // As a scene command selects it: the scene of the bank it names.
+            new SelectSceneAction3(0, context.WEBanks.Banks.IndexOf(bank), true).Execute(context);
 
             var frameField = typeof(PreviewUC).GetField("frame", BindingFlags.NonPublic | BindingFlags.Instance)!;
             bool lit = false;
