@@ -43,7 +43,6 @@ public class LooseMRPreviewTests
             while (host.RenderingMachine.Context == null)
                 await Task.Delay(10);
             var preview = new PreviewUC();
-            // As a scene command selects it: the scene of the bank it names.
             new SelectSceneAction3(0, context.WEBanks.Banks.IndexOf(bank), true).Execute(context);
 
             var frameField = typeof(PreviewUC).GetField("frame", BindingFlags.NonPublic | BindingFlags.Instance)!;
