@@ -133,10 +133,11 @@ public sealed partial class MainViewModel : ReactiveObject
     /// Built from five numeric components instead of a hex string like the colours above.
     /// </summary>
     public static Color DefaultSelectionColor = new Color(50, 220, 0, 0, 160);
-    // The render state a workspace import leaves the rendering machine with: from the first pixel
-    // (FirstPixel = LastPixel = 0) and each scene once (Repeat 1), RenderState2's own defaults.
-    public const int MinRenderingTime = 0;
-    public const int MinOneScene = 1;
+    // The preview size (FirstPixel, LastPixel) and rate (Repeat) the .ls2 import leaves the
+    // rendering machine with, where the .ls4 loader sets the preview's size and rate: the default
+    // preview (a size of 0 gives the strip renderer an empty bitmap, which it cannot draw).
+    public static int MinRenderingTime => DefaultPreviewSize;
+    public static int MinOneScene => DefaultPreviewFps;
     public static int DefaultFrameRate = 30;
     public static int DefaultTimelineLength = 300;
     public static int DefaultPreviewRate = 30;
