@@ -24,6 +24,10 @@ internal sealed class TaskRun : SynchronizationContext, IDisposable
         app.StartSubsystems();
         app.InitTextureServer();
         Context = app.Context;
+        // The start's StartupTask gives the render state its preview size before the loop runs.
+        var rc = app.RenderingMachine.DefaultRC.Clone();
+        rc.FirstPixel = rc.LastPixel = MainViewModel.DefaultPreviewSize;
+        app.RenderingMachine.DefaultRC = rc;
         previous = app.SynchronizationContext;
         app.SynchronizationContext = this;
     }
@@ -172,5 +176,37 @@ public class LooseSZFileTaskTests
         Assert.False(exporter.IsRunning);
         Assert.False(File.Exists(file));
         Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), name + "-*"));
+    }
+
+    // Job 2: a legacy workspace (.ls2: the workspace under an LSS2 root) is imported with its
+    // banks, and the render preview is left at its default size, which the strip renderer draws.
+    [AvaloniaFact]
+    public void ALegacyWorkspaceIsImportedWithItsBanks()
+    {
+        using var run = new TaskRun();
+        var context = run.Context;
+        run.OpenMainWindow();
+        string saved = TaskRun.TempPath(".ls4");
+        string legacy = Path.ChangeExtension(saved, ".ls2");
+        try
+        {
+            context.Workspace.ClearWorkspace();
+            context.WEBanks.AddBank(new SceneBank("Front"));
+            new SaveWorkspaceAction(saved, true).Execute(context);
+            File.WriteAllText(legacy, File.ReadAllText(saved).Replace("<LSS4>", "<LSS2>").Replace("</LSS4>", "</LSS2>"));
+            context.Workspace.ClearWorkspace();
+            context.WEBanks.AddBank(new SceneBank("New")); // as a new workspace has
+
+            run.Run(new ImportWorkspaceTask(legacy));
+
+            Assert.Equal(new[] { "Front" }, context.WEBanks.Banks.Select(b => b.Name).ToArray());
+            Assert.Equal(MainViewModel.DefaultPreviewSize, ApplicationHost.GetInstance().RenderingMachine.DefaultRC.FirstPixel);
+        }
+        finally
+        {
+            ApplicationHost.GetInstance().RenderingMachine.Stop();
+            File.Delete(saved);
+            File.Delete(legacy);
+        }
     }
 }

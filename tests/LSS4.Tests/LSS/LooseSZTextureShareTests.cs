@@ -12,6 +12,7 @@ public class LooseSZTextureShareTests
     public void TheRegistryListsNoServerWhereTextureSharingIsMissing()
     {
         var app = ApplicationHost.GetInstance();
+        app.StartSubsystems();
         var previous = app.SynchronizationContext;
         app.InitTextureServer();
         app.SynchronizationContext = previous;
