@@ -73,7 +73,13 @@ internal sealed class TaskRun : SynchronizationContext, IDisposable
         return window;
     }
 
-    public void Dispose() => ApplicationHost.GetInstance().SynchronizationContext = previous;
+    // What the task still posted (its progress stop, which ends the workspace-loading state) runs
+    // before the UI context is handed back.
+    public void Dispose()
+    {
+        Drain();
+        ApplicationHost.GetInstance().SynchronizationContext = previous;
+    }
 
     public static string TempPath(string extension) => Path.Combine(Path.GetTempPath(), "lsz-" + Guid.NewGuid().ToString("N") + extension);
 }
