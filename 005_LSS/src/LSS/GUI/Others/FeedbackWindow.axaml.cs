@@ -22,7 +22,8 @@ namespace LSS.GUI.Others;
 
 public partial class FeedbackWindow : LSSWindow
 {
-    string feedbackLink;
+    // The feedback form posts to the company's site, as the about window links to it.
+    string feedbackLink = "http://" + ApplicationController.GetInstance().Context.Info.CompanyUrl;
 
     public FeedbackWindow()
     {
