@@ -41,6 +41,7 @@ public class StripsLayoutTests
     [Fact]
     public void AddStripPutsANewStripIntoTheWorkspaceAndUndoTakesItOut()
     {
+        if (ApplicationHost.GetInstance().Context == null) ApplicationHost.GetInstance().StartSubsystems();
         var context = new MainViewModel(ApplicationHost.GetInstance());
         context.Workspace.InitializeElements();
         int id = context.WEStrips.NextFreeId();
