@@ -1,5 +1,11 @@
+using System;
+using System.IO;
+using Avalonia;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using LSS.Data.Scenes.VideoScenes;
+using LSS.GUI.MainWindow;
 using Xunit;
 using MainWindow = LSS.GUI.MainWindow.MainWindow;
 
@@ -44,5 +50,65 @@ public class StartBankTests
         Assert.Equal(before, context.WEBanks.Banks.Count);
         Dispatcher.UIThread.RunJobs();
         host.RenderingMachine.Stop();
+    }
+
+    // Job 6: an image file dropped onto a bank (BankUC's drop handler) becomes a video scene named
+    // after the file, appended to the selected bank and selected, in one undo step.
+    [AvaloniaFact]
+    public void AnImageDroppedOntoABankBecomesAVideoSceneOfThatBank()
+    {
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        host.RenderingMachine.Start();
+        while (host.RenderingMachine.Context == null) { }
+        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
+        var window = new MainWindow();
+        context.MainWindow = window;
+        window.DataContext = context;
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        string image = Path.Combine(Path.GetTempPath(), "Dropped Photo.png");
+        File.WriteAllBytes(image, Convert.FromBase64String(
+            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+        bool wasImmediate = ApplicationHost.ExecuteImmediately;
+        SetExecuteImmediately(true);
+        try
+        {
+            var bank = context.SelectedBank;
+            int before = bank.Scenes.Count;
+            var bankUC = new BankUC { Bank = bank };
+            var data = new DataObject();
+            data.Set(DataFormats.Files, Array.Empty<object>());
+            data.Set(DataFormats.FileNames, new[] { image });
+            bankUC.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, bankUC, new Point(), KeyModifiers.None));
+
+            Assert.Equal(before + 1, bank.Scenes.Count);
+            var scene = Assert.IsType<VideoScene>(bank.Scenes[before]);
+            Assert.Equal("Dropped Photo", scene.Name);
+            Assert.Same(scene, context.SelectedScene);
+            window.WindowContext.Undo();
+            Assert.Equal(before, bank.Scenes.Count);
+        }
+        finally
+        {
+            SetExecuteImmediately(wasImmediate);
+            File.Delete(image);
+            Dispatcher.UIThread.RunJobs();
+            host.RenderingMachine.Stop();
+        }
+    }
+
+    // ApplicationHost.ExecuteImmediately is thread-static: true on the thread that first touched the
+    // type, in the program the UI thread, whose drop handler runs its commands at once. Here a plain
+    // test may have touched it first, so the UI thread is given the program's value for this test.
+    private static void SetExecuteImmediately(bool value)
+    {
+        var method = new System.Reflection.Emit.DynamicMethod("", null, new[] { typeof(bool) }, typeof(ApplicationHost), true);
+        var il = method.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
+        il.Emit(System.Reflection.Emit.OpCodes.Stsfld, typeof(ApplicationHost).GetField(nameof(ApplicationHost.ExecuteImmediately))!);
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        ((Action<bool>)method.CreateDelegate(typeof(Action<bool>)))(value);
     }
 }

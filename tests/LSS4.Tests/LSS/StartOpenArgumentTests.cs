@@ -46,6 +46,7 @@ public class StartOpenArgumentTests
         finally
         {
             host.TaskMachine.Stop();
+            Dispatcher.UIThread.RunJobs(); // the loader's posted finish runs while the render loop is up
             host.RenderingMachine.Stop();
             File.Delete(path);
         }

@@ -85,6 +85,7 @@ public class VideoSceneEditTests
         var dialog = window.OwnedWindows.OfType<AddMultiSceneLayeDialog>().Single();
         dialog.FindControl<ListBox>("layersTypeListbox")!.SelectedIndex = 1;
         Click(dialog.FindControl<Button>("okButton")!);
+        Dispatcher.UIThread.RunJobs(); // the command is posted where an earlier test first touched ApplicationHost
 
         Assert.Equal(before + 1, background.Layers.Count);
         Assert.IsType<VideoScene>(background.Layers[before].Scene);

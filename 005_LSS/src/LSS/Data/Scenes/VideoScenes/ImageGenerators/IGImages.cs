@@ -20,7 +20,7 @@ namespace LSS.Data.Scenes.VideoScenes.ImageGenerators
     public sealed class IGImages : TimedSceneElement
     {
         #region Fields
-        string imagePath;
+        string imagePath = "";
         SKBitmap image;
         SKColor[] pixels;
         SKBitmap imagePreview;
