@@ -21,6 +21,9 @@ namespace MsBox.Avalonia.Windows
         {
             ShowInTaskbar = false;
         }
+
+        /// <summary>Styled as a plain Window: the theme has no look for this subclass, which drew it solid black.</summary>
+        protected override Type StyleKeyOverride => typeof(Window);
     }
 
     /// <summary>One button shown by an MsBoxView: its text, the answer it gives and which keys press it.</summary>
