@@ -106,6 +106,19 @@ namespace LSS.Commands.Controls
             return false;
         }
 
+        /// <summary>
+        /// Selects the command's bank; -1, which the bank removals pass before they remove it, selects none.
+        /// </summary>
+        public override void Execute(ActionContext context)
+        {
+            context.SelBankIndex = mBankIndex;
+        }
+
+        public override void InvExecute(ActionContext context)
+        {
+            context.SelBankIndex = mOrigValue;
+        }
+
         public override void RememberOrigValue(ActionContext context)
         {
             mOrigValue = context.SelBankIndex;
