@@ -540,7 +540,7 @@ public static partial class McpCommands
                 }
 
                 DmxInputDevice dmxIn = ApplicationHost.GetInstance().Context.WEControls.DMXIn;
-                CommandBase2 supportedCommand = dmxIn.SupportedCommands[0].Clone();
+                CommandBase2 supportedCommand = dmxIn.ControlChanges[controlIndex].Command.Clone();
                 CommandHolder control = new CommandHolder(dmxAddress, isEnabled, supportedCommand);
 
                 FenbeRa.SystemUtils.DisposableLock2 controlLock = FenbeRa.SystemUtils.LockManager.Instance.WriteLock();

@@ -114,4 +114,17 @@ public class LooseMRMcpExecuteTests
             await Task.Delay(10);
         Assert.Contains(mapping.ADevices, d => d.GetIpAddress().ToString() == "127.0.0.2");
     });
+
+    // Controls job: change_dmxin_control sets the address of the DMX input control at control_index
+    // and keeps that control's own command.
+    [AvaloniaFact]
+    public Task ChangeDmxInControlKeepsTheControlsCommand() => Run(async post =>
+    {
+        var control = ApplicationHost.GetInstance().Context.WEControls.DMXIn.ControlChanges[2];
+        var kind = control.Command.GetType();
+        await post("{\"Action\":\"change_dmxin_control\",\"Params\":{\"control_index\":2,\"dmx_address\":7}}");
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Assert.Equal(7, control.DMXAddress);
+        Assert.IsType(kind, control.Command);
+    });
 }
