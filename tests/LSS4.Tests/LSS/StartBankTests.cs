@@ -87,7 +87,8 @@ public class StartBankTests
             var scene = Assert.IsType<VideoScene>(bank.Scenes[before]);
             Assert.Equal("Dropped Photo", scene.Name);
             Assert.Same(scene, context.SelectedScene);
-            window.WindowContext.Undo();
+            using (global::FenbeRa.SystemUtils.LockManager.Instance.WriteLock()) // as the Undo button does, away from the render loop
+                window.WindowContext.Undo();
             Assert.Equal(before, bank.Scenes.Count);
         }
         finally
