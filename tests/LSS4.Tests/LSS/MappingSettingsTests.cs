@@ -43,4 +43,18 @@ public class MappingSettingsTests
             Directory.Delete(dir, true);
         }
     }
+
+    // Job 8: Help > Feedback opens the feedback form (its markup once set the window's resources
+    // twice, which threw).
+    [AvaloniaFact]
+    public void FeedbackWindowOpens()
+    {
+        var host = ApplicationHost.GetInstance();
+        if (host.Context == null)
+            host.StartSubsystems();
+        var window = new FeedbackWindow();
+        window.Show();
+        Assert.NotNull(window.FindControl<TextBox>("likeTextBox"));
+        window.Close();
+    }
 }
