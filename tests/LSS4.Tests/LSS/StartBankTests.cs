@@ -72,7 +72,7 @@ public class StartBankTests
         File.WriteAllBytes(image, Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
         bool wasImmediate = ApplicationHost.ExecuteImmediately;
-        SetExecuteImmediately(true);
+        VideoHeadless.SetExecuteImmediately(true);
         try
         {
             var bank = context.SelectedBank;
@@ -93,23 +93,10 @@ public class StartBankTests
         }
         finally
         {
-            SetExecuteImmediately(wasImmediate);
+            VideoHeadless.SetExecuteImmediately(wasImmediate);
             File.Delete(image);
             Dispatcher.UIThread.RunJobs();
             host.RenderingMachine.Stop();
         }
-    }
-
-    // ApplicationHost.ExecuteImmediately is thread-static: true on the thread that first touched the
-    // type, in the program the UI thread, whose drop handler runs its commands at once. Here a plain
-    // test may have touched it first, so the UI thread is given the program's value for this test.
-    private static void SetExecuteImmediately(bool value)
-    {
-        var method = new System.Reflection.Emit.DynamicMethod("", null, new[] { typeof(bool) }, typeof(ApplicationHost), true);
-        var il = method.GetILGenerator();
-        il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
-        il.Emit(System.Reflection.Emit.OpCodes.Stsfld, typeof(ApplicationHost).GetField(nameof(ApplicationHost.ExecuteImmediately))!);
-        il.Emit(System.Reflection.Emit.OpCodes.Ret);
-        ((Action<bool>)method.CreateDelegate(typeof(Action<bool>)))(value);
     }
 }

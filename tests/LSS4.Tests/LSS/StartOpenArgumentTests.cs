@@ -39,7 +39,7 @@ public class StartOpenArgumentTests
             context.MainWindow = window;
             window.DataContext = context;
             window.Show();
-            for (int i = 0; i < 500 && context.WEBanks.Banks.Count < 2; i++) { Thread.Sleep(10); Dispatcher.UIThread.RunJobs(); }
+            for (int i = 0; i < 500 && (context.WEBanks.Banks.Count < 2 || context.IsWorkspaceLoading); i++) { Thread.Sleep(10); Dispatcher.UIThread.RunJobs(); }
 
             Assert.Equal(new[] { "Front", "Back" }, context.WEBanks.Banks.Select(b => b.Name).ToArray());
         }

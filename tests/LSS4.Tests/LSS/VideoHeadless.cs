@@ -1,8 +1,12 @@
+using System;
+using System.Reflection;
 using Avalonia;
 using Avalonia.Headless;
 using Avalonia.ReactiveUI;
+using Xunit.Sdk;
 
 [assembly: AvaloniaTestApplication(typeof(LSS4.Tests.LSS.VideoHeadless))]
+[assembly: LSS4.Tests.LSS.StopRenderLoopAfterTest]
 
 namespace LSS4.Tests.LSS;
 
@@ -11,5 +15,36 @@ namespace LSS4.Tests.LSS;
 public static class VideoHeadless
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<Application>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<Application>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions())
+            .AfterSetup(_ => SetExecuteImmediately(true));
+
+    // ApplicationHost.ExecuteImmediately is thread-static: true only on the thread that first touched
+    // the type, in the program the UI thread, where commands run at once. A plain test may touch it
+    // first here, so the headless UI thread is given the program's value when it starts.
+    internal static void SetExecuteImmediately(bool value)
+    {
+        var method = new System.Reflection.Emit.DynamicMethod("", null, new[] { typeof(bool) }, typeof(ApplicationHost), true);
+        var il = method.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
+        il.Emit(System.Reflection.Emit.OpCodes.Stsfld, typeof(ApplicationHost).GetField(nameof(ApplicationHost.ExecuteImmediately))!);
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        ((Action<bool>)method.CreateDelegate(typeof(Action<bool>)))(value);
+    }
+}
+
+// A loop a test left running (render, control, task) or a job its windows posted would work on the
+// next test's half-built workspace: each test ends with the host's loops stopped and its jobs run.
+[AttributeUsage(AttributeTargets.Assembly)]
+public sealed class StopRenderLoopAfterTestAttribute : BeforeAfterTestAttribute
+{
+    public override void After(MethodInfo methodUnderTest)
+    {
+        var host = ApplicationHost.GetInstance();
+        foreach (PeriodicLoop loop in new PeriodicLoop[] { host.RenderingMachine, host.ControlMachine, host.TaskMachine })
+            if (loop?.Thread.IsAlive == true)
+                loop.Stop();
+        // What the test's windows posted to the UI thread runs now, not in the next test's workspace.
+        if (Application.Current != null)
+            Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Avalonia.Threading.Dispatcher.UIThread.RunJobs());
+    }
 }
