@@ -44,7 +44,11 @@ public sealed class StopRenderLoopAfterTestAttribute : BeforeAfterTestAttribute
             if (loop?.Thread.IsAlive == true)
                 loop.Stop();
         // What the test's windows posted to the UI thread runs now, not in the next test's workspace.
-        if (Application.Current != null)
+        // (A few rounds: the windows' async starts post again once what they await has ended.)
+        for (int round = 0; round < 5 && Application.Current != null; round++)
+        {
+            System.Threading.Thread.Sleep(20);
             Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Avalonia.Threading.Dispatcher.UIThread.RunJobs());
+        }
     }
 }
