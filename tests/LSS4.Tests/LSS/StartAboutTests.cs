@@ -15,16 +15,8 @@ public class StartAboutTests
     public void AboutOpensTheAboutDialogOverTheMainWindow()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
+        var window = VideoHeadless.OpenMainWindow(host);
         var context = host.Context;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
 
         window.AboutCommand.Execute(null);
         Dispatcher.UIThread.RunJobs();

@@ -21,17 +21,8 @@ public class StartBankTests
     public void BankAddRenameRemoveGoThroughTheMainWindowsUndoHistory()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
+        var window = VideoHeadless.OpenMainWindow(host);
         var context = host.Context;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        // The UI thread's context, which the window hands to UiDispatcher as the program's does.
-        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
         int before = context.WEBanks.Banks.Count;
 
         window.WindowContext.ExecuteCommand(new InsertBankCommand(new SceneBank("Added")), true);
@@ -58,16 +49,8 @@ public class StartBankTests
     public void AnImageDroppedOntoABankBecomesAVideoSceneOfThatBank()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
+        var window = VideoHeadless.OpenMainWindow(host);
         var context = host.Context;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
         string image = Path.Combine(Path.GetTempPath(), "Dropped Photo.png");
         File.WriteAllBytes(image, Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));

@@ -17,16 +17,8 @@ public class StartFileMenuTests
     public void FileMenuNewReplacesTheWorkspace()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
+        var window = VideoHeadless.OpenMainWindow(host);
         var context = host.Context;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
         context.Workspace.WEBanks.AddBank(new SceneBank("Old"));
 
         var newItem = window.GetLogicalDescendants().OfType<MenuItem>().Single(m => (m.Header as string) == "New");

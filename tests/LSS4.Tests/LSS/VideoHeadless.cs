@@ -18,6 +18,25 @@ public static class VideoHeadless
         AppBuilder.Configure<Application>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions())
             .AfterSetup(_ => SetExecuteImmediately(true));
 
+    // The main window open with the render loop running, as the program's start leaves them.
+    internal static global::LSS.GUI.MainWindow.MainWindow OpenMainWindow(ApplicationHost host)
+    {
+        host.StartSubsystems();
+        // The start's StartupTask gives the render state its preview size before the loop runs.
+        var rc = host.RenderingMachine.DefaultRC.Clone();
+        rc.FirstPixel = rc.LastPixel = MainViewModel.DefaultPreviewSize;
+        host.RenderingMachine.DefaultRC = rc;
+        host.RenderingMachine.Start();
+        while (host.RenderingMachine.Context == null) { }
+        System.Threading.SynchronizationContext.SetSynchronizationContext(new Avalonia.Threading.AvaloniaSynchronizationContext());
+        var main = new global::LSS.GUI.MainWindow.MainWindow();
+        host.Context.MainWindow = main;
+        main.DataContext = host.Context;
+        main.Show();
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        return main;
+    }
+
     // ApplicationHost.ExecuteImmediately is thread-static: true only on the thread that first touched
     // the type, in the program the UI thread, where commands run at once. A plain test may touch it
     // first here, so the headless UI thread is given the program's value when it starts.

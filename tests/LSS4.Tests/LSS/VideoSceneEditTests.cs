@@ -25,7 +25,7 @@ public class VideoSceneEditTests
     public void ATextElementAddedInTheSceneWindowRendersIntoTheEditorsPreview()
     {
         var host = ApplicationHost.GetInstance();
-        var main = OpenMainWindow(host);
+        var main = VideoHeadless.OpenMainWindow(host);
         var context = host.Context;
         try
         {
@@ -71,7 +71,7 @@ public class VideoSceneEditTests
     public void MultiSceneWindowOpensOnTheBackgroundAndListsItsLayers()
     {
         var host = ApplicationHost.GetInstance();
-        var main = OpenMainWindow(host);
+        var main = VideoHeadless.OpenMainWindow(host);
         try
         {
         var background = host.Context.WELayers.Background;
@@ -89,25 +89,6 @@ public class VideoSceneEditTests
         {
             host.RenderingMachine.Stop();
         }
-    }
-
-    // The main window open with the render loop running, as the program's start leaves them.
-    private static MainWindow OpenMainWindow(ApplicationHost host)
-    {
-        host.StartSubsystems();
-        // The start's StartupTask gives the render state its preview size before the loop runs.
-        var rc = host.RenderingMachine.DefaultRC.Clone();
-        rc.FirstPixel = rc.LastPixel = MainViewModel.DefaultPreviewSize;
-        host.RenderingMachine.DefaultRC = rc;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var main = new MainWindow();
-        host.Context.MainWindow = main;
-        main.DataContext = host.Context;
-        main.Show();
-        Dispatcher.UIThread.RunJobs();
-        return main;
     }
 
     private static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
