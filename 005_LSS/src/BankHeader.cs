@@ -29,8 +29,9 @@ public struct BankHeader
         // BitConverter uses the machine's byte order. This layout comes from these offsets, not
         // from StructLayout, because Tag is an array reference.
         byte[] data = new byte[12];
-        // Tag must have at least 4 bytes, and only the first 4 are written.
-        Array.Copy(Tag, 0, data, 0, 4);
+        // Only the first 4 bytes of Tag are written; a header built without one (the remote's
+        // replies) carries the "LEDN" tag its requests open with.
+        Array.Copy(Tag ?? Encoding.ASCII.GetBytes("LEDN"), 0, data, 0, 4);
         var sizeBytes = BitConverter.GetBytes(Size);
         Array.Copy(sizeBytes, 0, data, 4, 4);
         var checksumBytes = BitConverter.GetBytes(Checksum);
