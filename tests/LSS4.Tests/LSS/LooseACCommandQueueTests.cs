@@ -6,11 +6,13 @@ using Xunit;
 namespace LSS4.Tests.LSS;
 
 // Replay job: the settings' unittest path names a <commands> file; CommandQueue turns each element
-// into the edit action or task of that name, with its unittest_delay, and drops unknown ones.
+// into the edit action or task of that name, with its unittest_delay, and drops unknown ones; the
+// start that an empty workspace's window makes then runs them on the host's workspace.
+[Collection("ApplicationHost")]
 public class LooseACCommandQueueTests
 {
     [Fact]
-    public void ACommandsFileBecomesQueuedActionsWithTheirDelays()
+    public void ACommandsFileIsQueuedWithItsDelaysAndRunOnTheWorkspace()
     {
         string path = Path.Combine(Path.GetTempPath(), $"lss-commands-{System.Guid.NewGuid():N}.xml");
         File.WriteAllText(path,
@@ -28,6 +30,17 @@ public class LooseACCommandQueueTests
             Assert.Equal(250, command.DelayMs);
             var select = Assert.IsType<SelectBank>(command.Action);
             Assert.Equal(2, select.BankIndex);
+
+            using var run = new TaskRun();
+            var context = run.Context;
+            context.Workspace.ClearWorkspace();
+            for (int i = 0; i < 3; i++)
+                context.WEBanks.AddBank(new SceneBank());
+            context.SelBankIndex = 0;
+            queue.StartProcessing();
+            for (int i = 0; i < 100 && context.SelBankIndex != 2; i++)
+                System.Threading.Thread.Sleep(50);
+            Assert.Equal(2, context.SelBankIndex);
         }
         finally
         {
