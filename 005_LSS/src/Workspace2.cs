@@ -598,17 +598,11 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     /// </summary>
     public StripAddress FindLayer(LSS.Data.Scenes.StripScene.StripAnimation animation)
     {
-        for (int bankIndex = 0; bankIndex < WEBanks.Banks.Count; bankIndex++)
+        foreach (var (key, scene) in ScenesOfType<LedStripScene>())
         {
-            SceneBank bank = WEBanks.Banks[bankIndex];
-            for (int sceneIndex = 0; sceneIndex < bank.Scenes.Count; sceneIndex++)
-            {
-                if (bank.Scenes[sceneIndex] is not LedStripScene scene)
-                    continue;
-                int index = scene.Animations.IndexOf(animation);
-                if (index != -1)
-                    return new StripAddress(new SceneKey(sceneIndex, bankIndex), index);
-            }
+            int index = scene.Animations.IndexOf(animation);
+            if (index != -1)
+                return new StripAddress(key, index);
         }
         return StripAddress.Default;
     }
@@ -635,21 +629,31 @@ public sealed partial class Workspace2 : ReactiveObject, IXmlPersistable, IDispo
     /// </summary>
     public ElementAddress FindCategory(LSS.Data.Scenes.StripScene.StripAnimation animation)
     {
+        foreach (var (key, scene) in ScenesOfType<VideoScene>())
+        {
+            for (int index = 0; index < scene.Elements.Count; index++)
+            {
+                if ((scene.Elements[index].ImageGenerator as LSS.Data.Scenes.VideoScenes.ImageGenerators.IGColorEffect2D)?.Animation == animation)
+                    return new ElementAddress(key, index);
+            }
+        }
+        return ElementAddress.Unset;
+    }
+
+    /// <summary>
+    /// The banks' scenes of one kind with their addresses, bank by bank in order.
+    /// </summary>
+    private IEnumerable<(SceneKey Key, T Scene)> ScenesOfType<T>() where T : Scene
+    {
         for (int bankIndex = 0; bankIndex < WEBanks.Banks.Count; bankIndex++)
         {
             SceneBank bank = WEBanks.Banks[bankIndex];
             for (int sceneIndex = 0; sceneIndex < bank.Scenes.Count; sceneIndex++)
             {
-                if (bank.Scenes[sceneIndex] is not VideoScene scene)
-                    continue;
-                for (int index = 0; index < scene.Elements.Count; index++)
-                {
-                    if ((scene.Elements[index].ImageGenerator as LSS.Data.Scenes.VideoScenes.ImageGenerators.IGColorEffect2D)?.Animation == animation)
-                        return new ElementAddress(new SceneKey(sceneIndex, bankIndex), index);
-                }
+                if (bank.Scenes[sceneIndex] is T scene)
+                    yield return (new SceneKey(sceneIndex, bankIndex), scene);
             }
         }
-        return ElementAddress.Unset;
     }
 
     /// <summary>
