@@ -24,17 +24,8 @@ internal static class BinaryDataHelper
     /// </summary>
     public static void ConvertStructToByteArrayBigEndian<T>(T value, byte[] target) where T : struct
     {
-        int size = Marshal.SizeOf<T>();
-        IntPtr buffer = Marshal.AllocHGlobal(size);
-        try
-        {
-            Marshal.StructureToPtr(value, buffer, false);
-            Marshal.Copy(buffer, target, 0, Math.Min(size, target.Length));
-        }
-        finally
-        {
-            Marshal.FreeHGlobal(buffer);
-        }
+        byte[] bytes = FenbeRa.SystemUtils.MarshalUtils.ConvertStructureToByte(value);
+        Array.Copy(bytes, target, Math.Min(bytes.Length, target.Length));
         if (BitConverter.IsLittleEndian)
         {
             foreach (var field in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
