@@ -469,12 +469,14 @@ public sealed partial class MainViewModel : ReactiveObject
     /// Puts the path first in the recent workspace files (at most 20 are kept, as AppPaths
     /// keeps them when a workspace is opened).
     /// </summary>
-    public void RememberRecentWorkspaceFile(string path)
+    public void RememberRecentWorkspaceFile(string path) => PutFirstOfRecent(Paths.RecentWorkspaceFiles, path);
+
+    private static void PutFirstOfRecent(System.Collections.Generic.IList<string> recent, string path)
     {
-        Paths.RecentWorkspaceFiles.Remove(path);
-        Paths.RecentWorkspaceFiles.Insert(0, path);
-        while (Paths.RecentWorkspaceFiles.Count > 20)
-            Paths.RecentWorkspaceFiles.RemoveAt(Paths.RecentWorkspaceFiles.Count - 1);
+        recent.Remove(path);
+        recent.Insert(0, path);
+        while (recent.Count > 20)
+            recent.RemoveAt(recent.Count - 1);
     }
 
     public void RemoveFromRecentWorkspaceFiles(string path) => Paths.RecentWorkspaceFiles.Remove(path);
@@ -496,13 +498,7 @@ public sealed partial class MainViewModel : ReactiveObject
     /// Puts the path first in the recent strip-scene animation (.ptscene) files, at most 20 kept, as
     /// the recent workspace files are.
     /// </summary>
-    public void AddRecentStripSceneAnimationFile(string path)
-    {
-        recentStripSceneAnimationFiles.Remove(path);
-        recentStripSceneAnimationFiles.Insert(0, path);
-        while (recentStripSceneAnimationFiles.Count > 20)
-            recentStripSceneAnimationFiles.RemoveAt(recentStripSceneAnimationFiles.Count - 1);
-    }
+    public void AddRecentStripSceneAnimationFile(string path) => PutFirstOfRecent(recentStripSceneAnimationFiles, path);
 
     /// <summary>
     /// Queues the load of a workspace file by its extension: a .ls4 through WorkspaceImporter, a
