@@ -38,8 +38,8 @@ public sealed partial class MainViewModel : ReactiveObject
     private Workspace2 workspace;
     private AnimationLibrary2 library;
     private LightAnimationState liveSettings;
-    private VideoRenderWindowModel mainVideoRenderModel = new();
-    private VideoRenderWindowModel secondaryVideoRenderModel = new();
+    private VideoRenderWindowModel mainVideoRenderModel;
+    private VideoRenderWindowModel secondaryVideoRenderModel;
     private List<LSSWindow> openedWindows;
     private List<ShellView> openedShellViews;
     private ProgressBar progressBar;
