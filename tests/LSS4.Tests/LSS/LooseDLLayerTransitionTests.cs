@@ -1,9 +1,7 @@
-using System.Drawing;
 using Avalonia;
-using FenbeRa.Bezier;
 using LSS.Data.Scenes.VideoScenes;
-using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using Xunit;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -17,17 +15,9 @@ public class LooseDLLayerTransitionTests
     public void QueuedSceneFadesInOverTheFadeDuration()
     {
         var host = ApplicationHost.GetInstance();
-        host.StartSubsystems();
-        var strips = new LedStripCollection();
-        var strip = new LedStrip { Id = 1 };
-        var segment = new Segment { NumOfLEDs = 10 };
-        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
-        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
-        strip.Curves.Add(segment);
-        strip.Rebuild();
-        strips.LEDStrips.Add(strip);
-        var scene = new VideoScene();
-        scene.Elements.Add(new SceneElement(new IGColorEffect2D(), scene) { Rect = new Rect(0, 0, 1, 1) });
+        // Strips starts the subsystems before it lays the strip.
+        var strips = Strips(0.5f);
+        var scene = ColourEffectScene(new Rect(0, 0, 1, 1));
         host.Context.LiveSettings.FadeDuration = 1000;
         var player = new LayerTransitionRenderer();
 

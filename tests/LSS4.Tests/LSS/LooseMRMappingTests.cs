@@ -1,15 +1,14 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using FenbeRa.Bezier;
 using FenbeRa.LEDNET3;
 using FenbeRa.LEDNET3.LEC3Keys;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -31,13 +30,7 @@ public class LooseMRMappingTests
         var context = host.Context;
         if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
             context.Workspace.InitializeElements();
-        var strip = new LedStrip { Id = 1, MaxBrightness = 100 };
-        var segment = new Segment { NumOfLEDs = 10 };
-        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
-        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
-        strip.Curves.Add(segment);
-        strip.Rebuild();
-        context.WEStrips.LEDStrips.Add(strip);
+        context.WEStrips.LEDStrips.Add(TenLedsAcross(new LedStrip { Id = 1, MaxBrightness = 100 }, 0.5f));
 
         var controller = new NetworkDevice();
         controller.Ethernet.Outputs[0].InsertStrip(0, new OutputStrip { StripID = 1 });

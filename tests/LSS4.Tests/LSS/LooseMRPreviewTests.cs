@@ -1,12 +1,10 @@
-using System.Drawing;
 using System.Reflection;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
-using FenbeRa.Bezier;
 using LSS.Data.Scenes.VideoScenes;
-using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using LSS.GUI.MainWindow;
 using Xunit;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -24,15 +22,8 @@ public class LooseMRPreviewTests
         var context = host.Context;
         if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
             context.Workspace.InitializeElements();
-        var strip = new LedStrip { Id = 1, MaxBrightness = 100 };
-        var segment = new Segment { NumOfLEDs = 10 };
-        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
-        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
-        strip.Curves.Add(segment);
-        strip.Rebuild();
-        context.WEStrips.LEDStrips.Add(strip);
-        var scene = new VideoScene();
-        scene.Elements.Add(new SceneElement(new IGColorEffect2D(), scene) { Rect = new Avalonia.Rect(0, 0, 1, 1) });
+        context.WEStrips.LEDStrips.Add(TenLedsAcross(new LedStrip { Id = 1, MaxBrightness = 100 }, 0.5f));
+        var scene = ColourEffectScene(new Avalonia.Rect(0, 0, 1, 1));
         var bank = new SceneBank();
         bank.AddScene(scene);
         context.WEBanks.AddBank(bank);

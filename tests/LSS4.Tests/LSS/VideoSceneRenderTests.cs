@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using System.Drawing;
 using Avalonia;
-using FenbeRa.Bezier;
 using LSS.Data.Scenes.MultiScenes;
 using LSS.Data.Scenes.VideoScenes;
-using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 using Xunit;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -36,31 +34,6 @@ public class VideoSceneRenderTests
         var set = Render(multi, strips);
         Assert.True(Lit(set, 1));
         Assert.True(Lit(set, 2));
-    }
-
-    // One horizontal strip of ten LEDs across the scene at each given height, ids from 1.
-    private static LedStripCollection Strips(params float[] heights)
-    {
-        ApplicationHost.GetInstance().StartSubsystems();
-        var strips = new LedStripCollection();
-        for (int i = 0; i < heights.Length; i++)
-        {
-            var strip = new LedStrip { Id = i + 1 };
-            var segment = new Segment { NumOfLEDs = 10 };
-            segment.Points.Add(new BezierPt(new PointF(0.1f, heights[i])));
-            segment.Points.Add(new BezierPt(new PointF(0.9f, heights[i])));
-            strip.Curves.Add(segment);
-            strip.Rebuild();
-            strips.LEDStrips.Add(strip);
-        }
-        return strips;
-    }
-
-    private static VideoScene ColourEffectScene(Rect rect)
-    {
-        var scene = new VideoScene();
-        scene.Elements.Add(new SceneElement(new IGColorEffect2D(), scene) { Rect = rect });
-        return scene;
     }
 
     private static LedStripSet Render(SceneItem scene, LedStripCollection strips)
