@@ -1,7 +1,5 @@
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Avalonia;
@@ -9,6 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Xunit;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
@@ -25,12 +24,7 @@ public class LooseMRMcpExecuteTests
         host.StartSubsystems();
         if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
             host.Context.Workspace.InitializeElements();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        host.Context.McpEnabled = true;
-        host.Context.McpPort = port;
+        int port = EnableMcpOnAFreePort(host.Context);
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null)
             await Task.Delay(10);

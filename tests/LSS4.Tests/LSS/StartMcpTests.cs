@@ -1,8 +1,7 @@
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
@@ -16,12 +15,7 @@ public class StartMcpTests
     {
         ApplicationHost.GetInstance().StartSubsystems();
         var context = ApplicationHost.GetInstance().Context;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        context.McpEnabled = true;
-        context.McpPort = port;
+        int port = EnableMcpOnAFreePort(context);
 
         McpServer.Instance().Start();
         try
