@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -39,11 +38,7 @@ public class LEC3EncryptedSessionTests
     /// </summary>
     private static async Task WithController(Func<LEC3Device, NetworkStream, LEC3KeyDatabase, Task> test)
     {
-        var keys = new LEC3KeyDatabase();
-        keys.GenerateDatabase(1, 1, 1024);
-        var database = new MemoryStream();
-        keys.SaveBinaryPublicDB(database);
-        LEC3Device.BinaryKeyDatabase = database;
+        var keys = SetGeneratedKeyDatabase();
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
+using FenbeRa.LEDNET3.LEC3Keys;
 using Xunit;
 
 namespace LSS4.Tests.FenbeRa;
@@ -49,6 +51,21 @@ internal static class LEC3FakeController
         var cmd = new LEC3Command();
         cmd.Init(type, data);
         return cmd.ConvertToRaw();
+    }
+
+    /// <summary>
+    /// A key database with one key, serial 1's (the keyed controller of Config(1, ...)), whose
+    /// public half becomes the device's key database (LEC3Device.BinaryKeyDatabase), as the program
+    /// loads its own. Returns the whole database: GetKeyForSerial(1) opens what the device sends.
+    /// </summary>
+    public static LEC3KeyDatabase SetGeneratedKeyDatabase()
+    {
+        var keys = new LEC3KeyDatabase();
+        keys.GenerateDatabase(1, 1, 1024);
+        var database = new MemoryStream();
+        keys.SaveBinaryPublicDB(database);
+        LEC3Device.BinaryKeyDatabase = database;
+        return keys;
     }
 
     /// <summary>

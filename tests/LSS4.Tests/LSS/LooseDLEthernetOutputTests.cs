@@ -3,13 +3,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Drawing;
-using System.IO;
 using System.Xml;
 using FenbeRa.Xml;
 using FenbeRa.Bezier;
 using FenbeRa.Cryptography;
 using FenbeRa.LEDNET3;
-using FenbeRa.LEDNET3.LEC3Keys;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using Xunit;
@@ -30,11 +28,7 @@ public class LooseDLEthernetOutputTests
         // The program's key database is loaded first, then the controller's key stands in for it.
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LedDeviceConnection).TypeHandle);
         var programKeys = LEC3Device.BinaryKeyDatabase;
-        var keys = new LEC3KeyDatabase();
-        keys.GenerateDatabase(1, 1, 1024);
-        var database = new MemoryStream();
-        keys.SaveBinaryPublicDB(database);
-        LEC3Device.BinaryKeyDatabase = database;
+        var keys = SetGeneratedKeyDatabase();
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;

@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
-using FenbeRa.LEDNET3.LEC3Keys;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
@@ -39,11 +37,7 @@ public class LooseMRMappingTests
         new ChangeIpAddressEdit(IPAddress.Loopback).Execute(context);
         // The fake controller (serial 1, firmware 3.0) holds a key whose public half the program's
         // key database gives, so the session takes the AES key and frames go out encrypted.
-        var keys = new LEC3KeyDatabase();
-        keys.GenerateDatabase(1, 1, 1024);
-        var database = new MemoryStream();
-        keys.SaveBinaryPublicDB(database);
-        LEC3Device.BinaryKeyDatabase = database;
+        SetGeneratedKeyDatabase();
         host.RenderingMachine.Start();
         try
         {
