@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
@@ -19,10 +19,8 @@ public class LooseDLDmxInTests
     [Fact]
     public async Task ControllersDmxChannelSetsTheLiveBrightness()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
         // The controller's port for this address, in place of the LEC3 port.
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var listener = StartControllerListener();
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;

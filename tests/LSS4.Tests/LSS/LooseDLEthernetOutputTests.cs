@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Drawing;
 using System.Xml;
@@ -12,6 +11,7 @@ using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
@@ -29,9 +29,7 @@ public class LooseDLEthernetOutputTests
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LedDeviceConnection).TypeHandle);
         var programKeys = LEC3Device.BinaryKeyDatabase;
         var keys = SetGeneratedKeyDatabase();
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var listener = StartControllerListener();
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;

@@ -11,6 +11,7 @@ using FenbeRa.SystemUtils;
 using LSS.GUI.SDCards;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
@@ -23,10 +24,8 @@ public class LooseDLSdCardUploadTests
     [AvaloniaFact]
     public void SlotIsRenderedToAnLn2FileAndUploadedToTheController()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
+        var listener = StartControllerListener();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = port;
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         host.TaskMachine.Start();

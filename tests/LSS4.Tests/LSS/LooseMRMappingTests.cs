@@ -1,11 +1,11 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using FenbeRa.LEDNET3;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.LoopbackPorts;
 using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
@@ -19,10 +19,8 @@ public class LooseMRMappingTests
     [Fact]
     public async Task EachRenderTickSendsTheFrameToTheController()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
         // The program's per-address port table points this machine's controllers at the fake.
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var listener = StartControllerListener();
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;

@@ -1,13 +1,13 @@
 using System;
 using System.Net;
 using System.Reflection;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using LSS.GUI.Mapping;
 using Xunit;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
@@ -45,9 +45,7 @@ public class MappingWindowTests
         window.Show();
         // The controller on this machine listens on a free port; the per-address port table points
         // the device there instead of the default 9764.
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var listener = StartControllerListener();
         var mappings = host.Context.WEMapping.NetMappings;
         int count = mappings.Count;
         NetworkDevice? added = null;
