@@ -14,39 +14,28 @@ public class LooseDLSettingsTests
     [Fact]
     public void SavedSettingsAreReadBackAtTheNextStart()
     {
-        string? xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        string dir = Path.Combine(Path.GetTempPath(), "lss-ini-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
-        try
-        {
-            var host = ApplicationHost.GetInstance();
-            host.StartSubsystems();
-            var context = host.Context;
-            context.Paths.RecentWorkspaceFiles = new AvaloniaList<string> { "/shows/a.ls4", "/shows/b.ls4" };
-            context.OutputFPS = 25;
-            context.McpEnabled = true;
-            context.McpPort = 47999;
-            host.ExecuteCommand(new ChangesSavedNotice(), ActionKind.None, true, false);
+        using var dataHome = new TempDataHome("lss-ini-");
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        context.Paths.RecentWorkspaceFiles = new AvaloniaList<string> { "/shows/a.ls4", "/shows/b.ls4" };
+        context.OutputFPS = 25;
+        context.McpEnabled = true;
+        context.McpPort = 47999;
+        host.ExecuteCommand(new ChangesSavedNotice(), ActionKind.None, true, false);
 
-            context.OutputFPS = 50;
-            context.McpEnabled = false;
-            context.McpPort = 1;
-            context.Paths.RecentWorkspaceFiles = new AvaloniaList<string>();
-            // At the start no window is open yet, so the host runs this Edit command directly;
-            // windows of other tests would take it here, so it is run as the host's fallback does.
-            new LoadSettingsAction().Execute(context);
+        context.OutputFPS = 50;
+        context.McpEnabled = false;
+        context.McpPort = 1;
+        context.Paths.RecentWorkspaceFiles = new AvaloniaList<string>();
+        // At the start no window is open yet, so the host runs this Edit command directly;
+        // windows of other tests would take it here, so it is run as the host's fallback does.
+        new LoadSettingsAction().Execute(context);
 
-            Assert.Equal(new[] { "/shows/a.ls4", "/shows/b.ls4" }, context.Paths.RecentWorkspaceFiles);
-            Assert.Equal(25, context.OutputFPS);
-            Assert.True(context.McpEnabled);
-            Assert.Equal(47999, context.McpPort);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        }
+        Assert.Equal(new[] { "/shows/a.ls4", "/shows/b.ls4" }, context.Paths.RecentWorkspaceFiles);
+        Assert.Equal(25, context.OutputFPS);
+        Assert.True(context.McpEnabled);
+        Assert.Equal(47999, context.McpPort);
     }
 
     // The effect library: importing a library file appends its groups; a group named as an

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -16,32 +15,21 @@ public class MappingSettingsTests
     [AvaloniaFact]
     public void SoftwareSettingsOkStoresAndSavesWhatItShows()
     {
-        string? xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        string dir = Path.Combine(Path.GetTempPath(), "lss-settings-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
-        try
-        {
-            // The subsystems as the program starts them (again, where an earlier run stopped its render loop).
-            var host = ApplicationHost.GetInstance();
-            if (host.Context == null || host.RenderingMachine.DefaultRC == null)
-                host.StartSubsystems();
-            bool prioritize = !host.Context.PrioritizeTopLayers;
-            var window = new SoftwareSettingsWindow();
-            window.Show();
+        using var dataHome = new TempDataHome("lss-settings-");
+        // The subsystems as the program starts them (again, where an earlier run stopped its render loop).
+        var host = ApplicationHost.GetInstance();
+        if (host.Context == null || host.RenderingMachine.DefaultRC == null)
+            host.StartSubsystems();
+        bool prioritize = !host.Context.PrioritizeTopLayers;
+        var window = new SoftwareSettingsWindow();
+        window.Show();
 
-            window.FindControl<CheckBox>("prioritizeTopLayersCheckbox")!.IsChecked = prioritize;
-            window.FindControl<Button>("okButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        window.FindControl<CheckBox>("prioritizeTopLayersCheckbox")!.IsChecked = prioritize;
+        window.FindControl<Button>("okButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-            Assert.Equal(prioritize, host.Context.PrioritizeTopLayers);
-            string saved = File.ReadAllText(Path.Combine(host.Context.Paths.IniDirectory, "settings.xml"));
-            Assert.Contains($"prioritizeTopLayers=\"{prioritize}\"", saved);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
-            Directory.Delete(dir, true);
-        }
+        Assert.Equal(prioritize, host.Context.PrioritizeTopLayers);
+        string saved = File.ReadAllText(Path.Combine(host.Context.Paths.IniDirectory, "settings.xml"));
+        Assert.Contains($"prioritizeTopLayers=\"{prioritize}\"", saved);
     }
 
     // Job 8: Help > Feedback opens the feedback form (its markup once set the window's resources

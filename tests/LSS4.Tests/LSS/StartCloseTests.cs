@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -12,29 +11,18 @@ public class StartCloseTests
     [Fact]
     public void ClosingAfterAFirstStartWritesSettingsAndLibrary()
     {
-        string? xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        string dir = Path.Combine(Path.GetTempPath(), "lss-first-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
-        try
-        {
-            var host = ApplicationHost.GetInstance();
-            host.StartSubsystems();
-            var context = host.Context;
-            // At the start no window is open yet, so the host runs these directly (see LooseDLSettingsTests);
-            // ChangesSavedNotice is the SaveSettingsAction that Main runs on its way out.
-            new LoadSettingsAction().Execute(context);
+        using var dataHome = new TempDataHome("lss-first-");
+        var host = ApplicationHost.GetInstance();
+        host.StartSubsystems();
+        var context = host.Context;
+        // At the start no window is open yet, so the host runs these directly (see LooseDLSettingsTests);
+        // ChangesSavedNotice is the SaveSettingsAction that Main runs on its way out.
+        new LoadSettingsAction().Execute(context);
 
-            new ChangesSavedNotice().Execute(context);
-            new ExportLibraryFileAction(context.Paths.LibsFile).Execute(context);
+        new ChangesSavedNotice().Execute(context);
+        new ExportLibraryFileAction(context.Paths.LibsFile).Execute(context);
 
-            Assert.Contains("<recentWorkspaces", File.ReadAllText(Path.Combine(context.Paths.IniDirectory, "settings.xml")));
-            Assert.True(File.Exists(context.Paths.LibsFile));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdg);
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        }
+        Assert.Contains("<recentWorkspaces", File.ReadAllText(Path.Combine(context.Paths.IniDirectory, "settings.xml")));
+        Assert.True(File.Exists(context.Paths.LibsFile));
     }
 }
