@@ -39,9 +39,9 @@ public class LooseDLImportSceneTests
             int count = bank.Scenes.Count;
 
             host.TaskMachine.AddActionToQueue(new SceneExporter(file, bank.Scenes[count - 1], false));
-            RunUntil(() => File.Exists(file) && !Directory.Exists(Path.Combine(dir, "Intro")));
+            VideoHeadless.RunUntil(() => File.Exists(file) && !Directory.Exists(Path.Combine(dir, "Intro")));
             host.TaskMachine.AddActionToQueue(new ImportSceneOperation(file, false));
-            RunUntil(() => bank.Scenes.Count == count + 1 && context.SelSceneIndex == count);
+            VideoHeadless.RunUntil(() => bank.Scenes.Count == count + 1 && context.SelSceneIndex == count);
 
             Assert.Equal("Intro", bank.Scenes[count].Name);
             Assert.IsType<LedStripScene>(bank.Scenes[count]);
@@ -52,17 +52,6 @@ public class LooseDLImportSceneTests
             host.RenderingMachine.Stop();
             host.TaskMachine.Stop();
             Directory.Delete(dir, true);
-        }
-    }
-
-    private static void RunUntil(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Dispatcher.UIThread.RunJobs();
-            System.Threading.Thread.Sleep(20);
         }
     }
 }

@@ -44,18 +44,18 @@ public class LooseDLSdCardUploadTests
         {
             context.WEMapping.CloseMappings();
             var controller = Task.Run(() => Controller(listener));
-            RunUntil(() => mapping.IsConnected);
+            VideoHeadless.RunUntil(() => mapping.IsConnected);
             var connected = new ExportingToFilesWindowModel(FileUploadJob.ExportFormat.LN2, card).ConnectedDevices[0];
             Assert.Equal(port, connected.tcpPort);
 
             var job = new FileUploadJob(FileUploadJob.ExportFormat.LN2, card, card.Devices[0], true, connected.deviceType, connected.firmwareVersion, connected.tcpPort);
             host.TaskMachine.AddTask(job);
-            RunUntil(() => controller.IsCompleted);
+            VideoHeadless.RunUntil(() => controller.IsCompleted);
 
             var (name, data) = controller.Result;
             Assert.Equal("EFF001.LN2", name);
             Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "Card", "127.0.0.1", "EFF001.LN2")), data);
-            RunUntil(() => job.IsFinished);
+            VideoHeadless.RunUntil(() => job.IsFinished);
             Assert.True(job.IsFinishedSuccessfully, job.Error);
         }
         finally
@@ -95,17 +95,6 @@ public class LooseDLSdCardUploadTests
                 unsafe { name = new string((sbyte*)header.fileName, 0, 12).TrimEnd('\0'); }
                 return (name, stored.ToArray());
             }
-        }
-    }
-
-    private static void RunUntil(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Dispatcher.UIThread.RunJobs();
-            System.Threading.Thread.Sleep(20);
         }
     }
 }

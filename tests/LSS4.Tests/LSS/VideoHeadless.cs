@@ -37,6 +37,19 @@ public static class VideoHeadless
         return main;
     }
 
+    // Runs the UI thread's jobs until done holds, as the program's UI thread runs what the task and
+    // render loops post; fails once 20 seconds are over.
+    internal static void RunUntil(Func<bool> done)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (!done())
+        {
+            Xunit.Assert.True(DateTime.UtcNow < end, "timed out");
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            System.Threading.Thread.Sleep(20);
+        }
+    }
+
     // ApplicationHost.ExecuteImmediately is thread-static: true only on the thread that first touched
     // the type, in the program the UI thread, where commands run at once. A plain test may touch it
     // first here, so the headless UI thread is given the program's value when it starts.
