@@ -9,7 +9,6 @@ using Avalonia.VisualTree;
 using LSS.Data.Scenes.VideoScenes;
 using LSS.GUI.MainWindow;
 using Xunit;
-using MainWindow = LSS.GUI.MainWindow.MainWindow;
 
 namespace LSS4.Tests.LSS;
 
@@ -30,17 +29,8 @@ public class ControlsShowTests
         // the render loop's preview takes for the main window.
         ((System.Collections.IList)typeof(MainViewModel).GetField("openedWindows",
             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(context)!).Clear();
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        // The converters the program's App.axaml gives the timeline's play buttons.
-        Avalonia.Application.Current!.Resources["BoolOr"] = new global::FenbeRa.GUIUtils.BoolOrConverter();
-        Avalonia.Application.Current!.Resources["BoolAnd"] = new global::FenbeRa.GUIUtils.BoolAndConverter();
-        var main = new MainWindow();
-        context.MainWindow = main;
-        main.DataContext = context;
-        main.Show();
-        Dispatcher.UIThread.RunJobs();
+        VideoHeadless.AddTimelineConverters();
+        var main = VideoHeadless.ShowMainWindow(host);
         try
         {
             main.WindowContext.ExecuteCommand(new InsertBankCommand(new SceneBank("Show scenes")), true);

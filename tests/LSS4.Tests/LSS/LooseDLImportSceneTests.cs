@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Xunit;
-using MainWindow = LSS.GUI.MainWindow.MainWindow;
 
 namespace LSS4.Tests.LSS;
 
@@ -19,16 +17,8 @@ public class LooseDLImportSceneTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        host.RenderingMachine.Start();
         host.TaskMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        // The UI thread's context, which the window hands to UiDispatcher as the program's does.
-        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = VideoHeadless.ShowMainWindow(host);
         string dir = Path.Combine(Path.GetTempPath(), "scene-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         string file = Path.Combine(dir, "Intro.ls4es");

@@ -59,9 +59,7 @@ internal sealed class TaskRun : SynchronizationContext, IDisposable
     public MainWindow OpenMainWindow()
     {
         var host = ApplicationHost.GetInstance();
-        // The program's App resources the timeline markup names.
-        Avalonia.Application.Current!.Resources["BoolAnd"] = new global::FenbeRa.GUIUtils.BoolAndConverter();
-        Avalonia.Application.Current.Resources["BoolOr"] = new global::FenbeRa.GUIUtils.BoolOrConverter();
+        VideoHeadless.AddTimelineConverters();
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null) { }
         var window = new MainWindow();

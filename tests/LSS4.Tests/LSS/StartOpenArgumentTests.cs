@@ -5,7 +5,6 @@ using System.Threading;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Xunit;
-using MainWindow = LSS.GUI.MainWindow.MainWindow;
 
 namespace LSS4.Tests.LSS;
 
@@ -30,15 +29,11 @@ public class StartOpenArgumentTests
             context.Workspace.ClearWorkspace();
             context.Paths.UserActivatedWorkspaceFilePath = path;
 
+            // The texture server takes the UI thread's context as the host's.
             SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
             host.InitTextureServer();
-            host.RenderingMachine.Start();
             host.TaskMachine.Start();
-            while (host.RenderingMachine.Context == null) { }
-            var window = new MainWindow();
-            context.MainWindow = window;
-            window.DataContext = context;
-            window.Show();
+            var window = VideoHeadless.ShowMainWindow(host);
             for (int i = 0; i < 500 && (context.WEBanks.Banks.Count < 2 || context.IsWorkspaceLoading); i++) { Thread.Sleep(10); Dispatcher.UIThread.RunJobs(); }
 
             Assert.Equal(new[] { "Front", "Back" }, context.WEBanks.Banks.Select(b => b.Name).ToArray());

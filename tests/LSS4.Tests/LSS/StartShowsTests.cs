@@ -2,7 +2,6 @@ using System.Threading;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Xunit;
-using MainWindow = LSS.GUI.MainWindow.MainWindow;
 
 namespace LSS4.Tests.LSS;
 
@@ -17,17 +16,8 @@ public class StartShowsTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        // The converters App.axaml gives the show's timeline markup.
-        Avalonia.Application.Current!.Resources["BoolOr"] = new global::FenbeRa.GUIUtils.BoolOrConverter();
-        Avalonia.Application.Current.Resources["BoolAnd"] = new global::FenbeRa.GUIUtils.BoolAndConverter();
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        VideoHeadless.AddTimelineConverters();
+        var window = VideoHeadless.ShowMainWindow(host);
         int before = context.WEShows.Shows.Count;
 
         window.AddShowCommand.Execute(null);

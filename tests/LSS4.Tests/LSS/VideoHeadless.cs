@@ -26,8 +26,16 @@ public static class VideoHeadless
         var rc = host.RenderingMachine.DefaultRC.Clone();
         rc.FirstPixel = rc.LastPixel = MainViewModel.DefaultPreviewSize;
         host.RenderingMachine.DefaultRC = rc;
+        return ShowMainWindow(host);
+    }
+
+    // On started subsystems: the render loop running and the main window shown on the workspace,
+    // with what its opening posted run.
+    internal static global::LSS.GUI.MainWindow.MainWindow ShowMainWindow(ApplicationHost host)
+    {
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null) { }
+        // The UI thread's context, which the window hands to UiDispatcher as the program's does.
         System.Threading.SynchronizationContext.SetSynchronizationContext(new Avalonia.Threading.AvaloniaSynchronizationContext());
         var main = new global::LSS.GUI.MainWindow.MainWindow();
         host.Context.MainWindow = main;
@@ -35,6 +43,13 @@ public static class VideoHeadless
         main.Show();
         Avalonia.Threading.Dispatcher.UIThread.RunJobs();
         return main;
+    }
+
+    // The converters the program's App.axaml gives the show timeline's markup (its play buttons).
+    internal static void AddTimelineConverters()
+    {
+        Application.Current!.Resources["BoolOr"] = new global::FenbeRa.GUIUtils.BoolOrConverter();
+        Application.Current.Resources["BoolAnd"] = new global::FenbeRa.GUIUtils.BoolAndConverter();
     }
 
     // Runs the UI thread's jobs until done holds, as the program's UI thread runs what the task and
