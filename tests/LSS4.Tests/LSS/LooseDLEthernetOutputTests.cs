@@ -12,6 +12,7 @@ using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
 using static LSS4.Tests.LSS.LoopbackPorts;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -33,8 +34,7 @@ public class LooseDLEthernetOutputTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(context);
         var red = new LedStrip { Id = -1, Name = "Red", MaxBrightness = 100 };
         red.Curves.Add(Line(2));
         var blue = new LedStrip { Id = -1, Name = "Blue", MaxBrightness = 100 };

@@ -24,8 +24,7 @@ public class LooseMRMappingTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(context);
         context.WEStrips.LEDStrips.Add(TenLedsAcross(new LedStrip { Id = 1, MaxBrightness = 100 }, 0.5f));
 
         var controller = new NetworkDevice();

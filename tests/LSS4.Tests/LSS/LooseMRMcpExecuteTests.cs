@@ -8,6 +8,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Xunit;
 using static LSS4.Tests.LSS.LoopbackPorts;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -22,8 +23,7 @@ public class LooseMRMcpExecuteTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
-        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            host.Context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(host.Context);
         int port = EnableMcpOnAFreePort(host.Context);
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null)

@@ -6,6 +6,7 @@ using LSS.Commands.Controls.MIDIs;
 using Melanchall.DryWetMidi.Core;
 using Melanchall.DryWetMidi.Multimedia;
 using Xunit;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -30,8 +31,7 @@ public class LooseMRMidiTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
-        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            host.Context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(host.Context);
         host.RenderingMachine.Start();
         try
         {

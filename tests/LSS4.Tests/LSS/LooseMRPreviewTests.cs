@@ -20,8 +20,7 @@ public class LooseMRPreviewTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(context);
         context.WEStrips.LEDStrips.Add(TenLedsAcross(new LedStrip { Id = 1, MaxBrightness = 100 }, 0.5f));
         var scene = ColourEffectScene(new Avalonia.Rect(0, 0, 1, 1));
         var bank = new SceneBank();

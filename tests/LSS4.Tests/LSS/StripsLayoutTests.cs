@@ -1,6 +1,7 @@
 using System.Xml;
 using FenbeRa.Xml;
 using Xunit;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -15,8 +16,7 @@ public class StripsLayoutTests
         ApplicationHost host = ApplicationHost.GetInstance();
         if (host.Context == null)
             host.StartSubsystems();
-        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            host.Context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(host.Context);
         var strips = new LedStripCollection();
         var strip = new LedStrip { Id = -1, Name = "Front", GlowSize = 12, MaxBrightness = 40 };
         int id = strips.AddStrip(strip);

@@ -6,10 +6,18 @@ using LSS.Data.Scenes.VideoScenes.ImageGenerators;
 
 namespace LSS4.Tests.LSS;
 
-// The strips and the scene the render tests draw with: straight strips of ten LEDs across the
-// scene, and a video scene whose colour effect colours the LEDs under it.
+// The tests' strips and scene: the workspace's elements with its strip collection, straight strips
+// of ten LEDs across the scene, and a video scene whose colour effect colours the LEDs under it.
 internal static class TestStrips
 {
+    // The workspace's elements (its strip collection among them) as a new workspace has them, where
+    // the started subsystems left the workspace without them.
+    internal static void InitializeElementsIfMissing(MainViewModel context)
+    {
+        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
+            context.Workspace.InitializeElements();
+    }
+
     // One horizontal strip of ten LEDs across the scene at each given height, ids from 1, once the
     // subsystems are started.
     internal static LedStripCollection Strips(params float[] heights)
