@@ -27,10 +27,7 @@ public class ControlsDemoTests
         demos.AddDemo(demo);
         try
         {
-            // As ActivateDemo starts it.
-            demo.IsActive = true;
-            demo.ClearPlayback();
-            demo.IsPlaying = true;
+            StartAsActivateDemoDoes(demo);
 
             var commands = new List<IEditCommand>();
             new DemoItemCollector().ApplyDelta(ref commands, 0);
@@ -46,5 +43,13 @@ public class ControlsDemoTests
             demos.Demos.Remove(demo);
             context.WEBanks.Banks.Remove(bank);
         }
+    }
+
+    // The demo started as ActivateDemo starts it: active, its playback cleared, playing.
+    internal static void StartAsActivateDemoDoes(DemoSequence demo)
+    {
+        demo.IsActive = true;
+        demo.ClearPlayback();
+        demo.IsPlaying = true;
     }
 }

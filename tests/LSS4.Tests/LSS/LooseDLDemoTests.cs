@@ -25,10 +25,7 @@ public class LooseDLDemoTests
         var demo = new DemoSequence("Demo") { SelectionMode = DemoSelectionMode.SEQUENTIAL, DurationMin = 2000, DurationMax = 2000 };
         demo.Banks.Selection = DemoBanksSelection.ALL_BANKS;
         context.WEControls.DemoControl.AddDemo(demo);
-        // As ActivateDemo starts it.
-        demo.IsActive = true;
-        demo.ClearPlayback();
-        demo.IsPlaying = true;
+        ControlsDemoTests.StartAsActivateDemoDoes(demo);
 
         var collector = new DemoItemCollector();
         var started = new List<int>();
