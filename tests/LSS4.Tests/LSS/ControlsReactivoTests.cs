@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using FenbeRa.Xml;
 using LSS.Commands.Controls;
 using LSS.Data.Controls;
 using Xunit;
@@ -19,38 +17,21 @@ public class ControlsReactivoTests
         reactivo.AddCommand(new ReactivoTrigger(1, ReactivoCondition.Greater, 100, true, new SelectBank(3)));
         reactivo.AddCommand(new ReactivoTrigger(0, ReactivoCondition.Press, 0, false, new SelectBank(5)));
 
-        string path = Path.Combine(Path.GetTempPath(), $"lss-reactivo-{System.Guid.NewGuid():N}.xml");
-        try
-        {
-            var save = new XmlSaveFile();
-            Assert.True(save.Init("Controls", out var root, path, new XmlSavingContext()));
-            reactivo.SaveToXml(save, root);
-            Assert.True(save.Close());
+        var read = ControlsMidiTests.SavedAndReadBack(reactivo, "lss-reactivo-");
 
-            var load = new XmlLoadFile();
-            Assert.True(load.Open(path, "Controls", new XmlLoadingContext()));
-            var read = new ReactivoDevice();
-            read.LoadFromXml(load, load.RootNode);
-            load.Close();
+        Assert.Equal(2, read.ReactivoCommands.Count);
+        var row = read.ReactivoCommands[0];
+        Assert.Equal(1, row.TriggerIndex);
+        Assert.Equal(ReactivoCondition.Greater, row.Condition);
+        Assert.Equal(100, row.Parameter);
+        Assert.True(row.IsEnabled);
+        Assert.False(read.ReactivoCommands[1].IsEnabled);
 
-            Assert.Equal(2, read.ReactivoCommands.Count);
-            var row = read.ReactivoCommands[0];
-            Assert.Equal(1, row.TriggerIndex);
-            Assert.Equal(ReactivoCondition.Greater, row.Condition);
-            Assert.Equal(100, row.Parameter);
-            Assert.True(row.IsEnabled);
-            Assert.False(read.ReactivoCommands[1].IsEnabled);
-
-            var commands = new List<RenderItem>();
-            read.ReadPayload(ref commands, new ReactivoTrigger { TriggerIndex = 1 });
-            Assert.Equal(3, Assert.IsType<SelectBank>(Assert.Single(commands).Effect).BankIndex);
-            commands.Clear();
-            read.ReadPayload(ref commands, new ReactivoTrigger { TriggerIndex = 0 });
-            Assert.Empty(commands);
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        var commands = new List<RenderItem>();
+        read.ReadPayload(ref commands, new ReactivoTrigger { TriggerIndex = 1 });
+        Assert.Equal(3, Assert.IsType<SelectBank>(Assert.Single(commands).Effect).BankIndex);
+        commands.Clear();
+        read.ReadPayload(ref commands, new ReactivoTrigger { TriggerIndex = 0 });
+        Assert.Empty(commands);
     }
 }
