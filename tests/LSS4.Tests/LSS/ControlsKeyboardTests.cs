@@ -14,8 +14,7 @@ public class ControlsKeyboardTests
     [Fact]
     public void APressedBoundKeyGivesItsCommand()
     {
-        if (ApplicationHost.GetInstance().Context == null)
-            ApplicationHost.GetInstance().StartSubsystems();
+        TestHost.Started();
         var keyboard = ApplicationHost.GetInstance().Context.Workspace.WEControls.Keyboard;
         var binding = new KeyBinding(Key.F7, true, true, new SelectBank(4));
         keyboard.AddKeyCommand(binding);

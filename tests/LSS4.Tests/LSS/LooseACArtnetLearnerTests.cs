@@ -15,8 +15,7 @@ public class LooseACArtnetLearnerTests
     [Fact]
     public void AnOpDmxPacketToThisMachineBecomesTheBoundRowsCommand()
     {
-        if (ApplicationHost.GetInstance().Context == null)
-            ApplicationHost.GetInstance().StartSubsystems();
+        TestHost.Started();
         var artnet = ApplicationHost.GetInstance().Context.Workspace.WEControls.Artnet;
         artnet.ControlChanges[0].IsEnabled = true; // channel 1: BrightnessAction
         var learner = new ArtnetLearner();

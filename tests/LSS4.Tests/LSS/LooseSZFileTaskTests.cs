@@ -60,8 +60,7 @@ internal sealed class TaskRun : SynchronizationContext, IDisposable
     {
         var host = ApplicationHost.GetInstance();
         VideoHeadless.AddTimelineConverters();
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
+        TestHost.StartRenderLoop(host);
         var window = new MainWindow();
         Context.MainWindow = window;
         window.DataContext = Context;

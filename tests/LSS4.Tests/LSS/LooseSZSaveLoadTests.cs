@@ -17,8 +17,7 @@ public class LooseSZSaveLoadTests
         using var run = new TaskRun();
         var context = run.Context;
         var host = ApplicationHost.GetInstance();
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
+        TestHost.StartRenderLoop(host);
         string path = TaskRun.TempPath(".ls4");
         try
         {

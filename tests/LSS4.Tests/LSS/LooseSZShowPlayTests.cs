@@ -12,8 +12,7 @@ public class LooseSZShowPlayTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
+        TestHost.StartRenderLoop(host);
         try
         {
             var context = host.Context;

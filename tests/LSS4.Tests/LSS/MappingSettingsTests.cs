@@ -37,9 +37,7 @@ public class MappingSettingsTests
     [AvaloniaFact]
     public void FeedbackWindowOpens()
     {
-        var host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
+        TestHost.Started();
         var window = new FeedbackWindow();
         window.Show();
         Assert.NotNull(window.FindControl<TextBox>("likeTextBox"));

@@ -17,9 +17,7 @@ public class MappingVideoRenderTests
     [AvaloniaFact]
     public void RenderWritesTheSceneAsNumberedPngFrames()
     {
-        var host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
+        var host = TestHost.Started();
         if ((host.RenderingMachine.Thread.ThreadState & ThreadState.Unstarted) != 0)
             host.RenderingMachine.Start();
         if ((host.TaskMachine.Thread.ThreadState & ThreadState.Unstarted) != 0)

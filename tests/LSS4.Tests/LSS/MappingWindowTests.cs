@@ -14,20 +14,12 @@ namespace LSS4.Tests.LSS;
 [Collection("ApplicationHost")]
 public class MappingWindowTests
 {
-    private static ApplicationHost Start()
-    {
-        var host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
-        return host;
-    }
-
     // Job 1: the mapping window opens with its docks (LED strips, strip settings, strip editor,
     // mapping, ArtNet), each holding its panel.
     [AvaloniaFact]
     public void MappingWindowOpensWithItsDocks()
     {
-        Start();
+        TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         foreach (var name in new[] { "ledStripsDockWindow", "ledStripsSettingsDockWindow", "stripEditorDockWindow", "mappingDockWindow", "artNetDockWindow" })
@@ -40,7 +32,7 @@ public class MappingWindowTests
     [AvaloniaFact]
     public void AddedControllerConnectsToTheControllerAtItsAddress()
     {
-        var host = Start();
+        var host = TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         // The controller on this machine listens on a free port; the per-address port table points
@@ -82,7 +74,7 @@ public class MappingWindowTests
     [AvaloniaFact]
     public void CartesianGridViewSetsTheGridsResolution()
     {
-        var host = Start();
+        var host = TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         var grids = host.Context.WEGrids.Grids;
@@ -100,7 +92,7 @@ public class MappingWindowTests
     [AvaloniaFact]
     public void DmxInsertPutsTheSelectedStripIntoTheControllersDmxOutput()
     {
-        var host = Start();
+        var host = TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         NetworkDevice? added = null;

@@ -13,9 +13,7 @@ public class StripsLayoutTests
     public void AddedStripIsSavedWithItsSettingsAndReadBack()
     {
         // The strips' LED points are built against the program's context, as at the start.
-        ApplicationHost host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
+        ApplicationHost host = TestHost.Started();
         InitializeElementsIfMissing(host.Context);
         var strips = new LedStripCollection();
         var strip = new LedStrip { Id = -1, Name = "Front", GlowSize = 12, MaxBrightness = 40 };
@@ -41,7 +39,7 @@ public class StripsLayoutTests
     [Fact]
     public void AddStripPutsANewStripIntoTheWorkspaceAndUndoTakesItOut()
     {
-        if (ApplicationHost.GetInstance().Context == null) ApplicationHost.GetInstance().StartSubsystems();
+        TestHost.Started();
         var context = new MainViewModel(ApplicationHost.GetInstance());
         context.Workspace.InitializeElements();
         int id = context.WEStrips.NextFreeId();

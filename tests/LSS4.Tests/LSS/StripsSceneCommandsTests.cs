@@ -38,8 +38,7 @@ public class StripsSceneCommandsTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
+        TestHost.StartRenderLoop(host);
         try
         {
             var context = new MainViewModel(host);

@@ -33,8 +33,7 @@ public static class VideoHeadless
     // with what its opening posted run.
     internal static global::LSS.GUI.MainWindow.MainWindow ShowMainWindow(ApplicationHost host)
     {
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
+        TestHost.StartRenderLoop(host);
         // The UI thread's context, which the window hands to UiDispatcher as the program's does.
         System.Threading.SynchronizationContext.SetSynchronizationContext(new Avalonia.Threading.AvaloniaSynchronizationContext());
         var main = new global::LSS.GUI.MainWindow.MainWindow();
