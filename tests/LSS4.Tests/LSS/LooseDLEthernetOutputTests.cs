@@ -1,19 +1,18 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Drawing;
-using System.IO;
 using System.Xml;
 using FenbeRa.Xml;
 using FenbeRa.Bezier;
 using FenbeRa.Cryptography;
 using FenbeRa.LEDNET3;
-using FenbeRa.LEDNET3.LEC3Keys;
 using FenbeRa.Performance;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.LoopbackPorts;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -30,19 +29,12 @@ public class LooseDLEthernetOutputTests
         // The program's key database is loaded first, then the controller's key stands in for it.
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LedDeviceConnection).TypeHandle);
         var programKeys = LEC3Device.BinaryKeyDatabase;
-        var keys = new LEC3KeyDatabase();
-        keys.GenerateDatabase(1, 1, 1024);
-        var database = new MemoryStream();
-        keys.SaveBinaryPublicDB(database);
-        LEC3Device.BinaryKeyDatabase = database;
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var keys = SetGeneratedKeyDatabase();
+        var listener = StartControllerListener();
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            context.Workspace.InitializeElements();
+        InitializeElementsIfMissing(context);
         var red = new LedStrip { Id = -1, Name = "Red", MaxBrightness = 100 };
         red.Curves.Add(Line(2));
         var blue = new LedStrip { Id = -1, Name = "Blue", MaxBrightness = 100 };

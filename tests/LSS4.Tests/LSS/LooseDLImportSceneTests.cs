@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Xunit;
-using MainWindow = LSS.GUI.MainWindow.MainWindow;
 
 namespace LSS4.Tests.LSS;
 
@@ -19,16 +17,8 @@ public class LooseDLImportSceneTests
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        host.RenderingMachine.Start();
         host.TaskMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
-        // The UI thread's context, which the window hands to UiDispatcher as the program's does.
-        System.Threading.SynchronizationContext.SetSynchronizationContext(new AvaloniaSynchronizationContext());
-        var window = new MainWindow();
-        context.MainWindow = window;
-        window.DataContext = context;
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = VideoHeadless.ShowMainWindow(host);
         string dir = Path.Combine(Path.GetTempPath(), "scene-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         string file = Path.Combine(dir, "Intro.ls4es");
@@ -39,9 +29,9 @@ public class LooseDLImportSceneTests
             int count = bank.Scenes.Count;
 
             host.TaskMachine.AddActionToQueue(new SceneExporter(file, bank.Scenes[count - 1], false));
-            RunUntil(() => File.Exists(file) && !Directory.Exists(Path.Combine(dir, "Intro")));
+            VideoHeadless.RunUntil(() => File.Exists(file) && !Directory.Exists(Path.Combine(dir, "Intro")));
             host.TaskMachine.AddActionToQueue(new ImportSceneOperation(file, false));
-            RunUntil(() => bank.Scenes.Count == count + 1 && context.SelSceneIndex == count);
+            VideoHeadless.RunUntil(() => bank.Scenes.Count == count + 1 && context.SelSceneIndex == count);
 
             Assert.Equal("Intro", bank.Scenes[count].Name);
             Assert.IsType<LedStripScene>(bank.Scenes[count]);
@@ -52,17 +42,6 @@ public class LooseDLImportSceneTests
             host.RenderingMachine.Stop();
             host.TaskMachine.Stop();
             Directory.Delete(dir, true);
-        }
-    }
-
-    private static void RunUntil(Func<bool> done)
-    {
-        var end = DateTime.UtcNow.AddSeconds(20);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out");
-            Dispatcher.UIThread.RunJobs();
-            System.Threading.Thread.Sleep(20);
         }
     }
 }

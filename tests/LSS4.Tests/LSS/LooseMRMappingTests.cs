@@ -1,15 +1,12 @@
 using System;
-using System.Drawing;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
-using FenbeRa.Bezier;
 using FenbeRa.LEDNET3;
-using FenbeRa.LEDNET3.LEC3Keys;
 using FenbeRa.SystemUtils;
 using Xunit;
 using static LSS4.Tests.FenbeRa.LEC3FakeController;
+using static LSS4.Tests.LSS.LoopbackPorts;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -22,22 +19,13 @@ public class LooseMRMappingTests
     [Fact]
     public async Task EachRenderTickSendsTheFrameToTheController()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
         // The program's per-address port table points this machine's controllers at the fake.
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var listener = StartControllerListener();
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
         var context = host.Context;
-        if (context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            context.Workspace.InitializeElements();
-        var strip = new LedStrip { Id = 1, MaxBrightness = 100 };
-        var segment = new Segment { NumOfLEDs = 10 };
-        segment.Points.Add(new BezierPt(new PointF(0.1f, 0.5f)));
-        segment.Points.Add(new BezierPt(new PointF(0.9f, 0.5f)));
-        strip.Curves.Add(segment);
-        strip.Rebuild();
-        context.WEStrips.LEDStrips.Add(strip);
+        InitializeElementsIfMissing(context);
+        context.WEStrips.LEDStrips.Add(TenLedsAcross(new LedStrip { Id = 1, MaxBrightness = 100 }, 0.5f));
 
         var controller = new NetworkDevice();
         controller.Ethernet.Outputs[0].InsertStrip(0, new OutputStrip { StripID = 1 });
@@ -46,11 +34,7 @@ public class LooseMRMappingTests
         new ChangeIpAddressEdit(IPAddress.Loopback).Execute(context);
         // The fake controller (serial 1, firmware 3.0) holds a key whose public half the program's
         // key database gives, so the session takes the AES key and frames go out encrypted.
-        var keys = new LEC3KeyDatabase();
-        keys.GenerateDatabase(1, 1, 1024);
-        var database = new MemoryStream();
-        keys.SaveBinaryPublicDB(database);
-        LEC3Device.BinaryKeyDatabase = database;
+        SetGeneratedKeyDatabase();
         host.RenderingMachine.Start();
         try
         {

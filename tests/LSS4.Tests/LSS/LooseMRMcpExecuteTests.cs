@@ -1,7 +1,5 @@
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Avalonia;
@@ -9,6 +7,8 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Xunit;
+using static LSS4.Tests.LSS.LoopbackPorts;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -23,14 +23,8 @@ public class LooseMRMcpExecuteTests
     {
         var host = ApplicationHost.GetInstance();
         host.StartSubsystems();
-        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            host.Context.Workspace.InitializeElements();
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        host.Context.McpEnabled = true;
-        host.Context.McpPort = port;
+        InitializeElementsIfMissing(host.Context);
+        int port = EnableMcpOnAFreePort(host.Context);
         host.RenderingMachine.Start();
         while (host.RenderingMachine.Context == null)
             await Task.Delay(10);

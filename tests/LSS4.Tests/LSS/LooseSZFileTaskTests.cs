@@ -59,11 +59,8 @@ internal sealed class TaskRun : SynchronizationContext, IDisposable
     public MainWindow OpenMainWindow()
     {
         var host = ApplicationHost.GetInstance();
-        // The program's App resources the timeline markup names.
-        Avalonia.Application.Current!.Resources["BoolAnd"] = new global::FenbeRa.GUIUtils.BoolAndConverter();
-        Avalonia.Application.Current.Resources["BoolOr"] = new global::FenbeRa.GUIUtils.BoolOrConverter();
-        host.RenderingMachine.Start();
-        while (host.RenderingMachine.Context == null) { }
+        VideoHeadless.AddTimelineConverters();
+        TestHost.StartRenderLoop(host);
         var window = new MainWindow();
         Context.MainWindow = window;
         window.DataContext = Context;

@@ -1,33 +1,25 @@
 using System;
 using System.Net;
 using System.Reflection;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using LSS.GUI.Mapping;
 using Xunit;
+using static LSS4.Tests.LSS.LoopbackPorts;
 
 namespace LSS4.Tests.LSS;
 
 [Collection("ApplicationHost")]
 public class MappingWindowTests
 {
-    private static ApplicationHost Start()
-    {
-        var host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
-        return host;
-    }
-
     // Job 1: the mapping window opens with its docks (LED strips, strip settings, strip editor,
     // mapping, ArtNet), each holding its panel.
     [AvaloniaFact]
     public void MappingWindowOpensWithItsDocks()
     {
-        Start();
+        TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         foreach (var name in new[] { "ledStripsDockWindow", "ledStripsSettingsDockWindow", "stripEditorDockWindow", "mappingDockWindow", "artNetDockWindow" })
@@ -40,14 +32,12 @@ public class MappingWindowTests
     [AvaloniaFact]
     public void AddedControllerConnectsToTheControllerAtItsAddress()
     {
-        var host = Start();
+        var host = TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         // The controller on this machine listens on a free port; the per-address port table points
         // the device there instead of the default 9764.
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        EthernetDevice.ConnectionCounts["127.0.0.1"] = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var listener = StartControllerListener();
         var mappings = host.Context.WEMapping.NetMappings;
         int count = mappings.Count;
         NetworkDevice? added = null;
@@ -84,7 +74,7 @@ public class MappingWindowTests
     [AvaloniaFact]
     public void CartesianGridViewSetsTheGridsResolution()
     {
-        var host = Start();
+        var host = TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         var grids = host.Context.WEGrids.Grids;
@@ -102,7 +92,7 @@ public class MappingWindowTests
     [AvaloniaFact]
     public void DmxInsertPutsTheSelectedStripIntoTheControllersDmxOutput()
     {
-        var host = Start();
+        var host = TestHost.Started();
         var window = new MappingWindow();
         window.Show();
         NetworkDevice? added = null;

@@ -1,6 +1,7 @@
 using System.Xml;
 using FenbeRa.Xml;
 using Xunit;
+using static LSS4.Tests.LSS.TestStrips;
 
 namespace LSS4.Tests.LSS;
 
@@ -12,11 +13,8 @@ public class StripsLayoutTests
     public void AddedStripIsSavedWithItsSettingsAndReadBack()
     {
         // The strips' LED points are built against the program's context, as at the start.
-        ApplicationHost host = ApplicationHost.GetInstance();
-        if (host.Context == null)
-            host.StartSubsystems();
-        if (host.Context.Workspace.FindElement(typeof(LedStripCollection)) == null)
-            host.Context.Workspace.InitializeElements();
+        ApplicationHost host = TestHost.Started();
+        InitializeElementsIfMissing(host.Context);
         var strips = new LedStripCollection();
         var strip = new LedStrip { Id = -1, Name = "Front", GlowSize = 12, MaxBrightness = 40 };
         int id = strips.AddStrip(strip);
@@ -41,7 +39,7 @@ public class StripsLayoutTests
     [Fact]
     public void AddStripPutsANewStripIntoTheWorkspaceAndUndoTakesItOut()
     {
-        if (ApplicationHost.GetInstance().Context == null) ApplicationHost.GetInstance().StartSubsystems();
+        TestHost.Started();
         var context = new MainViewModel(ApplicationHost.GetInstance());
         context.Workspace.InitializeElements();
         int id = context.WEStrips.NextFreeId();
